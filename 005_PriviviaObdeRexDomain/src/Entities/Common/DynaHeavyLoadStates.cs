@@ -1,0 +1,13 @@
+/*
+ * Four states, numbered 0 to 3: None, WarningActivated, Accepted and Rejected.
+ */
+namespace Privivia.ObdeRex.Domain.Entities.Common
+{
+    public enum DynaHeavyLoadStates
+    {
+        None,
+        WarningActivated,
+        Accepted,
+        Rejected,
+    }
+}

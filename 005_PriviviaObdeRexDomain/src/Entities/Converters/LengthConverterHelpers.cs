@@ -1,0 +1,55 @@
+/*
+ * Length helpers used by HeightValueConverter that convert between centimetres and (feet, inches)
+ * pairs, both returned as Tuple<float, float>. The centimetre result uses only Item1, and Item2 is
+ * always 0.
+ */
+using System;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Privivia.ObdeRex.Domain.Entities.Converters
+{
+    [ExcludeFromCodeCoverage]
+    internal static class LengthConverterHelpers
+    {
+        internal static object ConvertFeetAndInchesToCm(object value)
+        {
+            var feet = 0f;
+            var inches = 0f;
+
+            switch (value)
+            {
+                case Tuple<float, float> tuple:
+                    // A tuple of (5, 10) gives 152.4 + 25.4 = 177.8 cm, which is then rounded to
+                    // one decimal on return.
+                    feet = tuple.Item1 * 30.48f;
+                    inches = tuple.Item2 * 2.54f;
+                    break;
+
+                default:
+                    if (!float.TryParse(value.ToString(), out var cm))
+                        break;
+                    feet = (int)cm * 30.48f;
+                    inches = (cm - feet) * 30.48f;
+                    break;
+            }
+
+            return new Tuple<float, float>((float)Math.Round(feet + inches,1), 0);
+        }
+
+        internal static Tuple<float, float> ConvertCmToFeetAndInches(object value)
+        {
+            float feet = 0f;
+            float inches = 0f;
+            // A null or unparsable value yields (0, 0), and parsing uses the current culture.
+            if(float.TryParse(value?.ToString(),out float cm))
+            {
+                // Feet are floored from 0.0328 ft per cm and the remainder is rounded to one
+                // decimal of inches from 0.3937 in per cm. For 180 cm: 5.904 floors to 5 ft, and
+                // 70.866 − 60 gives 10.9 in.
+                feet = (float)Math.Floor(cm * 0.0328f);
+                inches = (float)Math.Round((cm * 0.3937f) - (feet * 12), 1);
+            }
+            return new Tuple<float, float>(feet, inches);
+        }
+    }
+}

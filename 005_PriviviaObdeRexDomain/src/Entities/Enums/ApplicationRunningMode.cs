@@ -1,0 +1,10 @@
+/*
+ * Chooses between running with multiple sensors (0) or a single sensor (1).
+ */
+namespace Privivia.ObdeRex.Domain.Entities.Enums;
+
+public enum ApplicationRunningMode
+{
+    MultiSensorMode,
+    SingleSensorMode
+}

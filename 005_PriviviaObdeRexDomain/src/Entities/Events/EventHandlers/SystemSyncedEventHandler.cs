@@ -1,0 +1,8 @@
+/*
+ * Parameterless callback signalling that the system has synchronised.
+ */
+namespace Privivia.ObdeRex.Domain.Entities.Events.EventHandlers
+{
+    public delegate void SystemSyncedEventHandler();
+
+}

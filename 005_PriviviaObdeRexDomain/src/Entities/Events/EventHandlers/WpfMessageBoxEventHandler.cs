@@ -1,0 +1,10 @@
+/*
+ * Sender-plus-args callback whose WpfMessageBoxEventArgs describe a message box.
+ */
+using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
+using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+
+namespace Privivia.ObdeRex.Domain.Entities.Events.EventHandlers
+{
+    public delegate void WpfMessageBoxEventHandler(object sender, WpfMessageBoxEventArgs wpfMessageBoxEventArgs);
+}

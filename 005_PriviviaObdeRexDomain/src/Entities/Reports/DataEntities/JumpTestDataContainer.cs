@@ -1,0 +1,17 @@
+/*
+ * One sample of a jump test trace: an index, a time, and nullable values for both sides, left and
+ * right.
+ */
+using Privivia.ObdeRex.Domain.Interfaces.Report;
+
+namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
+{
+    public class JumpTestDataContainer : IReportDataContainer
+    {
+        public int Number { get; set; }
+        public float Time { get; set; }
+        public float? BothData { get; set; }
+        public float? LeftData { get; set; }
+        public float? RightData { get; set; }
+    }
+}

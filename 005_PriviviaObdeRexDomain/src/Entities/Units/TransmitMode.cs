@@ -1,0 +1,14 @@
+/*
+ * Transmit modes with explicit values 0x00 and 0x02 to 0x05; no member has 0x01.
+ */
+namespace Privivia.ObdeRex.Domain.Entities.Units
+{
+    public enum TransmitMode
+    {
+        Stop = 0x00,
+        AutoSend = 0x02,
+        AutoSendFast = 0x03,
+        AutoSendRaw = 0x04,
+        DoNotChange = 0x05
+    }
+}

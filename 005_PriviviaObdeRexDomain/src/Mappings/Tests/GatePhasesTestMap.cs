@@ -1,0 +1,19 @@
+/*
+ * Maps GaitPhasesTest as an eagerly loaded test subtype whose rows hold 12 in the Test table's
+ * Type column.
+ */
+using Privivia.ObdeRex.Domain.Entities.Tests;
+using FluentNHibernate.Mapping;
+
+namespace Privivia.ObdeRex.Domain.Mappings.Tests
+{
+    public class GatePhasesTestMap : SubclassMap<GaitPhasesTest>
+    {
+        public GatePhasesTestMap()
+        {
+            Not.LazyLoad();
+
+            DiscriminatorValue(12);
+        }
+    }
+}

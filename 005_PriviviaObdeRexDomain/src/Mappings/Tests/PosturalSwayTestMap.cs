@@ -1,0 +1,19 @@
+/*
+ * Maps PosturalSwayTest as an eagerly loaded test subtype whose rows hold 13 in the Test table's
+ * Type column.
+ */
+using Privivia.ObdeRex.Domain.Entities.Tests;
+using FluentNHibernate.Mapping;
+
+namespace Privivia.ObdeRex.Domain.Mappings.Tests
+{
+    public class PosturalSwayTestMap : SubclassMap<PosturalSwayTest>
+    {
+        public PosturalSwayTestMap()
+        {
+            Not.LazyLoad();
+
+            DiscriminatorValue(13);
+        }
+    }
+}

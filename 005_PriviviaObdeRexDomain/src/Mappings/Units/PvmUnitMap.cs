@@ -1,0 +1,18 @@
+/*
+ * Maps PvmUnit as an eagerly loaded Unit subtype, stored in rows whose MseId column holds 248.
+ */
+using Privivia.ObdeRex.Domain.Entities.Units;
+using FluentNHibernate.Mapping;
+
+namespace Privivia.ObdeRex.Domain.Mappings.Units
+{
+    public class PvmUnitMap : SubclassMap<PvmUnit>
+    {
+        public PvmUnitMap()
+        {
+            Not.LazyLoad();
+
+            DiscriminatorValue("248");
+        }
+    }
+}

@@ -1,0 +1,19 @@
+/*
+ * Maps TappingPadUnit as an eagerly loaded Unit subtype, stored in rows whose MseId column holds
+ * 10.
+ */
+using Privivia.ObdeRex.Domain.Entities.Units;
+using FluentNHibernate.Mapping;
+
+namespace Privivia.ObdeRex.Domain.Mappings.Units
+{
+    public class TappingPadUnitMap : SubclassMap<TappingPadUnit>
+    {
+        public TappingPadUnitMap()
+        {
+            Not.LazyLoad();
+
+            DiscriminatorValue("10");
+        }
+    }
+}

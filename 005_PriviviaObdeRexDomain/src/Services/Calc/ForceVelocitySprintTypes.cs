@@ -1,0 +1,16 @@
+/*
+ * Enums naming force-velocity test variants and the two sprint measurement kinds.
+ */
+namespace Privivia.ObdeRex.Domain.Services.Calc
+{
+    public enum ForceVelocityTypes
+    {
+        DynamicStrength,
+    }
+
+    public enum ForceVelocitySprintTypes
+    {
+        PhotoCell,
+        Laser
+    }
+}
