@@ -36,7 +36,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 {
                     // System.Convert.ToSingle needs a numeric value or numeric text. An input of
                     // 10 gives roughly 22.046 followed by " lbs", with no rounding.
-                    var primitive = System.Convert.ToSingle(value);
+                    var primitive = global::System.Convert.ToSingle(value);
                     return $"{primitive * 2.2046225f} lbs";
                 }
 
@@ -52,7 +52,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             // The comparison is case-sensitive, so "imperial" falls through to the kg branch.
             if (paramstr.Equals("Imperial"))
             {
-                var primitive = System.Convert.ToSingle(value);
+                var primitive = global::System.Convert.ToSingle(value);
                 return $"{primitive * 2.2046225f} lbs";
             }
 
@@ -72,7 +72,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             {
                 if (Settings.SystemOfMeasurement == SystemOfMeasurement.Yards)
                 {
-                    var primitive = System.Convert.ToSingle(value);
+                    var primitive = global::System.Convert.ToSingle(value);
                     return $"{primitive * 0.45359236f} lbs";
                 }
 
@@ -87,7 +87,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
 
             if (paramstr.Equals("Imperial"))
             {
-                var primitive = System.Convert.ToSingle(value);
+                var primitive = global::System.Convert.ToSingle(value);
                 return $"{primitive * 0.45359236f} lbs";
             }
 

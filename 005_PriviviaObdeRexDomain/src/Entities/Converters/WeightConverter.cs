@@ -26,7 +26,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             {
                 // System.Convert.ToSingle accepts any numeric value or numeric text, and the
                 // converted pound value replaces the original.
-                return Conversion.KgToPound(System.Convert.ToSingle(value));
+                return Conversion.KgToPound(global::System.Convert.ToSingle(value));
             }
             return value;
         }
@@ -35,7 +35,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
         {
             if (Settings.UnitOfMass == UnitOfMass.Pound)
             {
-                return Conversion.PoundToKg(System.Convert.ToSingle(value));
+                return Conversion.PoundToKg(global::System.Convert.ToSingle(value));
             }
             return value;
         }

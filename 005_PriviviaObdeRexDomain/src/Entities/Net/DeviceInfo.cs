@@ -41,7 +41,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
     /// <summary>
     /// P/Invoke class that gets the com port list from windows device manager
     /// </summary>
-    [System.Reflection.Obfuscation(Feature = "preserve-name-binding")]
+    [global::System.Reflection.Obfuscation(Feature = "preserve-name-binding")]
     public class Win32DeviceMgmt
     {
         /// <summary>
@@ -273,7 +273,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
         /// marshalling keeps text only up to the first null character, so only the first ID comes
         /// back.
         /// </summary>
-        private static string GetDeviceHardwareId(System.IntPtr hDeviceInfoSet, SP_DEVINFO_DATA deviceInfoData)
+        private static string GetDeviceHardwareId(global::System.IntPtr hDeviceInfoSet, SP_DEVINFO_DATA deviceInfoData)
         {
             var propertyBuffer = new StringBuilder(512);
             UInt32 propRegDataType;

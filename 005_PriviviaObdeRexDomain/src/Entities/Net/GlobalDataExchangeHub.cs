@@ -9,8 +9,8 @@
 namespace Privivia.ObdeRex.Domain.Entities.Net
 {
     using System;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
 
     using Common.Extensions;
 

@@ -10,13 +10,13 @@
 namespace Privivia.ObdeRex.Domain.Entities.Net
 {
     using System;
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Net;
-    using System.Net.NetworkInformation;
-    using System.Net.Sockets;
-    using System.Text;
-    using System.Threading;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
+    using global::System.Net;
+    using global::System.Net.NetworkInformation;
+    using global::System.Net.Sockets;
+    using global::System.Text;
+    using global::System.Threading;
 
     using Caliburn.Micro;
 

@@ -317,7 +317,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
             catch (ArgumentOutOfRangeException)
             {
             }
-            catch (System.IO.IOException)
+            catch (global::System.IO.IOException)
             {
             }
             

@@ -11,7 +11,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Shared;
 
 public static class Extensions
 {
-    public static System.Drawing.Color ToMediaColor(this int argb)
+    public static global::System.Drawing.Color ToMediaColor(this int argb)
     {
         var array = BitConverter.GetBytes(argb);
         return Color.FromArgb(array[0], array[1], array[2], array[3]);
@@ -23,7 +23,7 @@ public static class Extensions
         return Color.FromArgb(array[0], array[1], array[2], array[3]);
     }
 
-    public static Stream ToMemoryStream(this System.Drawing.Bitmap b)
+    public static Stream ToMemoryStream(this global::System.Drawing.Bitmap b)
     {
         Stream stream = new MemoryStream();
         ((Image)b).Save(stream, ImageFormat.Png);

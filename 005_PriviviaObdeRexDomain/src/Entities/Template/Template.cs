@@ -12,11 +12,11 @@
 namespace Privivia.ObdeRex.Domain.Entities.Template
 {
     using System;
-    using System.Collections.Generic;
-    using System.ComponentModel;
-    using System.Globalization;
-    using System.Linq;
-    using System.Text.RegularExpressions;
+    using global::System.Collections.Generic;
+    using global::System.ComponentModel;
+    using global::System.Globalization;
+    using global::System.Linq;
+    using global::System.Text.RegularExpressions;
     using Caliburn.Micro;
     using Castle.Core.Logging;
     using Privivia.ObdeRex.Domain.Entities.Common;

@@ -16,7 +16,7 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 namespace Privivia.ObdeRex.Domain.Entities.TestResults
 {
     using Caliburn.Micro;
-    using System.Security.Policy;
+    using global::System.Security.Policy;
     using Privivia.ObdeRex.Domain.Entities.Common;
     using Privivia.ObdeRex.Domain.Entities.Enums;
     using Privivia.ObdeRex.Domain.Entities.Events;

@@ -53,7 +53,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// </summary>
         private bool _testStarted;
 
-        public override System.Collections.ObjectModel.ObservableCollection<ITestResult> Results
+        public override global::System.Collections.ObjectModel.ObservableCollection<ITestResult> Results
         {
             get
             {
@@ -64,13 +64,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 {
                     if (TestId != 0)
                     {
-                        _results = new System.Collections.ObjectModel.ObservableCollection<ITestResult>(
+                        _results = new global::System.Collections.ObjectModel.ObservableCollection<ITestResult>(
                             IoC.Get<IAppDataManager>().GetTestResults(this));
                     }
 
                     if (_results == null)
                     {
-                        _results = new System.Collections.ObjectModel.ObservableCollection<ITestResult>();
+                        _results = new global::System.Collections.ObjectModel.ObservableCollection<ITestResult>();
                     }
                 }
 
@@ -108,7 +108,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             return base.Start(customRecording, recording);
         }
 
-        public override System.Threading.Tasks.Task Stop(bool silentStop = false)
+        public override global::System.Threading.Tasks.Task Stop(bool silentStop = false)
         {
             ChangeTestStatus(TestStatuses.Finished);
             var stop = base.Stop(silentStop);

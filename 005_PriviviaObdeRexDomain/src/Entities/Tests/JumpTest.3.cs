@@ -29,8 +29,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// </summary>
         public override void CalculateResults()
         {
-            var contactTimes = new List<System.Windows.Point>();
-            var heights = new List<System.Windows.Point>();
+            var contactTimes = new List<global::System.Windows.Point>();
+            var heights = new List<global::System.Windows.Point>();
             var startTimeMain = 0;
             NumberOfJumps = 0;
             AverageHcg = 0.0f;
@@ -92,8 +92,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 AverageHcg += result.Height;
                 AverageTf += result.FlightTime;
                 AverageStiff += result.Stiffness;
-                heights.Add(new System.Windows.Point(((result.Start - startTimeMain) / 1000), result.Height));
-                contactTimes.Add(new System.Windows.Point(((result.Start - startTimeMain) / 1000), result.ContactTime));
+                heights.Add(new global::System.Windows.Point(((result.Start - startTimeMain) / 1000), result.Height));
+                contactTimes.Add(new global::System.Windows.Point(((result.Start - startTimeMain) / 1000), result.ContactTime));
             }
             // The end time comes from the latest Start among all results, valid or not. Example:
             // last Start 9500, contact 200, flight 300 gives TotalTime 10.0; with 10 valid jumps,

@@ -13,8 +13,8 @@ using System.Diagnostics;
 namespace Privivia.ObdeRex.Domain.Entities.Tests;
 
 using System;
-using System.Collections.Generic;
-using System.Linq;
+using global::System.Collections.Generic;
+using global::System.Linq;
 using Common;
 using Enums;
 using Events.EventArgs;
@@ -29,7 +29,7 @@ using Sensors.SoftSensors;
 using Services.Tools;
 using Template;
 using TestResults;
-using Point = System.Windows.Point;
+using Point = global::System.Windows.Point;
 
 public sealed partial class JumpTest : TestBase
 {

@@ -155,7 +155,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 				if (_startTest)
 				{
 					IoC.Get<ILogger>().Info($"Sprint distance = {distance}");
-					if (System.Math.Abs(originalVelocity) > 14.0f)
+					if (global::System.Math.Abs(originalVelocity) > 14.0f)
 					{
 						_canStopTest = false;
 					}
@@ -257,7 +257,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 					// running window because the counter is only set at zero. With no further
 					// spikes, the finish can first be accepted 20 readings after the spike, on the
 					// reading that clears _shouldSkip.
-					if (System.Math.Abs(originalVelocity) > 14.0f)
+					if (global::System.Math.Abs(originalVelocity) > 14.0f)
 					{
 						_canStopTest = false;
 						_shouldSkip = true;

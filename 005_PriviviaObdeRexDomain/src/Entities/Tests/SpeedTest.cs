@@ -54,18 +54,18 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// Being NonSerialized, they are not part of the serialized state of the test.
         /// </summary>
         [NonSerialized]
-        private readonly System.Timers.Timer _fiveSecTimer = new System.Timers.Timer { AutoReset = false, Interval = 5000 };
+        private readonly global::System.Timers.Timer _fiveSecTimer = new global::System.Timers.Timer { AutoReset = false, Interval = 5000 };
         [NonSerialized]
-        private readonly System.Timers.Timer _finishTimer = new System.Timers.Timer { AutoReset = false, Interval = 2000 };
+        private readonly global::System.Timers.Timer _finishTimer = new global::System.Timers.Timer { AutoReset = false, Interval = 2000 };
         [NonSerialized]
-        private readonly System.Timers.Timer _inMotionTimer = new System.Timers.Timer { AutoReset = false, Interval = 2000 };
+        private readonly global::System.Timers.Timer _inMotionTimer = new global::System.Timers.Timer { AutoReset = false, Interval = 2000 };
         
         /// <summary>
         /// Like the other timers this one is readonly, so each SpeedTest creates it once and can
         /// only restart it, never replace it.
         /// </summary>
         [NonSerialized]
-		private readonly System.Timers.Timer _standStillTimer = new System.Timers.Timer { AutoReset = false, Interval = 500 };
+		private readonly global::System.Timers.Timer _standStillTimer = new global::System.Timers.Timer { AutoReset = false, Interval = 500 };
 
         [NonSerialized]
         private Dictionary<int, byte> testList = new Dictionary<int, byte>();
@@ -444,13 +444,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         internal int PrevTimestamp { get => _prevTimestamp; set => _prevTimestamp = value; }
         
         internal float TotalDistance { get => _totalDistance; set => _totalDistance = value; }
-        internal System.Timers.Timer FiveSecTimer => _fiveSecTimer;
+        internal global::System.Timers.Timer FiveSecTimer => _fiveSecTimer;
         
         internal ISensor FinishSensor { get => _finishSensor; set => _finishSensor = value; }
         
         internal TemplateUnit FinishTemplateUnit { get => _finishTemplateUnit; set => _finishTemplateUnit = value; }
         
-        internal System.Timers.Timer FinishTimer => _finishTimer;
+        internal global::System.Timers.Timer FinishTimer => _finishTimer;
         
         internal float PrevDistance { get => _prevDistance; set => _prevDistance = value; }
         

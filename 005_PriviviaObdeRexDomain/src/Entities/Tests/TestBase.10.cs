@@ -54,7 +54,7 @@ using System.Threading.Tasks;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {
-    public partial class TestBase: ITestBase, IResultsSource, ICloneable, System.ComponentModel.INotifyPropertyChanged, IExportable, IReportDataContainer
+    public partial class TestBase: ITestBase, IResultsSource, ICloneable, global::System.ComponentModel.INotifyPropertyChanged, IExportable, IReportDataContainer
     {
         #region Private methods
 
@@ -392,7 +392,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// start.
         /// </summary>
         [NonSerialized]
-        private static System.Timers.Timer _wdtTimer = new System.Timers.Timer(200) { AutoReset = false };
+        private static global::System.Timers.Timer _wdtTimer = new global::System.Timers.Timer(200) { AutoReset = false };
 
         /// <summary>
         /// Opens transferring channel for current sensor

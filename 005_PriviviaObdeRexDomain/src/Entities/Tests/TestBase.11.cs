@@ -81,7 +81,7 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
         // One timer is reused for every unit, both here and in the retry rounds; with AutoReset
         // false it sets Enabled to false when it fires once, and the wait loops rely on that to
         // stop.
-        var requestTimeout = new System.Timers.Timer
+        var requestTimeout = new global::System.Timers.Timer
         {
             Interval = 2000,
             AutoReset = false
@@ -192,7 +192,7 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
         // the same tick stamp.
         ticks = DateTime.Now.Ticks;
 
-        var timeoutTimer = new System.Timers.Timer
+        var timeoutTimer = new global::System.Timers.Timer
         {
             AutoReset = false,
             Interval = 2000

@@ -10,10 +10,10 @@
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {
     using System;
-    using System.Collections.Generic;
-    using System.Collections.ObjectModel;
-    using System.ComponentModel;
-    using System.Linq;
+    using global::System.Collections.Generic;
+    using global::System.Collections.ObjectModel;
+    using global::System.ComponentModel;
+    using global::System.Linq;
 
     using Caliburn.Micro;
 

@@ -52,7 +52,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// </summary>
         public (bool success, int timestamp) GetSyncRelatedTs(
             int timestamp,
-            [System.Diagnostics.CodeAnalysis.SuppressMessage("ReSharper.DPA", "DPA0003: Excessive memory allocations in LOH", MessageId = "type: System.Int32[]")]
+            [global::System.Diagnostics.CodeAnalysis.SuppressMessage("ReSharper.DPA", "DPA0003: Excessive memory allocations in LOH", MessageId = "type: System.Int32[]")]
             bool checkOnly = false)
         {
             // Unless a marker is found, the caller gets success false and the timestamp it passed
@@ -149,7 +149,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// nothing is added.
         /// </summary>
         protected void FindUnitDataGaps(
-            [System.Diagnostics.CodeAnalysis.SuppressMessage("ReSharper.DPA", "DPA0003: Excessive memory allocations in LOH", MessageId = "type: System.Int32[]")]
+            [global::System.Diagnostics.CodeAnalysis.SuppressMessage("ReSharper.DPA", "DPA0003: Excessive memory allocations in LOH", MessageId = "type: System.Int32[]")]
             int[] range = null,
             List<IUnit> exceptionList = null)
         {

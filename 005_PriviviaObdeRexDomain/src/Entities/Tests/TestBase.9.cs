@@ -167,7 +167,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// logging only a missing template unit, when no template unit or test data matches the
         /// sensor. `canActivateTimer` controls whether the start-delay and WDR timers may run.
         /// </summary>
-        private async Task ProcessReceivedData(ISensor sensor, System.Threading.Channels.ChannelReader<RoutingDataContainer> chReader, bool canActivateTimer)
+        private async Task ProcessReceivedData(ISensor sensor, global::System.Threading.Channels.ChannelReader<RoutingDataContainer> chReader, bool canActivateTimer)
         {
             var activateTimer = canActivateTimer;
             var templateUnit = ProtocolStep.Template.UnitTypes.SingleOrDefault(t => t.PreferredSensor != null && t.PreferredSensor == sensor);

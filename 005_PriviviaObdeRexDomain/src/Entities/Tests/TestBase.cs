@@ -70,7 +70,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private const char KeySeparator = '|';
         private const char ValueSeparator = '=';
         [NonSerialized]
-        private readonly System.Timers.Timer _timer = new System.Timers.Timer();
+        private readonly global::System.Timers.Timer _timer = new global::System.Timers.Timer();
         /// <summary>
         /// These three properties ask the IoC container on every access, so the container must be
         /// set up before they are read.
@@ -162,7 +162,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// One-shot timer; Interval is in milliseconds, so it fires once, 3 s after Start.
         /// </summary>
         [NonSerialized]
-        private readonly System.Timers.Timer _sensorStopTimer = new System.Timers.Timer()
+        private readonly global::System.Timers.Timer _sensorStopTimer = new global::System.Timers.Timer()
         {
             AutoReset = false,
             Interval = 3000
@@ -172,7 +172,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// One-shot timer that fires once, 7 s after Start.
         /// </summary>
         [NonSerialized]
-        private readonly System.Timers.Timer _transferStartTimeOutTimer = new System.Timers.Timer()
+        private readonly global::System.Timers.Timer _transferStartTimeOutTimer = new global::System.Timers.Timer()
         {
             AutoReset = false,
             Interval = 7000
@@ -279,7 +279,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             UniversalId = Guid.NewGuid();
             // Records the running application's version as text; AppVersionV parses it back into a
             // Version.
-            AppVersion = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
+            AppVersion = global::System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
 
 
             // Takes the first unit that is a Dsu, or null if there is none; when that unit is an

@@ -5,7 +5,7 @@ using Privivia.ObdeRex.Domain.Entities.Units;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {
-    using System.Xml.Serialization;   
+    using global::System.Xml.Serialization;   
 
     [Serializable]
     public class TestTrigger

@@ -64,7 +64,7 @@ public sealed class Bootloader : Ml6, IBootloader
         /// <summary>
         /// Not serialized, so on a deserialized Bootloader this field is null.
         /// </summary>
-        [NonSerialized] private System.Timers.Timer _internalTimer;
+        [NonSerialized] private global::System.Timers.Timer _internalTimer;
 
         #endregion
 
@@ -79,7 +79,7 @@ public sealed class Bootloader : Ml6, IBootloader
       // false.
       this.StopRequestingStatus = false;
 
-      _internalTimer = new System.Timers.Timer
+      _internalTimer = new global::System.Timers.Timer
       {
           Interval = 1000,
           AutoReset = true

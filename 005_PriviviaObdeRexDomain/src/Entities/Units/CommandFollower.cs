@@ -59,7 +59,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             UnitWithCollection = null;
         }
 
-        private void UnitOnPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void UnitOnPropertyChanged(object? sender, global::System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (UnitToSendData != null && e.PropertyName == nameof(UnitToSendData.Status) &&
                 !UnitToSendData.Status.HasFlag(UnitStatus.Online))

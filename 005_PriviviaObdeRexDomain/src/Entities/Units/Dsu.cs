@@ -158,7 +158,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
         //--
 
-        protected override bool Acknowledge(System.Collections.Generic.IList<byte> data)
+        protected override bool Acknowledge(global::System.Collections.Generic.IList<byte> data)
         {
             // Byte 2 is the command being acknowledged and byte 3 is its result, where zero means
             // OK.

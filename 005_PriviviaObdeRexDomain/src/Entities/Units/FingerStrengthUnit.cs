@@ -203,7 +203,7 @@ public class FingerStrengthUnit : Ml6
         {
             // The one-shot timer disables itself after 2000 ms, which ends the 50 ms polling loop;
             // the method returns normally either way, so callers must check Calibrated.
-            var cancelCal = new System.Timers.Timer(2000)
+            var cancelCal = new global::System.Timers.Timer(2000)
             {
                 AutoReset = false
             };

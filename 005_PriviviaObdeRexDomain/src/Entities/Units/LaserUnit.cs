@@ -15,7 +15,7 @@ using System.Collections.Generic;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
-    [System.Serializable]
+    [global::System.Serializable]
     public sealed class LaserUnit : Ml6
     {
         /// <summary>

@@ -6,7 +6,7 @@ using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
-    [System.Serializable]
+    [global::System.Serializable]
     public sealed class Lix : RfHost
     {
         /// <summary>

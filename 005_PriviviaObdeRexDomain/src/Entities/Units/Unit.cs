@@ -99,7 +99,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// <summary>
         /// One-shot 2000 ms timer; AutoReset false means it fires once per Start.
         /// </summary>
-        [NonSerialized] protected System.Timers.Timer WirelessCommandTimeOutTimer;
+        [NonSerialized] protected global::System.Timers.Timer WirelessCommandTimeOutTimer;
         protected bool _hasSdCard;
         protected bool _sdCardMounted;
         protected bool _sdCardReady;
@@ -131,7 +131,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         protected Unit()
         {
             DataBuffer = new Queue<Tuple<byte, byte[], bool>>();
-            WirelessCommandTimeOutTimer = new System.Timers.Timer(2000) { AutoReset = false, };
+            WirelessCommandTimeOutTimer = new global::System.Timers.Timer(2000) { AutoReset = false, };
             NewDataReceived += OnNewDataReceived;
             BufferSize = 0;
             _updateCounter = -1;
@@ -642,7 +642,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         }
 
         public virtual bool SkipFirstLag { get; set; }
-        public virtual bool IsDebugging => System.Diagnostics.Debugger.IsAttached;
+        public virtual bool IsDebugging => global::System.Diagnostics.Debugger.IsAttached;
 
         /// <summary>
         /// True only when UnitType is known, its MainboardId is 0 and its MseId is the Dummy
@@ -2072,7 +2072,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         protected int _updateCounter = -1;
         [NonSerialized]
         protected Queue<LastCommandData> LastCommands = new Queue<LastCommandData>();
-        [NonSerialized] private System.Timers.Timer EnrollTimer = new System.Timers.Timer(2000) {AutoReset = false};
+        [NonSerialized] private global::System.Timers.Timer EnrollTimer = new global::System.Timers.Timer(2000) {AutoReset = false};
         /// <summary>
         /// Unlike the queue and timer above, this list is not marked NonSerialized.
         /// </summary>

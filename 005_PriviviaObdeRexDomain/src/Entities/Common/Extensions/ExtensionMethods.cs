@@ -130,7 +130,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
         /// <summary>
         /// Reset and start timer
         /// </summary>
-        public static void Reset(this System.Timers.Timer timer)
+        public static void Reset(this global::System.Timers.Timer timer)
         {
             // Stopping and then starting restarts the interval count, so the next Elapsed comes a
             // full Interval after this call; the timer is left running even if it was stopped

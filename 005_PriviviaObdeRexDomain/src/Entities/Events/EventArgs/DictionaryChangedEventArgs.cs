@@ -7,7 +7,7 @@ using Privivia.ObdeRex.Domain.Entities.Enums;
 
 namespace Privivia.ObdeRex.Domain.Entities.Events.EventArgs
 {
-    public class DictionaryChangedEventArgs<TKey, TValue> : System.EventArgs
+    public class DictionaryChangedEventArgs<TKey, TValue> : global::System.EventArgs
     {
         public DictionaryChangeType Type { get; set; }
 

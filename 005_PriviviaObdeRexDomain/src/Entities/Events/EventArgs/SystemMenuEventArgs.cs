@@ -10,7 +10,7 @@ using Privivia.ObdeRex.Domain.Interfaces.Tests;
 
 namespace Privivia.ObdeRex.Domain.Entities.Events.EventArgs
 {
-    public class DynaStatusEventArgs : System.EventArgs
+    public class DynaStatusEventArgs : global::System.EventArgs
     {
         public string MainStatusName => _mainStatusName;
         public string StatusName => _statusName;
@@ -39,7 +39,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Events.EventArgs
     /// Each constructor fills only one source, Result or dataSource, and leaves the other null, so
     /// handlers must check which one is set; Data is assigned separately.
     /// </summary>
-    public class TestDataTableEventArgs : System.EventArgs 
+    public class TestDataTableEventArgs : global::System.EventArgs 
     {
         public ITestResult Result => _result;
         public Entities.TestResults.ResultInfoContainer dataSource => _dataSource;
@@ -60,7 +60,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Events.EventArgs
         }
     }
 
-    public class TestSelectionChangedEventArgs : System.EventArgs
+    public class TestSelectionChangedEventArgs : global::System.EventArgs
     {
         public int TestsSelected { get; set; }
         /// <summary>
@@ -74,7 +74,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Events.EventArgs
         }
     }
 
-    public class NavMenuButtonPressedEventArgs : System.EventArgs
+    public class NavMenuButtonPressedEventArgs : global::System.EventArgs
     {
         public NavMenuTags PressedButton { get; set; }
     }
@@ -91,7 +91,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Events.EventArgs
     /// <summary>
     /// Nothing here requires either sensor to be set, so both properties can be null.
     /// </summary>
-    public class SensorChangedEventArgs : System.EventArgs
+    public class SensorChangedEventArgs : global::System.EventArgs
     {
         /// <summary>
         /// Gets or sets the previous sensor that triggered the event.
@@ -103,7 +103,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Events.EventArgs
         public Interfaces.Sensors.ISensor NewSensor { get; set; }
     }
 
-    public class WpfMessageBoxEventArgs : System.EventArgs
+    public class WpfMessageBoxEventArgs : global::System.EventArgs
     {
         public MessageBoxAction Action { get; }
         /// <summary>

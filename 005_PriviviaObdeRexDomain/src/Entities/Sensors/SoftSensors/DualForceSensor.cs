@@ -63,7 +63,7 @@ public class DualForceSensor : SoftSensor
     /// <summary>
     /// AutoReset is false, so Elapsed fires once per start, 250 ms after it.
     /// </summary>
-    [NonSerialized] private System.Timers.Timer _settingZeroTimer = new(250) { AutoReset = false };
+    [NonSerialized] private global::System.Timers.Timer _settingZeroTimer = new(250) { AutoReset = false };
     private bool _settingZero;
     private float _forceZero;
 

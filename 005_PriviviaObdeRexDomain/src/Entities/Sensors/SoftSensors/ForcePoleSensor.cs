@@ -306,7 +306,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
             // Slots 0 to 9 keep the incoming values and slots 10 to 14 receive derived values.
             // Array.Copy needs the incoming payload to have at most 15 elements.
             object[] newImuData = new object[15];
-            System.Array.Copy(recievedData, newImuData, recievedData.Length);
+            global::System.Array.Copy(recievedData, newImuData, recievedData.Length);
             var ax = Convert.ToDouble(newImuData[1]);
             var ay = Convert.ToDouble(newImuData[2]);
             var az = Convert.ToDouble(newImuData[3]);

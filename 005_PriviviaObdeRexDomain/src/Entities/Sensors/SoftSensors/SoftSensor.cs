@@ -126,7 +126,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
             // can be negative.
             var guid = Guid.NewGuid();
             var guidNoDashes = guid.ToString().Replace("-", "");
-            SoftSensorId = BigInteger.Parse(guidNoDashes, System.Globalization.NumberStyles.AllowHexSpecifier);
+            SoftSensorId = BigInteger.Parse(guidNoDashes, global::System.Globalization.NumberStyles.AllowHexSpecifier);
         }
 
         /// <summary>

@@ -141,7 +141,7 @@ namespace Privivia.ObdeRex.Domain.Interfaces.Net.MlNet
         //     Calculates sync failure for all but ignored sensors.
         // </summary>
         //  <returns>True if all units are in sync.</returns>
-        bool CheckSync(System.Collections.Generic.IEnumerable<IUnit> unitCollection);
+        bool CheckSync(global::System.Collections.Generic.IEnumerable<IUnit> unitCollection);
 
         // <summary>
         ///    Map unit with jump level, port and address with MSE ID.
