@@ -1,0 +1,71 @@
+/*
+ * Starts the program without any WPF type: wires Caliburn.Micro's IoC to a SimpleContainer,
+ * registers the real class of each part in Configure, then sets the parts going in the order the
+ * code implies; Stop shuts them down again.
+ */
+using System;
+using System.Collections.Generic;
+using Caliburn.Micro;
+using Castle.Core.Logging;
+
+namespace Privivia.ObdeRex
+{
+	public class AppBootstrapper
+	{
+		private readonly SimpleContainer _container = new SimpleContainer();
+
+		public AppBootstrapper()
+		{
+			IoC.GetInstance = GetInstance;
+			IoC.GetAllInstances = GetAllInstances;
+			IoC.BuildUp = BuildUp;
+		}
+
+		/// <summary>
+		/// Registers the services, then starts them in order.
+		/// </summary>
+		public void Start()
+		{
+			Configure();
+		}
+
+		/// <summary>
+		/// Shuts down what Start set going.
+		/// </summary>
+		public void Stop()
+		{
+		}
+
+		/// <summary>
+		/// Every registration of the program, one block per part.
+		/// </summary>
+		protected virtual void Configure()
+		{
+			_container.Instance(_container);
+
+			// Caliburn and Castle
+			_container.Singleton<IEventAggregator, EventAggregator>();
+			_container.Instance<ILogger>(new TraceLogger("Privivia.ObdeRex", LoggerLevel.Info));
+		}
+
+		private object GetInstance(Type service, string key)
+		{
+			var instance = _container.GetInstance(service, key);
+			if (instance != null)
+			{
+				return instance;
+			}
+			throw new InvalidOperationException(string.Format("No instance of {0} ({1}) is registered.", service, key));
+		}
+
+		private IEnumerable<object> GetAllInstances(Type service)
+		{
+			return _container.GetAllInstances(service);
+		}
+
+		private void BuildUp(object instance)
+		{
+			_container.BuildUp(instance);
+		}
+	}
+}

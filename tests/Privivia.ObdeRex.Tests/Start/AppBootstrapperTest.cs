@@ -1,0 +1,21 @@
+using Caliburn.Micro;
+using Castle.Core.Logging;
+using Xunit;
+
+namespace Privivia.ObdeRex.Tests.Start
+{
+    public class AppBootstrapperTest
+    {
+        [Fact]
+        public void StartRegistersTheRealServices()
+        {
+            var bootstrapper = new AppBootstrapper();
+            bootstrapper.Start();
+
+            Assert.IsType<EventAggregator>(IoC.Get<IEventAggregator>());
+            Assert.IsType<TraceLogger>(IoC.Get<ILogger>());
+
+            bootstrapper.Stop();
+        }
+    }
+}
