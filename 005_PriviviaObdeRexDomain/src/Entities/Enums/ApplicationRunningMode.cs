@@ -6,5 +6,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums;
 public enum ApplicationRunningMode
 {
     MultiSensorMode,
-    SingleSensorMode
+    SingleSensorMode,
+    Shuttle,
+    Dsu
 }
