@@ -38,7 +38,7 @@ namespace Privivia.ObdeRex.Reports
                 // attribute lookup runs again on every read.
                 if (string.IsNullOrEmpty(_unitOfMassText))
                 {
-                    var unit = Settings.SystemOfMeasurement == SystemOfMeasurement.Metrics ? UnitOfMass.Kilogram : UnitOfMass.Pound;
+                    var unit = Settings.SystemOfMeasurement == SystemOfMeasurement.Meters ? UnitOfMass.Kilogram : UnitOfMass.Pound;
                     var info = typeof(UnitOfMass).GetField(unit.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), true);
                     if (info.Length == 0)
                     {

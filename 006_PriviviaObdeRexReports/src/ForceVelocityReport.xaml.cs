@@ -50,9 +50,9 @@ namespace Privivia.ObdeRex.Reports
             {
                 if (string.IsNullOrEmpty(_unitOfMassText))
                 {
-                    UnitOfMass unitOfMass = Settings.SystemOfMeasurement == SystemOfMeasurement.Metric
-                        ? UnitOfMass.Kg
-                        : UnitOfMass.Lb;
+                    UnitOfMass unitOfMass = Settings.SystemOfMeasurement == SystemOfMeasurement.Meters
+                        ? UnitOfMass.Kilogram
+                        : UnitOfMass.Pound;
 
                     Object[] desc = typeof(UnitOfMass).GetField(unitOfMass.ToString())
                             .GetCustomAttributes(typeof(DescriptionAttribute), true);

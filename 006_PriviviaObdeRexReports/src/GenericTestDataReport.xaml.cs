@@ -228,7 +228,7 @@ namespace Privivia.ObdeRex.Reports
       {
         // The graph icon is shown only for templates whose load type combines body weight with an
         // external load.
-        if ((data as TestBase).ProtocolStep.Template.LoadType == TestLoadType.Body_weight_and_external_load)
+        if ((data as TestBase).ProtocolStep.Template.LoadType == TestLoadType.ExternalAndBodyWeight)
         {
           this.FvGraphVisible = Visibility.Visible;
         }
@@ -1353,7 +1353,7 @@ namespace Privivia.ObdeRex.Reports
       }
 
       // RJ and H jump tests also show the test side.
-      if (test is JumpTest && (conditionCode == TestConditionCode.RJ || conditionCode == TestConditionCode.H))
+      if (test is JumpTest && (conditionCode == TestConditionCode.Rj || conditionCode == TestConditionCode.H))
       {
         personData += " | " + test.Description + " | " + test.TestSide.ToString() + " | " + test.Taken.ToLongDateString();
       }

@@ -46,9 +46,9 @@ namespace Privivia.ObdeRex.Reports
             {
                 if (string.IsNullOrEmpty(_unitOfMassText))
                 {
-                    var unit = Settings.SystemOfMeasurement == SystemOfMeasurement.Metric
-                        ? UnitOfMass.kg
-                        : UnitOfMass.lbs;
+                    var unit = Settings.SystemOfMeasurement == SystemOfMeasurement.Meters
+                        ? UnitOfMass.Kilogram
+                        : UnitOfMass.Pound;
 
                     object[] attrs =
                         typeof (UnitOfMass).GetField(unit.ToString()).GetCustomAttributes(

@@ -491,7 +491,7 @@ namespace Privivia.ObdeRex.Controls
                 // other system means pounds.
                 if (string.IsNullOrEmpty(_unitOfMassText))
                 {
-                    UnitOfMass unitOfMass = (_systemSettings.SystemOfMeasurement == SystemOfMeasurement.ISU) ? UnitOfMass.Kg : UnitOfMass.Lbs;
+                    UnitOfMass unitOfMass = (_systemSettings.SystemOfMeasurement == SystemOfMeasurement.Meters) ? UnitOfMass.Kilogram : UnitOfMass.Pound;
 
 
 

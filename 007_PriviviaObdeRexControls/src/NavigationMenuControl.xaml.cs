@@ -31,7 +31,7 @@ namespace Privivia.ObdeRex.Controls
             // click needs a NavMenuTags value here.
             ExportButton.Tag = NavMenuTags.MenuExport;
             GraphsButton.Tag = NavMenuTags.Graphs;
-            SendToSpreadsheetButton.Tag = NavMenuTags.SpreadSheet;
+            SendToSpreadsheetButton.Tag = NavMenuTags.Spreadsheet;
 
             FvGraphMenuItem.Tag = NavMenuTags.FrontalView;
             CloudUploadMenuItem.Tag = NavMenuTags.CloudUpload;
@@ -109,7 +109,7 @@ namespace Privivia.ObdeRex.Controls
                 case NavMenuTags.Graphs:
                     break;
 
-                case NavMenuTags.SpreadSheet:
+                case NavMenuTags.Spreadsheet:
                     {
                         var args = new NavMenuButtonPressedEventArgs
                         {

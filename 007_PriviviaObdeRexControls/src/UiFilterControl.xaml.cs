@@ -121,11 +121,11 @@ namespace Privivia.ObdeRex.Controls
             var ft = (FilterTypes) ((Button) sender).Tag;
             switch (ft)
             {
-                case FilterTypes.DateFilter:
+                case FilterTypes.Date:
                     DeselectFilter(ft);
                     break;
 
-                case FilterTypes.SideFilter:
+                case FilterTypes.Side:
                     DeselectFilter(ft);
                     break;
             }
@@ -136,7 +136,7 @@ namespace Privivia.ObdeRex.Controls
             var ft = (FilterTypes) ((Button) sender).Tag;
             switch (ft)
             {
-                case FilterTypes.DateFilter:
+                case FilterTypes.Date:
                     
                     // The date filter enters the collection only when validation passes.
                     // FiltersApplied is refreshed either way, and FilterChanged fires only on
@@ -147,7 +147,7 @@ namespace Privivia.ObdeRex.Controls
                         OnFilterChanged(ft,true);
                     break;
 
-                case FilterTypes.SideFilter:
+                case FilterTypes.Side:
 
                     FiltersCollection.Add(SideFilter);
                     FiltersApplied = FiltersCollection.Any();
@@ -162,7 +162,7 @@ namespace Privivia.ObdeRex.Controls
             var returnVal = false;
             switch(filterType)
             {
-                case FilterTypes.DateFilter:
+                case FilterTypes.Date:
                     // Both bounds empty, or To before From, is rejected. With one bound empty, the
                     // lifted comparison yields false, so a one-sided range passes.
                     if (!_dateFilter.DateFrom.HasValue && !_dateFilter.DateTo.HasValue)
@@ -189,12 +189,12 @@ namespace Privivia.ObdeRex.Controls
             {
                 switch(filterType)
                 {
-                    case FilterTypes.DateFilter:
+                    case FilterTypes.Date:
                         FiltersCollection.Remove(foundFilterToRemove);
                         foundFilterToRemove.Selected = false;
                         break;
 
-                    case FilterTypes.SideFilter:
+                    case FilterTypes.Side:
                         FiltersCollection.Remove(foundFilterToRemove);
                         foundFilterToRemove.Selected = false;
                         break;
@@ -289,12 +289,12 @@ namespace Privivia.ObdeRex.Controls
                 {
                     switch (filter.FilterType)
                     {
-                        case FilterTypes.DateFilter:
+                        case FilterTypes.Date:
                             if (InDateRange((DateFilter) filter, test.Taken))
                                 returnList.Add((T) test);
                             break;
 
-                        case FilterTypes.SideFilter:
+                        case FilterTypes.Side:
                             if (FilterSide((SideFilter) filter, test))
                                 returnList.Add((T) test);
                             break;

@@ -9,7 +9,9 @@ public enum DataEngineType
 {
     Firebird,
     MSSQL2005,
-    MSSQL2008
+    MSSQL2008,
+    SqlServer,
+    SqlServerExpress
 }
 
 public enum FirebirdServerType

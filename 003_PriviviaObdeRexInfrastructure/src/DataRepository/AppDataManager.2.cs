@@ -561,7 +561,7 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
                 AddNewPerson(person);
                 break;
 
-            case MessageActions.PersistObjects:
+            case MessageActions.PersistAwaitingObjs:
                 // Writes any objects that are waiting to be saved.
                 PersistAwaitingObjects();
                 break;

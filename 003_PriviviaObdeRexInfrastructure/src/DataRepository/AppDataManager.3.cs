@@ -463,11 +463,11 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                     left.Name = "Left foot";
                     left.IsPrimary = true;
                     left.System = true;
-                    left.Side = BodySide.LeftSide;
+                    left.Side = BodySide.Left;
                     right.Name = "Right foot";
                     right.IsPrimary = true;
                     right.System = true;
-                    right.Side = BodySide.RightSide;
+                    right.Side = BodySide.Right;
                     t.SetProperty("ContactGridInUse", "false");
                     Persist(t);
 

@@ -454,7 +454,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                         // conditions are inserted back with their values unchanged.
                         if (jumpTestResult.Test.ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.JumpKJ ||
                             jumpTestResult.Test.ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.JumpKSK ||
-                            jumpTestResult.Test.ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.JumpCMJ)
+                            jumpTestResult.Test.ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.Cmj)
                         {
                             float heightm = jumpTestResult.Height;
                             // Example: Height 0.30 and ContactTime 200 give 200 / 1000 = 0.2, and

@@ -859,7 +859,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                 }
             }
 
-            _mlConnectionType = MlConnectionType.Undefined;
+            _mlConnectionType = MlConnectionType.None;
         }
 
         /// <summary>

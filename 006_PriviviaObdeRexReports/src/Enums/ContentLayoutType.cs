@@ -7,5 +7,6 @@ namespace Privivia.ObdeRex.Reports.Enums;
 public enum ContentLayoutType
 {
     RowColumnStack,
-    Table
+    Table,
+    Container
 }

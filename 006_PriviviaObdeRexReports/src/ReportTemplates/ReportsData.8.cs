@@ -412,7 +412,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
         /// </summary>
         private bool CheckSom()
         {
-            return IoC.Get<ISystemSettings>().SystemOfMeasurement == SystemOfMeasurement.Metric;
+            return IoC.Get<ISystemSettings>().SystemOfMeasurement == SystemOfMeasurement.Meters;
         }
         #endregion
 

@@ -1328,7 +1328,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                             stream = Application.GetResourceStream(
                                 new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Barbell.png"));
                             break;
-                        case TypeOfTest.Jumptest:
+                        case TypeOfTest.JumpTest:
                             //Check if it is a squat or jump iso
                             var testCondition = template.Condition.Code;
                             if (testCondition == "CMJ" ||

@@ -1417,14 +1417,14 @@ namespace Privivia.ObdeRex.Controls.Charts
         /// <param name="alignment">Left or Right (LeftInner side doesn't work properly)</param>
         public void ChangeYAxisAlignment(string alignment)
         {
-            Command(SciChartCommands.ChangeAxisAlignment, new object[] { alignment });
+            Command(SciChartCommands.ChangeYAxisAlignment, new object[] { alignment });
         }
 
         public void UpdatePointMarker(string seriesName,
             PointMarkerOptions options,
             int seriesId = 0)
         {
-            Command(SciChartCommands.UpdatePointMarker, new object[]
+            Command(SciChartCommands.UpdatePointMaker, new object[]
             {
                 seriesName,
                 seriesId,
@@ -2069,7 +2069,7 @@ namespace Privivia.ObdeRex.Controls.Charts
 
                         break;
 
-                    case SciChartCommands.ChangeAxisAlignment:
+                    case SciChartCommands.ChangeYAxisAlignment:
 
                         // The text must parse as an AxisAlignment member name, for example "Left"
                         // or "Right". Anything else leaves the axis unchanged.
@@ -2083,7 +2083,7 @@ namespace Privivia.ObdeRex.Controls.Charts
                         }
                         break;
 
-                    case SciChartCommands.UpdatePointMarker:
+                    case SciChartCommands.UpdatePointMaker:
                         // The parameters must be exactly name, int id, and options. The id is
                         // type-checked, but the series is found by name only.
                         if (parameters == null || parameters.Length != 3)

@@ -8,6 +8,8 @@ namespace Privivia.ObdeRex.Controls.Charts
     Line,
     Column,
     Scatter,
-    StackedColumn
+    StackedColumn,
+    ScatterSeries,
+    FastLineSeries
   }
 }

@@ -637,7 +637,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                 {
                     // The unit name is the Description attribute of the Kilogram or Pound enum
                     // field. Once it is non-empty it is cached for the control's lifetime.
-                    var systemOfMeasurement = _systemSettings.SystemOfMeasurement == SystemOfMeasurement.SIUnits
+                    var systemOfMeasurement = _systemSettings.SystemOfMeasurement == SystemOfMeasurement.Meters
                                                   ? UnitOfMass.Kilogram
                                                   : UnitOfMass.Pound;
                     var attributes = (typeof(UnitOfMass)).GetField(systemOfMeasurement.ToString()).

@@ -9,6 +9,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         RemoveAndClose,
         ResultsAdded,
         ResultsRemoved,
-        ApplyToAll
+        ApplyToAll,
+        Both,
+        AbsoluteForce,
+        RelativeForce,
+        DynaTestSelected,
+        UpdateFvGraph,
+        DeleteResultFromFvGraph
     }
 }

@@ -25,5 +25,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         /// numbers.
         /// </summary>
         PullinSpeed,
+        UnitParameters,
     }
 }

@@ -6,6 +6,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
     public enum RankingTypes
     {
         TodaysRanking = 0,
-        AllTimeRanking = 1
+        AllTimeRanking = 1,
+        ByDate
     }
 }

@@ -6,14 +6,20 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
 {
     public enum RepAccessOptions
     {
-        NoCondition,
-        Template,
-        Protocol,
-        Person,
+        Normal,
+        ByTemplate,
+        ByProtocol,
+        ByPerson,
         PersonNoRawOrPvm,
-        ProtocolStep,
+        ByProtocolStep,
         Created,
         Updated,
-        ByType
+        ByTypeOfTest,
+        ByTemplateByPerson,
+        FilteredByPersonsCondition,
+        ReadTests,
+        SingleMuscle,
+        AllTests,
+        InclView
     }
 }

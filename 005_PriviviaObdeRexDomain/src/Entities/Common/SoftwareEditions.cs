@@ -8,6 +8,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         Corrupted = -3,
         Demo = -2,
         Standard = 10,
-        Professional = 20
+        Professional = 20,
+        Mocap
     }
 }

@@ -10,6 +10,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         None,
         Single,
         Multiple,
-        Dynamic
+        Dynamic,
+        ExternalAndBodyWeight,
+        Statistic,
+        BothLegs,
+        ConstantLoad,
+        FormulaBasedLoad,
+        NoDynamicLoad,
+        ForceVelocity,
+        OnlyEccentric,
+        ConcentricAndEccentric,
+        OnlyConcentric
     }
 }

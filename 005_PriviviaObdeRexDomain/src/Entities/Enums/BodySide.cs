@@ -11,5 +11,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
         Upper,
         Lower,
         Na,
+        Middle,
     }
 }

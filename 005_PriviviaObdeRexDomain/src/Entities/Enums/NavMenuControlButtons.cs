@@ -7,6 +7,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
     {
         ImportExport,
         Graphs,
-        SpreadsheetExport
+        SpreadsheetExport,
+        GraphsButton,
+        SpreadsheetButton,
+        ExportButton
     }
 }

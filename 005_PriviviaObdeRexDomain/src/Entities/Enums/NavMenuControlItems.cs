@@ -14,5 +14,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
         ImportTests,
         ExportTests,
         ExportTestDefinitions,
+        PeopleCloudItem,
+        CsvExportItem,
+        FvItem,
+        ExportTestsItem,
+        CloudUploadItem,
+        ImportTestsItem,
+        ExportTestDefItem,
+        ExportPeopleItem,
     }
 }

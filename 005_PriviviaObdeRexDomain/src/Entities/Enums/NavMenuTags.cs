@@ -23,6 +23,17 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
         FvGraph = 21,
 
         //spreadsheet export button
-        SendToSpreadsheetButton = 40
+        SendToSpreadsheetButton = 40,
+        MenuExport,
+        Graphs,
+        Spreadsheet,
+        FrontalView,
+        Export,
+        FvCurve,
+        DownloadPeopleForTest,
+        ImportPreTestsCloud,
+        ExportPreTestsCloud,
+        ExportPeopleFromList,
+        ExportTestDefCloud
     }
 }

@@ -580,4 +580,5 @@ public enum ResultPropertiesNames
     fvpF,
     [Description("Peak power")]
     fvpP,
+    TestConditionDescription,
 }

@@ -15,4 +15,5 @@ public enum SciChartCommands
     RemoveValue,
     UpdateValue,
     ClearAll,
+    ClearSeries,
 }

@@ -6,4 +6,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums;
 public enum Selections
 {
     Template, Protocol, Person,  Created, Updated,
+    People,
+    Templates,
+    Protocols,
+    Tests,
+    New,
+    Copy,
+    All,
 }

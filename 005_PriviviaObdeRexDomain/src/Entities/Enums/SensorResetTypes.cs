@@ -9,5 +9,6 @@ public enum SensorResetTypes
     SensorData,
     SensorOffset,
     SoftSensorData,
-    SoftSensorOffset
+    SoftSensorOffset,
+    None
 }

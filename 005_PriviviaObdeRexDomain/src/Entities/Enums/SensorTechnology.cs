@@ -20,5 +20,7 @@ public enum SensorTechnology
     dynaSpeed,
     Laser,
     DualForcePlate,
-    DualForceSensor
+    DualForceSensor,
+    Camera,
+    DistanceSensorRadar
 }

@@ -8,5 +8,11 @@ public enum SensorVariant
     Undefined=0,
     Single=1,
     SingleExtended=2,
-    Combined=3
+    Combined=3,
+    Loadcell,
+    ForceTimeCurve,
+    RealTimeReport,
+    SensorL,
+    SensorsLR,
+    SensorA
 }

@@ -6,6 +6,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
     public enum TestDataContextMenuTags
     {
         LoadRawData,
-        EditTest
+        EditTest,
+        RawData
     }
 }

@@ -19,6 +19,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
         CanChangeDynaLoad,
         MinContactTime,
         Velocity,
-        Incline
+        Incline,
+        FirstStep
     }
 }

@@ -11,7 +11,20 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
         Right,
         Top,
         Bottom,
-        All
+        All,
+        NoValue,
+        Empty,
+        Unknown,
+        LeftOverRight,
+        Center,
+        UNDEFINED,
+        Difference,
+        LeftMarker,
+        RightMarker,
+        TopMarker,
+        BottomMarker,
+        None,
+        NotSet
     }
 
 }

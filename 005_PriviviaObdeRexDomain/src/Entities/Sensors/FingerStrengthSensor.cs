@@ -247,7 +247,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             {
                 switch (type)
                 {
-                    case SensorResetTypes.Full:
+                    case SensorResetTypes.All:
                     case SensorResetTypes.SensorOffset:
                         Offset0 = 0;
                         Offset1 = 0;

@@ -5,6 +5,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
 {
     public enum PulseMode
     {
-        Stop, SinglePulse, ContinuousPulse, ConstantOn, ConstantOff
+        Stop, SinglePulse, ContinuousPulse, ConstantOn, ConstantOff,
+        No
     }
 }

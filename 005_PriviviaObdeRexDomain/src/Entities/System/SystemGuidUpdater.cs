@@ -1216,7 +1216,7 @@ public static class SystemGuidUpdater
                         {
                             // sPerson's tests are fetched when the loop reaches "Test", just
                             // before that table's rows are re-pointed to fPerson.
-                            selectedTests = IoC.Get<IAppDataManager>().GetAllTests<IPerson>(RepAccessOptions.Person, new List<IPerson> { sPerson });
+                            selectedTests = IoC.Get<IAppDataManager>().GetAllTests<IPerson>(RepAccessOptions.ByPerson, new List<IPerson> { sPerson });
                         }
 
                         sql = $"UPDATE {table} SET {table}.PERSON='{fPersonid}' WHERE {table}.PERSON='{sPersonid}'";

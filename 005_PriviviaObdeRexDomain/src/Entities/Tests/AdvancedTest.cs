@@ -221,11 +221,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// <param name="items"></param>
         public override void Clear(ClearDataType clearData, List<ITestResult> items)
         {
-            // ClearDataType.All is handled by the base class; any other value apart from
+            // ClearDataType.RemoveAll is handled by the base class; any other value apart from
             // SelectedItems changes nothing.
             switch (clearData)
             {
-                case ClearDataType.All:
+                case ClearDataType.RemoveAll:
                     base.Clear(clearData, items);
                     break;
 

@@ -1102,7 +1102,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// </summary>
         public override void Clear(ClearDataType clearData, List<ITestResult> items)
         {
-            if (clearData == ClearDataType.AllData)
+            if (clearData == ClearDataType.RemoveAll)
                 base.Clear(clearData, items);
         }
 

@@ -403,7 +403,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             var calculationDataContainer = new CalcDataContainer
                             {
                                 MotionDataList = _motionDataBuffer.ToList(),
-                                SensorTechnology = _laserIsPrimary ? SensorTechnology.DistanceSensorLaser : SensorTechnology.DistanceSensorRadar,
+                                SensorTechnology = _laserIsPrimary ? SensorTechnology.Laser : SensorTechnology.DistanceSensorRadar,
                                 TestCondition = _conditionId,
                                 PersonBodyWeight = UsedWeight,
                                 PersonHeight = UsedHeight,

@@ -540,7 +540,7 @@ public partial class SpeedTest : TestBase
             return false;
         }
 
-        if (_startMode == StartModes.None)
+        if (_startMode == StartModes.Undefined)
         {
             return false;
         }

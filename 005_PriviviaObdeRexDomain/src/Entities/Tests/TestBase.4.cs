@@ -214,7 +214,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
             //Check if this the only test of the template
             var otherTestsFromTemplate = IoC.Get<IAppDataManager>().GetAllTests<IProtocolStep>(
-                RepAccessOptions.ProtocolStep, new List<IProtocolStep> { ProtocolStep });
+                RepAccessOptions.ByProtocolStep, new List<IProtocolStep> { ProtocolStep });
 
             var testTemplate = ProtocolStep.Template;
             // HasTests is set from the lookup of tests for this protocol step. When it is false,

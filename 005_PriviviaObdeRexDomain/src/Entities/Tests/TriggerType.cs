@@ -6,6 +6,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
     public enum TriggerType
     {
         Manual,
-        Automatic
+        Automatic,
+        Timestamp
     }
 }

@@ -15,6 +15,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         Action15 = 21,
         Action40 = 64,
         Action42 = 66,
-        Action44 = 68
+        Action44 = 68,
+        Write
     }
 }

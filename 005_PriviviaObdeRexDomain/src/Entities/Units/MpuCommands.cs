@@ -6,6 +6,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
     public enum MpuCommands
     {
         Command58 = 58,
-        Command60 = 60
+        Command60 = 60,
+        SetDynaLoad24BitReg
     }
 }

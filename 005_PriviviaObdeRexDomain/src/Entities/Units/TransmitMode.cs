@@ -9,6 +9,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         AutoSend = 0x02,
         AutoSendFast = 0x03,
         AutoSendRaw = 0x04,
-        DoNotChange = 0x05
+        DoNotChange = 0x05,
+        Single = 0x01,
+        InfiniteOnOff = 0x06,
+        PullRequest = 0x07,
+        StopRaw = 0x08
     }
 }

@@ -13,6 +13,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         BufferSize = 0x04,
         SendSetup = 0x05,
         DataFileAction = 0x06,
-        CommandToUnit = 0X0A
+        CommandToUnit = 0X0A,
+        On
     }
 }

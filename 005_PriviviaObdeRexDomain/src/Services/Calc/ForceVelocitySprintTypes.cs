@@ -6,6 +6,10 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
     public enum ForceVelocityTypes
     {
         DynamicStrength,
+        FV,
+        LePoints,
+        HalfSquat,
+        Total,
     }
 
     public enum ForceVelocitySprintTypes

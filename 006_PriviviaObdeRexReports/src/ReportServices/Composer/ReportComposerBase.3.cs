@@ -454,8 +454,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
             {
                 switch (conditionCode)
                 {
-                    case TestConditionCode.JumpTest_SJ:
-                    case TestConditionCode.JumpTest_CMJ:
+                    case TestConditionCode.Sj:
+                    case TestConditionCode.Cmj:
                     case TestConditionCode.JumpTest_DJ0:
                     case TestConditionCode.JumpTest_DJ1:
                         resourceStreamInfo = Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Squat.png"));

@@ -105,11 +105,11 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
             // seen by an existing instance.
             if (_condition == TestConditionCode.SpeedFlyIn)
             {
-                _distanceInM = template.SoM == SystemOfMeasurement.SI;
+                _distanceInM = template.SoM == SystemOfMeasurement.Meters;
             }
             else
             {
-                _distanceInM = IoC.Get<ISystemSettings>().SystemOfMeasurement == SystemOfMeasurement.SI;
+                _distanceInM = IoC.Get<ISystemSettings>().SystemOfMeasurement == SystemOfMeasurement.Meters;
             }
             
 

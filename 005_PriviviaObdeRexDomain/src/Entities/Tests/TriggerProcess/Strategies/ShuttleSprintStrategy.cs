@@ -251,7 +251,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
                 Test.CurrentRun = 1;
                 // The first cell's state sets the direction: a Start cell means Forward and a Stop
                 // cell means Backwards.
-                Test.Direction = cellObj.CellState == CellStates.Start ? SprintDirections.Forward : SprintDirections.Backwards;
+                Test.Direction = cellObj.CellState == CellStates.Start ? SprintDirections.Forwards : SprintDirections.Backwards;
                 cellObj.PrevCellState = cellObj.CellState;
                 Test.ChangeCustomStatus("Sprinting", null, TestViewLedColors.Blue);
 
@@ -341,7 +341,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
             // ----------------------------------------------------------
             //
             // First, eliminate cells that aren't the expected target for this sprint event.
-            if (Test.Direction == SprintDirections.Forward && index < Test.NextCellIndex)
+            if (Test.Direction == SprintDirections.Forwards && index < Test.NextCellIndex)
                 return false;
             // Cells past the expected index in the travel direction get through this filter and
             // are treated as skipped gates below.
@@ -379,7 +379,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
                 cellObj.CellState = CellStates.Start;
                 // The direction reverses on every accepted arrival, so the checks from here on see
                 // the new direction.
-                Test.Direction = (int)Test.Direction != 0 ? SprintDirections.Forward : SprintDirections.Backwards;
+                Test.Direction = (int)Test.Direction != 0 ? SprintDirections.Forwards : SprintDirections.Backwards;
 
                 if (Test.CurrentRun == Test.ShuttleRuns)
                 {
