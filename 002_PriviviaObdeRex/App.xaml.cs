@@ -10,9 +10,9 @@ namespace Privivia.ObdeRex
 	{
 		private readonly AppBootstrapper _bootstrapper = new AppBootstrapper();
 
-		private void OnStartup(object sender, StartupEventArgs e)
+		private async void OnStartup(object sender, StartupEventArgs e)
 		{
-			_bootstrapper.Start();
+			await _bootstrapper.Start();
 		}
 
 		private void OnExit(object sender, ExitEventArgs e)

@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
 
@@ -24,7 +25,7 @@ namespace Privivia.ObdeRex
 		/// <summary>
 		/// Registers the services, then starts them in order.
 		/// </summary>
-		public void Start()
+		public async Task Start()
 		{
 			Configure();
 		}

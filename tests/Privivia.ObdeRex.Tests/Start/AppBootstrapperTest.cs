@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
 using Xunit;
@@ -7,10 +8,10 @@ namespace Privivia.ObdeRex.Tests.Start
     public class AppBootstrapperTest
     {
         [Fact]
-        public void StartRegistersTheRealServices()
+        public async Task StartRegistersTheRealServices()
         {
             var bootstrapper = new AppBootstrapper();
-            bootstrapper.Start();
+            await bootstrapper.Start();
 
             Assert.IsType<EventAggregator>(IoC.Get<IEventAggregator>());
             Assert.IsType<TraceLogger>(IoC.Get<ILogger>());
