@@ -415,7 +415,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 using (ITransaction transaction = session.BeginTransaction())
                 {
                     jumpTestResults = session.QueryOver<TestBase>().JoinQueryOver(t => t.TestType)
-                        .Where(tt => tt.TestTypeId == TestTypeId.JUMP).List<ITestBase>().ToList()
+                        .Where(tt => tt.TestTypeId == TypeOfTest.JumpTest).List<ITestBase>().ToList()
                         .SelectMany(t => t.Results).ToList();
                     transaction.Commit();
                 }

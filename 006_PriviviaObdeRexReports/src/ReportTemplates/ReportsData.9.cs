@@ -277,7 +277,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             dataTable.Columns.Add("CopY-Values", typeof(double));
 
             var data = test.Data
-                .FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)MseUnitTypes.CenterOfBalance)?.RawData;
+                .FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.CenterOfBalance)?.RawData;
 
             if (data != null)
             {
@@ -312,7 +312,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
             test.GetData();
             var data = test.Data
-                .FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)MseUnitTypes.CenterOfBalance);
+                .FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.CenterOfBalance);
 
             if (data != null)
             {
@@ -376,7 +376,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             var maxAxis = defaultMax;
 
             var data = test.Data
-                .FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)MseUnitTypes.CenterOfBalance);
+                .FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.CenterOfBalance);
 
             if (data != null)
             {
@@ -537,7 +537,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 switch (unitTypeId)
                 {
 
-                    case (int)MseUnitTypes.CenterOfBalance:
+                    case (int)UnitTypes.CenterOfBalance:
                         if (!samples.Any())
                             continue;
 
@@ -675,8 +675,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                         }
 
                         break;
-                    case (int)MseUnitTypes.MseRecorderBand:
-                    case (int)MseUnitTypes.MseRecorderFoot:
+                    case (int)UnitTypes.MseRecorderBand:
+                    case (int)UnitTypes.MseRecorderFoot:
                         if (!samples.Any())
                             continue;
 

@@ -8,5 +8,6 @@ public enum ApplicationRunningMode
     MultiSensorMode,
     SingleSensorMode,
     Shuttle,
-    Dsu
+    Dsu,
+    Evaluation
 }

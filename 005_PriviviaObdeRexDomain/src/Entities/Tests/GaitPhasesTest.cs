@@ -199,7 +199,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             {
                 if (testData.TemplateUnit.IsPrimary)
                 {
-                    if (testData.TemplateUnit.UnitTypeMseId == (int)MseInputType.Gait)
+                    if (testData.TemplateUnit.UnitTypeMseId == (int)UnitTypes.Gait)
                     {
                         if (minLastTimestamp == 0)
                         {
@@ -222,7 +222,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             {
                 if (data.TemplateUnit.IsPrimary)
                 {
-                    if (data.TemplateUnit.UnitTypeMseId == (int) MseInputType.Gait)
+                    if (data.TemplateUnit.UnitTypeMseId == (int) UnitTypes.Gait)
                     {
                         // ToList copies the matching entries first, so RawData can be changed
                         // inside the loop.
@@ -400,14 +400,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 // but the check below returns before dt is used.
                 var sampleRateLeft = Data
                     .FirstOrDefault(t => t.TemplateUnit.IsPrimary &&
-                                         t.TemplateUnit.UnitTypeMseId == (int)MseInputType.Gait &&
+                                         t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.Gait &&
                                          t.TemplateUnit.Name.Contains("Left"))?.SampleRate ?? 0;
                 double dt = 1.0 / sampleRateLeft;
 
                 // left imu data
                 var dataLeft = Data
                     .FirstOrDefault(t => t.TemplateUnit.IsPrimary &&
-                                         t.TemplateUnit.UnitTypeMseId == (int)MseInputType.Gait &&
+                                         t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.Gait &&
                                          t.TemplateUnit.Name.Contains("Left"));
 
                 // Either foot missing or empty ends the analysis after unloading both detectors'
@@ -428,7 +428,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 // right imu data
                 var dataRight = Data
                     .FirstOrDefault(t => t.TemplateUnit.IsPrimary &&
-                                         t.TemplateUnit.UnitTypeMseId == (int)MseInputType.Gait &&
+                                         t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.Gait &&
                                          t.TemplateUnit.Name.Contains("Right"));
 
                 if (dataRight == null || (dataRight != null && !dataRight.RawData.Any()))

@@ -83,10 +83,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 // Only the primary unit of type Hcg is rewritten, and only when such a unit
                 // exists.
-                if (Data.Any(dt => dt.TemplateUnit is { IsPrimary: true, UnitTypeMseId: (int)TestUnitTypeMse.Hcg }))
+                if (Data.Any(dt => dt.TemplateUnit is { IsPrimary: true, UnitTypeMseId: (int)UnitTypes.Hcg }))
                 {
                     hcgData = Data.First(dt =>
-                        dt.TemplateUnit is { IsPrimary: true, UnitTypeMseId: (int)TestUnitTypeMse.Hcg });
+                        dt.TemplateUnit is { IsPrimary: true, UnitTypeMseId: (int)UnitTypes.Hcg });
 
                     var timeStampList = hcgData.RawData.OrderBy(k => k.Key).Select(k => k.Key).ToArray();
 

@@ -335,7 +335,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
             // Only the primary unit type decides whether jumps are taken on a force plate.
             var primary = protocolStep.Template.UnitTypes.FirstOrDefault(t => t.IsPrimary);
-            if (primary.UnitTypeMseId == UnitTypeMseId.ForcePlate)
+            if (primary.UnitTypeMseId == (int)UnitTypes.ForcePlate)
             {
                 _jumpOnForcePlate = true;
             }
@@ -344,7 +344,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // a blue Waiting Start status right away; Stop shows the same status again.
             if (protocolStep.Template.Condition.Code == "DJ" || protocolStep.Template.Condition.Code == "CMJ" || protocolStep.Template.Condition.Code == "SJ")
             {
-                if (primary.UnitTypeMseId == UnitTypeMseId.ForcePlate)
+                if (primary.UnitTypeMseId == (int)UnitTypes.ForcePlate)
                 {
                     _dropJumpForcePlate = true;
                     ChangeCustomStatus("Waiting Start", null, TestViewLedColors.Blue, "");

@@ -173,7 +173,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 					return TestStatuses.Recalculating;
 				}
 
-				if (_template.Trigger.TriggerType == TestTriggerType.Rft && newStatus == TestStatuses.Idle)
+				if (_template.Trigger.TriggerType == TriggerType.Rft && newStatus == TestStatuses.Idle)
 				{
 					newStatus = TestStatuses.Started;
 				}

@@ -247,7 +247,7 @@ public partial class TestBase
 
         // DetectTestEndTime runs only in Evaluation running mode and is awaited before activities
         // are stopped.
-        if (IoC.Get<INetProxy>().RunningMode == RunningMode.Evaluation)
+        if (IoC.Get<INetProxy>().RunningMode == ApplicationRunningMode.Evaluation)
         {
             await DetectTestEndTime();
         }

@@ -7,6 +7,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
     {
         Manual,
         Automatic,
-        Timestamp
+        Timestamp,
+        Rft
     }
 }
