@@ -3,7 +3,7 @@
  * here, so reading it before it is assigned yields null.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 
 namespace Privivia.ObdeRex.Domain.Entities.Messages
@@ -14,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
         public object[] Parameters { get; set; }
         public RoutingDataContainer Container { get; set; }
 
-        public MessTestEdit(MessageActions action, object[] parameters)
+        public MessTestEdit(MessageActions action, params object[] parameters)
         {
             Action = action;
             Parameters = parameters;

@@ -3,7 +3,7 @@
  * creates an empty RoutingDataContainer, so Container is not null right after construction.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 
 namespace Privivia.ObdeRex.Domain.Entities.Messages
@@ -14,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
         public object[] Parameters { get; set; }
         public RoutingDataContainer Container { get; set; }
 
-        public MessageForDataAnalysis(MessageActions action, object[] parameters)
+        public MessageForDataAnalysis(MessageActions action, params object[] parameters)
         {
             Action = action;
             Parameters = parameters;

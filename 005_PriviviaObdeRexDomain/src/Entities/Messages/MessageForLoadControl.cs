@@ -3,7 +3,7 @@
  * sets only the first two, and the container must be assigned separately when it is needed.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 
 namespace Privivia.ObdeRex.Domain.Entities.Messages
@@ -14,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
         public object[] Parameters { get; set; }
         public RoutingDataContainer Container { get; set; }
 
-        public MessageForLoadControl(MessageActions action, object[] parameters)
+        public MessageForLoadControl(MessageActions action, params object[] parameters)
         {
             Action = action;
             Parameters = parameters;

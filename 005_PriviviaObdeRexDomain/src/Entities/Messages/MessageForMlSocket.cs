@@ -3,7 +3,7 @@
  * the properties and leaves Container null until routing code sets it.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 
 namespace Privivia.ObdeRex.Domain.Entities.Messages
@@ -14,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
         public object[] Parameters { get; set; }
         public RoutingDataContainer Container { get; set; }
 
-        public MessageForMlSocket(MessageActions action, object[] parametrs)
+        public MessageForMlSocket(MessageActions action, params object[] parametrs)
         {
             Action = action;
             Parameters = parametrs;

@@ -8,7 +8,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
 {
     public class MessageForNumControl : GenericMessage
 	{
-		public MessageForNumControl(MessageActions action, object[] parameters) : base(action, parameters)
+		public MessageForNumControl(MessageActions action, params object[] parameters) : base(action, parameters)
 		{
 		}
 	}

@@ -3,7 +3,7 @@
  * accepted and any index access by the receiver must guard against it; Container starts null.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 
 namespace Privivia.ObdeRex.Domain.Entities.Messages
@@ -14,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
         public object[] Parameters { get; set; }
         public RoutingDataContainer Container { get; set; }
 
-        public MessageForPersonListViewModel(MessageActions action, object[] parameters)
+        public MessageForPersonListViewModel(MessageActions action, params object[] parameters)
         {
             Action = action;
             Parameters = parameters;

@@ -5,7 +5,7 @@
  */
 using System;
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 
 namespace Privivia.ObdeRex.Domain.Entities.Messages
@@ -17,7 +17,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
         public object[] Parameters { get; set; }
         public RoutingDataContainer Container { get; set; }
 
-        public MessageForTestDebugger(MessageActions action, object[] parameters)
+        public MessageForTestDebugger(MessageActions action, params object[] parameters)
         {
             Action = action;
             Parameters = parameters;

@@ -3,7 +3,7 @@
  * only the first two, and receivers must unbox any value types in the array.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 
 namespace Privivia.ObdeRex.Domain.Entities.Messages
@@ -15,7 +15,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
 
         public RoutingDataContainer Container { get; set; }
 
-        public MessageForUpdateView(MessageActions action, object[] parameters)
+        public MessageForUpdateView(MessageActions action, params object[] parameters)
         {
             Action = action;
             Parameters = parameters;

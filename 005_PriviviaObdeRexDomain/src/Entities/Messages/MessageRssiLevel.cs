@@ -3,7 +3,7 @@
  * the routing Container is null until someone assigns it.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 
 namespace Privivia.ObdeRex.Domain.Entities.Messages
@@ -14,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Messages
         public object[] Parameters { get; set; }
         public RoutingDataContainer Container { get; set; }
 
-        public MessageRssiLevel(MessageActions action, object[] parameters)
+        public MessageRssiLevel(MessageActions action, params object[] parameters)
         {
             Action = action;
             Parameters = parameters;

@@ -6,7 +6,7 @@
  * the routing channel when one is attached.
  */
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Dew.Math;

@@ -19,7 +19,7 @@ using Dew.Signal.Units;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Units;

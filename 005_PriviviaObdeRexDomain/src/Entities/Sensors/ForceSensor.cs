@@ -13,7 +13,7 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Services.Calc;

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;

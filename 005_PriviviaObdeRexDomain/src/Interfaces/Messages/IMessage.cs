@@ -2,7 +2,7 @@
  * Contract for a message handed to the event dispatcher: an action, its parameters as an untyped
  * array and a routing container.
  */
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Entities.Common;
 
 namespace Privivia.ObdeRex.Domain.Interfaces.Messages

@@ -2,7 +2,7 @@
  * Sender-plus-args callback whose WpfMessageBoxEventArgs describe a message box.
  */
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
+using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 
 namespace Privivia.ObdeRex.Domain.Entities.Events.EventHandlers
 {
