@@ -186,7 +186,7 @@ namespace UnitSimulator
                     return;
                 }
 
-                foreach (var unit in Units.Where(u => u.Streaming && !u.Silent).ToList())
+                foreach (var unit in Units.Where(u => u.Streaming && !u.Silent && !u.IsDsu).ToList())
                 {
                     var block = new MlBlock { Command = DataReply, MseId = unit.MseId, Channel = unit.Channel, Payload = DataRecord(unit, _sample++) };
                     Send(unit, block);

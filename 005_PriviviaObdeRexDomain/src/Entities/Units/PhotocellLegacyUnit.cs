@@ -4,21 +4,18 @@
  * yellow sets both. ConnectColor starts yellow until the first DevStatus write, after which it
  * shows green or red.
  */
-namespace Privivia.ObdeRex.Units
+namespace Privivia.ObdeRex.Domain.Entities.Units
 {
     using System;
 
-    using Privivia.Net.MlNet;
+    using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 
     using JetBrains.Annotations;
-
-    using Castle.ActiveRecord;
 
     /// <summary>
     /// Class describing a Photocell Unit
     /// </summary>
     [Serializable]
-    [ActiveRecord(DiscriminatorValue = "8")]
     public sealed class PhotocellLegacyUnit : TriggerBase
     {
         #region --- Constants ---
@@ -57,7 +54,7 @@ namespace Privivia.ObdeRex.Units
                 var gateStatus = this._devStatus >> 7;
                 // ConnectColor raises its own change notification before DevStatus raises one.
                 this.ConnectColor = gateStatus == 1 ? ColorGreen : ColorRed;
-                this.NotifyPropertyChanged("DevStatus");
+                this.NotifyOnPropertyChanged("DevStatus");
             }
         }
 
@@ -70,7 +67,7 @@ namespace Privivia.ObdeRex.Units
             set
             {
                 this._connectColor = value;
-                this.NotifyPropertyChanged("ConnectColor");
+                this.NotifyOnPropertyChanged("ConnectColor");
             }
         }
 

@@ -9,7 +9,7 @@
  * TransferTrainingData replays them into the data unit, paced by flags that Handle sets from
  * event-aggregator messages.
  */
-namespace Privivia.Net.MlNet
+namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
 {
     #region Using Directives
 
@@ -20,6 +20,7 @@ namespace Privivia.Net.MlNet
     using System.IO;
     using System.Linq;
     using System.Net;
+    using System.Net.Sockets;
     using System.Reflection;
     using System.Runtime.CompilerServices;
     using System.Text;
@@ -28,38 +29,23 @@ namespace Privivia.Net.MlNet
 
     using Caliburn.Micro;
 
-    using Castle.ActiveRecord;
     using Castle.Core.Logging;
 
-    using NHibernate.Criterion;
+    using Privivia.ObdeRex.Domain.Entities.Common;
+    using Privivia.ObdeRex.Domain.Entities.Enums;
+    using Privivia.ObdeRex.Domain.Entities.Events.EventHandlers;
+    using Privivia.ObdeRex.Domain.Entities.Interception;
+    using Privivia.ObdeRex.Domain.Entities.Messages;
+    using Privivia.ObdeRex.Domain.Entities.Units;
+    using Privivia.ObdeRex.Domain.Interfaces.Messages;
+    using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
+    using Privivia.ObdeRex.Domain.Interfaces.Repository;
+    using Privivia.ObdeRex.Domain.Interfaces.Units;
 
-    using Privivia.ObdeRex;
-    using Privivia.Common;
-    using Privivia.Interception;
-    using Privivia.Security.Cryptography;
+    using Constants = SocketConstants;
+    using DataConverter = SocketConstants;
 
     using Timer = System.Timers.Timer;
-
-    #endregion
-
-    #region Exception Handling
-
-    /// <summary>
-    ///   A handler for exceptions that occur during communication with the obderex system.
-    /// </summary>
-    /// <param name="exception"> The exception. </param>
-    /// <param name="errors"> Error counter. </param>
-    public delegate void ExceptionEventHandler(Exception exception, int errors);
-
-    #endregion
-
-    #region Unit Connected Handling
-
-    /// <summary>
-    ///   A handler for units that are connected to the obderex system.
-    /// </summary>
-    /// <param name="unit"> The <see cref="Unit"/> that was connected </param>
-    public delegate void UnitConnectedEventHandler(Unit unit);
 
     #endregion
 
@@ -79,7 +65,7 @@ namespace Privivia.Net.MlNet
     [SuppressMessage("Microsoft.Globalization", "CA1303:DoNotPassLiteralsAsLocalizedParameters", MessageId = "MLSOCKET ----> Sync timeout started ", Justification = "Writes to log file. Reviewed. Suppression is OK here.")]
     [Serializable]
     [Obfuscation(Feature = "preserve-name-binding")]
-    public class MlSocket : IHandle<MessageForMlSocket>
+    public class MlSocket : IMlSocket, IHandle<MessageForMlSocket>
     {
         #region Events
 
@@ -109,7 +95,7 @@ namespace Privivia.Net.MlNet
         /// <summary>
         ///   Gets the units that are connected.
         /// </summary>
-        public ConcurrentDictionary<uint, Unit> Units { get; private set; }
+        public ConcurrentDictionary<uint, IUnit> Units { get; private set; }
 
         /// <summary>
         /// Gets or sets a value indicating whether outgoing bytes to the mainboards
@@ -125,7 +111,7 @@ namespace Privivia.Net.MlNet
             get
             {
                 // An empty string, never null, signals that no communicator was given.
-                return Communicator != null ? (string)Communicator.Port : String.Empty;
+                return Communicator != null ? Convert.ToString(Communicator.Port) : String.Empty;
             }
         }
 
@@ -138,7 +124,7 @@ namespace Privivia.Net.MlNet
         /// Gets the data unit.
         /// </summary>
         /// <value>The data unit.</value>
-        public Unit DataUnit
+        public IUnit DataUnit
         {
             get
             {
@@ -153,6 +139,16 @@ namespace Privivia.Net.MlNet
         /// </summary>
         public bool StartLogQueueStatus { get; set; }
 
+        /// <summary>
+        /// Gets a value indicating whether every unit is synced.
+        /// </summary>
+        public bool AllSynced => this.CheckSync(this.Units.Values);
+
+        /// <summary>
+        /// Gets the time the last packet was parsed.
+        /// </summary>
+        public DateTime LastDataParsingTime { get; private set; }
+
         #endregion
 
         #region Constructors
@@ -160,13 +156,13 @@ namespace Privivia.Net.MlNet
         /// <summary>
         ///   Initializes a new instance of the <see cref="MlSocket" /> class.
         /// </summary>
-        public MlSocket(ICommunicator communicator)
-            : this(new IPEndPoint(Dns.GetHostEntry("localhost").AddressList[0], 6320), communicator)
+        public MlSocket(ICommunicator communicator, bool additional = false)
+            : this(new IPEndPoint(Dns.GetHostEntry("localhost").AddressList[0], 6320), communicator, additional)
         {
             // This runs after the two-argument constructor has finished. Only sockets built
             // through this overload subscribe to the event aggregator and get the sync-timeout
             // handler; the other constructor leaves both unwired.
-            this._eventAggregator.Subscribe(this);
+            this._eventAggregator.SubscribeOnPublishedThread(this);
             this._readingCounter = 0;
             // The timer fires once, 15000 ms after it is started, because AutoReset is false. It
             // clears every unit only if SyncTimerReseted armed the flag and SystemSysncedHandler
@@ -204,13 +200,14 @@ namespace Privivia.Net.MlNet
         ///   Initializes a new instance of the <see cref="MlSocket" /> class.
         /// </summary>
         /// <param name="ipEndPoint"> The IP end point where the service for the command socket is located. </param>
-        public MlSocket(IPEndPoint ipEndPoint, ICommunicator communicator)
+        public MlSocket(IPEndPoint ipEndPoint, ICommunicator communicator, bool additional)
         {
             // The two-argument constructor sets only these three members. The one-argument
             // overload passes the first address DNS returns for "localhost" with port 6320.
-            this.Units = new ConcurrentDictionary<uint, Unit>();
+            this.Units = new ConcurrentDictionary<uint, IUnit>();
             this.IPEndPoint = ipEndPoint;
             this.Communicator = communicator;
+            this._additional = additional;
         }
 
         #endregion
@@ -241,19 +238,16 @@ namespace Privivia.Net.MlNet
         /// <param name="mseId">
         /// The unit type mse id.
         /// </param>
-        public void SetDataUnit(Unit unit, byte mseId)
+        public void SetDataUnit(IUnit unit, byte mseId)
         {
             // Looks up the UnitType row whose MseId equals mseId, assigns it to the unit, stores
             // the unit as the data unit and saves it through ActiveRecord. TransferTrainingData
             // later compares the first byte of each replayed block with this type's MseId.
-            var criteria = DetachedCriteria.For(typeof(UnitType));
-            criteria.Add(Restrictions.Eq("MseId", mseId));
-
-            var unitType = ActiveRecordMediator<UnitType>.FindOne(criteria);
+            var unitType = IoC.Get<IAppDataManager>().GetUnitType(mseId, unit.UnitType?.MainboardId ?? 0);
             unit.UnitType = unitType;
 
             this._dataUnit = unit;
-            unit.Save();
+            IoC.Get<IAppDataManager>().Persist(unit);
         }
         #endregion
 
@@ -262,7 +256,7 @@ namespace Privivia.Net.MlNet
         /// Handles a message
         /// </summary>
         /// <param name="message">The message to process</param>
-        public void Handle(MessageForMlSocket message)
+        public Task HandleAsync(MessageForMlSocket message, CancellationToken cancellationToken)
         {
             // UpdateEnrollments expects Parameters to be an object array whose first item is a
             // bool; any other shape throws an InvalidCastException here. TreatmentTransferStart
@@ -270,7 +264,7 @@ namespace Privivia.Net.MlNet
             // between treatments. Other actions are ignored.
             switch (message.Action)
             {
-                case MessageActions.UpdateEnrollments:
+                case MessageActions.EnrollAbility:
                     var enabled = (bool)((object[])message.Parameters)[0];
                     this._enrollEnabled = enabled;
                     break;
@@ -284,6 +278,8 @@ namespace Privivia.Net.MlNet
                     this._startTransfer = false;
                     break;
             }
+
+            return Task.CompletedTask;
         }
         #endregion
 
@@ -319,7 +315,8 @@ namespace Privivia.Net.MlNet
             if (!this._syncTimeoutTimer.Enabled)
             {
                 IoC.Get<LoggingInterceptor>().Logger.InfoFormat("MLSOCKET ----> Sync timeout started ");
-                this._syncTimeoutTimer.Reset();
+                this._syncTimeoutTimer.Stop();
+                this._syncTimeoutTimer.Start();
 
                 // Once armed, an expiry clears Units unless SystemSysncedHandler runs first.
                 this._canClearUnitsCollection = true;
@@ -356,11 +353,58 @@ namespace Privivia.Net.MlNet
             // of the byte; the cast wraps any sum above 255.
             var packet = new DataPacket { Address = address, JumpLevel = (byte)(jumpLevel + port) };
 
-            var data = new DataBlock(DataTransferCommand.BlockMLCF) { Data = registrationParameters, MseId = 253 };
+            var data = new DataBlock((int)Command.SetRecording) { Data = registrationParameters, MseId = 253 };
 
             packet.DataBlocks.Add(data);
 
             this.Write(packet);
+        }
+        /// <summary>
+        /// True when every unit but the bootloaders is synced.
+        /// </summary>
+        public bool CheckSync(IEnumerable<IUnit> unitCollection)
+        {
+            return unitCollection.Where(u => !u.IsBootloader).All(u => u.IsSynced);
+        }
+
+        /// <summary>
+        /// Asks the unit at the given place to register.
+        /// </summary>
+        public void UpdateEnrollTable((bool enroll, byte jumpLevel, byte port, byte lastAddress) unitData)
+        {
+            if (unitData.enroll)
+            {
+                this.EnrollRequest(unitData.lastAddress, unitData.jumpLevel, unitData.port);
+            }
+        }
+
+        /// <summary>
+        /// Drops the unparsed bytes and the units of a stopped link.
+        /// </summary>
+        public void ResetList()
+        {
+            this.ClearQueue();
+            this.Units.Clear();
+        }
+
+        /// <summary>
+        /// The unit acknowledged its registration.
+        /// </summary>
+        public void FinishRegistration(IUnit unit)
+        {
+            unit.ChangeEnrollTimerAction(EnrollTimerAction.Stop);
+            ((Unit)unit).EnrollAccepted = true;
+        }
+
+        /// <summary>
+        /// The unit did not acknowledge its registration in time: it is dropped.
+        /// </summary>
+        public void TerminateRegistration(IUnit unit)
+        {
+            if (!((Unit)unit).EnrollAccepted)
+            {
+                this.Units.TryRemove(unit.Key, out var _);
+            }
         }
         #endregion
 
@@ -371,7 +415,7 @@ namespace Privivia.Net.MlNet
         /// <param name="stream">
         /// The stream.
         /// </param>
-        internal void Read(Stream stream)
+        public void Read(Stream stream)
         {
             // The flag is checked outside the lock, so a call that arrives while another call is
             // still reading or parsing returns at once without reading.
@@ -475,12 +519,37 @@ namespace Privivia.Net.MlNet
         }
 
         /// <summary>
+        /// Reads the bytes waiting in a network stream, one at a time as the communicators do.
+        /// </summary>
+        public void Read(NetworkStream stream)
+        {
+            var bytes = new List<byte>();
+            while (stream.DataAvailable)
+            {
+                bytes.Add((byte)stream.ReadByte());
+            }
+
+            this.Read(new MemoryStream(bytes.ToArray()));
+        }
+
+        /// <summary>
+        /// Reads the bytes the communicator has put into its hub buffer.
+        /// </summary>
+        public void Read(bool fromHub)
+        {
+            if (fromHub)
+            {
+                this.Read(new MemoryStream(GlobalDataExchangeHub.ReadAllData(this.Communicator.DataBufferId) ?? Array.Empty<byte>()));
+            }
+        }
+
+        /// <summary>
         /// Writes a packet to the obderex system
         /// </summary>
         /// <param name="dataPacket">
         /// The data packet.
         /// </param>
-        internal void Write(IDataPacket dataPacket)
+        public void Write(IDataPacket dataPacket)
         {
             // The header bytes before the CRC are start-of-header, source address, jump level and
             // destination address, followed by a two-byte length.
@@ -606,7 +675,7 @@ namespace Privivia.Net.MlNet
                 // In import mode the queued byte count is published in a ChangeStatusMessage
                 // before the first packet.
                 IMessage statusMessage = new GenericMessage(MessageActions.ChangeStatusMessage, new object[] { 1, Queue.Count, 50 });
-                this._eventAggregator.Publish(statusMessage);                
+                this._eventAggregator.PublishOnUIThreadAsync(statusMessage);                
             }            
 
             // Parsing goes on only while more than BytesBeforeParsing bytes are queued; whatever
@@ -792,6 +861,7 @@ namespace Privivia.Net.MlNet
                 // byte 0 as the second; ParseBlocks builds the unit key from these two, with the
                 // second as the low byte. Import data goes to the overload that groups blocks into
                 // treatments.
+                this.LastDataParsingTime = DateTime.Now;
                 if (!this._dataImport)
                 {
                     this.ParseBlocks(jumpLevel, header[0], dataBytes);
@@ -892,7 +962,7 @@ namespace Privivia.Net.MlNet
                             int port = (jumpLevel & DataConverter.CommandPort_Mask);
                             var packet = new DataPacket { Address = (byte)address, JumpLevel = (byte)(zone + port) };
 
-                            var dataBlock = new DataBlock(DataTransferCommand.BlockMLCF) { Data = registrationParameters, MseId = 253 };
+                            var dataBlock = new DataBlock((int)Command.SetRecording) { Data = registrationParameters, MseId = 253 };
 
                             packet.DataBlocks.Add(dataBlock);
 
@@ -1070,7 +1140,7 @@ namespace Privivia.Net.MlNet
             // Status bar information
             IMessage statusMessage = new GenericMessage(MessageActions.ChangeStatusMessage, new object[] { 2, Queue.Count });
             // A status update follows every import packet and carries the remaining queue length.
-            this._eventAggregator.Publish(statusMessage);
+            this._eventAggregator.PublishOnUIThreadAsync(statusMessage);
         }
 
         /// <summary>
@@ -1104,16 +1174,12 @@ namespace Privivia.Net.MlNet
                 var mainboardId = data[3];
                 var isBootLoader = data[14] == 0;
 
-                var criteria = DetachedCriteria.For(typeof(UnitType));
-                criteria.Add(Restrictions.Eq("MseId", mseId));
                 if (isBootLoader)
                 {
                     mainboardId = 0;
                 }
 
-                criteria.Add(Restrictions.Eq("MainboardId", mainboardId));
-
-                var unitType = ActiveRecordMediator<UnitType>.FindOne(criteria);
+                var unitType = IoC.Get<IAppDataManager>().GetUnitType(mseId, mainboardId);
 
                 if (unitType == null)
                 {
@@ -1135,11 +1201,11 @@ namespace Privivia.Net.MlNet
                 ConstructorInfo ctor = null;
                 if (isBootLoader)
                 {
-                    ctor = type.GetConstructor(new[] { typeof(MlSocket), typeof(UnitType) });
+                    ctor = type.GetConstructor(new[] { typeof(IMlSocket), typeof(IUnitType) });
                 }
                 else
                 {
-                    ctor = type.GetConstructor(new[] { typeof(MlSocket) });
+                    ctor = type.GetConstructor(new[] { typeof(MlSocket) }) ?? type.GetConstructor(new[] { typeof(IMlSocket) });
                 }
 
                 if (ctor == null)
@@ -1147,7 +1213,7 @@ namespace Privivia.Net.MlNet
                     throw new NullReferenceException("Could not create an instance of " + unitType.FullName + ", correct parameterized constructor is missing");
                 }
 
-                Unit unit = null;                
+                Unit unit = null;
                 if (isBootLoader)
                 {
                     unit = ctor.Invoke(new object[] { this, unitType }) as Unit;
@@ -1186,7 +1252,7 @@ namespace Privivia.Net.MlNet
                     if (fvProp == null)
                     {
                         fvProp = new UnitProperty { Name = "FirmwareVersion", Unit = unit };
-                        unit.Properties.Add(fvProp);
+                        unit.AddProperty(fvProp);
                     }
 
                     fvProp.Value = version;
@@ -1239,7 +1305,7 @@ namespace Privivia.Net.MlNet
                         existingPort.Value.Key = unitKey;
 
                         this.Units.TryAdd(unitKey, unit);
-                        existingPort = new KeyValuePair<uint, Unit>(unitKey, unit);
+                        existingPort = new KeyValuePair<uint, IUnit>(unitKey, unit);
                     }
                 }
 
@@ -1277,6 +1343,7 @@ namespace Privivia.Net.MlNet
                 
                 if (unitAdded)
                 {
+                    unit.ChangeEnrollTimerAction(EnrollTimerAction.Start);
                     var eventHandler = this.UnitConnected;
                     if (eventHandler != null)
                     {
@@ -1319,7 +1386,7 @@ namespace Privivia.Net.MlNet
             if (this._treatmentList == null || this._treatmentList.Count == 0)
             {
                 mesage = new GenericMessage(MessageActions.ClearStatusMessage, null);
-                this._eventAggregator.Publish(mesage);
+                this._eventAggregator.PublishOnUIThreadAsync(mesage);
                 return;
             }
 
@@ -1327,7 +1394,7 @@ namespace Privivia.Net.MlNet
             var treatmentNumber = 1;
             // Announces how many treatments will be replayed.
             mesage = new GenericMessage(MessageActions.ChangeStatusMessage, new object[] { 3, dataCount, 100 });
-            this._eventAggregator.Publish(mesage);
+            this._eventAggregator.PublishOnUIThreadAsync(mesage);
             foreach (var treatment in this._treatmentList)
             {
                 // Every list in _treatmentList holds at least one block, because a list is
@@ -1335,7 +1402,7 @@ namespace Privivia.Net.MlNet
                 // index 0 exists.
                 int timeStamp = treatment[0].StartDate;
                 mesage = new GenericMessage(MessageActions.TreatmentTransferStart, new object[] { timeStamp });
-                this._eventAggregator.Publish(mesage);
+                this._eventAggregator.PublishOnUIThreadAsync(mesage);
 
                 // Waits for user input
                 do
@@ -1365,11 +1432,11 @@ namespace Privivia.Net.MlNet
                 mesage = new GenericMessage(MessageActions.TreatmentTransferReset, null);
                 // Publishes the reset, then a status message carrying the number of the finished
                 // treatment.
-                this._eventAggregator.Publish(mesage);
+                this._eventAggregator.PublishOnUIThreadAsync(mesage);
 
                 // Status bar information - hooked to EnergyMeterWorker
                 mesage = new GenericMessage(MessageActions.ChangeStatusMessage, new object[] { 2, treatmentNumber });
-                this._eventAggregator.Publish(mesage);
+                this._eventAggregator.PublishOnUIThreadAsync(mesage);
 
                 // Waits for user input
                 do
@@ -1384,7 +1451,7 @@ namespace Privivia.Net.MlNet
             }
 
             mesage = new GenericMessage(MessageActions.ClearStatusMessage, null);
-            this._eventAggregator.Publish(mesage);
+            this._eventAggregator.PublishOnUIThreadAsync(mesage);
 
             // Making a new in case the user wants to add another file
             this._treatmentList = null;
@@ -1400,12 +1467,12 @@ namespace Privivia.Net.MlNet
         /// <summary>
         /// The queue.
         /// </summary>
-        private static readonly List<byte> Queue = new List<byte>();
+        private readonly List<byte> Queue = new List<byte>();
 
         /// <summary>
         /// The read lock.
         /// </summary>
-        private static readonly object ReadLock = new object();
+        private readonly object ReadLock = new object();
 
         /// <summary>
         /// The wright lock.
@@ -1421,17 +1488,17 @@ namespace Privivia.Net.MlNet
         /// <summary>
         /// The _parsing.
         /// </summary>
-        private static bool _parsing = false;
+        private bool _parsing = false;
 
         /// <summary>
         /// The _synced.
         /// </summary>
-        private static bool _synced = false;
+        private bool _synced = false;
 
         /// <summary>
         /// The _errors.
         /// </summary>
-        private static int _errors = 0;
+        private int _errors = 0;
 
         /// <summary>
         /// The _treatment list.
@@ -1481,7 +1548,12 @@ namespace Privivia.Net.MlNet
         /// <summary>
         /// The _data unit.
         /// </summary>
-        private Unit _dataUnit;
+        private IUnit _dataUnit;
+
+        /// <summary>
+        /// The _additional.
+        /// </summary>
+        private bool _additional;
 
         /// <summary>
         /// The _treatment start date.

@@ -6,24 +6,21 @@
  * sets RssiColor as a side effect. DevStatus sets GateColor from its top bit, and ProcessData
  * passes data records to the first sensor or switches the wireless mode.
  */
-namespace Privivia.ObdeRex.Units
+namespace Privivia.ObdeRex.Domain.Entities.Units
 {
     using System;
     using System.ComponentModel;
 
-    using Castle.ActiveRecord;
-
     using Caliburn.Micro;
 
-    using Privivia.ObdeRex.Messages.Notifications;
-    using Privivia.Net.MlNet;
+    using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 
     using JetBrains.Annotations;
 
     /// <summary>
     /// Class describing a Photocell Unit
     /// </summary>
-    [Serializable, ActiveRecord(DiscriminatorValue = "13")]
+    [Serializable]
     public sealed class PhotocellUnit : TriggerBase, INotifyPropertyChanged, IHandle<MessageRssiLevel>
     {
         #region --- Constants ---

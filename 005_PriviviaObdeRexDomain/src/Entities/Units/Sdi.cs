@@ -2,23 +2,21 @@
  * SDI unit stored under discriminator 254. It adds only constructors, so all of its behaviour
  * comes from Dsu, and the socket constructor passes the socket straight through.
  */
-namespace Privivia.ObdeRex.Units
+namespace Privivia.ObdeRex.Domain.Entities.Units
 {
     using System;
 
     using MoreLinq;
 
-    using Privivia.Common;
-    using Privivia.Net.MlNet;
+    using Privivia.ObdeRex.Domain.Entities.Common;
+    using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 
     using JetBrains.Annotations;
-
-    using Castle.ActiveRecord;
 
     /// <summary>
     /// Class describing an SDI 
     /// </summary>
-    [Serializable, ActiveRecord(DiscriminatorValue = "254")]
+    [Serializable]
     public sealed class Sdi : Dsu
     {
         public Sdi() { }

@@ -5,24 +5,20 @@
  * reference, 30 asks for raw data, and 40 to 42 carry calibration. Register sends a stop after the
  * base registration, and ProcessData splits incoming packets into 21-byte records.
  */
-namespace Privivia.ObdeRex.Units
+namespace Privivia.ObdeRex.Domain.Entities.Units
 {
     using System;
 
-    using Privivia.Common;
-    using Privivia.ObdeRex.Messages.Commands;
-    using Privivia.ObdeRex.Messages.Notifications;
-    using Privivia.ObdeRex.Sensors;
-    using Privivia.Net.MlNet;
+    using Privivia.ObdeRex.Domain.Entities.Common;
+    using Privivia.ObdeRex.Domain.Entities.Sensors;
+    using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 
     using JetBrains.Annotations;
-
-    using Castle.ActiveRecord;
 
     /// <summary>
     /// Class descriping a feed back machine
     /// </summary>
-    [Serializable, ActiveRecord(DiscriminatorValue = "248")]
+    [Serializable]
     public sealed class PvmUnit : Ml6
     {
         public byte CycleTime { get; set; }
@@ -125,7 +121,7 @@ namespace Privivia.ObdeRex.Units
         }
 
         [NotNull]
-        internal override bool Register(byte[] data)
+        protected internal override bool Register(byte[] data)
         {
             var result = base.Register(data);
             FindOrAdd(this, "Calibration", true);

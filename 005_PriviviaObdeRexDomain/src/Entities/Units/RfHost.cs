@@ -5,23 +5,18 @@
  * two channel tables, then sets the matching flag. SendProductionData writes a block back with
  * command 25, and all other commands fall through to the base class.
  */
-namespace Privivia.ObdeRex.Units
+namespace Privivia.ObdeRex.Domain.Entities.Units
 {
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;
 
-    using Privivia.Common;
-    using Privivia.ObdeRex.Messages.Commands;
-    using Privivia.ObdeRex.Messages.Notifications;
-    using Privivia.Net.MlNet;
+    using Privivia.ObdeRex.Domain.Entities.Common;
+    using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 
     using JetBrains.Annotations;
 
-    using Castle.ActiveRecord;
-
     [Serializable]
-    [ActiveRecord(DiscriminatorValue = "258")]
     public class RfHost : Basic
     {
         public const int MrfChannelOffset = 6;
@@ -34,7 +29,7 @@ namespace Privivia.ObdeRex.Units
             set
             {
                 this._pairingAddress = value;
-                this.NotifyPropertyChanged("PairingAddress");
+                this.NotifyOnPropertyChanged("PairingAddress");
             }
         }
 
@@ -89,7 +84,7 @@ namespace Privivia.ObdeRex.Units
             this.Send(25, data);
         }
 
-        internal override async Task<bool> Interpret(int command, byte[] data, bool raw)
+        protected internal override async Task<bool> Interpret(int command, byte[] data, bool raw)
         {
             switch (command)
             {
