@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -109,7 +111,7 @@ namespace Privivia.ObdeRex.Reports
             InitializeComponent();
             // Subscribed here so Handle receives report messages. Dispose unsubscribes, so every
             // instance must be disposed or the aggregator keeps delivering to it.
-            _eventAggregator.Subscribe(this);
+            _eventAggregator.SubscribeOnUIThread(this);
             // The F-V graph icon starts hidden. Only a DynamicStrengthTest whose template load
             // type is ExternalAndBodyWeight shows it.
             FvGraphVisible = Visibility.Collapsed;
@@ -399,12 +401,12 @@ namespace Privivia.ObdeRex.Reports
                     if (Data is GaitPhasesTest)
                     {
                         var ev = new MessForGenericTestDataVm(MessageActions.PrintGaitPhasesTest, Data);
-                        _eventAggregator.Publish(ev);
+                        _eventAggregator.PublishOnUIThreadAsync(ev);
                     }
                     else if (Data is PosturalSwayTest)
                     {
                         var ev = new MessForGenericTestDataVm(MessageActions.PrintPosturalSwayTest, Data);
-                        _eventAggregator.Publish(ev);
+                        _eventAggregator.PublishOnUIThreadAsync(ev);
                     }
                     break;
 
@@ -940,7 +942,7 @@ namespace Privivia.ObdeRex.Reports
                     var validResults =
                         (TestTableControl as ForceVelocityTestTableControl).TestResults.Where(t => t.Valid).
                             ToList();
-                    _eventAggregator.Publish(new MessForGenericTestDataVm(MessageActions.UpdateFvGraph,
+                    _eventAggregator.PublishOnUIThreadAsync(new MessForGenericTestDataVm(MessageActions.UpdateFvGraph,
                         new object[] {validResults, !FvGraphSelected}));
                     break;
                 }
@@ -951,7 +953,7 @@ namespace Privivia.ObdeRex.Reports
 
                     // Cloud export is published as a one-element list.
                     var genMes = new GenericMessage(MessageActions.CloudExportStart, new List<ITestBase> { Data });
-                    _eventAggregator.Publish(genMes);
+                    _eventAggregator.PublishOnUIThreadAsync(genMes);
 
                     break;
                 case "Close":
@@ -959,7 +961,7 @@ namespace Privivia.ObdeRex.Reports
                         return;
                     // Close asks the owning collection to drop this test. The report itself is not
                     // disposed here.
-                    _eventAggregator.Publish(new GenericMessage(MessageActions.CleanDataFromCollection, new object[] { Data }));
+                    _eventAggregator.PublishOnUIThreadAsync(new GenericMessage(MessageActions.CleanDataFromCollection, new object[] { Data }));
                     break;
             }
         }
@@ -1241,7 +1243,7 @@ namespace Privivia.ObdeRex.Reports
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public void Handle(MessForGenericTestDataReport message)
+        public async Task HandleAsync(MessForGenericTestDataReport message, CancellationToken cancellationToken)
         {
             ITestBase test;
             switch (message.Action)
@@ -1319,7 +1321,7 @@ namespace Privivia.ObdeRex.Reports
                         (TestTableControl as ForceVelocityTestTableControl).TestResults.Where(t => t.Valid).ToList();
                     if (FvGraphSelected)
                     {
-                        _eventAggregator.Publish(new MessForGenericTestDataVm(MessageActions.UpdateFvGraph,
+                        _eventAggregator.PublishOnUIThreadAsync(new MessForGenericTestDataVm(MessageActions.UpdateFvGraph,
                             new object[] {validResults, false}));
                     }
                 } 

@@ -13,6 +13,8 @@
 namespace Privivia.ObdeRex.Reports
 {
   using System;
+  using System.Threading;
+  using System.Threading.Tasks;
   using System.Collections;
   using System.Collections.Generic;
   using System.ComponentModel;
@@ -194,7 +196,7 @@ namespace Privivia.ObdeRex.Reports
       this.InitializeComponent();
       // Subscribing registers this instance for MessForGenericTestDataReport messages; Dispose
       // removes the subscription.
-      this._eventAggregator.Subscribe(this);
+      this._eventAggregator.SubscribeOnUIThread(this);
 
       // The graph icon starts hidden, and only the dynamic-strength branch can show it.
       this.FvGraphVisible = Visibility.Collapsed;
@@ -504,11 +506,11 @@ namespace Privivia.ObdeRex.Reports
           // to the view model; for other test types it does nothing here.
           if (this.Data is GaitPhasesTest)
           {
-            this._eventAggregator.Publish(new MessForGenericTestDataVm(MessageActions.PrintGaitPhases, new object[] { this.Data }));
+            this._eventAggregator.PublishOnUIThreadAsync(new MessForGenericTestDataVm(MessageActions.PrintGaitPhases, new object[] { this.Data }));
           }
           else if (this.Data is PosturalSwayTest)
           {
-            this._eventAggregator.Publish(new MessForGenericTestDataVm(MessageActions.PrintPosturalSway, new object[] { this.Data }));
+            this._eventAggregator.PublishOnUIThreadAsync(new MessForGenericTestDataVm(MessageActions.PrintPosturalSway, new object[] { this.Data }));
           }
           break;
         }
@@ -946,7 +948,7 @@ namespace Privivia.ObdeRex.Reports
           // Only valid results are sent, together with the inverse of the current selection. This
           // branch expects the table control to be a ForceVelocityTestTableControl.
           var validResults = (this.TestTableControl as ForceVelocityTestTableControl).TestResults.Where(t => t.Valid).ToList();
-          this._eventAggregator.Publish(new MessForGenericTestDataVm(MessageActions.ClearFvRelativeData, new object[]
+          this._eventAggregator.PublishOnUIThreadAsync(new MessForGenericTestDataVm(MessageActions.ClearFvRelativeData, new object[]
           {
             validResults,
             !this.FvGraphSelected
@@ -962,7 +964,7 @@ namespace Privivia.ObdeRex.Reports
         case "CloudExport":
         {
           // Cloud export takes a list of tests, so the single test is wrapped in a one-item list.
-          this._eventAggregator.Publish(new GenericMessage(MessageActions.CloudExport, new object[] { new List<ITestBase> { this.Data } }));
+          this._eventAggregator.PublishOnUIThreadAsync(new GenericMessage(MessageActions.CloudExport, new object[] { new List<ITestBase> { this.Data } }));
           break;
         }
         case "Close":
@@ -973,7 +975,7 @@ namespace Privivia.ObdeRex.Reports
           }
 
           // Closing is only requested through the aggregator; this control does not remove itself.
-          this._eventAggregator.Publish(new GenericMessage(MessageActions.CloseTestReport, new object[] { this.Data }));
+          this._eventAggregator.PublishOnUIThreadAsync(new GenericMessage(MessageActions.CloseTestReport, new object[] { this.Data }));
           break;
         }
       }
@@ -983,7 +985,7 @@ namespace Privivia.ObdeRex.Reports
     /// Every subscribed report receives every message, so each case checks that the message
     /// concerns this report's test before changing any state.
     /// </summary>
-    public void Handle(MessForGenericTestDataReport message)
+    public async Task HandleAsync(MessForGenericTestDataReport message, CancellationToken cancellationToken)
     {
       switch (message.Action)
       {
@@ -1066,7 +1068,7 @@ namespace Privivia.ObdeRex.Reports
           List<DynamicStrengthTestResult> list2 = list.Where(t => t.Valid).ToList<DynamicStrengthTestResult>();
           if (FvGraphSelected)
           {
-            this._eventAggregator.Publish(new MessForGenericTestDataVm(MessageActions.ClearFvRelativeData, new object[]
+            this._eventAggregator.PublishOnUIThreadAsync(new MessForGenericTestDataVm(MessageActions.ClearFvRelativeData, new object[]
             {
                 list2,
                 false

@@ -107,7 +107,7 @@ namespace Privivia.ObdeRex.Controls
                 .ToDictionary(g => g.Key, g => g.ToList()).Any(g => g.Value.Count >= 2);
             }
 
-            EventAggregator.Publish(new MessForGenericTestDataReport(MessageActions.LoadGraphSideMenu, this, hasData, _testSide));
+            EventAggregator.PublishOnUIThreadAsync(new MessForGenericTestDataReport(MessageActions.LoadGraphSideMenu, this, hasData, _testSide));
         }
 
         private void ToggleSelection(object sender, RoutedEventArgs e)
@@ -229,7 +229,7 @@ namespace Privivia.ObdeRex.Controls
                 // The message carries the valid results of both sides, unlike the fit above.
                 var message = new GenericMessage(MessageActions.RecalculateData, Data, TestResults.Where(t => t.Valid).Cast<ITestResult>().ToArray());
 
-                _eventAggrigator.Publish(message);
+                _eventAggrigator.PublishOnUIThreadAsync(message);
 
                 // Publish the results data done here...
                 EnableGraph();
@@ -324,7 +324,7 @@ namespace Privivia.ObdeRex.Controls
 
 
                 var message = new GenericMessage(MessageActions.SaveFatigue, Data);
-                _eventAggrigator.Publish(message);
+                _eventAggrigator.PublishOnUIThreadAsync(message);
             }
         }
 
@@ -638,7 +638,7 @@ namespace Privivia.ObdeRex.Controls
 
             // After the refill, SaveFatigue is published with the data passed in, not with Data.
             var message = new MessForGenericTestDataVm(MessageActions.SaveFatigue, data);
-            IoC.Get<IEventAggregator>().Publish(message);
+            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(message);
 
         }
 

@@ -465,7 +465,7 @@ namespace Privivia.ObdeRex.Controls
 
             // This lets other views pick up the recalculated results.
             var generic = new GenericMessage(MessageActions.TestCalculatedResults, new object[] { Data });
-            _eventAggrigator.Publish(generic);
+            _eventAggrigator.PublishOnUIThreadAsync(generic);
 
         }
 

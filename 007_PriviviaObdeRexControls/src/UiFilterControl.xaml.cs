@@ -260,7 +260,7 @@ namespace Privivia.ObdeRex.Controls
                     {
                         test.FilterResultsBySide(sideFilter.Side, false);
                         var msg = new MessForTestTableControl(MessageActions.DeleteTest, test);
-                        IoC.Get<IEventAggregator>().Publish(msg);
+                        IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(msg);
                         returnVal = true;
                     }
                 }

@@ -1,6 +1,8 @@
 namespace Privivia.ObdeRex.Controls.Tables
 {
     using System;
+    using System.Threading;
+    using System.Threading.Tasks;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Data;
@@ -140,7 +142,7 @@ namespace Privivia.ObdeRex.Controls.Tables
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public void Handle(MessForTestTableControl message)
+        public async Task HandleAsync(MessForTestTableControl message, CancellationToken cancellationToken)
         {
             if (Data == null)
             {
@@ -187,7 +189,7 @@ namespace Privivia.ObdeRex.Controls.Tables
             }
         }
 
-        public void Handle(GenericMessage message)
+        public async Task HandleAsync(GenericMessage message, CancellationToken cancellationToken)
         {
             if (message.Action == MessageActions.ReloadTest)
             {
@@ -245,7 +247,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         protected void Initialize()
         {
             EventAggregator = IoC.Get<IEventAggregator>();
-            EventAggregator.Subscribe(this);
+            EventAggregator.SubscribeOnUIThread(this);
 
             // A cloned test is swapped for the stored instance from the data manager before its
             // fields are read and its change event is hooked.
@@ -286,7 +288,7 @@ namespace Privivia.ObdeRex.Controls.Tables
                     // This control is passed as the second parameter so the editor can answer the
                     // sender.
                     var message = new MessTestEdit(MessageActions.EditAll, new[] { dataContext, this });
-                    EventAggregator.Publish(message);
+                    EventAggregator.PublishOnUIThreadAsync(message);
                     break;
             }
         }
@@ -329,7 +331,7 @@ namespace Privivia.ObdeRex.Controls.Tables
                         }
 
                         message = new MessTestEdit(action, parameters);
-                        EventAggregator.Publish(message);
+                        EventAggregator.PublishOnUIThreadAsync(message);
                     }
 
                     break;
@@ -344,7 +346,7 @@ namespace Privivia.ObdeRex.Controls.Tables
             if (Data is ITestBase testBase)
             {
                 var message = new MessTestEdit(MessageActions.EditSeq, new object[] { Data });
-                EventAggregator.Publish(message);
+                EventAggregator.PublishOnUIThreadAsync(message);
             }
         }
 

@@ -388,7 +388,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                             {
                                 var message = new MessageForTestView(Common.MessageActions.ShowDynaWarning, value,
                                     dynaStatus.Unit);
-                                IoC.Get<IEventAggregator>().Publish(message);
+                                IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(message);
                             }
                             return;
                         }

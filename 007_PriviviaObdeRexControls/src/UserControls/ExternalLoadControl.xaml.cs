@@ -18,6 +18,8 @@ using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Caliburn.Micro;
 using Castle.ActiveRecord;
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Configuration;
 using System.Globalization;
 using System.Linq;
@@ -134,7 +136,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
             // Subscribing here is what makes Handle receive load messages. CleanUp must be called
             // to unsubscribe.
             _eventAggregator = IoC.Get<IEventAggregator>();
-            _eventAggregator.Subscribe(this);
+            _eventAggregator.SubscribeOnUIThread(this);
             _controlType = controlType;
 
             _systemSettings = ActiveRecordMediator<Settings>.FindFirst();
@@ -704,7 +706,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                             DynaForceIn = (float)EccentricLoad * 9.80665f
                         });
 
-                    IoC.Get<IEventAggregator>().Publish(message);
+                    IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(message);
 
                 }
 
@@ -744,7 +746,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
         /// Sets desired property values set by the UC for the controls changes
         /// </summary>
         /// <param name="message">The message.</param>
-        public void Handle(MessageForLoadControl message)
+        public async Task HandleAsync(MessageForLoadControl message, CancellationToken cancellationToken)
         {
 
             switch (message.Action)
@@ -811,7 +813,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                                 });
 
 
-                            IoC.Get<IEventAggregator>().Publish(outMessage);
+                            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(outMessage);
 
                             return;
 
@@ -830,7 +832,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                                 });
 
 
-                            IoC.Get<IEventAggregator>().Publish(outMessageEccentric);
+                            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(outMessageEccentric);
 
                             return;
 
@@ -851,7 +853,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                                 });
 
 
-                            IoC.Get<IEventAggregator>().Publish(outmessageEccentricPercentage);
+                            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(outmessageEccentricPercentage);
 
                             return;
 
@@ -984,7 +986,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                     DynaForceIn = (float)EccentricLoad * 9.80665f
                 });
 
-            IoC.Get<IEventAggregator>().Publish(message);
+            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(message);
         }
 
 
@@ -1230,7 +1232,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                             new LoadParametersStruct() { Id = _controlId, LoadType = LoadType.Concentric, Load = ConcentricLoad, MinLoad = 0.5f, MaxLoad = 30 });
 
 
-                        IoC.Get < IEventAggregator > ().Publish(messageForConcentric);
+                        IoC.Get < IEventAggregator > ().PublishOnUIThreadAsync(messageForConcentric);
                         break;
 
                     case "eccentricloadbutton":
@@ -1251,7 +1253,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                            new LoadParametersStruct() { Id = _controlId, LoadType = LoadType.Eccentric, Load = EccentricLoad, MinLoad = minPercent, MaxLoad = maxPercent });
 
 
-                            IoC.Get<IEventAggregator>().Publish(messageForEccentric);
+                            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(messageForEccentric);
 
                         }
 
@@ -1281,7 +1283,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                            new LoadParametersStruct() { Id = _controlId, LoadType = LoadType.EccentricPercentage, Load = EccentricPercentageLoad, MinLoad = minPercentage, MaxLoad = result });
 
 
-                            IoC.Get<IEventAggregator>().Publish(messageForEccentric);
+                            IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(messageForEccentric);
                            
                         }
 

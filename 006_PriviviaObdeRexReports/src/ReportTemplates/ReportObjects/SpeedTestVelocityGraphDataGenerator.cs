@@ -175,7 +175,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 foreach (var array in data)
                 {
                     var message = new MessageForTestDebugger(MessageActions.TestSpeedFvResult, string.Format("{0}   {1}   {2}   {3}", array[0], array[3], array[1], array[8]));
-                    IoC.Get<IEventAggregator>().Publish(message);
+                    IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(message);
                 }
             }
 
