@@ -15,7 +15,6 @@ using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Domain.Interfaces.Workouts;
 using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Properties;

@@ -20,7 +20,6 @@ using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
-using Privivia.ObdeRex.Domain.Utility;
 
 namespace Privivia.ObdeRex.Domain.Entities.Template
 {

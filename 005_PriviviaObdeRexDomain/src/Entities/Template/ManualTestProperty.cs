@@ -13,7 +13,6 @@ using System.Text.RegularExpressions;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
-using Privivia.ObdeRex.Domain.Utility;
 
 namespace Privivia.ObdeRex.Domain.Entities.Template {
 

@@ -11,27 +11,20 @@
  * of the frame rate, pads shorter series to the longest one and packs them frame by frame.
  */
 using Caliburn.Micro;
-using Privivia.ObdeRex.Domain.Entities.Calibration.CalibrationUnit;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
-using Privivia.ObdeRex.Domain.Entities.Components;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
-using Privivia.ObdeRex.Domain.Entities.Serializers;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Template;
-using Privivia.ObdeRex.Domain.Entities.Templates;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Entities.TestTypes;
-using Privivia.ObdeRex.Domain.Entities.Translations.Api;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
-using Privivia.ObdeRex.Domain.Services.ServiceRepository;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using WPFLocalizeExtension.Engine;
 using WPFLocalizeExtension.Extensions;

@@ -8,9 +8,6 @@ using System.Timers;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Extensions;
-using Privivia.ObdeRex.Domain.Entities.Properties;
-using Privivia.ObdeRex.Domain.Entities.TestResults.Interfaces;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 

@@ -26,7 +26,6 @@ namespace Privivia.ObdeRex.Domain.Entities.TestResults
     using Privivia.ObdeRex.Domain.Interfaces.TestResults;
     using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
     using MoreLinq;
-    using Privivia.ObdeRex.Domain.Interfaces.Concepts;
 
     /// <summary>
     /// Serializable; the PropertyChanged event is excluded further down so its subscribers are not

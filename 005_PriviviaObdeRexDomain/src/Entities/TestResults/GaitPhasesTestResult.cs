@@ -11,7 +11,6 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Interfaces.Concepts;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;

@@ -12,7 +12,6 @@ using System.ComponentModel;
 using System.Linq;
 using AutoMapper;
 using Caliburn.Micro;
-using Privivia.ObdeRex.Domain.Attributes;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
@@ -23,7 +22,6 @@ using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Services.Tools;
-using Microsoft.Extensions.Logging;
 using NHibernate.Criterion;
 
 namespace Privivia.ObdeRex.Domain.Entities.TestResults

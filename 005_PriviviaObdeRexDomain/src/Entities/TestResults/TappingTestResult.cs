@@ -8,7 +8,6 @@
 using System;
 using System.ComponentModel;
 using Caliburn.Micro;
-using Privivia.ObdeRex.Domain.Attributes;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;

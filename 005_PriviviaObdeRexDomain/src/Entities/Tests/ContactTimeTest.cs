@@ -26,9 +26,7 @@ using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Domain.Services.RuntimeData;
 using Privivia.ObdeRex.Domain.Services.Tools;
-using Privivia.ObdeRex.Domain.Shared;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

@@ -10,25 +10,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privivia.ObdeRex.Communication.Lib.ArmDot;
-using Privivia.ObdeRex.Communication.Lib.Events;
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Debug;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Extensions;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Services.Calc;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using Caliburn.Micro;
 using Castle.Core.Logging;
-using Dew.Math;
-using Dew.Signal.Filters;
 using NHibernate.Util;
-using SaveAll = Privivia.ObdeRex.Domain.Entities.Units.SaveAll;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests;
 

@@ -14,20 +14,15 @@ using System.Linq;
 using Castle.Core.Logging;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Devices;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.System;
-using Privivia.ObdeRex.Domain.Entities.Templates;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces;
-using Privivia.ObdeRex.Domain.Interfaces.Devices;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Services.Tools;
-using Privivia.ObdeRex.Domain.Repository.Nh;
-using Dew.Signal.Filtering;
 using NHibernate.Linq;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests

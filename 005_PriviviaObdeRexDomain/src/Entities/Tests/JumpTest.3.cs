@@ -8,13 +8,9 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using Privivia.ObdeRex.Domain.Entities.Data;
-using Privivia.ObdeRex.Domain.Entities.Equipment;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Enums;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Services.Calc;
-using Dew.Math;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

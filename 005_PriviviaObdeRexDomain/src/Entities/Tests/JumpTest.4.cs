@@ -12,12 +12,7 @@ using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
 using Privivia.ObdeRex.Domain.Entities.Template;
-using Privivia.ObdeRex.Domain.Entities.Tests.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Entities.Units.Constants;
-using Privivia.ObdeRex.Domain.Entities.Units.Mechanics;
-using Privivia.ObdeRex.Domain.Entities.Units.Mechanics.Calculations;
-using Privivia.ObdeRex.Domain.Events.OfflineData;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
@@ -27,22 +22,11 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
-using Dew.Math.Extensions;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {
-    [Serializable]
-    public sealed class JumpTest : TestBase
+    public sealed partial class JumpTest : TestBase
     {
-        /// <summary>
-        /// This flag is set on the first primary trigger-sensor reading and never cleared here. It
-        /// is not marked NonSerialized, so it is saved with the test.
-        /// </summary>
-        private bool _isCalibrated;
-        /// <summary>
-        /// This list is left out of serialization. Destroy only empties it here.
-        /// </summary>
-        [NonSerialized] private List<ISensor> _activeSensors;
 
         public override void Recalculate(object result = null)
         {

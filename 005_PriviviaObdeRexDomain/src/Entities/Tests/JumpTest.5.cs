@@ -17,14 +17,11 @@ using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Template;
-using Privivia.ObdeRex.Domain.Extensions;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
-using Privivia.ObdeRex.Domain.Models.AffMessages.Api.Outputs;
-using Privivia.ObdeRex.Domain.Models.DTO.TestData;
 
 using System.Windows;
 using System.Windows.Controls;

@@ -20,8 +20,6 @@ using CircularStack;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events;
-using Privivia.ObdeRex.Domain.Entities.Events.EventArguments;
-using Privivia.ObdeRex.Domain.Entities.ResultSets;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
 using Privivia.ObdeRex.Domain.Entities.Shared;
@@ -32,12 +30,10 @@ using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Helpers;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
-using Privivia.ObdeRex.Domain.Interfaces.Results;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
-using UnitTypeMseId = Privivia.ObdeRex.Domain.Entities.Enums.UnitTypeMseId;
 using ITemplateUnit = Privivia.ObdeRex.Domain.Interfaces.Template.ITemplateUnit;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests

@@ -8,7 +8,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using ArmDot.Client.Lib.Dto.Response;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Entities.TestResults;

@@ -27,7 +27,6 @@ using Castle.Components.DictionaryAdapter;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Events.DataTransferClasses;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
@@ -38,13 +37,11 @@ using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Domain.Services.DataIO;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using NHibernate;
 using NHibernate.Criterion;
 using Newtonsoft.Json;
 using Environment = System.Environment;
-using EventArgs = Privivia.ObdeRex.Domain.Entities.Events.EventArgs.EventArgs;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
@@ -1724,14 +1721,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// <summary>
         /// Classification of one contact-grid edge, recomputed for each sample in ProcessIrMatData.
         /// </summary>
-        private enum RunningStates
+        internal enum RunningStates
         {
             Landing,
             Takeoff,
             None
         }
 
-        private enum RegisterLaser
+        internal enum RegisterLaser
         {
             None,
             All,

@@ -23,16 +23,9 @@ using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
-using Privivia.ObdeRex.Domain.Entities.Settings;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Events;
-using Privivia.ObdeRex.Domain.Events.Tests;
-using Privivia.ObdeRex.Domain.Interfaces.Analysis;
-using Privivia.ObdeRex.Domain.Interfaces.ObderexSensors;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
-using Privivia.ObdeRex.Domain.Interfaces.Settings;
-using Privivia.ObdeRex.Domain.Interfaces.Sources;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
@@ -40,11 +33,7 @@ using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Domain.Properties;
 using Privivia.ObdeRex.Domain.Services;
 using Privivia.ObdeRex.Domain.Services.Calc;
-using Privivia.ObdeRex.Domain.Services.Detections;
 using Privivia.ObdeRex.Domain.Services.Filters;
-using Privivia.ObdeRex.Domain.Services.Mvp;
-using PersistentObject = Privivia.ObdeRex.Domain.Entities.Common.PersistentObject;
-using SensorEventArgs = Privivia.ObdeRex.Domain.Events.Sensors.SensorEventArgs;
 using TestStatuses = Privivia.ObdeRex.Domain.Entities.Enums.TestStatuses;
 
 #endregion
@@ -52,8 +41,7 @@ using TestStatuses = Privivia.ObdeRex.Domain.Entities.Enums.TestStatuses;
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {
     /// <summary> The concrete class for handling Speed tests </summary>
-    [Serializable]
-    public class SpeedTest : TestBase
+    public partial class SpeedTest : TestBase
     {
         /// <summary>
         /// Fills `RusSmoothData`, `_result` and the results collections for the current test

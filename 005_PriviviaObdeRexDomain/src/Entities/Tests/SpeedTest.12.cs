@@ -17,7 +17,6 @@ using System.Timers;
 using System.Windows;
 using Caliburn.Micro;
 using Castle.Components.DictionaryAdapter;
-using Privivia.ObdeRex.Common;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
@@ -25,11 +24,11 @@ using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Enums;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
-using Privivia.ObdeRex.Events;
+
+using static Privivia.ObdeRex.Domain.Entities.Tests.RunningEconomyTest;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

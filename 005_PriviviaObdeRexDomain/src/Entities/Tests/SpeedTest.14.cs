@@ -29,8 +29,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
     /// Serializable speed test whose SaveAll override reads _template, _startMode, Results, Data
     /// and TimestampOffset to decide what gets stored.
     /// </summary>
-    [Serializable]
-    public class SpeedTest : TestBase
+    public partial class SpeedTest : TestBase
     {
         #region Save all
 

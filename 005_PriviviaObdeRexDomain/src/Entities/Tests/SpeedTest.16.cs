@@ -23,7 +23,6 @@ using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Services.Calc;
-using Privivia.ObdeRex.Domain.Templates.IdealSpeedCurveTemplate;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

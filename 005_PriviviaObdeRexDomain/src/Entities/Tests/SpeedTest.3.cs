@@ -8,7 +8,6 @@
  */
 #nullable enable
 using Caliburn.Micro;
-using Dew.Math;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
@@ -18,15 +17,11 @@ using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Domain.Interfaces.Tests.Events;
 using MathNet.Numerics;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privivia.ObdeRex.Domain.Entities.Settings;
-using Privivia.ObdeRex.Domain.Interfaces.Patient;
-using Privivia.ObdeRex.Domain.Interfaces.Settings;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests;

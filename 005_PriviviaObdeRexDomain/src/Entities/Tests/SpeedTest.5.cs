@@ -20,6 +20,8 @@ using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Units;
 
+using static Privivia.ObdeRex.Domain.Entities.Tests.RunningEconomyTest;
+
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {
 	public partial class SpeedTest : TestBase

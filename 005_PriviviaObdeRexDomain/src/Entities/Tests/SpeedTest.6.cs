@@ -15,30 +15,27 @@ using System.Linq;
 using System.Threading.Tasks;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
-using Privivia.ObdeRex.Domain.Entities.Common.TestResultCalculators;
 using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.Events.Patterns;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Template;
-using Privivia.ObdeRex.Domain.Entities.Test_Results.Speed;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using static Privivia.ObdeRex.Domain.Entities.Units.DfgStatus;
-using Privivia.ObdeRex.Domain.Exceptions;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
-using Privivia.ObdeRex.Domain.Resources;
 using Caliburn.Micro;
 using NHibernate.Linq;
 using Action = System.Action;
 using ILogger = Castle.Core.Logging.ILogger;
 using Math = System.Math;
 using Timer = System.Timers.Timer;
+
+using static Privivia.ObdeRex.Domain.Entities.Tests.RunningEconomyTest;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

@@ -17,7 +17,6 @@ using System.Timers;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.Results;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Units;
@@ -25,7 +24,6 @@ using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Services.Calc;
-using Privivia.ObdeRex.Domain.Services.Files;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Events;
@@ -35,8 +33,8 @@ using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using MoreLinq;
 using CircularStack;
-using Privivia.ObdeRex.Domain.Interfaces.TriggerStrategy;
-using Privivia.ObdeRex.Domain.Services.Sensor;
+
+using static Privivia.ObdeRex.Domain.Entities.Tests.RunningEconomyTest;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {
@@ -190,6 +188,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private List<float[]> _zAngVelCollicetion;
 
         private LaserSprintStates _laserSprintStates;
+
+        private enum LaserSprintStates { Idle, OnPosition, Running, Finished }
         
         private RegisterLaser _registerLaser;
         
@@ -590,6 +590,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         private ValueTuple<int, int> _codTcRecord;
         private SingleCodState _singleCodState;
+
+        private enum SingleCodState { None, Started, Turned, RunningBack }
 
         /// <summary>
         /// Represents the prev timestamp before registering a TC  

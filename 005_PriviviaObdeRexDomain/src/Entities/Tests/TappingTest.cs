@@ -21,12 +21,10 @@ using Castle.Core.Logging;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.RemoteDevice;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Entities.Users;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
@@ -37,7 +35,7 @@ using Privivia.ObdeRex.Domain.Properties;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using Newtonsoft.Json;
 using NHibernate.Criterion;
-using LittleEndianGuidConverter = Privivia.ObdeRex.Domain.Entities.System.LittleEndianGuidConverter;
+using LittleEndianGuidConverter = Privivia.ObdeRex.Domain.Entities.LittleEndianGuidConverter;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

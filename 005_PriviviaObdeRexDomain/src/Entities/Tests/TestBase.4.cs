@@ -15,14 +15,10 @@ using Caliburn.Micro;
 using Castle.Core.Logging;
 using System.ComponentModel;
 using Ceras.Resolvers;
-using Dew.Math;
-using Dew.Signals;
-using Dew.Stats;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Protocol;
-using Privivia.ObdeRex.Domain.Entities.Registers;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
 using Privivia.ObdeRex.Domain.Entities.Shared;
@@ -43,7 +39,6 @@ using Privivia.ObdeRex.Domain.Services.Tools;
 using NHibernate;
 using NHibernate.Linq;
 using System.Text;
-using Privivia.ObdeRex.Domain.Entities.Registers.Patterns;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

@@ -23,14 +23,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
     using Privivia.ObdeRex.Domain.Entities.Messages;
     using Privivia.ObdeRex.Domain.Entities.Person;
     using Privivia.ObdeRex.Domain.Entities.Protocol;
-    using Privivia.ObdeRex.Domain.Entities.Report;
     using Privivia.ObdeRex.Domain.Entities.Template;
     using Privivia.ObdeRex.Domain.Entities.TestResults;
-    using Privivia.ObdeRex.Domain.Entities.TestResults.Statistics;
     using Privivia.ObdeRex.Domain.Entities.Units;
     using Privivia.ObdeRex.Domain.Helpers;
     using Privivia.ObdeRex.Domain.Interfaces.Common;
-    using Privivia.ObdeRex.Domain.Interfaces.IsokineticCalculation;
     using Privivia.ObdeRex.Domain.Interfaces.Person;
     using Privivia.ObdeRex.Domain.Interfaces.Protocol;
     using Privivia.ObdeRex.Domain.Interfaces.Report;
@@ -39,10 +36,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
     using Privivia.ObdeRex.Domain.Interfaces.Template;
     using Privivia.ObdeRex.Domain.Interfaces.Tests;
     using Privivia.ObdeRex.Domain.Interfaces.TestResults;
-    using Privivia.ObdeRex.Domain.Interfaces.TestResults.Biodex;
-    using Privivia.ObdeRex.Domain.Interfaces.TestResults.Isokinetics;
-    using Privivia.ObdeRex.Domain.Interfaces.TestResults.Statistics;
-    using Privivia.ObdeRex.Domain.Interfaces.TestResults.Statistics.SubTest;
     using Privivia.ObdeRex.Domain.Interfaces.Units;
 
     using MoreLinq;

@@ -7,12 +7,7 @@
  * buffers, resolves each leg's sample rate and passes both buffers and both rates to StrideCalc.
  * DefineSendingData and PrepareAnalysisData are virtual steps that derived tests can replace.
  */
-using Privivia.ObdeRex.Domain.Entities.Blocks;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Interfaces.Devices;
-using Privivia.ObdeRex.Domain.Interfaces.Examinees;
-using Privivia.ObdeRex.Domain.Interfaces.Exceptions;
-using Privivia.ObdeRex.Domain.Interfaces.Protocols;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;

@@ -27,7 +27,6 @@ using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Entities.Tests.Speed;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
@@ -39,7 +38,6 @@ using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Services.Calc;
 
 
-using Privivia.ObdeRex.Domain.Services.System;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

@@ -25,13 +25,10 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Events.EventHandlers;
-using Privivia.ObdeRex.Domain.Entities.Exporter;
 using Privivia.ObdeRex.Domain.Entities.Messages;
-using Privivia.ObdeRex.Domain.Entities.Rules.Enums;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Entities.TestResults.Filters;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
@@ -43,22 +40,12 @@ using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Domain.Properties;
-using Privivia.ObdeRex.Domain.SpecialEntities.Tests;
-using Privivia.PDF;
-using AppLib = Privivia.ObdeRex.Domain.Entities.TestResults.AppLib.AppLib;
-using Options = Privivia.PDF.Options;
 using System.Linq.Expressions;
 using Caliburn.Micro;
-using ChartPlotItem = Privivia.ObdeRex.Domain.Entities.TestResults.Plots.ChartPlotItem;
-using DelsysEMG = Privivia.ObdeRex.Domain.Entities.Units.DelsysEMG;
 using System.Threading;
-using Privivia.ObdeRex.Domain.Entities.OembSensor;
-using Privivia.ObdeRex.Domain.Entities.Tests.PdfExport;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
-using Privivia.ObdeRex.Domain.Interfaces.Diagnostics;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
-using Dew.Stats.Extensions;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests
 {

@@ -982,14 +982,14 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 }
 
                 // Results are appended, so the container's result lists must be empty beforehand.
-                container.ForcePrKgBwList.AddRange(Array.ConvertAll(forceCleanUpSampled, Convert.ToDouble));
-                container.PowerPrKgBwList.AddRange(Array.ConvertAll(ftorque, Convert.ToDouble));
-                container.AccelerationList.AddRange(Array.ConvertAll(accCleanUpSampled, Convert.ToDouble));
+                container.ForcePrKgBwList.AddRange(Array.ConvertAll(forceCleanUpSampled, System.Convert.ToDouble));
+                container.PowerPrKgBwList.AddRange(Array.ConvertAll(ftorque, System.Convert.ToDouble));
+                container.AccelerationList.AddRange(Array.ConvertAll(accCleanUpSampled, System.Convert.ToDouble));
                 container.TimeStampUpSampledList.AddRange(timeStampUpSample);
-                container.DistanceUpSampledList.AddRange(Array.ConvertAll(distanceUpSample, Convert.ToDouble));
+                container.DistanceUpSampledList.AddRange(Array.ConvertAll(distanceUpSample, System.Convert.ToDouble));
 
-                container.VelocityFilteredList.AddRange(Array.ConvertAll(velloctiyUpSample, Convert.ToDouble));
-                container.VelocityUnFilteredList.AddRange(Array.ConvertAll(velUnfilteredClean, Convert.ToDouble));
+                container.VelocityFilteredList.AddRange(Array.ConvertAll(velloctiyUpSample, System.Convert.ToDouble));
+                container.VelocityUnFilteredList.AddRange(Array.ConvertAll(velUnfilteredClean, System.Convert.ToDouble));
 
             }
             catch (Exception ex)
@@ -1155,12 +1155,12 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             {
                 totalPowerAry[i] = ((float)velVector[i + extendCountVel]);
             }
-            container.AccelerationList.AddRange(Array.ConvertAll(accAryDyna, Convert.ToDouble));
-            container.VelocityFilteredList.AddRange(Array.ConvertAll(smootedVelAry, Convert.ToDouble));
-            container.ForcePrKgBwList.AddRange(Array.ConvertAll(forceInKgAry, Convert.ToDouble));
-            container.PowerPrKgBwList.AddRange(Array.ConvertAll(powerAry, Convert.ToDouble));
-            container.ForceInKgList.AddRange(Array.ConvertAll(forceAry, Convert.ToDouble));
-            container.TotalPowerPrKgBwList.AddRange(Array.ConvertAll(totalPowerAry, Convert.ToDouble));
+            container.AccelerationList.AddRange(Array.ConvertAll(accAryDyna, System.Convert.ToDouble));
+            container.VelocityFilteredList.AddRange(Array.ConvertAll(smootedVelAry, System.Convert.ToDouble));
+            container.ForcePrKgBwList.AddRange(Array.ConvertAll(forceInKgAry, System.Convert.ToDouble));
+            container.PowerPrKgBwList.AddRange(Array.ConvertAll(powerAry, System.Convert.ToDouble));
+            container.ForceInKgList.AddRange(Array.ConvertAll(forceAry, System.Convert.ToDouble));
+            container.TotalPowerPrKgBwList.AddRange(Array.ConvertAll(totalPowerAry, System.Convert.ToDouble));
 
             // Timestamps and distances keep their original rate but are stored in the upsampled
             // lists that CopyContainerData reads.

@@ -14,7 +14,6 @@ using System.Linq;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Interfaces.Calc;
 using Newtonsoft.Json;
 using System.Windows;
 

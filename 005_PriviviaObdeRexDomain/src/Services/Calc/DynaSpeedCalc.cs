@@ -861,7 +861,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
         /// IntervalsYard, and tuple element names do not affect the conversion between the two list
         /// types.
         /// </summary>
-        public override List<(double Yards, double Time, double Velocity, double Energy, double EnergyBw)>
+        public override List<(double, double, double, double, double)>
             GetIntervalsDataInYd()
         {
             List<(double Yards, double Time, double Velocity, double Energy, double EnergyBw)> intervalData = new

@@ -41,9 +41,9 @@ public class GaitPhaseRight {
 
 
     public int UpdatePhaseData(object[] data) {
-        double x = Convert.ToDouble(data[0]);
-        double y = Convert.ToDouble(data[1]);
-        double z = Convert.ToDouble(data[2]);
+        double x = System.Convert.ToDouble(data[0]);
+        double y = System.Convert.ToDouble(data[1]);
+        double z = System.Convert.ToDouble(data[2]);
         double xRad = (double)data[3];
         double yRad = (double)data[4];
         double zRad = (double)data[5];

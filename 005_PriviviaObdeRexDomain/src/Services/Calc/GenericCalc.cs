@@ -13,7 +13,6 @@ using Castle.Core.Logging;
 using Dew.Math;
 using Dew.Signal;
 using Dew.Signal.Units;
-using Privivia.ObdeRex.Domain.Models;
 using Caliburn.Micro;
 using MathNet.Numerics;
 using MathNet.Numerics.IntegralTransforms;

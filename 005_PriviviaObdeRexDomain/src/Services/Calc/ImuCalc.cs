@@ -193,7 +193,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 {
                     var avg = sum / (double) cnt;
 
-                    var x = Convert.ToDouble(100.0f - percentage + stepSize);
+                    var x = System.Convert.ToDouble(100.0f - percentage + stepSize);
                     ImpactProfile.Add(new Point(x, avg));
                     if (x <= 10)
                         ImpactProfileUpper10.Add(new Point(x, avg));

@@ -23,7 +23,6 @@ using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
-using Privivia.ObdeRex.Domain.Services.Helpers;
 
 namespace Privivia.ObdeRex.Domain.Services.Calc;
 

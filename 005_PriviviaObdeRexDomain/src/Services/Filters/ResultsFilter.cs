@@ -7,10 +7,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Subjects;
-using Privivia.ObdeRex.Domain.Entities.TestConditions;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Entities.TestTypes;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 
 namespace Privivia.ObdeRex.Domain.Services.Filters;

@@ -14,7 +14,6 @@ using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
-using Privivia.ObdeRex.Domain.Interfaces.Tests.TriggerProcess.Strategies;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using System;
 using System.Linq;

@@ -12,8 +12,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Extensions;
-using Privivia.ObdeRex.Domain.Entities.Stubs;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Interfaces;
