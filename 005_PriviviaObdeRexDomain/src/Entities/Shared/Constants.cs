@@ -48,7 +48,7 @@ public static class Constants
     /// DefaultMlLogFolder. If it were moved below, it would still be null when that path is built,
     /// and Path.Combine throws on null.
     /// </summary>
-    private static readonly string? mainDisk = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+    private static readonly string? mainDisk = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)) ?? Path.GetTempPath();
 
     // ReSharper disable once InconsistentNaming
     public static readonly string DefaultMlLogFolder =

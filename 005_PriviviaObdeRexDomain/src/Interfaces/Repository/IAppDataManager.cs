@@ -9,19 +9,14 @@
  */
 using System.Collections;
 using System.ComponentModel;
-using Privivia.ObdeRex.Domain.Entities.Calculation;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventHandlers;
-using Privivia.ObdeRex.Domain.Entities.Preferences;
-using Privivia.ObdeRex.Domain.Entities.Service;
 using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Entities.Tests.Field;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Entities.Users;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Protocol;
