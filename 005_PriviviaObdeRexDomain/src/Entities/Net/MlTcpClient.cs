@@ -168,7 +168,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                         // Connect, so both apply to this connection.
                         newClient.ReceiveBufferSize = 5_000_000;
                         newClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
-                        newClient.Connect("192.168.1.1", 1234);
+                        newClient.Connect(_ipAddress, _port);
                     }
                     catch (Exception ex)
                     {
@@ -300,6 +300,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
             {
                 ExceptionThrown?.Invoke(ex, 0);
             }
+        }
+
+        /// <summary>The get file data.</summary>
+        public void GetFileData()
+        {
         }
 
         /// <summary>The get ml socket.</summary>

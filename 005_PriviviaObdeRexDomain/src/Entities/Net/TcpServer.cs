@@ -192,7 +192,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                 _listener.Stop();
             }
             
-            _listener = new TcpListener(new IPEndPoint(IPAddress.Parse( "169.254.128.74"), (int)Port) );
+            _listener = new TcpListener(new IPEndPoint(IPAddress, (int)Port) );
             _listener.Start();
 
             Listening = true;

@@ -13,19 +13,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
 {
     #region Using Directives
 
-    using System;
-    using System.Collections.Concurrent;
-    using System.Collections.Generic;
-    using System.Diagnostics.CodeAnalysis;
-    using System.IO;
-    using System.Linq;
-    using System.Net;
-    using System.Net.Sockets;
-    using System.Reflection;
-    using System.Runtime.CompilerServices;
-    using System.Text;
-    using System.Threading;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Collections.Concurrent;
+    using global::System.Collections.Generic;
+    using global::System.Diagnostics.CodeAnalysis;
+    using global::System.IO;
+    using global::System.Linq;
+    using global::System.Net;
+    using global::System.Net.Sockets;
+    using global::System.Reflection;
+    using global::System.Runtime.CompilerServices;
+    using global::System.Text;
+    using global::System.Threading;
+    using global::System.Threading.Tasks;
 
     using Caliburn.Micro;
 
@@ -45,7 +45,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
     using Constants = SocketConstants;
     using DataConverter = SocketConstants;
 
-    using Timer = System.Timers.Timer;
+    using Timer = global::System.Timers.Timer;
 
     #endregion
 
