@@ -1683,7 +1683,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
         public static Bitmap GetLogo()
         {
-            return Domain.Entities.System.Settings.GetLogoImage();
+            return Domain.Entities.System.MlSettings.GetLogoImage();
         }
 
         /// <summary>
