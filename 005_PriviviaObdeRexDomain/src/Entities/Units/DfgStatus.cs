@@ -112,7 +112,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// by SignalStatus.
         /// </summary>
         [field: NonSerialized]
-        public event EventHandlers.DynaStatusChangedEventHandler StatusChanged;
+        public event Events.EventHandlers.DynaStatusChangedEventHandler StatusChanged;
 
         /// <summary>
         /// Last value received for each status group. Each is zero after construction or

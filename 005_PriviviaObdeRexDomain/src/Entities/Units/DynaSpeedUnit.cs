@@ -13,7 +13,6 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
-using Privivia.ObdeRex.Domain.Entities.Units.Dyna;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 using System;

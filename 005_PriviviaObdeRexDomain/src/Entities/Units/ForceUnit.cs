@@ -15,7 +15,6 @@ using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
-using Privivia.ObdeRex.Domain.Items;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {

@@ -6,7 +6,7 @@
  */
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
-    using System;
+    using global::System;
 
     using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 

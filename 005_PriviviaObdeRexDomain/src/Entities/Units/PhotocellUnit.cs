@@ -8,11 +8,14 @@
  */
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
-    using System;
-    using System.ComponentModel;
+    using global::System;
+    using global::System.ComponentModel;
+    using global::System.Threading;
+    using global::System.Threading.Tasks;
 
     using Caliburn.Micro;
 
+    using Privivia.ObdeRex.Domain.Entities.Messages;
     using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 
     using JetBrains.Annotations;
@@ -75,8 +78,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         {
             get
             {
-                byte? devStat1 = this.DevStat1;
-                byte? devStat2 = this.DevStat2;
+                byte? devStat1 = (byte?)this.DevStat1;
+                byte? devStat2 = (byte?)this.DevStat2;
 
                 // Missing or below-floor readings are raised to the floor, so they give 0%.
                 if (devStat1 == null || devStat1 < this._rssiLevel)
@@ -121,8 +124,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// <summary>
         /// Device Status1
         /// </summary>
-        private byte? _devStat1;
-        public override byte? DevStat1
+        private int? _devStat1;
+        public override int? DevStat1
         {
             get
             {
@@ -141,8 +144,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// <summary>
         /// Device Status2
         /// </summary>
-        private byte? _devStat2;
-        public override byte? DevStat2
+        private int? _devStat2;
+        public override int? DevStat2
         {
             get
             {
@@ -279,17 +282,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// Receives RSSI level messages
         /// </summary>
         /// <param name="message">RssiLevelMessage</param>
-        public void Handle(MessageRssiLevel message)
+        public Task HandleAsync(MessageRssiLevel message, CancellationToken cancellationToken)
         {
             switch (message.Action)
             {
-                case Common.MessageActions.ChangeRssiLevel:
+                case Common.MessageActions.RssiLevel:
                     // Only levels sent with an RfHost as the first parameter are taken. The second
                     // parameter must be a boxed byte, or the unboxing cast throws.
-                    if (!(((object[])message.Parameters)[0] is RfHost)) return;
+                    if (!(((object[])message.Parameters)[0] is RfHost)) return Task.CompletedTask;
                     this._rssiLevel = (byte)((object[])message.Parameters)[1];
                     break;
             }
+
+            return Task.CompletedTask;
         }
 
         public override void Dispose()

@@ -7,7 +7,7 @@
  */
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
-    using System;
+    using global::System;
 
     using Privivia.ObdeRex.Domain.Entities.Common;
     using Privivia.ObdeRex.Domain.Entities.Sensors;
@@ -241,9 +241,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         }
 
         [NotifyPropertyChangedInvocator]
-        protected override void NotifyPropertyChanged(string propertyName)
+        protected override void NotifyOnPropertyChanged(string propertyName)
         {
-            base.NotifyPropertyChanged(propertyName);
+            base.NotifyOnPropertyChanged(propertyName);
         }
     }
 }

@@ -7,9 +7,9 @@
  */
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Threading.Tasks;
 
     using Privivia.ObdeRex.Domain.Entities.Common;
     using Privivia.ObdeRex.Domain.Entities.Net.MlNet;

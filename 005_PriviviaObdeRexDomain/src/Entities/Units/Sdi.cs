@@ -4,7 +4,7 @@
  */
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
-    using System;
+    using global::System;
 
     using MoreLinq;
 

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
-using Privivia.ObdeRex.Domain.Interfaces.Transfer;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {

@@ -15,7 +15,6 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
-using Privivia.ObdeRex.Domain.Interfaces.DisposeHandlers;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;

@@ -8,22 +8,14 @@
  * splits the averaged total evenly between the two sensors.
  */
 using System.Timers;
-using Dew.Patterns.Buffers;
-using Privivia.ObdeRex.Domain.Entities.Calcis;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Entities.Units.ObdeRex;
-using Privivia.ObdeRex.Domain.Entities.Units.ObdeRex.Booster;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
-using Privivia.ObdeRex.Domain.Models.Acceleration;
-using Privivia.ObdeRex.Domain.Models.Filters;
-using Privivia.ObdeRex.Domain.Models.Filters.RealTime;
 using Privivia.ObdeRex.Domain.Services.Calc;
-using Privivia.ObdeRex.Domain.Services.Filter;
 
 namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
 

@@ -260,7 +260,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
             }
         }
 
-        public override void AddRemoveSensors(IEnumerable<(ISensor sensor, CalculationIds kind)> sensors)
+        public override void AddRemoveSensors(IEnumerable<(ISensor, CalculationIds)> sensors)
         {
             // Needed when the object came from a constructor that did not create the collections.
             _sourceDataCollection ??= new SortedDictionary<int, DataStruct>();

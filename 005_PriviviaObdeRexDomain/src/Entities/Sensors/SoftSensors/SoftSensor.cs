@@ -18,7 +18,6 @@ using System.Numerics;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Metadata;
 using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
@@ -195,7 +194,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
             _sensorsAttached = false;
         }
 
-        public override void AddRemoveSensors(IEnumerable<(ISensor sensor, CalculationIds kind)> sensors)
+        public override void AddRemoveSensors(IEnumerable<(ISensor, CalculationIds)> sensors)
         {
             if (sensors != null)
             {
@@ -203,7 +202,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
                 // current ones rather than being appended. The data structure string is emptied as
                 // well.
                 Dispose();
-                Sensors.AddRange(sensors.Select(a => a.sensor));
+                Sensors.AddRange(sensors.Select(a => a.Item1));
                 sensorsNumber = Sensors.Count;
                 UnifySensorsSampleRate();
             }
