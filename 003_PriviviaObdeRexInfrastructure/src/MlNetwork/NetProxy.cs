@@ -1214,7 +1214,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                         var version = (int)message.Parameters[1];
 
                         var evHandler = UnitUpdateRequired;
-                        evHandler?.Invoke(unit, version);
+                        evHandler?.Invoke(unit, version, 155);
                     }
 
                     break;
@@ -1734,6 +1734,21 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             _timer.Start();
             _lastElapsedTime = DateTime.Now;
 
+            _mlSocket = mlSocket;
+            _mlSocket.ExceptionThrown -= HandleException;
+            _mlSocket.ExceptionThrown += HandleException;
+            // The same remove-then-add pattern keeps single subscriptions when the same socket
+            // reconnects.
+            _mlSocket.UnitConnected -= MlSocketOnUnitConnected;
+            _mlSocket.UnitConnected += MlSocketOnUnitConnected;
+
+            TimestampReset -= _mlSocket.SyncTimerReseted;
+            TimestampReset += _mlSocket.SyncTimerReseted;
+
+            SystemSynced -= _mlSocket.SystemSysncedHandler;
+            SystemSynced += _mlSocket.SystemSysncedHandler;
+
+            Unit.Probe(_mlSocket);
         }
 
         /// <summary>
@@ -1845,6 +1860,34 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// </summary>
         private void MlSocketOnUnitConnected(IUnit unit)
         {
+            if (unit.MlSocket == _mlSocket)
+            {
+                // Main units get a plot rate of 50, a firmware check and exactly one
+                // TimestampReset subscription.
+                unit.PlotRate = 50;
+                unit.PropertyChanged -= OnPropertyChanged;
+                unit.PropertyChanged += OnPropertyChanged;
+                ClientCheckFirmware(unit);
+
+                TimestampReset -= unit.NetProxyOnTimestampReset;
+                TimestampReset += unit.NetProxyOnTimestampReset;
+
+                // Units other than a Dsu and mainboard 2 need a timestamp reset. The delay timer
+                // is restarted, and any earlier entry with the same UnitId is replaced before the
+                // unit joins the waiting list.
+                if (!(unit is Dsu) && unit.UnitType.MainboardId != 2)
+                {
+                    if (!StartingUp)
+                    {
+                        _delayTimer.Stop();
+                        _delayTimer.Start();
+                    }
+
+                    _waitingResetList.RemoveAll(t => t.UnitId == unit.UnitId);
+                    _waitingResetList.Add(unit);
+                }
+            }
+
             OnUnitConnected(unit);
             if (unit is Bootloader)
             {
@@ -1975,7 +2018,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             }
             else if (evHandl != null)
             {
-                evHandl.Invoke(unit, firmwareVersion);
+                evHandl.Invoke(unit, firmwareVersion, 155);
             }
             else if (unit is Bootloader)
             {
@@ -2002,7 +2045,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                         if (UnitUpdateRequired != null)
                         {
                             var evHandl2 = UnitUpdateRequired;
-                            evHandl2?.Invoke(unit, firmwareVersion);
+                            evHandl2?.Invoke(unit, firmwareVersion, 155);
                         }
                     });
                 }
