@@ -255,6 +255,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
             return null;
         }
 
+        /// <summary>
+        /// A combined unit has no device of its own, so there is no unit to attach.
+        /// </summary>
+        public virtual void AttachUnit() {
+        }
+
+        /// <summary>
+        /// The offline sensor becomes the combined sensor.
+        /// </summary>
+        public virtual void AssignOfflineSensor(ISensor sensor) {
+            PreferredSensor = sensor;
+        }
+
         public virtual void UpdateSensorsProperties() {
         }
 

@@ -827,6 +827,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         /// Removing before adding keeps exactly one subscription, because removing a handler that
         /// was never added does nothing.
         /// </summary>
+        /// <summary>
+        /// A single unit's sensors come with the unit (PreferredUnit.Sensors), so there is
+        /// nothing to build here.
+        /// </summary>
+        public virtual void CreateSensor()
+        {
+        }
+
         public virtual void AttachUnit()
         {
             if (_preferredUnit != null)

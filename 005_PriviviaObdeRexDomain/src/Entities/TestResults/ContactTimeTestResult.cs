@@ -8,6 +8,7 @@ using System.Timers;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 
@@ -65,6 +66,28 @@ namespace Privivia.ObdeRex.Domain.Entities.TestResults
         {
             Test = test;
             Valid = true;
+        }
+
+        public void Update(ITestResult testResult)
+        {
+            if (testResult is not ContactTimeTestResult tr) return;
+
+            Side = tr.Side;
+            Start = tr.Start;
+            End = tr.End;
+            Valid = tr.Valid;
+            Time = tr.Time;
+            ContactTime = tr.ContactTime;
+        }
+
+        public void ChangeOwner(ITestBase test)
+        {
+            Test = test;
+        }
+
+        public void DeleteFromDb()
+        {
+            IoC.Get<IAppDataManager>().Delete(this);
         }
     }
 }

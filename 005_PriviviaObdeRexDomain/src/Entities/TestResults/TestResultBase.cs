@@ -5,6 +5,8 @@
 using System;
 using System.ComponentModel;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Caliburn.Micro;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Properties;
@@ -17,7 +19,8 @@ namespace Privivia.ObdeRex.Domain.Entities.TestResults
 
         public TestSide Side { get; set; }
         /// <summary>
-        /// SideUi and Test are get-only auto-properties, so only a constructor can assign them.
+        /// SideUi is a get-only auto-property, so only a constructor can assign it; Test changes
+        /// only through ChangeOwner.
         /// </summary>
         public string SideUi { get; }
         public DateTime Taken { get; set; }
@@ -25,12 +28,26 @@ namespace Privivia.ObdeRex.Domain.Entities.TestResults
         public int End { get; set; }
         public float ExternalLoad { get; set; }
         public float TotalLoad { get; set; }
-        public ITestBase Test { get; }
+        public ITestBase Test { get; private set; }
         public bool IsSelected { get; set; }
         public Guid LinkId { get; set; }
         public bool SoftSensor { get; set; }
         public float UserWeight { get; set; }
         public Guid UniversalId { get; set; }
+
+        public void Update(ITestResult testResult)
+        {
+        }
+
+        public void ChangeOwner(ITestBase test)
+        {
+            Test = test;
+        }
+
+        public void DeleteFromDb()
+        {
+            IoC.Get<IAppDataManager>().Delete(this);
+        }
 
         [NotifyPropertyChangedInvocator]
         protected virtual void NotifyOnPropertyChanged(PropertyChangedEventArgs e)

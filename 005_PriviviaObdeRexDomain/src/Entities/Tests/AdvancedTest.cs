@@ -42,10 +42,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
     public class AdvancedTest : TestBase
     {
         /// <summary>
-        /// Cached results, filled lazily by Results.
-        /// </summary>
-        private ObservableCollection<ITestResult> _results;
-        /// <summary>
         /// Segment being recorded; it is null until the first pause and is replaced on each
         /// UnPause.
         /// </summary>

@@ -431,7 +431,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 Taken = DateTime.Now
             };
 
-            // During offline replay the result goes to _offlineResults instead of the visible
+            // During offline replay the result goes to _recalculatedResults instead of the visible
             // Results.
             if (!Offline)
             {
@@ -439,7 +439,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             }
             else
             {
-                _offlineResults.Add(tr);
+                _recalculatedResults.Add(tr);
             }
 
             _fallingTime = 0;

@@ -318,7 +318,7 @@ public sealed partial class JumpTest : TestBase
         bool result = base.InitRecalculation(initResult);
         if (result)
         {
-            aff = null;
+            _testData = null;
             _testIsRunning = false;
             _edge = 0;
             _jumpNumber = 0;

@@ -1393,9 +1393,9 @@ public sealed partial class JumpTest : TestBase
                         _landIdx1 = 0;
                         _played = false;
 
-                        if (_testStatus != TestStatuses.Recalculating)
+                        if (TestStatusses != TestStatuses.Recalculating)
                         {
-                            _testStatus = TestStatuses.Recording;
+                            TestStatusses = TestStatuses.Recording;
                         }
 
                         _takeoffValidating = true;

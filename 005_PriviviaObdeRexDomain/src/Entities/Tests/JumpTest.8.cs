@@ -104,7 +104,7 @@ public sealed partial class JumpTest : TestBase
             {
                 // The count of offline results already stored picks the init entry, so the nth
                 // offline drop jump uses djInitData[n].
-                var djOrder = _offlineResults.Count;
+                var djOrder = _recalculatedResults.Count;
                 var initData = djInitData[djOrder];
 
                 _result.Taken = initData.taken;
@@ -196,9 +196,9 @@ public sealed partial class JumpTest : TestBase
                 if (testId == TestConditionCode.H || testId == TestConditionCode.Rj)
                 {
                     // A recalculation keeps its status. Only the custom status text is replaced.
-                    if (_testStatus != TestStatuses.Recalculating)
+                    if (TestStatusses != TestStatuses.Recalculating)
                     {
-                        _testStatus = TestStatuses.Recording;
+                        TestStatusses = TestStatuses.Recording;
                     }
 
                     if (havingTimerSecondarySensor)
@@ -256,7 +256,7 @@ public sealed partial class JumpTest : TestBase
         }
         else
         {
-            _offlineResults.Add(_result);
+            _recalculatedResults.Add(_result);
         }
 
         // Clearing the result means a new one must come from ManageResult before the next call.

@@ -179,15 +179,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             {
                 // The cache reloads whenever it is null or empty, so a stored test that has no
                 // results queries the data manager on every read.
-                if (afj == null || afj.Any() == false)
+                if (_results == null || _results.Any() == false)
                 {
                     // Only a stored test (TestId not zero) loads results, through the
                     // IAppDataManager resolved from the Caliburn.Micro container; an unsaved test
                     // keeps an empty collection.
-                    if (TestId != 0) afj = new ObservableCollection<ITestResult>(Caliburn.Micro.IoC.Get<Privivia.ObdeRex.Domain.Interfaces.Repository.IAppDataManager>().GetTestResults(this));
-                    if (afj == null)                                               afj = new ObservableCollection<ITestResult>();
+                    if (TestId != 0) _results = new ObservableCollection<ITestResult>(Caliburn.Micro.IoC.Get<Privivia.ObdeRex.Domain.Interfaces.Repository.IAppDataManager>().GetTestResults(this));
+                    if (_results == null)                                               _results = new ObservableCollection<ITestResult>();
                 }
-                return afj;
+                return _results;
             }
         }
 

@@ -38,7 +38,6 @@ using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Services.Calc;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using Dew.Math;
-using Dew.Math.Exceptions;
 using Dew.Signal;
 using NHibernate;
 using Environment = System.Environment;
@@ -93,16 +92,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             get
             {
-                if (results == null || !results.Any())
+                if (_results == null || !_results.Any())
                 {
                     // A test with TestId 0 has nothing stored, so it starts with an empty
                     // collection.
                     if (TestId != 0)
-                        results = new ObservableCollection<ITestResult>(IoC.Get<IAppDataManager>().GetTestResults(this));
+                        _results = new ObservableCollection<ITestResult>(IoC.Get<IAppDataManager>().GetTestResults(this));
 
-                    results ??= new ObservableCollection<ITestResult>();
+                    _results ??= new ObservableCollection<ITestResult>();
                 }
-                return results;
+                return _results;
             }
         }
         #endregion

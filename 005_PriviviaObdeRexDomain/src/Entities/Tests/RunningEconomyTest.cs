@@ -82,6 +82,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         [NonSerialized]
         private readonly QueuedLock _ergoLock = new QueuedLock();
+        private List<ITestData> _tempDataContainer;
         [NonSerialized]
         private readonly List<Thread> _threadList = new List<Thread>();
         /// <summary>
@@ -948,7 +949,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                     if (Offline)
                     {
-                        CorrectSideInResults(_recalculatedResultList, side);
+                        CorrectSideInResults(_recalculatedResults, side);
                     }
                     else
                     {
@@ -1159,7 +1160,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 // Imbalance compares this step with the last stored one as 100·ln(left/right).
                 // Example: left 1.6 m and right 1.5 m give about 6.45; a first step gets 0.
-                var prevResults = !Offline ? Results.ToList() : _recalculatedResultList.ToList();
+                var prevResults = !Offline ? Results.ToList() : _recalculatedResults.ToList();
                 if (prevResults.Any())
                 {
                     var previousResult = (RunningEconomyTestResult)prevResults.LastOrDefault();
@@ -1176,7 +1177,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 if (Offline)
                 {
-                    _recalculatedResultList.Add(_result);
+                    _recalculatedResults.Add(_result);
                 }
             }
 
@@ -1599,7 +1600,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     }
                     else
                     {
-                        _recalculatedResultList.Add(p);
+                        _recalculatedResults.Add(p);
                     }
                 }
 

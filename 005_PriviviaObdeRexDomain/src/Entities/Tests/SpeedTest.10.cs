@@ -6,7 +6,7 @@
  * start timestamp becomes `TimestampOffset`, and every result time is shifted to be relative to
  * that offset. Each branch builds one basic `SpeedTestResult` and, where the calculation
  * succeeded, adds the filtered split results from `AnalyzeSprintData`. Live runs add to `Results`
- * and raise `OnResultDataAvailable`; offline runs add to `Results_` and copy `Taken` from an
+ * and raise `OnResultDataAvailable`; offline runs add to `_recalculatedResults` and copy `Taken` from an
  * existing result. `_motionDataBuffer`, `_start`, `_end` and `_result` are fields, so they carry
  * values from one call to the next.
  */
@@ -328,7 +328,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             if (!Offline)
                                 Results.Add(entry);
                             else
-                                Results_.Add(entry);
+                                _recalculatedResults.Add(entry);
                         }
                     }
                     else
@@ -350,7 +350,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         // in `Results`, or the test's own `Taken` when there is none.
                         var existing = Results.FirstOrDefault(r => r is SpeedTestResult);
                         _result.Taken = existing?.Taken ?? Taken;
-                        Results_.Add(_result);
+                        _recalculatedResults.Add(_result);
                     }
 
                     break;
@@ -492,7 +492,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         {
                             var existing = Results.FirstOrDefault(r => r is SpeedTestResult);
                             _result.Taken = existing?.Taken ?? Taken;
-                            Results_.Add(_result);
+                            _recalculatedResults.Add(_result);
                         }
                     }
 
@@ -668,7 +668,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 if (!Offline)
                                     Results.Add(entry);
                                 else
-                                    Results_.Add(entry);
+                                    _recalculatedResults.Add(entry);
                             }
                         }
                         else if (_conditionId == TestConditionCode.Res || _conditionId == TestConditionCode.Ovr)
@@ -695,7 +695,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 resultX.Taken = Taken;
                             else
                                 resultX.Taken = existing.Taken;
-                            Results_.Add(resultX);
+                            _recalculatedResults.Add(resultX);
                         }
 
 
@@ -715,7 +715,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             }
                             else
                             {
-                                Results_.Add(resultX);
+                                _recalculatedResults.Add(resultX);
                             }
                         }
                     }
@@ -878,7 +878,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             if (!Offline)
                                 Results.Add(entry);
                             else
-                                Results_.Add(entry);
+                                _recalculatedResults.Add(entry);
                         }
                     }
                     else
@@ -896,7 +896,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     {
                         var existing = Results.FirstOrDefault(r => r is SpeedTestResult);
                         _result.Taken = existing?.Taken ?? Taken;
-                        Results_.Add(_result);
+                        _recalculatedResults.Add(_result);
                     }
 
 
@@ -904,10 +904,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 case TestConditionCode.Sst:
                     // The basic result is taken from the existing result with the highest
-                    // `PeakVelocity`. Live runs read `Results`, and offline runs read `Results_`.
+                    // `PeakVelocity`. Live runs read `Results`, and offline runs read `_recalculatedResults`.
                     var tmpResult = !Offline ?
                         Results.ToList().Cast<SpeedTestResult>().OrderBy(r => r.PeakVelocity).LastOrDefault() :
-                        Results_.Cast<SpeedTestResult>().OrderBy(r => r.PeakVelocity).LastOrDefault();
+                        _recalculatedResults.Cast<SpeedTestResult>().OrderBy(r => r.PeakVelocity).LastOrDefault();
                     if (tmpResult != null)
                     {
                         var result = new SpeedTestResult(this)
@@ -926,7 +926,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         if (!Offline)
                             Results.Add(result);
                         else
-                            Results_.Add(result);
+                            _recalculatedResults.Add(result);
 
                     }
 
@@ -950,7 +950,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         if (!Offline)
                             Results.Add(entry);
                         else
-                            Results_.Add(entry);
+                            _recalculatedResults.Add(entry);
 
                     }
                     break;

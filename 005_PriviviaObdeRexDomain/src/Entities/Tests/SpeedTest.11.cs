@@ -4,7 +4,7 @@
  * runs build a ForceVelocitySprint from the results already held. Every path reuses
  * CalculatedDataObject when it is set, so a recording is computed once. Every path also shares
  * TimestampOffset, which makes result times relative to the detected start. Live runs append to
- * Results and raise OnResultDataAvailable; offline runs put results in afg and keep the original
+ * Results and raise OnResultDataAvailable; offline runs put results in _recalculatedResults and keep the original
  * Taken time. Per-step results get their stride number in CreateNewResult and are later completed
  * by RefineAnalysisResults.
  */
@@ -149,7 +149,7 @@ public partial class SpeedTest : TestBase
 
                     // Live results are stamped now and published. Offline results copy the Taken
                     // time of the first stored result, or the test's own Taken time if there is
-                    // none, and go to afg so Results stays untouched.
+                    // none, and go to _recalculatedResults so Results stays untouched.
                     switch (Offline)
                     {
                         case false:
@@ -167,7 +167,7 @@ public partial class SpeedTest : TestBase
                             {
                                 _result.Taken = first.Taken;
                             }
-                            afg.Add(_result);
+                            _recalculatedResults.Add(_result);
                             break;
                     }
                 }
@@ -276,7 +276,7 @@ public partial class SpeedTest : TestBase
                             {
                                 _result.Taken = first.Taken;
                             }
-                            afg.Add(_result);
+                            _recalculatedResults.Add(_result);
                             break;
                     }
                     break;
@@ -438,9 +438,9 @@ public partial class SpeedTest : TestBase
                 {
                     result.Taken = first.Taken;
                 }
-                // Offline, only the summary goes to afg; any step results were already added to
+                // Offline, only the summary goes to _recalculatedResults; any step results were already added to
                 // Results above.
-                afg.Add(result);
+                _recalculatedResults.Add(result);
                 break;
         }
     }

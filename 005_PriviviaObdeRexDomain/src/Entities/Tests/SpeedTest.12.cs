@@ -3,7 +3,7 @@
  * fires, FinishTimerOnElapsed waits until enough distinct cells have reported, or gives up after
  * five retries. It then sorts the crossings by time and calls ValidateSprintResults, which cleans
  * and renumbers them and hands each cell index group to ParseSprintResults. ParseSprintResults
- * picks one crossing per cell, fills Results or NewResults with per-interval timing, and rebuilds
+ * picks one crossing per cell, fills Results or _recalculatedResults with per-interval timing, and rebuilds
  * _motionDataBuffer. RunningOnUi then generates results and, unless recalculating, marks the test
  * finished. _sprintCells, _totalTime and the timestamp offset are shared state, so this call order
  * matters.
@@ -332,7 +332,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 if (!dontClear)
                 {
                     if (TestStatus == TestStatuses.Recalculating)
-                        NewResults.Clear();
+                        _recalculatedResults.Clear();
                     else
                         Results.Clear();
                 }
@@ -390,24 +390,24 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     if (!dontClear)
                     {
                         if (TestStatus == TestStatuses.Recalculating)
-                            NewResults.Add(res_);
+                            _recalculatedResults.Add(res_);
                         else
                             Results.Add(res_);
                     }
                     else
                     {
                         // In lap mode an earlier result at the same distance is replaced. The
-                        // lookup is always made in Results, even when removing from NewResults.
+                        // lookup is always made in Results, even when removing from _recalculatedResults.
                         var testResult = Results.Cast<SpeedTestResult>().FirstOrDefault(t => t.Distance == sprintCell.Dist);
                         if (testResult != null)
                         {
                             if (TestStatus == TestStatuses.Recalculating)
-                                NewResults.Remove(testResult);
+                                _recalculatedResults.Remove(testResult);
                             else
                                 Results.Remove(testResult);
                         }
                         if (TestStatus == TestStatuses.Recalculating)
-                            NewResults.Add(res_);
+                            _recalculatedResults.Add(res_);
                         else
                             Results.Add(res_);
                     }
@@ -596,7 +596,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // Recalculating.
             if (Offline)
             {
-                _testStatus = TestStatuses.CalculatingResults;
+                TestStatusses = TestStatuses.CalculatingResults;
             }
             else
             {
@@ -605,7 +605,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             GenerateTestResults(null);
             if (Offline)
             {
-                _testStatus = TestStatuses.Recalculating;
+                TestStatusses = TestStatuses.Recalculating;
             }
             var husk = new object[] { (int)Functions.FunctionJobDone };
             OnDataAvailable(new TriggerSensor(new PhotocellUnit(), 0), husk);

@@ -16,6 +16,7 @@ using Caliburn.Micro;
 using Castle.Core.Logging;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Converters;
+using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
@@ -287,6 +288,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 }
                     break;
             }
+        }
+
+        /// <summary> The incoming event and the template unit its samples are forwarded with. </summary>
+        private struct OnDataAvailableArg
+        {
+            public DataReceivedEventArgs Args;
+            public ITemplateUnit Timestamp;
         }
 
         /// <summary>

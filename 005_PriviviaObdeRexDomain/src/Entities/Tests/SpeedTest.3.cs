@@ -105,7 +105,7 @@ public partial class SpeedTest : TestBase
 				_photoCellsList = new();
 				var indexedUnitsData = new SortedDictionary<int, ITestData>();
 				var otherData = new List<ITestData>();
-				foreach (var testData in _data)
+				foreach (var testData in _testData)
 				{
 					if ((testData.TemplateUnit.IsPrimary) && ((testData.TemplateUnit.UnitTypeMseId == 13) || (testData.TemplateUnit.UnitTypeMseId == 8)))
 					{
@@ -117,9 +117,9 @@ public partial class SpeedTest : TestBase
 				}
 				var orderedData = new List<ITestData>(indexedUnitsData.Select(t => t.Value).ToList());
 				orderedData.AddRange(otherData);
-				_data = new List<ITestData>(orderedData);
+				_testData = new List<ITestData>(orderedData);
 			}
-			// InitializeTest runs after the reordering, so it sees the ordered _data.
+			// InitializeTest runs after the reordering, so it sees the ordered _testData.
 			InitializeTest();
 			// When StartMode is missing or does not parse, StartTimeMark is left unchanged.
 			if (Enum.TryParse(_template.GetProperty("StartMode"), out StartModes startMode))
@@ -212,8 +212,8 @@ public partial class SpeedTest : TestBase
 				}
 			}
 
-			// If parsing fails, Enum.TryParse sets _firstStepSide to the enum's default value.
-			Enum.TryParse(GetProperty("FirstStepSide"), out _firstStepSide);
+			// If parsing fails, Enum.TryParse sets _firstStep to the enum's default value.
+			Enum.TryParse(GetProperty("FirstStepSide"), out _firstStep);
 		}
 
 		return isInit;

@@ -581,6 +581,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         {
                             // Raise event to show records in UI' chart
 
+                            void raiseData() => OnDataAvailable(e.Sensor, e.Data, t);
                             Task.Factory.StartNew(raiseData);
                         }
 
@@ -610,6 +611,20 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             IoC.Get<ILogger>().Info($"Changing dynaSpeedState from {_dynaSpeedState} to {newState}");
             _dynaSpeedState = newState;
             _canDumpData = true;
+        }
+
+        /// <summary>
+        /// After a state change, sends the new state and the number of buffered samples to the
+        /// test debugger once.
+        /// </summary>
+        private void dump()
+        {
+            if (!_canDumpData)
+                return;
+
+            _canDumpData = false;
+            EventAggregator.PublishOnUIThreadAsync(new MessageForTestDebugger(MessageActions.TestDebug,
+                $"DynaSpeed state> {_dynaSpeedState}, buffered samples> {_motionDataBuffer?.Count ?? 0}"));
         }
 
         /// <summary>

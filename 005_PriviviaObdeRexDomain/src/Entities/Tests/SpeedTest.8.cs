@@ -3,7 +3,7 @@
  * contact times to them. CalculateCodResult handles the buffered data of one run, and
  * CalculateCodResults walks a list of segments, running one calculation per segment. Both pass
  * through UnifyCodData, which builds a timestamp-ordered list, and both hand the numbers to
- * AccelerationDecelerationCalc. Results go to Results in live sessions and to ResultsAft when
+ * AccelerationDecelerationCalc. Results go to Results in live sessions and to _recalculatedResults when
  * Offline, and the first stored result fixes TimestampOffset so later start and end values are
  * relative to it. Contact times come from trigger entries coded 1 and 0, matched to a result whose
  * End lies within a time window.
@@ -100,7 +100,7 @@ public partial class SpeedTest : TestBase
             }
             else
             {
-                if (!this.ResultsAft.Any())
+                if (!this._recalculatedResults.Any())
                 {
                     // The offset assignment is wrapped in CanChangeOffset true then false, so the
                     // flag is raised only for this one assignment.
@@ -217,8 +217,8 @@ public partial class SpeedTest : TestBase
             }
             else
             {
-                this.ResultsAft.Add(this._result);
-                this._result.TestNumber = this.ResultsAft.Count;
+                this._recalculatedResults.Add(this._result);
+                this._result.TestNumber = this._recalculatedResults.Count;
             }
 
             // Applies a contact time that CalculateCodTc parked in _codTcRecord before this result
@@ -308,7 +308,7 @@ public partial class SpeedTest : TestBase
                     }
                     else
                     {
-                        if (!this.ResultsAft.Any())
+                        if (!this._recalculatedResults.Any())
                         {
                             this.CanChangeOffset = true;
                             this.TimestampOffset = calc.TimeStampAtStart;
@@ -402,8 +402,8 @@ public partial class SpeedTest : TestBase
                     }
                     else
                     {
-                        this.ResultsAft.Add(this._result);
-                        this._result.TestNumber = this.ResultsAft.Count;
+                        this._recalculatedResults.Add(this._result);
+                        this._result.TestNumber = this._recalculatedResults.Count;
                     }
 
                     ret = true;
@@ -472,7 +472,7 @@ public partial class SpeedTest : TestBase
         }
         else
         {
-            if (this.ResultsAft.Any()) speedResult = this.ResultsAft.Cast<SpeedTestResult>().LastOrDefault();
+            if (this._recalculatedResults.Any()) speedResult = this._recalculatedResults.Cast<SpeedTestResult>().LastOrDefault();
         }
 
         // check if the last result time is nearly equal to the first contact time
@@ -532,9 +532,9 @@ public partial class SpeedTest : TestBase
 
         if (this.Offline)
         {
-            if (!this.ResultsAft.Any()) return;
+            if (!this._recalculatedResults.Any()) return;
 
-            tempScrList.AddRange(this.ResultsAft.Cast<SpeedTestResult>());
+            tempScrList.AddRange(this._recalculatedResults.Cast<SpeedTestResult>());
         }
 
         foreach (var sprintResult in tempScrList)

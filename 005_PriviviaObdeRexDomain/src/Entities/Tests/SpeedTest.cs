@@ -307,6 +307,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         //the following variables are used to aggregate and dump all generated data
         private bool _canDumpData;
+        private List<ITestResult> tempResultsList = new();
+        private List<ITestResult> _calculatedResults;
+        private TestSide _firstStep;
         
         #endregion
         
@@ -340,17 +343,17 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             get
             {
-                if (results != null && results.Any())
+                if (_results != null && _results.Any())
                 {
-                    return results;
+                    return _results;
                 }
                 if (TestId != 0)
-                    results = new ObservableCollection<ITestResult>(IoC.Get<IAppDataManager>().GetTestResults(this));
+                    _results = new ObservableCollection<ITestResult>(IoC.Get<IAppDataManager>().GetTestResults(this));
 
-                if (results == null)
-                    results = new ObservableCollection<ITestResult>();
+                if (_results == null)
+                    _results = new ObservableCollection<ITestResult>();
 
-                return results;
+                return _results;
             }
             // Writes go through the base property, while reads use the results field directly.
             set => base.Results = value;
@@ -399,7 +402,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         public bool Validated { get; private set; }
 
         /// <summary>
-        /// Rus tests never report extra data, whatever hasExtraData holds. The check needs
+        /// Rus tests never report extra data, whatever _hasExtraData holds. The check needs
         /// ProtocolStep, so with no protocol step the stored flag is returned.
         /// </summary>
         public override bool HasExtraData
@@ -409,10 +412,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 if (ProtocolStep != null && ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.Rus)
                     return false;
                 
-                return hasExtraData;
+                return _hasExtraData;
             }
             
-            protected set => hasExtraData = value;
+            protected set => _hasExtraData = value;
         }
         #endregion
         public bool DsSensorReady { get; set; }
@@ -527,7 +530,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// This is a direct cast: if _template holds an ITemplate that is not a Template, reading
         /// this property throws InvalidCastException.
         /// </summary>
-        public Template Template => (Template)_template;
+        public Template.Template Template => (Template.Template)_template;
 
         //COD
         private const int CodMinTravelDistance = 1;

@@ -35,7 +35,7 @@ using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
-using Telerik.Windows.Controls;
+
 using Timer = System.Timers.Timer;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests;
@@ -51,9 +51,9 @@ public partial class TestBase
     /// </summary>
     public virtual TestStartResult Start(bool customRecording = false, Recording recording = Recording.Off)
     {
-        // afi and the two flags below are reset on every start so that values from an earlier run
+        // TestStatusses and the two flags below are reset on every start so that values from an earlier run
         // are not reused.
-        afi = TestStatuses.Idle;
+        TestStatusses = TestStatuses.Idle;
         _dsuTsUpdated = false;
         _settingupOffset = false;
         var file = new MessageForTestDebugger(MessageActions.TestDebug, $"Threads Running --> {_startThreadCounter}");
@@ -213,6 +213,16 @@ public partial class TestBase
         }
         );
         return TestStartResult.NoError;
+    }
+
+    /// <summary>
+    /// Stops a test that is still running once its stop conditions are met; a test already stopped
+    /// is left as it is.
+    /// </summary>
+    public virtual async Task ConditionalStop()
+    {
+        if (Running)
+            await Stop();
     }
 
     public virtual void StartImportData()

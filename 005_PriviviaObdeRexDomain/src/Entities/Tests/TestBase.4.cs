@@ -14,7 +14,6 @@ using System.Globalization;
 using Caliburn.Micro;
 using Castle.Core.Logging;
 using System.ComponentModel;
-using Ceras.Resolvers;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;

@@ -68,7 +68,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// Empty hook; derived tests override it to react to a setup parameter given as a
         /// type/value pair.
         /// </summary>
-        public virtual void UpdateSetupParameters((TestSetupParameters type, object param) parameter)
+        public virtual void UpdateSetupParameters((TestSetupParameters key, object value) parameter)
         {
         }
 
@@ -130,9 +130,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// Base version returns an empty list; derived tests override it to supply id, name, unit
         /// and conversion text for each exchange value.
         /// </summary>
-        public virtual List<(string exchangeId, string exchangeName, string exchangeUnit, string exchangeConversion)> GetExchangeProperties()
+        public virtual List<(string secretName, string itemName, string originalProperty, string newProperty)> GetExchangeProperties()
         {
-            return new List<(string exchangeId, string exchangeName, string exchangeUnit, string exchangeConversion)>();
+            return new List<(string secretName, string itemName, string originalProperty, string newProperty)>();
         }
 
         /// <summary>

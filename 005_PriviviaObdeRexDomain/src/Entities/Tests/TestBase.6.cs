@@ -4,8 +4,8 @@
  * TimestampOffset set the default window in which wireless recording units are checked for time
  * gaps. Gaps are added to UnitTimeGaps. Test and custom status changes go through single methods
  * that write the bound properties. Recalculation runs in a fixed order: InitRecalculation resets
- * calculation state and sets Skip. The caller then fills afg. FinalizeRecalculation moves afg into
- * afj, persists when recalculating, clears Skip and announces the change.
+ * calculation state and sets Skip. The caller then fills _recalculatedResults. FinalizeRecalculation moves _recalculatedResults into
+ * _results, persists when recalculating, clears Skip and announces the change.
  */
 using System;
 using System.Collections.Generic;
@@ -333,8 +333,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         /// <summary>
         /// Puts the test in offline mode. A test that is NotAvailable, Idle or Finished moves to
-        /// Recalculating. In that case every Data entry is unloaded and aff is dropped. Any other
-        /// status, such as CalculatingResults, copies aff into TempDataContainer instead.
+        /// Recalculating. In that case every Data entry is unloaded and _testData is dropped. Any other
+        /// status, such as CalculatingResults, copies _testData into TempDataContainer instead.
         /// </summary>
         protected virtual bool InitRecalculation(ITestResult initResult = null)
         {
@@ -351,18 +351,18 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     IoC.Get<IAppDataManager>().Unload(d);
                 }
 
-                aff = null;
+                _testData = null;
             }
             else
             {
-                TempDataContainer = new List<ITestData>(aff.ToList());
+                TempDataContainer = new List<ITestData>(_testData.ToList());
             }
 
-            // Calculation objects and afg start empty, so results from an earlier run cannot mix
+            // Calculation objects and _recalculatedResults start empty, so results from an earlier run cannot mix
             // into this one.
             CalculatedDataObject = null;
             CalcObjectCollection.Clear();
-            afg = new List<ITestResult>();
+            _recalculatedResults = new List<ITestResult>();
             // With no raw samples at all, the test returns to Idle and false tells the caller to
             // stop. Otherwise Skip stays true until FinalizeRecalculation clears it.
             if (Data.All(t => t.RawData == null || t.RawData.Count == 0)) //check if raw data is empty (soft sensors)
@@ -375,22 +375,22 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         }
 
         /// <summary>
-        /// Two modes. With a result, only the first entry of afg replaces it: it takes over Taken
-        /// and UserWeight, the old result is deleted, and the new one is added to afj and
-        /// persisted. Without a result, afg is appended to afj. When recalculating, old results are
+        /// Two modes. With a result, only the first entry of _recalculatedResults replaces it: it takes over Taken
+        /// and UserWeight, the old result is deleted, and the new one is added to _results and
+        /// persisted. Without a result, _recalculatedResults is appended to _results. When recalculating, old results are
         /// deleted first and the new ones are persisted.
         /// </summary>
         protected virtual void FinalizeRecalculation(ITestResult result)
         {
             if (result != null)
             {
-                if (afg.Any())
+                if (_recalculatedResults.Any())
                 {
-                    var tempres = afg[0];
+                    var tempres = _recalculatedResults[0];
                     tempres.Taken = result.Taken;
                     tempres.UserWeight = result.UserWeight;
                     IoC.Get<IAppDataManager>().DeleteResult(result);
-                    afj.Add(tempres);
+                    _results.Add(tempres);
                     IoC.Get<IAppDataManager>().Persist(tempres);
                 }
             }
@@ -404,14 +404,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     IoC.Get<IAppDataManager>().DeleteResult(r);
                 }
                 }
-                // afj is cleared only in these two statuses. In any other status the new results
+                // _results is cleared only in these two statuses. In any other status the new results
                 // are appended to the existing ones.
                 if (TestStatus == TestStatuses.CalculatingResults || TestStatus == TestStatuses.Recalculating)
-                    afj.Clear();
+                    _results.Clear();
 
-                foreach (var r in afg)
+                foreach (var r in _recalculatedResults)
                 {
-                    afj.Add(r);
+                    _results.Add(r);
                     if (TestStatus == TestStatuses.Recalculating)
                     {
                     IoC.Get<IAppDataManager>().Persist(r);

@@ -173,6 +173,21 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private string _status;
         protected bool _ignoreTestStatusChange;
         protected bool _hasExtraData = true;
+        /// <summary>
+        /// Backing of Results; the tests that load results lazily fill it in their Results getter.
+        /// </summary>
+        protected ObservableCollection<ITestResult> _results;
+        /// <summary>
+        /// Results of a recalculation; InitRecalculation empties it and FinalizeRecalculation moves
+        /// them into Results.
+        /// </summary>
+        protected List<ITestResult> _recalculatedResults;
+        /// <summary> The side the next step of a sprint is given. </summary>
+        protected TestSide afk;
+        private ObservableCollection<ITestResult> _dummyResults;
+        private List<ITestData> _dummyData;
+        private object _autoFilter;
+        private List<object[]> _bufferedData;
         [NonSerialized]
         protected Tuple<string, string, TestViewLedColors, string, bool?> _lastCustomStatus;
 
@@ -404,7 +419,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             get => _protocolStep;
             set => _protocolStep = value;
         }
-        public  virtual ObservableCollection<ITestResult> Results { get; set; }
+        public  virtual ObservableCollection<ITestResult> Results { get => _results; set => _results = value; }
         public TestSide TestSide { get; set; }
         public TurnLeg TurnLeg { get; set; }
         public string Comment { get; set; }
@@ -532,6 +547,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         }
         public int RequiredTime { get; set; }
         public List<ITemplateUnit> UnitTypesList { get; set; }
+        public virtual Guid WelmeviaId { get; set; }
         public Guid AmirId { get; set; }
         public bool ShouldNotUpdate { get; set; }
 
