@@ -27,6 +27,7 @@ using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Services.Calc;
+using Convert = System.Convert;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using Caliburn.Micro;
 using Castle.Core.Logging;

@@ -38,6 +38,7 @@ using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Domain.Services.Calc;
+using Convert = System.Convert;
 using Privivia.ObdeRex.Domain.Services.Tools;
 
 namespace Privivia.ObdeRex.Domain.Entities.Tests;

@@ -54,6 +54,18 @@ public sealed partial class JumpTest : TestBase
 
 #region method
     /// <summary>
+    /// Evaluates one force curve of a shallow countermovement jump for the side under the
+    /// template's condition, with the lowest displacement, the fit coefficients and the height
+    /// the caller found.
+    /// </summary>
+    private void CalcCmjShallow(List<(int, float)> dataBuffer, TestSide side, int activeSensors,
+        ref float sampleIntervalSec, ref float minDisplacement, ref double[] coefficients, ref double hcg)
+    {
+        CalculateJumpResults(dataBuffer, side, ProtocolStep.Template.Condition.TestConditionId, sampleIntervalSec,
+            ref coefficients, hcg, minDisplacement, activeSensors);
+    }
+
+    /// <summary>
     /// Each buffer item pairs a time stamp (Item1) with a force (Item2). The phase indices must
     /// already be set and must lie inside the buffer, because they are indexed directly. coeffs is
     /// passed by ref, so the caller ends up with the coefficients of the last window that was

@@ -32,7 +32,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             // A false result ends the run before any entry is processed and before
             // FinalizeRecalculation.
-            if (!InitRecalculation(result))
+            if (!InitRecalculation(result as ITestResult))
                 return;
 
             var jumpType = ProtocolStep.Template.Condition.TestConditionId;
@@ -173,7 +173,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 }
             }
 
-            FinalizeRecalculation(result);
+            FinalizeRecalculation(result as ITestResult);
 
              
         }

@@ -20,6 +20,18 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests;
 public sealed partial class JumpTest : TestBase
 {
     /// <summary>
+    /// Evaluates one force curve of a drop, hopping or countermovement jump for the side under
+    /// the template's condition; the sampling and body-weight values come from the caller's
+    /// sample loop.
+    /// </summary>
+    private void CalcJump(List<(int, float)> dataBuffer, TestSide side, int activeSensors, ref int sampleInterval,
+        ref float sampleIntervalSec, ref float massInNewton)
+    {
+        UpDateResults(dataBuffer, side, ProtocolStep.Template.Condition.TestConditionId, sampleIntervalSec,
+            sampleInterval, massInNewton, activeSensors);
+    }
+
+    /// <summary>
     /// sampleIntervalSec drives the integrations, while sampleInterval scales sample counts into
     /// the time units that are later divided by 1000 to give seconds.
     /// </summary>

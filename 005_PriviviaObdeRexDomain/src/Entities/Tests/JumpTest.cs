@@ -92,7 +92,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// NonSerialized, left out when the test is serialized.
         /// </summary>
         [NonSerialized]
-        private List<(int timeStamp,float weight)> _forceList = [];
+        private List<(int timeStamp,float force)> _forceList = [];
         private List<float> _AvgList = [];
 
         [NonSerialized]

@@ -25,7 +25,7 @@ public partial class SpeedTest : TestBase
             if (!Offline)
             {
                 Started = false;
-                await base.Stop(silent: false);
+                await base.Stop(silentStop: false);
             }
             _timeoffsetRegistered = false;
 
@@ -101,7 +101,7 @@ public partial class SpeedTest : TestBase
             if (!Offline)
             {
                 Started = false;
-                await base.Stop(silent: false);
+                await base.Stop(silentStop: false);
             }
 
             if (TestStatus != TestStatuses.Recalculating

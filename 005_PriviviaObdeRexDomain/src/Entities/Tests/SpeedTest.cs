@@ -269,12 +269,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private CircularStack<object[]> _codPreStartBuffer = new CircularStack<object[]>(150);
         private List<(int, double, double, double)> _codDirectionCheckList = new  List<(int, double, double, double)>();
         private int _codTestStopTime = 1000;
-        private List<(int timestamp, byte triggerCode)> _codTriggerDataList = new List<(int timestamp, byte triggerCode)>();
+        private List<(int time, byte code)> _codTriggerDataList = new List<(int time, byte code)>();
 
         /// <summary>
         /// Each COD segment is stored as a start time, an end time and its DynaDirection.
         /// </summary>
-        private List<(int startTime, int endTime, DynaDirection direction)> _codSegmentsCollection = new List<(int startTime, int endTime, DynaDirection direction)>();
+        private List<(int start, int end, DynaDirection direction)> _codSegmentsCollection = new List<(int start, int end, DynaDirection direction)>();
 
         /// <summary>
         /// Each input source has a sensor and a template unit, kept next to its data list above.
@@ -549,7 +549,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// <summary>
         /// Holds a COD direction together with the force and resistance values recorded for it.
         /// </summary>
-        private (DynaDirection codDirection, double force, double resistance) _operatingDirection;
+        private (DynaDirection Direction, double MaxPosition, double MinPosition) _operatingDirection;
 
         /// <summary>
         /// Returns which loop we are currently in
@@ -560,7 +560,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// NestedLoopStatus and CurrentNestedPath only read and write their backing fields declared
         /// below.
         /// </summary>
-        public (int numberOfNestedPaths, bool active) NestedLoopStatus { get => _nestedLoopStatus; set => _nestedLoopStatus = value; }
+        public (int numberOfPaths, bool allNestedPathsCompleted) NestedLoopStatus { get => _nestedLoopStatus; set => _nestedLoopStatus = value; }
 
         /// <summary>
         /// Returns the distance after which the system detects passing for nested COD
@@ -589,9 +589,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private int _goTimestamp;
         private List<KeyValuePair<int, object[]>> _contactGridTempBuffer;
         
-        private (int numberOfNestedPaths, bool active) _nestedLoopStatus;
+        private (int numberOfPaths, bool allNestedPathsCompleted) _nestedLoopStatus;
 
-        private ValueTuple<int, int> _codTcRecord;
+        private (int time, int tc) _codTcRecord;
         private SingleCodState _singleCodState;
 
         private enum SingleCodState { None, Started, Turned, RunningBack }

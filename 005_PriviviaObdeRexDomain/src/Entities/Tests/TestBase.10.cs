@@ -110,7 +110,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     {
                         // Asks the unit for its timestamp, then polls every 50 ms until
                         // TimestampUpdated is set or 150 s pass.
-                        _dsu.GetStatus(getTimeStamp: true);
+                        _dsu.GetStatus(sendStatus: true, resetTimeStamp: false);
 
                         using (var timeoutCts = new CancellationTokenSource(TimeSpan.FromSeconds(150)))
                         {
@@ -252,7 +252,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     return;
                 }
 
-                _dsu.GetStatus(getTimeStamp: true);
+                _dsu.GetStatus(sendStatus: true, resetTimeStamp: false);
 
                 using var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(200));
 

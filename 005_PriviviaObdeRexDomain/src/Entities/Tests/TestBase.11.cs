@@ -57,7 +57,7 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
     /// customRecording is false, recording is ignored and each unit's DefaultRecording is sent
     /// instead.
     /// </summary>
-    private void PrepareUnitsForDataRequest(List<IUnit> wirelessUnits, bool customRecording, Recording? recording)
+    private void PrepareUnitsForDataRequest(List<IUnit> wirelessUnits, bool customRecording, Recording recording)
     {
         // One timer is reused for every unit, both here and in the retry rounds; with AutoReset
         // false it sets Enabled to false when it fires once, and the wait loops rely on that to

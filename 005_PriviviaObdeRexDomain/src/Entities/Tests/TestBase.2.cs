@@ -108,7 +108,7 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
 
 	public virtual void Recalculate(object result = null)
 	{
-		if (!InitRecalculation(result))
+		if (!InitRecalculation(result as ITestResult))
 			return;
 
 		CalculatedDataObject = null;
@@ -206,7 +206,7 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
 			if (isDummy)
 				templateUnit.PreferredSensor = null;
 		}
-		FinalizeRecalculation(result);
+		FinalizeRecalculation(result as ITestResult);
 	}
 
 #endregion

@@ -121,7 +121,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             return true;
         }
 
-        public void OnDataAvailable(ISensor sensor, object[] data, ITemplateUnit templateUnit)
+        public void OnDataAvailable(ISensor sensor, object[] data, ITemplateUnit templateUnit = null)
         {
             DataAvailable?.Invoke(sensor, data, this, templateUnit);
         }

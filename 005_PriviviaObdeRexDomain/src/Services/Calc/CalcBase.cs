@@ -698,13 +698,13 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
         /// </summary>
         [field: NonSerialized]
         // don't serialize, difficult structure. recalculated each time
-        public virtual List<(int, int)> ContactTimeFlightTime { get; set; }
+        public virtual List<(int contactTime, int flightTime)> ContactTimeFlightTime { get; set; }
 
         /// <summary>
         /// Unlike its neighbours, AngVeltcAngVeltr has no NonSerialized attribute, so its pairs are
         /// written whenever a CalcBase is serialized through its Serializable marking.
         /// </summary>
-        public virtual List<(int, int)> AngVeltcAngVeltr { get; set; }
+        public virtual List<(int angVeltc, int angVeltr)> AngVeltcAngVeltr { get; set; }
 
         [field: NonSerialized]
         // don't serialize, difficult structure. recalculated each time

@@ -696,7 +696,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                         residualDoubleFFT.Add(parameters.Velocity[i] - VelocityFilteredAry[i]);
                     }
 
-                    var result = simpleFft.CalfFFt(residualDoubleFFT, 200);
+                    var result = simpleFft.CalfFFt(residualDoubleFFT, 200, true, false);
                     int maxIndex = 0;
                     double maxPower = 0d;
                     for (int i = 0; i < result.Count; i++)

@@ -266,7 +266,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc {
         /// single coefficient; it contains no speed term.
         /// </summary>
         public static float AerodynamicFrictionCoefficient(float bodyWeightInKg, float heightInMeters,
-            float airTemperatureC, float airPressureInTorr) {
+            float airTemperatureC = 0f, float airPressureInTorr = 760f) {
             // Scales the base density by pressure relative to 760 torr and by a temperature
             // factor; at 760 torr and 0 °C both factors are 1 and density is 1.293.
             var airDensity = 1.293f * (airPressureInTorr / 760f) * (273 / (273 - airTemperatureC)); //kg/m^3

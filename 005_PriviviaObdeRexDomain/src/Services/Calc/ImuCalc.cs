@@ -83,10 +83,10 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
         public override List<Point> ImpactProfileUpper10 { get; set; }
         public override int StartDistanceOffset { get; set; }
 
-        public override List<(int, int)> ContactTimeFlightTime { get; set; }
+        public override List<(int contactTime, int flightTime)> ContactTimeFlightTime { get; set; }
 
 
-        public override List<(int, int)> AngVeltcAngVeltr { get; set; }
+        public override List<(int angVeltc, int angVeltr)> AngVeltcAngVeltr { get; set; }
 
         public override List<(int, double)> LegExtensionBrakeImpulse { get; set; }
 
@@ -491,11 +491,11 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             // The relative times returned by this call form the single time axis, and gyro indices
             // are read against it too, so both upsampled series must line up index by index.
             _totAccAryUpsampled = GenericCalc.Upsample(normTime, Xacc, samplingRate, upSampling, ref rtnStartTime,
-                TimeScale: true);
+                secondMethod: true);
             var rtnStartTime2 = new float[0];
 
             _totGyrAryUpsampled = GenericCalc.Upsample(normTime, Xgyro, samplingRate, upSampling, ref rtnStartTime2,
-                TimeScale: true);
+                secondMethod: true);
             cnt = _totAccAryUpsampled.Length;
 
             _timeAryUpsampled = new int[cnt];
@@ -650,7 +650,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
         /// was given; with the unit on, (Both, false) signals no decision. With data, tuples are
         /// ordered by Item3, Item2 picks the peak and the sign of Item1 decides the side.
         /// </summary>
-        public (TestSide side, bool sideFound) FindSide(List<(float, float, int)> zAngVelCollection)
+        public (TestSide Side, bool sideFound) FindSide(List<(float, float, int)> zAngVelCollection)
         {
             var rslt = (TestSide.Both, false);
             if (zAngVelCollection == null ||

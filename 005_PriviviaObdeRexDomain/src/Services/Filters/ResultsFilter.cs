@@ -14,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Services.Filters;
 
 public static class ResultsFilter
 {
-    public static IEnumerable<ITestResult> FilterResults(IEnumerable<ITestResult> results)
+    public static IEnumerable<ITestResult> FilterResults(this IEnumerable<ITestResult> results)
     {
         // Null gives an empty list, so callers always get a non-null sequence back.
         if (results == null)
