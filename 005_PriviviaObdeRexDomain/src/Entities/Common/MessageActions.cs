@@ -238,6 +238,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         EditSeq,
         DfgLoadControl,
         SetParameterForLoadControl,
-        Test
+        Test,
+        TreatmentTransferStart,
+        TreatmentTransferReset,
+        ChangeStatusMessage,
+        ClearStatusMessage
     }
 }

@@ -26,5 +26,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         /// </summary>
         PullinSpeed,
         UnitParameters,
+        BaseRfGroup,
+        GazelTable,
+        MrfTable,
+        ImplantId,
+        NextFreeImplant,
     }
 }
