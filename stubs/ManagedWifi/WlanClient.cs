@@ -1,7 +1,7 @@
 // Stand-in for ManagedWifi.WlanClient: one adapter (WLAN_INTERFACE_GUID) connected to one CCMP network with a profile (WLAN_SSID); none when they are not set.
 using System;
 using System.Text;
-using ManagedWifi.Wlan;
+using static ManagedWifi.Wlan;
 
 namespace ManagedWifi
 {

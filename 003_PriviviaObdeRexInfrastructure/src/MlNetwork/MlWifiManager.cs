@@ -8,7 +8,7 @@
  * INetProxy link and raises ConnectionCompleted.
  */
 using ManagedWifi;
-using ManagedWifi.Wlan;
+using static ManagedWifi.Wlan;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using System;
 using System.Collections.Generic;

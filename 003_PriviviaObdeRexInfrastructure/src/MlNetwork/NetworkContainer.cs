@@ -7,7 +7,7 @@
 using System;
 using System.Text;
 using ManagedWifi;
-using ManagedWifi.Wlan;
+using static ManagedWifi.Wlan;
 
 namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 {

@@ -8,6 +8,7 @@
  * each row in key order and filling the derived columns.
  */
 using System;
+using Convert = System.Convert;
 using System.Collections.Generic;
 using System.Linq;
 using Castle.Core.Logging;

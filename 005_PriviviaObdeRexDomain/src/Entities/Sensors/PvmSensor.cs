@@ -8,6 +8,7 @@
  * ExtendCollection replays the stored motion samples through ImuOrientation to append tilt angles.
  */
 using System;
+using Convert = System.Convert;
 using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;

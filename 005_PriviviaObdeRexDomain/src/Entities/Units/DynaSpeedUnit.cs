@@ -45,6 +45,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 		/// </summary>
 		private Guid _tempTableId;
 		/// <summary>
+		/// Name of the setup or data-table outcome last raised through PropertyChanged.
+		/// </summary>
+		private string _lastOutcome;
+		public bool SetupOk => _lastOutcome == nameof(SetupOk);
+		public bool SetupFailed => _lastOutcome == nameof(SetupFailed);
+		public bool DefaultDataTable => _lastOutcome == nameof(DefaultDataTable);
+		public bool DataTableImplemented => _lastOutcome == nameof(DataTableImplemented);
+		/// <summary>
 		/// True when the table request in flight has deleteTable == 1; it decides whether
 		/// DefaultDataTable or SetupFailed is treated as a deletion outcome.
 		/// </summary>
@@ -479,7 +487,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 							}
 							IoC.Get<ILogger>().Info("Ack OK received -SetupOk-");
 
-							NotifyOnPropertyChanged(nameof(SetupOk));
+							_lastOutcome = nameof(SetupOk); NotifyOnPropertyChanged(nameof(SetupOk));
 							break;
 						// Stopping the timer and marking the acknowledgement keeps
 						// TimeoutTimerOnElapsed from raising ResendCommand.
@@ -517,7 +525,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					// failed.
 					if (command == 0x3A)
 					{//0x3A by unsufficient data
-						NotifyOnPropertyChanged(nameof(SetupFailed));
+						_lastOutcome = nameof(SetupFailed); NotifyOnPropertyChanged(nameof(SetupFailed));
 					}
 					else
 					{
@@ -531,7 +539,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					// Same as the out-of-range case: a 0x3A rejection ends the upload as failed.
 					if (command == 0x3A)
 					{
-						NotifyOnPropertyChanged(nameof(SetupFailed));
+						_lastOutcome = nameof(SetupFailed); NotifyOnPropertyChanged(nameof(SetupFailed));
 					}
 					else
 					{
@@ -545,14 +553,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					// Table outcomes are raised for any command byte; the table handler decides
 					// what they mean.
 					IoC.Get<ILogger>().Info("Default table implemented");
-					NotifyOnPropertyChanged(nameof(DefaultDataTable));
+					_lastOutcome = nameof(DefaultDataTable); NotifyOnPropertyChanged(nameof(DefaultDataTable));
 
 					break;
 				case Common.Acknowledge.DataTableImplement:
 
 					IoC.Get<ILogger>().Info("Data table implemented");
 
-					NotifyOnPropertyChanged(nameof(DataTableImplemented));
+					_lastOutcome = nameof(DataTableImplemented); NotifyOnPropertyChanged(nameof(DataTableImplemented));
 
 					break;
 				default:

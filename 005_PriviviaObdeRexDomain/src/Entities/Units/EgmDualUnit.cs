@@ -145,7 +145,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     // Block id 3 carries wireless settings and is passed whole, id byte included.
                     case 3:
                         // New Wifi Settings
-                        SetWirelessMode(block);
+                        SetWirelessMode(block, 0);
                         break;
 
                 }

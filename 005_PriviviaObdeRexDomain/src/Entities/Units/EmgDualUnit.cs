@@ -117,7 +117,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     // ignored.
                     case 3:
                         // New Wifi Settings
-                        SetWirelessMode(block);
+                        SetWirelessMode(block, 0);
                         break;
 
                 }

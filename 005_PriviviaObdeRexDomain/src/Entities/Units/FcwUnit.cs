@@ -127,7 +127,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                         break;
                     case 3:
                         // New Wifi Settings
-                        SetWirelessMode(block);
+                        SetWirelessMode(block, 0);
                         break;
                 }
 

@@ -129,14 +129,14 @@ public class FingerStrengthUnit : Ml6
                     // holds 11 entries of four tuples each, one per disc A to D. The list is
                     // shared by reference, so adding through the copied tuple updates the stored
                     // entry.
-                    var pointData = CalibrationData.FirstOrDefault(cd => cd.point == point);
+                    var pointData = CalibrationData.FirstOrDefault(cd => cd.Item1 == point);
                     if (pointData.IsDefault())
                     {
                         pointData = (point, new() { t });
                         CalibrationData.Add(pointData);
                     }
                     else
-                        pointData.points.Add(t);
+                        pointData.Item2.Add(t);
 
                     point++;
                 }

@@ -126,7 +126,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             var result = base.Register(data);
             FindOrAdd(this, "Calibration", true);
             // Blocks the calling thread for 500 ms between registration and the stop command.
-            System.Threading.Thread.Sleep(500);
+            global::System.Threading.Thread.Sleep(500);
             this.Send(7, new byte[] { 0, 0, 0, 0, 5, 0 });
             return result;
         }
@@ -148,7 +148,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                             h2Offset[0], h2Offset[1], h2Offset[2], h2Offset[3]
                         });
             }
-            System.Threading.Thread.Sleep(250);
+            global::System.Threading.Thread.Sleep(250);
             buffer[0] = 0;
             buffer[1] = 0;
             buffer[2] = 0;
@@ -195,7 +195,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 Array.Copy(BitConverter.GetBytes(h1Offset), 0, buffer, index, 2);
                 Array.Copy(BitConverter.GetBytes(h1), 0, buffer, index + 2, 4);
                 this.Send(7, buffer);
-                System.Threading.Thread.Sleep(250);
+                global::System.Threading.Thread.Sleep(250);
             }
             return true; 
         }

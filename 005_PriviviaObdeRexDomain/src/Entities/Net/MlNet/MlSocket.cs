@@ -988,7 +988,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                         // does not interpret it and receives only later blocks.
                         if (unit != null)
                         {
-                            unit.Interpret(command, data, isRaw);
+                            ((Unit)unit).Interpret(command, data, isRaw);
                         }
                     }
                     catch (Exception exp)
@@ -1424,7 +1424,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                     byte targetMseId = data[0];
                     if (this._dataUnit != null && this._dataUnit.UnitType.MseId == targetMseId)
                     {
-                        this._dataUnit.Interpret(command, data, raw);
+                        ((Unit)this._dataUnit).Interpret(command, data, raw);
                     }
                 }
 

@@ -10,6 +10,7 @@
  */
 using Caliburn.Micro;
 using System;
+using Convert = System.Convert;
 using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;

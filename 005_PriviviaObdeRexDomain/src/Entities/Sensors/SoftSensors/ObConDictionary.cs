@@ -33,6 +33,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
             }
         }
 
+        public bool Remove(TKey key)
+        {
+            return TryRemove(key, out _);
+        }
+
+        /// <summary>
+        /// A copy of the entries as they stand now.
+        /// </summary>
+        public KeyValuePair<TKey, TValue>[] SnapshotAll()
+        {
+            return ToArray();
+        }
+
         public new void Clear()
         {
             base.Clear();
