@@ -6,8 +6,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Controls")]
-[assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Controls.GridView")]
-[assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Data")]
 
 namespace Telerik.Windows
 {
@@ -140,12 +138,4 @@ namespace Telerik.Windows.Controls
             }
         }
     }
-}
-
-namespace Telerik.Windows.Controls.GridView
-{
-}
-
-namespace Telerik.Windows.Data
-{
 }
