@@ -18,25 +18,19 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
-using Privivia.ObdeRex.Domain.Entities.Branding;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Objects;
 using Privivia.ObdeRex.Domain.Entities.Reports;
 using Privivia.ObdeRex.Domain.Entities.Reports.DataEntities;
-using Privivia.ObdeRex.Domain.Entities.Results.Base;
 using Privivia.ObdeRex.Domain.Entities.System;
-using Privivia.ObdeRex.Domain.Entities.Test.ExtendedTests;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Entities.TestResults.Base;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using DistanceConverter = Privivia.ObdeRex.Domain.Entities.Converters.DistanceConverter;
-using LengthConverter = Privivia.ObdeRex.Domain.Entities.Converters.LengthConverter;
 using VelocityConverter = Privivia.ObdeRex.Domain.Entities.Converters.VelocityConverter;
 
 namespace Privivia.ObdeRex.Domain.Services.Report

@@ -6,23 +6,11 @@
  */
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Privivia.ObdeRex.Domain.DAOs.Results;
-using Privivia.ObdeRex.Domain.DAOs.SubjectManagement;
-using Privivia.ObdeRex.Domain.DAOs.TestResults;
-using Privivia.ObdeRex.Domain.DAOs.Tests;
 using Privivia.ObdeRex.Domain.Entities;
-using Privivia.ObdeRex.Domain.Entities.Communication;
-using Privivia.ObdeRex.Domain.Entities.DeviceManagement;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Protocols;
-using Privivia.ObdeRex.Domain.Entities.Subjects;
-using Privivia.ObdeRex.Domain.Entities.TestConditions;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Entities.TestTypes;
-using Privivia.ObdeRex.Domain.Interfaces.DeviceManagement;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
-using Privivia.ObdeRex.Domain.Services.AppSettings;
 using Privivia.ObdeRex.Domain.Services.Filters;
 
 namespace Privivia.ObdeRex.Domain.Services.Report;

@@ -21,7 +21,6 @@ using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Services.Calc;
-using Privivia.ObdeRex.Domain.Services.Converters;
 
 namespace Privivia.ObdeRex.Domain.Services.Report
 {

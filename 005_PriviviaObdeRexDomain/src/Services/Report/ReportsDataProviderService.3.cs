@@ -20,7 +20,6 @@ using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Reports.DataEntities;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Extensions;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;

@@ -17,8 +17,8 @@ using Privivia.ObdeRex.Domain.Interfaces;
 namespace Privivia.ObdeRex.Domain.Services.Report
 {
 
-    [DataObject]
-    public class ReportsDataProviderService
+    
+    public partial class ReportsDataProviderService
     {
 	    [DataObjectMethod(DataObjectMethodType.Select, false)]
 	    [Obsolete("use another GetIsometricTableData")]

@@ -26,8 +26,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
     /// DataObject and the DataObjectMethod attributes below come from System.ComponentModel and
     /// mark the class and its Select methods for design-time data-source discovery.
     /// </summary>
-    [DataObject]
-    public class ReportsDataProviderService
+    public partial class ReportsDataProviderService
     {
         /// <summary>
         /// Cast throws InvalidCastException if any result is not a JumpTestResult, before the Valid

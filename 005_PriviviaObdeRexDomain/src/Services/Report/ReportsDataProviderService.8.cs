@@ -16,26 +16,15 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
-using Privivia.ObdeRex.Domain.Entities.Common.FileIO;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Reports;
 using Privivia.ObdeRex.Domain.Entities.Reports.DataEntities;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Entities.Tests.TestSessionEntities;
-using Privivia.ObdeRex.Domain.Entities.Tests.TestSessionEntities.Instances;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Entities.Users;
 using Privivia.ObdeRex.Domain.Helpers;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Domain.Repositories;
-using Privivia.ObdeRex.Domain.Repositories.Interfaces;
-using Privivia.ObdeRex.Domain.ServiceLinks;
-using Privivia.ObdeRex.Domain.Services.Report.Interfaces;
-using Privivia.ObdeRex.Domain.Services.TestSession;
-using Privivia.ObdeRex.Domain.Services.TestSession.Template;
 using NHibernate;
 using NHibernate.Mapping;
-using ISession = Privivia.ObdeRex.Domain.Interfaces.Tests.ISession;
 
 
 #endregion

@@ -26,7 +26,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report;
 /// method to data-source tools that look for these attributes.
 /// </summary>
 [DataObject]
-public class ReportsDataProviderService
+public partial class ReportsDataProviderService
 {
     private string _parameter;
 
