@@ -14,7 +14,7 @@ public class NoiseLevel : INoiseLevel
 
     public virtual ITemplate Template { get; set; } = null!;
 
-    public virtual Variable Variable { get; set; } = null!;
+    public virtual Variable Variable { get; set; }
 
     public virtual double Min { get; set; }
 

@@ -1063,7 +1063,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
             // settings.
             if (PreferredUnit != null && PreferredUnit is DynaSpeedUnit)
             {
-                ((DynaSpeedUnit) PreferredUnit).RequestData(MpuCommands.Command58, MpuActions.Action14, value);
+                ((DynaSpeedUnit) PreferredUnit).RequestData(MpuCommands.Command58, MpuActions.Action14, new object[] { value });
             }
         }
 

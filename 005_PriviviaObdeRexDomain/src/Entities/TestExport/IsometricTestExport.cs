@@ -19,6 +19,8 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport {
 
         public void GetExcelSheet(TestBase test, C1XLBook book) {}
 
+        public void GetExcelSheet(ITestResult test, C1XLBook book) => GetExcelSheet((IsometricStrengthTestResult)test, book);
+
         public void GetExcelSheet(IsometricStrengthTestResult testResult, C1XLBook book) {
 
           var person = testResult.Test.Person;

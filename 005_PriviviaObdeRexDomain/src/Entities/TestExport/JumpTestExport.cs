@@ -19,6 +19,9 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport {
 
 		public TestBase Test { get; set; }
 
+		public void GetExcelSheet(ITestResult test, C1XLBook book) {
+		}
+
 		public void GetExcelSheet(TestBase test, C1XLBook book) {
 
 			var bodyWeight = test.UsedWeight;

@@ -407,13 +407,10 @@ namespace Privivia.ObdeRex.Domain.Entities.TestResults
 
             try{
 
-                // The logger factory has no providers configured and only serves the
-                // MapperConfiguration constructor.
-                var loggerFactory = LoggerFactory.Create(builder => { });
 
                 // The configuration lambda registers no maps, and a new configuration and mapper
                 // are built on every call.
-                var mapper = new Mapper(new MapperConfiguration(cfg => { }, loggerFactory));
+                var mapper = new Mapper(new MapperConfiguration(cfg => { }));
 
                 // Map<JumpTestResult> builds a new destination object from this one.
                 result = mapper.Map<JumpTestResult>(this);

@@ -9,10 +9,12 @@
  */
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
@@ -70,6 +72,8 @@ namespace Privivia.ObdeRex.Domain.Entities.TestResults
         public double IntervalTime { get; set; }
         [VariableReference(Variable.FinishTime)]
         public double RunTime { get; set; }
+        /// <summary> The time at Distance, as the force-velocity fit reads it. </summary>
+        public double Time => RunTime;
         public double? CycleTime { get; set; }
         [VariableReference(Variable.AverageVelocity)]
         public double AverageVelocity { get; set; }
@@ -560,6 +564,16 @@ namespace Privivia.ObdeRex.Domain.Entities.TestResults
         #endregion
 
         #region Constructors
+
+        /// <summary> The display-unit conversions behind the Ui properties. </summary>
+        private static class Converters
+        {
+            public static double Velocity(double value) =>
+                global::System.Convert.ToDouble(new VelocityConverter().Convert(value, typeof(double), null, CultureInfo.CurrentCulture));
+
+            public static float Distance(double value) =>
+                global::System.Convert.ToSingle(new DistanceConverter().Convert(value, typeof(float), null, CultureInfo.CurrentCulture));
+        }
 
         public SpeedTestResult()
         {

@@ -15,6 +15,7 @@ using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
+using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 using System;

@@ -135,7 +135,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private bool _canProcessData;
         private long _ignoreTime;
         [NonSerialized]
-        private List<(DateTime RecordedTime, float, TestSide)> djInitData;
+        private List<(DateTime taken, float bodyWeight, TestSide side)> djInitData;
 
 
         #endregion Fields

@@ -57,7 +57,7 @@ public partial class SpeedTest : TestBase
             if (!Offline)
             {
                 Started = false;
-                await base.Stop(silent:false);
+                await base.Stop(silentStop:false);
             }
             _timeoffsetRegistered = false;
 

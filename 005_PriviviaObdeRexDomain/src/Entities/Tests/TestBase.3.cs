@@ -165,7 +165,7 @@ public partial class TestBase
             // takes a snapshot of the proxy's list before the requests go out.
             foreach (var u in IoC.Get<INetProxy>().Units.Where(t => t is RfHost).ToList())
             {
-                u.RequestData(TransmitMode.AutoSend, WirelessMode.Skip);
+                u.RequestData(TransmitMode.AutoSend, WirelessMode.Skip, u.DefaultTransferRate, u.DefaultRecording);
             }
         }
         return StartTest();

@@ -97,7 +97,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     wirelessUnit.RequestData(TransmitMode.AutoSend,
                         WirelessMode.Start,
                         wirelessUnit.DefaultTransferRate,
-                        customRecording,
+                        customRecording ? recording : wirelessUnit.DefaultRecording,
                         Privivia.ObdeRex.Domain.Entities.Units.DataPackageMode.Standard,
                         RequestedDataType.CalcData,
                         FileActionCommand.UseStandardFileName,

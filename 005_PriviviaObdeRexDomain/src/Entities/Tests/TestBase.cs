@@ -222,7 +222,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         [NonSerialized]
         private readonly ObservableCollection<Task> _wdtTaskList = new ObservableCollection<Task>();
 
-        private readonly List<ISensor> _outOfRangeAtStartList = new List<ISensor>();
+        private List<ISensor> _outOfRangeAtStartList = new List<ISensor>();
 
         /// <summary>
         /// Pairs each sensor with its own channel of DataReceivedEventArgs; NonSerialized, so it is

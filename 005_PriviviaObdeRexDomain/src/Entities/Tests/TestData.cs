@@ -209,6 +209,24 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         public int Buffer { get => _buffer; set { _buffer = Math.Max(0, value); } }
 
         /// <summary>
+        /// The id of the unit's preferred sensor as bytes, lowest byte first.
+        /// </summary>
+        public byte[] SensorId => BitConverter.GetBytes(TemplateUnit?.PreferredSensor?.SensorId ?? 0);
+
+        /// <summary>
+        /// Caches one live sample in RawData under its timestamp; samples arrive from pool threads,
+        /// so the collection is locked while it is written.
+        /// </summary>
+        public void EnqueueValue(int timestamp, object[] data)
+        {
+            var rawData = RawData;
+            lock (rawData)
+            {
+                rawData[timestamp] = data;
+            }
+        }
+
+        /// <summary>
         /// Use to get the most accurate version of the test unit.
         /// </summary>
         public ITemplateUnit CommonTempUnit => this is MultiTestData ? ((MultiTestData)this).CombinedTemplateUnit : TemplateUnit;

@@ -35,6 +35,7 @@ namespace Privivia.ObdeRex.Domain.Interfaces.Tests
         ObjectArrayDictionary2 RawData { get; set; }
         bool DataCleared { get; set; }
         int Buffer { get; set; }
+        byte[] SensorId { get; }
 
         #endregion Db model
 
@@ -67,6 +68,7 @@ namespace Privivia.ObdeRex.Domain.Interfaces.Tests
         /// ClearData takes no arguments; DataCleared is settable on its own.
         /// </summary>
         void ClearData();
+        void EnqueueValue(int timestamp, object[] data);
 
         void SetProperty(string key, string value);
         string GetProperty(string key);
