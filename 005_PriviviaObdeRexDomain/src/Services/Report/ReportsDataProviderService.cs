@@ -25,7 +25,6 @@ namespace Privivia.ObdeRex.Domain.Services.Report;
 /// The DataObject attribute and the Select-typed DataObjectMethod below expose this class and
 /// method to data-source tools that look for these attributes.
 /// </summary>
-[DataObject]
 public partial class ReportsDataProviderService
 {
     private string _parameter;
