@@ -6,23 +6,21 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Privivia.ObdeRex.Calc;
-using Privivia.ObdeRex.Domain.DataLoader;
+using System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Utils;
 using System.ComponentModel;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Services;
+using Privivia.ObdeRex.Domain.Services.Calc;
 using Caliburn.Micro;
-using Castle.ActiveRecord;
-using NHibernate.Criterion;
 
 namespace Privivia.ObdeRex.Controls
 {
@@ -160,7 +158,7 @@ namespace Privivia.ObdeRex.Controls
 
             // Only the primary unit type decides whether the jumps count as force-plate jumps.
             if (jumpTest.ProtocolStep.Template.UnitTypes.FirstOrDefault(t => t.IsPrimary).UnitTypeMseId ==
-                (int) ReactionDevice.AmtiNetForceplate)
+                (int) UnitTypes.ForcePlate)
             {
                 JumpOnForcePlate = true;
             }
@@ -179,7 +177,7 @@ namespace Privivia.ObdeRex.Controls
                 var dateOfTest = jumpTest.Taken.Date;
                 // This loads every jump test of this person; the condition and date filters below
                 // run in memory.
-                var jumpTests = ActiveRecordMediator<JumpTest>.FindAll(Restrictions.Eq("Person", jumpTest.Person));
+                var jumpTests = IoC.Get<IAppDataManager>().GetAllTests(RepAccessOptions.ByPerson, new List<object> { jumpTest.Person }).OfType<JumpTest>();
 
                 var testsCmj =
                     jumpTests.Where(t => t.ProtocolStep.Template.Condition.Code == "CMJ").ToList();

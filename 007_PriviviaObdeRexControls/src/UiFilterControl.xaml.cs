@@ -10,8 +10,9 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Controls.Annotations;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Net.EventArgs;
-using Privivia.ObdeRex.Domain.Entities.Net.EventHandlers;
+using Privivia.ObdeRex.Domain.Entities.Messages;
+using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
+using Privivia.ObdeRex.Domain.Entities.Events.EventHandlers;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using SciChart.Core.Extensions;
 

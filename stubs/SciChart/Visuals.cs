@@ -37,10 +37,6 @@ namespace SciChart.Charting
     }
 }
 
-namespace SciChart.Core.Utility.Mouse
-{
-}
-
 namespace SciChart.Charting.Visuals
 {
     public class SciChartSurface : Control
@@ -298,8 +294,25 @@ namespace SciChart.Charting.Visuals.RenderableSeries
     }
 }
 
+namespace SciChart.Charting.Model.ChartData
+{
+    public class SeriesInfo
+    {
+        public IComparable XValue { get; set; }
+        public IComparable YValue { get; set; }
+        public string SeriesName { get; set; }
+    }
+
+    public class ChartDataObject
+    {
+        public ObservableCollection<SeriesInfo> SeriesInfo { get; } = new ObservableCollection<SeriesInfo>();
+    }
+}
+
 namespace SciChart.Charting.ChartModifiers
 {
+    using SciChart.Charting.Model.ChartData;
+
     public enum ExecuteOn
     {
         MouseLeftButton,
@@ -349,18 +362,6 @@ namespace SciChart.Charting.ChartModifiers
     {
         public ObservableCollection<IChartModifier> ChildModifiers { get; } = new ObservableCollection<IChartModifier>();
         public string MouseEventGroup { get; set; }
-    }
-
-    public class SeriesInfo
-    {
-        public IComparable XValue { get; set; }
-        public IComparable YValue { get; set; }
-        public string SeriesName { get; set; }
-    }
-
-    public class ChartDataObject
-    {
-        public ObservableCollection<SeriesInfo> SeriesInfo { get; } = new ObservableCollection<SeriesInfo>();
     }
 
     public class RolloverModifier : ChartModifierBase

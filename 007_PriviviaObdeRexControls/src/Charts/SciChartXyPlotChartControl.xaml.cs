@@ -15,12 +15,11 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
 using MoreLinq;
-using Privivia.ObdeRex.Domain.Annotations;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using JetBrains.Annotations;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Converters;
-using Privivia.ObdeRex.Domain.Entities.Documents;
+using Privivia.ObdeRex.Controls.Converters;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Shared;
 using SciChart.Charting;
 using SciChart.Charting.ChartModifiers;
@@ -32,7 +31,6 @@ using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.PaletteProviders;
 using SciChart.Charting.Visuals.PointMarkers;
 using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Core.Utility.Mouse;
 using SciChart.Data.Model;
 
 namespace Privivia.ObdeRex.Controls.Charts

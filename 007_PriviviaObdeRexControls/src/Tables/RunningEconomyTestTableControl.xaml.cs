@@ -12,7 +12,6 @@ using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Services.Tools;
-using Privivia.ObdeRex.Domain.Textresources;
 
 #endregion
 

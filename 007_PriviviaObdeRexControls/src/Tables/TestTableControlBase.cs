@@ -13,12 +13,13 @@ namespace Privivia.ObdeRex.Controls.Tables
     using System.Windows;
     using System.Windows.Controls;
     using Caliburn.Micro;
-    using Privivia.ObdeRex.Controls.Localization;
     using Privivia.ObdeRex.Domain;
-    using Privivia.ObdeRex.Domain.Annotations;
+    using JetBrains.Annotations;
     using Privivia.ObdeRex.Domain.Entities.Common;
     using Privivia.ObdeRex.Domain.Entities.Enums;
     using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
+    using Privivia.ObdeRex.Domain.Entities.Messages;
+    using Privivia.ObdeRex.Domain.Interfaces.Messages;
     using Privivia.ObdeRex.Domain.Entities.Tests;
     using Privivia.ObdeRex.Domain.Interfaces.Repository;
     using Privivia.ObdeRex.Domain.Interfaces.TestResults;

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Controls.Annotations;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 
 namespace Privivia.ObdeRex.Controls.UserControls
 {

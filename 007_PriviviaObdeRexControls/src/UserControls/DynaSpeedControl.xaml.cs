@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Controls.Annotations;
 using Privivia.ObdeRex.Domain.Entities.Converters;
+using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Common = Privivia.ObdeRex.Domain.Entities.Common;
 using Events = Privivia.ObdeRex.Domain.Entities.Events;

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using Privivia.ObdeRex.Controls.Annotations;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Converters;
@@ -12,11 +12,11 @@ using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Protocol;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Caliburn.Micro;
-using Castle.ActiveRecord;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -139,7 +139,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
             _eventAggregator.SubscribeOnUIThread(this);
             _controlType = controlType;
 
-            _systemSettings = ActiveRecordMediator<Settings>.FindFirst();
+            _systemSettings = IoC.Get<IAppDataManager>().GetSettings();
 
             // Only one of the two layouts is ever shown. The XAML bindings live in the DynaSpeed
             // part only, which is why DataContext is set just for that type.
