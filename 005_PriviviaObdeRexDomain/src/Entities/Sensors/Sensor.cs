@@ -136,6 +136,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
 
         // F: Depreceted
         public int MseId { get; internal set; }
+        public virtual Privivia.ObdeRex.Domain.Interfaces.Common.IMuscle Muscle { get; set; }
 
         // F: Index in array of ObdeRexEye sensor-units
         public int TuLinkId { get; set; }

@@ -125,6 +125,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
             get { return _preferredSensor; }
             set {
                 _preferredSensor = value;
+                if (value is SoftSensor softSensor)
+                    softSensor.TemplateUnit = this;
                 NotifyOnPropertyChanged("PreferredSensor");
             }
         }

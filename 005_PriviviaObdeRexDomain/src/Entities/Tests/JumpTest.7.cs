@@ -85,7 +85,7 @@ public sealed partial class JumpTest : TestBase
             if (!Offline)
             {
                 var tu = t as CombinedTemplateUnit;
-                var u = tu.TemplateUnits.FirstOrDefault(x => x.UnitType == UnitType.Force).PreferredUnit;
+                var u = tu.TemplateUnits.FirstOrDefault(x => x.UnitType.MseId == (byte)Entities.Units.UnitTypesGroups.ForceSensor).PreferredUnit;
                 if (u != null)
                 {
                     _sampleRate = u.SampleRate;
@@ -320,7 +320,7 @@ public sealed partial class JumpTest : TestBase
                         // were used.
                         if (_primarySensorCombined)
                         {
-                            var softSensor = (SoftSensor)ProtocolStep.Template.CombinedUnitTypes.FirstOrDefault(x => x.UnitType == UnitType.Force)?.PreferredSensor;
+                            var softSensor = (SoftSensor)ProtocolStep.Template.CombinedUnitTypes.FirstOrDefault(x => x.UnitType.MseId == (byte)Entities.Units.UnitTypesGroups.ForceSensor)?.PreferredSensor;
                             softSensor?.ResetDataActiveSensors();
                         }
                     }
@@ -910,7 +910,7 @@ public sealed partial class JumpTest : TestBase
 
                                 if (_primarySensorCombined)
                                 {
-                                    var softSensor = (SoftSensor)ProtocolStep.Template.CombinedUnitTypes.FirstOrDefault(x => x.UnitType == UnitType.Force)?.PreferredSensor;
+                                    var softSensor = (SoftSensor)ProtocolStep.Template.CombinedUnitTypes.FirstOrDefault(x => x.UnitType.MseId == (byte)Entities.Units.UnitTypesGroups.ForceSensor)?.PreferredSensor;
                                     softSensor?.ResetDataActiveSensors();
                                 }
                             }
@@ -1260,7 +1260,7 @@ public sealed partial class JumpTest : TestBase
 
                                 if (_primarySensorCombined)
                                 {
-                                    var softSensor = (SoftSensor)ProtocolStep.Template.CombinedUnitTypes.FirstOrDefault(x => x.UnitType == UnitType.Force)?.PreferredSensor;
+                                    var softSensor = (SoftSensor)ProtocolStep.Template.CombinedUnitTypes.FirstOrDefault(x => x.UnitType.MseId == (byte)Entities.Units.UnitTypesGroups.ForceSensor)?.PreferredSensor;
                                     softSensor?.ResetDataActiveSensors();
                                 }
 
@@ -1296,7 +1296,7 @@ public sealed partial class JumpTest : TestBase
 
                             if (_primarySensorCombined)
                             {
-                                var softSensor = (SoftSensor)ProtocolStep.Template.CombinedUnitTypes.FirstOrDefault(x => x.UnitType == UnitType.Force)?.PreferredSensor;
+                                var softSensor = (SoftSensor)ProtocolStep.Template.CombinedUnitTypes.FirstOrDefault(x => x.UnitType.MseId == (byte)Entities.Units.UnitTypesGroups.ForceSensor)?.PreferredSensor;
                                 softSensor?.ResetDataActiveSensors();
                             }
                         }

@@ -908,4 +908,23 @@ public class RawDataPanel : RadTileViewItem, Interfaces.Tests.IRawDataPanel
     object Interfaces.Tests.IRawDataPanel.Header { get => Header; set => Header = value; }
 
     #endregion
+
+    /// <summary>
+    /// Unit type ids (UnitTypeMseId) the panel tells apart. Emg keeps the id of UnitTypesGroups; the
+    /// devices this build has no unit for start at 100, so no unit of this build takes their
+    /// branches.
+    /// </summary>
+    private enum UnitType
+    {
+        Emg = 5,
+        MseLogger = 100, ArmDot, BAXTER, DmsLogger, EFG, Edge42, KPiMI, Lubico, MRT240, MRT50, MoveAssist, PMC,
+        ReactionTime, TKK
+    }
+
+    /// <summary> Combined unit type ids beyond the force ones (1 to 3) that CombinedTemplateUnit builds. </summary>
+    private enum CombinedUnitType
+    {
+        X1600 = 100,
+        DMSMobile
+    }
 }

@@ -9,6 +9,7 @@
  * before use, because it wires the timer handlers and creates DynaStatus.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
@@ -30,6 +31,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 	[Serializable]
 	public sealed class DynaSpeedUnit : Ml6
 	{
+		public override SensorFunction Function => SensorFunction.MovingForce;
+
 		/// <summary>
 		/// Captured when a table is sent and handed to the sensor only once the device confirms
 		/// that table.

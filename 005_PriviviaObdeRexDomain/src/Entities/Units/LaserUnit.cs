@@ -18,6 +18,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
     [global::System.Serializable]
     public sealed class LaserUnit : Ml6
     {
+        public override SensorFunction Function => SensorFunction.Distance;
+
         /// <summary>
         /// Fixed at 20, separate from SampleRate, which ProcessData sets to 10 when a 10-byte block
         /// arrives.

@@ -29,6 +29,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
         public virtual double Volume { get; set; }
 
+        /// <summary> The starter's sound option, restored from the template unit (stored value × 10). </summary>
+        public virtual int SoundOption { get; set; }
+
         public virtual SprintStarterMode Mode { get; set; }
 
         public virtual SprintStarterMode CurrentMode { get; protected set; }

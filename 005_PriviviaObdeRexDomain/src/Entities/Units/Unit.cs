@@ -291,6 +291,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             }
         }
 
+        public virtual PacketFailMode PacketFailMode { get; set; }
+
+        public virtual byte MseId => UnitType.MseId;
+
+        public virtual SensorFunction Function => SensorFunction.None;
+
         /// <summary>
         /// True only for a wired unit on port 0 whose type is not the Dummy mainboard, and only
         /// outside single-sensor mode; UnitType must be set.

@@ -38,6 +38,8 @@ namespace Privivia.ObdeRex.Domain.Interfaces.Sensors
         float SoftSensorOffset { get; set; }
         Channel<RoutingDataContainer> ComChannel { get; }
         int MseId { get; }
+        /// <summary> The muscle an EMG channel is placed on. </summary>
+        Privivia.ObdeRex.Domain.Interfaces.Common.IMuscle Muscle { get; set; }
         int TuLinkId { get; set; }
         BodySide Side { get; }
         int Offset { get; }

@@ -46,6 +46,11 @@ public interface IUnit : INotifyPropertyChanged
     public byte Mode1 { get; set; }
 
     public bool IsWireless { get; set; }
+    public PacketFailMode PacketFailMode { get; set; }
+    /// <summary> The unit type's MseId. </summary>
+    public byte MseId { get; }
+    /// <summary> What a sprint test reads from the unit: distance (laser) or moving force (DynaSpeed). </summary>
+    public SensorFunction Function { get; }
 
     public bool IsWirelessUsbConnected { get; }
 

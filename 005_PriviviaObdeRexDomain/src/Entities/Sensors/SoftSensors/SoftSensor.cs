@@ -95,6 +95,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
         /// </summary>
         internal List<ISensor> Sensors = new List<ISensor>();
 
+        /// <summary> The combined template unit whose sensor this is; set when the unit takes it. </summary>
+        public Privivia.ObdeRex.Domain.Interfaces.Template.ITemplateUnit TemplateUnit { get; set; }
+
         /// <summary>
         /// Only the field initializer runs here, so Sensors is an empty list while
         /// DataActiveSensors, SensorDataStrucDictionary and SensorsDataStructure stay null; Dispose
