@@ -15,6 +15,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
         MseRecorderBand,
         CenterOfBalance,
         Gait,
-        Hcg
+        Hcg,
+        Control,
+        IntervalResults,
+        VelocitySmoothed
     }
 }

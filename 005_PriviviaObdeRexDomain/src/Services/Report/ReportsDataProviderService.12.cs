@@ -32,6 +32,7 @@ using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using DistanceConverter = Privivia.ObdeRex.Domain.Entities.Converters.DistanceConverter;
 using VelocityConverter = Privivia.ObdeRex.Domain.Entities.Converters.VelocityConverter;
+using LengthConverter = Privivia.ObdeRex.Domain.Entities.Converters.LengthConverter;
 
 namespace Privivia.ObdeRex.Domain.Services.Report
 {

@@ -726,6 +726,24 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             // modes, before returning.
             IoC.Get<ISystemSettings>().SystemOfMeasurement = soM;
             return returnList;
+
+            // The row the loaded sprint variants add after their own: the external load, when set.
+            void AddExtraParams(ref List<TestParameterObj> list)
+            {
+                if (test is TestBase testBase && testBase.ExternalLoad > 0)
+                {
+                    list.Add(new TestParameterObj {Parameter = "External Load", ParameterValue = testBase.ExternalLoad + "kg"});
+                }
+            }
+
+            // The left column takes the first half of the rows (the larger half when their number
+            // is odd), the right column the rest; the count is that of the rows returned.
+            (List<TestParameterObj>, int) LeftRight(bool left, ref List<TestParameterObj> list)
+            {
+                var half = (list.Count + 1) / 2;
+                var rows = left ? list.Take(half).ToList() : list.Skip(half).ToList();
+                return (rows, rows.Count);
+            }
         }
     }
 }

@@ -390,7 +390,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
             return Math.Truncate(step * value) / step;
         }
 
-        public static float TruncateFloat(this float value, int precision)
+        public static float TruncateFloat(this float value, int precision = 0)
         {
             // NaN and infinities return 0. The value then goes through decimal so the cut happens
             // on decimal digits; floats beyond decimal's range make that cast throw
@@ -425,7 +425,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
             return (double)(double)(Math.Round(step * valueD) / step);
         }
 
-        public static double TruncateDouble(this double value, int precision)
+        public static double TruncateDouble(this double value, int precision = 0)
         {
             // Same decimal route as TruncateFloat: NaN and infinities map to 0, and values outside
             // decimal's range throw on the cast.

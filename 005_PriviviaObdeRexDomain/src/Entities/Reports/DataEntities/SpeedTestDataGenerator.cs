@@ -28,6 +28,8 @@ using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Services.Calc;
 using Point = System.Windows.Point;
+using LengthConverter = Privivia.ObdeRex.Domain.Entities.Converters.LengthConverter;
+using MseId = Privivia.ObdeRex.Domain.Entities.Enums.UnitTypes;
 
 namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
 {
