@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace Privivia.ObdeRex.Domain.Entities.System.IO.Ports
 {
