@@ -50,7 +50,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 
             // Channel 5 is preferred and channel 19 is read only when no channel 5 data exists; if
             // neither exists the table is returned with its columns but no rows.
-            ITestData speedDataB = test.Data.FirstOrDefault(d => d.ChannelId == 5);
+            ITestData speedDataB = test.Data.FirstOrDefault(d => d.TemplateUnit?.PreferredChannel == 5);
             if (speedDataB != null)
             {
                 // The upper key bound is the largest EndTime among the test results, or the
@@ -58,7 +58,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                 // throw, so channel 5 is expected to hold samples.
                 int endTime = 0;
                 if (test.Results.Any())
-                    endTime = test.Results.Max(t => t.EndTime);
+                    endTime = test.Results.Cast<SpeedTestResult>().Max(t => t.End);
                 else
                     endTime = speedDataB.RawData.Max(d => d.Key);
 
@@ -74,7 +74,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             }
             else
             {
-                speedDataB = test.Data.FirstOrDefault(d => d.ChannelId == 19);
+                speedDataB = test.Data.FirstOrDefault(d => d.TemplateUnit?.PreferredChannel == 19);
                 if (speedDataB != null)
                 {
                     // This channel gets no upper bound: every sample from key 2000 onward is kept.
@@ -140,12 +140,12 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             // Uses the same channel choice and key filtering as GetCodVelocityGraphData, but each
             // sample becomes a SpeedTestDataContainer whose values have passed through the
             // distance and velocity converters instead of being stored raw.
-            ITestData speedDataB = test.Data.FirstOrDefault(d => d.ChannelId == 5);
+            ITestData speedDataB = test.Data.FirstOrDefault(d => d.TemplateUnit?.PreferredChannel == 5);
             if (speedDataB != null)
             {
                 int endTime = 0;
                 if (test.Results.Any())
-                    endTime = test.Results.Max(t => t.EndTime);
+                    endTime = test.Results.Cast<SpeedTestResult>().Max(t => t.End);
                 else
                     endTime = speedDataB.RawData.Max(d => d.Key);
 
@@ -166,7 +166,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             }
             else
             {
-                speedDataB = test.Data.FirstOrDefault(d => d.ChannelId == 19);
+                speedDataB = test.Data.FirstOrDefault(d => d.TemplateUnit?.PreferredChannel == 19);
                 if (speedDataB != null)
                 {
                     foreach (var item in speedDataB.RawData.OrderBy(d => d.Key).Where(d => d.Key >= 2000).Select(d => d.Value).ToList())
