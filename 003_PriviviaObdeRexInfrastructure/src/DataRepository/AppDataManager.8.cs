@@ -68,7 +68,6 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
     public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, IHandle<MessageForDataRepository>
     {
         private static readonly object Locker = new object();
-        private bool _peopleLoaded;
 
         /// <summary>
         /// Runs only once both tests and people are loaded, since `HasAnyTests` needs both. It

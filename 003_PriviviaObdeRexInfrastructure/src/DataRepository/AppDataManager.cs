@@ -23,6 +23,8 @@ using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.Protocol;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Services.Tools;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
 using Privivia.ObdeRex.Domain.Interfaces.Enums;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
@@ -233,6 +235,106 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             _canEnroll = !shouldBlock;
             var message = new MessageForMlSocket(MessageActions.EnrollStatus, _canEnroll);
             _eventAggregator.PublishOnUIThreadAsync(message);
+        }
+
+        /// <summary>
+        /// Opens a session on the mapped factory; with setAsDefault it replaces the shared session
+        /// every query here goes through, otherwise the caller owns and disposes it. The session
+        /// is open when the task is returned.
+        /// </summary>
+        private Task<ISession> OpenNewSession(bool setAsDefault)
+        {
+            var session = NHibernateHelper.GetSession();
+            if (setAsDefault)
+            {
+                _session = session;
+            }
+
+            return Task.FromResult(session);
+        }
+
+        /// <summary>
+        /// Loads every stored test into the cache, then recomputes the people's test flags.
+        /// </summary>
+        private void RetrieveAllTests()
+        {
+            _tests = _session.QueryOver<TestBase>().List<ITestBase>().ToList();
+            _testsLoaded = true;
+            OnTestsListLoaded();
+            UpdatePeople();
+        }
+
+        /// <summary>
+        /// Loads the templates and the protocols into their caches (ReloadProtocolsAndTemplates
+        /// clears both flags and calls only this).
+        /// </summary>
+        private void RetrieveAllProtocols()
+        {
+            GetAllTemplates();
+            _templatesLoaded = true;
+            _protocols = _session.QueryOver<Protocol>().List<IProtocol>().ToList();
+            _protocolsLoaded = true;
+            OnProtocolsListLoaded();
+        }
+
+        /// <summary>
+        /// Recomputes each cached protocol's HasTests flag from the stored tests and persists
+        /// only the protocols whose flag changed, as UpdatePeople does for people.
+        /// </summary>
+        private void UpdateProtocols()
+        {
+            foreach (var protocol in _protocols)
+            {
+                var previous = protocol.HasTests;
+                protocol.HasTests = HasAnyTests(Selections.Protocols, protocol.ProtocolId);
+                if (previous != protocol.HasTests)
+                    Persist(protocol);
+            }
+
+            _protocolsUpdated = true;
+        }
+
+        /// <summary>
+        /// Loads every person into the cache with the current naming convention, then recomputes
+        /// their test flags.
+        /// </summary>
+        private void RetrieveAllPeople()
+        {
+            _people = _session.QueryOver<Person>().List<IPerson>().ToList();
+            UpdatePeopleNamingConvention();
+            _peopleLoaded = true;
+            OnPeopleListLoaded();
+            UpdatePeople();
+        }
+
+        /// <summary>
+        /// Saves or updates the object on the shared session in its own committed transaction.
+        /// Units wait in the queue until PersistAwaitingObjs allows writing them. A failure is
+        /// logged, rolled back and answered with false.
+        /// </summary>
+        public bool Persist<T>(T persistObject)
+        {
+            if (persistObject is Unit && !_canPersistAwaitingObjs)
+            {
+                _awaitingPersistanceList.Add(persistObject);
+                return false;
+            }
+
+            try
+            {
+                using (var transaction = _session.BeginTransaction())
+                {
+                    _session.SaveOrUpdate(persistObject);
+                    transaction.Commit();
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                IoC.Get<ILogger>().Error($"[AppDataManager.Persist] {ex.Message}");
+                return false;
+            }
         }
 
         /// <returns>

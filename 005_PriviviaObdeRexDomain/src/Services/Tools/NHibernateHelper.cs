@@ -42,6 +42,7 @@ using Privivia.ObdeRex.Domain.Mappings.Tests;
 using Privivia.ObdeRex.Domain.Mappings.Units;
 using System;
 using System.Configuration;
+using Configuration = NHibernate.Cfg.Configuration;
 using System.IO;
 using System.Linq;
 
@@ -268,6 +269,9 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
             // case. Example: Server=x;Database=C:\Data\lab.fdb;Dialect=3 yields
             // Database=C:\Data\lab.fdb. When the node is missing, the split runs on an empty
             // string, no part matches and dbString is null.
+            // A full server connection string (one naming a DataSource) is used as it stands.
+            if (connectNode != null && new FbConnectionStringBuilder(connectNode.Attributes!["value"].Value).DataSource != "")
+                return connectNode.Attributes!["value"].Value;
             var dbString = (connectNode == null ? "" : connectNode.Attributes!["value"].Value).Split(';').FirstOrDefault(a => a.ToLower().Contains("database="));
             var database = "";
             var useDefaultFile = false;

@@ -1,0 +1,18 @@
+/*
+ * Maps Basic as an eagerly loaded Unit subtype, stored in rows whose MseId column holds 253.
+ */
+using Privivia.ObdeRex.Domain.Entities.Units;
+using FluentNHibernate.Mapping;
+
+namespace Privivia.ObdeRex.Domain.Mappings.Units
+{
+    public class BasicMap : SubclassMap<Basic>
+    {
+        public BasicMap()
+        {
+            Not.LazyLoad();
+
+            DiscriminatorValue("253");
+        }
+    }
+}

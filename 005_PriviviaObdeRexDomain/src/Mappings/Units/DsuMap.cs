@@ -1,0 +1,18 @@
+/*
+ * Maps Dsu as an eagerly loaded Unit subtype, stored in rows whose MseId column holds 257.
+ */
+using Privivia.ObdeRex.Domain.Entities.Units;
+using FluentNHibernate.Mapping;
+
+namespace Privivia.ObdeRex.Domain.Mappings.Units
+{
+    public class DsuMap : SubclassMap<Dsu>
+    {
+        public DsuMap()
+        {
+            Not.LazyLoad();
+
+            DiscriminatorValue("257");
+        }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Maps IrMatUnit as an eagerly loaded Unit subtype, stored in rows whose MseId column holds 7.
+ */
+using Privivia.ObdeRex.Domain.Entities.Units;
+using FluentNHibernate.Mapping;
+
+namespace Privivia.ObdeRex.Domain.Mappings.Units
+{
+    public class IrMatUnitMap : SubclassMap<IrMatUnit>
+    {
+        public IrMatUnitMap()
+        {
+            Not.LazyLoad();
+
+            DiscriminatorValue("7");
+        }
+    }
+}
