@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
+using Privivia.ObdeRex.Domain.Entities.LicenseManager;
+using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
 
 namespace Privivia.ObdeRex
 {
@@ -28,6 +30,9 @@ namespace Privivia.ObdeRex
 		public async Task Start()
 		{
 			Configure();
+
+			// The licence library first: the edition and features it gives are read from here on.
+			_container.GetInstance<ILicenseChecker>().Initialize();
 		}
 
 		/// <summary>
@@ -35,6 +40,7 @@ namespace Privivia.ObdeRex
 		/// </summary>
 		public void Stop()
 		{
+			_container.GetInstance<ILicenseChecker>().CloseLibrary();
 		}
 
 		/// <summary>
@@ -47,6 +53,9 @@ namespace Privivia.ObdeRex
 			// Caliburn and Castle
 			_container.Singleton<IEventAggregator, EventAggregator>();
 			_container.Instance<ILogger>(new TraceLogger("Privivia.ObdeRex", LoggerLevel.Info));
+
+			// 005 Domain
+			_container.Singleton<ILicenseChecker, LicenseChecker>();
 		}
 
 		private object GetInstance(Type service, string key)

@@ -1,6 +1,10 @@
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
+using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.LicenseManager;
+using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
+using Privivia.ObdeRex.Domain.Services.Tools;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Start
@@ -15,6 +19,14 @@ namespace Privivia.ObdeRex.Tests.Start
 
             Assert.IsType<EventAggregator>(IoC.Get<IEventAggregator>());
             Assert.IsType<TraceLogger>(IoC.Get<ILogger>());
+
+            // The licence library's stand-in refuses: the program runs as the Demo edition.
+            var licenseChecker = Assert.IsType<LicenseChecker>(IoC.Get<ILicenseChecker>());
+            Assert.False(licenseChecker.HaveRights());
+            Assert.Equal(SoftwareEditions.Demo, licenseChecker.Edition);
+            Assert.True(licenseChecker.Features.HasFlag(AppFeatures.Demo));
+            Assert.False(licenseChecker.Features.HasFlag(AppFeatures.RawData));
+            Assert.NotEqual(0, licenseChecker.Validate("any code"));
 
             bootstrapper.Stop();
         }
