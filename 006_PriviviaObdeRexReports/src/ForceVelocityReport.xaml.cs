@@ -244,7 +244,7 @@ namespace Privivia.ObdeRex.Reports
 
         public void Delete(IEnumerable<Domain.Interfaces.Tests.ITestBase> tests)
         {
-            Controls.MessageBox.Show("Not implemented", "This function is not yet implemented", MessageBoxButtons.Ok, 0);
+            Controls.MessageBox.Show("Not implemented", "This function is not yet implemented", MessageBoxButtons.OK, 0);
         }
 
         private void Initialize()

@@ -892,7 +892,7 @@ namespace Privivia.ObdeRex.Reports
                         }
                         // On OK the saved file is opened with the program registered for its
                         // extension.
-                        if (MessageBox.Show("Open file", "Do you want to open file in excel?") == MessageBoxResult.OK)
+                        if (MessageBox.Show("Open file", "Do you want to open file in excel?") == MessageBoxResult.Ok)
                         {
                             Process.Start(sfd.FileName);
                         }
