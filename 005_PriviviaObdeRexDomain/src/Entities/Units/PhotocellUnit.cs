@@ -234,7 +234,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         {
             // Only the socket constructor subscribes, so objects built with the parameterless
             // constructor receive no RSSI levels.
-            this._eventAggregator.Subscribe(this);
+            this._eventAggregator.SubscribeOnPublishedThread(this);
         }
 
         #endregion
