@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
+using Privivia.ObdeRex.Domain.Entities.Interception;
 using Privivia.ObdeRex.Domain.Entities.LicenseManager;
 using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
 
@@ -33,6 +34,10 @@ namespace Privivia.ObdeRex
 
 			// The licence library first: the edition and features it gives are read from here on.
 			_container.GetInstance<ILicenseChecker>().Initialize();
+
+			// Then, as PLAN.md orders: open the database session, load the settings entity
+			// (ISystemSettings, ICommunicationSettings), SystemGuidUpdater.StartUpdate when the data is
+			// not yet on GUIDs, AppDataManager.Initialize, NetProxy.ConnectOnStartUp.
 		}
 
 		/// <summary>
@@ -51,11 +56,17 @@ namespace Privivia.ObdeRex
 			_container.Instance(_container);
 
 			// Caliburn and Castle
+			var logger = new TraceLogger("Privivia.ObdeRex", LoggerLevel.Info);
 			_container.Singleton<IEventAggregator, EventAggregator>();
-			_container.Instance<ILogger>(new TraceLogger("Privivia.ObdeRex", LoggerLevel.Info));
+			_container.Instance<ILogger>(logger);
 
 			// 005 Domain
 			_container.Singleton<ILicenseChecker, LicenseChecker>();
+			_container.Instance(new LoggingInterceptor { Logger = logger });
+
+			// 003 persistence: IAppDataManager (the settings entity is registered in Start, once loaded)
+
+			// 003 net: INetProxy and the ICommunicators named "MlTcpClient", "ComClient", "FileDataProvider"
 		}
 
 		private object GetInstance(Type service, string key)

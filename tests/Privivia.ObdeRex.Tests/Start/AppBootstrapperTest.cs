@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Interception;
 using Privivia.ObdeRex.Domain.Entities.LicenseManager;
 using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
 using Privivia.ObdeRex.Domain.Services.Tools;
@@ -19,6 +20,7 @@ namespace Privivia.ObdeRex.Tests.Start
 
             Assert.IsType<EventAggregator>(IoC.Get<IEventAggregator>());
             Assert.IsType<TraceLogger>(IoC.Get<ILogger>());
+            Assert.Same(IoC.Get<ILogger>(), IoC.Get<LoggingInterceptor>().Logger);
 
             // The licence library's stand-in refuses: the program runs as the Demo edition.
             var licenseChecker = Assert.IsType<LicenseChecker>(IoC.Get<ILicenseChecker>());
