@@ -35,6 +35,7 @@ namespace Privivia.ObdeRex.Controls
     public partial class ForceVelocityTestTableControl : TestTableControlBase, INotifyPropertyChanged
     {
         private int _toggleStartCounter;
+        private DataTable dataTable;
 
         private readonly IEventAggregator _eventAggrigator = IoC.Get<IEventAggregator>();
 

@@ -35,6 +35,7 @@ namespace Privivia.ObdeRex.Controls
         /// </summary>
         private int _toggleStartCounter;
         private TestSide _testSide;
+        private DataTable dj;
 
         private readonly IEventAggregator _eventAggrigator = IoC.Get<IEventAggregator>();
 

@@ -19,6 +19,8 @@ namespace Privivia.ObdeRex.Controls.Tables
     /// </summary>
     public partial class ContactTimeTestTableControl : TestTableControlBase
     {
+        private DataTable ResultsDataTable;
+
         public ContactTimeTestTableControl(ITestBase data,TestSide testSide = TestSide.Both)
         {
             InitializeComponent();

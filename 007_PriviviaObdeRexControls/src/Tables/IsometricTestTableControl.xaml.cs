@@ -15,6 +15,8 @@ namespace Privivia.ObdeRex.Controls.Tables
     public partial class IsometricTestTableControl : TestTableControlBase, INotifyPropertyChanged
     {
 
+        private DataTable DataTable;
+
         public event PropertyChangedEventHandler PropertyChanged;
         public string RfdType { get; set; }
         public string Window { get; set; }

@@ -22,6 +22,8 @@ namespace Privivia.ObdeRex.Controls.Tables
   /// </summary>
   public partial class RunningEconomyTestTableControl : TestTableControlBase, INotifyPropertyChanged
   {
+    private DataTable _dataTable;
+
     #region Events
 
     public event PropertyChangedEventHandler PropertyChanged;
