@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Castle.Core.Logging;
+using FbApp;
+using FirebirdSql.Data.FirebirdClient;
+using Privivia.Data;
+using Privivia.ObdeRex.Domain.Entities.Shared;
+using Xunit;
+
+namespace Privivia.ObdeRex.Tests.Data
+{
+    /// <summary>
+    /// DataHelper with Debian's gbak, isql-fb and libfbclient standing where it looks for the
+    /// Windows tools (firebird2|5 next to the program) and the FbApp stand-in beside it.
+    /// </summary>
+    public class DataHelperTests : IDisposable
+    {
+        private readonly string _folder = Directory.CreateTempSubdirectory("DataHelper").FullName;
+
+        public DataHelperTests()
+        {
+            IoC.GetInstance = (service, key) => NullLogger.Instance;
+        }
+
+        public void Dispose()
+        {
+            FbConnection.ClearAllPools();
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void NamesStepPastExistingFiles()
+        {
+            var lab = Path.Combine(_folder, "Lab.fdb");
+            File.WriteAllText(Path.Combine(_folder, "Lab.fdb5"), "");
+            File.WriteAllText(Path.Combine(_folder, "Lab(1).fdb5"), "");
+
+            Assert.Equal(Path.Combine(_folder, "Lab(2).fdb5"), DataHelper.UpdateFileNameIfExists(lab));
+            Assert.Equal(Path.Combine(_folder, "Lab(2).fdb5"), DataHelper.CreateRestoreName(lab));
+            Assert.Equal("", DataHelper.CreateRestoreName(""));
+            Assert.Matches(@"^MlBackup_Lab_\d{8}-\d{6}\.fbk$", Path.GetFileName(DataHelper.CreateBackupName(lab)));
+            Assert.Equal(_folder, Path.GetDirectoryName(DataHelper.CreateBackupName(lab)));
+        }
+
+        [Fact]
+        public void BackupOfAMissingFileGivesNoName()
+        {
+            Assert.Equal("", DataHelper.DbBackup(Path.Combine(_folder, "Missing.fdb5")));
+            Assert.Empty(Directory.GetFiles(_folder));
+        }
+
+        /// <summary>
+        /// Closes this process's connections; the embedded engine lets go of a database file a
+        /// moment after its last connection, and another process (gbak, isql, FbApp) or a new
+        /// connection can only open the file then.
+        /// </summary>
+        private static void ReleaseFiles()
+        {
+            FbConnection.ClearAllPools();
+            Thread.Sleep(1000);
+        }
+
+        /// <summary>
+        /// Opens the file the way DataHelper does (embedded, the client beside the program).
+        /// </summary>
+        private static object Scalar(string database, string sql)
+        {
+            var client = Path.Combine(AppContext.BaseDirectory, "firebird5", "fbclient.dll");
+            using var connection = new FbConnection(
+                $"User=SYSDBA;Password=masterkey;Database={database};ServerType=1;Charset=UTF8;ClientLibrary={client};");
+            connection.Open();
+            using var transaction = connection.BeginTransaction();
+            using var command = new FbCommand(sql, connection, transaction);
+            var result = command.ExecuteScalar();
+            transaction.Commit();
+            return result;
+        }
+    }
+}
