@@ -5,7 +5,7 @@ using static ManagedWifi.Wlan;
 
 namespace ManagedWifi
 {
-    public class WlanClient
+    public class WlanClient : IDisposable
     {
         public WlanClient()
         {
@@ -17,6 +17,10 @@ namespace ManagedWifi
         }
 
         public WlanInterface[] Interfaces { get; }
+
+        public void Dispose()
+        {
+        }
 
         public class WlanInterface
         {

@@ -4,9 +4,16 @@ using System.Collections.Generic;
 
 namespace System.Management
 {
+    public class ManagementPath
+    {
+        public string ClassName { get; set; }
+    }
+
     public class ManagementBaseObject
     {
         private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
+
+        public ManagementPath ClassPath { get; } = new ManagementPath();
 
         public object this[string propertyName]
         {

@@ -42,6 +42,7 @@ using Caliburn.Micro;
 using Microsoft.Win32;
 using NHibernate.Criterion;
 using Castle.Core.Logging;
+using JetBrains.Annotations;
 using Timer = System.Timers.Timer;
 
 namespace Privivia.ObdeRex.Infrastructure.MlNetwork
@@ -827,7 +828,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 
             if (Units.Any())
             {
-                Unit.RequestData(Units, TransmitMode.Single, WirelessMode.On);
+                Unit.RequestData(Units, TransmitMode.Single, WirelessMode.On, TransferRate.None, Recording.Off);
             }
 
 
