@@ -19,7 +19,6 @@ using Caliburn.Micro;
 using Castle.Core.Logging;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Interfaces;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.Protocol;
@@ -597,23 +596,21 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
     public void RemoveProtocol(int newId, int oldId)
     {
         // Collects every test of all people whose step belongs to the protocol being removed.
-        List<ITestBase> tests = GetAllTests(RepAccessOptions.AllTests, GetAllPeople()).Where(t => t.ProtocolStep.Protocol.ProtocolId == oldId)
+        List<ITestBase> tests = GetAllTests(RepAccessOptions.AllTests, GetAllPeople().ToList()).Where(t => t.ProtocolStep.Protocol.ProtocolId == oldId)
             .ToList();
 
         bool done = false;
 
         foreach (ITestBase testBase in tests)
         {
-            ((IProtocolStep)testBase.ProtocolStep).PropertyChanged -= testBase.OnProtocolChanged;
             // The new step is the step in protocol newId with the same step type id. For example,
             // a test on step type 3 of the old protocol moves to the step of type 3 in the new
             // protocol. The change handler is detached before this swap and reattached afterwards,
             // so only the new step raises OnProtocolChanged for this test.
-            testBase.ProtocolStep = GetProtocol(newId).Steps
+            testBase.ProtocolStep = (TemplateProtocolStep)GetProtocol(newId).Steps
                 .FirstOrDefault(t => t.ProtocolStepType.ProtocolStepTypeId == testBase.ProtocolStep.ProtocolStepType.ProtocolStepTypeId);
             // Raises a "TestAdded" notification on the step the test now belongs to.
             testBase.ProtocolStep.Notify("TestAdded");
-            ((IProtocolStep)testBase.ProtocolStep).PropertyChanged += testBase.OnProtocolChanged;
             
             Persist(testBase);
 

@@ -11,16 +11,13 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Messages;
-using Privivia.ObdeRex.Domain.Entities.Patient;
 using Privivia.ObdeRex.Domain.Entities.Protocol;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Entities.Therapist;
+using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Domain.Interfaces.Unit;
-using Privivia.ObdeRex.Infrastructure.UnitCommunication;
 using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.Tool.hbm2ddl;
@@ -41,6 +38,8 @@ using Privivia.ObdeRex.Domain.Interfaces.Protocol;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using FirebirdSql.Data.Isql;
 using System.Text;
+using Privivia.ObdeRex.Domain.Entities.Enums;
+using Environment = System.Environment;
 
 namespace Privivia.ObdeRex.Infrastructure.DataRepository
 {
@@ -282,7 +281,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                             var hasAnyTestWithLess100AppVersion = false;
                             // All tests are loaded from the database again for every template and
                             // then filtered in memory to this template's sequencable test ids.
-                            foreach (var sprintTestApp in (((IQueryOver<TestBase>)session.QueryOver<TestBase>()).List<ITestBase>().ToList()).Where(t => template.AllSequencableTestIds.Contains(t.Id)))
+                            foreach (var sprintTestApp in (((IQueryOver<TestBase>)session.QueryOver<TestBase>()).List<ITestBase>().ToList()).Where(t => t.ProtocolStep.Template.TemplateId == template.TemplateId))
                             {
                                 // Version rule: the third dot-separated part decides. Below 99
                                 // counts as old, 99 or more as new; a null or empty version counts
@@ -457,15 +456,15 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                 // Protocol steps point at a template through TestId, which is
                                 // compared with the template's TemplateId.
                                 var templateProtocolSteps = completeListOfProtocols.SelectMany(p => p.Steps)
-                                    .Where(s => s.TestId == templateId).ToList();
+                                    .Where(s => (s as TemplateProtocolStep)?.Template.TemplateId == templateId).ToList();
 
                                 // DistinctBy ensures each affected protocol is edited and saved
                                 // once per deleted template.
-                                foreach (var protocol in templateProtocolSteps.Select(p => p.Protocol).DistinctBy(p => p.Id).ToList())
+                                foreach (var protocol in templateProtocolSteps.Select(p => p.Protocol).DistinctBy(p => p.ProtocolId).ToList())
                                 {
                                     // The matching steps are copied with ToList before removal, so
                                     // Steps is not changed while it is being enumerated.
-                                    foreach (var itemStep in templateProtocolSteps.Where(s => s.Protocol.Id == protocol.Id)
+                                    foreach (var itemStep in templateProtocolSteps.Where(s => s.Protocol.ProtocolId == protocol.ProtocolId)
                                                  .ToList())
                                     {
                                         protocol.Steps.Remove(itemStep);
@@ -503,6 +502,64 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                     transaction.Commit();
                 }
             }
+        }
+
+        /// <summary>
+        /// The StartMode remap of UpdateStartModeAndTemplateUnits ("0" to "1", "1" to "3", "2" to
+        /// "4") for the shuttle sprint templates and the templates that run laps.
+        /// </summary>
+        public void UpdateLapsAndShuttleStartMode()
+        {
+            using (var session = OpenNewSession(false).Result)
+            using (var transaction = session.BeginTransaction())
+            {
+                var templates = session.QueryOver<Template>().List<ITemplate>()
+                    .Where(t => t.Condition?.TestConditionId == TestConditionCode.ShuttleSprint || !t.GetProperty("Laps").IsNullOrEmpty());
+                foreach (var template in templates)
+                {
+                    var startMode = template.GetProperty("StartMode");
+                    if (startMode.IsNullOrEmpty())
+                        continue;
+                    template.SetProperty("StartMode", startMode == "0" ? "1" : startMode == "1" ? "3" : startMode == "2" ? "4" : startMode);
+                    session.Save(template);
+                }
+
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Clears the Basic flag of the speed results of timing-gate tests (primary photocells,
+        /// MseId 13).
+        /// </summary>
+        public void RemoveBasicFlagFromTgTestResults()
+        {
+            using (var session = OpenNewSession(false).Result)
+            using (var transaction = session.BeginTransaction())
+            {
+                foreach (var result in session.QueryOver<SpeedTestResult>().Where(r => r.Basic).List()
+                             .Where(r => r.Test.ProtocolStep.Template.UnitTypes.Any(u => u.IsPrimary && u.UnitTypeMseId == 13)))
+                {
+                    result.Basic = false;
+                    session.Save(result);
+                }
+
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Deletes, through Delete, the tests taken with the standard (system) resisted sprint
+        /// templates.
+        /// </summary>
+        public void RemoveStandardResistedSprintTests()
+        {
+            var tests = _session.QueryOver<TestBase>().List<ITestBase>()
+                .Where(t => t.ProtocolStep.Template.System &&
+                            (t.ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.ManualResistedSpeedTest ||
+                             t.ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.AutoResistedSpeedTest)).ToList();
+            foreach (var test in tests)
+                Delete(test);
         }
     }
 }

@@ -22,22 +22,18 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Internal;
+using JetBrains.Annotations;
 using Privivia.ObdeRex.Domain.Entities;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Exceptions;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.Protocol;
-using Privivia.ObdeRex.Domain.Entities.SensorData;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Data;
-using Privivia.ObdeRex.Domain.Interfaces.Device;
-using Privivia.ObdeRex.Domain.Interfaces.Enrollment;
-using Privivia.ObdeRex.Domain.Interfaces.GCT;
 using Privivia.ObdeRex.Domain.Interfaces.Messages;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Protocol;
@@ -45,18 +41,9 @@ using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
-using Privivia.ObdeRex.Domain.Interfaces.Transactions;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
-using Privivia.ObdeRex.Domain.Interfaces.Validations;
 using Privivia.ObdeRex.Domain.Properties;
-using Privivia.ObdeRex.Domain.Services.Encoding;
-using Privivia.ObdeRex.Domain.Services.Extensions;
 using Privivia.ObdeRex.Domain.Services.Tools;
-using Privivia.ObdeRex.Domain.Services.Transactions;
-using Privivia.ObdeRex.Domain.Services.Validations;
-using Privivia.ObdeRex.Domain.StorageTypeViewModels;
-using Privivia.ObdeRex.Infrastructure.DataBase;
-using Privivia.ObdeRex.Infrastructure.Services;
 using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.Linq;
@@ -304,7 +291,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
 
             // Only protocols already in the `_protocols` cache are searched, so steps held by
             // protocols not loaded there are left untouched.
-            var protocolSteps = _protocols.SelectMany(t => t.Steps).Where(sx => sx.Template.TemplateId == templateId).ToList();
+            var protocolSteps = _protocols.SelectMany(t => t.Steps).Where(sx => (sx as TemplateProtocolStep)?.Template.TemplateId == templateId).ToList();
 
             var protocolsAffected =
                 protocolSteps.Select(t => t.Protocol).DistinctBy(x => x.ProtocolId).ToList();

@@ -307,6 +307,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Protocol
 
         public virtual void Initialize(){}
 
+        /// <summary>
+        /// Raises PropertyChanged for the given name, e.g. "TestAdded" when a test moves to this step.
+        /// </summary>
+        public virtual void Notify(string propertyName) => NotifyOnPropertyChanged(propertyName);
+
         [NotifyPropertyChangedInvocator]
         protected virtual void NotifyOnPropertyChanged([CallerMemberName] string propertyName = null)
         {
