@@ -54,6 +54,8 @@ namespace SciChart.Charting.Model.DataSeries
     {
         string SeriesName { get; set; }
         int Count { get; }
+        IComparable YMax { get; }
+        IComparable YMin { get; }
         void Clear();
     }
 
@@ -74,6 +76,12 @@ namespace SciChart.Charting.Model.DataSeries
         public IList<TY> YValues => _yValues;
 
         public int Count => _xValues.Count;
+
+        /// <summary>The largest y value; default(TY) while the series is empty.</summary>
+        public IComparable YMax => _yValues.Count == 0 ? default(TY) : _yValues.Max();
+
+        /// <summary>The smallest y value; default(TY) while the series is empty.</summary>
+        public IComparable YMin => _yValues.Count == 0 ? default(TY) : _yValues.Min();
 
         public void Append(TX x, TY y)
         {

@@ -301,6 +301,7 @@ namespace SciChart.Charting.Model.ChartData
         public IComparable XValue { get; set; }
         public IComparable YValue { get; set; }
         public string SeriesName { get; set; }
+        public Point XyCoordinate { get; set; }
     }
 
     public class ChartDataObject
