@@ -15,6 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Media.Animation;
 using JetBrains.Annotations;
 using Privivia.ObdeRex.Domain.Entities.Converters;
+using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Controls.Converters;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
@@ -33,7 +34,7 @@ namespace Privivia.ObdeRex.Controls.Charts
 
             // Takes the first data set whose template unit is primary and of the COP field type;
             // FirstOrDefault gives null when none matches.
-            _testData = test.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)FieldType.Cop);
+            _testData = test.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.ForcePlate);
 
             _chart = new SciChartXyPlotChartControl();
 
@@ -104,7 +105,7 @@ namespace Privivia.ObdeRex.Controls.Charts
                 trimmed = xValues.ToList();
             }
 
-            var R30Values = PosturalSwayTest.GetAreaValues(trimmed, null, null);
+            var R30Values = PosturalSwayTest.GetAreaValues(trimmed, null, null, false);
 
             var copX = new List<double>(R30Values.Select(t => t[1]).ToList());
             var copY = new List<double>(R30Values.Select(t => t[2]).ToList());

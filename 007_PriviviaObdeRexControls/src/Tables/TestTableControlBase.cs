@@ -128,7 +128,7 @@ namespace Privivia.ObdeRex.Controls.Tables
 
         #region Public Methods and Operators
 
-        [DllImport("user32.dll", EntryPoint = "MouseEvent", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("user32.dll", EntryPoint = "mouse_event", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
         public static extern void MouseEvent(long dwFlags, long dx, long dy, long cButtons, long dwExtraInfo);
 
         public static void DoMouseClick()
