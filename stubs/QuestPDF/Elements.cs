@@ -1,6 +1,7 @@
 // Stand-in for QuestPDF: the layout elements behind the fluent calls; each measures itself for a
 // width and draws into a rectangle on a PDFsharp page.
 using PdfSharp.Drawing;
+using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
 
 namespace QuestPDF.Elements

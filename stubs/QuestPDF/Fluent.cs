@@ -181,6 +181,7 @@ namespace QuestPDF.Fluent
         public static TextStyle FontSize(this TextStyle style, float size) => style with { Size = size };
         public static TextStyle FontColor(this TextStyle style, Color color) => style with { Color = color };
         public static TextStyle Italic(this TextStyle style, bool value = true) => style with { IsItalic = value };
+        public static TextStyle Bold(this TextStyle style) => style with { Weight = FontWeight.Bold };
     }
 
     public sealed class ImageDescriptor

@@ -49,6 +49,24 @@ namespace QuestPDF.Infrastructure
         }
     }
 
+    internal static class Units
+    {
+        public static float ToPoints(this float value, Unit unit) => unit switch
+        {
+            Unit.Millimetre => value * 72f / 25.4f,
+            Unit.Centimetre => value * 720f / 25.4f,
+            Unit.Inch => value * 72f,
+            _ => value
+        };
+    }
+}
+
+namespace QuestPDF.Fluent
+{
+    using QuestPDF.Infrastructure;
+
+    // QuestPDF keeps TextStyle beside the infrastructure types; here it stands in Fluent, where
+    // no caller's own TextStyle meets it.
     /// <summary>Text settings; a null member is inherited from the enclosing style.</summary>
     public record TextStyle
     {
@@ -66,17 +84,6 @@ namespace QuestPDF.Infrastructure
             Color = Color ?? parent.Color,
             Weight = Weight ?? parent.Weight,
             IsItalic = IsItalic ?? parent.IsItalic
-        };
-    }
-
-    internal static class Units
-    {
-        public static float ToPoints(this float value, Unit unit) => unit switch
-        {
-            Unit.Millimetre => value * 72f / 25.4f,
-            Unit.Centimetre => value * 720f / 25.4f,
-            Unit.Inch => value * 72f,
-            _ => value
         };
     }
 }

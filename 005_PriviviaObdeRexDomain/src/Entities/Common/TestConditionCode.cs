@@ -169,5 +169,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         BogfogStyrke,
         ForceHold,
         DFGind,
+        RunEcoManualIncrementation,
+        RunEcoTimeIncrementation,
     }
 }

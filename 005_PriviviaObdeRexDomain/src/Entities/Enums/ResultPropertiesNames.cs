@@ -581,4 +581,72 @@ public enum ResultPropertiesNames
     [Description("Peak power")]
     fvpP,
     TestConditionDescription,
+
+    /// <summary> Gait and running-economy values the report tables name. </summary>
+    [Description("Cadence left")]
+    CadenceLeft,
+    [Description("Cadence right")]
+    CadenceRight,
+    [Description("Calories per minute")]
+    CaloriesPerMinute,
+    [Description("Fatpercarb")]
+    Fatpercarb,
+    [Description("Hr left turn right step")]
+    HrLeftTurnRightStep,
+    [Description("Hr right turn left step")]
+    HrRightTurnLeftStep,
+    [Description("Lactate left turn right step")]
+    LactateLeftTurnRightStep,
+    [Description("Lactate right turn left step")]
+    LactateRightTurnLeftStep,
+    [Description("Energy cost")]
+    RunEcoEnergyCost,
+    [Description("Fat perc")]
+    RunEcoFatPerc,
+    [Description("Oxygen cost")]
+    RunEcoOxygenCost,
+    [Description("Contact time left")]
+    SecContactTimeLeft,
+    [Description("Contact time right")]
+    SecContactTimeRight,
+    [Description("Extension")]
+    SecExtension,
+    [Description("Foot pressure diff")]
+    SecFootPressureDiff,
+    [Description("Foot pressure left")]
+    SecFootPressureLeft,
+    [Description("Foot pressure peak left")]
+    SecFootPressurePeakLeft,
+    [Description("Foot pressure peak right")]
+    SecFootPressurePeakRight,
+    [Description("Foot pressure right")]
+    SecFootPressureRight,
+    [Description("Hr")]
+    SecHr,
+    [Description("Impact")]
+    SecImpact,
+    [Description("L foot angle")]
+    SecLFootAngle,
+    [Description("Lactate")]
+    SecLactate,
+    [Description("Lifting")]
+    SecLifting,
+    [Description("Muscle stiffness")]
+    SecMuscleStiffness,
+    [Description("Propulsion")]
+    SecPropulsion,
+    [Description("Push time")]
+    SecPushTime,
+    [Description("R foot angle")]
+    SecRFootAngle,
+    [Description("Recovery time")]
+    SecRecoveryTime,
+    [Description("Stride length")]
+    SecStrideLength,
+    [Description("Stride rate")]
+    SecStrideRate,
+    [Description("Stroke index")]
+    SecStrokeIndex,
+    [Description("Swing perc")]
+    SecSwingPerc,
 }

@@ -29,6 +29,8 @@ using ScottPlot;
 using Color = System.Drawing.Color;
 using LineStyle = Privivia.ObdeRex.Reports.Model.Chart.Styles.LineStyle;
 using MarkerShape = Privivia.ObdeRex.Reports.Enums.MarkerShape;
+using Axis = Privivia.ObdeRex.Reports.Model.Chart.Axis;
+using Edge = ScottPlot.Edge;
 
 namespace Privivia.ObdeRex.Reports.ReportServices.Chart
 {
@@ -476,8 +478,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                 var forceYAxis = new Axis
                 {
                     Name = "Force[N]",
-                    Values = data.Where(d => d.BothData != null).Select(d => d.BothData.Value).ToArray(),
-                    XValues = data.Where(d => d.BothData != null).Select(d => d.Time).ToArray(),
+                    Values = data.Where(d => d.BothData != null).Select(d => (double)d.BothData.Value).ToArray(),
+                    XValues = data.Where(d => d.BothData != null).Select(d => (double)d.Time).ToArray(),
 
                     LineStyle = new LineStyle()
                     {
@@ -495,8 +497,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                 var forceYAxis = new Axis
                 {
                     Name = "Force[N]",
-                    Values = data.Where(d => d.LeftData != null).Select(d => d.LeftData.Value).ToArray(),
-                    XValues = data.Where(d => d.LeftData != null).Select(d => d.Time).ToArray(),
+                    Values = data.Where(d => d.LeftData != null).Select(d => (double)d.LeftData.Value).ToArray(),
+                    XValues = data.Where(d => d.LeftData != null).Select(d => (double)d.Time).ToArray(),
 
                     LineStyle = new LineStyle()
                     {
@@ -514,8 +516,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                 var forceYAxis = new Axis
                 {
                     Name = "Force[N]",
-                    Values = data.Where(d => d.RightData != null).Select(d => d.RightData.Value).ToArray(),
-                    XValues = data.Where(d => d.RightData != null).Select(d => d.Time).ToArray(),
+                    Values = data.Where(d => d.RightData != null).Select(d => (double)d.RightData.Value).ToArray(),
+                    XValues = data.Where(d => d.RightData != null).Select(d => (double)d.Time).ToArray(),
 
                     LineStyle = new LineStyle()
                     {
@@ -568,8 +570,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                     var forceYAxis = new Axis
                     {
                         Name = "Force[N]",
-                        Values = data.Where(d => d.LeftData.HasValue).Select(d => d.LeftData.Value).ToArray(),
-                        XValues = data.Where(d => d.LeftData.HasValue).Select(d => d.Time).ToArray(),
+                        Values = data.Where(d => d.LeftData.HasValue).Select(d => (double)d.LeftData.Value).ToArray(),
+                        XValues = data.Where(d => d.LeftData.HasValue).Select(d => (double)d.Time).ToArray(),
 
                         LineStyle = new LineStyle
                         {
@@ -587,8 +589,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                     var forceYAxis = new Axis
                     {
                         Name = "Force[N]",
-                        Values = data.Where(d => d.RightData.HasValue).Select(d => d.RightData.Value).ToArray(),
-                        XValues = data.Where(d => d.RightData.HasValue).Select(d => d.Time).ToArray(),
+                        Values = data.Where(d => d.RightData.HasValue).Select(d => (double)d.RightData.Value).ToArray(),
+                        XValues = data.Where(d => d.RightData.HasValue).Select(d => (double)d.Time).ToArray(),
 
                         LineStyle = new LineStyle
                         {
@@ -606,8 +608,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                     var forceYAxis = new Axis
                     {
                         Name = "Force[N]",
-                        Values = data.Where(d => d.BothData.HasValue).Select(d => d.BothData.Value).ToArray(),
-                        XValues = data.Where(d => d.BothData.HasValue).Select(d => d.Time).ToArray(),
+                        Values = data.Where(d => d.BothData.HasValue).Select(d => (double)d.BothData.Value).ToArray(),
+                        XValues = data.Where(d => d.BothData.HasValue).Select(d => (double)d.Time).ToArray(),
 
                         LineStyle = new LineStyle
                         {
@@ -643,7 +645,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
             
             // Repetition numbers form the X values while the axis name and tick labels are hidden;
             // TickStep 1 keeps one tick per repetition.
-            var graph = new Model.Chart.Chart(new Axis { Values = data.Select(c => c.Number).ToArray(), TextStyle = {IsVisible = false}, TickStyle = {LabelIsVisible = false, TickStep = 1}})
+            var graph = new Model.Chart.Chart(new Axis { Values = data.Select(c => (double)c.Number).ToArray(), TextStyle = {IsVisible = false}, TickStyle = {LabelIsVisible = false, TickStep = 1}})
             {
                 Title = graphTitle,
                 Type = ChartType.Bars,
@@ -670,7 +672,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                     var forceAxis = new Axis
                     {
                         Name = "Height[cm]",
-                        Values = data.Where(c => c.BothData.HasValue).Select(c => c.BothData.Value).ToArray(),
+                        Values = data.Where(c => c.BothData.HasValue).Select(c => (double)c.BothData.Value).ToArray(),
                         TickStyle = { FontSize = 6 },
                         LineStyle = new LineStyle
                         {
@@ -697,8 +699,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                     var forceAxis = new Axis
                     {
                         Name = "Height[cm]",
-                        XValues = data.Where(c => c.LeftData.HasValue).Select(c => c.Number).ToArray(),
-                        Values = data.Where(c => c.LeftData.HasValue).Select(c => c.LeftData.Value).ToArray(),
+                        XValues = data.Where(c => c.LeftData.HasValue).Select(c => (double)c.Number).ToArray(),
+                        Values = data.Where(c => c.LeftData.HasValue).Select(c => (double)c.LeftData.Value).ToArray(),
                         TickStyle = { FontSize = 6 },
                         LineStyle = new LineStyle
                         {
@@ -720,8 +722,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                     var forceAxis = new Axis
                     {
                         Name = "Height[cm]",
-                        XValues = data.Where(c => c.RightData.HasValue).Select(c => c.Number).ToArray(),
-                        Values = data.Where(c => c.RightData.HasValue).Select(c => c.RightData.Value).ToArray(),
+                        XValues = data.Where(c => c.RightData.HasValue).Select(c => (double)c.Number).ToArray(),
+                        Values = data.Where(c => c.RightData.HasValue).Select(c => (double)c.RightData.Value).ToArray(),
                         TickStyle = { FontSize = 6 },
                         LineStyle = new LineStyle
                         {
@@ -774,7 +776,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
             var yAxis = new Axis
             {
 
-                Values = data.Select(c => c.Height.Value).ToArray(),
+                Values = data.Select(c => (double)c.Height.Value).ToArray(),
                 TickStyle = { FontSize = 6 },
                 LineStyle = new LineStyle
                 {
@@ -806,7 +808,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
 
             var yAxis = new Axis
             {
-                Values = data.Select(c => c.ContactTime.Value).ToArray(),
+                Values = data.Select(c => (double)c.ContactTime.Value).ToArray(),
                 TickStyle = { FontSize = 6 },
                 LineStyle = new LineStyle
                 {
@@ -838,7 +840,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
 
             var yAxis = new Axis
             {
-                Values = data.Select(c => c.PowerPerKgBw.Value).ToArray(),
+                Values = data.Select(c => (double)c.PowerPerKgBw.Value).ToArray(),
                 TickStyle = { FontSize = 6 },
                 LineStyle = new LineStyle()
                 {
@@ -867,7 +869,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
             // TickStep 1 gives one tick per repetition, at font size 5.
             var graph = new Model.Chart.Chart(new Axis
             {
-                Values = data.Select(d => d.Repetition).ToArray(),
+                Values = data.Select(d => (double)d.Repetition).ToArray(),
                 TickStyle = { FontSize = 5, TickStep = 1 }
             })
             {
@@ -909,7 +911,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
 
             var graph = new Model.Chart.Chart(new Axis
             {
-                Values = data.Select(d => d.Repetition).ToArray(),
+                Values = data.Select(d => (double)d.Repetition).ToArray(),
                 TickStyle = { FontSize = 5, TickStep = 1 }
             })
             {
@@ -1015,7 +1017,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                 $"Average Velocity {averageVelocity.Item3.TruncateDouble(2)} [m/s], Std. {averageVelocity.Item4.TruncateDouble(3)}";
             var graph = new Model.Chart.Chart(new Axis
             {
-                Values = resultData.Select(c => c.Item1).ToArray(),
+                Values = resultData.Select(c => (double)c.Item1).ToArray(),
                 TickStyle = { FontSize = 6, TickStep = 1 }
             })
             {
@@ -1211,7 +1213,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
 
                 // The ContactTimes keys become the X values and its values the bar heights, both
                 // read in the collection's enumeration order.
-                graph = new Model.Chart.Chart(new Axis { Values = data.ContactTimes.Select(d => d.Key).ToArray() })
+                graph = new Model.Chart.Chart(new Axis { Values = data.ContactTimes.Select(d => (double)d.Key).ToArray() })
                 {
                     Title = "Contact time[ms]",
                     Type = ChartType.Bars

@@ -8,27 +8,12 @@
  * Some sections are built by CSConditionFilter or LineGradientCalculationSummary, and this method
  * only trims or adjusts what they return.
  */
-using Privivia.ObdeRex.Domain.Entities.Charting;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Reports;
-using Privivia.ObdeRex.Domain.Interfaces.Configuration;
-using Privivia.ObdeRex.Domain.Interfaces.Entities;
-using Privivia.ObdeRex.Domain.Interfaces.Experiment;
-using Privivia.ObdeRex.Domain.Interfaces.Persistence;
-using Privivia.ObdeRex.Domain.Interfaces.Services;
-using Privivia.ObdeRex.Domain.Interfaces.Standards;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Domain.Interfaces.Utils;
-using Privivia.ObdeRex.Domain.Models.Experiments;
-using Privivia.ObdeRex.Domain.Models.Reports;
-using Privivia.ObdeRex.Domain.Models.Results;
-using Privivia.ObdeRex.Domain.Models.Standards;
-using Privivia.ObdeRex.Domain.Models.Templates;
-using Privivia.ObdeRex.Domain.Models.Tests;
-using Privivia.ObdeRex.Reports.Elements;
 using Privivia.ObdeRex.Reports.ReportComponents.Interfaces;
 using QuestPDF.Elements;
 using QuestPDF.Fluent;
@@ -37,8 +22,6 @@ using QuestPDF.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Privivia.ObdeRex.Domain.Models.Persistence;
-using Privivia.ObdeRex.Reports.Helpers;
 
 namespace Privivia.ObdeRex.Reports.ReportServices.Composer
 {
@@ -1000,6 +983,32 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
             // helper returned, possibly trimmed. This method itself never adds to, removes from or
             // reorders mlProps. The display settings written above do stay on its objects.
             return filteredProps;
+        }
+
+        /// <summary>
+        /// The top-and-bottom summary of conditions 37, 41 and 43: distance, time, average
+        /// velocity, average force and average power, in that order, those that mlProps holds.
+        /// The callers take 143 (average force) and 105 (average power) out again for one condition.
+        /// </summary>
+        private List<MlPropertyInfo> CSConditionFilter(List<MlPropertyInfo> mlProps, List<MlPropertyInfo> filteredProps)
+        {
+            return PickProps(mlProps, ResultPropertiesNames.d, ResultPropertiesNames.t, ResultPropertiesNames.AV,
+                ResultPropertiesNames.AF, ResultPropertiesNames.AP);
+        }
+
+        /// <summary>
+        /// The bottom summary of the line-gradient calculation: time, average force, average power,
+        /// velocity and peak force, those that mlProps holds, in that order.
+        /// </summary>
+        private List<MlPropertyInfo> LineGradientCalculationSummary(List<MlPropertyInfo> mlProps, List<MlPropertyInfo> filteredProps)
+        {
+            return PickProps(mlProps, ResultPropertiesNames.t, ResultPropertiesNames.AF, ResultPropertiesNames.AP,
+                ResultPropertiesNames.V, ResultPropertiesNames.pF);
+        }
+
+        private static List<MlPropertyInfo> PickProps(List<MlPropertyInfo> mlProps, params ResultPropertiesNames[] names)
+        {
+            return names.SelectMany(n => mlProps.Where(p => p.PropertyNameEnum == n).Take(1)).ToList();
         }
     }
 }

@@ -180,7 +180,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
             return reports;
         }
 
-        private void FillInTableData(Table table, IEnumerable<MlPropertyInfo> mlProps)
+        private void FillInTableData(Model.MlTable.TableComponents.Table table, IEnumerable<MlPropertyInfo> mlProps)
         {
 
         }

@@ -27,9 +27,7 @@ using Privivia.ObdeRex.Domain.Services.Tools;
 using Privivia.ObdeRex.Reports.Model;
 using Privivia.ObdeRex.Reports.Model.MlTable;
 using Privivia.ObdeRex.Reports.ReportComponents.Interfaces;
-using Privivia.ObdeRex.Reports.ReportServices.TableBuilderService;
 using Privivia.ObdeRex.Reports.ReportServices.Table;
-using Privivia.ObdeRex.Reports.ReportServices.Texts;
 using QuestPDF.Infrastructure;
 
 namespace Privivia.ObdeRex.Reports.ReportServices.Composer;

@@ -12,6 +12,7 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Reports;
+using Privivia.ObdeRex.Domain.Entities.Reports.DataEntities;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
@@ -311,7 +312,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     // argument.
                     var sprintIntervalsData = ReportData.GetSstTableData(item);
                     var sprintIntervalsTablePropInfos = GetMlProperties(sprintIntervalsData, template, ReportPropertiesFilterType.IntervalsTableProperties);
-                    var sprintIntervalsTable = CreateTable(sprintIntervalsTablePropInfos, conditionId);
+                    var sprintIntervalsTable = CreateTable(sprintIntervalsTablePropInfos, conditionId, ReportPropertiesFilterType.IntervalsTableProperties);
                     sprintIntervalsTableElement.Table = sprintIntervalsTable;
                     report.ContentElements.Add(sprintIntervalsTableElement);
 
@@ -365,7 +366,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
 
                     var hSprintIntervalsData = ReportData.GetShsTableData(item);
                     var hSprintIntervalsTablePropInfos = GetMlProperties(hSprintIntervalsData, template, ReportPropertiesFilterType.IntervalsTableProperties);
-                    var hSprintIntervalsTable = CreateTable(hSprintIntervalsTablePropInfos, conditionId);
+                    var hSprintIntervalsTable = CreateTable(hSprintIntervalsTablePropInfos, conditionId, ReportPropertiesFilterType.IntervalsTableProperties);
                     hSprintIntervalsTableElement.Table = hSprintIntervalsTable;
                     report.ContentElements.Add(hSprintIntervalsTableElement);
 
@@ -548,7 +549,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                         // to the interface member names, so renaming those members updates the
                         // strings too.
                         var step = 5;
-                        if (prop.Name == nameof(IReportDataContainer.TestNumber) || prop.Name == nameof(IReportDataContainer.ExternalLoad))
+                        if (prop.Name == nameof(SpeedTestDataContainer.TestNumber) || prop.Name == nameof(SpeedTestDataContainer.ExternalLoad))
                         {
                             step = 3;
                         }
