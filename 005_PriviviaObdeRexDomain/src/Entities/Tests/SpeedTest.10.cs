@@ -22,7 +22,6 @@ using Castle.Core.Logging;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
@@ -84,7 +83,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     // before calculating.
                     if (!Offline)
                     {
-                        var laserUnit = Data.FirstOrDefault(unit => unit.TemplateUnit.PreferredUnit.UnitType.MseId == (byte)UnitTypesGroups.Laser)?.TemplateUnit;
+                        var laserUnit = Data.FirstOrDefault(unit => unit.TemplateUnit.PreferredUnit.UnitType.MseId == 12)?.TemplateUnit;
                         if (laserUnit != null)
                         {
                             // The range is widened at the start by the recording sample rate and
@@ -360,7 +359,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 {
                     // A laser in the template's unit types selects laser processing; otherwise the
                     // samples are treated as radar data.
-                    _laserIsPrimary = this._template.UnitTypes.Any(unit => unit.UnitType.MseId == (byte)UnitTypesGroups.Laser);
+                    _laserIsPrimary = this._template.UnitTypes.Any(unit => unit.UnitType.MseId == 12);
                     var data = Data.FirstOrDefault(d => d.TemplateUnit.PreferredSensor.Unit.Function == SensorFunction.Distance);
                     ary = data.RawData.OrderBy(o => o.Key).ToList();
                     if (!ary.Any())

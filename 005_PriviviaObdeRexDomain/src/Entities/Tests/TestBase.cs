@@ -238,7 +238,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         protected TestSide _testSide;
         private int _firstTimeStamp;
         // ReSharper disable once InconsistentNaming
-        private SoundPlayer player = new SoundPlayer();
+        private SoundPlayer player = OperatingSystem.IsWindows() ? new SoundPlayer() : null;
         private object _calcCollectionLock = new object();
         /// <summary>
         /// Initial and maximum count of 1, so at most one caller holds it at a time.
