@@ -13,6 +13,7 @@ using Castle.Components.DictionaryAdapter;
 using Privivia.ObdeRex.Domain.Entities.Interception;
 using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Controls.Tables;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.TestResults;

@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities;
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Controls.Tables;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Tests;

@@ -6,6 +6,7 @@ using System.Windows.Shapes;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Services.Calc;
+using Convert = System.Convert;
 
 namespace Privivia.ObdeRex.Controls
 {

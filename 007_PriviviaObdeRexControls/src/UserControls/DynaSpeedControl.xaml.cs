@@ -86,7 +86,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
 
                 if (!value.DynaStatus.HasAnyDfxError().Item1)
                 {
-                    var isPaused = value.DynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError, DfgStatus.Raspberry.MovementPaused) == 1;
+                    var isPaused = value.DynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus, DfgStatus.Raspberry.Pause) == 1;
                     CtrlBtnText = isPaused ? "Resume" : "Pause";
                     PlayBtnIsEnabled = isPaused;
                     StartButtonBlinking = isPaused;
@@ -111,8 +111,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
 
                 {
                     var dynaStatus = value.DynaStatus;
-                    var speedTargetReached = dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError, DfgStatus.Raspberry.SpeedTargetReached) == 1;
-                    var mainTableFinished = dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError, DfgStatus.Raspberry.TableFinished) == 1;
+                    var speedTargetReached = dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus, DfgStatus.Raspberry.SpeedTargetReached) == 1;
+                    var mainTableFinished = dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus, DfgStatus.Raspberry.TableFinished) == 1;
 
                     // LED priority: a reached speed target gives Red, otherwise a finished table
                     // gives Blue, otherwise Blink. The status handler follows the same order.
@@ -261,8 +261,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
                 if (CtrlBtnText != "Wait")
                     return;
 
-                var isPaused = dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError,
-                    DfgStatus.Raspberry.MovementPaused) == 1;
+                var isPaused = dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus,
+                    DfgStatus.Raspberry.Pause) == 1;
                 PlayBtnIsEnabled = isPaused;
 
                 if (isPaused)
@@ -351,7 +351,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                     return;
                 case DfgStatus.DfgStatusType.RaspberryCommand:
                     return;
-                case DfgStatus.DfgStatusType.RaspberryError:
+                case DfgStatus.DfgStatusType.RaspberryStatus:
                 {
                     DfgStatus.Raspberry status;
                     Enum.TryParse(args.StatusName, out status);
@@ -364,7 +364,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                             return;
                         case DfgStatus.Raspberry.hiBattery:
                             return;
-                        case DfgStatus.Raspberry.MovementPaused:
+                        case DfgStatus.Raspberry.Pause:
                         {
                             // Play is set before blinking so the blink is not rejected.
                             // _dynaIsPaused changes only through this event.
@@ -397,7 +397,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                         {
                             if (value == 1)
                                 UpdateLedIndicator(Common.TestViewLedColors.Red);
-                            else if (dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError, DfgStatus.Raspberry.TableFinished) == 1)
+                            else if (dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus, DfgStatus.Raspberry.TableFinished) == 1)
                                 UpdateLedIndicator(Common.TestViewLedColors.Blue);
                             else
                                 UpdateLedIndicator(Common.TestViewLedColors.Blink);
@@ -407,7 +407,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                         {
                             if (value == 1)
                                 UpdateLedIndicator(Common.TestViewLedColors.Blue);
-                            else if (dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError, DfgStatus.Raspberry.SpeedTargetReached) != 1)
+                            else if (dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus, DfgStatus.Raspberry.SpeedTargetReached) != 1)
                                 UpdateLedIndicator(Common.TestViewLedColors.Blink);
                             return;
                         }
@@ -418,7 +418,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                     // table checks below. The listed ones return and skip those checks.
                     break;  
                 }
-                case DfgStatus.DfgStatusType.DfxError:
+                case DfgStatus.DfgStatusType.DfxStatus:
                 {
                     DfgStatus.Dfx status;
                     Enum.TryParse(args.StatusName, out status);
@@ -494,7 +494,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
             }
             else if (CtrlBtnText == "Fail")
             {
-                var isPaused = dynaStatus != null && dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError, DfgStatus.Raspberry.MovementPaused) == 1;
+                var isPaused = dynaStatus != null && dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus, DfgStatus.Raspberry.Pause) == 1;
                 CtrlBtnText = isPaused ? "Resume" : "Pause";
                 CtrlBtnIsEnabled = true;
                 if (isPaused)
@@ -530,8 +530,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
             if (DynaSpeedUnit.HeavyLoadState == Common.DynaHeavyLoadStates.Ongoing)
                 return;
             
-            if (DynaSpeedUnit.DynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError,
-                    DfgStatus.Raspberry.MovementPaused) == 1) {
+            if (DynaSpeedUnit.DynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus,
+                    DfgStatus.Raspberry.Pause) == 1) {
                 PlayBtnIsEnabled = true;
                 StartButtonBlinking = true;
                 PauseBtnIsEnabled = false;
@@ -557,8 +557,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
             // it.
             CtrlBtnText = "Wait";
 
-            var isPaused = dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryError,
-                DfgStatus.Raspberry.MovementPaused) == 1;
+            var isPaused = dynaStatus.GetStatus(DfgStatus.DfgStatusType.RaspberryStatus,
+                DfgStatus.Raspberry.Pause) == 1;
             // A paused unit is sent 0 and a running one is sent 1. The choice rests only on the
             // reported MovementPaused flag.
             if (isPaused)

@@ -256,7 +256,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                         ExternalLoadGrid.Visibility = Visibility.Collapsed;
                         TotalLoadTextStack.Visibility = Visibility.Visible;
                     }
-                    else if (template.TestType.TestTypeId == Domain.Entities.Enums.TypeOfTest.DynamicStrengthTest &&
+                    else if (template.TestType.TestTypeId == Domain.Entities.Enums.TypeOfTest.DynamicStregthTest &&
                              _testCondition == TestConditionCode.BogfogStyrke)
                     {
                         ExternalLoadLabel.Visibility = Visibility.Visible;
