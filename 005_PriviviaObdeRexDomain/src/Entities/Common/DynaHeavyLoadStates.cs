@@ -9,5 +9,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         WarningActivated,
         Accepted,
         Rejected,
+        Exceeded,
+        Ongoing
     }
 }

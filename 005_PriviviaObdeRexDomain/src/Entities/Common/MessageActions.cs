@@ -242,6 +242,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         TreatmentTransferStart,
         TreatmentTransferReset,
         ChangeStatusMessage,
-        ClearStatusMessage
+        ClearStatusMessage,
+        ShowDynaWarning
     }
 }

@@ -10,7 +10,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         Red = 1,
         Blue = 2,
         BlueBlink = 3,
-        RedBlink = 4
+        RedBlink = 4,
+        Blink = 5
     }
 
     

@@ -44,6 +44,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             ErrorCode = 1,
             RaspberryStatus = 2,
             DfxStatus = 3,
+            RaspberryHeader = 4,
+            RaspberryCommand = 5
         }
 
         /// <summary>
@@ -86,7 +88,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             HeavyLoadMode = 4,
             RedLed = 5,
             BlueLed = 6,
-            TestStopedByDfg = 7
+            TestStopedByDfg = 7,
+            SpeedTargetReached = 8,
+            TableFinished = 9,
+            lowBattery = 10,
+            mediumBattery = 11,
+            hiBattery = 12,
+            DynaWarning = 13,
+            TableRepeats = 14
         }
 
         /// <summary>
@@ -102,7 +111,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             EndSwitch0 = 4,
             EndSwitch1 = 5,
             DriveFail = 6,
-            TableOk = 7
+            TableOk = 7,
+            XilinxLocked = 8,
+            DfgOnline = 9,
+            BootWarning = 10,
+            SignalError = 11,
+            CanError = 12
         }
 
         [field: NonSerialized]

@@ -620,7 +620,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 			base.InitializeUnit();
 		}
 
-		public override async void RequestData(MpuCommands command, MpuActions action, object[] data)
+		public override async void RequestData(MpuCommands command, MpuActions action, params object[] data)
 		{
 			// Every payload begins with the action byte and is sent under the command byte; the
 			// method is async void, so callers cannot await it.

@@ -1535,7 +1535,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             Send((int) Command.RequestData, new[] {flags});
         }
 
-        public virtual void RequestData(MpuCommands command, MpuActions action, object[] data)
+        public virtual void RequestData(MpuCommands command, MpuActions action, params object[] data)
         {
         }
 

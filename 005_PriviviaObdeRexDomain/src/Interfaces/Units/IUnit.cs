@@ -233,7 +233,7 @@ public interface IUnit : INotifyPropertyChanged
 
     public void RequestData(bool sdCard);
 
-    public void RequestData(MpuCommands command, MpuActions action, object[] data);
+    public void RequestData(MpuCommands command, MpuActions action, params object[] data);
     
 
     public void TurnOff();
