@@ -109,7 +109,7 @@ namespace Privivia.ObdeRex.Controls.Tables
                 var result = resultsList[i];
                 // Y is shifted by a fixed offset and rounded to a whole number; X is shown as
                 // stored.
-                _resultsTable.Rows.Add(result.Cycle, result.TotalTime, result.PositionX, Math.Round(result.PositionY - 66.75), result.FlightTime, result.Selected);
+                _resultsTable.Rows.Add(result.Cycle, result.TotalTime, result.PositionX, Math.Round(result.PositionY - 66.75), result.FlightTime, result.IsSelected);
                 // Size, distance and difficulty keep the last row's values; with no results they
                 // stay 0 and show as "0" and "0.00".
                 actualSize = result.Size;
