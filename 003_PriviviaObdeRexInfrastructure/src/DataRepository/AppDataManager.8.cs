@@ -70,7 +70,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             {
                 var previous = person.HasTests;
 
-                person.HasTests = HasAnyTests(Selections.People, 0, person.PersonId);
+                person.HasTests = HasAnyTests(Selections.Person, 0, person.PersonId);
 
                 if (previous != person.HasTests)
                     Persist(person);
@@ -132,7 +132,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             var template = _templates.FirstOrDefault(t => t.TemplateId == deletedTest.ProtocolStep.Template.TemplateId);
             if (template != null)
             {
-                template.HasTests = HasAnyTests(Selections.Templates, template.TemplateId, 0);
+                template.HasTests = HasAnyTests(Selections.Template, template.TemplateId, 0);
                 if(!template.HasTests)
                     template.LastUsed = DateTime.MinValue;
                 Persist(template);
@@ -145,7 +145,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
 
             if (protocol != null)
             {
-                protocol.HasTests = HasAnyTests(Selections.Protocols, protocol.ProtocolId, 0);
+                protocol.HasTests = HasAnyTests(Selections.Protocol, protocol.ProtocolId, 0);
                 if (!protocol.HasTests)
                     protocol.LastUsed = DateTime.MinValue;
                 Persist(protocol);
@@ -153,7 +153,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
 
             if (person != null)
             {
-                person.HasTests = HasAnyTests(Selections.People, 0, person.PersonId);
+                person.HasTests = HasAnyTests(Selections.Person, 0, person.PersonId);
             }
 
             // Both list view models get a "Notify" request so they redraw the changed flags.

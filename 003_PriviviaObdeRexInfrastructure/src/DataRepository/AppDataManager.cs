@@ -284,7 +284,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             foreach (var protocol in _protocols)
             {
                 var previous = protocol.HasTests;
-                protocol.HasTests = HasAnyTests(Selections.Protocols, protocol.ProtocolId);
+                protocol.HasTests = HasAnyTests(Selections.Protocol, protocol.ProtocolId);
                 if (previous != protocol.HasTests)
                     Persist(protocol);
             }

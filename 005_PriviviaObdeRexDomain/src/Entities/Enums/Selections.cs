@@ -6,9 +6,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums;
 public enum Selections
 {
     Template, Protocol, Person,  Created, Updated,
-    People,
-    Templates,
-    Protocols,
     Tests,
     New,
     Copy,
