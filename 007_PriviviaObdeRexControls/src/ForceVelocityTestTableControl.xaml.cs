@@ -67,6 +67,7 @@ namespace Privivia.ObdeRex.Controls
         public ForceVelocityTestTableControl(ITestBase data, TestSide testSide)
         {
             InitializeComponent();
+            DataGridTable = DynamicStrengthTestTable;
             Data = data;
             DynamicStrengthTestTable.DataContext = this;
             SingleTestSuperHeader.DataContext = this;

@@ -124,6 +124,7 @@ namespace Privivia.ObdeRex.Controls
                 IsDropJump = true;
             }
             InitializeComponent();
+            DataGridTable = JumpTestTable;
         }
 
         protected override void Initialize(object sender, RoutedEventArgs routedEventArgs)

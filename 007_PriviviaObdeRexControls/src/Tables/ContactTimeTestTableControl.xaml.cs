@@ -24,6 +24,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         public ContactTimeTestTableControl(ITestBase data,TestSide testSide = TestSide.Both)
         {
             InitializeComponent();
+            DataGridTable = ContactTimeTestTable;
             // XAML bindings resolve against the control itself.
             this.DataContext = this;
             Data = data;

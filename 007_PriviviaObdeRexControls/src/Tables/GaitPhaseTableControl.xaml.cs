@@ -43,6 +43,9 @@ namespace Privivia.ObdeRex.Controls.Tables
         public GaitPhaseTableControl(ITestBase data)
         {
             InitializeComponent();
+            DataGridTable = GaitPhasesTestTable;
+            SymmetryDataGridTable = GaitSymmetryTable;
+            CompleteListDataGridTable = CompleteGaitListTable;
             Data = data;
         }
 

@@ -25,6 +25,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         public IsometricTestTableControl(ITestBase data)
         {
             InitializeComponent();
+            DataGridTable = IsometricTestTable;
             Data = data;
         }
 

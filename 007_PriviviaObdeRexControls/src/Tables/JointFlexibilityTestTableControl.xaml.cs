@@ -17,6 +17,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         public JointFlexibilityTestTableControl(ITestBase data)
         {
             InitializeComponent();
+            DataGridTable = JointFlexibilityTestTable;
             Data = data;
         }
 

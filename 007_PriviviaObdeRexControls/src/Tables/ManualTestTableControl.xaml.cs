@@ -35,6 +35,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         public ManualTestTableControl(ITestBase data)
         {
             InitializeComponent();
+            DataGridTable = ManualTestTable;
 
             Data = data;
         }

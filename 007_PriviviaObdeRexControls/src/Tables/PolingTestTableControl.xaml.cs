@@ -20,6 +20,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         public PolingTestTableControl(ITestBase data)
         {
             InitializeComponent();
+            DataGridTable = PolingTestTable;
 
             Data = data;
         }

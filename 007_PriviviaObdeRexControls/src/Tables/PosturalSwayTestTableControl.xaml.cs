@@ -39,6 +39,9 @@ namespace Privivia.ObdeRex.Controls.Tables
         public PosturalSwayTestTableControl(ITestBase data, bool printVersion)
         {
             InitializeComponent();
+            DataGridTable = TwoDimentionalParametersTable;
+            OneDimDataGridTable = OneDimentionalParametersTable;
+            FftDomainDataGridTable = FrequencyDomainTable;
 
             Data = data;
             // PrintVersion stores the negation of the argument: passing true makes it false.

@@ -39,6 +39,7 @@ namespace Privivia.ObdeRex.Controls.Tables
     public RunningEconomyTestTableControl(ITestBase data)
     {
       InitializeComponent();
+      DataGridTable = RunningEconomyTestTable;
       Data = data;
     }
 

@@ -17,6 +17,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         public SpeedTestTableControl(ITestBase data)
         {
             InitializeComponent();
+            DataGridTable = SpeedTestTable;
             Data = data;
         }
 

@@ -53,6 +53,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         public TappingTestTableControl(ITestBase data)
         {
             InitializeComponent();
+            DataGridTable = TappingTestTable;
             Data = data;
         }
 
