@@ -125,9 +125,17 @@ namespace UnitSimulator
             switch (block.Command)
             {
                 case StatusRequest when payload.Length > 0 && (payload[0] == 1 || payload[0] == 2):
-                    // The host acknowledges a registration.
+                    // The host acknowledges a registration; a Dsu then reports the units on its ports.
                     unit.Enrolled = true;
                     Send(unit, AckBlock(unit, StatusRequest));
+                    if (unit.IsDsu)
+                    {
+                        foreach (var portUnit in Units.Where(u => !u.IsDsu && !u.Silent))
+                        {
+                            Send(portUnit, RecordBlock(portUnit));
+                        }
+                    }
+
                     break;
                 case StatusRequest:
                     Send(unit, StatusBlock(unit));

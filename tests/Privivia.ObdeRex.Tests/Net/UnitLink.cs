@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
@@ -64,7 +65,7 @@ namespace Privivia.ObdeRex.Tests.Net
             _container.Instance(_container);
             _container.Singleton<IEventAggregator, EventAggregator>();
             _container.Instance<ILogger>(NullLogger.Instance);
-            _container.Singleton<LoggingInterceptor>();
+            _container.Instance(new LoggingInterceptor());
             _container.Instance<ICommunicationSettings>(Settings);
             _container.Instance<ILicenseChecker>(new LicenseChecker());
             _container.Instance(new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IAppDataManager>(new Database(this)));
@@ -106,6 +107,7 @@ namespace Privivia.ObdeRex.Tests.Net
         {
             private readonly UnitLink _link;
             private readonly List<IUnitType> _types;
+            private int _lastUnitId;
 
             public Database(UnitLink link)
             {
@@ -124,6 +126,12 @@ namespace Privivia.ObdeRex.Tests.Net
                         invocation.ReturnValue = new List<IUnit>();
                         break;
                     case "Persist":
+                        // Stored units get their id, as the database gives it.
+                        if (invocation.Arguments[0] is IUnit unit && unit.UnitId == 0)
+                        {
+                            unit.UnitId = Interlocked.Increment(ref _lastUnitId);
+                        }
+
                         _link.Persisted.Add(invocation.Arguments[0]);
                         invocation.ReturnValue = true;
                         break;

@@ -1,6 +1,10 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Caliburn.Micro;
+using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Shared;
+using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Net
@@ -39,7 +43,7 @@ namespace Privivia.ObdeRex.Tests.Net
             Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>() != null));
             var mat = link.Unit<IrMatUnit>();
             var samples = 0;
-            ((Domain.Entities.Sensors.Sensor)mat.Sensors[0]).DataReceived += args => samples++;
+            ((Sensor)mat.Sensors[0]).DataReceived += args => samples++;
 
             Assert.True(await UnitLink.Until(() => samples > 3));
 
@@ -89,8 +93,8 @@ namespace Privivia.ObdeRex.Tests.Net
         public async Task OldFirmwareRaisesUnitUpdateRequired()
         {
             using var link = new UnitLink(matFirmware: 150);
-            (Domain.Interfaces.Units.IUnit Unit, int Current, int Required)? update = null;
-            ((Domain.Interfaces.Shared.INetProxy)Caliburn.Micro.IoC.Get<Domain.Interfaces.Shared.INetProxy>()).UnitUpdateRequired += (unit, current, required) => update = (unit, current, required);
+            (IUnit Unit, int Current, int Required)? update = null;
+            IoC.Get<INetProxy>().UnitUpdateRequired += (unit, current, required) => update = (unit, current, required);
             await link.ConnectAsync();
 
             Assert.True(await UnitLink.Until(() => update != null));

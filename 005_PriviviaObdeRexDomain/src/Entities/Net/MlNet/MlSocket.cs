@@ -529,7 +529,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                 bytes.Add((byte)stream.ReadByte());
             }
 
-            this.Read(new MemoryStream(bytes.ToArray()));
+            this.Read(bytes.ToArray());
         }
 
         /// <summary>
@@ -539,7 +539,33 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
         {
             if (fromHub)
             {
-                this.Read(new MemoryStream(GlobalDataExchangeHub.ReadAllData(this.Communicator.DataBufferId) ?? Array.Empty<byte>()));
+                this.Read(GlobalDataExchangeHub.ReadAllData(this.Communicator.DataBufferId) ?? Array.Empty<byte>());
+            }
+        }
+
+        /// <summary>
+        /// Appends bytes already read to the queue and parses it, like a read of the stream.
+        /// </summary>
+        private void Read(byte[] bytes)
+        {
+            if (this._reading)
+            {
+                return;
+            }
+
+            lock (ReadLock)
+            {
+                this._reading = true;
+                try
+                {
+                    Queue.AddRange(bytes);
+                    this._readingCounter++;
+                    this.ParseBytes();
+                }
+                finally
+                {
+                    this._reading = false;
+                }
             }
         }
 
