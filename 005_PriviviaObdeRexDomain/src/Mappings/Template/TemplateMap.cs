@@ -48,7 +48,7 @@ public class TemplateMap : ClassMap<Entities.Template.Template>
     HasOne(_ => _.Instruction).Cascade.AllDeleteOrphan().LazyLoad(); //instruction should be deleted if the template is deleted
     // Maps the private _unitTypes field; because the collection is inverse, each TemplateUnit's
     // own template reference writes the key.
-    HasMany(Reveal.Member<Entities.Template.Template, IEnumerable<TemplateUnit>>("_unitTypes")).Cascade.AllDeleteOrphan().Table("TemplateUnit")
+    HasMany<TemplateUnit>(Reveal.Member<Entities.Template.Template>("_unitTypes")).Cascade.AllDeleteOrphan().Table("TemplateUnit")
       .KeyColumn("`Template`").Inverse().LazyLoad().Fetch.Select();
     HasMany(_ => _.CombinedUnitTypes).Cascade.AllDeleteOrphan().LazyLoad().Fetch.Select();
     // Because of orphan delete, an item removed from these collections is deleted from its table.

@@ -68,6 +68,7 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
         /// those factories to know the entity.
         /// </summary>
         private static readonly FluentConfiguration FluentConfig = Fluently.Configure()
+            .Mappings(m => m.FluentMappings.Conventions.Add<InterfaceAssociationConvention>())
             .Mappings(m => m.FluentMappings.Add<BiofeedbackMap>())
             .Mappings(m => m.FluentMappings.Add<BiometricsMap>())
             .Mappings(m => m.FluentMappings.Add<CountryMap>())
@@ -331,7 +332,7 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
             using (var session = sessionFactory.OpenSession())
             {
                 // ReadLines streams the file one line at a time while the loop runs.
-                var lines = File.ReadLines("SqlDump.txt");
+                var lines = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "SqlDump.txt"));
                 // Buffers the lines of a statement that spans several lines until the line holding
                 // its ';' arrives.
                 var sqlQuery = string.Empty;
@@ -441,6 +442,9 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
             var newSession = SessionFactory.OpenSession();
             if(updateSequences)
             {
+                // A database the update has just built gets the seed rows the program relies on.
+                if (newSession.Get<Entities.System.MlSettings>(1) == null)
+                    FillDatabase(_sessionFactory);
                 // Called only in the update case, on the fresh session, after the factory build
                 // has already applied the schema update.
                 MappingHelper.UpdateSequenceGenerators(newSession);
