@@ -238,7 +238,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         protected TestSide _testSide;
         private int _firstTimeStamp;
         // ReSharper disable once InconsistentNaming
-        private SoundPlayer player = OperatingSystem.IsWindows() ? new SoundPlayer() : null;
+        // Held as object and made in a method of its own, so constructing a test never loads the
+        // Windows-only SoundPlayer type on Linux; on Windows the player is made as before.
+        private object player = OperatingSystem.IsWindows() ? NewPlayer() : null;
+        private static object NewPlayer() => new SoundPlayer();
         private object _calcCollectionLock = new object();
         /// <summary>
         /// Initial and maximum count of 1, so at most one caller holds it at a time.
