@@ -25,8 +25,8 @@ using MlSettings = Privivia.ObdeRex.Domain.Entities.System.MlSettings;
 namespace Privivia.ObdeRex.Tests.Net
 {
     /// <summary>
-    /// The program's link as its start wires it (IoC, NetProxy, MlTcpClient named "MlTcpClient"),
-    /// over the WLAN stand-in to the simulated Dsu with a contact mat on port 1. The database is an
+    /// The program's link as its start wires it (IoC, NetProxy, MlTcpClient named "MlTcpClient",
+    /// ConnectOnStartUp), over the WLAN stand-in to the simulated Dsu with a contact mat on port 1. The database is an
     /// in-memory IAppDataManager that knows the two unit types and keeps what is persisted.
     /// </summary>
     internal sealed class UnitLink : IDisposable
@@ -79,7 +79,9 @@ namespace Privivia.ObdeRex.Tests.Net
         {
             NetProxy = (NetProxy)IoC.Get<INetProxy>();
             NetProxy.UnitConnected += unit => Connected.Add(unit);
-            await NetProxy.Connect();
+            NetProxy.WifiInterfaceId = Environment.GetEnvironmentVariable("WLAN_INTERFACE_GUID");
+            NetProxy.LastUsedSsid = Environment.GetEnvironmentVariable("WLAN_SSID");
+            await NetProxy.ConnectOnStartUp();
             return this;
         }
 

@@ -1008,7 +1008,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                     // The firmware version is stored on the persisted record, not on this
                     // instance.
-                    FindOrAdd(unit, "FirmwareVersion", BitConverter.ToUInt16(data, 7), false);
+                    FindOrAdd(unit, "FirmwareVersion", BitConverter.ToUInt16(data, 7), true);
 
                     IoC.Get<IAppDataManager>().Persist(unit);
                 }
@@ -1026,7 +1026,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                     FindOrAdd(this, "CoordinateX", BitConverter.ToUInt16(data, 29), false);
                     FindOrAdd(this, "CoordinateY", BitConverter.ToUInt16(data, 31), false);
-                    FindOrAdd(this, "FirmwareVersion", BitConverter.ToUInt16(data, 7), false);
+                    FindOrAdd(this, "FirmwareVersion", BitConverter.ToUInt16(data, 7), true);
                     SerialNumber = BitConverter.ToUInt32(data, 16);
 
                     if (string.IsNullOrEmpty(Name))

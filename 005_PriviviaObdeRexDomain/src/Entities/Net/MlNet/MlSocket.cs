@@ -537,7 +537,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
         /// </summary>
         public void Read(bool fromHub)
         {
-            if (fromHub)
+            // A read in progress makes the timer's next call return before the hub is drained,
+            // so no drained byte is dropped.
+            if (fromHub && !this._reading)
             {
                 this.Read(GlobalDataExchangeHub.ReadAllData(this.Communicator.DataBufferId) ?? Array.Empty<byte>());
             }
@@ -548,11 +550,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
         /// </summary>
         private void Read(byte[] bytes)
         {
-            if (this._reading)
-            {
-                return;
-            }
-
             lock (ReadLock)
             {
                 this._reading = true;
