@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Caliburn.Micro;
+using Castle.Core.Logging;
+using Castle.DynamicProxy;
+using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Protocol;
+using Privivia.ObdeRex.Domain.Entities.Template;
+using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Interfaces.Shared;
+using Privivia.ObdeRex.Domain.Interfaces.Template;
+using Privivia.ObdeRex.Domain.Interfaces.TestResults;
+using Privivia.ObdeRex.Domain.Interfaces.Tests;
+using Privivia.ObdeRex.Domain.Interfaces.Units;
+
+namespace Privivia.ObdeRex.Tests.Calc
+{
+    /// <summary>
+    /// Sets up what the program has when a test type runs: the IoC services (the data manager
+    /// hands out a stored test's data and results, everything else answers with defaults) and a
+    /// template with its units as the database rows describe them.
+    /// </summary>
+    internal static class Lab
+    {
+        public static readonly List<ITestData> StoredData = new();
+        public static readonly List<ITestResult> StoredResults = new();
+        /// <summary> The units the network proxy has connected. </summary>
+        public static readonly List<IUnit> Connected = new();
+
+        public static void Services()
+        {
+            StoredData.Clear();
+            StoredResults.Clear();
+            Connected.Clear();
+            var generator = new ProxyGenerator();
+            var dataManager = generator.CreateInterfaceProxyWithoutTarget<IAppDataManager>(new Answer(i =>
+                i.Method.Name == "GetTestData" ? StoredData.ToList() :
+                i.Method.Name == "GetTestResults" ? StoredResults.ToList() : null));
+            var services = new Dictionary<Type, object>
+            {
+                { typeof(IEventAggregator), new EventAggregator() },
+                { typeof(ILogger), NullLogger.Instance },
+                { typeof(IAppDataManager), dataManager },
+                { typeof(INetProxy), generator.CreateInterfaceProxyWithoutTarget<INetProxy>(new Answer(i =>
+                    i.Method.Name == "get_Units" ? Connected : null)) },
+                { typeof(ISystemSettings), generator.CreateInterfaceProxyWithoutTarget<ISystemSettings>(new Answer(_ => null)) },
+            };
+            IoC.GetInstance = (service, key) => services[service];
+        }
+
+        public static TemplateProtocolStep Step(TypeOfTest testType, TestConditionCode condition, string code,
+            TriggerType trigger, params ITemplateUnit[] units)
+        {
+            var template = new Template(1)
+            {
+                Condition = new TestCondition { Id = (int)condition, Code = code },
+                Trigger = new TestTrigger { TriggerType = trigger },
+                TestType = Type(testType),
+            };
+            foreach (var unit in units)
+            {
+                template.AddTemplateUnit(unit);
+                ((TemplateUnit)unit).Template = template;
+            }
+
+            return new TemplateProtocolStep(new ProtocolStepType()) { Template = template };
+        }
+
+        public static TestType Type(TypeOfTest testType)
+        {
+            var type = new TestType();
+            Set(type, nameof(TestType.Id), (int)testType);
+            return type;
+        }
+
+        /// <summary> A template unit of the unit type with the given MseId and class name. </summary>
+        public static TemplateUnit Unit(byte mseId, string typeName, bool primary = true)
+        {
+            var unitType = new UnitType { TypeName = typeName, Name = typeName };
+            Set(unitType, nameof(UnitType.MseId), mseId);
+            return new TemplateUnit { UnitType = unitType, IsPrimary = primary };
+        }
+
+        /// <summary>
+        /// A connected unit of the template unit's type, taken as the template unit's preferred
+        /// unit, with the unit type as the unit reports it.
+        /// </summary>
+        public static T Connect<T>(TemplateUnit templateUnit) where T : Unit, new()
+        {
+            var unit = new T { UnitType = templateUnit.UnitType };
+            templateUnit.PreferredUnit = unit;
+            Connected.Add(unit);
+            return unit;
+        }
+
+        /// <summary> Stored data of a test: samples keyed by timestamp, as TestData saves them. </summary>
+        public static TestData Stored(ITestBase test, ITemplateUnit unit, IEnumerable<object[]> samples, int sampleRate = 1000)
+        {
+            var data = new TestData(test, unit) { SampleRate = sampleRate };
+            foreach (var sample in samples)
+                data.RawData[(int)sample[0]] = sample;
+            data.SaveAll();
+            data.RawData = null;
+            StoredData.Add(data);
+            return data;
+        }
+
+        /// <summary> True once a test listens to the sensor's data. </summary>
+        public static bool Attached(Privivia.ObdeRex.Domain.Entities.Sensors.Sensor sensor) =>
+            typeof(Privivia.ObdeRex.Domain.Entities.Sensors.Sensor).GetField("DataReceived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(sensor) != null;
+
+        public static void Set(object target, string property, object value)
+        {
+            var type = target.GetType();
+            while (type.GetProperty(property, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly) == null)
+                type = type.BaseType;
+            type.GetProperty(property, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)
+                .SetValue(target, value);
+        }
+
+        private class Answer : IInterceptor
+        {
+            private readonly Func<IInvocation, object> _answer;
+
+            public Answer(Func<IInvocation, object> answer) => _answer = answer;
+
+            public void Intercept(IInvocation invocation)
+            {
+                var value = _answer(invocation);
+                var returnType = invocation.Method.ReturnType;
+                invocation.ReturnValue = value ?? (returnType.IsValueType && returnType != typeof(void) ? Activator.CreateInstance(returnType) : null);
+            }
+        }
+    }
+}
