@@ -243,6 +243,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common
         TreatmentTransferReset,
         ChangeStatusMessage,
         ClearStatusMessage,
-        ShowDynaWarning
+        ShowDynaWarning,
+        SetIRMatSensitivity
     }
 }

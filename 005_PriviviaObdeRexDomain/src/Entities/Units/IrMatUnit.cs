@@ -4,14 +4,18 @@
  * ProductionBlockIdentifier byte.
  */
 using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
 
     [Serializable]
-    public sealed class IrMatUnit : TriggerBase
+    public sealed class IrMatUnit : TriggerBase, IHandle<MessageLensesRange>
     {
         /// <summary>
         /// Starts at the yellow value and turns green or red on the first DevStatus assignment.
@@ -75,9 +79,33 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// Initializes a new instance of the <see cref="IrMatUnit"/> class.
         /// </summary>
         /// <param name="mlSocket">The ml socket.</param>
+        [NonSerialized]
+        private readonly IEventAggregator _eventAggregator = IoC.Get<IEventAggregator>();
+
         public IrMatUnit(MlSocket mlSocket)
             : base(mlSocket)
         {
+            // Only socket-bound units receive MessageLensesRange messages.
+            _eventAggregator.SubscribeOnPublishedThread(this);
+        }
+
+        public Task HandleAsync(MessageLensesRange message, CancellationToken cancellationToken)
+        {
+            // The first message parameter must be a Unit. Messages meant for a unit on another
+            // port are ignored; the sensitivity is the unit's Mode1, coerced by Range.
+            var unit = (Unit)message.Parameters[0];
+            if (Port == unit.Port && message.Action == MessageActions.SetIRMatSensitivity)
+            {
+                Range = unit.Mode1;
+            }
+
+            return Task.CompletedTask;
+        }
+
+        public override void Dispose()
+        {
+            _eventAggregator.Unsubscribe(this);
+            base.Dispose();
         }
 
         public void RequestProductionData(ProductionBlockIdentifier identifier)
