@@ -19,16 +19,59 @@ namespace Privivia.ObdeRex.Tests.Data
     public class DataHelperTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory("DataHelper").FullName;
+        private readonly Func<Type, string, object> _getInstance = IoC.GetInstance;
 
         public DataHelperTests()
         {
+            // DataHelper asks IoC for nothing but its logger.
             IoC.GetInstance = (service, key) => NullLogger.Instance;
         }
 
         public void Dispose()
         {
+            IoC.GetInstance = _getInstance;
             FbConnection.ClearAllPools();
             Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void CreateDefaultDatabaseMakesADatabaseTheProgramOpens()
+        {
+            var expected = Path.Combine(Constants.CommonApplicationDataFolder, Constants.DefaultDatabaseFile);
+            var folder = Path.GetDirectoryName(expected);
+            var existed = File.Exists(expected);
+            // The installer makes the data folder on Windows.
+            Directory.CreateDirectory(folder);
+
+            var database = DataHelper.CreateDefaultDatabase();
+
+            try
+            {
+                Assert.Equal(expected, database);
+                Assert.Equal(1, Scalar(database, "SELECT SETTINGSID FROM \"Settings\""));
+            }
+            finally
+            {
+                FbConnection.ClearAllPools();
+                if (!existed)
+                {
+                    File.Delete(database);
+                }
+            }
+        }
+
+        [Fact]
+        public void BackupThenRestoreKeepsAPerson()
+        {
+            var database = DataHelper.CreateDatabase(Path.Combine(_folder, "Lab.fdb5"));
+            Scalar(database, "INSERT INTO PERSON (PERSONID, FIRSTNAME) VALUES (7, 'Ada') RETURNING PERSONID");
+            ReleaseFiles();
+
+            var backup = DataHelper.DbBackup(database);
+            var restored = DataHelper.DbRestore(backup);
+
+            Assert.Equal(Path.ChangeExtension(backup, ".fdb5"), restored);
+            Assert.Equal("Ada", Scalar(restored, "SELECT FIRSTNAME FROM PERSON WHERE PERSONID = 7"));
         }
 
         [Fact]
@@ -43,6 +86,24 @@ namespace Privivia.ObdeRex.Tests.Data
             Assert.Equal("", DataHelper.CreateRestoreName(""));
             Assert.Matches(@"^MlBackup_Lab_\d{8}-\d{6}\.fbk$", Path.GetFileName(DataHelper.CreateBackupName(lab)));
             Assert.Equal(_folder, Path.GetDirectoryName(DataHelper.CreateBackupName(lab)));
+        }
+
+        [Fact]
+        public async Task ConvertToNewerCarriesTheRowsOfAnOldFile()
+        {
+            // An old-format file: the default database under the old extension, with a person added.
+            var database = DataHelper.CreateDatabase(Path.Combine(_folder, "Old.fdb5"));
+            Scalar(database, "INSERT INTO PERSON (PERSONID, FIRSTNAME) VALUES (3, 'O''Neil') RETURNING PERSONID");
+            ReleaseFiles();
+            var old = Path.Combine(_folder, "Old.fdb");
+            File.Move(database, old);
+
+            var converted = await DataHelper.DbConvertToNewer(old, FbAccessor.ExportType.FileNameSql);
+            ReleaseFiles();
+
+            Assert.Equal(database, converted);
+            Assert.Equal("O'Neil", Scalar(converted, "SELECT FIRSTNAME FROM PERSON WHERE PERSONID = 3"));
+            Assert.Equal(1, Scalar(converted, "SELECT SETTINGSID FROM \"Settings\""));
         }
 
         [Fact]

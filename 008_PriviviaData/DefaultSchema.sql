@@ -1,0 +1,10 @@
+create table Language (LanguageId INTEGER not null, Name VARCHAR(255), DisplayName VARCHAR(255), NativeName VARCHAR(255), primary key (LanguageId));
+create table Country (CountryId INTEGER not null, Name VARCHAR(255), primary key (CountryId));
+create table "Settings" (SettingsId INTEGER not null, EnableTcp SMALLINT, AutoStartTcpServer SMALLINT, TcpPort INTEGER, TcpAddress VARCHAR(255), EnableUsb SMALLINT, EnableDtr SMALLINT, ReadBufferSize INTEGER, SystemOfMeasurement INTEGER, LengthMeasurement INTEGER, UnitOfMass INTEGER, TimeFormat INTEGER, Terminology INTEGER, UpdatedToGuid SMALLINT, UpdatedUniversalId SMALLINT, ObsoleteTestsIsVisible SMALLINT, DebugMode SMALLINT, AdvancedMode SMALLINT, UiCulture INTEGER, primary key (SettingsId));
+create table Protocol (ProtocolId INTEGER not null, Name VARCHAR(255), System SMALLINT, AllowReordering SMALLINT, Active SMALLINT, Hidden SMALLINT, Proprietary SMALLINT, HasTests SMALLINT, primary key (ProtocolId));
+create table ProtocolStepType (ProtocolStepTypeId INTEGER not null, Name VARCHAR(255), TypeName VARCHAR(255), primary key (ProtocolStepTypeId));
+create table TemplateGroup (TemplateGroupId INTEGER not null, Name VARCHAR(255), System SMALLINT, primary key (TemplateGroupId));
+create table TestType (TestTypeId INTEGER not null, Name VARCHAR(255), TypeName VARCHAR(255), System SMALLINT, primary key (TestTypeId));
+create table TestCondition (TestConditionId INTEGER not null, Name VARCHAR(255), Code VARCHAR(255), primary key (TestConditionId));
+create table UnitType (UnitTypeId INTEGER not null, Name VARCHAR(255), DisplayName VARCHAR(255), TypeName VARCHAR(255), DefaultTransferRate INTEGER, DefaultRecording INTEGER, ListUnit SMALLINT, UnitTypeGroup INTEGER, MseId SMALLINT, MainboardId SMALLINT, primary key (UnitTypeId));
+create table Person (PersonId INTEGER not null, FirstName VARCHAR(255), LastName VARCHAR(255), primary key (PersonId));
