@@ -19,7 +19,7 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// </summary>
     public class JumpTestTests
     {
-        private static JumpTest StoredJumpTest(TestConditionCode condition, string code, params object[][] edges)
+        internal static JumpTest StoredJumpTest(TestConditionCode condition, string code, params object[][] edges)
         {
             Lab.Services();
             var mat = Lab.Unit(9, nameof(TriggerUnit));
