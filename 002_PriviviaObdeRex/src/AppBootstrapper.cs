@@ -10,6 +10,11 @@ using Caliburn.Micro;
 using Castle.Core.Logging;
 using Privivia.ObdeRex.Domain.Entities.Interception;
 using Privivia.ObdeRex.Domain.Entities.LicenseManager;
+using Privivia.ObdeRex.Domain.Entities.System;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Interfaces.Shared;
+using Privivia.ObdeRex.Domain.Services.Tools;
+using Privivia.ObdeRex.Infrastructure.DataRepository;
 using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
 
 namespace Privivia.ObdeRex
@@ -35,9 +40,21 @@ namespace Privivia.ObdeRex
 			// The licence library first: the edition and features it gives are read from here on.
 			_container.GetInstance<ILicenseChecker>().Initialize();
 
-			// Then, as PLAN.md orders: open the database session, load the settings entity
-			// (ISystemSettings, ICommunicationSettings), SystemGuidUpdater.StartUpdate when the data is
-			// not yet on GUIDs, AppDataManager.Initialize, NetProxy.ConnectOnStartUp.
+			// Then, as PLAN.md orders: open the database session (its tables follow the maps, an
+			// empty database gets the seed rows), load the settings entity (ISystemSettings,
+			// ICommunicationSettings), SystemGuidUpdater.StartUpdate when the data is not yet on
+			// GUIDs, AppDataManager.Initialize, NetProxy.ConnectOnStartUp.
+			var dataManager = _container.GetInstance<IAppDataManager>();
+			NHibernateHelper.SchemaNeedsUpdate = true;
+			await dataManager.OpenSession();
+			var settings = dataManager.GetSettings();
+			_container.Instance<ISystemSettings>(settings);
+			_container.Instance<ICommunicationSettings>(settings);
+			if (!settings.UpdatedToGuid)
+			{
+				SystemGuidUpdater.StartUpdate();
+			}
+			await dataManager.Initialize();
 		}
 
 		/// <summary>
@@ -65,6 +82,7 @@ namespace Privivia.ObdeRex
 			_container.Instance(new LoggingInterceptor { Logger = logger });
 
 			// 003 persistence: IAppDataManager (the settings entity is registered in Start, once loaded)
+			_container.Singleton<IAppDataManager, AppDataManager>();
 
 			// 003 net: INetProxy and the ICommunicators named "MlTcpClient", "ComClient", "FileDataProvider"
 		}
