@@ -1,7 +1,8 @@
 /*
  * The model of one analysis report: header texts and logos, the member, the test's property sets
  * and comment, and the content elements that MlReportBuilder lays out. ShowStartMode is read from
- * StartMode, as MemberInfo reads ShowPid from PID.
+ * StartMode, as MemberInfo reads ShowPid from PID. The content flows as a container unless a
+ * composer asks for the table layout (MlReportBuilder lays out only those two).
  */
 using System.Collections.Generic;
 using System.Drawing;
@@ -30,6 +31,6 @@ public class AnalysisReport
     public bool HideTestInfo { get; set; }
     public bool HideTestProperties { get; set; }
     public bool ShowStartMode => !string.IsNullOrEmpty(StartMode);
-    public ContentLayoutType ContentLayoutType { get; set; }
+    public ContentLayoutType ContentLayoutType { get; set; } = ContentLayoutType.Container;
     public List<IReportElement> ContentElements { get; set; } = new List<IReportElement>();
 }

@@ -128,7 +128,7 @@ public class MlReportBuilder
                                 .MaxWidth(7, Unit.Centimetre)
                                 .MaxHeight(25, Unit.Millimetre)
                                 .ScaleToFit()
-                                .Image(_data.ReportLogo.ToMemoryStream());
+                                .Image(_data.ReportLogo?.ToMemoryStream());
                             });
                             
                             // The organization name takes all the width to the right of the logo
@@ -175,7 +175,7 @@ public class MlReportBuilder
                                     .MaxWidth(15, Unit.Millimetre)
                                     .MaxHeight(15, Unit.Millimetre)
                                     .ScaleToFit()
-                                    .Image(_data.AnalysisLogo.ToMemoryStream());
+                                    .Image(_data.AnalysisLogo?.ToMemoryStream());
 
                                 // The title and subtitle are centred in the relative column, so
                                 // they centre on the width left over after the 25 mm logo column,
@@ -800,7 +800,7 @@ public class MlReportBuilder
                                 table
                                     .Cell().Column(2).Row(1)
                                     .AlignRight()
-                                    .Image(_data.PoweredByLogo.ToMemoryStream());
+                                    .Image(_data.PoweredByLogo?.ToMemoryStream());
                             });
                     });
             });

@@ -107,8 +107,13 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
             // Three logos are set: the report logo from settings, a faded product logo for the
             // footer, and a picture chosen by test type.
             report.ReportLogo = MlSettings.GetLogoImage();
-            report.PoweredByLogo = GetPoweredByLogo();
-            report.AnalysisLogo = GetAnalysisLogo(item);
+            // The two product pictures come through WPF pack URIs and GDI+, which only Windows
+            // has; elsewhere the report goes without them.
+            if (OperatingSystem.IsWindows())
+            {
+                report.PoweredByLogo = GetPoweredByLogo();
+                report.AnalysisLogo = GetAnalysisLogo(item);
+            }
             // The person's name is trimmed, while the PID and FID strings are copied unchanged
             // from the row.
             var member = new MemberInfo 
