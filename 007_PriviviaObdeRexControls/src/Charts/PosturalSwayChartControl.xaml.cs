@@ -30,8 +30,6 @@ namespace Privivia.ObdeRex.Controls.Charts
     {
         public PosturalSwayChartControl(PosturalSwayTest test)
         {
-            test.GetData();
-
             // Takes the first data set whose template unit is primary and of the COP field type;
             // FirstOrDefault gives null when none matches.
             _testData = test.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.ForcePlate);
