@@ -1,7 +1,13 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.Template;
+using Privivia.ObdeRex.Domain.Entities.TestResults;
+using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Xunit;
 
@@ -64,6 +70,46 @@ namespace Privivia.ObdeRex.Tests.Data
 
             Assert.Null(dataManager.GetPerson(987654));
             Assert.Null(dataManager.GetTest(987654));
+        }
+            /// <summary>
+        /// A counter-movement jump on the contact mat, taken by a new person with a new template
+        /// (TemplateSave puts its step into protocol 1), with one result and one stored sample.
+        /// </summary>
+        private static JumpTest Jump(IAppDataManager dataManager)
+        {
+            var template = new Template(0)
+            {
+                Name = "CMJ",
+                TestType = (TestType)dataManager.GetTestType((int)TypeOfTest.JumpTest),
+                Condition = dataManager.GetTestCondition((int)TestConditionCode.Cmj),
+                Trigger = new TestTrigger { TriggerType = TriggerType.Manual },
+            };
+            var mat = new TemplateUnit { UnitType = dataManager.GetUnitType(7, 21), IsPrimary = true, Template = template };
+            template.AddTemplateUnit(mat);
+            dataManager.TemplateSave(template);
+            var step = dataManager.GetProtocol(1).Steps.Cast<TemplateProtocolStep>().Single(s => s.Template == template);
+            var person = new Person(0) { FirstName = "Kari", LastName = "Lund" };
+            person.Save();
+
+            var test = new JumpTest((TestType)template.TestType, step) { Person = person, Taken = DateTime.Now };
+            test.Results.Add(new JumpTestResult(test));
+            var data = new TestData(test, mat) { SampleRate = 1000 };
+            data.RawData[0] = new object[] { 0, (byte)1 };
+            test.Data.Add(data);
+            return test;
+        }
+
+        [Fact]
+        public async Task ATestSavedWithResultsAndSamplesLoadsBack()
+        {
+            var test = Jump(await Start());
+
+            Assert.True(test.SaveAll());
+
+            var dataManager = await Start();
+            var stored = dataManager.GetTest(test.TestId);
+            Assert.Single(dataManager.GetTestData(stored));
+            Assert.Single(dataManager.GetTestResults(stored));
         }
     }
 }
