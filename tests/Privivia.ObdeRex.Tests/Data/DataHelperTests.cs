@@ -107,6 +107,17 @@ namespace Privivia.ObdeRex.Tests.Data
         }
 
         [Fact]
+        public async Task ConvertToNewerLeavesAnExistingNewFileAsItIs()
+        {
+            var old = Path.Combine(_folder, "Lab.fdb");
+            File.WriteAllText(old, "old");
+            File.WriteAllText(Path.Combine(_folder, "Lab.fdb5"), "new");
+
+            Assert.Equal(Path.Combine(_folder, "Lab.fdb5"), await DataHelper.DbConvertToNewer(old, FbAccessor.ExportType.FileNameSql));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(_folder, "Lab.fdb5")));
+        }
+
+        [Fact]
         public void BackupOfAMissingFileGivesNoName()
         {
             Assert.Equal("", DataHelper.DbBackup(Path.Combine(_folder, "Missing.fdb5")));
