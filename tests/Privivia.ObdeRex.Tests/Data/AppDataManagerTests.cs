@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -8,7 +9,10 @@ using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Interfaces.Person;
+using Privivia.ObdeRex.Domain.Interfaces.Protocol;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Data
@@ -110,6 +114,34 @@ namespace Privivia.ObdeRex.Tests.Data
             var stored = dataManager.GetTest(test.TestId);
             Assert.Single(dataManager.GetTestData(stored));
             Assert.Single(dataManager.GetTestResults(stored));
+        }
+            [Fact]
+        public async Task TestsAreFoundByPersonTemplateStepAndDate()
+        {
+            var test = Jump(await Start());
+            test.SaveAll();
+            var dataManager = await Start();
+
+            var byPerson = dataManager.GetAllTests(RepAccessOptions.ByPerson, new List<IPerson> { test.Person });
+            var byTemplate = dataManager.GetAllTests(RepAccessOptions.ByTemplate, new List<ITemplate> { test.ProtocolStep.Template });
+            var byStep = dataManager.GetAllTests(RepAccessOptions.ByProtocolStep, new List<IProtocolStep> { test.ProtocolStep });
+            var today = dataManager.GetTestsByDate(RankingTypes.ByDate, test.ProtocolStep.Template);
+
+            Assert.All(new[] { byPerson, byTemplate, byStep, today }, found => Assert.Equal(test.TestId, Assert.Single(found).TestId));
+        }
+
+        [Fact]
+        public async Task ADeletedTestTakesItsResultsAndSamplesWithIt()
+        {
+            var dataManager = await Start();
+            var test = Jump(dataManager);
+            test.SaveAll();
+
+            dataManager.Delete(test);
+
+            Assert.Null(dataManager.GetTest(test.TestId));
+            Assert.Empty(dataManager.GetTestData(test));
+            Assert.Empty(dataManager.GetTestResults(test));
         }
     }
 }
