@@ -23,7 +23,6 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
 public class LaserCalc : CalcBase
 {
     private const int MinSamples = 20;
-    private const int SmoothWindow = 15;
     private double[] _time = Array.Empty<double>();
     private double[] _dist = Array.Empty<double>();
     private float _bodyWeight;
@@ -54,7 +53,7 @@ public class LaserCalc : CalcBase
             raw[i] = _time[b] > _time[a] ? (_dist[b] - _dist[a]) / (_time[b] - _time[a]) : 0;
         }
         VelocityUnFilteredAry = raw.Select(v => (float)v).ToArray();
-        var smooth = Smooth(raw);
+        var smooth = Smooth(raw, Math.Max(3, (int)Math.Round(0.1 * (n - 1) / (_time[n - 1] - _time[0]))));
         VelocityFilteredAry = smooth.Select(v => (float)v).ToArray();
         AccelerationAry = new double[n];
         for (var i = 0; i < n; i++)
@@ -224,12 +223,12 @@ public class LaserCalc : CalcBase
         return i < 0 ? 0f : VelocityFilteredAry[i];
     }
 
-    private static double[] Smooth(double[] values)
+    private static double[] Smooth(double[] values, int window)
     {
         var result = new double[values.Length];
         for (var i = 0; i < values.Length; i++)
         {
-            int a = Math.Max(i - SmoothWindow / 2, 0), b = Math.Min(i + SmoothWindow / 2, values.Length - 1);
+            int a = Math.Max(i - window / 2, 0), b = Math.Min(i + window / 2, values.Length - 1);
             var sum = 0.0;
             for (var k = a; k <= b; k++)
                 sum += values[k];
