@@ -15,6 +15,9 @@ using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using Privivia.ObdeRex.Infrastructure.DataRepository;
+using Privivia.ObdeRex.Infrastructure.MlNetwork;
+using Privivia.ObdeRex.Domain.Entities.Net;
+using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
 
 namespace Privivia.ObdeRex
@@ -55,6 +58,7 @@ namespace Privivia.ObdeRex
 				SystemGuidUpdater.StartUpdate();
 			}
 			await dataManager.Initialize();
+			await _container.GetInstance<INetProxy>().ConnectOnStartUp();
 		}
 
 		/// <summary>
@@ -85,6 +89,10 @@ namespace Privivia.ObdeRex
 			_container.Singleton<IAppDataManager, AppDataManager>();
 
 			// 003 net: INetProxy and the ICommunicators named "MlTcpClient", "ComClient", "FileDataProvider"
+			_container.Singleton<INetProxy, NetProxy>();
+			_container.PerRequest<ICommunicator, MlTcpClient>("MlTcpClient");
+			_container.PerRequest<ICommunicator, ComClient>("ComClient");
+			_container.PerRequest<ICommunicator, FileDataProvider>("FileDataProvider");
 		}
 
 		private object GetInstance(Type service, string key)
