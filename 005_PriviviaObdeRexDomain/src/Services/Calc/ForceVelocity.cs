@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace Privivia.ObdeRex.Domain.Services.Calc;
@@ -100,15 +101,14 @@ public static class ForceVelocity
 
     private static double ZeroCrossing(double[] c)
     {
-        if (Math.Abs(c[2]) < 1e-12)
+        if (c[2] == 0)
             return -c[0] / c[1];
 
-        // The positive root nearest zero velocity, where the falling force meets zero.
+        // The positive root nearest zero velocity, where the falling force meets zero; the roots
+        // are taken in the cancellation-free form, so a nearly straight fit keeps its accuracy.
         var d = Math.Sqrt(c[1] * c[1] - 4 * c[2] * c[0]);
-        var r1 = (-c[1] + d) / (2 * c[2]);
-        var r2 = (-c[1] - d) / (2 * c[2]);
-        if (r1 > 0 && r2 > 0)
-            return Math.Min(r1, r2);
-        return Math.Max(r1, r2);
+        var q = -0.5 * (c[1] + Math.Sign(c[1]) * d);
+        var roots = new[] { q / c[2], c[0] / q }.Where(r => r > 0).ToList();
+        return roots.Any() ? roots.Min() : Math.Max(q / c[2], c[0] / q);
     }
 }
