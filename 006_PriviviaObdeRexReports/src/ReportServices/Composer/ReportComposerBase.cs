@@ -159,6 +159,25 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
         // dedicated TableFactory method or reshape the properties first.
         switch (tableType) {
             case ReportPropertiesFilterType.TestResult:
+            // The section types the composers ask for take the generic table as well.
+            case ReportPropertiesFilterType.GrfData:
+            case ReportPropertiesFilterType.JumpHeightFromCg | ReportPropertiesFilterType.JumpTimeFromCg:
+            case ReportPropertiesFilterType.IsometricStrength:
+            case ReportPropertiesFilterType.MainTableProperties:
+            case ReportPropertiesFilterType.IntervalsTableProperties:
+            case ReportPropertiesFilterType.AnalysisTableProperties:
+            case ReportPropertiesFilterType.AnalysisAveragesTableProperties:
+            case ReportPropertiesFilterType.CodAccDecIntervalSummaryTableProperties:
+            case ReportPropertiesFilterType.CodAccDecIntervalAveragesTableProperties:
+            case ReportPropertiesFilterType.FvCalcData:
+            case ReportPropertiesFilterType.FvItems:
+            case ReportPropertiesFilterType.Report:
+            case ReportPropertiesFilterType.GaitAll:
+            case ReportPropertiesFilterType.GaitLeft | ReportPropertiesFilterType.GaitRight:
+            case ReportPropertiesFilterType.JointFlex:
+            case ReportPropertiesFilterType.Sway1D:
+            case ReportPropertiesFilterType.Sway2D:
+            case ReportPropertiesFilterType.SwayFreq:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results",
                     columnHeaders, mlPropsList);
                 break;
