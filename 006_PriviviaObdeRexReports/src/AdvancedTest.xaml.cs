@@ -111,10 +111,10 @@ namespace Privivia.ObdeRex.Reports
 
         private void ProcessTest(TestBase test)
         {
-            // GetData raises DataAvailable for the samples; the handler is detached right after,
+            // ExtendRawData raises DataAvailable for the samples; the handler is detached right after,
             // so the call is taken to deliver them synchronously.
             test.DataAvailable += DataAvailable;
-            test.GetData();
+            test.ExtendRawData();
             test.DataAvailable -= DataAvailable;
         }
 

@@ -16,12 +16,10 @@ using Privivia.ObdeRex.Domain.Entities.Reports;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Services.Calc;
-using Privivia.ObdeRex.Domain.Services.Helpers;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 using Privivia.ObdeRex.Controls.Charts;
-using Privivia.ObdeRex.Controls.Helpers;
 using System.Windows.Media.Imaging;
 
 namespace Privivia.ObdeRex.Reports

@@ -32,9 +32,11 @@ namespace Privivia.ObdeRex.Reports
   using Controls.Tables;
   using Domain.Entities;
   using Domain.Entities.Common;
+  using Domain.Entities.Common.Extensions;
   using Domain.Entities.Enums;
   using Domain.Entities.Events.EventArgs;
   using Domain.Entities.Interception;
+  using Domain.Entities.Messages;
   using Domain.Entities.Shared;
   using Domain.Entities.TestResults;
   using Domain.Entities.Tests;
@@ -83,7 +85,7 @@ namespace Privivia.ObdeRex.Reports
     /// </summary>
     private TestTableControlBase _testTableControl;
     /// <summary>
-    /// Side passed to the constructor. It is compared with the side carried by FvGraphOn and
+    /// Side passed to the constructor. It is compared with the side carried by LoadGraphSideMenu and
     /// SwitchGraphView messages so that only the report for the same test and side reacts.
     /// </summary>
     private TestSide _testSide;
@@ -91,7 +93,7 @@ namespace Privivia.ObdeRex.Reports
     /// <summary>
     /// Test shown by this report. UpdateHeader reads its CollectionId, so it must be assigned
     /// before the first header update. Dispose sets it to null, and the RawData, FvGraph and Close
-    /// commands and the FvGraphOn check test for that.
+    /// commands and the LoadGraphSideMenu check test for that.
     /// </summary>
     public ITestBase Data;
 
@@ -140,7 +142,7 @@ namespace Privivia.ObdeRex.Reports
     public bool FvGraphEnabled
     {
       get => this._fvGraphEnabled;
-      // Only FvGraphOn messages that match this report's test and side assign this property. Like
+      // Only LoadGraphSideMenu messages that match this report's test and side assign this property. Like
       // the other setters here, it notifies on every assignment without comparing against the old
       // value.
       set
@@ -989,8 +991,8 @@ namespace Privivia.ObdeRex.Reports
     {
       switch (message.Action)
       {
-        case MessageActions.FvGraphOn:
-          // FvGraphOn parameters are the table control, the enabled flag and the test side.
+        case MessageActions.LoadGraphSideMenu:
+          // LoadGraphSideMenu parameters are the table control, the enabled flag and the test side.
           // Messages whose control is not a force-velocity table are ignored.
           var control = message.Parameters[0];
           var graphEnabled = (bool)message.Parameters[1];
@@ -1101,7 +1103,7 @@ namespace Privivia.ObdeRex.Reports
         (this.TestTableControl as PosturalSwayTestTableControl).TestTableAvailable -= this.OnRawDataAvailable;
       }
 
-      // Once Data is cleared, the RawData, FvGraph and Close commands and the FvGraphOn check
+      // Once Data is cleared, the RawData, FvGraph and Close commands and the LoadGraphSideMenu check
       // ignore later calls.
       this.Data = null;
       this._testTableControl = null;

@@ -1,6 +1,6 @@
 using System.CodeDom.Compiler;
 using System.Windows;
-using Privivia.ObdeRex.Controls.Converters;
+using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 
 namespace Privivia.ObdeRex.Reports

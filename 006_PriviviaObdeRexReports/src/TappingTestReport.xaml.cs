@@ -52,7 +52,7 @@ namespace Privivia.ObdeRex.Reports
                 _size.Text = ttr.Size.ToString("F0");
                 _amplitude.Text = ttr.Amplitude.ToString("F0");
                 _levelOfDifficulty.Text = ttr.LevelOfDifficulty.ToString("F2");
-                if (ttr.Selected)
+                if (ttr.IsSelected)
                     Passes ++;
                 _flight += ttr.FlightTime;
                 Events.Add(new TappingEvent
@@ -60,7 +60,7 @@ namespace Privivia.ObdeRex.Reports
                     Cycle = ttr.Cycle,
                     DTime = ttr.FlightTime,
                     Time = ttr.TotalTime,
-                    Pass = ttr.Selected,
+                    Pass = ttr.IsSelected,
                     PositionX = ttr.PositionX,
                     PositionY = System.Math.Round(ttr.PositionY-66.75)
                 });

@@ -23,6 +23,31 @@ namespace Telerik.Windows.Controls
 {
     public class RadGridView : DataGrid
     {
+        public bool ShowColumnHeaders { get; set; } = true;
+        public bool ShowColumnFooters { get; set; }
+        public System.Collections.ObjectModel.ObservableCollection<System.ComponentModel.GroupDescription> GroupDescriptors => Items.GroupDescriptions;
+    }
+
+    /// <summary>A grid column bound to a property path of its row item.</summary>
+    public class GridViewBoundColumnBase : DataGridTextColumn
+    {
+        public bool IsVisible
+        {
+            get => Visibility == Visibility.Visible;
+            set => Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        public object GetValueForItem(object item)
+        {
+            var path = (Binding as System.Windows.Data.Binding)?.Path?.Path;
+            if (item == null || string.IsNullOrEmpty(path))
+                return item;
+            if (item is System.Data.DataRowView view)
+                return view[path];
+            if (item is System.Data.DataRow row)
+                return row[path];
+            return item.GetType().GetProperty(path)?.GetValue(item);
+        }
     }
 
     public class RadExpander : Expander
