@@ -15,7 +15,7 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// </summary>
     public class DynamicStrengthTests
     {
-        private static DynamicStrengthTest StoredLift()
+        private static DynamicStrengthTest StoredLift(int rise = 400)
         {
             Lab.Services();
             var encoder = Lab.Unit(1, nameof(EncoderUnit));
@@ -24,10 +24,10 @@ namespace Privivia.ObdeRex.Tests.Calc
             Lab.Set(test, nameof(TestBase.TestId), 7);
             test.Person = new Person(1);
             test.TimestampOffset = 1000;
-            // Still for 10 ms, 0.5 m up at 1.25 m/s in 400 ms, still for 20 ms.
+            // Still for 10 ms, up at 1.25 m/s for the rise (0.5 m in 400 ms), still for 20 ms.
             var rows = new List<object[]>();
-            for (var t = 1000; t < 1430; t++)
-                rows.Add(t < 1010 ? new object[] { t, 0f, 0f } : t < 1410 ? new object[] { t, (t - 1009) * 0.00125f, 0.00125f } : new object[] { t, 0.5f, 0f });
+            for (var t = 1000; t < 1030 + rise; t++)
+                rows.Add(t < 1010 ? new object[] { t, 0f, 0f } : new object[] { t, (System.Math.Min(t, 1009 + rise) - 1009) * 0.00125f, t < 1010 + rise ? 0.00125f : 0f });
             Lab.Stored(test, encoder, rows);
             return test;
         }
@@ -49,6 +49,16 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.Equal(3, test.NumberOfReps);
             Assert.Equal(-100, test.FatigueWs, 3);
             Assert.Equal(-100 / 9f, test.FatiguePs, 3);
+        }
+
+        [Fact]
+        public void TwitchOfUnderTwentySamplesIsNoLift()
+        {
+            var test = StoredLift(rise: 15);
+            Lab.StoredResults.Add(new DynamicStrengthTestResult(test) { Start = 0, End = 1000, ExternalLoad = 50 });
+            test.Recalculate(test.Results[0]);
+
+            Assert.Null(test.RecalculatedResult);
         }
     }
 }
