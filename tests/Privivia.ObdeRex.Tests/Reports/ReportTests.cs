@@ -90,6 +90,31 @@ namespace Privivia.ObdeRex.Tests.Reports
         }
 
         [Fact]
+        public async Task IsometricReportShowsThePersonTheTestAndThePeakForce()
+        {
+            var load = Lab.Unit(2, nameof(ForceUnit));
+            var step = Step(TypeOfTest.IsometricStregthTest, "Isometric strength", TestConditionCode.Trh, "TRH", "Isometric pull", load);
+            step.Template.SetProperty("IsoThreshold", "100");
+            var test = new IsometricStrengthTest(Lab.Type(TypeOfTest.IsometricStregthTest), step) { Person = JaneDoe() };
+            Lab.Set(test, nameof(TestBase.TestId), 7);
+            // Two pulls rising at 5 N/ms, to 2000 N and to 1500 N, each let go after 800 ms.
+            Lab.Stored(test, load, Enumerable.Range(1000, 2000).Select(t => new object[]
+                { t, t % 1000 >= 900 ? 0f : Math.Min(t < 2000 ? 2000 : 1500, Math.Max(0, (t % 1000 - 100) * 5f)) }));
+            var pulls = new[] { 1000, 2000 }.Select(start =>
+                new IsometricStrengthTestResult(test) { Start = start, End = start + 1000, MaximumForce = -1, Side = TestSide.Both }).ToList();
+            Lab.StoredResults.AddRange(pulls);
+            pulls.ForEach(test.Recalculate);
+            Assert.Equal(new[] { 2000.0, 1500.0 }, test.Results.Cast<IsometricStrengthTestResult>().Select(r => (double)r.MaximumForce));
+
+            var (content, text) = await Report(new IsoReportComposer(), test);
+
+            Assert.Contains(content, e => e is TableElement);
+            Assert.Contains("Jane Doe", text);
+            Assert.Contains("Isometric strength", text);
+            Assert.Contains("2000", text);
+        }
+
+        [Fact]
         public async Task JumpTestWithoutResultsGivesTheHeaderOnly()
         {
             var (content, text) = await Report(new JumpReportComposer(), SquatJumps());
