@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -13,6 +14,7 @@ using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
+using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Reports.ReportComponents.Interfaces;
 using Privivia.ObdeRex.Reports.ReportComponents.Models;
 using Privivia.ObdeRex.Reports.ReportServices;
@@ -112,6 +114,40 @@ namespace Privivia.ObdeRex.Tests.Reports
             Assert.Contains("Jane Doe", text);
             Assert.Contains("Isometric strength", text);
             Assert.Contains("2000", text);
+        }
+
+        [Fact]
+        public void ForceVelocityReportOfTwoLoadsShowsThePersonTheTestAndTheLifts()
+        {
+            var encoder = Lab.Unit(1, nameof(EncoderUnit));
+            var test = new DynamicStrengthTest(Lab.Type(TypeOfTest.DynamicStregthTest),
+                Step(TypeOfTest.DynamicStregthTest, "Dynamic strength", TestConditionCode.Con, "CON", "Concentric lift", encoder)) { Person = JaneDoe() };
+            Lab.Set(test, nameof(TestBase.TestId), 7);
+            test.TimestampOffset = 1000;
+            // Rows [timestamp, position m, velocity m/ms]: 0.5 m up at 1.25 m/s, then at 0.8 m/s.
+            Lab.Stored(test, encoder, Enumerable.Range(1000, 2000).Select(t =>
+            {
+                var (start, speed) = t < 2000 ? (1010, 1.25f) : (2010, 0.8f);
+                var moved = Math.Clamp(t - start + 1, 0, (int)(500 / speed));
+                return new object[] { t, moved * speed / 1000, moved > 0 && t - start < 500 / speed ? speed / 1000 : 0f };
+            }));
+            Lab.StoredResults.Add(new DynamicStrengthTestResult(test) { Start = 0, End = 1000, ConcentricTime = 1, ExternalLoad = 50 });
+            Lab.StoredResults.Add(new DynamicStrengthTestResult(test) { Start = 1000, End = 2000, ConcentricTime = 1, ExternalLoad = 80 });
+            var lifts = test.Results.Select(stored =>
+            {
+                test.Recalculate(stored);
+                return (ITestResult)test.RecalculatedResult;
+            }).ToList();
+
+            var (report, tests) = new DstReportComposer().CreateFvReports(new List<List<ITestResult>> { lifts }).Single();
+            var pdf = new MlReportBuilder().Configure(report).GeneratePdf();
+            using var document = PdfDocument.Open(pdf);
+            var text = string.Join("\n", document.GetPages().Select(p => p.Text));
+
+            Assert.Same(test, tests.Single());
+            Assert.Contains("Jane Doe", text);
+            Assert.Contains("Dynamic strength", text);
+            Assert.Contains("1.25", text);
         }
 
         [Fact]
