@@ -66,6 +66,8 @@ namespace Privivia.ObdeRex
 		/// </summary>
 		public void Stop()
 		{
+			_container.GetInstance<INetProxy>().Disconnect();
+			_container.GetInstance<IAppDataManager>().CloseSession();
 			_container.GetInstance<ILicenseChecker>().CloseLibrary();
 		}
 
