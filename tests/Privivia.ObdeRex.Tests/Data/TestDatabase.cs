@@ -9,28 +9,28 @@ namespace Privivia.ObdeRex.Tests.Data
     /// <summary>
     /// Every test run gets its own fresh database on the Firebird server (.ci/firebird), named by
     /// the settings the program reads: the app setting activeRecordConfigSource points at an
-    /// ActiveRecord XML file holding its connection string. The database is dropped at exit.
+    /// ActiveRecord XML file holding its connection string. The test runner ends the
+    /// process before a drop could run, so the file stays in the server's data folder.
     /// </summary>
     internal static class TestDatabase
     {
         public static readonly string ConnectionString =
             $"DataSource=127.0.0.1;Port=3050;Database=/var/lib/firebird/3.0/data/tests-{Guid.NewGuid():N}.fdb;User=SYSDBA;Password=masterkey;Charset=UTF8";
 
+        private static readonly string Xml = Path.Combine(AppContext.BaseDirectory, "ActiveRecord.tests.xml");
+
+        /// <summary> Points the program at the database the connection string names. </summary>
+        public static void Use(string connectionString) =>
+            File.WriteAllText(Xml, $"<activerecord><config><add key=\"connection.connection_string\" value=\"{connectionString}\" /></config></activerecord>");
+
         [ModuleInitializer]
         internal static void Create()
         {
             FbConnection.CreateDatabase(ConnectionString, 16384, true, false);
-            AppDomain.CurrentDomain.ProcessExit += (_, _) =>
-            {
-                FbConnection.ClearAllPools();
-                FbConnection.DropDatabase(ConnectionString);
-            };
-
-            var xml = Path.Combine(AppContext.BaseDirectory, "ActiveRecord.tests.xml");
-            File.WriteAllText(xml, $"<activerecord><config><add key=\"connection.connection_string\" value=\"{ConnectionString}\" /></config></activerecord>");
+            Use(ConnectionString);
             var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             config.AppSettings.Settings.Remove("activeRecordConfigSource");
-            config.AppSettings.Settings.Add("activeRecordConfigSource", xml);
+            config.AppSettings.Settings.Add("activeRecordConfigSource", Xml);
             config.Save();
             ConfigurationManager.RefreshSection("appSettings");
         }

@@ -158,7 +158,9 @@ public static class SystemGuidUpdater
             {
                 // The key column is recreated with the new type here. Step six fills it from
                 // PERSONID_TEMP in a later commit.
-                String sql = $"ALTER TABLE PERSON ADD PERSONID CHAR(16) CHARACTER SET OCTETS NOT NULL;";
+                // Firebird 3 and later add a NOT NULL column to a table with rows only with a
+                // default; the next step overwrites it.
+                String sql = $"ALTER TABLE PERSON ADD PERSONID CHAR(16) CHARACTER SET OCTETS DEFAULT x'00000000000000000000000000000000' NOT NULL;";
                 _ = s.CreateSQLQuery(sql).ExecuteUpdate();
 
                 tx.Commit();
@@ -363,7 +365,7 @@ public static class SystemGuidUpdater
             {
                 // The recreated TESTID is filled from TESTID_TEMP in step six, in a separate
                 // commit.
-                String sql = $"ALTER TABLE \"Test\" ADD TESTID CHAR(16) CHARACTER SET OCTETS NOT NULL;";
+                String sql = $"ALTER TABLE \"Test\" ADD TESTID CHAR(16) CHARACTER SET OCTETS DEFAULT x'00000000000000000000000000000000' NOT NULL;";
                 _ = s.CreateSQLQuery(sql).ExecuteUpdate();
 
                 tx.Commit();
@@ -525,7 +527,7 @@ public static class SystemGuidUpdater
                     // The ADD runs only when the system table shows the column is absent. A table
                     // that kept its ID column, such as RUNNINGECONOMYTESTRESULT, is left with it.
                     // Existing values are still overwritten by the UPDATE below.
-                    string sql = $"EXECUTE BLOCK AS BEGIN IF(NOT EXISTS(select 1 from RDB$RELATION_FIELDS rf where rf.RDB$RELATION_NAME = '{table}' and rf.RDB$FIELD_NAME = '{table + "ID"}')) THEN EXECUTE STATEMENT 'ALTER TABLE {table} ADD {table + "ID"} CHAR(16) CHARACTER SET OCTETS NOT NULL'; END";
+                    string sql = $"EXECUTE BLOCK AS BEGIN IF(NOT EXISTS(select 1 from RDB$RELATION_FIELDS rf where rf.RDB$RELATION_NAME = '{table}' and rf.RDB$FIELD_NAME = '{table + "ID"}')) THEN EXECUTE STATEMENT 'ALTER TABLE {table} ADD {table + "ID"} CHAR(16) CHARACTER SET OCTETS DEFAULT x''00000000000000000000000000000000'' NOT NULL'; END";
                     _ = s.CreateSQLQuery(sql).ExecuteUpdate();
 
                     // A new column lands at the end, so it is moved to the first position,

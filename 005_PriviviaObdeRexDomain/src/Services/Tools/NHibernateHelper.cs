@@ -228,8 +228,11 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
         /// </summary>
         private static void SetupFluentConfig()
         {
-            _fbConfig = GetFbConfiguration(GetConnectionString());
-            FluentConfig.Database(_fbConfig);
+            var connString = GetConnectionString();
+            _fbConfig = GetFbConfiguration(connString);
+            // Database keeps a connection string set by an earlier build; this makes the current
+            // one count.
+            FluentConfig.Database(_fbConfig).ExposeConfiguration(c => c.SetProperty(NHibernate.Cfg.Environment.ConnectionString, connString));
         }
 
         #endregion
