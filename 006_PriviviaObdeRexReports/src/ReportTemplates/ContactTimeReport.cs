@@ -135,7 +135,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates {
 
 
 
-            String organization = _licenseChecker.GetInfo(LicenseInfoType.Organization);
+            String organization = _licenseChecker.GetInfo(LicenseManagerENUM.Organization);
 
             // Parameter names must match the argument names of the ReportsData method named in
             // DataMember. Telerik binds them by name. Data may be null here and is passed through

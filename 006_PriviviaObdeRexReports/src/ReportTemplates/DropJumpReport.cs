@@ -22,7 +22,7 @@ using Shape = Telerik.Reporting.Shape;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates
 {
-    public partial class DropJumpReport : Report, IPriviviaReport
+    public partial class DropJumpReport : Telerik.Reporting.Report, IPriviviaReport
     {
         public ITestBase Data { get; private set; }
         public IProtocol Protocol { get; private set; }

@@ -21,7 +21,7 @@ using UriKind = System.UriKind;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates
 {
-    public class ForceVelocityMainPageReport : Report, IPriviviaReport
+    public class ForceVelocityMainPageReport : Telerik.Reporting.Report, IPriviviaReport
     {
         public ITestBase Data { get; private set; }
         public IProtocol Protocol { get; private set; }
@@ -29,6 +29,13 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
         private readonly ILicenseChecker _licenseChecker = IoC.Get<ILicenseChecker>();
         public bool IsMainPage { get; private set; }
         public System.Drawing.Bitmap Logo { get; private set; }
+
+        public void ClearReport()
+        {
+            Person = null;
+            Data = null;
+            Protocol = null;
+        }
 
         public ForceVelocityMainPageReport(IReadOnlyList<DynamicStrengthTestResult> allResults)
         {
@@ -90,7 +97,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 .Select(group => new { group, test = group.First().Test })
                 .Select(c => new { c, date = c.test.Taken.ToShortDateString() })
                 .Select(c => new { c, con = c.c.test.ProtocolStep.Template.Condition.Name })
-                .Select(c => new { c, side = c.c.test.TestSide.ToString() })
+                .Select(c => new { c, side = c.c.c.test.TestSide.ToString() })
                 .Select(c => $"{c.c.c.c.group.Key.Person.Name}, {c.c.c.date}, {c.c.con}, {c.side}")
                 .ToList();
 

@@ -25,7 +25,7 @@ using Report = Telerik.Reporting.Report;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates;
 
-public partial class ForceVelocityReport : Report, IPriviviaReport
+public partial class ForceVelocityReport : Telerik.Reporting.Report, IPriviviaReport
 {
     /// <summary>
     /// Filled once in the constructor with a List copy of the passed results; this one instance is
@@ -191,7 +191,7 @@ public partial class ForceVelocityReport : Report, IPriviviaReport
 
         var test = Data;
         // Fetch organization name from license manager
-        var organization = _licenseChecker.GetInfo(LicenseType.Organization);
+        var organization = _licenseChecker.GetInfo(LicenseManagerENUM.Organization);
 
         // Send and add common data parameters
         CommonDataSource.Parameters.Add("test", typeof(TestBase), Data);

@@ -167,9 +167,9 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             }
             if (Data is TestBase testBase)
             {
-                testBase.GetData();
+                testBase.ExtendRawData();
             }
-            var organization = _licenseChecker.GetInfo(LicenseInfoType.Name);
+            var organization = _licenseChecker.GetInfo(LicenseManagerENUM.Organization);
             CommonDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
             CommonDataSource.Parameters.Add(new ObjectDataSourceParameter("organization", typeof(string), organization));
 

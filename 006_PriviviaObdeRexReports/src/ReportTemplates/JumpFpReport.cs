@@ -14,17 +14,11 @@ using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Protocol;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
-using Privivia.ObdeRex.Domain.Types;
-using Privivia.ObdeRex.Controls.ComponentModel;
-using Privivia.ObdeRex.Reports.ReportData;
 using Caliburn.Micro;
-using Telerik.Reporting.Charting;
 using ObjectDataSource = Telerik.Reporting.ObjectDataSource;
 using Point = System.Drawing.Point;
 using SizeF = System.Drawing.SizeF;
-using Privivia.ObdeRex.Domain.Interfaces.TestHardwareDevices;
 using System.Windows.Media;
-using Privivia.ObdeRex.Domain.Entities.TestHardwareDevices;
  
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates
@@ -236,7 +230,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             var testBase = Data as TestBase;
             // The organization text comes from the license for JumpFP tests and is passed to the
             // common data source as a plain string.
-            var organization = _licenseChecker.GetInfo(TestModeType.JumpFP);
+            var organization = _licenseChecker.GetInfo(LicenseManagerENUM.Organization);
             // Parameter names and types must match the arguments of the method each
             // ObjectDataSource calls, because they are bound by name.
             CommonDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));

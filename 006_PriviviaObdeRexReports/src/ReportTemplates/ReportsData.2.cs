@@ -15,12 +15,10 @@ using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects;
 using MoreLinq;
-using Privivia.ObdeRex.Domain.Enums;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates
 {
-	[DataObject]
-	public class ReportsData
+	public partial class ReportsData
 	{
 		[DataObjectMethod(DataObjectMethodType.Select)]
 		public List<IsoTestResultDataContainer> GetIsoTestTableData(object test, string testSide)
@@ -39,14 +37,14 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 				{
 					// MaxBy yields every trial tied at the top force, so a tie adds more than one
 					// row.
-					testResultSet.AddRange(isoTest.Results.Where(t => t.Side == TestSide.Both).Cast<IsometricStrengthTestResult>().MaxBy(r => r.MaximumForce).ToList());
+					testResultSet.AddRange(isoTest.Results.Where(t => t.Side == TestSide.Both).Cast<IsometricStrengthTestResult>().Maxima(r => r.MaximumForce).ToList());
 					if (testResultSet.Any())
 					{
 						// The one-sided trials must share the test number of the best bilateral
 						// trial.
 						var testNumber = testResultSet.First().TestNumber;
-						testResultSet.AddRange(isoTest.Results.Cast<IsometricStrengthTestResult>().Where(t => t.Side == TestSide.Left && t.TestNumber == testNumber).MaxBy(r => r.MaximumForce).ToList());
-						testResultSet.AddRange(isoTest.Results.Cast<IsometricStrengthTestResult>().Where(t => t.Side == TestSide.Right && t.TestNumber == testNumber).MaxBy(r => r.MaximumForce).ToList());
+						testResultSet.AddRange(isoTest.Results.Cast<IsometricStrengthTestResult>().Where(t => t.Side == TestSide.Left && t.TestNumber == testNumber).Maxima(r => r.MaximumForce).ToList());
+						testResultSet.AddRange(isoTest.Results.Cast<IsometricStrengthTestResult>().Where(t => t.Side == TestSide.Right && t.TestNumber == testNumber).Maxima(r => r.MaximumForce).ToList());
 					}
 					break;
 				}
@@ -55,7 +53,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 					// Drops every test number that has a bilateral trial, then groups the
 					// remaining trials by side.
 					var resultsBySide = isoTest.Results.Cast<IsometricStrengthTestResult>().GroupBy(t => t.TestNumber).Where(g => g.All(e => e.Side != TestSide.Both)).SelectMany(t => t).GroupBy(r => r.Side);
-					testResultSet.AddRange(resultsBySide.Select(rGroup => rGroup.ToList().MaxBy(r => r.MaximumForce).Single()));
+					testResultSet.AddRange(resultsBySide.Select(rGroup => rGroup.ToList().Maxima(r => r.MaximumForce).Single()));
 					testResultSet = testResultSet.OrderBy(r => r.Side).ToList();
 					break;
 				}

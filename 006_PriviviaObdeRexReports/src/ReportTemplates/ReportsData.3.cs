@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
@@ -21,6 +21,7 @@ using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects;
 using MoreLinq;
 using TestBase = Privivia.ObdeRex.Domain.Entities.Tests.TestBase;
+using IsoTestDataContainer = Privivia.ObdeRex.Domain.Entities.Reports.DataEntities.IsoTestDataContainer;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates
 {
@@ -62,10 +63,10 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             }
             // else SensorVariant.SensorL
 
-            test.GetData();
+            test.ExtendRawData();
 
             // Trials to draw. The list starts empty so that the else branch can append to it.
-            // Filling it comes after test.GetData(), so test.Data is read only after that call.
+            // Filling it comes after test.ExtendRawData(), so test.Data is read only after that call.
             var testResults = new List<IsometricStrengthTestResult>();
             if (bothGraph)
             {
@@ -73,7 +74,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 // 120, only the 150 trial is kept.
                 testResults = results.Cast<IsometricStrengthTestResult>()
                                     .Where(r => r.Side == TestSide.Both)
-                                    .MaxBy(r => r.MaximumForce)
+                                    .Maxima(r => r.MaximumForce)
                                     .ToList();
             }
             else
@@ -89,7 +90,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 // Right 90, test 2 with Both 150, and test 3 with Left 120. The filter above drops
                 // test 2, and the winners are Left 120 from test 3 and Right 90 from test 1.
                 var maxLeftRight = bilateralTests.GroupBy(r => r.Side)
-                                                 .Select(rGroup => rGroup.ToList().MaxBy(r => r.MaximumForce).Single());
+                                                 .Select(rGroup => rGroup.ToList().Maxima(r => r.MaximumForce).Single());
                 testResults.AddRange(maxLeftRight);
                 // Sorting by Side fixes the order in which the sides are written, whatever the
                 // order in results.

@@ -140,7 +140,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     // MoreLinq's MaxBy returns every element that ties for the greatest height, so
                     // tied centre jumps add several rows. With no centre jumps it adds nothing.
                     results.AddRange(jTest.Results.Where(t => t.Side == TestSide.Center)
-                                      .Cast<JumpTestResult>().MaxBy(r => r.Height)
+                                      .Cast<JumpTestResult>().Maxima(r => r.Height)
                                       .ToList());
                     break;
                 case "leftright":
@@ -151,7 +151,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                         orderby g.Key
                         select g)
                     {
-                        var best = grouping.MaxBy(r => r.Height).Single();
+                        var best = grouping.Maxima(r => r.Height).Single();
                         results.Add(best);
                     }
                     break;
@@ -159,15 +159,15 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     // Adds the best centre, left and right jumps in that order, and a tie in any
                     // side adds all the tied jumps.
                     results.AddRange(jTest.Results.Where(t => t.Side == TestSide.Center)
-                                      .Cast<JumpTestResult>().MaxBy(r => r.Height)
+                                      .Cast<JumpTestResult>().Maxima(r => r.Height)
                                       .ToList());
 
                     results.AddRange(jTest.Results.Where(t => t.Side == TestSide.Left)
-                                          .Cast<JumpTestResult>().MaxBy(r => r.Height)
+                                          .Cast<JumpTestResult>().Maxima(r => r.Height)
                                           .ToList());
 
                     results.AddRange(jTest.Results.Where(t => t.Side == TestSide.Right)
-                                          .Cast<JumpTestResult>().MaxBy(r => r.Height)
+                                          .Cast<JumpTestResult>().Maxima(r => r.Height)
                                           .ToList());
                     break;
             }

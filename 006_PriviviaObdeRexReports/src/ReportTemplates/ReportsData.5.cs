@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MoreLinq.Extensions;
 using Privivia.ObdeRex.Domain.Entities;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
@@ -58,7 +58,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             }
 
             // Called before test.Data is read anywhere below.
-            test.GetData();
+            test.ExtendRawData();
 
             var filteredResults = new List<JumpTestResult>();
 
@@ -67,7 +67,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 // MoreLINQ MaxBy yields every result that shares the top height, so a tie keeps
                 // several two-legged results. Each of them is processed in turn, and a later one
                 // overwrites earlier values at equal times.
-                filteredResults = results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).MaxBy(r => r.Height).ToList();
+                filteredResults = results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).Maxima(r => r.Height).ToList();
                 if (!filteredResults.Any())
                 {
                     return rl.Select(t => t.Value).ToList();
@@ -94,7 +94,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     // First picks one result among equal top heights, so each side contributes
                     // exactly one jump. Example: left heights 0.31 and 0.35 and a right height of
                     // 0.33 leave Left 0.35 and Right 0.33.
-                    var maxByHeight = jumpTestResults.MaxBy(r => r.Height).First();
+                    var maxByHeight = jumpTestResults.Maxima(r => r.Height).First();
                     l.Add(maxByHeight);
                 }
 
@@ -143,17 +143,17 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                 // units, so one jump fills every curve.
                                 foreach (var t in cht.Where(t => t is MultiTestData))
                                 {
-                                    tupleList.Add((t.CommonTempUnit.Side, t));
+                                    tupleList.Add(((TestSide)t.CommonTempUnit.Side, t));
                                 }
 
                                 foreach (var t in cht.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Left))
                                 {
-                                    tupleList.Add((t.TemplateUnit.Side, t));
+                                    tupleList.Add(((TestSide)t.TemplateUnit.Side, t));
                                 }
 
                                 foreach (var t in cht.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Right))
                                 {
-                                    tupleList.Add((t.TemplateUnit.Side, t));
+                                    tupleList.Add(((TestSide)t.TemplateUnit.Side, t));
                                 }
 
                                 break;
@@ -163,7 +163,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                             {
                                 foreach (var t in cht.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Left))
                                 {
-                                    tupleList.Add((t.TemplateUnit.Side, t));
+                                    tupleList.Add(((TestSide)t.TemplateUnit.Side, t));
                                 }
 
                                 break;
@@ -173,7 +173,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                             {
                                 foreach (var t in cht.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Right))
                                 {
-                                    tupleList.Add((t.TemplateUnit.Side, t));
+                                    tupleList.Add(((TestSide)t.TemplateUnit.Side, t));
                                 }
 
                                 break;

@@ -21,6 +21,7 @@ using System.Linq;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using MoreLinq.Extensions;
 using Caliburn.Micro;
+using SpeedTestDataContainer = Privivia.ObdeRex.Domain.Entities.Reports.DataEntities.SpeedTestDataContainer;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates
 {
@@ -49,7 +50,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             {
                 // MoreLinq's MaxBy yields every result that shares the top height, so tied jumps
                 // each become their own container.
-                results = test.Results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).MaxBy(r => r.Height).ToList();
+                results = test.Results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).Maxima(r => r.Height).ToList();
                 if (!results.Any())
                 {
                     return list;
@@ -57,10 +58,10 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             }
             else
             {
-                results = test.Results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Left).MaxBy(r => r.Height).ToList();
+                results = test.Results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Left).Maxima(r => r.Height).ToList();
                 // Left and right maxima are found separately and joined, so one side may be
                 // missing while the other is still plotted.
-                results.AddRange(test.Results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Right).MaxBy(r => r.Height).ToList());
+                results.AddRange(test.Results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Right).Maxima(r => r.Height).ToList());
                 if (!results.Any())
                 {
                     return list;
@@ -212,7 +213,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
                 // Basic and interval results are left out, and so are results not marked Selected.
                 // Rows follow start time.
-                var results = test.Results.Cast<SpeedTestResult>().Where(r => !r.Basic && !r.IntervalResult && r.Selected)
+                var results = test.Results.Cast<SpeedTestResult>().Where(r => !r.Basic && !r.IntervalResult && r.IsSelected)
                     .OrderBy(c => c.StartInSec).ToList();
 
                 // The measurement system is read once and passed to every converter call as its
@@ -366,7 +367,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             data.Columns.Add("CopY-Values", typeof(double));
 
             // This key is matched ignoring case, but the analog key below must match exactly.
-            var rawData = test.Data.FirstOrDefault(d => string.Compare(d.Key, "COP_RAW_DATA", StringComparison.InvariantCultureIgnoreCase) == 0);
+            var rawData = test.Data.FirstOrDefault(d => d.TemplateUnit?.PreferredChannel == 5) /* COP_RAW_DATA */;
             if (rawData != null)
             {
                 int endTime = 0;
@@ -376,7 +377,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 // EndTimeMs.
                 if (test.Results.Any())
                 {
-                    endTime = test.Results.Max(r => ((SpeedTestResult)r).EndTimeMs);
+                    endTime = test.Results.Max(r => ((SpeedTestResult)r).End);
                 }
                 else
                 {
@@ -395,7 +396,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             }
             else
             {
-                var analogData = test.Data.FirstOrDefault(d => d.Key == "COP_ANALOG_RAW_DATA");
+                var analogData = test.Data.FirstOrDefault(d => d.TemplateUnit?.PreferredChannel == 19) /* COP_ANALOG_RAW_DATA */;
                 if (analogData != null)
                 {
                     var rows = analogData.RawData.OrderBy(d => d.Key).Where(d => d.Key > 0).Select(x => x.Value).ToList();

@@ -21,14 +21,11 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Entities.Tests.Damping;
-using Privivia.ObdeRex.Domain.Entities.Tests.FV;
-using Privivia.ObdeRex.Domain.Interfaces.Repositories.Test_Results;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Services.Calc;
@@ -39,6 +36,7 @@ using NHibernate.Linq;
 using AngularGauge = LiveCharts.Wpf.AngularGauge;
 using AngularSection = LiveCharts.Wpf.AngularSection;
 using Point = System.Windows.Point;
+using LengthConverter = Privivia.ObdeRex.Domain.Entities.Converters.LengthConverter;
 
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates
@@ -275,7 +273,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
         #endregion
         public static Bitmap GetLogo()
         {
-            return Settings.GetLogoImage();
+            return MlSettings.GetLogoImage();
         }
         #endregion
         #region Private methods
@@ -288,8 +286,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
         /// </summary>
         public static Telerik.Reporting.Drawing.SizeU GetImageSize(Bitmap image, Telerik.Reporting.Drawing.SizeU pictureBoxSize)
         {
-            float pWidthCm = pictureBoxSize.Width.Value / 2.54F * 96F;
-            float pHeightCm = pictureBoxSize.Height.Value / 2.54F * 96F;
+            float pWidthCm = (float)pictureBoxSize.Width.Value / 2.54F * 96F;
+            float pHeightCm = (float)pictureBoxSize.Height.Value / 2.54F * 96F;
             float imageWidthPx = image.Width;
             float imageHeightPx = image.Height;
             float pWidthDiff = pWidthCm / imageWidthPx;

@@ -19,7 +19,7 @@ using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using System.Text.RegularExpressions;
 using Caliburn.Micro;
 using Castle.Core.Logging;
@@ -339,7 +339,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 // Raw rows are ordered by their first element, and each is cut to its elements 0,
                 // 6, 7 and 8 before GetAreaValues. From each returned point, index 1 becomes X and
                 // index 2 becomes Y.
-                foreach (var value in PosturalSwayTest.GetAreaValues(testData.RawData.Select(t => t.Value).OrderBy(d => d[0]).ToList().Select(t => new [] {t[0], t[6], t[7], t[8]}).ToList()))
+                foreach (var value in PosturalSwayTest.GetAreaValues(testData.RawData.Select(t => t.Value).OrderBy(d => d[0]).ToList().Select(t => new [] {t[0], t[6], t[7], t[8]}).ToList(), null, null, false))
                 {
                     // Every point is logged through an ILogger that is resolved from the IoC
                     // container on each pass, so a recording produces one log line per point.
@@ -361,9 +361,9 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             var data = new DataTable();
             data.Columns.Add("CopAreaX-Values", typeof(double));
             data.Columns.Add("CopAreaY-Values", typeof(double));
-            // Unlike GetCopData, this method calls test.GetData() before it looks up the primary
+            // Unlike GetCopData, this method calls test.ExtendRawData() before it looks up the primary
             // data set. The selection rule is the same.
-            test.GetData();
+            test.ExtendRawData();
             var testData = test.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == 3);
             if (testData != null)
             {
@@ -381,7 +381,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 {
                     dataList = copData.ToList();
                 }
-                foreach (var value in PosturalSwayTest.GetAreaValues(dataList, removeFirstThreeInSec: true))
+                foreach (var value in PosturalSwayTest.GetAreaValues(dataList, null, null, true))
                 {
                     data.Rows.Add(value[1], value[2]);
                 }
@@ -459,7 +459,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             {
                 // The points are produced exactly as in GetCopData, so the axis fits the plotted
                 // COP trace.
-                var dataItems = PosturalSwayTest.GetAreaValues(testData.RawData.Select(t => t.Value).OrderBy(d => d[0]).ToList().Select(t => new[] { t[0], t[6], t[7], t[8] }).ToList()).ToList();
+                var dataItems = PosturalSwayTest.GetAreaValues(testData.RawData.Select(t => t.Value).OrderBy(d => d[0]).ToList().Select(t => new[] { t[0], t[6], t[7], t[8] }).ToList(), null, null, false).ToList();
                 double maxValueX = dataItems.Max(t => Math.Abs(t[1]));
                 double maxValueY = dataItems.Max(t => Math.Abs(t[2]));
 

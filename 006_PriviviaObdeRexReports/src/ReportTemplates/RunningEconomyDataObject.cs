@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Privivia.ObdeRex.Domain;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Enums;

@@ -5,19 +5,16 @@ using System.Drawing.Printing;
 using System.Windows;
 using System.Windows.Media;
 using Caliburn.Micro;
-using Privivia.ObdeRex.Domain.Enums;
 using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
 using Telerik.Reporting;
 using Telerik.Reporting.Drawing;
-using Enums = Privivia.ObdeRex.Domain.Enums;
-using Point = Telerik.Reporting.Drawing.Point;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates
 {
     /// <summary>
     /// Summary description for RunningEconomyReport.
     /// </summary>
-    public partial class RunningEconomyReport : Report, IPriviviaReport
+    public partial class RunningEconomyReport : Telerik.Reporting.Report, IPriviviaReport
     {
         private Telerik.Reporting.PageHeaderSection pageHeaderSection1;
         private Telerik.Reporting.DetailSection detail;
@@ -172,6 +169,13 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
         public bool IsMainPage { get; private set; }
         public Bitmap Logo { get; private set; }
 
+        public void ClearReport()
+        {
+            Person = null;
+            Data = null;
+            Protocol = null;
+        }
+
         /// <summary>
         /// This field is resolved from the Caliburn.Micro container when the instance is created,
         /// before the constructor body runs. The container must therefore already be able to supply
@@ -252,7 +256,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             // source calls, because Telerik binds ObjectDataSource parameters by name. The three
             // parameter lists share one signature. The left list passes leftTable true, the right
             // list passes leftTable false, and the third list passes commentOnly true.
-            var organization = _licenseChecker.GetInfo(ProductTypeEnum.ObdeRexOrganization);
+            var organization = _licenseChecker.GetInfo(LicenseManagerENUM.Organization);
 
             ((ObjectDataSourceBase)(this.CommonDataSource)).Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
             ((ObjectDataSourceBase)(this.CommonDataSource)).Parameters.Add(new ObjectDataSourceParameter("organization", typeof(string), organization));

@@ -10,7 +10,7 @@
  */
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Common.Extentions;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Tests;
@@ -27,6 +27,9 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using LengthConverter = Privivia.ObdeRex.Domain.Entities.Converters.LengthConverter;
+using SpeedTestDataContainer = Privivia.ObdeRex.Domain.Entities.Reports.DataEntities.SpeedTestDataContainer;
+using UnitTypeMse = Privivia.ObdeRex.Domain.Entities.Enums.UnitTypes;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
 {
@@ -187,7 +190,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                         Distance = (int)(float)_distConverter.Convert(result.Distance, null, string.Format("decimals*0|ownSom*{0}", (int)som), null),
                         Time = result.RunTime,
                         IntervalTime = result.IntervalTime,
-                        IntervalVelocity = (double?)_velConverter.Convert(result.IntervalVelocity, null, null, null),
+                        IntervalVelocity = (double)_velConverter.Convert(result.IntervalVelocity, null, null, null),
                         VelocityAvg = (float)(double)_velConverter.Convert(result.AverageVelocity, null, null, null),
                     });
             }
@@ -242,7 +245,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                                 {
                                     IntervalDistance = 0,
                                     IntervalVelocity = 0,
-                                    CalculatedVelocity = null,
+                                    CalculatedVelocity = 0,
                                 });
                         }
                     }
@@ -258,8 +261,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                         {
                             IntervalDistance = distFromTemp,
                             IntervalVelocity =
-                                (double?)_velConverter.Convert(result.IntervalVelocity, null, null, null),
-                            CalculatedVelocity = null
+                                (double)_velConverter.Convert(result.IntervalVelocity, null, null, null),
+                            CalculatedVelocity = 0
                         });
                 }
             }
@@ -270,7 +273,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 // InvalidOperationException if the test has none. Samples are sorted by key, then
                 // re-sorted by the integer at index 1. OrderBy is stable, so equal distances keep
                 // their key order.
-                var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Distance).RawData
+                var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.VelocitySmoothed).RawData
                     .OrderBy(t => t.Key).Select(t => t.Value).ToList();
 
                 containers.AddRange(rawData.OrderBy(t => (int)t[1]).Select(data => new SpeedTestDataContainer()
@@ -284,16 +287,16 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
             {
                 // Requires the primary Distance channel. Samples with keys below TimestampOffset
                 // are dropped, and the rest are ordered by the integer distance at index 1.
-                var rawData = _speedTest.Data.First(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Distance).RawData
+                var rawData = _speedTest.Data.First(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.VelocitySmoothed).RawData
                     .Where(t => t.Key >= _speedTest.TimestampOffset)
                     .OrderBy(t => t.Key).Select(t => t.Value).ToList();
 
                 containers.AddRange(rawData.OrderBy(t => (int)t[1]).Select(data => new SpeedTestDataContainer()
                 {
                     IntervalDistance = (float)_distConverter.Convert(((int)data[1]) / 1000f, null, null, null),
-                    DynaVelocity = (double?)_velConverter.Convert(data[3], null, null, null),
-                    DynaSmoothedVelocity = (double?)_velConverter.Convert(data[2], null, null, null),
-                    CalculatedVelocity = (double?)_velConverter.Convert(data[6], null, null, null),
+                    DynaVelocity = (double)_velConverter.Convert(data[3], null, null, null),
+                    DynaSmoothedVelocity = (double)_velConverter.Convert(data[2], null, null, null),
+                    CalculatedVelocity = (double)_velConverter.Convert(data[6], null, null, null),
                 }));
             }
             else if (_condition == TestConditionCode.ManualSpeedTest ||
@@ -304,7 +307,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 // The four dyna conditions read the first Sound channel. Samples before
                 // TimestampOffset are dropped, and First throws InvalidOperationException if the
                 // channel is missing.
-                var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Sound)
+                var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Control)
                     .RawData.Where(t => t.Key >= _speedTest.TimestampOffset).OrderBy(t => t.Key).Select(t => t.Value).ToList();
                 // Only samples whose index 1 value, used as velocity, is above zero are kept. They
                 // are then ordered by the distance at index 3. These elements must be boxed floats
@@ -313,8 +316,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                     new SpeedTestDataContainer()
                     {
                         IntervalDistance = (float)_distConverter.Convert(data[3], null, null, null),
-                        DynaVelocity = (double?)_velConverter.Convert(data[1], null, null, null),
-                        DynaSmoothedVelocity = (double?)_velConverter.Convert(data[8], null, null, null),
+                        DynaVelocity = (double)_velConverter.Convert(data[1], null, null, null),
+                        DynaSmoothedVelocity = (double)_velConverter.Convert(data[8], null, null, null),
                         Resistance = (float)data[4] / 9.80665f
                     }));
             }
@@ -375,8 +378,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                                  // Y, so the axes swap here. Only the velocity passes through a
                                  // converter; the distance is used as the model gives it.
                                  IntervalDistance = t.Y,
-                                 CalculatedVelocity = (double?)_velConverter.Convert(t.X, null, null, null),
-                                 IntervalVelocity = null,
+                                 CalculatedVelocity = (double)_velConverter.Convert(t.X, null, null, null),
+                                 IntervalVelocity = 0,
                              }).ToList());
                     }
                 }
@@ -418,7 +421,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                                             {
                                                 Distance = t.Y,
                                                 CalculatedPower = t.X,
-                                                IntervalVelocity = null,
+                                                IntervalVelocity = 0,
                                             });
                     }
                 }
@@ -426,7 +429,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 // Resistance points are added whether or not a model was possible. Samples before
                 // TimestampOffset, or with an index 4 value not above zero, are dropped. The rest
                 // stay in key order rather than distance order.
-                var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Sound)
+                var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Control)
                         .RawData.Where(t => t.Key >= _speedTest.TimestampOffset && (float)t.Value[4] > 0f)
                         .OrderBy(t => t.Key)
                         .Select(t => t.Value)
@@ -539,7 +542,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                             (from t in fvSpeed.VelForce
                              select new SpeedTestDataContainer()
                              {
-                                 CalculatedVelocity = (double?)_velConverter.Convert(t.X, null, null, null),
+                                 CalculatedVelocity = (double)_velConverter.Convert(t.X, null, null, null),
                                  CalculatedForce = double.IsNaN(t.Y) ? 0 : t.Y
                              }).ToList());
 
@@ -547,7 +550,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                             (from t in fvSpeed.VelPow
                              select new SpeedTestDataContainer()
                              {
-                                 CalculatedVelocity = (double?)_velConverter.Convert(t.X, null, null, null),
+                                 CalculatedVelocity = (double)_velConverter.Convert(t.X, null, null, null),
                                  CalculatedPower = double.IsNaN(t.Y) ? 0 : t.Y
                              }).ToList());
                     }
@@ -601,17 +604,17 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                                 // These format strings round rather than cut: 12.6 with "0" gives
                                 // "13", and 7.456 with "0.00" gives "7.46". The decimal separator
                                 // follows the current culture.
-                                intervals = calcBase.IntervalsMeter?.ConvertAll(t => t.ToString("0")).ToList();
-                                velIntervals = calcBase.VelocityAt1mIntervals?.ConvertAll(t => t.ToString("0.00")).ToList();
-                                timeIntervals = calcBase.TimeAt1mIntervals?.ConvertAll(t => t.ToString("0.000")).ToList();
+                                intervals = calcBase.IntervalsMeter?.Select(t => t.ToString("0")).ToList();
+                                velIntervals = calcBase.VelocityAt1mIntervals?.Select(t => t.ToString("0.00")).ToList();
+                                timeIntervals = calcBase.TimeAt1mIntervals?.Select(t => t.ToString("0.000")).ToList();
                             }
                             else
                             {
-                                intervals = calcBase.IntervalsMeter?.ConvertAll(t => t.ToString("0")).ToList();
-                                velIntervals = calcBase.VelocityAt5mIntervals?.ConvertAll(t => t.ToString("0.00")).ToList();
-                                timeIntervals = calcBase.TimeAt5mIntervals?.ConvertAll(t => t.ToString("0.000")).ToList();
-                                energyIntervals = calcBase.EnergyAt5mIntervals?.ConvertAll(t => t.ToString("0")).ToList();
-                                energyBwIntervals = calcBase.EnergyBwAt5mIntervals?.ConvertAll(t => t.ToString("0.00")).ToList();
+                                intervals = calcBase.IntervalsMeter?.Select(t => t.ToString("0")).ToList();
+                                velIntervals = calcBase.VelocityAt5mIntervals?.Select(t => t.ToString("0.00")).ToList();
+                                timeIntervals = calcBase.TimeAt5mIntervals?.Select(t => t.ToString("0.000")).ToList();
+                                energyIntervals = calcBase.EnergyAt5mIntervals?.Select(t => t.ToString("0")).ToList();
+                                energyBwIntervals = calcBase.EnergyBwAt5mIntervals?.Select(t => t.ToString("0.00")).ToList();
                             }
                         }
                     }
@@ -625,11 +628,11 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
 
                         if (haveIntervalValues)
                         {
-                            intervals = calcBase.IntervalsYard?.ConvertAll(t => t.ToString("0")).ToList();
-                            velIntervals = calcBase.VelocityAt5YdIntervals?.ConvertAll(t => _velConverter.Convert(t, null, "decimals*2", null).ToString()).ToList();
-                            timeIntervals = calcBase.TimeAt5YdIntervals?.ConvertAll(t => t.ToString("0.000")).ToList();
-                            energyIntervals = calcBase.EnergyAt5YdIntervals?.ConvertAll(t => t.ToString("0")).ToList();
-                            energyBwIntervals = calcBase.EnergyBwAt5YdIntervals?.ConvertAll(t => t.ToString("0.00")).ToList();
+                            intervals = calcBase.IntervalsYard?.Select(t => t.ToString("0")).ToList();
+                            velIntervals = calcBase.VelocityAt5YdIntervals?.Select(t => _velConverter.Convert(t, null, "decimals*2", null).ToString()).ToList();
+                            timeIntervals = calcBase.TimeAt5YdIntervals?.Select(t => t.ToString("0.000")).ToList();
+                            energyIntervals = calcBase.EnergyAt5YdIntervals?.Select(t => t.ToString("0")).ToList();
+                            energyBwIntervals = calcBase.EnergyBwAt5YdIntervals?.Select(t => t.ToString("0.00")).ToList();
                         }
                     }
 
@@ -994,7 +997,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 // selected, every group below is empty and the container stays blank.
                 if (_speedTest.Results.Cast<SpeedTestResult>().Any(r => r.Basic == false && r.IntervalResult == false))
                 {
-                    var results = _speedTest.Results.Cast<SpeedTestResult>().Where(r => r.Basic == false && r.IntervalResult == false && r.Selected)
+                    var results = _speedTest.Results.Cast<SpeedTestResult>().Where(r => r.Basic == false && r.IntervalResult == false && r.IsSelected)
                                                 .ToList();
 
                     // Results whose Side is neither Left nor Right count only toward the combined
@@ -1145,7 +1148,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 // The primary Distance channel is preferred. Without it, the primary Sound channel
                 // is read, and that channel must exist or accessing RawData throws
                 // NullReferenceException.
-                var rawDataPrimary = _speedTest.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Distance);
+                var rawDataPrimary = _speedTest.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.VelocitySmoothed);
 
                 if (rawDataPrimary != null)
                 {
@@ -1167,7 +1170,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 }
                 else
                 {
-                    var rawData = _speedTest.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Sound)
+                    var rawData = _speedTest.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Control)
                         .RawData
                         .Where(t => t.Key >= _speedTest.TimestampOffset)
                         .OrderBy(t => t.Key)
@@ -1187,7 +1190,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
             }
             else if (_condition == TestConditionCode.ShortFlyInDecelerating)
             {
-                var rawDataPrimary = _speedTest.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Distance);
+                var rawDataPrimary = _speedTest.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.VelocitySmoothed);
 
                 if (rawDataPrimary != null)
                 {
@@ -1208,7 +1211,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 }
                 else
                 {
-                    var rawData = _speedTest.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Sound)
+                    var rawData = _speedTest.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Control)
                         .RawData
                         .Where(t => t.Key >= _speedTest.TimestampOffset)
                         .OrderBy(t => t.Key)
@@ -1401,7 +1404,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                     // InvalidOperationException if no such channel exists.
                     var rawData =
                         _speedTest.Data.First(
-                            t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Distance && t.TemplateUnit.IsPrimary)
+                            t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.VelocitySmoothed && t.TemplateUnit.IsPrimary)
                             .RawData
                             .OrderBy(t => t.Key)
                             .Select(t => t.Value)
@@ -1423,7 +1426,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 else if (_condition == TestConditionCode.ManualSpeedTest ||
                          _condition == TestConditionCode.AutoSpeedTest)
                 {
-                    var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Sound && t.TemplateUnit.IsPrimary)
+                    var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Control && t.TemplateUnit.IsPrimary)
                             .RawData.OrderBy(t => t.Key).Select(t => t.Value)
                             .ToList();
 

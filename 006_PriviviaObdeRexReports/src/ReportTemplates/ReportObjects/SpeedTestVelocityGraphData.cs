@@ -3,7 +3,7 @@
  * and force) together with per-trial summary values such as peak velocity and the velocities
  * before take-off. It only stores the values that other code sets.
  */
-using Privivia.ObdeRex.Calc;
+using Privivia.ObdeRex.Domain.Services.Calc;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
 {

@@ -12,10 +12,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
-using Privivia.Common;
-using Privivia.ObdeRex.Calc;
-using Privivia.ObdeRex.Tests;
-using Privivia.ObdeRex.Tests.Results;
+using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Messages;
+using Privivia.ObdeRex.Domain.Entities.TestResults;
+using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Services.Calc;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
 {
@@ -350,13 +352,13 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                     // the SS factor and the time offset.
                     speedTestFvData = new SpeedTestVelocityGraphData
                         {
-                            PeakVelocity = fv.maxV,
+                            PeakVelocity = fv.MaxV,
                             Time95 = fv.timeV95,
                             Distance95 = fv.distV95,
                             PeakPower = fv.PeakPower,
                             TimeToPeakPower = fv.TimeToPeakPower,
                             SsFactor = fv.SSFactor,
-                            TimeOffset = (float)fv.tOffeset
+                            TimeOffset = (float)fv.tOffset
                         };
                 }
             }
