@@ -26,8 +26,6 @@ using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Protocol;
 using Privivia.ObdeRex.Domain.Services.Calc;
-using Privivia.ObdeRex.Domain.Interfaces.Measurements;
-using Privivia.ObdeRex.Domain.Entities.Measurements;
 using Point = System.Windows.Point;
 
 namespace Privivia.ObdeRex.Reports.ReportTemplates

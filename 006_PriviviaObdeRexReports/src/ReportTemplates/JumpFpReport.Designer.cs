@@ -1,0 +1,157 @@
+/*
+ * The designer part of JumpFpReport is not in the tree. InitializeComponent creates the report items
+ * the report code sets up and puts the page sections in the report; the layout and styles the
+ * designer gave them are not known.
+ */
+namespace Privivia.ObdeRex.Reports.ReportTemplates
+{
+    partial class JumpFpReport
+    {
+        private void InitializeComponent()
+        {
+            pageHeaderSection1 = new Telerik.Reporting.PageHeaderSection();
+            detail = new Telerik.Reporting.DetailSection();
+            pageFooterSection1 = new Telerik.Reporting.PageFooterSection();
+            CommonDataSource = new Telerik.Reporting.ObjectDataSource();
+            ConditionLabel = new Telerik.Reporting.TextBox();
+            ConditionTextBox = new Telerik.Reporting.TextBox();
+            TestTypeTextBox = new Telerik.Reporting.TextBox();
+            TestTypeLabel = new Telerik.Reporting.TextBox();
+            textBox29 = new Telerik.Reporting.TextBox();
+            NameLabel = new Telerik.Reporting.TextBox();
+            graphAxis2 = new Telerik.Reporting.GraphAxis();
+            graphAxis4 = new Telerik.Reporting.GraphAxis();
+            graphAxis6 = new Telerik.Reporting.GraphAxis();
+            textBox3 = new Telerik.Reporting.TextBox();
+            TestLogoPictureBox = new Telerik.Reporting.PictureBox();
+            ExerciseTextBox = new Telerik.Reporting.TextBox();
+            shape1 = new Telerik.Reporting.Shape();
+            panel1 = new Telerik.Reporting.Panel();
+            LogoPictureBox = new Telerik.Reporting.PictureBox();
+            textBox33 = new Telerik.Reporting.TextBox();
+            textBox45 = new Telerik.Reporting.TextBox();
+            textBox44 = new Telerik.Reporting.TextBox();
+            textBox43 = new Telerik.Reporting.TextBox();
+            textBox42 = new Telerik.Reporting.TextBox();
+            panel2 = new Telerik.Reporting.Panel();
+            PoweredByPictureBox = new Telerik.Reporting.PictureBox();
+            PoweredBytextBox = new Telerik.Reporting.TextBox();
+            textBox37 = new Telerik.Reporting.TextBox();
+            BothGraph = new Telerik.Reporting.Graph();
+            cartesianCoordinateSystem1 = new Telerik.Reporting.CartesianCoordinateSystem();
+            graphAxis1 = new Telerik.Reporting.GraphAxis();
+            graphAxis3 = new Telerik.Reporting.GraphAxis();
+            bothSeries = new Telerik.Reporting.LineSeries();
+            bLeftSeries = new Telerik.Reporting.LineSeries();
+            bRightSeries = new Telerik.Reporting.LineSeries();
+            LeftRightGraph = new Telerik.Reporting.Graph();
+            cartesianCoordinateSystem2 = new Telerik.Reporting.CartesianCoordinateSystem();
+            graphAxis5 = new Telerik.Reporting.GraphAxis();
+            graphAxis7 = new Telerik.Reporting.GraphAxis();
+            leftSeries = new Telerik.Reporting.LineSeries();
+            rightSeries = new Telerik.Reporting.LineSeries();
+            BothGraphDataSource = new Telerik.Reporting.ObjectDataSource();
+            LeftRightGraphDataSource = new Telerik.Reporting.ObjectDataSource();
+            BothTable = new Telerik.Reporting.Table();
+            textBox2 = new Telerik.Reporting.TextBox();
+            textBox5 = new Telerik.Reporting.TextBox();
+            textBox7 = new Telerik.Reporting.TextBox();
+            textBox11 = new Telerik.Reporting.TextBox();
+            textBox1 = new Telerik.Reporting.TextBox();
+            textBox4 = new Telerik.Reporting.TextBox();
+            textBox6 = new Telerik.Reporting.TextBox();
+            textBox10 = new Telerik.Reporting.TextBox();
+            BothTableDataSource = new Telerik.Reporting.ObjectDataSource();
+            LeftRightTableDataSource = new Telerik.Reporting.ObjectDataSource();
+            LeftRightTable = new Telerik.Reporting.Table();
+            textBox34 = new Telerik.Reporting.TextBox();
+            textBox16 = new Telerik.Reporting.TextBox();
+            LeftParameterPanel = new Telerik.Reporting.Panel();
+            list1 = new Telerik.Reporting.List();
+            panel6 = new Telerik.Reporting.Panel();
+            textBox130 = new Telerik.Reporting.TextBox();
+            textBox131 = new Telerik.Reporting.TextBox();
+            LeftParametersDataSource = new Telerik.Reporting.ObjectDataSource();
+            RightParameterPanel = new Telerik.Reporting.Panel();
+            list2 = new Telerik.Reporting.List();
+            panel4 = new Telerik.Reporting.Panel();
+            textBox128 = new Telerik.Reporting.TextBox();
+            textBox129 = new Telerik.Reporting.TextBox();
+            RightParametersDataSource = new Telerik.Reporting.ObjectDataSource();
+            list4 = new Telerik.Reporting.List();
+            panel5 = new Telerik.Reporting.Panel();
+            textBox132 = new Telerik.Reporting.TextBox();
+            textBox133 = new Telerik.Reporting.TextBox();
+            ParametersDataSource = new Telerik.Reporting.ObjectDataSource();
+            BothHeaderTextBox = new Telerik.Reporting.TextBox();
+            LeftRighHeaderTextBox = new Telerik.Reporting.TextBox();
+            textBox25 = new Telerik.Reporting.TextBox();
+            textBox13 = new Telerik.Reporting.TextBox();
+            textBox15 = new Telerik.Reporting.TextBox();
+            textBox21 = new Telerik.Reporting.TextBox();
+            textBox35 = new Telerik.Reporting.TextBox();
+            textBox38 = new Telerik.Reporting.TextBox();
+            textBox46 = new Telerik.Reporting.TextBox();
+            textBox48 = new Telerik.Reporting.TextBox();
+            textBox50 = new Telerik.Reporting.TextBox();
+            textBox52 = new Telerik.Reporting.TextBox();
+            textBox36 = new Telerik.Reporting.TextBox();
+            textBox26 = new Telerik.Reporting.TextBox();
+            textBox20 = new Telerik.Reporting.TextBox();
+            textBox14 = new Telerik.Reporting.TextBox();
+            textBox12 = new Telerik.Reporting.TextBox();
+            textBox51 = new Telerik.Reporting.TextBox();
+            textBox49 = new Telerik.Reporting.TextBox();
+            textBox47 = new Telerik.Reporting.TextBox();
+            textBox41 = new Telerik.Reporting.TextBox();
+            textBox39 = new Telerik.Reporting.TextBox();
+            textBox53 = new Telerik.Reporting.TextBox();
+            textBox40 = new Telerik.Reporting.TextBox();
+            textBox54 = new Telerik.Reporting.TextBox();
+            textBox55 = new Telerik.Reporting.TextBox();
+            textBox71 = new Telerik.Reporting.TextBox();
+            textBox72 = new Telerik.Reporting.TextBox();
+            textBox27 = new Telerik.Reporting.TextBox();
+            textBox30 = new Telerik.Reporting.TextBox();
+            textBox31 = new Telerik.Reporting.TextBox();
+            textBox56 = new Telerik.Reporting.TextBox();
+            textBox58 = new Telerik.Reporting.TextBox();
+            textBox60 = new Telerik.Reporting.TextBox();
+            textBox62 = new Telerik.Reporting.TextBox();
+            textBox64 = new Telerik.Reporting.TextBox();
+            textBox66 = new Telerik.Reporting.TextBox();
+            textBox68 = new Telerik.Reporting.TextBox();
+            textBox70 = new Telerik.Reporting.TextBox();
+            textBox9 = new Telerik.Reporting.TextBox();
+            textBox19 = new Telerik.Reporting.TextBox();
+            textBox17 = new Telerik.Reporting.TextBox();
+            textBox8 = new Telerik.Reporting.TextBox();
+            textBox73 = new Telerik.Reporting.TextBox();
+            textBox18 = new Telerik.Reporting.TextBox();
+            textBox69 = new Telerik.Reporting.TextBox();
+            textBox67 = new Telerik.Reporting.TextBox();
+            textBox65 = new Telerik.Reporting.TextBox();
+            textBox63 = new Telerik.Reporting.TextBox();
+            textBox61 = new Telerik.Reporting.TextBox();
+            textBox59 = new Telerik.Reporting.TextBox();
+            textBox57 = new Telerik.Reporting.TextBox();
+            textBox24 = new Telerik.Reporting.TextBox();
+            textBox32 = new Telerik.Reporting.TextBox();
+            textBox28 = new Telerik.Reporting.TextBox();
+            textBox23 = new Telerik.Reporting.TextBox();
+            textBox74 = new Telerik.Reporting.TextBox();
+            textBox22 = new Telerik.Reporting.TextBox();
+            textBox76 = new Telerik.Reporting.TextBox();
+            textBox75 = new Telerik.Reporting.TextBox();
+            textBox77 = new Telerik.Reporting.TextBox();
+            textBox79 = new Telerik.Reporting.TextBox();
+            textBox78 = new Telerik.Reporting.TextBox();
+            textBox81 = new Telerik.Reporting.TextBox();
+            textBox82 = new Telerik.Reporting.TextBox();
+            textBox80 = new Telerik.Reporting.TextBox();
+            textBox84 = new Telerik.Reporting.TextBox();
+            textBox83 = new Telerik.Reporting.TextBox();
+            Items.AddRange(new Telerik.Reporting.ReportItemBase[] { pageHeaderSection1, detail, pageFooterSection1 });
+        }
+    }
+}
