@@ -117,6 +117,30 @@ namespace Privivia.ObdeRex.Tests.Reports
         }
 
         [Fact]
+        public async Task SprintReportShowsThePersonTheTestAndTheSplits()
+        {
+            var gates = Lab.Unit(5, nameof(PhotocellUnit));
+            var test = new SpeedTest(Lab.Type(TypeOfTest.SingleSprintTest),
+                Step(TypeOfTest.SingleSprintTest, "Sprint test", TestConditionCode.SprintTurnaround, "SST", "Sprint with turnaround", gates)) { Person = JaneDoe() };
+            test.ProtocolStep.Template.SetProperty("StartMode", ((int)StartModes.FirstCellHit).ToString());
+            typeof(SpeedTest).GetField("_startMode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(test, StartModes.FirstCellHit);
+            // Three photocells 0, 10 and 20 m along, each broken for 30 ms: passed at 1.0 s, 2.9 s and 4.5 s.
+            var cells = new[] { (1, 0f, 1000), (2, 10f, 2900), (3, 20f, 4500) }
+                .SelectMany(c => new[] { new SprintCell { Index = c.Item1, Dist = c.Item2, Timestamp = c.Item3, Edge = 1 },
+                                         new SprintCell { Index = c.Item1, Dist = c.Item2, Timestamp = c.Item3 + 30, Edge = 0 } });
+            typeof(SpeedTest).GetMethod("ParseSprintResults", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(test, new object[] { cells.GroupBy(c => (float)c.Index), false });
+            Assert.Equal(new[] { 1.9, 3.5 }, test.Results.Cast<SpeedTestResult>().Select(r => Math.Round(r.RunTime, 3)));
+
+            var (content, text) = await Report(new SpeedReportComposer(), test);
+
+            Assert.Contains(content, e => e.Name == "Intervals Table");
+            Assert.Contains("Jane Doe", text);
+            Assert.Contains("Sprint test", text);
+            Assert.Contains("5.2630", text); // 10 m in 1.9 s
+        }
+
+        [Fact]
         public void ForceVelocityReportOfTwoLoadsShowsThePersonTheTestAndTheLifts()
         {
             var encoder = Lab.Unit(1, nameof(EncoderUnit));
