@@ -7,7 +7,6 @@ namespace Telerik.Reporting
     {
         public ItemList<Grouping> Groupings { get; } = new ItemList<Grouping>();
         public ItemList<Sorting> Sortings { get; } = new ItemList<Sorting>();
-        public string Label { get; set; }
     }
 
     public class GraphTitle : ReportObject
@@ -93,7 +92,7 @@ namespace Telerik.Reporting
 
     public class LineSeries : GraphSeries
     {
-        public enum LineTypes { Straight, Smooth, Stepped }
+        public enum LineTypes { Straight, Smooth }
 
         public LineTypes LineType { get; set; }
         public Style LineStyle { get; } = new Style();

@@ -8,7 +8,7 @@ namespace Telerik.Reporting
 {
     public enum DockingStyle { None, Top, Bottom, Left, Right, Fill }
     public enum SortDirection { Asc, Desc }
-    public enum FilterOperator { Equal, NotEqual, GreaterThan, GreaterOrEqual, LessThan, LessOrEqual, Like, NotLike, TopN, BottomN, In, NotIn }
+    public enum FilterOperator { Equal }
     public enum GraphItemPosition { TopLeft, TopCenter, TopRight, MiddleLeft, MiddleRight, BottomLeft, BottomCenter, BottomRight }
     public enum GraphAxisTickMarkDisplayType { None, Inside, Outside, Cross }
     public enum GraphAxisTitlePlacement { Auto, Centered, Near, Far }
@@ -60,15 +60,14 @@ namespace Telerik.Reporting
 
     public class Sorting
     {
-        public Sorting() { }
         public Sorting(string expression, SortDirection direction)
         {
             Expression = expression;
             Direction = direction;
         }
 
-        public string Expression { get; set; }
-        public SortDirection Direction { get; set; }
+        public string Expression { get; }
+        public SortDirection Direction { get; }
     }
 
     public abstract class ReportObject
@@ -103,7 +102,6 @@ namespace Telerik.Reporting
 
     public class PageHeaderSection : SectionBase
     {
-        public bool PrintOnFirstPage { get; set; } = true;
         public bool PrintOnLastPage { get; set; } = true;
     }
 
@@ -176,8 +174,6 @@ namespace Telerik.Reporting
         public bool Visible { get; set; } = true;
         public ReportItem ReportItem { get; set; }
         public ItemList<Grouping> Groupings { get; } = new ItemList<Grouping>();
-        public ItemList<Sorting> Sortings { get; } = new ItemList<Sorting>();
-        public ItemList<TableGroup> ChildGroups { get; } = new ItemList<TableGroup>();
     }
 
     public class Table : ReportItem
@@ -237,7 +233,6 @@ namespace Telerik.Reporting
 
     public class Group : ReportObject
     {
-        public ItemList<Grouping> Groupings { get; } = new ItemList<Grouping>();
     }
 
     public class Report : ReportItemBase
