@@ -66,7 +66,6 @@ namespace Telerik.Windows.Documents.Spreadsheet.Model
 
         public void SetValue(string value) => Set(value);
         public void SetValue(double value) => Set(value);
-        public void SetValue(System.DateTime value) => Set(value);
         public void SetBorders(CellBorders value) { }
         public void SetFill(IFill value) { }
         public void SetHorizontalAlignment(RadHorizontalAlignment value) { }
@@ -83,11 +82,11 @@ namespace Telerik.Windows.Documents.Spreadsheet.Model
         public void AutoFitWidth() { }
     }
 
-    public enum RadHorizontalAlignment { General, Left, Center, Right, Fill, Justify, CenterContinuous, Distributed }
+    public enum RadHorizontalAlignment { Left }
 
-    public enum CellBorderStyle { None, Thin, Medium, Thick, Dashed, Dotted, Double }
+    public enum CellBorderStyle { Thin }
 
-    public enum PatternType { None, Solid }
+    public enum PatternType { Solid }
 
     public class ThemableColor
     {
