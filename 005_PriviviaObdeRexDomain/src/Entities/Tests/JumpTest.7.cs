@@ -801,9 +801,9 @@ public sealed partial class JumpTest : TestBase
                                     ref massInNewton);
                             }
 
-                            // Offline results go into the _results field, whereas live ones went
+                            // Offline results go into _recalculatedResults, whereas live ones went
                             // into Results above.
-                            _results.Add(_result);
+                            _recalculatedResults.Add(_result);
                         }
 
                         // The calculation time becomes _ignoreTime, so that many milliseconds of
@@ -1179,7 +1179,7 @@ public sealed partial class JumpTest : TestBase
                         }
                         else if (ValidateResultStart(_forceList[_startIdx].Item1))
                         {
-                            _results.Add(_result);
+                            _recalculatedResults.Add(_result);
                         }
 
                         _jumpNumber++;
@@ -2040,7 +2040,7 @@ public sealed partial class JumpTest : TestBase
                                 // two candidate plates come from the stored Data entries whose
                                 // SensorId starts with 0x01 and 0x02. A single plate's side comes
                                 // from its stored template unit. No curves are published, and the
-                                // result goes to _results.
+                                // result goes to _recalculatedResults.
                                 if (ValidateResultStart(_forceList[_startIdx].Item1))
                                 {
                                     if (_primarySensorCombined)
@@ -2183,7 +2183,7 @@ public sealed partial class JumpTest : TestBase
                                         _result.PeakForce = peakForce;
                                     }
 
-                                    _results.Add(_result);
+                                    _recalculatedResults.Add(_result);
                                 }
                             }
 

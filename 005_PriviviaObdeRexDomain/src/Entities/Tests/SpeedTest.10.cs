@@ -146,7 +146,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         {
                             timeAry = _motionDataBuffer.Select(z => z.Key).ToArray();
                             distAry = Array.ConvertAll(
-                                _motionDataBuffer.Select(z => z.Key).ToArray(),
+                                _motionDataBuffer.Select(z => (int)z.Value[1]).ToArray(),
                                 t => (float)t);
                             // Allows the calculator one more unit of distance than the test
                             // distance.
@@ -739,7 +739,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         // Convert to laser speed test (timeAry and distAry):
                         timeAry = _motionDataBuffer.Select(z => z.Key).ToArray();
                         distAry = Array.ConvertAll(
-                            _motionDataBuffer.Select(z => z.Key).ToArray(),
+                            _motionDataBuffer.Select(z => (int)z.Value[1]).ToArray(),
                             t => (float)t);
                         // `minDist` is the smallest value in `distAry` and decides which approach
                         // velocities can be kept.

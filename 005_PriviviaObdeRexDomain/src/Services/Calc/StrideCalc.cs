@@ -959,15 +959,17 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
           else if (!calcError)
           {
             // Rows come from the calculator's arrays, with distance divided by 1000 and filtered
-            // velocity, force and power per kg.
-            for (int index = 0; index < calcObject.TimeStampAry.Length; ++index)
+            // velocity, force and power per kg. Force and power start at the sprint start, as
+            // LaserSensor reads them, so the rows do too.
+            int first = calcObject.TimeStampAry.Length - calcObject.ForcePrKgBwAry.Length;
+            for (int index = first; index < calcObject.TimeStampAry.Length; ++index)
               motionDataList.Add(new object[5]
               {
                 (object) calcObject.TimeStampAry[index],
                 (object) (float) ((double) calcObject.DistanceAry[index] / 1000.0),
                 (object) calcObject.VelocityFilteredAry[index],
-                (object) calcObject.ForcePrKgBwAry[index],
-                (object) calcObject.PowerPrKgBwAry[index]
+                (object) calcObject.ForcePrKgBwAry[index - first],
+                (object) calcObject.PowerPrKgBwAry[index - first]
               });
           }
         }

@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.TestResults;
+using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Entities.Units;
+using Xunit;
+
+namespace Privivia.ObdeRex.Tests.Calc
+{
+    /// <summary>
+    /// A 30 m sprint profile (LFV) recalculated from the laser's stored samples (100 Hz,
+    /// [timestamp, distance in mm, velocity]) through LaserCalc and ForceVelocitySprint.
+    /// </summary>
+    public class LaserSprintTests
+    {
+        private static SpeedTest Recalculated(Func<double, double> metresAfterStart)
+        {
+            Lab.Services();
+            var laser = Lab.Unit(12, nameof(LaserUnit));
+            var step = Lab.Step(TypeOfTest.SingleSprintTest, TestConditionCode.Lfv, "LFV", TriggerType.Automatic, laser);
+            step.Template.SetProperty("TotalDistance", "30");
+            var test = new SpeedTest(Lab.Type(TypeOfTest.SingleSprintTest), step);
+            Lab.Set(test, nameof(TestBase.TestId), 7);
+            test.Person = new Person(1);
+            test.Person.Biometrics.Add(new Biometrics { DateAndTime = new DateTime(2026, 1, 1), Weight = 75, Height = 180 });
+            // Standing on the start line (the laser's offset taken off) for a second, then running off
+            // at 11000.
+            Lab.Stored(test, laser, Enumerable.Range(0, 600).Select(i => 10000 + i * 10).Select(t =>
+                new object[] { t, (int)Math.Round(1000 * metresAfterStart(Math.Max(0, t - 11000) / 1000.0)), 0f }), 100);
+            test.Recalculate();
+            return test;
+        }
+
+        [Fact]
+        public void SprintGivesPeakVelocityTimeOverThirtyMetresAndTheModelsTopSpeed()
+        {
+            // The usual sprint model: top speed 9 m/s, reached with a time constant of 1.2 s.
+            var test = Recalculated(t => 9 * (t - 1.2 * (1 - Math.Exp(-t / 1.2))));
+
+            var sprint = Assert.Single(test.Results.Cast<SpeedTestResult>().Where(r => r.Basic));
+            // 30 m are reached 4.51 s after the start; the start is found 40 ms early, where the
+            // smoothed velocity first rises.
+            Assert.Equal(8.8, sprint.PeakVelocity, 1);
+            Assert.Equal(4.55, sprint.RunTime, 2);
+            Assert.InRange(test.ForceVelocitySprint.MaxV, 8.8, 9.0);
+        }
+
+        [Fact]
+        public void StandingStillGivesNoSprint()
+        {
+            var test = Recalculated(t => 0);
+
+            var sprint = Assert.Single(test.Results.Cast<SpeedTestResult>());
+            Assert.Equal(0, sprint.PeakVelocity);
+            Assert.Null(test.ForceVelocitySprint);
+        }
+    }
+}
