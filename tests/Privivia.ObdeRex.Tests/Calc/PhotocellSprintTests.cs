@@ -40,6 +40,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             Lab.Stored(test, cells[1], new[] { Edge(11750, 1), Edge(11770, 0), Edge(11800, 1), Edge(11880, 0) });
             Lab.Stored(test, cells[2], new[] { Edge(13200, 1), Edge(13270, 0) });
             Lab.Stored(test, cells[3], new[] { Edge(14500, 1), Edge(14560, 0) });
+            // The run's stored result: offline the whole-run result takes its start from it.
             Lab.StoredResults.Add(new SpeedTestResult(test) { Start = 0, End = 4500, Basic = true });
 
             test.Recalculate();
