@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -7,7 +8,10 @@ using Castle.Core.Logging;
 using FbApp;
 using FirebirdSql.Data.FirebirdClient;
 using Privivia.Data;
+using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.Shared;
+using Privivia.ObdeRex.Domain.Interfaces.Shared;
+using Privivia.ObdeRex.Domain.Services.Tools;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Data
@@ -35,7 +39,7 @@ namespace Privivia.ObdeRex.Tests.Data
         }
 
         [Fact]
-        public void CreateDefaultDatabaseMakesADatabaseTheProgramOpens()
+        public async Task CreateDefaultDatabaseMakesADatabaseTheProgramOpens()
         {
             var expected = Path.Combine(Constants.CommonApplicationDataFolder, Constants.DefaultDatabaseFile);
             var folder = Path.GetDirectoryName(expected);
@@ -48,10 +52,22 @@ namespace Privivia.ObdeRex.Tests.Data
             try
             {
                 Assert.Equal(expected, database);
-                Assert.Equal(1, Scalar(database, "SELECT SETTINGSID FROM \"Settings\""));
+                // The program opens the file through the Firebird server, which runs as its own user (rw-rw-rw-).
+                ReleaseFiles();
+                File.SetUnixFileMode(database, (UnixFileMode)0b110_110_110);
+                NHibernateHelper.CloseSessionFactory();
+                TestDatabase.Use($"DataSource=127.0.0.1;Port=3050;Database={database};User=SYSDBA;Password=masterkey;Charset=UTF8");
+                await new AppBootstrapper().Start();
+                var person = new Person(0) { FirstName = "Ada", LastName = "Berg" };
+                person.Save();
+
+                Assert.Equal(3620, IoC.Get<ICommunicationSettings>().TcpPort);
+                Assert.Equal("Berg", NHibernateHelper.FindAll<Person>().Single(p => p.PersonId == person.PersonId).LastName);
             }
             finally
             {
+                NHibernateHelper.CloseSessionFactory();
+                TestDatabase.Use(TestDatabase.ConnectionString);
                 FbConnection.ClearAllPools();
                 if (!existed)
                 {
