@@ -168,7 +168,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                         // Connect, so both apply to this connection.
                         newClient.ReceiveBufferSize = 5_000_000;
                         newClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
-                        newClient.Connect(_ipAddress, _port);
+                        newClient.Connect(IPAddress ?? _ipAddress, Port as int? ?? _port);
                     }
                     catch (Exception ex)
                     {
