@@ -1,45 +1,34 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Castle.Core.Logging;
-using Castle.DynamicProxy;
-using Privivia.ObdeRex.Domain.Entities.Interception;
-using Privivia.ObdeRex.Domain.Entities.LicenseManager;
-using Privivia.ObdeRex.Domain.Entities.Net;
-using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
-using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Infrastructure.MlNetwork;
 using UnitSimulator;
-using MlSettings = Privivia.ObdeRex.Domain.Entities.System.MlSettings;
 
 namespace Privivia.ObdeRex.Tests.Net
 {
     /// <summary>
-    /// The program's link as its start wires it (IoC, NetProxy, MlTcpClient named "MlTcpClient",
-    /// ConnectOnStartUp), over the WLAN stand-in to the simulated Dsu with a contact mat on port 1. The database is an
-    /// in-memory IAppDataManager that knows the two unit types and keeps what is persisted.
+    /// The program as AppBootstrapper starts it on this run's database, the settings entity it loaded
+    /// pointed at the simulated Dsu with a contact mat on port 1. What the shell (not in the tree) would
+    /// add is done here: the data manager may write the queued units (PersistAwaitingObjs), and, the
+    /// WLAN stand-in's network named, ConnectOnStartUp runs again (the start's own run finds no Wi-Fi
+    /// named, so it opens no link).
     /// </summary>
     internal sealed class UnitLink : IDisposable
     {
         public const byte MatMseId = 7, MatMainboard = 21;
 
-        private readonly SimpleContainer _container = new SimpleContainer();
-
         public UnitSimulatorHost Simulator { get; } = new UnitSimulatorHost();
         public SimulatedUnit SimDsu { get; }
         public SimulatedUnit SimMat { get; }
-        public MlSettings Settings { get; } = new MlSettings();
-        public ConcurrentBag<object> Persisted { get; } = new ConcurrentBag<object>();
+        public AppBootstrapper Bootstrapper { get; } = new AppBootstrapper();
+        public ICommunicationSettings Settings { get; private set; }
         public ConcurrentBag<IUnit> Connected { get; } = new ConcurrentBag<IUnit>();
         public NetProxy NetProxy { get; private set; }
 
@@ -52,32 +41,26 @@ namespace Privivia.ObdeRex.Tests.Net
 
             Environment.SetEnvironmentVariable("WLAN_INTERFACE_GUID", "6b29fc40-ca47-1067-b31d-00dd010662da");
             Environment.SetEnvironmentVariable("WLAN_SSID", "DSU_Sim");
+        }
 
-            Settings.EnableTcp = true;
+        public async Task<UnitLink> StartAsync()
+        {
+            await Bootstrapper.Start();
+            Settings = IoC.Get<ICommunicationSettings>();
             Settings.TcpAddress = IPAddress.Loopback;
             Settings.TcpPort = Simulator.Port;
-            Settings.ReadBufferSize = 4096;
-
-            IoC.GetInstance = (service, key) => _container.GetInstance(service, key);
-            IoC.GetAllInstances = service => _container.GetAllInstances(service);
-            IoC.BuildUp = instance => _container.BuildUp(instance);
-
-            _container.Instance(_container);
-            _container.Singleton<IEventAggregator, EventAggregator>();
-            _container.Instance<ILogger>(NullLogger.Instance);
-            _container.Instance(new LoggingInterceptor());
-            _container.Instance<ICommunicationSettings>(Settings);
-            _container.Instance<ILicenseChecker>(new LicenseChecker());
-            _container.Instance(new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IAppDataManager>(new Database(this)));
-            _container.PerRequest<ICommunicator, MlTcpClient>("MlTcpClient");
-            _container.PerRequest<ICommunicator, ComClient>("ComClient");
-            _container.PerRequest<ICommunicator, FileDataProvider>("FileDataProvider");
-            _container.Singleton<INetProxy, NetProxy>();
+            NetProxy = (NetProxy)IoC.Get<INetProxy>();
+            await IoC.Get<IEventAggregator>().PublishOnBackgroundThreadAsync(new MessageForDataRepository(MessageActions.PersistAwaitingObjs));
+            return this;
         }
 
         public async Task<UnitLink> ConnectAsync()
         {
-            NetProxy = (NetProxy)IoC.Get<INetProxy>();
+            if (NetProxy == null)
+            {
+                await StartAsync();
+            }
+
             NetProxy.UnitConnected += unit => Connected.Add(unit);
             NetProxy.WifiInterfaceId = Environment.GetEnvironmentVariable("WLAN_INTERFACE_GUID");
             NetProxy.LastUsedSsid = Environment.GetEnvironmentVariable("WLAN_SSID");
@@ -100,60 +83,8 @@ namespace Privivia.ObdeRex.Tests.Net
 
         public void Dispose()
         {
-            NetProxy?.Disconnect(false, null, true);
+            Bootstrapper.Stop();
             Simulator.Dispose();
-        }
-
-        /// <summary>The unit types by (MseId, mainboard) and the units persisted so far.</summary>
-        private sealed class Database : IInterceptor
-        {
-            private readonly UnitLink _link;
-            private readonly List<IUnitType> _types;
-            private int _lastUnitId;
-
-            public Database(UnitLink link)
-            {
-                _link = link;
-                _types = new List<IUnitType> { Type(253, 4, "Dsu"), Type(MatMseId, MatMainboard, "IrMatUnit") };
-            }
-
-            public void Intercept(IInvocation invocation)
-            {
-                switch (invocation.Method.Name)
-                {
-                    case "GetUnitType":
-                        invocation.ReturnValue = _types.FirstOrDefault(t => t.MseId == (byte)invocation.Arguments[0] && t.MainboardId == (byte)invocation.Arguments[1]);
-                        break;
-                    case "GetUnits":
-                        invocation.ReturnValue = new List<IUnit>();
-                        break;
-                    case "Persist":
-                        // Stored units get their id, as the database gives it.
-                        if (invocation.Arguments[0] is IUnit unit && unit.UnitId == 0)
-                        {
-                            unit.UnitId = Interlocked.Increment(ref _lastUnitId);
-                        }
-
-                        _link.Persisted.Add(invocation.Arguments[0]);
-                        invocation.ReturnValue = true;
-                        break;
-                    default:
-                        var type = invocation.Method.ReturnType;
-                        invocation.ReturnValue = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-                        break;
-                }
-            }
-
-            private static IUnitType Type(byte mseId, byte mainboardId, string typeName)
-            {
-                var unitType = new UnitType { TypeName = typeName, Name = typeName };
-                foreach (var (name, value) in new (string, object)[] { ("MseId", mseId), ("MainboardId", mainboardId) })
-                {
-                    typeof(UnitType).GetProperty(name).GetSetMethod(true).Invoke(unitType, new[] { value });
-                }
-
-                return unitType;
-            }
         }
     }
 }

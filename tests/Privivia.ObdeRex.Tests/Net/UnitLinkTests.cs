@@ -1,10 +1,10 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
+using Privivia.ObdeRex.Domain.Services.Tools;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Net
@@ -17,9 +17,13 @@ namespace Privivia.ObdeRex.Tests.Net
             using var link = await new UnitLink().ConnectAsync();
 
             Assert.True(await UnitLink.Until(() => link.Unit<Dsu>() != null && link.Unit<IrMatUnit>() != null));
-            Assert.Contains(link.Unit<Dsu>(), link.Persisted);
-            Assert.Contains(link.Unit<IrMatUnit>(), link.Persisted);
             Assert.Equal(1, link.Unit<IrMatUnit>().Port);
+
+            // Their rows, read back in a session of its own, with their unit types.
+            using var session = NHibernateHelper.GetSession();
+            var mat = session.Get<Unit>(link.Unit<IrMatUnit>().UnitId);
+            Assert.Equal(("IrMatUnit", 10001u), (mat.UnitType.TypeName, mat.SerialNumber));
+            Assert.Equal("Dsu", session.Get<Unit>(link.Unit<Dsu>().UnitId).UnitType.TypeName);
         }
 
         [Fact]
@@ -92,9 +96,9 @@ namespace Privivia.ObdeRex.Tests.Net
         [Fact]
         public async Task OldFirmwareRaisesUnitUpdateRequired()
         {
-            using var link = new UnitLink(matFirmware: 150);
+            using var link = await new UnitLink(matFirmware: 150).StartAsync();
             (IUnit Unit, int Current, int Required)? update = null;
-            IoC.Get<INetProxy>().UnitUpdateRequired += (unit, current, required) => update = (unit, current, required);
+            link.NetProxy.UnitUpdateRequired += (unit, current, required) => update = (unit, current, required);
             await link.ConnectAsync();
 
             Assert.True(await UnitLink.Until(() => update != null));
@@ -107,10 +111,11 @@ namespace Privivia.ObdeRex.Tests.Net
         {
             using var link = await new UnitLink().ConnectAsync();
             Assert.True(await UnitLink.Until(() => link.Unit<Dsu>() != null));
+            var errors = link.Settings.DataErrors;
 
             link.Simulator.SendCorruptFrame();
 
-            Assert.True(await UnitLink.Until(() => link.Settings.DataErrors == 1));
+            Assert.True(await UnitLink.Until(() => link.Settings.DataErrors == errors + 1));
             link.SimDsu.BatteryMillivolts = 6900;
             link.Unit<Dsu>().GetStatus(true, false);
             Assert.True(await UnitLink.Until(() => link.Unit<Dsu>().Battery == 6.9f));
