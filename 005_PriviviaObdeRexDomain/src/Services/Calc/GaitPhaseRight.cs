@@ -31,8 +31,10 @@ public class GaitPhaseRight {
     public GaitPhaseRight() {
     }
 
+    protected virtual string LibraryName => "Gph_Right.dll";
+
     public void InitializePhase(string path) {
-        AppPath = path + "\\Gph_Right.dll";
+        AppPath = path + "\\" + LibraryName;
         _pDll = NativeMethods.LoadLibrary(AppPath);
         _pInitialize = NativeMethods.GetProcAddress(this._pDll, "initialize");
         _pGetPhase = NativeMethods.GetProcAddress(this._pDll, "get_phase");
