@@ -14,8 +14,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
         MseRecorderFoot,
         MseRecorderBand,
         CenterOfBalance,
-        Gait,
-        Hcg,
+        /// <summary> The IMU units on the feet a gait-phases test reads (ImuUnit, MseId 4). </summary>
+        Gait = 4,
+        Hcg = 13,
         Control,
         IntervalResults,
         VelocitySmoothed
