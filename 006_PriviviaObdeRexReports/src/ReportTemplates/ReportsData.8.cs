@@ -29,6 +29,7 @@ using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Services.Calc;
+using Privivia.ObdeRex.Domain.Services.Report;
 using LiveCharts;
 using LiveCharts.Wpf;
 using MoreLinq;
@@ -415,6 +416,15 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
         #endregion
 
         #region Test parameters
+        /// <summary>
+        /// The parameter rows the templates bind by name; the report data service builds them.
+        /// </summary>
+        [DataObjectMethod(DataObjectMethodType.Select)]
+        public List<ReportsDataProviderService.TestParameterObj> GetTestParameters(TestBase test, bool leftTable, object[] testResults, bool commentOnly)
+        {
+            return new ReportsDataProviderService().GetTestParameters(test, leftTable, testResults, commentOnly);
+        }
+
         /// <summary>
         /// Holds a name and its value, both as strings, for a test-parameter row.
         /// </summary>
