@@ -283,7 +283,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                 coordsL.Add(new Point(result.ConcentricVelocityAverage, result.ConcentricLoadAverage));
             }
 
-            var fvObj=new ForceVelocityObj(coordsX,coordsL,ForceVelocityTypes.DynamicStrength,usedWeight,bodyEnert);
+            var fvObj=new ForceVelocityObj(coordsX,coordsL,ForceVelocityTypes.FV,usedWeight,bodyEnert);
             // Only figures computed by ForceVelocityObj are copied into the summary record;
             // nothing is recalculated here.
             return new FvTestRd(){ MaxPower = fvObj.MaxPower,MaxPowExtLoad = fvObj.MaxPowExtLoad,MaxPowTotLoad = fvObj.MaxPowTotLoad,PowRatio = fvObj.PowRatio,
