@@ -49,12 +49,13 @@ namespace Privivia.ObdeRex.Controls
         public UiFilterControl()
         {
             InitializeComponent();
-            // The control is its own DataContext so the XAML can bind FiltersCollection directly.
-            DataContext = this;
 
             FiltersCollection = new ObservableCollection<FilterBase>();
             _dateFilter = new DateFilter {DateFrom = null, DateTo= null};
             _sideFilter = new SideFilter();
+            // The control is its own DataContext so the XAML can bind FiltersCollection and the
+            // filters' dates and side directly; set last, once they exist, as they raise no change.
+            DataContext = this;
         }
 
         public void Contract()
