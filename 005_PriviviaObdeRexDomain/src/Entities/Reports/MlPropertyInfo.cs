@@ -457,7 +457,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports
                     break;
                 case TestConditionCode.Tma:
                 case TestConditionCode.Fa:
-                    // Tma and Fa always get these six columns, whatever the table type.
+                case TestConditionCode.RunEcoManualIncrementation:
+                case TestConditionCode.RunEcoTimeIncrementation:
+                    // Tma, Fa and the running-economy conditions always get these six columns,
+                    // whatever the table type.
                     rslt.Add(new ReportColumnHeader() { Text = "Right" });
                     rslt.Add(new ReportColumnHeader() { Text = "Right (Std)" });
                     rslt.Add(new ReportColumnHeader() { Text = "Left" });

@@ -978,6 +978,22 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                         ];
                     }
                     break;
+                // The running-economy table pairs each average with its deviation, one pair a row
+                // in the order of the table's record headers; the side is the column's.
+                case TestConditionCode.RunEcoManualIncrementation:
+                case TestConditionCode.RunEcoTimeIncrementation:
+                    if (filterFor == ReportPropertiesFilterType.RunEco)
+                    {
+                        filteredProps = PickProps(mlProps, ResultPropertiesNames.Avg_tc, ResultPropertiesNames.Std_tc,
+                            ResultPropertiesNames.Avg_tf, ResultPropertiesNames.Std_tf, ResultPropertiesNames.Avg_sl,
+                            ResultPropertiesNames.Std_sl, ResultPropertiesNames.Avg_sf, ResultPropertiesNames.Std_sf,
+                            ResultPropertiesNames.Avg_Stiffness, ResultPropertiesNames.Std_Stiffness,
+                            ResultPropertiesNames.Avg_VertStiff, ResultPropertiesNames.Std_VertStiff,
+                            ResultPropertiesNames.Avg_StrAng, ResultPropertiesNames.Std_StrAng,
+                            ResultPropertiesNames.Avg_VertOsc, ResultPropertiesNames.Std_VertOsc,
+                            ResultPropertiesNames.Avg_Asymmetry, ResultPropertiesNames.Std_Asymmetry);
+                    }
+                    break;
             }
             // The result is either the fallback copy, a new list built in a branch, or the list a
             // helper returned, possibly trimmed. This method itself never adds to, removes from or

@@ -241,6 +241,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     }
                     break;
                 case ReportPropertiesFilterType.AverageData:
+                case ReportPropertiesFilterType.RunEco:
                     {
                         // These kinds ignore the given properties; their headers come from fixed
                         // custom headers for the condition and table kind.
