@@ -339,7 +339,9 @@ namespace QuestPDF.Elements
             int row = 0, col = 0, rows = 0, count = Math.Max(1, Columns.Count);
             foreach (var cell in Cells)
             {
-                if (cell.Row != null || cell.Column != null)
+                // Rows and columns count from 1; a 0 in either leaves the cell to be placed here.
+                var given = (cell.Row != null || cell.Column != null) && cell.Row != 0 && cell.Column != 0;
+                if (given)
                 {
                     cell.R = (int)(cell.Row ?? 1) - 1;
                     cell.C = (int)(cell.Column ?? 1) - 1;
@@ -357,7 +359,7 @@ namespace QuestPDF.Elements
                     for (var c = 0; c < cell.ColumnSpan; c++)
                         taken.Add((cell.R + r, cell.C + c));
                 rows = Math.Max(rows, cell.R + (int)cell.RowSpan);
-                if (cell.Row == null && cell.Column == null)
+                if (!given)
                 {
                     col = cell.C + (int)cell.ColumnSpan;
                     row = cell.R;
