@@ -16,7 +16,7 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// </summary>
     public class PosturalSwayTests
     {
-        private static PosturalSwayTest StoredSway(int samples)
+        internal static PosturalSwayTest StoredSway(int samples, TestConditionCode condition = TestConditionCode.None)
         {
             Lab.Services();
             var plate = Lab.Unit(3, nameof(ForcePlateUnit));
@@ -24,7 +24,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             unit.Width = 400;
             unit.Length = 400;
             var test = new PosturalSwayTest(Lab.Type(TypeOfTest.PosturalSwayTest),
-                Lab.Step(TypeOfTest.PosturalSwayTest, TestConditionCode.None, "PS", TriggerType.Automatic, plate));
+                Lab.Step(TypeOfTest.PosturalSwayTest, condition, "PS", TriggerType.Automatic, plate));
             Lab.Set(test, nameof(TestBase.TestId), 7);
             test.Person = new Person(1);
             // The centre of pressure circles 40 mm around the middle of the plate once every 2 s.

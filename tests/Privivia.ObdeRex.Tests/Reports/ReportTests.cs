@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -34,14 +35,22 @@ namespace Privivia.ObdeRex.Tests.Reports
         public ReportTests()
         {
             Lab.Services();
+            Licensed();
+        }
+
+        /// <summary> The lab's services with the program's licence checker. </summary>
+        private static void Licensed()
+        {
             var lab = IoC.GetInstance;
             var licence = new LicenseChecker();
             IoC.GetInstance = (service, key) => service == typeof(ILicenseChecker) ? licence : lab(service, key);
         }
 
-        private static TemplateProtocolStep Step(TypeOfTest testType, string typeName, TestConditionCode condition, string code, string name, TemplateUnit unit)
+        private static TemplateProtocolStep Step(TypeOfTest testType, string typeName, TestConditionCode condition, string code, string name, TemplateUnit unit) =>
+            Named(Lab.Step(testType, condition, code, TriggerType.Manual, unit), typeName, name);
+
+        private static TemplateProtocolStep Named(TemplateProtocolStep step, string typeName, string name)
         {
-            var step = Lab.Step(testType, condition, code, TriggerType.Manual, unit);
             ((TestType)step.Template.TestType).Name = typeName;
             ((TestCondition)step.Template.Condition).Name = name;
             step.Template.Description = name;
@@ -172,6 +181,70 @@ namespace Privivia.ObdeRex.Tests.Reports
             Assert.Contains("Jane Doe", text);
             Assert.Contains("Dynamic strength", text);
             Assert.Contains("1.25", text);
+        }
+
+        [Fact]
+        public void ForceVelocitySummaryShowsMaxPowerOneRepMaxAndRatiosOfTheLifts()
+        {
+            var test = new DynamicStrengthTest(Lab.Type(TypeOfTest.DynamicStregthTest),
+                Step(TypeOfTest.DynamicStregthTest, "Dynamic strength", TestConditionCode.Con, "CON", "Concentric lift", Lab.Unit(1, nameof(EncoderUnit)))) { Person = JaneDoe() };
+            test.Person.Biometrics.Add(new Biometrics { Weight = 80, DateAndTime = DateTime.Today.AddDays(-1) });
+            // Stored lifts of 20, 50 and 80 kg on F = 1500 - 1000 v.
+            var lifts = new[] { (20, 1.2, 300), (50, 0.9, 600), (80, 0.6, 900) }.Select(l => (ITestResult)new DynamicStrengthTestResult(test)
+                { ExternalLoad = l.Item1, ConcentricLoadAverage = l.Item1, ConcentricVelocityAverage = l.Item2, ConcentricForceAverage = l.Item3 }).ToList();
+
+            var (report, _) = new DstReportComposer().CreateFvReports(new List<List<ITestResult>> { lifts }).Single();
+            using var document = PdfDocument.Open(new MlReportBuilder().Configure(report).GeneratePdf());
+            var text = string.Join("\n", document.GetPages().Select(p => p.Text));
+
+            // Power 1500 v - 1000 v² peaks at 0.75 m/s; the load fit through (1.5 m/s, 0 kg) and the
+            // lifts is L = 34.375 - 13.5 u + 0.625 u², u = (v - 1.05) / 0.15: 63.875 kg there, 159.5 kg at rest.
+            Assert.Contains("562.5", text);
+            Assert.Contains("63.875", text);
+            Assert.Contains("159.5", text);
+            Assert.Contains("7.0312", text); // 562.5 W / 80 kg
+            Assert.Contains("1.9937", text); // 159.5 kg / 80 kg
+        }
+
+        [Fact]
+        public async Task RunningEconomyReportShowsTheLeftRightAndTotalTable()
+        {
+            var test = new RunningEconomyTest(Lab.Type(TypeOfTest.RunningEconomyTest),
+                Step(TypeOfTest.RunningEconomyTest, "Running economy", TestConditionCode.RunEcoTimeIncrementation, "REC", "Running economy", Lab.Unit(1, nameof(IrMatUnit)))) { Person = JaneDoe() };
+            Lab.Set(test, nameof(TestBase.TestId), 7);
+            // Ten stored strides at 3.3 m/s, right 240 ms and left 260 ms on the ground.
+            Lab.StoredResults.AddRange(Enumerable.Range(1, 10).Select(i => new RunningEconomyTestResult(test)
+            {
+                Stride = i, Side = i % 2 == 0 ? TestSide.Left : TestSide.Right, Velocity = 3.3, ContactTime = i % 2 == 0 ? 260 : 240,
+                FlightTime = 120, StepLength = 1.2, StepFreq = 2.75, LegStiffness = 9.5, VerticalStiffness = 21, StrideAngle = 2.5,
+                VerticalOscillation = 7.5, Imbalance = i % 2 == 0 ? 4 : -4
+            }));
+
+            var (content, text) = await Report(new RunEcoReportComposer(), test);
+
+            // The eight middle strides, four on each foot: right, left and both, each with its deviation.
+            Assert.Contains(content, e => e.Name == "Average data table");
+            Assert.Contains("Contacttime[ms]240.000.0000260.000.0000250.0010.000", text.Replace(" ", ""));
+            Assert.Contains("Asymmetry[%]4.00000.0000", text.Replace(" ", ""));
+        }
+
+        [Fact]
+        public async Task PosturalSwayReportShowsItsTables()
+        {
+            var test = PosturalSwayTests.StoredSway(1200, TestConditionCode.QuietStandingEyesOpen30S);
+            Licensed();
+            Named((TemplateProtocolStep)test.ProtocolStep, "Postural sway", "Quiet standing, eyes open");
+            test.Person = JaneDoe();
+            test.Recalculate();
+            var sway = Assert.IsType<PosturalSwayTestResult>(test.RecalculatedResult);
+            Lab.StoredResults.Add(sway);
+
+            var (content, text) = await Report(new PosturalSwayReportComposer(), test);
+
+            Assert.Contains(content, e => e.Name == "2D Sway Table");
+            Assert.Contains("2-Dimensional parameters", text);
+            Assert.Contains(sway.PathLength.ToString("0.00", CultureInfo.InvariantCulture), text);
+            Assert.Contains(sway.Area.ToString("0.0", CultureInfo.InvariantCulture), text);
         }
 
         [Fact]
