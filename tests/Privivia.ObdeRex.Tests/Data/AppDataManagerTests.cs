@@ -76,26 +76,39 @@ namespace Privivia.ObdeRex.Tests.Data
             Assert.Null(dataManager.GetTest(987654));
         }
             /// <summary>
-        /// A counter-movement jump on the contact mat, taken by a new person with a new template
-        /// (TemplateSave puts its step into protocol 1), with one result and one stored sample.
+        /// A test of the seeded test type and condition, taken now by the person (saved) on a new
+        /// template with a unit of the seeded unit type (TemplateSave puts its step into protocol 1).
         /// </summary>
-        private static JumpTest Jump(IAppDataManager dataManager)
+        internal static (T Test, TemplateUnit Unit) Taken<T>(IAppDataManager dataManager, TypeOfTest type,
+            TestConditionCode condition, byte mseId, byte mainboardId, Person person) where T : TestBase
         {
             var template = new Template(0)
             {
-                Name = "CMJ",
-                TestType = (TestType)dataManager.GetTestType((int)TypeOfTest.JumpTest),
-                Condition = dataManager.GetTestCondition((int)TestConditionCode.Cmj),
+                Name = condition.ToString(),
+                Description = condition.ToString(),
+                TestType = (TestType)dataManager.GetTestType((int)type),
+                Condition = dataManager.GetTestCondition((int)condition),
                 Trigger = new TestTrigger { TriggerType = TriggerType.Manual },
             };
-            var mat = new TemplateUnit { UnitType = dataManager.GetUnitType(7, 21), IsPrimary = true, Template = template };
-            template.AddTemplateUnit(mat);
+            var unit = new TemplateUnit { UnitType = dataManager.GetUnitType(mseId, mainboardId), IsPrimary = true, Template = template };
+            template.AddTemplateUnit(unit);
             dataManager.TemplateSave(template);
             var step = dataManager.GetProtocol(1).Steps.Cast<TemplateProtocolStep>().Single(s => s.Template == template);
-            var person = new Person(0) { FirstName = "Kari", LastName = "Lund" };
             person.Save();
 
-            var test = new JumpTest((TestType)template.TestType, step) { Person = person, Taken = DateTime.Now };
+            var test = (T)Activator.CreateInstance(typeof(T), (TestType)template.TestType, step, true);
+            test.Person = person;
+            test.Taken = DateTime.Now;
+            return (test, unit);
+        }
+
+        /// <summary>
+        /// A counter-movement jump on the contact mat with one result and one stored sample.
+        /// </summary>
+        private static JumpTest Jump(IAppDataManager dataManager)
+        {
+            var (test, mat) = Taken<JumpTest>(dataManager, TypeOfTest.JumpTest, TestConditionCode.Cmj, 7, 21,
+                new Person(0) { FirstName = "Kari", LastName = "Lund" });
             test.Results.Add(new JumpTestResult(test));
             var data = new TestData(test, mat) { SampleRate = 1000 };
             data.RawData[0] = new object[] { 0, (byte)1 };

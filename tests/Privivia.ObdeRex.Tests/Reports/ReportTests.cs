@@ -15,12 +15,14 @@ using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Reports.ReportComponents.Interfaces;
 using Privivia.ObdeRex.Reports.ReportComponents.Models;
 using Privivia.ObdeRex.Reports.ReportServices;
 using Privivia.ObdeRex.Reports.ReportServices.Composer;
 using Privivia.ObdeRex.Tests.Calc;
+using Privivia.ObdeRex.Tests.Data;
 using UglyToad.PdfPig;
 using Xunit;
 
@@ -183,6 +185,25 @@ namespace Privivia.ObdeRex.Tests.Reports
             Assert.Contains("1.25", text);
         }
 
+        /// <summary>
+        /// A test the program took on a new template of the seeded type and condition, saved with
+        /// its results and loaded back after a new start, as a stored test's report is made.
+        /// </summary>
+        private static async Task<TestBase> Stored<T>(TypeOfTest type, TestConditionCode condition, byte mseId,
+            byte mainboardId, Func<T, IEnumerable<ITestResult>> results) where T : TestBase
+        {
+            await new AppBootstrapper().Start();
+            var person = new Person(0) { FirstName = "Jane", LastName = "Doe" };
+            person.Biometrics.Add(new Biometrics { Weight = 80, DateAndTime = DateTime.Today.AddDays(-1) });
+            var (test, _) = AppDataManagerTests.Taken<T>(IoC.Get<IAppDataManager>(), type, condition, mseId, mainboardId, person);
+            foreach (var result in results(test))
+                test.Results.Add(result);
+            Assert.True(test.SaveAll());
+
+            await new AppBootstrapper().Start();
+            return (TestBase)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+        }
+
         [Fact]
         public void ForceVelocitySummaryShowsMaxPowerOneRepMaxAndRatiosOfTheLifts()
         {
@@ -209,16 +230,14 @@ namespace Privivia.ObdeRex.Tests.Reports
         [Fact]
         public async Task RunningEconomyReportShowsTheLeftRightAndTotalTable()
         {
-            var test = new RunningEconomyTest(Lab.Type(TypeOfTest.RunningEconomyTest),
-                Step(TypeOfTest.RunningEconomyTest, "Running economy", TestConditionCode.RunEcoTimeIncrementation, "REC", "Running economy", Lab.Unit(1, nameof(IrMatUnit)))) { Person = JaneDoe() };
-            Lab.Set(test, nameof(TestBase.TestId), 7);
-            // Ten stored strides at 3.3 m/s, right 240 ms and left 260 ms on the ground.
-            Lab.StoredResults.AddRange(Enumerable.Range(1, 10).Select(i => new RunningEconomyTestResult(test)
-            {
-                Stride = i, Side = i % 2 == 0 ? TestSide.Left : TestSide.Right, Velocity = 3.3, ContactTime = i % 2 == 0 ? 260 : 240,
-                FlightTime = 120, StepLength = 1.2, StepFreq = 2.75, LegStiffness = 9.5, VerticalStiffness = 21, StrideAngle = 2.5,
-                VerticalOscillation = 7.5, Imbalance = i % 2 == 0 ? 4 : -4
-            }));
+            // Ten strides at 3.3 m/s, right 240 ms and left 260 ms on the ground.
+            var test = await Stored<RunningEconomyTest>(TypeOfTest.RunningEconomyTest, TestConditionCode.RunEcoTimeIncrementation, 7, 21, t =>
+                Enumerable.Range(1, 10).Select(i => new RunningEconomyTestResult(t)
+                {
+                    Stride = i, Side = i % 2 == 0 ? TestSide.Left : TestSide.Right, Velocity = 3.3, ContactTime = i % 2 == 0 ? 260 : 240,
+                    FlightTime = 120, StepLength = 1.2, StepFreq = 2.75, LegStiffness = 9.5, VerticalStiffness = 21, StrideAngle = 2.5,
+                    VerticalOscillation = 7.5, Imbalance = i % 2 == 0 ? 4 : -4
+                }));
 
             var (content, text) = await Report(new RunEcoReportComposer(), test);
 
