@@ -104,7 +104,7 @@ public class Basic : Ml6
 
     public override void Reboot()
     {
-        Send((int)WriteableMlCommands.Reboot);
+        Send((int)WritableMlCommands.Reboot);
     }
 
     public void EraseWinc()

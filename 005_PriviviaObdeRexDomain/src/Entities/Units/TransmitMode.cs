@@ -1,5 +1,5 @@
 /*
- * Transmit modes with explicit values 0x00 and 0x02 to 0x05; no member has 0x01.
+ * Transmit modes with explicit values 0x00 to 0x08.
  */
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {

@@ -1,9 +1,10 @@
 /*
  * Sprint figures from a laser distance recording (LFV sprints and RUS run-ups). Distances come in
  * mm and times in ms. Velocity is the central difference of distance, smoothed by a centred moving
- * average over 15 samples. The run starts at the trigger mark when one is given, else at the last
- * sample before velocity first exceeds the start threshold (0.2 m/s when none is set); distance
- * and time count from there, and with UseMaxDistance the run ends at MaxDistance (m). RUS runs keep
+ * average over 0.1 s of samples (at least 3). The run starts at the trigger mark when one is
+ * given, else at the last sample before velocity first exceeds the start threshold (0.2 m/s when
+ * none is set); distance and time count from there, and with UseMaxDistance the run ends at
+ * MaxDistance (m). RUS runs keep
  * the approach velocity at 0 m (take-off) and at 5, 10 and 15 m before it. Splits follow
  * DynaSpeedCalc: each metre up to 10 m, then every 5 m, likewise in yards, and the fastest flying
  * 10/20/30 m and yd. Force and power per kg come from the smoothed acceleration until

@@ -1,8 +1,8 @@
 /*
  * Turns a raw byte stream from the muscle-testing hardware into verified packets and routes their
  * command blocks to units, and frames outgoing packets with CRC8 checksums. Read appends incoming
- * bytes to a static queue shared by every MlSocket instance. ParseBytes then syncs on a
- * start-of-header byte, checks the header CRC, the length, the end byte and the data CRC, and
+ * bytes to this socket's queue. ParseBytes then syncs on a start-of-header byte, checks the
+ * header CRC, the length, the end byte and the data CRC, and
  * hands each packet to one of two ParseBlocks overloads. Live blocks go to the unit keyed by
  * address, jump level, MseId and channel; unknown senders are asked to register or are enrolled
  * from their UnitType row. Bytes from a FileStream are grouped into treatments instead, and
@@ -219,8 +219,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
         /// </summary>
         public void Close()
         {
-            // Stops the communicator before clearing units. The static byte queue and parser state
-            // are shared with other instances and are left as they are.
+            // Stops the communicator before clearing units. The byte queue and parser state are
+            // left as they are.
             this.Communicator.Stop();
             this.Units.Clear();
 
@@ -431,8 +431,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                 this._dataImport = true;
             }
 
-            // ReadLock and the queue are static, so reads from all MlSocket instances are
-            // serialized and land in one shared byte queue.
+            // ReadLock serializes the reads of this socket, which land in its byte queue.
             lock (ReadLock)
             {
                 this._reading = true;
@@ -664,9 +663,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
         [SuppressMessage("StyleCop.CSharp.MaintainabilityRules", "SA1502:ElementMustNotBeOverlyComplex", Justification = "Will be dealt with later.")]
         private void ParseBytes()
         {
-            // The static _parsing flag keeps ParseBytes from running twice at once across all
-            // instances. A call made during a parse, or with an empty queue, only logs (if
-            // StartLogQueueStatus is set) and returns, leaving the bytes for the next call.
+            // The _parsing flag keeps ParseBytes of this socket from running twice at once. A call
+            // made during a parse, or with an empty queue, only logs (if StartLogQueueStatus is
+            // set) and returns, leaving the bytes for the next call.
             if (_parsing || Queue.Count == 0)
             {
                 if (this.StartLogQueueStatus)
@@ -707,7 +706,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
             {
                 ExceptionEventHandler eventHandler = this.ExceptionThrown;
 
-                // _synced is static and survives returns. Once start-of-header and destination
+                // _synced is a field and survives returns. Once start-of-header and destination
                 // address have been dropped, a later call resumes at the header instead of
                 // searching again.
                 while (!_synced)
@@ -1392,8 +1391,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
             }
         }
 
-        // Clears the static queue, which drops unparsed bytes for every MlSocket instance; it runs
-        // on the ClearQueue message.
+        // Clears the queue, which drops this socket's unparsed bytes; it runs on the ClearQueue
+        // message.
         private void ClearQueue()
         {
             Queue.Clear();
