@@ -1,4 +1,4 @@
-// Stand-in for ManagedWifi.WlanClient: one adapter (WLAN_INTERFACE_GUID) connected to one CCMP network with a profile (WLAN_SSID); none when they are not set.
+// Stand-in for ManagedWifi.WlanClient: one adapter (WLAN_INTERFACE_GUID) connected to one CCMP network with a profile (WLAN_SSID), listed with and without it; none when they are not set.
 using System;
 using System.Text;
 using static ManagedWifi.Wlan;
@@ -50,17 +50,24 @@ namespace ManagedWifi
                 WlanNotification?.Invoke(Notification(WlanNotificationCodeAcm.ScanComplete));
             }
 
+            /// <summary>As wlanapi lists a network that has a profile: once with its profile (connected), once without.</summary>
             public WlanAvailableNetwork[] GetAvailableNetworkList(int flags)
             {
-                var ssid = Encoding.ASCII.GetBytes(_ssid);
+                var ssid = new Dot11Ssid { SSID = Encoding.ASCII.GetBytes(_ssid), SSIDLength = (uint)_ssid.Length };
                 return new[]
                 {
                     new WlanAvailableNetwork
                     {
                         profileName = _ssid,
-                        dot11Ssid = new Dot11Ssid { SSID = ssid, SSIDLength = (uint)ssid.Length },
+                        dot11Ssid = ssid,
                         dot11DefaultCipherAlgorithm = Dot11CipherAlgorithm.CCMP,
                         flags = WlanAvailableNetworkFlags.Connected | WlanAvailableNetworkFlags.HasProfile
+                    },
+                    new WlanAvailableNetwork
+                    {
+                        profileName = "",
+                        dot11Ssid = ssid,
+                        dot11DefaultCipherAlgorithm = Dot11CipherAlgorithm.CCMP
                     }
                 };
             }

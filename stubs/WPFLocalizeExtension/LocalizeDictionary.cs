@@ -1,4 +1,4 @@
-// Stand-in for WPFLocalizeExtension's LocalizeDictionary: the current localization culture (announced on change) and key lookup in .resx resources.
+// Stand-in for WPFLocalizeExtension's LocalizeDictionary: the current localization culture (announced on change), the default assembly and key lookup in .resx resources.
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
@@ -30,13 +30,18 @@ namespace WPFLocalizeExtension.Engine
             }
         }
 
+        /// <summary>The assembly (name) a key that names none is looked up in.</summary>
+        public string DefaultAssembly { get; set; }
+
         /// <summary>
-        /// Looks key up in the .resx resources (compiled "*.resources") of the named assembly, or
-        /// of every loaded assembly when source is null, in the dictionary (resource base name
-        /// ending in it) when one is named. Returns null when no resource has the key.
+        /// Looks key up in the .resx resources (compiled "*.resources") of the named assembly, else
+        /// of DefaultAssembly (loaded if need be), or of every loaded assembly when neither is set,
+        /// in the dictionary (resource base name ending in it) when one is named. Returns null when
+        /// no resource has the key.
         /// </summary>
         public object GetLocalizedObject(string source, string dictionary, string key, CultureInfo culture)
         {
+            source ??= DefaultAssembly;
             var assemblies = source != null
                 ? new[] { Assembly.Load(source) }
                 : AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToArray();
