@@ -8,8 +8,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
+using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Interception;
 using Privivia.ObdeRex.Domain.Entities.LicenseManager;
+using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
@@ -19,6 +21,7 @@ using Privivia.ObdeRex.Infrastructure.MlNetwork;
 using Privivia.ObdeRex.Domain.Entities.Net;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
+using WPFLocalizeExtension.Engine;
 
 namespace Privivia.ObdeRex
 {
@@ -40,10 +43,14 @@ namespace Privivia.ObdeRex
 		{
 			Configure();
 
+			// Texts looked up by key alone (Translation, the views) are Privivia.Resources': the
+			// localisation's default assembly.
+			LocalizeDictionary.Instance.DefaultAssembly = "Privivia.Resources";
+
 			// The licence library first: the edition and features it gives are read from here on.
 			_container.GetInstance<ILicenseChecker>().Initialize();
 
-			// Then, as PLAN.md orders: open the database session (its tables follow the maps, an
+			// Then, in this order: open the database session (its tables follow the maps, an
 			// empty database gets the seed rows), load the settings entity (ISystemSettings,
 			// ICommunicationSettings), SystemGuidUpdater.StartUpdate when the data is not yet on
 			// GUIDs, AppDataManager.Initialize, NetProxy.ConnectOnStartUp.
@@ -58,7 +65,14 @@ namespace Privivia.ObdeRex
 				SystemGuidUpdater.StartUpdate();
 			}
 			await dataManager.Initialize();
-			await _container.GetInstance<INetProxy>().ConnectOnStartUp();
+
+			// What the shell would do: let the data manager store the units that enrol, and hand
+			// NetProxy the WLAN adapter and network connected now, before it connects.
+			await _container.GetInstance<IEventAggregator>().PublishOnBackgroundThreadAsync(new MessageForDataRepository(MessageActions.PersistAwaitingObjs));
+			var netProxy = _container.GetInstance<INetProxy>();
+			netProxy.WifiInterfaceId = MlWifiManager.GetMlConnectedAdapterId();
+			netProxy.LastUsedSsid = MlWifiManager.GetConnectedSsid();
+			await netProxy.ConnectOnStartUp();
 		}
 
 		/// <summary>

@@ -1,7 +1,9 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Net;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using FirebirdSql.Data.FirebirdClient;
 
 namespace Privivia.ObdeRex.Tests.Data
@@ -22,6 +24,35 @@ namespace Privivia.ObdeRex.Tests.Data
         /// <summary> Points the program at the database the connection string names. </summary>
         public static void Use(string connectionString) =>
             File.WriteAllText(Xml, $"<activerecord><config><add key=\"connection.connection_string\" value=\"{connectionString}\" /></config></activerecord>");
+
+        /// <summary>
+        /// Points the settings row at a unit link's address and port, as the user sets them before
+        /// a start; a fresh database gets its row (and tables) from a first start of the program.
+        /// </summary>
+        public static async Task PointSettingsAt(IPAddress address, int port)
+        {
+            if (!SettingsExist())
+            {
+                var first = new AppBootstrapper();
+                await first.Start();
+                first.Stop();
+            }
+
+            using var connection = new FbConnection(ConnectionString);
+            connection.Open();
+            using var command = new FbCommand("UPDATE \"Settings\" SET TCPADDRESS = @address, TCPPORT = @port", connection);
+            command.Parameters.Add("@address", address.ToString());
+            command.Parameters.Add("@port", port);
+            command.ExecuteNonQuery();
+        }
+
+        private static bool SettingsExist()
+        {
+            using var connection = new FbConnection(ConnectionString);
+            connection.Open();
+            using var command = new FbCommand("SELECT COUNT(*) FROM RDB$RELATIONS WHERE TRIM(RDB$RELATION_NAME) = 'Settings'", connection);
+            return Convert.ToInt64(command.ExecuteScalar()) > 0;
+        }
 
         [ModuleInitializer]
         internal static void Create()

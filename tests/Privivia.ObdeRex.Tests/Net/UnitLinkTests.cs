@@ -12,24 +12,25 @@ namespace Privivia.ObdeRex.Tests.Net
     public class UnitLinkTests
     {
         [Fact]
-        public async Task ConnectEnrolsTheDsuAndTheContactMatAndStoresThem()
+        public async Task StartConnectsTheDsuAndBothUnitsAndStoresThem()
         {
-            using var link = await new UnitLink().ConnectAsync();
+            using var link = await new UnitLink().StartAsync();
 
-            Assert.True(await UnitLink.Until(() => link.Unit<Dsu>() != null && link.Unit<IrMatUnit>() != null));
-            Assert.Equal(1, link.Unit<IrMatUnit>().Port);
+            Assert.True(await UnitLink.Until(() => link.NetProxy.Units.Count == 3));
+            var units = link.NetProxy.Units.OrderBy(u => u.Port).ToList();
+            Assert.Equal(new[] { ("Dsu", 0u), ("IrMatUnit", 1u), ("LaserUnit", 2u) }, units.Select(u => (u.UnitType.TypeName, (uint)u.Port)));
+            Assert.Equal(3, units.Select(u => u.UnitId).Distinct().Count());
 
             // Their rows, read back in a session of its own, with their unit types.
             using var session = NHibernateHelper.GetSession();
-            var mat = session.Get<Unit>(link.Unit<IrMatUnit>().UnitId);
-            Assert.Equal(("IrMatUnit", 10001u), (mat.UnitType.TypeName, mat.SerialNumber));
-            Assert.Equal("Dsu", session.Get<Unit>(link.Unit<Dsu>().UnitId).UnitType.TypeName);
+            var rows = units.Select(u => session.Get<Unit>(u.UnitId)).ToList();
+            Assert.Equal(new[] { ("Dsu", 40001u), ("IrMatUnit", 10001u), ("LaserUnit", 10002u) }, rows.Select(r => (r.UnitType.TypeName, r.SerialNumber)));
         }
 
         [Fact]
         public async Task DsuStatusGivesBatteryAndCharging()
         {
-            using var link = await new UnitLink().ConnectAsync();
+            using var link = await new UnitLink().StartAsync();
             Assert.True(await UnitLink.Until(() => link.Unit<Dsu>() != null));
             link.SimDsu.BatteryMillivolts = 7250;
             link.SimDsu.Charging = true;
@@ -43,7 +44,7 @@ namespace Privivia.ObdeRex.Tests.Net
         [Fact]
         public async Task StreamedDataReachesTheMatSensorUntilStopped()
         {
-            using var link = await new UnitLink().ConnectAsync();
+            using var link = await new UnitLink().StartAsync();
             Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>() != null));
             var mat = link.Unit<IrMatUnit>();
             var samples = 0;
@@ -59,7 +60,7 @@ namespace Privivia.ObdeRex.Tests.Net
         [Fact]
         public async Task TimestampResetEndsInSystemSynced()
         {
-            using var link = await new UnitLink().ConnectAsync();
+            using var link = await new UnitLink().StartAsync();
             Assert.True(await UnitLink.Until(() => link.Unit<Dsu>() != null && link.Unit<IrMatUnit>() != null));
             var synced = false;
             link.NetProxy.SystemSynced += () => synced = true;
@@ -74,18 +75,20 @@ namespace Privivia.ObdeRex.Tests.Net
         [Fact]
         public async Task AUnitThatStopsAnsweringIsMarkedOffline()
         {
-            using var link = await new UnitLink().ConnectAsync();
-            Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>() != null));
+            using var link = await new UnitLink().StartAsync();
+            Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>()?.Status.HasFlag(UnitStatus.Online) == true));
+            var mat = link.Unit<IrMatUnit>();
 
             link.SimMat.Silent = true;
 
-            Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>().Status.HasFlag(UnitStatus.Offline), 10000));
+            // Offline is no flag of its own (0): every flag is cleared.
+            Assert.True(await UnitLink.Until(() => mat.Status.Flags == UnitStatus.Offline && !mat.Connected, 10000));
         }
 
         [Fact]
         public async Task KeepAliveIsSentToTheDsuAndAcknowledged()
         {
-            using var link = await new UnitLink().ConnectAsync();
+            using var link = await new UnitLink().StartAsync();
             Assert.True(await UnitLink.Until(() => link.Unit<Dsu>() != null));
 
             link.Unit<Dsu>().SendDummyCommand();
@@ -97,9 +100,13 @@ namespace Privivia.ObdeRex.Tests.Net
         public async Task OldFirmwareRaisesUnitUpdateRequired()
         {
             using var link = await new UnitLink(matFirmware: 150).StartAsync();
+            Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>() != null));
             (IUnit Unit, int Current, int Required)? update = null;
             link.NetProxy.UnitUpdateRequired += (unit, current, required) => update = (unit, current, required);
-            await link.ConnectAsync();
+
+            // Asked to register again (Unit.NewEnroll, which the screens not in the tree call), the
+            // mat is checked once more while the test listens.
+            Unit.NewEnroll(link.Unit<IrMatUnit>().MlSocket, 1);
 
             Assert.True(await UnitLink.Until(() => update != null));
             Assert.IsType<IrMatUnit>(update.Value.Unit);
@@ -109,7 +116,7 @@ namespace Privivia.ObdeRex.Tests.Net
         [Fact]
         public async Task AFrameWithABadCrcIsCountedAsADataErrorAndTheLinkGoesOn()
         {
-            using var link = await new UnitLink().ConnectAsync();
+            using var link = await new UnitLink().StartAsync();
             Assert.True(await UnitLink.Until(() => link.Unit<Dsu>() != null));
             var errors = link.Settings.DataErrors;
 

@@ -30,6 +30,7 @@ namespace Privivia.ObdeRex.Tests.Start
             var dataManager = Assert.IsType<AppDataManager>(IoC.Get<IAppDataManager>());
             Assert.IsAssignableFrom<MlSettings>(IoC.Get<ISystemSettings>());
             Assert.Same(IoC.Get<ISystemSettings>(), IoC.Get<ICommunicationSettings>());
+            Assert.Equal("My activities", Translation.TranslateString("My_activities"));
 
             // The licence library's stand-in refuses: the program runs as the Demo edition.
             var licenseChecker = Assert.IsType<LicenseChecker>(IoC.Get<ILicenseChecker>());
