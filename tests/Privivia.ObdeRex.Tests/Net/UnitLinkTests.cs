@@ -104,8 +104,8 @@ namespace Privivia.ObdeRex.Tests.Net
             (IUnit Unit, int Current, int Required)? update = null;
             link.NetProxy.UnitUpdateRequired += (unit, current, required) => update = (unit, current, required);
 
-            // Asked to register again (Unit.NewEnroll, which the screens not in the tree call), the
-            // mat is checked once more while the test listens.
+            // Asked to register again (Unit.NewEnroll, which nothing in the tree calls: the screens
+            // are not in it), the mat is checked once more while the test listens.
             Unit.NewEnroll(link.Unit<IrMatUnit>().MlSocket, 1);
 
             Assert.True(await UnitLink.Until(() => update != null));
