@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
+using NHibernate;
 using Privivia.ObdeRex.Domain.Entities.Interception;
 using Privivia.ObdeRex.Domain.Entities.LicenseManager;
 using Privivia.ObdeRex.Domain.Entities.System;
@@ -48,14 +49,41 @@ namespace Privivia.ObdeRex
 			// ICommunicationSettings), SystemGuidUpdater.StartUpdate when the data is not yet on
 			// GUIDs, AppDataManager.Initialize, NetProxy.ConnectOnStartUp.
 			var dataManager = _container.GetInstance<IAppDataManager>();
-			NHibernateHelper.SchemaNeedsUpdate = true;
+			MlSettings settings = null;
+			_container.Handler<ISystemSettings>(_ => settings);
+			_container.Handler<ICommunicationSettings>(_ => settings);
+			// An older release's data is upgraded before the schema update, whose foreign keys
+			// would refuse its key changes; an empty database gets its tables and seed rows from
+			// that update.
 			await dataManager.OpenSession();
-			var settings = dataManager.GetSettings();
-			_container.Instance<ISystemSettings>(settings);
-			_container.Instance<ICommunicationSettings>(settings);
-			if (!settings.UpdatedToGuid)
+			try
+			{
+				settings = dataManager.GetSettings();
+			}
+			catch (ADOException)
+			{
+			}
+			var schemaNeedsUpdate = settings == null || !settings.UpdatedToGuid || !settings.UpdatedUniversalId;
+			if (settings != null && !settings.UpdatedToGuid)
 			{
 				SystemGuidUpdater.StartUpdate();
+				// StartUpdate asks for a restart (RestartApplication): the session is opened anew.
+				dataManager.CloseSession();
+				NHibernateHelper.CloseSessionFactory();
+				await dataManager.OpenSession();
+				settings = dataManager.GetSettings();
+			}
+			if (settings != null && !settings.UpdatedUniversalId)
+			{
+				SystemGuidUpdater.UniversalIdUpdate();
+			}
+			if (schemaNeedsUpdate)
+			{
+				dataManager.CloseSession();
+				NHibernateHelper.CloseSessionFactory();
+				NHibernateHelper.SchemaNeedsUpdate = true;
+				await dataManager.OpenSession();
+				settings = dataManager.GetSettings();
 			}
 			await dataManager.Initialize();
 			await _container.GetInstance<INetProxy>().ConnectOnStartUp();

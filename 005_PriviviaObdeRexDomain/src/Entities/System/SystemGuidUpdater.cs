@@ -587,8 +587,10 @@ public static class SystemGuidUpdater
             using (ITransaction tx = s.BeginTransaction())
             {
                 // The person temporary key is declared NOT NULL here, unlike the nullable child
-                // temp columns added below.
-                String sql = $"ALTER TABLE PERSON ADD PERSONID_TEMP INTEGER NOT NULL;";
+                // temp columns added below. Firebird 3 and later add a NOT NULL column to a table
+                // with rows only with a default, as do the key columns added below; step two
+                // overwrites it.
+                String sql = $"ALTER TABLE PERSON ADD PERSONID_TEMP INTEGER DEFAULT 0 NOT NULL;";
                 _ = s.CreateSQLQuery(sql).ExecuteUpdate();
 
                 foreach (string item in arr)
@@ -678,7 +680,7 @@ public static class SystemGuidUpdater
             {
                 // This is the integer replacement for the dropped key. Step six fills it from
                 // PERSONID_TEMP in a later commit.
-                String sql = $"ALTER TABLE PERSON ADD PERSONID INTEGER NOT NULL;";
+                String sql = $"ALTER TABLE PERSON ADD PERSONID INTEGER DEFAULT 0 NOT NULL;";
                 _ = s.CreateSQLQuery(sql).ExecuteUpdate();
 
                 tx.Commit();
@@ -872,7 +874,7 @@ public static class SystemGuidUpdater
             using (ITransaction tx = s.BeginTransaction())
             {
                 // The integer TESTID is filled from TESTID_TEMP in step six.
-                String sql = $"ALTER TABLE \"Test\" ADD TESTID INTEGER NOT NULL;";
+                String sql = $"ALTER TABLE \"Test\" ADD TESTID INTEGER DEFAULT 0 NOT NULL;";
                 _ = s.CreateSQLQuery(sql).ExecuteUpdate();
 
                 tx.Commit();
@@ -1040,7 +1042,7 @@ public static class SystemGuidUpdater
                     // The guarded ADD runs only when RDB$RELATION_FIELDS shows no such column. The
                     // EXECUTE STATEMENT wrapper is needed because DDL cannot appear directly in an
                     // EXECUTE BLOCK.
-                    string sql = $"EXECUTE BLOCK AS BEGIN IF(NOT EXISTS(select 1 from RDB$RELATION_FIELDS rf where rf.RDB$RELATION_NAME = '{table}' and rf.RDB$FIELD_NAME = '{table + "ID"}')) THEN EXECUTE STATEMENT 'ALTER TABLE {table} ADD {table + "ID"} INTEGER NOT NULL'; END";
+                    string sql = $"EXECUTE BLOCK AS BEGIN IF(NOT EXISTS(select 1 from RDB$RELATION_FIELDS rf where rf.RDB$RELATION_NAME = '{table}' and rf.RDB$FIELD_NAME = '{table + "ID"}')) THEN EXECUTE STATEMENT 'ALTER TABLE {table} ADD {table + "ID"} INTEGER DEFAULT 0 NOT NULL'; END";
                     _ = s.CreateSQLQuery(sql).ExecuteUpdate();
 
                     sql = $"ALTER TABLE {table} ALTER COLUMN {table + "ID"} POSITION 1;";
