@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
-using NHibernate;
 using Privivia.ObdeRex.Domain.Entities.Interception;
 using Privivia.ObdeRex.Domain.Entities.LicenseManager;
 using Privivia.ObdeRex.Domain.Entities.System;
@@ -52,16 +51,17 @@ namespace Privivia.ObdeRex
 			MlSettings settings = null;
 			_container.Handler<ISystemSettings>(_ => settings);
 			_container.Handler<ICommunicationSettings>(_ => settings);
-			// An older release's data is upgraded before the schema update, whose foreign keys
-			// would refuse its key changes; an empty database gets its tables and seed rows from
-			// that update.
+			// The schema update runs on an empty database (tables and seed rows) and after the
+			// upgrade of an older release's data, never before it: its foreign keys would refuse
+			// the upgrade's key changes.
 			await dataManager.OpenSession();
 			try
 			{
 				settings = dataManager.GetSettings();
 			}
-			catch (ADOException)
+			catch (NHibernate.ADOException)
 			{
+				// An empty database has no tables yet.
 			}
 			var schemaNeedsUpdate = settings == null || !settings.UpdatedToGuid || !settings.UpdatedUniversalId;
 			if (settings != null && !settings.UpdatedToGuid)

@@ -8,8 +8,9 @@ using Xunit;
 namespace Privivia.ObdeRex.Tests.Data
 {
     /// <summary>
-    /// SystemGuidUpdater on a database of the older release, whose people and tests are keyed by
-    /// integers (the tables and columns its SQL names, no constraints), made for this test.
+    /// The start on a database of the older release, whose people and tests are keyed by integers
+    /// (the tables and columns SystemGuidUpdater's SQL and the settings read name, no constraints),
+    /// made for this test.
     /// </summary>
     public class SystemGuidUpdaterTests
     {
@@ -22,25 +23,23 @@ namespace Privivia.ObdeRex.Tests.Data
         {
             var older = TestDatabase.ConnectionString.Replace("tests-", "older-");
             FbConnection.CreateDatabase(older, 16384, true, false);
-            using (var connection = new FbConnection(older))
-            {
-                connection.Open();
-                foreach (var table in PersonTables)
-                    Execute(connection, $"CREATE TABLE {table} (PERSON INTEGER)");
-                foreach (var table in ResultTables)
-                    Execute(connection, $"CREATE TABLE {table} ({table}ID INTEGER, TEST INTEGER)");
-                Execute(connection, "CREATE TABLE PERSON (PERSONID INTEGER NOT NULL PRIMARY KEY)");
-                Execute(connection, "CREATE TABLE \"Person_Group\" (\"Person\" INTEGER)");
-                Execute(connection, "CREATE TABLE \"Test\" (TESTID INTEGER NOT NULL PRIMARY KEY, PERSON INTEGER, TYPE INTEGER)");
-                Execute(connection, "CREATE TABLE \"Settings\" (SETTINGSID INTEGER NOT NULL PRIMARY KEY, ENABLETCP SMALLINT, AUTOSTARTTCPSERVER SMALLINT, TCPPORT INTEGER, TCPADDRESS VARCHAR(255), VERSION VARCHAR(255), COMPORT VARCHAR(255), ENABLEUSB SMALLINT, ENABLEDTR SMALLINT, READBUFFERSIZE INTEGER, SYSTEMOFMEASUREMENT INTEGER, LENGTHMEASUREMENT INTEGER, UNITOFMASS INTEGER, TIMEFORMAT INTEGER, TERMINOLOGY INTEGER, UPDATEDTOGUID SMALLINT, UPDATEDUNIVERSALID SMALLINT, OBSOLETETESTSISVISIBLE SMALLINT, DEBUGMODE SMALLINT, ADVANCEDMODE SMALLINT, UICULTURE INTEGER)");
-                Execute(connection, "CREATE TABLE LANGUAGE (LANGUAGEID INTEGER NOT NULL PRIMARY KEY, NAME VARCHAR(255), DISPLAYNAME VARCHAR(255), NATIVENAME VARCHAR(255))");
-                Execute(connection, "CREATE SEQUENCE HIBERNATE_SEQUENCE");
-                Execute(connection, "INSERT INTO \"Settings\" (SETTINGSID, UPDATEDTOGUID, UPDATEDUNIVERSALID) VALUES (1, 0, 0)");
-                Execute(connection, "INSERT INTO PERSON VALUES (7)");
-                Execute(connection, "INSERT INTO BIOMETRICS VALUES (7)");
-                Execute(connection, "INSERT INTO \"Test\" VALUES (3, 7, 6)");
-                Execute(connection, "INSERT INTO JUMPTESTRESULT VALUES (5, 3)");
-            }
+            using var connection = new FbConnection(older);
+            connection.Open();
+            foreach (var table in PersonTables)
+                Execute(connection, $"CREATE TABLE {table} (PERSON INTEGER)");
+            foreach (var table in ResultTables)
+                Execute(connection, $"CREATE TABLE {table} ({table}ID INTEGER, TEST INTEGER)");
+            Execute(connection, "CREATE TABLE PERSON (PERSONID INTEGER NOT NULL PRIMARY KEY)");
+            Execute(connection, "CREATE TABLE \"Person_Group\" (\"Person\" INTEGER)");
+            Execute(connection, "CREATE TABLE \"Test\" (TESTID INTEGER NOT NULL PRIMARY KEY, PERSON INTEGER, TYPE INTEGER)");
+            Execute(connection, "CREATE TABLE \"Settings\" (SETTINGSID INTEGER NOT NULL PRIMARY KEY, ENABLETCP SMALLINT, AUTOSTARTTCPSERVER SMALLINT, TCPPORT INTEGER, TCPADDRESS VARCHAR(255), VERSION VARCHAR(255), COMPORT VARCHAR(255), ENABLEUSB SMALLINT, ENABLEDTR SMALLINT, READBUFFERSIZE INTEGER, SYSTEMOFMEASUREMENT INTEGER, LENGTHMEASUREMENT INTEGER, UNITOFMASS INTEGER, TIMEFORMAT INTEGER, TERMINOLOGY INTEGER, UPDATEDTOGUID SMALLINT, UPDATEDUNIVERSALID SMALLINT, OBSOLETETESTSISVISIBLE SMALLINT, DEBUGMODE SMALLINT, ADVANCEDMODE SMALLINT, UICULTURE INTEGER)");
+            Execute(connection, "CREATE TABLE LANGUAGE (LANGUAGEID INTEGER NOT NULL PRIMARY KEY, NAME VARCHAR(255), DISPLAYNAME VARCHAR(255), NATIVENAME VARCHAR(255))");
+            Execute(connection, "CREATE SEQUENCE HIBERNATE_SEQUENCE");
+            Execute(connection, "INSERT INTO \"Settings\" (SETTINGSID, UPDATEDTOGUID, UPDATEDUNIVERSALID) VALUES (1, 0, 0)");
+            Execute(connection, "INSERT INTO PERSON VALUES (7)");
+            Execute(connection, "INSERT INTO \"Test\" VALUES (3, 7, 6)");
+            Execute(connection, "INSERT INTO JUMPTESTRESULT VALUES (5, 3)");
+            connection.Close();
             NHibernateHelper.CloseSessionFactory();
             TestDatabase.Use(older);
             try
