@@ -55,14 +55,42 @@ namespace Privivia.ObdeRex
 			// ICommunicationSettings), SystemGuidUpdater.StartUpdate when the data is not yet on
 			// GUIDs, AppDataManager.Initialize, NetProxy.ConnectOnStartUp.
 			var dataManager = _container.GetInstance<IAppDataManager>();
-			NHibernateHelper.SchemaNeedsUpdate = true;
+			MlSettings settings = null;
+			_container.Handler<ISystemSettings>(_ => settings);
+			_container.Handler<ICommunicationSettings>(_ => settings);
+			// The schema update runs on an empty database (tables and seed rows) and after the
+			// upgrade of an older release's data, never before it: its foreign keys would refuse
+			// the upgrade's key changes.
 			await dataManager.OpenSession();
-			var settings = dataManager.GetSettings();
-			_container.Instance<ISystemSettings>(settings);
-			_container.Instance<ICommunicationSettings>(settings);
-			if (!settings.UpdatedToGuid)
+			try
+			{
+				settings = dataManager.GetSettings();
+			}
+			catch (NHibernate.ADOException)
+			{
+				// An empty database has no tables yet.
+			}
+			var schemaNeedsUpdate = settings == null || !settings.UpdatedToGuid || !settings.UpdatedUniversalId;
+			if (settings != null && !settings.UpdatedToGuid)
 			{
 				SystemGuidUpdater.StartUpdate();
+				// StartUpdate asks for a restart (RestartApplication): the session is opened anew.
+				dataManager.CloseSession();
+				NHibernateHelper.CloseSessionFactory();
+				await dataManager.OpenSession();
+				settings = dataManager.GetSettings();
+			}
+			if (settings != null && !settings.UpdatedUniversalId)
+			{
+				SystemGuidUpdater.UniversalIdUpdate();
+			}
+			if (schemaNeedsUpdate)
+			{
+				dataManager.CloseSession();
+				NHibernateHelper.CloseSessionFactory();
+				NHibernateHelper.SchemaNeedsUpdate = true;
+				await dataManager.OpenSession();
+				settings = dataManager.GetSettings();
 			}
 			await dataManager.Initialize();
 
