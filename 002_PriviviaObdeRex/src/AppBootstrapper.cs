@@ -50,10 +50,12 @@ namespace Privivia.ObdeRex
 			// The licence library first: the edition and features it gives are read from here on.
 			_container.GetInstance<ILicenseChecker>().Initialize();
 
-			// Then, in this order: open the database session (its tables follow the maps, an
-			// empty database gets the seed rows), load the settings entity (ISystemSettings,
-			// ICommunicationSettings), SystemGuidUpdater.StartUpdate when the data is not yet on
-			// GUIDs, AppDataManager.Initialize, NetProxy.ConnectOnStartUp.
+			// Then, in this order: open the database session and load the settings entity
+			// (ISystemSettings, ICommunicationSettings); SystemGuidUpdater.StartUpdate and the
+			// restart it asks for when the data is not yet on GUIDs, UniversalIdUpdate when the keys
+			// are not yet the universal ones; the schema update (tables after the maps, seed rows on
+			// an empty database); AppDataManager.Initialize, PersistAwaitingObjs, the WLAN's adapter
+			// and network, NetProxy.ConnectOnStartUp.
 			var dataManager = _container.GetInstance<IAppDataManager>();
 			MlSettings settings = null;
 			_container.Handler<ISystemSettings>(_ => settings);
