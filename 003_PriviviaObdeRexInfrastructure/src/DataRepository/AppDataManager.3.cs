@@ -565,7 +565,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
         /// <summary>
         /// Deletes an object according to its kind: tests, persons, templates and units first have
         /// their related records handled by dedicated helpers, anything else is deleted directly.
-        /// On an exception an open transaction is rolled back and the message is logged as fatal;
+        /// On an exception the transaction is rolled back as its using block ends and the message is logged as fatal;
         /// the same object is returned whether or not the delete succeeded.
         /// </summary>
         public T Delete<T>(T objectToDelete)
@@ -643,9 +643,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             }
             catch (Exception ex)
             {
-                if (transaction != null)
-                    transaction.Rollback();
-
+                // The using block has already disposed (and so rolled back) the transaction.
                 // Log exception
                 IoC.Get<ILogger>().Fatal(ex.Message);
             }

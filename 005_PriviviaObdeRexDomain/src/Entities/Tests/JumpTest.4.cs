@@ -80,8 +80,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                                 sensor = unittype.Sensors[0];
 
-                                templateUnit.PreferredUnit = unittype;
-                                templateUnit.PreferredSensor = sensor;
+                                // Kept as the template unit's offline sensor: the built unit is
+                                // never saved, so it must not become the stored PreferredUnit.
+                                templateUnit.AssignOfflineSensor(sensor);
                             }
                         }
                         else

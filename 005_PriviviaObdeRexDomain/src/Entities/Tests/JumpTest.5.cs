@@ -320,7 +320,7 @@ public sealed partial class JumpTest : TestBase
         {
             _testData = null;
             _testIsRunning = false;
-            _edge = 0;
+            _edge = 1;
             _jumpNumber = 0;
             _jumping = false;
             _timestamp = 0;
