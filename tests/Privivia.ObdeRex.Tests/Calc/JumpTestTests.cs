@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Interfaces.Tests;
+using Privivia.ObdeRex.Domain.Entities.Template;
+using Privivia.ObdeRex.Tests.Net;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Person;
@@ -70,18 +76,57 @@ namespace Privivia.ObdeRex.Tests.Calc
             return bytes.ToArray();
         }
 
-        [Fact]
-        public void CounterMovementJumpHeightComesFromFlightTimeAndAFlightOverAMetreIsDropped()
+        /// <summary>
+        /// A jump test taken live on the simulated contact mat (the program started, the mat
+        /// connected and chosen for the seeded template's unit), its edges fed to the mat's sensor,
+        /// then stopped and saved.
+        /// </summary>
+        internal static async Task<JumpTest> LiveOnTheMat(UnitLink link, TestConditionCode condition, params (int Timestamp, byte Edge)[] edges)
         {
-            var test = StoredJumpTest(TestConditionCode.Cmj, "CMJ",
-                new object[] { 1000, (byte)1 },
-                new object[] { 2000, (byte)0 }, new object[] { 2450, (byte)1 },
-                new object[] { 4000, (byte)0 }, new object[] { 5000, (byte)1 });
-            test.Recalculate();
+            Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>() != null));
+            var step = Lab.SeededStep(TypeOfTest.JumpTest, condition, TriggerType.Automatic, (UnitLink.MatMseId, UnitLink.MatMainboard));
+            var mat = (TemplateUnit)step.Template.UnitTypes[0];
+            mat.PreferredUnit = link.Unit<IrMatUnit>();
+            var test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            test.UnitTypesList = step.Template.UnitTypes;
+            var sensor = (TriggerSensor)mat.PreferredSensor;
 
-            var jump = Assert.IsType<JumpTestResult>(Assert.Single(test.Results));
-            Assert.Equal(450, jump.FlightTime);
-            Assert.Equal(24.8f, jump.Height, 1);
+            Assert.Equal(TestStartResult.NoError, test.Start());
+            Assert.True(SpinWait.SpinUntil(() => Lab.Attached(sensor), 5000));
+            sensor.ProcessData(Edges(edges));
+            await test.Stop();
+            Assert.True(test.SaveAll());
+            return test;
         }
+
+        [Fact]
+        public async Task AStoredCounterMovementJumpRecalculatesToTheLiveJumpsAfterARestart()
+        {
+            ITestBase test;
+            using (var link = new UnitLink())
+            {
+                // The mat sends no edges of its own.
+                link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
+                await link.ConnectAsync();
+                // Standing on the mat, then two jumps of 450 and 400 ms flight: the test keeps its
+                // samples from the first take-off on.
+                test = await LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (3000, 0), (3450, 1), (5000, 0), (5400, 1));
+            }
+
+            await new AppBootstrapper().Start();
+            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            stored.Recalculate();
+            var recalculated = stored.Results.Cast<JumpTestResult>().Select(j => j.JumpTestResultId).ToList();
+
+            await new AppBootstrapper().Start();
+            stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            Assert.Equal(2, Jumps(test).Length);
+            Assert.Equal(Jumps(test), Jumps(stored));
+            Assert.Equal(recalculated, stored.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).Select(j => j.JumpTestResultId));
+            Assert.DoesNotContain(test.Results.Cast<JumpTestResult>().First().JumpTestResultId, recalculated);
+        }
+
+        private static object[] Jumps(ITestBase test) =>
+            test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).Select(j => (object)(j.Start, j.FlightTime, j.Height)).ToArray();
     }
 }

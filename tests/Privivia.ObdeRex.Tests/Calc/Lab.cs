@@ -6,6 +6,7 @@ using Castle.Core.Logging;
 using Castle.DynamicProxy;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.Protocol;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Tests;
@@ -68,6 +69,36 @@ namespace Privivia.ObdeRex.Tests.Calc
             }
 
             return new TemplateProtocolStep(new ProtocolStepType()) { Template = template };
+        }
+
+        /// <summary>
+        /// A template of the seeded test type, condition and unit types (MseId, MainboardId) saved
+        /// as a user makes one (TemplateSave puts its step into protocol 1), and that step.
+        /// </summary>
+        public static TemplateProtocolStep SeededStep(TypeOfTest testType, TestConditionCode condition, TriggerType trigger,
+            params (byte MseId, byte MainboardId)[] unitTypes)
+        {
+            var dataManager = IoC.Get<IAppDataManager>();
+            var template = new Template(0)
+            {
+                Name = condition.ToString(),
+                TestType = (TestType)dataManager.GetTestType((int)testType),
+                Condition = dataManager.GetTestCondition((int)condition),
+                Trigger = new TestTrigger { TriggerType = trigger },
+            };
+            foreach (var (mseId, mainboardId) in unitTypes)
+                template.AddTemplateUnit(new TemplateUnit { UnitType = dataManager.GetUnitType(mseId, mainboardId), IsPrimary = true, Template = template });
+            dataManager.TemplateSave(template);
+            return dataManager.GetProtocol(1).Steps.Cast<TemplateProtocolStep>().Single(s => s.Template == template);
+        }
+
+        /// <summary> A new athlete of 75 kg, saved. </summary>
+        public static Person Athlete()
+        {
+            var person = new Person(0) { FirstName = "Kari", LastName = "Lund" };
+            person.Biometrics.Add(new Biometrics { DateAndTime = new DateTime(2026, 1, 1), Weight = 75 });
+            person.Save();
+            return person;
         }
 
         public static TestType Type(TypeOfTest testType)
