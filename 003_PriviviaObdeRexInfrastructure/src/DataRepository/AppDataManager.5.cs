@@ -409,8 +409,9 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             {
                 using (ITransaction transaction = session.BeginTransaction())
                 {
-                    jumpTestResults = session.QueryOver<TestBase>().JoinQueryOver(t => t.TestType)
-                        .Where(tt => tt.TestTypeId == TypeOfTest.JumpTest).List<ITestBase>().ToList()
+                    jumpTestResults = session.QueryOver<TestBase>().JoinQueryOver(t => t.ProtocolStep)
+                        .JoinQueryOver(p => p.Template).JoinQueryOver(templ => (TestType)templ.TestType)
+                        .Where(tt => tt.Id == (int)TypeOfTest.JumpTest).List<ITestBase>().ToList()
                         .SelectMany(t => t.Results).ToList();
                     transaction.Commit();
                 }

@@ -402,8 +402,10 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                             if (success)
                             {
                                 tests = _session.QueryOver<TestBase>()
-                                    .JoinQueryOver(t => t.TestType)
-                                    .Where(tt => (int) tt.TestTypeId == (int) testType).List<ITestBase>().ToList();
+                                    .JoinQueryOver(t => t.ProtocolStep)
+                                    .JoinQueryOver(p => p.Template)
+                                    .JoinQueryOver(templ => (TestType)templ.TestType)
+                                    .Where(tt => tt.Id == (int) testType).List<ITestBase>().ToList();
                             }
                         }
                         else if (option == RepAccessOptions.ByPerson)
@@ -454,8 +456,8 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                             // every type except EasyPower and Picoline.
                             tests = _session.Query<TestBase>()
                                 .Where(test => test.Person.PersonId == person.PersonId)
-                                .Where(test => test.ProtocolStep.Template.TestType.TestTypeId != TypeOfTest.EasyPower
-                                               && test.ProtocolStep.Template.TestType.TestTypeId != TypeOfTest.Picoline)
+                                .Where(test => ((TestType)test.ProtocolStep.Template.TestType).Id != (int)TypeOfTest.EasyPower
+                                               && ((TestType)test.ProtocolStep.Template.TestType).Id != (int)TypeOfTest.Picoline)
                                 .ToList<ITestBase>().ToList();
                         }
 

@@ -116,7 +116,7 @@ namespace Privivia.ObdeRex.Tests.Data
             Assert.Single(dataManager.GetTestResults(stored));
         }
             [Fact]
-        public async Task TestsAreFoundByPersonTemplateStepAndDate()
+        public async Task TestsAreFoundByPersonTemplateStepDateAndTestType()
         {
             var test = Jump(await Start());
             test.SaveAll();
@@ -126,8 +126,12 @@ namespace Privivia.ObdeRex.Tests.Data
             var byTemplate = dataManager.GetAllTests(RepAccessOptions.ByTemplate, new List<ITemplate> { test.ProtocolStep.Template });
             var byStep = dataManager.GetAllTests(RepAccessOptions.ByProtocolStep, new List<IProtocolStep> { test.ProtocolStep });
             var today = dataManager.GetTestsByDate(RankingTypes.ByDate, test.ProtocolStep.Template);
+            var byTemplateAndPerson = dataManager.GetAllTests(RepAccessOptions.ByTemplateByPerson, new List<IPerson> { test.Person });
+            var byType = dataManager.GetAllTests(RepAccessOptions.ByTypeOfTest, new List<TypeOfTest> { TypeOfTest.JumpTest });
 
-            Assert.All(new[] { byPerson, byTemplate, byStep, today }, found => Assert.Equal(test.TestId, Assert.Single(found).TestId));
+            Assert.All(new[] { byPerson, byTemplate, byStep, today, byTemplateAndPerson }, found => Assert.Equal(test.TestId, Assert.Single(found).TestId));
+            Assert.Contains(byType, t => t.TestId == test.TestId);
+            Assert.All(byType, t => Assert.IsType<JumpTest>(t));
         }
 
         [Fact]
