@@ -90,7 +90,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.TestResults
 
             // There is no cascade, so saving or deleting a result never touches the Test, which
             // has to be persisted before the result is flushed.
-            References(_ => _.Test).Cascade.None();
+            References(_ => _.Test, "Test").Cascade.None();
         }
 
         #endregion

@@ -40,7 +40,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.TestResults
 
             // ForeignKey fixes the constraint name that NHibernate uses when it generates the
             // schema, and with no cascade the test must be saved on its own.
-            References(_ => _.Test).ForeignKey("FK41D4448FDC2F79C9").Cascade.None();
+            References(_ => _.Test, "Test").ForeignKey("FK41D4448FDC2F79C9").Cascade.None();
         }
 
         #endregion

@@ -35,7 +35,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.TestResults
             Map(_ => _.MaxAngle);
             Map(_ => _.PrimaryResult);
 
-            References(_ => _.Test).Cascade.None();
+            References(_ => _.Test, "Test").Cascade.None();
         }
 
         #endregion
