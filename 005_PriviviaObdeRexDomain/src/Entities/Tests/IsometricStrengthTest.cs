@@ -2531,8 +2531,9 @@ public class IsometricStrengthTest : TestBase
 
                         ISensor sensor = fcw.Sensors[0];
 
-                        templateUnit.PreferredUnit = fcw;
-                        templateUnit.PreferredSensor = sensor;
+                        // Kept as the template unit's offline sensor: the built unit is never
+                        // saved, so it must not become the stored PreferredUnit.
+                        templateUnit.AssignOfflineSensor(sensor);
                     }
                 }
             }
