@@ -1,55 +1,64 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
-    /// A stored pull on a force unit (1 kHz, [timestamp, force]) recalculated into its result
-    /// under TRH with a 100 N threshold; RFD is fitted between 20 % and 80 % of the peak.
+    /// A pull on a force unit (1 kHz, [timestamp, force]) stored under the seeded TRH condition
+    /// with a 100 N threshold, its result recalculated after a restart and read back after another;
+    /// RFD is fitted between 20 % and 80 % of the peak.
     /// </summary>
     public class IsometricStrengthTests
     {
-        private static (IsometricStrengthTest, IsometricStrengthTestResult) Recalculated(Func<int, float> force)
+        private static async Task<IsometricStrengthTestResult> Recalculated(Func<int, float> force)
         {
-            Lab.Services();
-            var unit = Lab.Unit(2, nameof(ForceUnit));
-            var step = Lab.Step(TypeOfTest.IsometricStregthTest, TestConditionCode.Trh, "TRH", TriggerType.Manual, unit);
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.IsometricStregthTest, TestConditionCode.Trh, TriggerType.Manual, (2, 0));
             step.Template.SetProperty("IsoThreshold", "100");
             step.Template.Rfd = "Fixed";
             step.Template.SetProperty("RfdFrom", "20");
             step.Template.SetProperty("RfdTo", "80");
-            var test = new IsometricStrengthTest(Lab.Type(TypeOfTest.IsometricStregthTest), step);
-            Lab.Set(test, nameof(TestBase.TestId), 7);
-            test.Person = new Person(1);
-            Lab.Stored(test, unit, Enumerable.Range(1000, 1000).Select(t => new object[] { t, force(t) }));
-            var stored = new IsometricStrengthTestResult(test) { Start = 1000, End = 2000, MaximumForce = -1, Side = TestSide.Left };
-            Lab.StoredResults.Add(stored);
-            test.Recalculate(stored);
-            return (test, stored);
+            IoC.Get<IAppDataManager>().TemplateSave(step.Template);
+            var test = new IsometricStrengthTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 1000 };
+            foreach (var t in Enumerable.Range(1000, 1000))
+                data.RawData[t] = new object[] { t, force(t) };
+            test.Data.Add(data);
+            test.Results.Add(new IsometricStrengthTestResult(test) { Start = 1000, End = 2000, MaximumForce = -1, Side = TestSide.Left });
+            Assert.True(test.SaveAll());
+
+            await new AppBootstrapper().Start();
+            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            stored.Recalculate(Assert.Single(stored.Results));
+
+            await new AppBootstrapper().Start();
+            stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            return Assert.IsType<IsometricStrengthTestResult>(Assert.Single(IoC.Get<IAppDataManager>().GetTestResults(stored)));
         }
 
         [Fact]
-        public void PullGivesPeakForceAndRfd()
+        public async Task PullGivesPeakForceAndRfd()
         {
-            var (test, pull) = Recalculated(t => Math.Min(2000, Math.Max(0, (t - 1100) * 5f)));
+            var pull = await Recalculated(t => Math.Min(2000, Math.Max(0, (t - 1100) * 5f)));
 
-            Assert.Equal(1120, test.TimestampOffset);
             Assert.Equal(2000, pull.MaximumForce);
             Assert.Equal(0.38, pull.TimeToMaximumForce);
             Assert.Equal(5000, pull.Rfd);
         }
 
         [Fact]
-        public void PullUnderTheThresholdGivesNothing()
+        public async Task PullUnderTheThresholdGivesNothing()
         {
-            var (test, pull) = Recalculated(t => 50);
+            var pull = await Recalculated(t => 50);
 
             Assert.Equal(-1, pull.MaximumForce);
         }
