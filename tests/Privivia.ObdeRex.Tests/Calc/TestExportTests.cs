@@ -1,4 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Privivia.ObdeRex.Domain.Entities.Template;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using C1.WPF.Excel;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
@@ -41,6 +48,34 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.Equal(new object[] { "Ana Novak", "ISO", TestSide.Left, "100", 2000.0, 0.4, 6250.0, "Fixed", null, "20 - 80" },
                 new[] { sheet[1, 0].Value, sheet[1, 1].Value, sheet[1, 4].Value, sheet[1, 5].Value, sheet[1, 6].Value, sheet[1, 7].Value, sheet[1, 8].Value, sheet[1, 9].Value, sheet[1, 10].Value, sheet[1, 11].Value });
             Assert.Equal(new object[] { TestSide.Right, 1800.0, new TimeSpan(10, 35, 0) }, new[] { sheet[2, 4].Value, sheet[2, 6].Value, sheet[2, 3].Value });
+        }
+
+        [Fact]
+        public async Task AStoredForceRecordingBecomesAC3DFileWithOneAnalogChannelInNewtons()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.IsometricStregthTest, TestConditionCode.Trh, TriggerType.Manual, (2, 0));
+            var test = new IsometricStrengthTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 1000 };
+            foreach (var t in Enumerable.Range(1000, 1000))
+                data.RawData[t] = new object[] { t, (t - 1000) * 2f };
+            test.Data.Add(data);
+            test.Results.Add(new IsometricStrengthTestResult(test) { Start = 1000, End = 1999, Side = TestSide.Left });
+            Assert.True(test.SaveAll());
+
+            await new AppBootstrapper().Start();
+            var stored = (TestBase)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var path = Path.Combine(Path.GetTempPath(), $"force-{Guid.NewGuid():N}.c3d");
+            new AdvancedTestExport(stored) { Start = 1000, End = 1999 }.SaveAs("c3d", path, new List<object> { true, 1000 });
+
+            var file = File.ReadAllBytes(path);
+            // Header: one analog measurement a frame, frames 1 to 1000 at 1000 Hz, one sample each.
+            Assert.Equal((0x50, 1, 1, 1000, 1, 1000f), (file[1], BitConverter.ToInt16(file, 4), BitConverter.ToInt16(file, 6), BitConverter.ToInt16(file, 8),
+                BitConverter.ToInt16(file, 18), BitConverter.ToSingle(file, 20)));
+            Assert.Contains("UNITS", System.Text.Encoding.ASCII.GetString(file));
+            // Frames hold the forces (offset 32767 added, scale 1).
+            var frames = (BitConverter.ToInt16(file, 16) - 1) * 512;
+            Assert.Equal(new[] { 0f, 2f, 1998f }, new[] { 0, 1, 999 }.Select(i => BitConverter.ToSingle(file, frames + 4 * i) - 32767));
         }
     }
 }
