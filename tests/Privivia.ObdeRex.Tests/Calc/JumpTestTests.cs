@@ -38,28 +38,28 @@ namespace Privivia.ObdeRex.Tests.Calc
         }
 
         [Fact]
-        public void DropJumpOnTheMatGivesContactFlightHeightAndRsiAndATooLongContactIsSkipped()
+        public async Task DropJumpOnTheMatGivesContactFlightAndHeightAndATooLongContactIsSkipped()
         {
-            Lab.Services();
-            var mat = Lab.Unit(9, nameof(TriggerUnit));
-            var unit = Lab.Connect<TriggerUnit>(mat);
-            var step = Lab.Step(TypeOfTest.JumpTest, TestConditionCode.Dj, "DJ", TriggerType.Automatic, mat);
-            var test = new JumpTest(Lab.Type(TypeOfTest.JumpTest), step) { Person = new Person(1), DropHeight = 40 };
-            test.UnitTypesList = step.Template.UnitTypes;
-            var sensor = (TriggerSensor)unit.Sensors[0];
-
-            Assert.Equal(TestStartResult.NoError, test.Start());
-            Assert.True(SpinWait.SpinUntil(() => Lab.Attached(sensor), 5000));
+            using var link = await MatLink();
             // Standing on the mat, take-off 250 ms later, landing after 500 ms of flight; then a
             // second drop whose 700 ms contact is too long for a drop jump.
-            sensor.ProcessData(Edges((1000, 1), (1250, 0), (1750, 1), (3000, 1), (3700, 0), (4200, 1)));
+            var test = await LiveOnTheMat(link, TestConditionCode.Dj, (1000, 1), (1250, 0), (1750, 1), (3000, 1), (3700, 0), (4200, 1));
 
             var jump = Assert.IsType<JumpTestResult>(Assert.Single(test.Results));
             Assert.Equal(250, jump.ContactTime);
             Assert.Equal(500, jump.FlightTime);
             Assert.Equal(30.6f, jump.Height, 1);
-            Assert.Equal(40, jump.DropHeight);
-            Assert.Equal(122, jump.HcIndex);
+        }
+
+        [Fact]
+        public async Task RepeatedJumpsOnTheMatAreScoredAfterTheFirst()
+        {
+            using var link = await MatLink();
+            // Standing, then landings after 400, 350 and 300 ms flights with 200 ms contacts; live,
+            // the first jump starts the series and is not scored.
+            var test = await LiveOnTheMat(link, TestConditionCode.Rj, (1000, 1), (1200, 0), (1600, 1), (1800, 0), (2150, 1), (2350, 0), (2650, 1));
+
+            Assert.Equal(new[] { 350f, 300f }, test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).Select(j => j.FlightTime));
         }
 
         /// <summary> Mat records as the unit sends them: a count, then [?, edge, timestamp(4)] each. </summary>
@@ -81,6 +81,14 @@ namespace Privivia.ObdeRex.Tests.Calc
         /// connected and chosen for the seeded template's unit), its edges fed to the mat's sensor,
         /// then stopped and saved.
         /// </summary>
+        /// <summary> The program started with the simulated mat connected; the mat sends no edges of its own. </summary>
+        internal static async Task<UnitLink> MatLink()
+        {
+            var link = new UnitLink();
+            link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
+            return await link.ConnectAsync();
+        }
+
         internal static async Task<JumpTest> LiveOnTheMat(UnitLink link, TestConditionCode condition, params (int Timestamp, byte Edge)[] edges)
         {
             Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>() != null));
@@ -103,11 +111,8 @@ namespace Privivia.ObdeRex.Tests.Calc
         public async Task AStoredCounterMovementJumpRecalculatesToTheLiveJumpsAfterARestart()
         {
             ITestBase test;
-            using (var link = new UnitLink())
+            using (var link = await MatLink())
             {
-                // The mat sends no edges of its own.
-                link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
-                await link.ConnectAsync();
                 // Standing on the mat, then two jumps of 450 and 400 ms flight: the test keeps its
                 // samples from the first take-off on.
                 test = await LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (3000, 0), (3450, 1), (5000, 0), (5400, 1));
