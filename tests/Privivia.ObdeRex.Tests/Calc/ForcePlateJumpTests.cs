@@ -1,44 +1,50 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
-    /// Repeated jumps on a force plate (1 kHz, [timestamp, four channel forces]) recalculated from
-    /// the stored samples: each contact is scored from its time and net impulse.
+    /// Repeated jumps on a force plate (1 kHz, [timestamp, four channel forces]) stored under the
+    /// seeded RJ condition, recalculated after a restart and read back after another: each contact
+    /// is scored from its time and net impulse.
     /// </summary>
     public class ForcePlateJumpTests
     {
         [Fact]
-        public void RepeatedJumpsGiveContactTimeAndHeightAndATooLowHopIsNotScored()
+        public async Task StoredRepeatedJumpsRecalculateToContactTimeAndHeightAndATooLowHopIsNotScored()
         {
-            Lab.Services();
-            var plate = Lab.Unit(3, nameof(ForcePlateUnit));
-            var test = new JumpTest(Lab.Type(TypeOfTest.JumpTest), Lab.Step(TypeOfTest.JumpTest, TestConditionCode.Rj, "RJ", TriggerType.Automatic, plate));
-            Lab.Set(test, nameof(TestBase.TestId), 7);
-            test.Person = new Person(1);
-            test.Person.Biometrics.Add(new Biometrics { DateAndTime = new DateTime(2026, 1, 1), Weight = 75 });
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Rj, TriggerType.Manual, (3, 0));
+            var test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
             var weight = 75 * 9.80665f;
             // In the air, then 200 ms contacts at 2.5, 2.0 and 1.4 body weights, 400 ms flights
             // between them; the last push is too weak to lift the athlete 2 cm.
-            var samples = new List<object[]>();
+            var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 1000 };
             foreach (var (contact, load) in new[] { (1100, 2.5f), (1700, 2.0f), (2300, 1.4f) })
                 for (var t = contact - 400; t < contact + 200; t++)
-                    samples.Add(Row(t, t < contact ? 0 : load * weight));
-            samples.AddRange(Enumerable.Range(2500, 200).Select(t => Row(t, 0)));
-            Lab.Stored(test, plate, samples);
+                    data.RawData[t] = Row(t, t < contact ? 0 : load * weight);
+            foreach (var t in Enumerable.Range(2500, 200))
+                data.RawData[t] = Row(t, 0);
+            test.Data.Add(data);
+            // The recording as the live run left it: one series over the whole of it.
+            test.Results.Add(new JumpTestResult(test) { Start = 0, End = 2699 });
+            Assert.True(test.SaveAll());
 
-            test.Recalculate();
+            await new AppBootstrapper().Start();
+            IoC.Get<IAppDataManager>().GetTest(test.TestId).Recalculate();
 
-            var jumps = test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).ToList();
+            await new AppBootstrapper().Start();
+            var jumps = IoC.Get<IAppDataManager>().GetTest(test.TestId).Results.Cast<JumpTestResult>().OrderBy(j => j.Start).ToList();
             Assert.Equal(2, jumps.Count);
             // Offline the stored test's time offset (0) stays, so starts are the samples' own times.
             Assert.Equal(new[] { 1099, 1699 }, jumps.Select(j => j.Start));
