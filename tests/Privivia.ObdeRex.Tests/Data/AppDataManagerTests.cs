@@ -81,19 +81,10 @@ namespace Privivia.ObdeRex.Tests.Data
         /// </summary>
         private static JumpTest Jump(IAppDataManager dataManager)
         {
-            var template = new Template(0)
-            {
-                Name = "CMJ",
-                TestType = (TestType)dataManager.GetTestType((int)TypeOfTest.JumpTest),
-                Condition = dataManager.GetTestCondition((int)TestConditionCode.Cmj),
-                Trigger = new TestTrigger { TriggerType = TriggerType.Manual },
-            };
-            var mat = new TemplateUnit { UnitType = dataManager.GetUnitType(7, 21), IsPrimary = true, Template = template };
-            template.AddTemplateUnit(mat);
-            dataManager.TemplateSave(template);
-            var step = dataManager.GetProtocol(1).Steps.Cast<TemplateProtocolStep>().Single(s => s.Template == template);
-            var person = new Person(0) { FirstName = "Kari", LastName = "Lund" };
-            person.Save();
+            var step = Calc.Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Cmj, TriggerType.Manual, (7, 21));
+            var template = step.Template;
+            var mat = template.UnitTypes[0];
+            var person = Calc.Lab.Athlete();
 
             var test = new JumpTest((TestType)template.TestType, step) { Person = person, Taken = DateTime.Now };
             test.Results.Add(new JumpTestResult(test));
