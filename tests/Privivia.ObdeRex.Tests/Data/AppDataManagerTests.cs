@@ -79,24 +79,14 @@ namespace Privivia.ObdeRex.Tests.Data
         /// A test of the seeded test type and condition, taken now by the person (saved) on a new
         /// template with a unit of the seeded unit type (TemplateSave puts its step into protocol 1).
         /// </summary>
-        internal static (T Test, TemplateUnit Unit) Taken<T>(IAppDataManager dataManager, TypeOfTest type,
+        internal static (T Test, TemplateUnit Unit) Taken<T>(TypeOfTest type,
             TestConditionCode condition, byte mseId, byte mainboardId, Person person) where T : TestBase
         {
-            var template = new Template(0)
-            {
-                Name = condition.ToString(),
-                Description = condition.ToString(),
-                TestType = (TestType)dataManager.GetTestType((int)type),
-                Condition = dataManager.GetTestCondition((int)condition),
-                Trigger = new TestTrigger { TriggerType = TriggerType.Manual },
-            };
-            var unit = new TemplateUnit { UnitType = dataManager.GetUnitType(mseId, mainboardId), IsPrimary = true, Template = template };
-            template.AddTemplateUnit(unit);
-            dataManager.TemplateSave(template);
-            var step = dataManager.GetProtocol(1).Steps.Cast<TemplateProtocolStep>().Single(s => s.Template == template);
+            var step = Calc.Lab.SeededStep(type, condition, TriggerType.Manual, (mseId, mainboardId));
+            var unit = (TemplateUnit)step.Template.UnitTypes[0];
             person.Save();
 
-            var test = (T)Activator.CreateInstance(typeof(T), (TestType)template.TestType, step, true);
+            var test = (T)Activator.CreateInstance(typeof(T), (TestType)step.Template.TestType, step, true);
             test.Person = person;
             test.Taken = DateTime.Now;
             return (test, unit);
@@ -107,7 +97,7 @@ namespace Privivia.ObdeRex.Tests.Data
         /// </summary>
         private static JumpTest Jump(IAppDataManager dataManager)
         {
-            var (test, mat) = Taken<JumpTest>(dataManager, TypeOfTest.JumpTest, TestConditionCode.Cmj, 7, 21,
+            var (test, mat) = Taken<JumpTest>(TypeOfTest.JumpTest, TestConditionCode.Cmj, 7, 21,
                 new Person(0) { FirstName = "Kari", LastName = "Lund" });
             test.Results.Add(new JumpTestResult(test));
             var data = new TestData(test, mat) { SampleRate = 1000 };
@@ -129,7 +119,7 @@ namespace Privivia.ObdeRex.Tests.Data
             Assert.Single(dataManager.GetTestResults(stored));
         }
             [Fact]
-        public async Task TestsAreFoundByPersonTemplateStepAndDate()
+        public async Task TestsAreFoundByPersonTemplateStepDateAndTestType()
         {
             var test = Jump(await Start());
             test.SaveAll();
@@ -139,8 +129,12 @@ namespace Privivia.ObdeRex.Tests.Data
             var byTemplate = dataManager.GetAllTests(RepAccessOptions.ByTemplate, new List<ITemplate> { test.ProtocolStep.Template });
             var byStep = dataManager.GetAllTests(RepAccessOptions.ByProtocolStep, new List<IProtocolStep> { test.ProtocolStep });
             var today = dataManager.GetTestsByDate(RankingTypes.ByDate, test.ProtocolStep.Template);
+            var byTemplateAndPerson = dataManager.GetAllTests(RepAccessOptions.ByTemplateByPerson, new List<IPerson> { test.Person });
+            var byType = dataManager.GetAllTests(RepAccessOptions.ByTypeOfTest, new List<TypeOfTest> { TypeOfTest.JumpTest });
 
-            Assert.All(new[] { byPerson, byTemplate, byStep, today }, found => Assert.Equal(test.TestId, Assert.Single(found).TestId));
+            Assert.All(new[] { byPerson, byTemplate, byStep, today, byTemplateAndPerson }, found => Assert.Equal(test.TestId, Assert.Single(found).TestId));
+            Assert.Contains(byType, t => t.TestId == test.TestId);
+            Assert.All(byType, t => Assert.IsType<JumpTest>(t));
         }
 
         [Fact]

@@ -195,7 +195,7 @@ namespace Privivia.ObdeRex.Tests.Reports
             await new AppBootstrapper().Start();
             var person = new Person(0) { FirstName = "Jane", LastName = "Doe" };
             person.Biometrics.Add(new Biometrics { Weight = 80, DateAndTime = DateTime.Today.AddDays(-1) });
-            var (test, _) = AppDataManagerTests.Taken<T>(IoC.Get<IAppDataManager>(), type, condition, mseId, mainboardId, person);
+            var (test, _) = AppDataManagerTests.Taken<T>(type, condition, mseId, mainboardId, person);
             foreach (var result in results(test))
                 test.Results.Add(result);
             Assert.True(test.SaveAll());
