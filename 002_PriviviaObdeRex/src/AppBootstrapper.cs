@@ -60,19 +60,21 @@ namespace Privivia.ObdeRex
 			MlSettings settings = null;
 			_container.Handler<ISystemSettings>(_ => settings);
 			_container.Handler<ICommunicationSettings>(_ => settings);
-			// The schema update runs on an empty database (tables and seed rows) and after the
-			// upgrade of an older release's data, never before it: its foreign keys would refuse
-			// the upgrade's key changes.
+			// The schema update runs on a database without the maps' tables, after the upgrade of
+			// an older release's data (never before it: its foreign keys would refuse the upgrade's
+			// key changes) and when the program's version has changed.
 			await dataManager.OpenSession();
+			var schemaNeedsUpdate = true;
 			try
 			{
 				settings = dataManager.GetSettings();
+				schemaNeedsUpdate = !settings.UpdatedToGuid || !settings.UpdatedUniversalId || settings.UpdateVersion();
 			}
 			catch (NHibernate.ADOException)
 			{
-				// An empty database has no tables yet.
+				// An empty database has no tables yet, one made from the default schema not all.
+				settings = null;
 			}
-			var schemaNeedsUpdate = settings == null || !settings.UpdatedToGuid || !settings.UpdatedUniversalId;
 			if (settings != null && !settings.UpdatedToGuid)
 			{
 				SystemGuidUpdater.StartUpdate();
@@ -93,6 +95,9 @@ namespace Privivia.ObdeRex
 				NHibernateHelper.SchemaNeedsUpdate = true;
 				await dataManager.OpenSession();
 				settings = dataManager.GetSettings();
+				settings.UpdateVersion();
+				dataManager.SaveOrUpdate(settings);
+				dataManager.FlushTheSession();
 			}
 			await dataManager.Initialize();
 

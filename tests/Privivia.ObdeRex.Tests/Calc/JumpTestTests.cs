@@ -76,22 +76,23 @@ namespace Privivia.ObdeRex.Tests.Calc
             return bytes.ToArray();
         }
 
-        /// <summary>
-        /// A jump test taken live on the simulated contact mat (the program started, the mat
-        /// connected and chosen for the seeded template's unit), its edges fed to the mat's sensor,
-        /// then stopped and saved.
-        /// </summary>
         /// <summary> The program started with the simulated mat connected; the mat sends no edges of its own. </summary>
         internal static async Task<UnitLink> MatLink()
         {
             var link = new UnitLink();
             link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
-            return await link.ConnectAsync();
+            return await link.StartAsync();
         }
 
+        /// <summary>
+        /// A jump test taken live on the simulated contact mat (the program started, the mat
+        /// connected and chosen for the seeded template's unit), its edges fed to the mat's sensor,
+        /// then stopped and saved.
+        /// </summary>
         internal static async Task<JumpTest> LiveOnTheMat(UnitLink link, TestConditionCode condition, params (int Timestamp, byte Edge)[] edges)
         {
-            Assert.True(await UnitLink.Until(() => link.Unit<IrMatUnit>() != null));
+            // The units stored (they are written on the data manager's session) before the template is.
+            Assert.True(await UnitLink.Until(() => link.NetProxy.Units.Count == 3 && link.NetProxy.Units.All(u => u.UnitId != 0)));
             var step = Lab.SeededStep(TypeOfTest.JumpTest, condition, TriggerType.Automatic, (UnitLink.MatMseId, UnitLink.MatMainboard));
             var mat = (TemplateUnit)step.Template.UnitTypes[0];
             mat.PreferredUnit = link.Unit<IrMatUnit>();

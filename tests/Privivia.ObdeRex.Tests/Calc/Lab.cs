@@ -82,6 +82,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             var template = new Template(0)
             {
                 Name = condition.ToString(),
+                Description = condition.ToString(),
                 TestType = (TestType)dataManager.GetTestType((int)testType),
                 Condition = dataManager.GetTestCondition((int)condition),
                 Trigger = new TestTrigger { TriggerType = trigger },
