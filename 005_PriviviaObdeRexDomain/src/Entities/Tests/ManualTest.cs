@@ -1,9 +1,10 @@
 /*
  * Runs a manual test whose ManualTestResult is created with the test, given an end time at Stop,
- * and saved or deleted with the test. Start clears the result list, takes a millisecond offset and
- * copies the side into the result. Stop stores the end relative to that offset. In offline mode
- * both skip status changes and the base calls. SaveAll saves the base test first and then each
- * entry in Results; Delete removes the result rows by SQL before the base delete.
+ * and saved or deleted with the test. Start makes the result the only entry of the result list,
+ * takes the millisecond tick count as offset and copies the side into the result. Stop stores the
+ * end relative to that offset. In offline mode both skip status changes and the base calls.
+ * SaveAll saves the base test first and then each entry in Results; Delete removes the result
+ * rows by SQL before the base delete.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -99,10 +100,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         public override TestStartResult Start(bool customRecording = false,
             Recording recording = Recording.Off)
         {
-            // With a nonzero TestId, clearing _results here means the next Results read reloads
-            // from storage.
-            _results = new ObservableCollection<ITestResult>();
-            TimestampOffset = DateTime.Now.Millisecond;
+            _results = new ObservableCollection<ITestResult> { Result };
+            TimestampOffset = Environment.TickCount;
             // Result must exist, so a test built by the parameterless constructor needs Result set
             // before Start.
             Result.Side = TestSide;
@@ -126,7 +125,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         public override async Task Stop(bool silentStop = false)
         {
             // save time
-            Result.End = DateTime.Now.Millisecond - TimestampOffset;
+            Result.End = Environment.TickCount - TimestampOffset;
 
             if (!Offline)
             {

@@ -1,0 +1,41 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.TestResults;
+using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Xunit;
+
+namespace Privivia.ObdeRex.Tests.Calc
+{
+    /// <summary>
+    /// A manual test is started and stopped by hand; its result is the time it was held.
+    /// </summary>
+    public class ManualTestTests
+    {
+        [Fact]
+        public async Task HeldTestsGiveTheTimesTheyWereHeldAsResults()
+        {
+            var step = await Lab.Seeded(TypeOfTest.ManualTest, TestConditionCode.MuscleFunction);
+            var person = new Person(0) { FirstName = "Siri", LastName = "Moe" };
+            person.Save();
+            var tests = new[] { 1300, 2600 }.Select(_ => new ManualTest((TestType)step.Template.TestType, step) { Person = person }).ToList();
+            foreach (var (test, held) in tests.Zip(new[] { 1300, 2600 }))
+            {
+                test.Start();
+                await Task.Delay(held);
+                await test.Stop();
+                test.SaveAll();
+            }
+
+            await new AppBootstrapper().Start();
+            var times = tests.Select(t => IoC.Get<IAppDataManager>().GetTestResults(IoC.Get<IAppDataManager>().GetTest(t.TestId))
+                .Cast<ManualTestResult>().Single().End).ToList();
+            Assert.InRange(times[0], 1300, 1450);
+            Assert.InRange(times[1], 2600, 2750);
+        }
+    }
+}
