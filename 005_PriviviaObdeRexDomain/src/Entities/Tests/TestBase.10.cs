@@ -375,7 +375,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// <summary>
         /// Static, so one lock object is shared by every TestBase instance.
         /// </summary>
-        protected static object _myLock = new object();
+        protected internal static object _myLock = new object();
         protected static object _dataFetchLock = new object();
 
         /// <summary>

@@ -215,12 +215,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         /// <summary>
         /// Caches one live sample in RawData under its timestamp; samples arrive from pool threads,
-        /// so the collection is locked while it is written.
+        /// so the collection is written under the lock the tests read it under.
         /// </summary>
         public void EnqueueValue(int timestamp, object[] data)
         {
             var rawData = RawData;
-            lock (rawData)
+            lock (TestBase._myLock)
             {
                 rawData[timestamp] = data;
             }
