@@ -422,7 +422,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             get => _protocolStep;
             set => _protocolStep = value;
         }
-        public  virtual ObservableCollection<ITestResult> Results { get => _results; set => _results = value; }
+        public  virtual ObservableCollection<ITestResult> Results { get => _results ??= new ObservableCollection<ITestResult>(); set => _results = value; }
         public TestSide TestSide { get; set; }
         public TurnLeg TurnLeg { get; set; }
         public string Comment { get; set; }
