@@ -33,7 +33,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
 
             _state = States.None;
 
-            // Only the six conditions listed first are cleaned; Dpl, Obas, Rbas and any other
+            // Only the seven conditions listed first are cleaned; Dpl, Obas, Rbas and any other
             // condition leave the list empty, so the caller gets no rows.
             switch (condition)
             {
@@ -43,6 +43,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 case TestConditionCode.Rus:
                 case TestConditionCode.Res:
                 case TestConditionCode.Ovr:
+                case TestConditionCode.Tma:
                 {
                     var cleanedCgDataList = new List<(int, byte)>();
 
