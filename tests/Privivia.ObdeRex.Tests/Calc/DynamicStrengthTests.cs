@@ -1,11 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Tests;
+using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
@@ -49,6 +55,64 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.Equal(3, test.NumberOfReps);
             Assert.Equal(-100, test.FatigueWs, 3);
             Assert.Equal(-100 / 9f, test.FatiguePs, 3);
+        }
+
+        /// <summary>
+        /// Three lifts of 60 kg on the encoder connected through the simulated Dsu, live, in five
+        /// runs: each rises 0.5 m with the velocity of a half sine (peak 1.2, 1.0 and 0.8 m/s),
+        /// holds, and is let down. Encoder packets: timestamp, interval (0.1 ms), count, position
+        /// deltas (1e-8 m).
+        /// </summary>
+        [Fact]
+        public async Task LiveLiftsGiveTheirPeaksInEveryRun()
+        {
+            using var link = new UnitLink();
+            link.Simulator.AddUnit("Encoder", 1, 0, 3);
+            link.Simulator.DataRecord = (unit, sample) => new byte[] { 0, 0, 0, 0, 10, 0 };
+            await link.StartAsync();
+            Assert.True(await UnitLink.Until(() => link.Unit<EncoderUnit>() != null));
+            var step = Lab.SeededStep(TypeOfTest.DynamicStregthTest, TestConditionCode.Con, TriggerType.Manual, (1, 0));
+            var encoder = (TemplateUnit)step.Template.UnitTypes.Single();
+            encoder.PreferredUnit = link.Unit<EncoderUnit>();
+            var sensor = (EncoderSensor)encoder.PreferredSensor;
+            var person = Lab.Athlete();
+            for (var run = 0; run < 5; run++)
+            {
+                var test = new DynamicStrengthTest((TestType)step.Template.TestType, step) { Person = person, ExternalLoad = 60 };
+                test.UnitTypesList = step.Template.UnitTypes;
+                Assert.Equal(TestStartResult.NoError, test.Start());
+                Assert.True(await UnitLink.Until(() => Lab.Attached(sensor)));
+                var (t, position, deltas) = (100000 * (run + 1), 0.0, new List<int>());
+                // Packets of ten samples, paced as the unit sends them.
+                async Task Move(int ms, Func<int, double> velocity)
+                {
+                    for (var i = 0; i < ms; i++, t++)
+                    {
+                        var next = position + velocity(i) / 1000;
+                        deltas.Add((int)Math.Round(next * 1e8) - (int)Math.Round(position * 1e8));
+                        position = next;
+                        if (deltas.Count < 10) continue;
+                        sensor.ProcessData(BitConverter.GetBytes(t - 9).Concat(new byte[] { 10, 10 }).Concat(deltas.SelectMany(BitConverter.GetBytes)).ToArray());
+                        deltas.Clear();
+                        if (t % 50 == 9) await Task.Delay(1);
+                    }
+                }
+                foreach (var peak in new[] { 1.2, 1.0, 0.8 })
+                {
+                    var rise = (int)Math.Round(500 * Math.PI / 2 / peak);
+                    await Move(300, _ => 0);
+                    await Move(rise, i => peak * Math.Sin(Math.PI * i / rise));
+                    await Move(300, _ => 0);
+                    await Move(1000, i => -0.25 * Math.PI * Math.Sin(Math.PI * i / 1000));
+                }
+                await Move(500, _ => 0);
+                await test.Stop();
+
+                var lifts = test.Results.Cast<DynamicStrengthTestResult>().ToList();
+                Assert.Equal(new[] { 1.2, 1.0, 0.8 }, lifts.Select(l => Math.Round(l.ConcentricVelocityPeak, 2)));
+                // The peak of 60 kg × v × (g + dv/dt) over each half sine.
+                Assert.All(lifts.Zip(new[] { 799.3, 630.3, 485.6 }), l => Assert.InRange(l.First.PeakPower, l.Second - 1.5, l.Second + 1.5));
+            }
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             {
                 // The mat sends no edges of its own.
                 link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
-                await link.ConnectAsync();
+                await link.StartAsync();
                 // Standing on the mat, then two jumps of 450 and 400 ms flight: the test keeps its
                 // samples from the first take-off on.
                 test = await LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (3000, 0), (3450, 1), (5000, 0), (5400, 1));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
 using Castle.DynamicProxy;
@@ -52,29 +51,6 @@ namespace Privivia.ObdeRex.Tests.Calc
                 { typeof(ISystemSettings), generator.CreateInterfaceProxyWithoutTarget<ISystemSettings>(new Answer(_ => null)) },
             };
             IoC.GetInstance = (service, key) => services[service];
-        }
-
-        /// <summary>
-        /// The program started on this run's database, and a template made in it as a user makes
-        /// one: the seeded test type and condition, primary template units of the seeded unit types
-        /// (MseId, mainboard id), saved into protocol 1. Answers the template's step.
-        /// </summary>
-        public static async Task<TemplateProtocolStep> Seeded(TypeOfTest testType, TestConditionCode condition,
-            params (byte MseId, byte MainboardId)[] units)
-        {
-            await new AppBootstrapper().Start();
-            var dataManager = IoC.Get<IAppDataManager>();
-            var template = new Template(0)
-            {
-                Name = $"{testType} {condition}",
-                TestType = (TestType)dataManager.GetTestType((int)testType),
-                Condition = dataManager.GetTestCondition((int)condition),
-                Trigger = new TestTrigger { TriggerType = TriggerType.Manual },
-            };
-            foreach (var (mseId, mainboardId) in units)
-                template.AddTemplateUnit(new TemplateUnit { UnitType = dataManager.GetUnitType(mseId, mainboardId), IsPrimary = true, Template = template });
-            dataManager.TemplateSave(template);
-            return dataManager.GetProtocol(1).Steps.Cast<TemplateProtocolStep>().Single(s => s.Template == template);
         }
 
         public static TemplateProtocolStep Step(TypeOfTest testType, TestConditionCode condition, string code,

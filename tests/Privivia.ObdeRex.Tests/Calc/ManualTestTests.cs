@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
@@ -19,9 +18,9 @@ namespace Privivia.ObdeRex.Tests.Calc
         [Fact]
         public async Task HeldTestsGiveTheTimesTheyWereHeldAsResults()
         {
-            var step = await Lab.Seeded(TypeOfTest.ManualTest, TestConditionCode.MuscleFunction);
-            var person = new Person(0) { FirstName = "Siri", LastName = "Moe" };
-            person.Save();
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.ManualTest, TestConditionCode.MuscleFunction, TriggerType.Manual);
+            var person = Lab.Athlete();
             var tests = new[] { 1300, 2600 }.Select(_ => new ManualTest((TestType)step.Template.TestType, step) { Person = person }).ToList();
             foreach (var (test, held) in tests.Zip(new[] { 1300, 2600 }))
             {
