@@ -448,14 +448,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     // When recalculating, the primary unit type 7 entry in the temporary data
                     // container is replaced by the persisted TestData for this test, so the replay
                     // uses the stored samples.
-                    IList<TestData> dataList = null;
+                    // The stored data's template units are read while its session is open.
+                    TestData temp;
                     using (var session = NHibernateHelper.GetSession())
                     {
-                        dataList = session.CreateCriteria<TestData>().Add(Restrictions.Eq("Test", this)).List<TestData>();
+                        var dataList = session.CreateCriteria<TestData>().Add(Restrictions.Eq("Test", this)).List<TestData>();
+                        temp = dataList.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == 7);
                     }
 
-                    var temp = dataList.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == 7);
-                    ITestData tempCg = _tempDataContainer.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == 7);
+                    ITestData tempCg = _tempDataContainer?.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == 7);
 
                     if (temp != null && tempCg != null)
                     {
