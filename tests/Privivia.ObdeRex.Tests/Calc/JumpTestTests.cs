@@ -63,7 +63,7 @@ namespace Privivia.ObdeRex.Tests.Calc
         }
 
         /// <summary> Mat records as the unit sends them: a count, then [?, edge, timestamp(4)] each. </summary>
-        private static byte[] Edges(params (int Timestamp, byte Edge)[] edges)
+        internal static byte[] Edges(params (int Timestamp, byte Edge)[] edges)
         {
             var bytes = new List<byte> { (byte)edges.Length };
             foreach (var (timestamp, edge) in edges)
