@@ -133,9 +133,9 @@ public partial class TestBase
                         if (!Sensors.Contains(sensor2)) Sensors.Add(sensor2);
                         break;
                     case 3: //ForcePole sensor
-                        model.TemplateUnits.Select(unitType => unitType.PreferredSensor).ToList();
                         //For each different forcepole type should be added since, this sensor consists of different forceplates
                         var sensor3 = (ForcePoleSensor)model.PreferredSensor;
+                        sensor3.AddRemoveSensors(model.TemplateUnits.Select(unitType => (unitType.PreferredSensor, unitType.CalculationId)).ToList());
                         if (!Sensors.Contains(sensor3)) Sensors.Add(sensor3);
                         //to be used to calculate forcepole
                         sensor3.Initialize();

@@ -267,7 +267,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
             _sourceDataCollection ??= new SortedDictionary<int, DataStruct>();
             _copyDataCollection ??= new SortedDictionary<int, DataStruct>();
 
-            AddSensor(sensors);
+            base.AddRemoveSensors(sensors);
         }
 
         private void ProcessContainersData()
