@@ -63,7 +63,7 @@ namespace Privivia.ObdeRex.Tests.Calc
         }
 
         /// <summary> Mat records as the unit sends them: a count, then [?, edge, timestamp(4)] each. </summary>
-        private static byte[] Edges(params (int Timestamp, byte Edge)[] edges)
+        internal static byte[] Edges(params (int Timestamp, byte Edge)[] edges)
         {
             var bytes = new List<byte> { (byte)edges.Length };
             foreach (var (timestamp, edge) in edges)
@@ -91,8 +91,7 @@ namespace Privivia.ObdeRex.Tests.Calc
         /// </summary>
         internal static async Task<JumpTest> LiveOnTheMat(UnitLink link, TestConditionCode condition, params (int Timestamp, byte Edge)[] edges)
         {
-            // The units stored (they are written on the data manager's session) before the template is.
-            Assert.True(await UnitLink.Until(() => link.NetProxy.Units.Count == 3 && link.NetProxy.Units.All(u => u.UnitId != 0)));
+            Assert.True(await link.AllStored());
             var step = Lab.SeededStep(TypeOfTest.JumpTest, condition, TriggerType.Automatic, (UnitLink.MatMseId, UnitLink.MatMainboard));
             var mat = (TemplateUnit)step.Template.UnitTypes[0];
             mat.PreferredUnit = link.Unit<IrMatUnit>();

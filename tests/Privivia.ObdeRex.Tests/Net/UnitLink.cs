@@ -51,6 +51,13 @@ namespace Privivia.ObdeRex.Tests.Net
 
         public T Unit<T>() where T : class, IUnit => NetProxy.Units.OfType<T>().FirstOrDefault();
 
+        /// <summary>
+        /// True once every simulated unit is connected and stored: units are written on the data
+        /// manager's session, which a test's own queries and saves must not share with them.
+        /// </summary>
+        public Task<bool> AllStored() =>
+            Until(() => NetProxy.Units.Count == Simulator.Units.Count && NetProxy.Units.All(u => u.UnitId != 0));
+
         public static async Task<bool> Until(Func<bool> condition, int milliseconds = 8000)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
