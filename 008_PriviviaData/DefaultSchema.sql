@@ -8,3 +8,5 @@ create table TestType (TestTypeId INTEGER not null, Name VARCHAR(255), TypeName 
 create table TestCondition (TestConditionId INTEGER not null, Name VARCHAR(255), Code VARCHAR(255), primary key (TestConditionId));
 create table UnitType (UnitTypeId INTEGER not null, Name VARCHAR(255), DisplayName VARCHAR(255), TypeName VARCHAR(255), "DataDescription" VARCHAR(255), DataUnit VARCHAR(255), DefaultTransferRate INTEGER, DefaultRecording INTEGER, ListUnit SMALLINT, UnitTypeGroup INTEGER, MseId SMALLINT, MainboardId SMALLINT, primary key (UnitTypeId));
 create table Person (PersonId INTEGER not null, FirstName VARCHAR(255), LastName VARCHAR(255), primary key (PersonId));
+create table CombinedUnitType (CombinedUnitTypeId INTEGER not null, Name VARCHAR(255), TypeName VARCHAR(255), "DataDescription" VARCHAR(255), primary key (CombinedUnitTypeId));
+create table TestType_CombinedUnitType (TestType INTEGER not null, CombinedUnitType INTEGER not null);

@@ -46,6 +46,7 @@ namespace Privivia.ObdeRex.Tests.Net
             await Bootstrapper.Start();
             Settings = IoC.Get<ICommunicationSettings>();
             NetProxy = (NetProxy)IoC.Get<INetProxy>();
+            await AllStored();
             return this;
         }
 
