@@ -1,60 +1,88 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Interfaces.Tests;
+using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
-    /// Repeated jumps on a force plate (1 kHz, [timestamp, four channel forces]) stored under the
-    /// seeded RJ condition, recalculated after a restart and read back after another: each contact
-    /// is scored from its time and net impulse.
+    /// Repeated jumps on a force plate (200 Hz, four corner readings a sample) taken live under the
+    /// seeded RJ condition, then recalculated from the stored samples after a restart: each
+    /// contact is scored from its time and net impulse.
     /// </summary>
     public class ForcePlateJumpTests
     {
         [Fact]
-        public async Task StoredRepeatedJumpsRecalculateToContactTimeAndHeightAndATooLowHopIsNotScored()
+        public async Task LiveRepeatedJumpsAreScoredAfterTheFirstAndRecalculateToTheSameJumpsAfterARestart()
         {
-            await new AppBootstrapper().Start();
-            var step = Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Rj, TriggerType.Manual, (3, 0));
-            var test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
-            var weight = 75 * 9.80665f;
-            // In the air, then 200 ms contacts at 2.5, 2.0 and 1.4 body weights, 400 ms flights
-            // between them; the last push is too weak to lift the athlete 2 cm.
-            var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 1000 };
-            foreach (var (contact, load) in new[] { (1100, 2.5f), (1700, 2.0f), (2300, 1.4f) })
-                for (var t = contact - 400; t < contact + 200; t++)
-                    data.RawData[t] = Row(t, t < contact ? 0 : load * weight);
-            foreach (var t in Enumerable.Range(2500, 200))
-                data.RawData[t] = Row(t, 0);
-            test.Data.Add(data);
-            // The recording as the live run left it: one series over the whole of it.
-            test.Results.Add(new JumpTestResult(test) { Start = 0, End = 2699 });
-            Assert.True(test.SaveAll());
+            ITestBase test;
+            using (var link = new UnitLink())
+            {
+                link.Simulator.AddUnit("Force plate", 3, 0, 3);
+                link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
+                await link.StartAsync();
+                var step = Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Rj, TriggerType.Manual, (3, 0));
+                var plate = (TemplateUnit)step.Template.UnitTypes[0];
+                plate.PreferredUnit = link.Unit<ForcePlateUnit>();
+                test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+                test.UnitTypesList = step.Template.UnitTypes;
+                var sensor = (ForcePlateSensor)plate.PreferredSensor;
+
+                Assert.Equal(TestStartResult.NoError, test.Start());
+                Assert.True(SpinWait.SpinUntil(() => Lab.Attached(sensor), 5000));
+                // Standing still (75 kg) to be weighed, a push that only starts the series, then
+                // 200 ms contacts at 2.5, 2.0 and 1.4 body weights after 400 ms flights; the last
+                // push is too weak to lift the athlete 2 cm. Then standing again.
+                var weight = 75 * 9.80665f;
+                var phases = new[] { (1200, 1f), (200, 2.5f), (400, 0f), (200, 2.5f), (400, 0f), (200, 2.0f), (400, 0f), (200, 1.4f), (400, 0f), (400, 1f) };
+                var forces = phases.SelectMany(p => Enumerable.Repeat(p.Item2 * weight, p.Item1 / 5)).ToList();
+                for (var i = 0; i < forces.Count; i += 20)
+                    sensor.ProcessData(Packet(i * 5, forces.Skip(i).Take(20)));
+                await test.Stop();
+                Assert.True(test.SaveAll());
+            }
+
+            var live = Jumps(test);
+            Assert.Equal(2, live.Length);
+            var first = test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).First();
+            Assert.Equal(205, first.ContactTime);
+            Assert.Equal(10.7f, first.Height, 1);
 
             await new AppBootstrapper().Start();
             IoC.Get<IAppDataManager>().GetTest(test.TestId).Recalculate();
 
             await new AppBootstrapper().Start();
-            var jumps = IoC.Get<IAppDataManager>().GetTest(test.TestId).Results.Cast<JumpTestResult>().OrderBy(j => j.Start).ToList();
-            Assert.Equal(2, jumps.Count);
-            // Offline the stored test's time offset (0) stays, so starts are the samples' own times.
-            Assert.Equal(new[] { 1099, 1699 }, jumps.Select(j => j.Start));
-            Assert.All(jumps, j => Assert.Equal(201, j.ContactTime));
-            Assert.Equal(11.0f, jumps[0].Height, 1);
-            Assert.Equal(299, jumps[0].FlightTime);
-            Assert.Equal(4.9f, jumps[1].Height, 1);
+            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            Assert.Equal(live, Jumps(stored));
+            Assert.DoesNotContain(first.JumpTestResultId, stored.Results.Cast<JumpTestResult>().Select(j => j.JumpTestResultId));
         }
 
-        private static object[] Row(int timestamp, float force) =>
-            new object[] { timestamp, force / 4, force / 4, force / 4, force / 4 };
+        /// <summary> A 200 Hz plate packet: timestamp, interval x 10, count, then four corner readings (N x 10000) a sample. </summary>
+        private static byte[] Packet(int timestamp, IEnumerable<float> forces)
+        {
+            var samples = forces.ToList();
+            var bytes = new List<byte>(BitConverter.GetBytes(timestamp)) { 50, (byte)samples.Count };
+            foreach (var force in samples)
+                for (var corner = 0; corner < 4; corner++)
+                    bytes.AddRange(BitConverter.GetBytes((int)(force / 4 * 10000)));
+            return bytes.ToArray();
+        }
+
+        private static object[] Jumps(ITestBase test) =>
+            test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start)
+                .Select(j => (object)(j.Start, j.End, j.ContactTime, j.FlightTime, Math.Round(j.Height, 2))).ToArray();
     }
 }

@@ -113,9 +113,9 @@ namespace Privivia.ObdeRex.Tests.Calc
             ITestBase test;
             using (var link = await MatLink())
             {
-                // Standing on the mat, then two jumps of 450 and 400 ms flight: the test keeps its
+                // Standing on the mat, then two jumps of 400 and 600 ms flight: the test keeps its
                 // samples from the first take-off on.
-                test = await LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (3000, 0), (3450, 1), (5000, 0), (5400, 1));
+                test = await LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (3000, 0), (3400, 1), (5000, 0), (5600, 1));
             }
 
             await new AppBootstrapper().Start();

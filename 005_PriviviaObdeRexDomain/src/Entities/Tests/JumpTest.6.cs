@@ -392,6 +392,8 @@ public sealed partial class JumpTest: TestBase
                         return false;
                     }
 
+                    // The result ends at the landing, as a drop jump's does.
+                    _timestamp = (int)e.Data[0];
 
                     if (_result != null && e.ShouldSave)
                     {
