@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
@@ -16,38 +21,60 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// </summary>
     public class PosturalSwayTests
     {
-        internal static PosturalSwayTest StoredSway(int samples, TestConditionCode condition = TestConditionCode.None)
+        /// <summary> The program started with a simulated force plate on port 3. </summary>
+        internal static async Task<UnitLink> PlateLink()
         {
-            Lab.Services();
-            var plate = Lab.Unit(3, nameof(ForcePlateUnit));
-            var unit = Lab.Connect<ForcePlateUnit>(plate);
-            unit.Width = 400;
-            unit.Length = 400;
-            var test = new PosturalSwayTest(Lab.Type(TypeOfTest.PosturalSwayTest),
-                Lab.Step(TypeOfTest.PosturalSwayTest, condition, "PS", TriggerType.Automatic, plate));
-            Lab.Set(test, nameof(TestBase.TestId), 7);
-            test.Person = new Person(1);
-            // The centre of pressure circles 40 mm around the middle of the plate once every 2 s.
-            Lab.Stored(test, plate, Enumerable.Range(0, samples).Select(i =>
+            var link = new UnitLink();
+            link.Simulator.AddUnit("Force plate", 3, 0, 3);
+            link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
+            return await link.StartAsync();
+        }
+
+        /// <summary>
+        /// Sway tests of the given lengths stored on a seeded template while the plate stood
+        /// connected (the centre of pressure circles 40 mm around the middle of the plate once
+        /// every 2 s), read back after a restart and recalculated on the plate the user picks.
+        /// </summary>
+        internal static async Task<PosturalSwayTest[]> RecalculatedSways(params int[] lengths)
+        {
+            var ids = new List<int>();
+            using (var link = await PlateLink())
             {
-                var u = 0.1 * Math.Cos(Math.PI * i / 200);
-                var v = 0.1 * Math.Sin(Math.PI * i / 200);
-                return new object[]
+                var plate = link.Unit<ForcePlateUnit>();
+                foreach (var samples in lengths)
                 {
-                    1000 + i * 5, (float)(700 * (0.25 + (u + v) / 2)), (float)(700 * (0.25 + (v - u) / 2)),
-                    (float)(700 * (0.25 - (u + v) / 2)), (float)(700 * (0.25 + (u - v) / 2)),
-                };
-            }), 200);
-            return test;
+                    var step = Lab.SeededStep(TypeOfTest.PosturalSwayTest, TestConditionCode.QuietStandingEyesOpen30S, TriggerType.Manual, (3, 0));
+                    var test = new PosturalSwayTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+                    var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 200 };
+                    for (var i = 0; i < samples; i++)
+                    {
+                        var u = 40.0 / plate.Length * Math.Cos(Math.PI * i / 200);
+                        var v = 40.0 / plate.Width * Math.Sin(Math.PI * i / 200);
+                        data.RawData[1000 + i * 5] = new object[] { 1000 + i * 5 }.Concat(new[] { 0.25 + (u + v) / 2, 0.25 + (v - u) / 2,
+                            0.25 - (u + v) / 2, 0.25 + (u - v) / 2 }.Select(f => (object)(float)(700 * f))).ToArray();
+                    }
+                    test.Data.Add(data);
+                    Assert.True(test.SaveAll());
+                    ids.Add(test.TestId);
+                }
+            }
+
+            using var again = await PlateLink();
+            return ids.Select(id =>
+            {
+                var stored = (PosturalSwayTest)IoC.Get<IAppDataManager>().GetTest(id);
+                ((TemplateUnit)stored.Data.Single().TemplateUnit).PreferredUnit = again.Unit<ForcePlateUnit>();
+                stored.Recalculate();
+                return stored;
+            }).ToArray();
         }
 
         [Fact]
-        public void CopPathAreaAndVelocityFollowTheSwayAndTooShortARecordingGivesNoResult()
+        public async Task CopPathAreaAndVelocityFollowTheSwayAndTooShortARecordingGivesNoResult()
         {
-            var test = StoredSway(1200);
-            test.Recalculate();
+            var tests = await RecalculatedSways(1200, 900);
 
-            var sway = Assert.IsType<PosturalSwayTestResult>(test.RecalculatedResult);
+            var sway = Assert.IsType<PosturalSwayTestResult>(tests[0].RecalculatedResult);
             Assert.Equal(80, sway.RangeMl, 80 * 0.05);
             Assert.Equal(80, sway.RangeAp, 80 * 0.05);
             Assert.Equal(3 * 2 * Math.PI * 40, sway.PathLength, 3 * 2 * Math.PI * 40 * 0.05);
@@ -55,9 +82,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             // 2π·40 mm every 2 s.
             Assert.Equal(Math.PI * 40, sway.MeanPathVelocity, Math.PI * 40 * 0.05);
 
-            var shortTest = StoredSway(900);
-            shortTest.Recalculate();
-            Assert.Null(shortTest.RecalculatedResult);
+            Assert.Null(tests[1].RecalculatedResult);
         }
     }
 }

@@ -250,13 +250,10 @@ namespace Privivia.ObdeRex.Tests.Reports
         [Fact]
         public async Task PosturalSwayReportShowsItsTables()
         {
-            var test = PosturalSwayTests.StoredSway(1200, TestConditionCode.QuietStandingEyesOpen30S);
-            Licensed();
-            Named((TemplateProtocolStep)test.ProtocolStep, "Postural sway", "Quiet standing, eyes open");
-            test.Person = JaneDoe();
-            test.Recalculate();
-            var sway = Assert.IsType<PosturalSwayTestResult>(test.RecalculatedResult);
-            Lab.StoredResults.Add(sway);
+            // The sway of a centre of pressure circling 40 mm for 6 s.
+            var test = await Stored<PosturalSwayTest>(TypeOfTest.PosturalSwayTest, TestConditionCode.QuietStandingEyesOpen30S, 3, 0, t =>
+                new[] { new PosturalSwayTestResult(t) { RangeMl = 80, RangeAp = 80, PathLength = 754.38, Area = 5026.5, MeanPathVelocity = 125.66 } });
+            var sway = Assert.IsType<PosturalSwayTestResult>(Assert.Single(test.Results));
 
             var (content, text) = await Report(new PosturalSwayReportComposer(), test);
 
