@@ -1,6 +1,11 @@
+using System.Threading.Tasks;
 using C1.WPF.Excel;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.TestExport;
+using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
@@ -8,16 +13,20 @@ namespace Privivia.ObdeRex.Tests.Calc
     public class JumpTestExportTests
     {
         [Fact]
-        public void AJumpTestBecomesASheetWithOneRowPerJumpAndTheAverages()
+        public async Task AJumpTestBecomesASheetWithOneRowPerJumpAndTheAverages()
         {
-            var test = JumpTestTests.StoredJumpTest(TestConditionCode.Cmj, "CMJ",
-                new object[] { 1000, (byte)1 },
-                new object[] { 2000, (byte)0 }, new object[] { 2450, (byte)1 },
-                new object[] { 4000, (byte)0 }, new object[] { 4550, (byte)1 });
-            test.Recalculate();
+            ITestBase test;
+            using (var link = await JumpTestTests.MatLink())
+            {
+                test = await JumpTestTests.LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (2000, 0), (2450, 1), (4000, 0), (4550, 1));
+            }
+
+            await new AppBootstrapper().Start();
+            var stored = (TestBase)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            stored.Recalculate();
             var book = new C1XLBook();
 
-            new JumpTestExport().GetExcelSheet(test, book);
+            new JumpTestExport().GetExcelSheet(stored, book);
 
             var sheet = book.Sheets[1];
             Assert.Equal(2, sheet[2, 3].Value);

@@ -10,7 +10,6 @@ using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Tests.Net;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Common;
-using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Tests;
@@ -25,18 +24,6 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// </summary>
     public class JumpTestTests
     {
-        internal static JumpTest StoredJumpTest(TestConditionCode condition, string code, params object[][] edges)
-        {
-            Lab.Services();
-            var mat = Lab.Unit(9, nameof(TriggerUnit));
-            var test = new JumpTest(Lab.Type(TypeOfTest.JumpTest), Lab.Step(TypeOfTest.JumpTest, condition, code, TriggerType.Automatic, mat));
-            Lab.Set(test, nameof(TestBase.TestId), 7);
-            test.Person = new Person(1);
-            test.Person.Biometrics.Add(new Biometrics { DateAndTime = new DateTime(2026, 1, 1), Weight = 75 });
-            Lab.Stored(test, mat, edges);
-            return test;
-        }
-
         [Fact]
         public async Task DropJumpOnTheMatGivesContactFlightAndHeightAndATooLongContactIsSkipped()
         {
