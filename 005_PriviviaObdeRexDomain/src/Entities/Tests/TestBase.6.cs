@@ -516,10 +516,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // Offset detection runs only for hard sensors, before the template unit is matched.
             DetectOffset(eventArgs);
             var templateUnits = UnitTypesList.Where(t => t.UnitType.MseId == hardSensor.Unit.UnitType.MseId);
-            // When several template units share the unit type, the sample is neither cached nor
-            // plotted. The same happens when none match.
+            // When several template units share the unit type, the sample goes to the one whose
+            // preferred sensor sent it. When none matches, it is neither cached nor plotted.
             if (templateUnits.Count() > 1)
-                return;
+                templateUnits = templateUnits.Where(t => t.PreferredSensor == hardSensor);
 
             var templateUnit = templateUnits.SingleOrDefault();
             if (templateUnit == null)
