@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Privivia.ObdeRex.Domain.Services.Calc;
 using Xunit;
 
@@ -9,9 +10,10 @@ namespace Privivia.ObdeRex.Tests.Calc
     public class UpsampleTests
     {
         [Fact]
-        public void SamplesAreResampledAlongTheSplineAndAMissingSignalGivesNothing()
+        public async Task SamplesAreResampledAlongTheSplineAndAMissingSignalGivesNothing()
         {
-            Lab.Services();
+            // The program's logger takes the warning about the missing signal.
+            await new AppBootstrapper().Start();
             var x = new[] { 0f, 10f, 20f, 30f, 40f };
             var y = x.Select(v => (float)Math.Sin(v / 10)).ToArray();
             var newX = Array.Empty<float>();
