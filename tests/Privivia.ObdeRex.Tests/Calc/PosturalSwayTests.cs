@@ -22,7 +22,7 @@ namespace Privivia.ObdeRex.Tests.Calc
     public class PosturalSwayTests
     {
         /// <summary> The program started with a simulated force plate on port 3. </summary>
-        internal static async Task<UnitLink> PlateLink()
+        private static async Task<UnitLink> PlateLink()
         {
             var link = new UnitLink();
             link.Simulator.AddUnit("Force plate", 3, 0, 3);
@@ -35,7 +35,7 @@ namespace Privivia.ObdeRex.Tests.Calc
         /// connected (the centre of pressure circles 40 mm around the middle of the plate once
         /// every 2 s), read back after a restart and recalculated on the plate the user picks.
         /// </summary>
-        internal static async Task<PosturalSwayTest[]> RecalculatedSways(params int[] lengths)
+        private static async Task<PosturalSwayTest[]> RecalculatedSways(params int[] lengths)
         {
             var ids = new List<int>();
             using (var link = await PlateLink())
