@@ -1,22 +1,23 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Threading.Tasks;
 using Privivia.ObdeRex.Reports.ReportTemplates;
-using Privivia.ObdeRex.Tests.Calc;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Reports
 {
     /// <summary>
-    /// The data the older (Telerik) report templates bind to, as ReportsData selects it.
+    /// The data the older (Telerik) report templates bind to, as ReportsData selects it in the
+    /// started program. No code in the tree fills a protocol report's source table (the protocol
+    /// screen that would is not in the first commit): the test hands it in as that screen would.
     /// </summary>
     public class ReportTemplateTests
     {
-        public ReportTemplateTests() => Lab.Services();
-
         [Fact]
-        public void ProtocolProgressIsEachTestAgainstTheFirstAndOneTestLeavesTheGraphEmpty()
+        public async Task ProtocolProgressIsEachTestAgainstTheFirstAndOneTestLeavesTheGraphEmpty()
         {
+            await new AppBootstrapper().Start();
             var table = new DataTable();
             table.Columns.Add("VariableString", typeof(string));
             table.Columns.Add("Both", typeof(double));
