@@ -6,13 +6,11 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.LicenseManager;
 using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Interfaces.LicenseManager;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
@@ -36,24 +34,6 @@ namespace Privivia.ObdeRex.Tests.Reports
     /// </summary>
     public class ReportTests
     {
-        /// <summary> The lab's services with the program's licence checker. </summary>
-        private static void Licensed()
-        {
-            var lab = IoC.GetInstance;
-            var licence = new LicenseChecker();
-            IoC.GetInstance = (service, key) => service == typeof(ILicenseChecker) ? licence : lab(service, key);
-        }
-
-        private static TemplateProtocolStep Named(TemplateProtocolStep step, string typeName, string name)
-        {
-            ((TestType)step.Template.TestType).Name = typeName;
-            ((TestCondition)step.Template.Condition).Name = name;
-            step.Template.Description = name;
-            return step;
-        }
-
-        private static Person JaneDoe() => new(1) { FirstName = "Jane", LastName = "Doe" };
-
         private static string Text(AnalysisReport report)
         {
             using var document = PdfDocument.Open(new MlReportBuilder().Configure(report).GeneratePdf());
