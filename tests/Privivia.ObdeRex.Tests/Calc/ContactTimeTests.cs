@@ -1,42 +1,63 @@
+using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
-    /// Contacts on a trigger mat: a stored test is recalculated from the mat's edges
+    /// Contacts on the simulated contact mat under the seeded CT condition, taken live
     /// ([timestamp, 1 = falling (contact) / 0 = rising (release)]).
     /// </summary>
     public class ContactTimeTests
     {
         [Fact]
-        public void ContactsGiveTimesFrequencyAndAverageAndAContactUnderTheMinimumIsDropped()
+        public async Task ContactsGiveTimesFrequencyAndAverageAndAContactUnderTheMinimumIsDropped()
         {
-            Lab.Services();
-            var mat = Lab.Unit(9, nameof(TriggerUnit));
-            var step = Lab.Step(TypeOfTest.ContactTimeTest, TestConditionCode.Ct, "CT", TriggerType.Automatic, mat);
-            step.Template.SetProperty("MinContactTime", "50");
-            var test = new ContactTimeTest(Lab.Type(TypeOfTest.ContactTimeTest), step);
-            Lab.Set(test, nameof(TestBase.TestId), 7);
-            test.Person = new Person(1);
-            test.TimestampOffset = 1000;
-            Lab.Stored(test, mat, new[]
+            ContactTimeTest test;
+            using (var link = await JumpTestTests.MatLink())
             {
-                new object[] { 1000, (byte)1 }, new object[] { 1200, (byte)0 },
-                new object[] { 1500, (byte)1 }, new object[] { 1530, (byte)0 },
-                new object[] { 2000, (byte)1 }, new object[] { 2250, (byte)0 },
-            });
+                var step = Lab.SeededStep(TypeOfTest.ContactTimeTest, TestConditionCode.Ct, TriggerType.Automatic, (UnitLink.MatMseId, UnitLink.MatMainboard));
+                step.Template.SetProperty("MinContactTime", "50");
+                var mat = (TemplateUnit)step.Template.UnitTypes[0];
+                mat.PreferredUnit = link.Unit<IrMatUnit>();
+                test = new ContactTimeTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+                test.UnitTypesList = step.Template.UnitTypes;
+                var sensor = (TriggerSensor)mat.PreferredSensor;
 
-            test.Recalculate();
-            test.CalculateResults();
+                Assert.Equal(TestStartResult.NoError, test.Start());
+                Assert.True(SpinWait.SpinUntil(() => Lab.Attached(sensor), 5000));
+                sensor.ProcessData(JumpTestTests.Edges((1000, 1), (1200, 0), (1500, 1), (1530, 0), (2000, 1), (2250, 0)));
+                await test.Stop();
+                Assert.True(test.SaveAll());
+                test.CalculateResults();
+                Scored(test);
+            }
 
-            var contacts = test.Results.Cast<ContactTimeTestResult>().ToList();
+            // Stored, read back after a restart and recalculated from the mat's edges.
+            await new AppBootstrapper().Start();
+            var stored = (ContactTimeTest)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            stored.Recalculate();
+            stored.CalculateResults();
+            Scored(stored);
+            Assert.DoesNotContain(((ContactTimeTestResult)test.Results[0]).ContactTimeTestResultId,
+                stored.Results.Cast<ContactTimeTestResult>().Select(c => c.ContactTimeTestResultId));
+        }
+
+        private static void Scored(ContactTimeTest test)
+        {
+            var contacts = test.Results.Cast<ContactTimeTestResult>().OrderBy(c => c.RunningNumber).ToList();
             Assert.Equal(new[] { 200, 250 }, contacts.Select(c => c.ContactTime));
             Assert.Equal(new[] { 0, 1000 }, contacts.Select(c => c.Time));
             Assert.Equal(1.25, test.TotalTime, 3);
