@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Sensors;
-using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
@@ -30,17 +27,8 @@ namespace Privivia.ObdeRex.Tests.Calc
             {
                 var step = Lab.SeededStep(TypeOfTest.ContactTimeTest, TestConditionCode.Ct, TriggerType.Automatic, (UnitLink.MatMseId, UnitLink.MatMainboard));
                 step.Template.SetProperty("MinContactTime", "50");
-                var mat = (TemplateUnit)step.Template.UnitTypes[0];
-                mat.PreferredUnit = link.Unit<IrMatUnit>();
-                test = new ContactTimeTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
-                test.UnitTypesList = step.Template.UnitTypes;
-                var sensor = (TriggerSensor)mat.PreferredSensor;
-
-                Assert.Equal(TestStartResult.NoError, test.Start());
-                Assert.True(SpinWait.SpinUntil(() => Lab.Attached(sensor), 5000));
-                sensor.ProcessData(JumpTestTests.Edges((1000, 1), (1200, 0), (1500, 1), (1530, 0), (2000, 1), (2250, 0)));
-                await test.Stop();
-                Assert.True(test.SaveAll());
+                test = await Lab.Live(step, link.Unit<IrMatUnit>(), (type, s) => new ContactTimeTest(type, s), mat =>
+                    mat.ProcessData(JumpTestTests.Edges((1000, 1), (1200, 0), (1500, 1), (1530, 0), (2000, 1), (2250, 0))));
                 test.CalculateResults();
                 Scored(test);
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using Castle.Core.Logging;
 using Castle.DynamicProxy;
@@ -91,6 +92,29 @@ namespace Privivia.ObdeRex.Tests.Calc
                 template.AddTemplateUnit(new TemplateUnit { UnitType = dataManager.GetUnitType(mseId, mainboardId), IsPrimary = true, Template = template });
             dataManager.TemplateSave(template);
             return dataManager.GetProtocol(1).Steps.Cast<TemplateProtocolStep>().Single(s => s.Template == template);
+        }
+
+        /// <summary>
+        /// A test of the step taken live by a new athlete: the connected unit chosen for the
+        /// template's first unit, started, its sensor fed once the test listens, stopped and saved.
+        /// </summary>
+        public static async Task<T> Live<T>(TemplateProtocolStep step, IUnit unit, Func<TestType, TemplateProtocolStep, T> create,
+            Action<Privivia.ObdeRex.Domain.Entities.Sensors.Sensor> feed) where T : TestBase
+        {
+            var templateUnit = (TemplateUnit)step.Template.UnitTypes[0];
+            templateUnit.PreferredUnit = unit;
+            var test = create((TestType)step.Template.TestType, step);
+            test.Person = Athlete();
+            test.Taken = DateTime.Now;
+            test.UnitTypesList = step.Template.UnitTypes;
+            var sensor = (Privivia.ObdeRex.Domain.Entities.Sensors.Sensor)templateUnit.PreferredSensor;
+
+            Xunit.Assert.Equal(TestStartResult.NoError, test.Start());
+            Xunit.Assert.True(System.Threading.SpinWait.SpinUntil(() => Attached(sensor), 5000));
+            feed(sensor);
+            await test.Stop();
+            Xunit.Assert.True(test.SaveAll());
+            return test;
         }
 
         /// <summary> A new athlete of 75 kg, saved. </summary>
