@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
@@ -16,7 +18,8 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// <summary>
     /// A 30 m sprint profile (LFV) through LaserCalc and ForceVelocitySprint from the laser's
     /// samples (100 Hz, [timestamp, distance in mm, velocity]): taken live on the simulated laser
-    /// under the seeded LFV condition, or recalculated from stored samples.
+    /// under the seeded LFV condition and recalculated after a restart, or recalculated from
+    /// stored samples.
     /// </summary>
     public class LaserSprintTests
     {
@@ -41,34 +44,51 @@ namespace Privivia.ObdeRex.Tests.Calc
         [Fact]
         public async Task SprintGivesPeakVelocityTimeOverThirtyMetresAndTheModelsTopSpeed()
         {
-            using var link = await JumpTestTests.MatLink();
-            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Lfv, TriggerType.Automatic, (UnitLink.LaserMseId, UnitLink.LaserMainboard));
-            step.Template.SetProperty("TotalDistance", "30");
-            step.Template.SetProperty("StartMode", ((int)StartModes.SprintStartBasic).ToString());
-            var test = await Lab.Live(step, link.Unit<LaserUnit>(), (type, s) => new SpeedTest(type, s), sensor =>
+            SpeedTest test;
+            using (var link = await JumpTestTests.MatLink())
             {
-                // Standing on the start line for a second, then running off at 11000 on the usual
-                // sprint model: top speed 9 m/s, reached with a time constant of 1.2 s. 20 readings
-                // a packet, as the laser sends them: a count, then [timestamp(4), distance(4)] each.
-                for (var first = 10000; first < 16000; first += 200)
+                var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Lfv, TriggerType.Automatic, (UnitLink.LaserMseId, UnitLink.LaserMainboard));
+                step.Template.SetProperty("TotalDistance", "30");
+                step.Template.SetProperty("StartMode", ((int)StartModes.SprintStartBasic).ToString());
+                test = await Lab.Live(step, link.Unit<LaserUnit>(), (type, s) => new SpeedTest(type, s), sensor =>
                 {
-                    var packet = new List<byte> { 20 };
-                    for (var t = first; t < first + 200; t += 10)
+                    // Standing on the start line for a second, then running off at 11000 on the
+                    // usual sprint model: top speed 9 m/s, reached with a time constant of 1.2 s.
+                    // 20 readings a packet, as the laser sends them: a count, then
+                    // [timestamp(4), distance(4)] each.
+                    for (var first = 10000; first < 16000; first += 200)
                     {
-                        var run = Math.Max(0, t - 11000) / 1000.0;
-                        packet.AddRange(BitConverter.GetBytes(t));
-                        packet.AddRange(BitConverter.GetBytes((int)Math.Round(9000 * (run - 1.2 * (1 - Math.Exp(-run / 1.2))))));
+                        var packet = new List<byte> { 20 };
+                        for (var t = first; t < first + 200; t += 10)
+                        {
+                            var run = Math.Max(0, t - 11000) / 1000.0;
+                            packet.AddRange(BitConverter.GetBytes(t));
+                            packet.AddRange(BitConverter.GetBytes((int)Math.Round(9000 * (run - 1.2 * (1 - Math.Exp(-run / 1.2))))));
+                        }
+
+                        sensor.ProcessData(packet.ToArray());
                     }
+                });
 
-                    sensor.ProcessData(packet.ToArray());
-                }
-            });
+                Scored(test);
+            }
 
-            var sprint = Assert.Single(test.Results.Cast<SpeedTestResult>().Where(r => r.Basic));
+            // Stored, read back after a restart and recalculated from the laser's samples.
+            await new AppBootstrapper().Start();
+            var stored = (SpeedTest)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            stored.Recalculate();
+            Scored(stored);
+            Assert.NotEqual(Basic(test).SpeedTestResultId, Basic(stored).SpeedTestResultId);
+        }
+
+        private static SpeedTestResult Basic(SpeedTest test) => Assert.Single(test.Results.Cast<SpeedTestResult>().Where(r => r.Basic));
+
+        private static void Scored(SpeedTest test)
+        {
             // 30 m are reached 4.51 s after the start; the start is found 40 ms early, where the
             // smoothed velocity first rises.
-            Assert.Equal(8.8, sprint.PeakVelocity, 1);
-            Assert.Equal(4.55, sprint.RunTime, 2);
+            Assert.Equal(8.8, Basic(test).PeakVelocity, 1);
+            Assert.Equal(4.55, Basic(test).RunTime, 2);
             Assert.InRange(test.ForceVelocitySprint.MaxV, 8.8, 9.0);
         }
 
