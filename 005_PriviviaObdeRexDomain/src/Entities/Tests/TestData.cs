@@ -215,14 +215,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         /// <summary>
         /// Caches one live sample in RawData under its timestamp; samples arrive from pool threads,
-        /// so the collection is written under the lock the tests read it under.
+        /// so the collection is made (on the first sample) and written under the lock the tests read
+        /// it under.
         /// </summary>
         public void EnqueueValue(int timestamp, object[] data)
         {
-            var rawData = RawData;
             lock (TestBase._myLock)
             {
-                rawData[timestamp] = data;
+                RawData[timestamp] = data;
             }
         }
 
