@@ -15,7 +15,8 @@ namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
     /// Contacts on the simulated contact mat under the seeded CT condition, taken live
-    /// ([timestamp, 1 = falling (contact) / 0 = rising (release)]).
+    /// ([timestamp, 1 = falling (contact) / 0 = rising (release)]), then recalculated from the
+    /// stored edges after a restart.
     /// </summary>
     public class ContactTimeTests
     {
