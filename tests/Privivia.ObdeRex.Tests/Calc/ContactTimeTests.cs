@@ -1,42 +1,52 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
-    /// Contacts on a trigger mat: a stored test is recalculated from the mat's edges
-    /// ([timestamp, 1 = falling (contact) / 0 = rising (release)]).
+    /// Contacts on the simulated contact mat under the seeded CT condition, taken live
+    /// ([timestamp, 1 = falling (contact) / 0 = rising (release)]), then recalculated from the
+    /// stored edges after a restart.
     /// </summary>
     public class ContactTimeTests
     {
         [Fact]
-        public void ContactsGiveTimesFrequencyAndAverageAndAContactUnderTheMinimumIsDropped()
+        public async Task ContactsGiveTimesFrequencyAndAverageAndAContactUnderTheMinimumIsDropped()
         {
-            Lab.Services();
-            var mat = Lab.Unit(9, nameof(TriggerUnit));
-            var step = Lab.Step(TypeOfTest.ContactTimeTest, TestConditionCode.Ct, "CT", TriggerType.Automatic, mat);
-            step.Template.SetProperty("MinContactTime", "50");
-            var test = new ContactTimeTest(Lab.Type(TypeOfTest.ContactTimeTest), step);
-            Lab.Set(test, nameof(TestBase.TestId), 7);
-            test.Person = new Person(1);
-            test.TimestampOffset = 1000;
-            Lab.Stored(test, mat, new[]
+            ContactTimeTest test;
+            using (var link = await JumpTestTests.MatLink())
             {
-                new object[] { 1000, (byte)1 }, new object[] { 1200, (byte)0 },
-                new object[] { 1500, (byte)1 }, new object[] { 1530, (byte)0 },
-                new object[] { 2000, (byte)1 }, new object[] { 2250, (byte)0 },
-            });
+                var step = Lab.SeededStep(TypeOfTest.ContactTimeTest, TestConditionCode.Ct, TriggerType.Automatic, (UnitLink.MatMseId, UnitLink.MatMainboard));
+                step.Template.SetProperty("MinContactTime", "50");
+                test = await Lab.Live(step, link.Unit<IrMatUnit>(), (type, s) => new ContactTimeTest(type, s), mat =>
+                    mat.ProcessData(JumpTestTests.Edges((1000, 1), (1200, 0), (1500, 1), (1530, 0), (2000, 1), (2250, 0))));
+                test.CalculateResults();
+                Scored(test);
+            }
 
-            test.Recalculate();
-            test.CalculateResults();
+            // Stored, read back after a restart and recalculated from the mat's edges.
+            await new AppBootstrapper().Start();
+            var stored = (ContactTimeTest)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            stored.Recalculate();
+            stored.CalculateResults();
+            Scored(stored);
+            Assert.DoesNotContain(((ContactTimeTestResult)test.Results[0]).ContactTimeTestResultId,
+                stored.Results.Cast<ContactTimeTestResult>().Select(c => c.ContactTimeTestResultId));
+        }
 
-            var contacts = test.Results.Cast<ContactTimeTestResult>().ToList();
+        private static void Scored(ContactTimeTest test)
+        {
+            var contacts = test.Results.Cast<ContactTimeTestResult>().OrderBy(c => c.RunningNumber).ToList();
             Assert.Equal(new[] { 200, 250 }, contacts.Select(c => c.ContactTime));
             Assert.Equal(new[] { 0, 1000 }, contacts.Select(c => c.Time));
             Assert.Equal(1.25, test.TotalTime, 3);
