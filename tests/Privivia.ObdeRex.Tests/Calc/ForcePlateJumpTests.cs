@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
-using Privivia.ObdeRex.Domain.Entities.Sensors;
-using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
@@ -35,24 +32,17 @@ namespace Privivia.ObdeRex.Tests.Calc
                 link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
                 await link.StartAsync();
                 var step = Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Rj, TriggerType.Manual, (3, 0));
-                var plate = (TemplateUnit)step.Template.UnitTypes[0];
-                plate.PreferredUnit = link.Unit<ForcePlateUnit>();
-                test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
-                test.UnitTypesList = step.Template.UnitTypes;
-                var sensor = (ForcePlateSensor)plate.PreferredSensor;
-
-                Assert.Equal(TestStartResult.NoError, test.Start());
-                Assert.True(SpinWait.SpinUntil(() => Lab.Attached(sensor), 5000));
                 // Standing still (75 kg) to be weighed, a push that only starts the series, then
                 // 200 ms contacts at 2.5, 2.0 and 1.4 body weights after 400 ms flights; the last
                 // push is too weak to lift the athlete 2 cm. Then standing again.
                 var weight = 75 * 9.80665f;
                 var phases = new[] { (1200, 1f), (200, 2.5f), (400, 0f), (200, 2.5f), (400, 0f), (200, 2.0f), (400, 0f), (200, 1.4f), (400, 0f), (400, 1f) };
                 var forces = phases.SelectMany(p => Enumerable.Repeat(p.Item2 * weight, p.Item1 / 5)).ToList();
-                for (var i = 0; i < forces.Count; i += 20)
-                    sensor.ProcessData(Packet(i * 5, forces.Skip(i).Take(20)));
-                await test.Stop();
-                Assert.True(test.SaveAll());
+                test = await Lab.Live(step, link.Unit<ForcePlateUnit>(), (type, s) => new JumpTest(type, s), sensor =>
+                {
+                    for (var i = 0; i < forces.Count; i += 20)
+                        sensor.ProcessData(Packet(i * 5, forces.Skip(i).Take(20)));
+                });
             }
 
             var live = Jumps(test);

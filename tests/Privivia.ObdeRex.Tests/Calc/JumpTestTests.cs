@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
-using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Tests.Net;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
-using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Xunit;
@@ -80,18 +77,7 @@ namespace Privivia.ObdeRex.Tests.Calc
         {
             Assert.True(await link.AllStored());
             var step = Lab.SeededStep(TypeOfTest.JumpTest, condition, TriggerType.Automatic, (UnitLink.MatMseId, UnitLink.MatMainboard));
-            var mat = (TemplateUnit)step.Template.UnitTypes[0];
-            mat.PreferredUnit = link.Unit<IrMatUnit>();
-            var test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
-            test.UnitTypesList = step.Template.UnitTypes;
-            var sensor = (TriggerSensor)mat.PreferredSensor;
-
-            Assert.Equal(TestStartResult.NoError, test.Start());
-            Assert.True(SpinWait.SpinUntil(() => Lab.Attached(sensor), 5000));
-            sensor.ProcessData(Edges(edges));
-            await test.Stop();
-            Assert.True(test.SaveAll());
-            return test;
+            return await Lab.Live(step, link.Unit<IrMatUnit>(), (type, s) => new JumpTest(type, s), sensor => sensor.ProcessData(Edges(edges)));
         }
 
         [Fact]
