@@ -29,19 +29,17 @@ namespace Privivia.ObdeRex
 	{
 		private readonly SimpleContainer _container = new SimpleContainer();
 
-		public AppBootstrapper()
-		{
-			IoC.GetInstance = GetInstance;
-			IoC.GetAllInstances = GetAllInstances;
-			IoC.BuildUp = BuildUp;
-		}
-
 		/// <summary>
 		/// Registers the services, then starts them in order.
 		/// </summary>
 		public async Task Start()
 		{
+			// IoC answers from this container once it holds the services, as Caliburn's own start
+			// does: threads of an earlier start keep asking it until then.
 			Configure();
+			IoC.GetInstance = GetInstance;
+			IoC.GetAllInstances = GetAllInstances;
+			IoC.BuildUp = BuildUp;
 
 			// Texts looked up by key alone (Translation, the views) are Privivia.Resources': the
 			// localisation's default assembly.
