@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Caliburn.Micro;
+using Castle.Core.Logging;
 using Privivia.ObdeRex.Controls;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.System;
@@ -19,7 +20,8 @@ namespace Privivia.ObdeRex.Tests.Controls
         {
             CultureInfo.CurrentCulture = new CultureInfo(name);
             var settings = new MlSettings { UiCulture = new Language { Name = name } };
-            IoC.GetInstance = (type, key) => settings;
+            // The logger too: network threads of an earlier test's program log as they end.
+            IoC.GetInstance = (type, key) => type == typeof(ILogger) ? NullLogger.Instance : settings;
         }
 
         public void Dispose()
