@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
@@ -35,8 +33,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             }
 
             // Stored, read back after a restart and recalculated from the mat's edges.
-            await new AppBootstrapper().Start();
-            var stored = (ContactTimeTest)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = (ContactTimeTest)await Lab.Restarted(test);
             stored.Recalculate();
             stored.CalculateResults();
             Scored(stored);

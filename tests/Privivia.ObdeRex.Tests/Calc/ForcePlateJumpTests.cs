@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Tests.Net;
 using Xunit;
@@ -45,18 +43,16 @@ namespace Privivia.ObdeRex.Tests.Calc
                 });
             }
 
-            var live = Jumps(test);
+            var live = JumpTestTests.Jumps(test);
             Assert.Equal(2, live.Length);
             var first = test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).First();
             Assert.Equal(205, first.ContactTime);
             Assert.Equal(10.7f, first.Height, 1);
 
-            await new AppBootstrapper().Start();
-            IoC.Get<IAppDataManager>().GetTest(test.TestId).Recalculate();
+            (await Lab.Restarted(test)).Recalculate();
 
-            await new AppBootstrapper().Start();
-            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
-            Assert.Equal(live, Jumps(stored));
+            var stored = await Lab.Restarted(test);
+            Assert.Equal(live, JumpTestTests.Jumps(stored));
             Assert.DoesNotContain(first.JumpTestResultId, stored.Results.Cast<JumpTestResult>().Select(j => j.JumpTestResultId));
         }
 
@@ -70,9 +66,5 @@ namespace Privivia.ObdeRex.Tests.Calc
                     bytes.AddRange(BitConverter.GetBytes((int)(force / 4 * 10000)));
             return bytes.ToArray();
         }
-
-        private static object[] Jumps(ITestBase test) =>
-            test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start)
-                .Select(j => (object)(j.Start, j.End, j.ContactTime, j.FlightTime, Math.Round(j.Height, 2))).ToArray();
     }
 }

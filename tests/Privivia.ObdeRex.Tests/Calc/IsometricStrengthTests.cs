@@ -36,12 +36,10 @@ namespace Privivia.ObdeRex.Tests.Calc
             test.Results.Add(new IsometricStrengthTestResult(test) { Start = 1000, End = 2000, MaximumForce = -1, Side = TestSide.Left });
             Assert.True(test.SaveAll());
 
-            await new AppBootstrapper().Start();
-            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = await Lab.Restarted(test);
             stored.Recalculate(Assert.Single(stored.Results));
 
-            await new AppBootstrapper().Start();
-            stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            stored = await Lab.Restarted(test);
             return Assert.IsType<IsometricStrengthTestResult>(Assert.Single(IoC.Get<IAppDataManager>().GetTestResults(stored)));
         }
 

@@ -1,10 +1,8 @@
 using System.Threading.Tasks;
 using C1.WPF.Excel;
-using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.TestExport;
 using Privivia.ObdeRex.Domain.Entities.Tests;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Xunit;
 
@@ -21,8 +19,7 @@ namespace Privivia.ObdeRex.Tests.Calc
                 test = await JumpTestTests.LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (2000, 0), (2450, 1), (4000, 0), (4550, 1));
             }
 
-            await new AppBootstrapper().Start();
-            var stored = (TestBase)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = await Lab.Restarted(test);
             stored.Recalculate();
             var book = new C1XLBook();
 

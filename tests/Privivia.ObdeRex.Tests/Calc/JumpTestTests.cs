@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Caliburn.Micro;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Tests.Net;
 using Privivia.ObdeRex.Domain.Entities.Enums;
@@ -91,20 +89,18 @@ namespace Privivia.ObdeRex.Tests.Calc
                 test = await LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (3000, 0), (3400, 1), (5000, 0), (5600, 1));
             }
 
-            await new AppBootstrapper().Start();
-            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = await Lab.Restarted(test);
             stored.Recalculate();
             var recalculated = stored.Results.Cast<JumpTestResult>().Select(j => j.JumpTestResultId).ToList();
 
-            await new AppBootstrapper().Start();
-            stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            stored = await Lab.Restarted(test);
             Assert.Equal(2, Jumps(test).Length);
             Assert.Equal(Jumps(test), Jumps(stored));
             Assert.Equal(recalculated, stored.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).Select(j => j.JumpTestResultId));
             Assert.DoesNotContain(test.Results.Cast<JumpTestResult>().First().JumpTestResultId, recalculated);
         }
 
-        private static object[] Jumps(ITestBase test) =>
-            test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).Select(j => (object)(j.Start, j.FlightTime, j.Height)).ToArray();
+        internal static object[] Jumps(ITestBase test) =>
+            test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).Select(j => (object)(j.Start, j.End, j.ContactTime, j.FlightTime, j.Height)).ToArray();
     }
 }

@@ -117,6 +117,13 @@ namespace Privivia.ObdeRex.Tests.Calc
             return test;
         }
 
+        /// <summary> The test loaded back after a new start of the program. </summary>
+        public static async Task<TestBase> Restarted(ITestBase test)
+        {
+            await new AppBootstrapper().Start();
+            return (TestBase)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+        }
+
         /// <summary> A new athlete of 75 kg, saved. </summary>
         public static Person Athlete()
         {

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Person;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
@@ -74,8 +72,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             }
 
             // Stored, read back after a restart and recalculated from the laser's samples.
-            await new AppBootstrapper().Start();
-            var stored = (SpeedTest)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = (SpeedTest)await Lab.Restarted(test);
             stored.Recalculate();
             Scored(stored);
             Assert.NotEqual(Basic(test).SpeedTestResultId, Basic(stored).SpeedTestResultId);

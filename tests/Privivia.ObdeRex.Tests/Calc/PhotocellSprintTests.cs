@@ -60,8 +60,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 4500, Basic = true });
             Assert.True(test.SaveAll());
 
-            await new AppBootstrapper().Start();
-            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = await Lab.Restarted(test);
             stored.Recalculate();
 
             var splits = stored.Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult).OrderBy(r => r.Distance).ToList();

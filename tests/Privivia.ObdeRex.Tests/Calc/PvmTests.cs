@@ -28,8 +28,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.Empty(test.Results);
             Assert.True(test.SaveAll());
 
-            await new AppBootstrapper().Start();
-            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = await Lab.Restarted(test);
             stored.Recalculate();
 
             Assert.Empty(stored.Results);

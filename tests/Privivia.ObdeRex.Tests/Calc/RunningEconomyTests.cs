@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
@@ -10,7 +9,6 @@ using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Tests.Net;
 using Xunit;
@@ -49,8 +47,7 @@ namespace Privivia.ObdeRex.Tests.Calc
                 Assert.True(test.SaveAll());
             }
 
-            await new AppBootstrapper().Start();
-            var stored = IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = await Lab.Restarted(test);
             stored.Recalculate();
             Assert.Equal(Expected, Strides(stored));
         }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Template;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using C1.WPF.Excel;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
@@ -63,8 +61,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             test.Results.Add(new IsometricStrengthTestResult(test) { Start = 1000, End = 1999, Side = TestSide.Left });
             Assert.True(test.SaveAll());
 
-            await new AppBootstrapper().Start();
-            var stored = (TestBase)IoC.Get<IAppDataManager>().GetTest(test.TestId);
+            var stored = await Lab.Restarted(test);
             var path = Path.Combine(Path.GetTempPath(), $"force-{Guid.NewGuid():N}.c3d");
             new AdvancedTestExport(stored) { Start = 1000, End = 1999 }.SaveAs("c3d", path, new List<object> { true, 1000 });
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Person;
@@ -11,7 +10,6 @@ using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
-using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
@@ -53,13 +51,6 @@ namespace Privivia.ObdeRex.Tests.Reports
             return (tests, Text(report));
         }
 
-        /// <summary> The test loaded back after a new start of the program. </summary>
-        private static async Task<TestBase> Restarted(ITestBase test)
-        {
-            await new AppBootstrapper().Start();
-            return (TestBase)IoC.Get<IAppDataManager>().GetTest(test.TestId);
-        }
-
         /// <summary>
         /// A test the program took on a new template of the seeded type and condition (on the unit
         /// the user chose, the program started already where one is chosen), saved with its
@@ -90,7 +81,7 @@ namespace Privivia.ObdeRex.Tests.Reports
         /// <summary> A saved test loaded back after a new start, as a stored test's report is made. </summary>
         private static async Task<TestBase> Stored<T>(TypeOfTest type, TestConditionCode condition, byte mseId,
             byte mainboardId, Func<T, IEnumerable<ITestResult>> results, IEnumerable<object[]> samples = null) where T : TestBase =>
-            await Restarted(await Saved(type, condition, mseId, mainboardId, results, samples));
+            await Lab.Restarted(await Saved(type, condition, mseId, mainboardId, results, samples));
 
         /// <summary> Lifts saved on the simulated encoder the user chose, loaded back after a new start. </summary>
         private static async Task<TestBase> Lifts(Func<DynamicStrengthTest, IEnumerable<ITestResult>> results, IEnumerable<object[]> samples = null)
@@ -102,7 +93,7 @@ namespace Privivia.ObdeRex.Tests.Reports
                 await link.StartAsync();
                 test = await Saved(TypeOfTest.DynamicStregthTest, TestConditionCode.Con, 1, 0, results, samples, link.Unit<EncoderUnit>());
             }
-            return await Restarted(test);
+            return await Lab.Restarted(test);
         }
 
         [Fact]
@@ -114,7 +105,7 @@ namespace Privivia.ObdeRex.Tests.Reports
                 // Standing on the mat, then jumps of 500 ms and 450 ms flight.
                 test = await JumpTestTests.LiveOnTheMat(link, TestConditionCode.BilateralSquatJump, (1000, 1), (1300, 0), (1800, 1), (2200, 0), (2650, 1));
             }
-            var stored = await Restarted(test);
+            var stored = await Lab.Restarted(test);
             Assert.Equal(2, stored.Results.Count);
 
             var (content, text) = await Report(new JumpReportComposer(), stored);
