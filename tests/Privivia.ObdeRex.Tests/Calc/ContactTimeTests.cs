@@ -1,11 +1,13 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
@@ -14,7 +16,7 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// <summary>
     /// Contacts on the simulated contact mat under the seeded CT condition, taken live
     /// ([timestamp, 1 = falling (contact) / 0 = rising (release)]), then recalculated from the
-    /// stored edges after a restart.
+    /// stored edges after a restart; the recalculated results stay stored.
     /// </summary>
     public class ContactTimeTests
     {
@@ -37,9 +39,26 @@ namespace Privivia.ObdeRex.Tests.Calc
             stored.Recalculate();
             stored.CalculateResults();
             Scored(stored);
-            Assert.DoesNotContain(((ContactTimeTestResult)test.Results[0]).ContactTimeTestResultId,
-                stored.Results.Cast<ContactTimeTestResult>().Select(c => c.ContactTimeTestResultId));
+            var recalculated = Ids(stored);
+            Assert.DoesNotContain(((ContactTimeTestResult)test.Results[0]).ContactTimeTestResultId, recalculated);
+
+            // A test taken next in the same program session is stored too.
+            var manualStep = Lab.SeededStep(TypeOfTest.ManualTest, TestConditionCode.MuscleFunction, TriggerType.Manual);
+            var manual = new ManualTest((TestType)manualStep.Template.TestType, manualStep) { Person = Lab.Athlete() };
+            manual.Start();
+            await manual.Stop();
+            manual.SaveAll();
+
+            // After another restart the recalculated results are the stored ones.
+            var again = (ContactTimeTest)await Lab.Restarted(test);
+            again.CalculateResults();
+            Scored(again);
+            Assert.Equal(recalculated, Ids(again));
+            Assert.Single(IoC.Get<IAppDataManager>().GetTestResults(IoC.Get<IAppDataManager>().GetTest(manual.TestId)));
         }
+
+        private static int[] Ids(ContactTimeTest test) =>
+            test.Results.Cast<ContactTimeTestResult>().Select(c => c.ContactTimeTestResultId).OrderBy(i => i).ToArray();
 
         private static void Scored(ContactTimeTest test)
         {

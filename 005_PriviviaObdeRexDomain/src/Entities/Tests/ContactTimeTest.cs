@@ -325,9 +325,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     ProcessIrMat(e, templateUnit);
                 }
 
-                // Finalization runs only when there was data; the method reports true in every
-                // branch that reaches here.
-                FinalizeRecalculation(null);
+                // The base Recalculate finalizes once the replay is done.
             }
 
 
