@@ -1016,16 +1016,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 {				
                     // No stored record exists, so the same values Find searched with are stored on
                     // this unit, along with firmware and serial.
-                    FindOrAdd(this, "LotNumber0", data[22], false);
-                    FindOrAdd(this, "LotNumber1", data[23], false);
-                    FindOrAdd(this, "LotNumber2", data[24], false);
-                    FindOrAdd(this, "LotNumber3", data[25], false);
-                    FindOrAdd(this, "LotNumber4", data[26], false);
-                    FindOrAdd(this, "LotNumber5", data[27], false);
-                    FindOrAdd(this, "WaferNumber", data[28], false);
+                    FindOrAdd(this, "LotNumber0", data[22], true);
+                    FindOrAdd(this, "LotNumber1", data[23], true);
+                    FindOrAdd(this, "LotNumber2", data[24], true);
+                    FindOrAdd(this, "LotNumber3", data[25], true);
+                    FindOrAdd(this, "LotNumber4", data[26], true);
+                    FindOrAdd(this, "LotNumber5", data[27], true);
+                    FindOrAdd(this, "WaferNumber", data[28], true);
 
-                    FindOrAdd(this, "CoordinateX", BitConverter.ToUInt16(data, 29), false);
-                    FindOrAdd(this, "CoordinateY", BitConverter.ToUInt16(data, 31), false);
+                    FindOrAdd(this, "CoordinateX", BitConverter.ToUInt16(data, 29), true);
+                    FindOrAdd(this, "CoordinateY", BitConverter.ToUInt16(data, 31), true);
                     FindOrAdd(this, "FirmwareVersion", BitConverter.ToUInt16(data, 7), true);
                     SerialNumber = BitConverter.ToUInt32(data, 16);
 
