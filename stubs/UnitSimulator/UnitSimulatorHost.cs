@@ -81,6 +81,7 @@ namespace UnitSimulator
                     return;
                 }
 
+                Units.ForEach(u => u.Enrolled = false);
                 _stream = client.GetStream();
                 var buffer = new List<byte>();
                 var read = new byte[4096];

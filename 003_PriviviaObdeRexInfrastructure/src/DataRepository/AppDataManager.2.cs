@@ -197,7 +197,7 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
                     }
 
                     // Only units whose UnitType equals the requested type are returned.
-                    units.AddRange(unitsInDb.ToList().Where(t => t.UnitType == unitType));
+                    units.AddRange(unitsInDb.ToList().Where(t => Equals(t.UnitType, unitType)));
                 }
             }
             catch (Exception e)

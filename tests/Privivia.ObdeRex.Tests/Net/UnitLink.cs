@@ -20,7 +20,7 @@ namespace Privivia.ObdeRex.Tests.Net
     {
         public const byte MatMseId = 7, MatMainboard = 21, LaserMseId = 12, LaserMainboard = 40;
 
-        public UnitSimulatorHost Simulator { get; } = new UnitSimulatorHost();
+        public UnitSimulatorHost Simulator { get; private set; } = new UnitSimulatorHost();
         public SimulatedUnit SimDsu { get; }
         public SimulatedUnit SimMat { get; }
         public AppBootstrapper Bootstrapper { get; private set; }
@@ -48,6 +48,25 @@ namespace Privivia.ObdeRex.Tests.Net
             NetProxy = (NetProxy)IoC.Get<INetProxy>();
             await AllStored();
             return this;
+        }
+
+        /// <summary>
+        /// A new start of the program; with switchedOff, the Dsu was switched off and on before it
+        /// (a new simulator, on a new port, with the same units).
+        /// </summary>
+        public Task<UnitLink> Restart(bool switchedOff)
+        {
+            Bootstrapper.Stop();
+            if (switchedOff)
+            {
+                Simulator.Dispose();
+                var units = Simulator.Units;
+                Simulator = new UnitSimulatorHost { DataRecord = Simulator.DataRecord };
+                Simulator.Units.AddRange(units);
+                Simulator.Start();
+            }
+
+            return StartAsync();
         }
 
         public T Unit<T>() where T : class, IUnit => NetProxy.Units.OfType<T>().FirstOrDefault();

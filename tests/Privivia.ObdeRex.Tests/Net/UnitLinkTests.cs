@@ -1,7 +1,9 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Domain.Services.Tools;
@@ -12,7 +14,7 @@ namespace Privivia.ObdeRex.Tests.Net
     public class UnitLinkTests
     {
         [Fact]
-        public async Task StartConnectsTheDsuAndBothUnitsAndStoresThem()
+        public async Task StartConnectsTheDsuAndBothUnitsAndStoresThemAndFindsThemAgainOnARestart()
         {
             using var link = await new UnitLink().StartAsync();
 
@@ -25,6 +27,17 @@ namespace Privivia.ObdeRex.Tests.Net
             using var session = NHibernateHelper.GetSession();
             var rows = units.Select(u => session.Get<Unit>(u.UnitId)).ToList();
             Assert.Equal(new[] { ("Dsu", 40001u), ("IrMatUnit", 10001u), ("LaserUnit", 10002u) }, rows.Select(r => (r.UnitType.TypeName, r.SerialNumber)));
+
+            // Restarted with the Dsu left on, then after it was switched off and on: the same
+            // units come back, no row is added, and the settings are saved after them.
+            var stored = session.QueryOver<Unit>().RowCount();
+            foreach (var switchedOff in new[] { false, true })
+            {
+                await link.Restart(switchedOff);
+                Assert.Equal(units.Select(u => u.UnitId), link.NetProxy.Units.OrderBy(u => u.Port).Select(u => u.UnitId));
+                Assert.Equal(stored, session.QueryOver<Unit>().RowCount());
+                Assert.True(IoC.Get<IAppDataManager>().Persist(IoC.Get<ISystemSettings>()));
+            }
         }
 
         [Fact]

@@ -1037,8 +1037,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
         /// <summary>
         /// Uses the same matching rule as FindDbUnit, on this unit's Channel. Every matching unit
-        /// has its Properties replaced by the given list, added directly without AddProperty, so
-        /// each property's Unit reference is not changed. The last match is returned, or null.
+        /// has its Properties replaced by the given list, added through AddProperty, so each
+        /// property's Unit reference is set to it. The last match is returned, or null.
         /// </summary>
         protected Unit Find(IUnitType unitType, List<IUnitProperty> properties)
         {
@@ -1072,7 +1072,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 {
                     retVal = (Unit) u;
                     retVal.Properties.Clear();
-                    retVal.Properties.AddRange(properties);
+                    properties.ForEach(retVal.AddProperty);
                 }
             }
 
