@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -11,7 +12,9 @@ using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
+using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
@@ -19,59 +22,80 @@ namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
     /// Double poling on force poles: each pole is the seeded force-pole unit type of the poling test
-    /// type, made of a force unit and an IMU; the pole sensor takes their samples (200 Hz).
+    /// type, made of an enrolled force unit and IMU; the pole sensor takes their samples (200 Hz).
+    /// The template is saved with its poles, and the test stored and read back after a restart.
     /// </summary>
     public class PolingTests
     {
         [Fact]
-        public async Task PushesOnBothPolesGiveTheirForcesAndDurations()
+        public async Task PushesOnTheForcePolesOfASavedTemplateAreStoredAndReadBackAfterARestart()
         {
-            await new AppBootstrapper().Start();
-            var dataManager = IoC.Get<IAppDataManager>();
-            var step = Lab.SeededStep(TypeOfTest.PolingTest, TestConditionCode.InclinedSkiing, TriggerType.Manual);
-            var poles = new[] { BodySide.Left, BodySide.Right }.Select(side =>
+            PolingTest test;
+            (BodySide, string)[] poleUnits;
+            using (var link = new UnitLink())
             {
-                var pole = new CombinedTemplateUnit
+                for (byte port = 3; port < 7; port++)
+                    link.Simulator.AddUnit("Pole", port % 2 == 1 ? (byte)14 : (byte)4, 0, port);
+                link.Simulator.DataRecord = (unit, sample) => new byte[] { 0 };
+                await link.StartAsync();
+                var step = Lab.SeededStep(TypeOfTest.PolingTest, TestConditionCode.InclinedSkiing, TriggerType.Manual);
+                var units = new IUnit[][] { link.NetProxy.Units.OfType<FcwUnit>().ToArray(), link.NetProxy.Units.OfType<ImuUnit>().ToArray() };
+                var poles = new[] { BodySide.Left, BodySide.Right }.Select(side =>
                 {
-                    CombinedUnitType = ((TestType)step.Template.TestType).CombinedUnitTypes.Single(),
-                    IsPrimary = true, Side = side, Template = step.Template,
-                };
-                foreach (var (mseId, unit) in new (byte, Unit)[] { (14, new FcwUnit()), (4, new ImuUnit()) })
-                {
-                    unit.UnitType = dataManager.GetUnitType(mseId, 0);
-                    pole.TemplateUnits.Add(new TemplateUnit { UnitType = unit.UnitType, PreferredUnit = unit, Template = step.Template });
-                }
-                pole.CreateSensor();
-                step.Template.CombinedUnitTypes.Add(pole);
-                return pole;
-            }).ToList();
-            var test = new PolingTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete() };
-            test.UnitTypesList = poles.SelectMany(p => p.TemplateUnits).ToList();
-            Assert.Equal(TestStartResult.NoError, test.Start());
-            Assert.True(await UnitLink.Until(() => poles.All(p => Lab.Attached((Sensor)p.PreferredSensor))));
+                    var pole = new CombinedTemplateUnit
+                    {
+                        CombinedUnitType = ((TestType)step.Template.TestType).CombinedUnitTypes.Single(),
+                        IsPrimary = true, Side = side, Template = step.Template,
+                    };
+                    foreach (var unit in units)
+                        pole.TemplateUnits.Add(new TemplateUnit { UnitType = unit[0].UnitType, CombinedTempUnit = pole, PartialUnit = true });
+                    pole.CreateSensor();
+                    step.Template.CombinedUnitTypes.Add(pole);
+                    return pole;
+                }).ToList();
+                IoC.Get<IAppDataManager>().TemplateSave(step.Template);
+                // The user picks a force unit and an IMU for each pole of the saved template.
+                foreach (var (pole, i) in poles.Select((p, i) => (p, i)))
+                    foreach (var (templateUnit, unit) in pole.TemplateUnits.Cast<TemplateUnit>().Zip(units))
+                        templateUnit.PreferredUnit = unit[i];
+                poleUnits = PoleUnits(poles);
+                test = new PolingTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+                test.UnitTypesList = step.Template.UnitTypes;
+                Assert.Equal(TestStartResult.NoError, test.Start());
+                Assert.True(await UnitLink.Until(() => poles.All(p => Lab.Attached((Sensor)p.PreferredSensor))));
 
-            // Three pushes a second apart: a half sine of 300 ms to 200 N on the left and 150 N on
-            // the right, the IMU upright and still.
-            for (var t = 1000; t < 4600; t += 5)
-                foreach (var (pole, peak) in poles.Zip(new[] { 200f, 150f }))
-                {
-                    var sensor = (ForcePoleSensor)pole.PreferredSensor;
-                    var phase = (t - 1000) % 1000;
-                    sensor.ProcessSensorData(new object[] { t, phase < 300 ? peak * (float)Math.Sin(Math.PI * phase / 300) : 0f }, (Sensor)pole.TemplateUnits[0].PreferredSensor);
-                    sensor.ProcessSensorData(new object[] { t, 0f, 0f, 1f, 0f, 0f, 0f }, (Sensor)pole.TemplateUnits[1].PreferredSensor);
-                }
-            await test.Stop();
+                // Four pushes a second apart: a half sine of 250 ms to 240 N on the left and 180 N
+                // on the right, the IMU upright and still.
+                for (var t = 1000; t < 4600; t += 5)
+                    foreach (var (pole, peak) in poles.Zip(new[] { 240f, 180f }))
+                    {
+                        var sensor = (ForcePoleSensor)pole.PreferredSensor;
+                        var phase = (t - 1000) % 1000;
+                        sensor.ProcessSensorData(new object[] { t, phase < 250 ? peak * (float)Math.Sin(Math.PI * phase / 250) : 0f }, (Sensor)pole.TemplateUnits[0].PreferredSensor);
+                        sensor.ProcessSensorData(new object[] { t, 0f, 0f, 1f, 0f, 0f, 0f }, (Sensor)pole.TemplateUnits[1].PreferredSensor);
+                    }
+                await test.Stop();
+                Assert.True(test.SaveAll());
+            }
 
-            // Each push from its first sample over 10 N to its first below: peak, mean (2/π of the
-            // peak), impulse (mean × duration, N·s), forward force as the force (pole upright).
-            var pushes = test.Results.Cast<PolingTestResult>().ToList();
-            Assert.Equal(new[] { 1, 2, 3 }, pushes.Select(p => p.Number));
-            Assert.All(pushes, p =>
-            {
-                Assert.Equal((200f, 295, 127.3, 37.5), (p.ForceLeftPeak, p.PushOffDurationLeft, Math.Round(p.ForceLeftAvg, 1), Math.Round(p.ForceLeft, 1)));
-                Assert.Equal((150f, 285, 98.6, 28.0), (p.ForceRightPeak, p.PushOffDurationRight, Math.Round(p.ForceRightAvg, 1), Math.Round(p.ForceRight, 1)));
-                Assert.Equal(100, p.FfIndexLeft);
-            });
+            // Each push from its first sample over 10 N to its first below: peak, duration, mean,
+            // impulse (mean × duration, N·s), forward force as the force (pole upright).
+            var live = Pushes(test);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, live.Select(p => p.Number));
+            Assert.All(live, p => Assert.Equal((240f, 245, 152.74, 37.35, 180f, 245, 114.55, 28.01),
+                (p.ForceLeftPeak, p.PushOffDurationLeft, p.LeftAvg, p.Left, p.ForceRightPeak, p.PushOffDurationRight, p.RightAvg, p.Right)));
+
+            var stored = (PolingTest)await Lab.Restarted(test);
+            Assert.Equal(poleUnits, PoleUnits(stored.ProtocolStep.Template.CombinedUnitTypes));
+            Assert.Equal(live, Pushes(stored));
         }
+
+        /// <summary> Each pole's side with the ids of its units, left first. </summary>
+        private static (BodySide, string)[] PoleUnits(IEnumerable<ITemplateUnit> poles) =>
+            poles.OrderBy(p => p.Side).Select(p => (p.Side, string.Join(",", p.TemplateUnits.Select(u => u.PreferredUnit.UnitId)))).ToArray();
+
+        private static (int Number, float ForceLeftPeak, int PushOffDurationLeft, double LeftAvg, double Left, float ForceRightPeak, int PushOffDurationRight, double RightAvg, double Right)[] Pushes(PolingTest test) =>
+            test.Results.Cast<PolingTestResult>().OrderBy(p => p.Number).Select(p => (p.Number, p.ForceLeftPeak, p.PushOffDurationLeft,
+                Math.Round(p.ForceLeftAvg, 2), Math.Round(p.ForceLeft, 2), p.ForceRightPeak, p.PushOffDurationRight, Math.Round(p.ForceRightAvg, 2), Math.Round(p.ForceRight, 2))).ToArray();
     }
 }

@@ -50,7 +50,7 @@ public class TemplateMap : ClassMap<Entities.Template.Template>
     // own template reference writes the key.
     HasMany<TemplateUnit>(Reveal.Member<Entities.Template.Template>("_unitTypes")).Cascade.AllDeleteOrphan().Table("TemplateUnit")
       .KeyColumn("`Template`").Inverse().LazyLoad().Fetch.Select();
-    HasMany(_ => _.CombinedUnitTypes).Cascade.AllDeleteOrphan().LazyLoad().Fetch.Select();
+    HasMany<CombinedTemplateUnit>(_ => _.CombinedUnitTypes).Cascade.AllDeleteOrphan().KeyColumn("Template").LazyLoad().Fetch.Select();
     // Because of orphan delete, an item removed from these collections is deleted from its table.
     HasMany(_ => _.NoiseLevels).Cascade.AllDeleteOrphan().Table("`Noiselevel`").KeyColumn("`Template`")
       .ForeignKeyConstraintName("FKF381EF927B224369").LazyLoad().Fetch.Select();
