@@ -17,10 +17,9 @@ namespace Privivia.ObdeRex.Domain.Mappings.TestResults
             Map(_ => _.UniversalId);
             Map(_ => _.Side).CustomType<int>();
             Map(_ => _.Taken);
-            // Backticks make NHibernate quote Start and End, so the keyword End can stay a column
-            // name.
-            Map(_ => _.Start).Column("`Start`");
-            Map(_ => _.End).Column("`End`");
+            // These are the same StartTime and EndTime column names the other result tables use.
+            Map(_ => _.Start).Column("StartTime");
+            Map(_ => _.End).Column("EndTime");
             References(_ => _.Test, "Test").Cascade.None();
         }
     }
