@@ -13,12 +13,13 @@ namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
     /// A segmented raw data (advanced) test on the simulated contact mat, paused once in between:
-    /// each recorded stretch is a segment, stored and read back after a restart.
+    /// each recorded stretch is a segment, stored, read back after a restart and kept by a
+    /// recalculation.
     /// </summary>
     public class AdvancedTestTests
     {
         [Fact]
-        public async Task SegmentsAreStoredAndReadBackAfterARestart()
+        public async Task SegmentsAreStoredReadBackAfterARestartAndKeptByARecalculation()
         {
             AdvancedTest test = null;
             using (var link = await JumpTestTests.MatLink())
@@ -39,6 +40,12 @@ namespace Privivia.ObdeRex.Tests.Calc
             var live = Segments(test);
             Assert.Equal(new[] { (0, 2000), (2600, 4100) }, live);
 
+            var stored = await Lab.Restarted(test);
+            Assert.Equal(live, Segments(stored));
+
+            // A recalculation keeps the segments, stored anew.
+            stored.Recalculate();
+            Assert.Equal(live, Segments(stored));
             Assert.Equal(live, Segments(await Lab.Restarted(test)));
         }
 

@@ -138,6 +138,17 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         }
 
         /// <summary>
+        /// The segments are the stretches the user recorded, which the samples do not tell, so a
+        /// recalculation keeps them, stored anew as the other tests store their recalculation.
+        /// </summary>
+        protected override void FinalizeRecalculation(ITestResult result)
+        {
+            var segments = result == null ? Results.ToList() : new List<ITestResult> { result };
+            _recalculatedResults.AddRange(segments.Select(r => new AdvancedTestResult(this) { Side = r.Side, Taken = r.Taken, Start = r.Start, End = r.End }));
+            base.FinalizeRecalculation(result);
+        }
+
+        /// <summary>
         /// Pauses the test
         /// </summary>
         public override void Pause(bool onlyTestPause = true)
