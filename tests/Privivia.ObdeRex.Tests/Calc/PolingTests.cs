@@ -1,17 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
+using Privivia.ObdeRex.Domain.Entities.Events.EventHandlers;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
-using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
+using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
@@ -23,7 +26,8 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// <summary>
     /// Double poling on force poles: each pole is the seeded force-pole unit type of the poling test
     /// type, made of an enrolled force unit and IMU; the pole sensor takes their samples (200 Hz).
-    /// The template is saved with its poles, and the test stored and read back after a restart.
+    /// The template is saved with its poles, and the test stored, read back after a restart and
+    /// recalculated from the stored samples of the units.
     /// </summary>
     public class PolingTests
     {
@@ -48,7 +52,7 @@ namespace Privivia.ObdeRex.Tests.Calc
                         IsPrimary = true, Side = side, Template = step.Template,
                     };
                     foreach (var unit in units)
-                        pole.TemplateUnits.Add(new TemplateUnit { UnitType = unit[0].UnitType, CombinedTempUnit = pole, PartialUnit = true });
+                        pole.TemplateUnits.Add(new TemplateUnit { UnitType = unit[0].UnitType, CombinedTempUnit = pole, PartialUnit = true, IsPrimary = true });
                     pole.CreateSensor();
                     step.Template.CombinedUnitTypes.Add(pole);
                     return pole;
@@ -64,15 +68,14 @@ namespace Privivia.ObdeRex.Tests.Calc
                 Assert.Equal(TestStartResult.NoError, test.Start());
                 Assert.True(await UnitLink.Until(() => poles.All(p => Lab.Attached((Sensor)p.PreferredSensor))));
 
-                // Four pushes a second apart: a half sine of 250 ms to 240 N on the left and 180 N
-                // on the right, the IMU upright and still.
+                // Four pushes a second apart, as the units' sensors give them: a half sine of 250 ms
+                // to 240 N on the left and 180 N on the right, the IMU upright and still.
                 for (var t = 1000; t < 4600; t += 5)
                     foreach (var (pole, peak) in poles.Zip(new[] { 240f, 180f }))
                     {
-                        var sensor = (ForcePoleSensor)pole.PreferredSensor;
                         var phase = (t - 1000) % 1000;
-                        sensor.ProcessSensorData(new object[] { t, phase < 250 ? peak * (float)Math.Sin(Math.PI * phase / 250) : 0f }, (Sensor)pole.TemplateUnits[0].PreferredSensor);
-                        sensor.ProcessSensorData(new object[] { t, 0f, 0f, 1f, 0f, 0f, 0f }, (Sensor)pole.TemplateUnits[1].PreferredSensor);
+                        Raise(pole.TemplateUnits[0].PreferredSensor, t, phase < 250 ? peak * (float)Math.Sin(Math.PI * phase / 250) : 0f);
+                        Raise(pole.TemplateUnits[1].PreferredSensor, t, 0f, 0f, 1f, 0f, 0f, 0f);
                     }
                 await test.Stop();
                 Assert.True(test.SaveAll());
@@ -88,7 +91,23 @@ namespace Privivia.ObdeRex.Tests.Calc
             var stored = (PolingTest)await Lab.Restarted(test);
             Assert.Equal(poleUnits, PoleUnits(stored.ProtocolStep.Template.CombinedUnitTypes));
             Assert.Equal(live, Pushes(stored));
+
+            // Recalculated from the stored samples: the same pushes, as new results that are stored.
+            var ids = Ids(stored);
+            stored.Recalculate();
+            Assert.Equal(live, Pushes(stored));
+            Assert.Empty(Ids(stored).Intersect(ids));
+            var again = (PolingTest)await Lab.Restarted(test);
+            Assert.Equal(live, Pushes(again));
+            Assert.Equal(Ids(stored), Ids(again));
         }
+
+        /// <summary> A sample of a unit's sensor, raised to the test and the pole sensor listening to it. </summary>
+        private static void Raise(ISensor sensor, params object[] sample) =>
+            ((DataReceivedEventHandler)typeof(Sensor).GetField("DataReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sensor))(
+                new DataReceivedEventArgs { Data = sample, Sensor = sensor, ShouldPlot = true, ShouldSave = true });
+
+        private static int[] Ids(PolingTest test) => test.Results.Cast<PolingTestResult>().Select(p => p.PolingTestResultId).OrderBy(i => i).ToArray();
 
         /// <summary> Each pole's side with the ids of its units, left first. </summary>
         private static (BodySide, string)[] PoleUnits(IEnumerable<ITemplateUnit> poles) =>

@@ -9,9 +9,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Enums
         Patient,
         Standing,
         ObdeRex,
-        ForceCellLoadBar,
-        ImuSensor,
-        MseRecorderFoot,
+        ForceCellLoadBar = 14,
+        ImuSensor = 4,
+        MseRecorderFoot = 9,
         MseRecorderBand,
         CenterOfBalance,
         /// <summary> The IMU units on the feet a gait-phases test reads (ImuUnit, MseId 4). </summary>

@@ -352,9 +352,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         }
                     }
 
-                    // Releases the links between data and test or template unit that the
-                    // containers hold. Because of this, each recalculation needs new containers
-                    // from Recalculate.
+                    // Releases the data and sensors that the containers hold. Because of this,
+                    // each recalculation needs new containers from Recalculate.
                     _leftDataContainer.Dispose();
                     _rightDataContainer.Dispose();
                 }
@@ -1327,25 +1326,24 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
 
 
-                // The IMU data and force-bar data for this side are the primary combined-unit
-                // entries that point back to this combined unit. Either lookup is null when no
-                // such entry exists.
+                // The IMU data and force-bar data for this side are the primary members of this
+                // combined unit. Either lookup is null when no such entry exists.
                 var side = singleData.CombinedTemplateUnit.Side;
                 var imuData = Data.Select(singleData1 => new { singleData = singleData1, tu = singleData1.TemplateUnit })
                             .Where(a => a.tu != null)
                             .Where(a => a.tu.IsPrimary)
-                            .Where(a => a.tu.CombinedUnit)
+                            .Where(a => a.tu.ThePartOfCombinedUnit)
                             .Where(a => a.tu.UnitTypeMseId == (uint)UnitTypes.ImuSensor)
-                            .Select(a => new { a, cu = a.tu as CombinedTemplateUnit })
+                            .Select(a => new { a, cu = a.tu.CombinedTempUnit as CombinedTemplateUnit })
                             .Where(a => a.cu.CombinedTemplateUnitId == singleData.CombinedTemplateUnit.Id)
                             .Select(x => x.a.singleData).FirstOrDefault();
 
                 var fcwData = Data.Select(singleData1 => new { singleData = singleData1, tu = singleData1.TemplateUnit })
                             .Where(a => a.tu != null)
                             .Where(a => a.tu.IsPrimary)
-                            .Where(a => a.tu.CombinedUnit)
+                            .Where(a => a.tu.ThePartOfCombinedUnit)
                             .Where(a => a.tu.UnitTypeMseId == (uint)UnitTypes.ForceCellLoadBar)
-                            .Select(a => new { a, cu = a.tu as CombinedTemplateUnit })
+                            .Select(a => new { a, cu = a.tu.CombinedTempUnit as CombinedTemplateUnit })
                             .Where(a => a.cu.CombinedTemplateUnitId == singleData.CombinedTemplateUnit.Id)
                             .Select(x => x.a.singleData).FirstOrDefault();
 
@@ -1649,27 +1647,18 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             }
 
             /// <summary>
-            /// Drops the sensor references and cuts the links from each data object to its test and
-            /// template unit. The container cannot be used again afterwards.
+            /// Drops the sensor and data references. The container cannot be used again
+            /// afterwards.
             /// </summary>
             public void Dispose()
             {
                 _imuSensor = null;
                 _fcwSensor = null;
 
-                ImuData.Test = null;
-                ImuData.TemplateUnit = null;
                 ImuData = null;
 
-                FcwData.Test = null;
-                FcwData.TemplateUnit = null;
                 FcwData = null;
 
-                if (FpsData != null)
-                {
-                    FpsData.Test = null;
-                    FpsData.CombinedTemplateUnit = null;
-                }
                 FpsData = null;
             }
         }

@@ -500,7 +500,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     return;
                 //save data to cache
                 var testdata =
-                    Data.Where(d => d is MultiTestData).SingleOrDefault(d => d.TemplateUnit == combinedTemplateUnit);
+                    Data.Where(d => d is MultiTestData).SingleOrDefault(d => d.CommonTempUnit == combinedTemplateUnit);
                 if (testdata == null)
                     return;
                 var time = timestamp;

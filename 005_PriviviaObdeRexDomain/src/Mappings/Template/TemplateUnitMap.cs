@@ -47,7 +47,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.Template
             // take whatever value the column holds.
             Map(_ => _.TestCondition).CustomType<int>().Default("0");
 
-            References(_ => _.CombinedTempUnit, "CombinedTemplateUnit").ForeignKey("FK64C51E7E4EB422C9").Cascade.None();
+            References<CombinedTemplateUnit>(_ => _.CombinedTempUnit, "CombinedTemplateUnit").ForeignKey("FK64C51E7E4EB422C9").Cascade.None();
             // The backticks make NHibernate quote the Template column name with the dialect's
             // quoting characters.
             References(_ => _.Template).ForeignKey("FK_TEMPLATEUNIT_TEMPLATE").Column("`Template`").Cascade.None();

@@ -3,6 +3,7 @@
  * column. It adds a CombinedTemplateUnit reference, and saves never cascade through that
  * reference.
  */
+using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using FluentNHibernate.Mapping;
 
@@ -14,7 +15,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.Tests
         {
             Not.LazyLoad();
             
-            References(_ => _.CombinedTemplateUnit, "CombinedTemplateUnit").Cascade.None();
+            References<CombinedTemplateUnit>(_ => _.CombinedTemplateUnit, "CombinedTemplateUnit").Cascade.None();
 
             DiscriminatorValue(1);
         }
