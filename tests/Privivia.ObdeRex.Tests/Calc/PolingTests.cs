@@ -32,7 +32,7 @@ namespace Privivia.ObdeRex.Tests.Calc
     public class PolingTests
     {
         [Fact]
-        public async Task PushesOnTheForcePolesOfASavedTemplateAreStoredAndReadBackAfterARestart()
+        public async Task PushesOnTheForcePolesOfASavedTemplateAreStoredReadBackAndRecalculatedAfterARestart()
         {
             PolingTest test;
             (BodySide, string)[] poleUnits;
