@@ -19,6 +19,6 @@ public class DataGraphMap : ClassMap<DataGraph>
     // rows mean.
     Map(_ => _.Variable).Column("DataVariable").CustomType<int>();
     References(_ => _.TemplateUnit, "TemplateUnit").Cascade.None();
-    References(_ => _.CombinedTemplateUnit, "CombinedTemplateUnit").Cascade.None();
+    References<CombinedTemplateUnit>(_ => _.CombinedTemplateUnit, "CombinedTemplateUnit").Cascade.None();
   }
 }
