@@ -97,8 +97,7 @@ namespace Privivia.Driver.Installer
             //If uninstallation Failed
             if (!fOk)
             {
-                // Same error mapping as install, but any other code falls through with no message,
-                // so an uninstall can fail silently.
+                // Same error mapping as install; any other code is shown with its number.
                 var error = Marshal.GetLastWin32Error();
                 //If types does not match (32/64-bit)
                 if (error == unchecked((int) 0xE0000235))
@@ -109,6 +108,10 @@ namespace Privivia.Driver.Installer
                 {
                     // The message text says installing even though this is the uninstall path.
                     MessageBox.Show("Installing the driver requires administrator privileges", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                else
+                {
+                    MessageBox.Show($"Error {error} uninstalling driver", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
 
