@@ -84,14 +84,17 @@ namespace Privivia.ObdeRex
         {
             get
             {
-                if (_additionalMlSockets.Any())
+                lock (_additionalMlSockets)
                 {
-                    var otherUnits = _additionalMlSockets.SelectMany(t => t.Units.Values).ToList();
+                    if (_additionalMlSockets.Any())
+                    {
+                        var otherUnits = _additionalMlSockets.SelectMany(t => t.Units.Values).ToList();
 
-                    return otherUnits;
+                        return otherUnits;
+                    }
+
+                    return null;
                 }
-
-                return null;
             }
         }
 
@@ -437,6 +440,7 @@ namespace Privivia.ObdeRex
                     _tcpServer.Port = _communicationSettings.TcpPort;
 
                     _tcpServer.StartAsync();
+                    _tcpServer.ExceptionThrown -= HandleException;
                     _tcpServer.ExceptionThrown += HandleException;
                 }
 
@@ -484,6 +488,7 @@ namespace Privivia.ObdeRex
                         _communicationSettings.CommunicationTryCount = 1;
                         _communicationSettings.ComPort = _comClient.Port.ToString();
 
+                        _comClient.ExceptionThrown -= HandleException;
                         _comClient.ExceptionThrown += HandleException;
 
                         _comClient.StartAsync();
@@ -617,21 +622,24 @@ namespace Privivia.ObdeRex
                 {
                     Thread.Sleep(500);
 
-                    var waitingUnitsRemoveList = new List<Unit>();
-
-                    foreach (var unit in _waitingResetList)
+                    lock (_waitingResetList)
                     {
-                        if (sUnits.Any(t => t.UnitId == unit.UnitId))
+                        var waitingUnitsRemoveList = new List<Unit>();
+
+                        foreach (var unit in _waitingResetList)
                         {
-                            waitingUnitsRemoveList.Add(unit);
+                            if (sUnits.Any(t => t.UnitId == unit.UnitId))
+                            {
+                                waitingUnitsRemoveList.Add(unit);
+                            }
                         }
-                    }
 
-                    if (waitingUnitsRemoveList.Any())
-                    {
-                        foreach (var unit in waitingUnitsRemoveList)
+                        if (waitingUnitsRemoveList.Any())
                         {
-                            _waitingResetList.Remove(unit);
+                            foreach (var unit in waitingUnitsRemoveList)
+                            {
+                                _waitingResetList.Remove(unit);
+                            }
                         }
                     }
 
@@ -743,7 +751,7 @@ namespace Privivia.ObdeRex
                 _communicationSettings.CommunicationErrors += 1;
                 _communicationSettings.CommunicationTryCount = counter;
 
-                if ((exception as Privivia.IO.IOException).ErrorCode == 2)
+                if ((exception as Privivia.IO.IOException).ErrorCode == 2 && Units != null)
                 {
                     foreach (var u in Units)
                     {
@@ -1015,7 +1023,7 @@ namespace Privivia.ObdeRex
                     {
                         // While the main client holds a connection, an arrival on a different port
                         // ends the handler, so the current device stays in use.
-                        if (_comClient.Connections > 0)
+                        if (_comClient?.Connections > 0)
                         {
                             if (((object)_comClient.Port).ToString() != port)
                                 return;
@@ -1058,7 +1066,7 @@ namespace Privivia.ObdeRex
                 case "__InstanceDeletionEvent":
                     // Removal is acted on only if the main client is connected and its port is no
                     // longer listed. The poll timer is stopped only when no extra sockets remain.
-                    if (_comClient.Connections > 0)
+                    if (_comClient?.Connections > 0)
                     {
                         if (!portNames.Contains(((object)_comClient.Port).ToString()))
                         {
@@ -1174,7 +1182,7 @@ namespace Privivia.ObdeRex
                             var comClient = _additionalClients.FirstOrDefault(t => t.CompareMlSocket(mlSocket));
 
                             if (comClient == null)
-                                return;
+                                continue;
 
                             comClient.Stop();
                             comClient.ExceptionThrown -= HandleException;
@@ -1190,7 +1198,10 @@ namespace Privivia.ObdeRex
                             mlSocket.ExceptionThrown -= HandleException;
                             mlSocket.UnitConnected -= MlSocketOnAddUnitConnected;
                             _additionalClients.Remove(comClient);
-                            _additionalMlSockets.Remove(mlSocket);
+                            lock (_additionalMlSockets)
+                            {
+                                _additionalMlSockets.Remove(mlSocket);
+                            }
                         }
 
                         // The poll timer stops only when neither a main socket nor any extra
@@ -1374,7 +1385,10 @@ namespace Privivia.ObdeRex
             // not duplicate them.
             if (!_additionalMlSockets.Contains(mlSocket))
             {
-                _additionalMlSockets.Add(mlSocket);
+                lock (_additionalMlSockets)
+                {
+                    _additionalMlSockets.Add(mlSocket);
+                }
 
                 mlSocket.ExceptionThrown += HandleException;
                 mlSocket.UnitConnected += MlSocketOnAddUnitConnected;
@@ -1448,17 +1462,20 @@ namespace Privivia.ObdeRex
                         _delayTimer.Start();
                     }
 
-                    if (_waitingResetList.Any(t => t.UnitId == unit.UnitId))
+                    lock (_waitingResetList)
                     {
-                        var removeList = _waitingResetList.Where(t => t.UnitId == unit.UnitId).ToList();
-
-                        foreach (var u in removeList)
+                        if (_waitingResetList.Any(t => t.UnitId == unit.UnitId))
                         {
-                            _waitingResetList.Remove(u);
-                        }
-                    }
+                            var removeList = _waitingResetList.Where(t => t.UnitId == unit.UnitId).ToList();
 
-                    _waitingResetList.Add(unit);
+                            foreach (var u in removeList)
+                            {
+                                _waitingResetList.Remove(u);
+                            }
+                        }
+
+                        _waitingResetList.Add(unit);
+                    }
                     unit.RequestData(TransmitMode.Stream, WirelessMode.NoWireless, TransferRate.TransferRateNormal, Recording.StopRecording, DataPackageMode.NewestData, RequestedDataType.All, FileActionCommand.None, 0, 0);
                 }
 

@@ -184,9 +184,18 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// Returns null rather than an empty list when no extra socket exists, so callers must test
         /// for null before enumerating.
         /// </summary>
-        public ICollection<IUnit> AdditionalUnits => _additionalMlSockets.Any()
-            ? _additionalMlSockets.SelectMany(t => t.Units.Values).ToList()
-            : null;
+        public ICollection<IUnit> AdditionalUnits
+        {
+            get
+            {
+                lock (_usbConnectionLock)
+                {
+                    return _additionalMlSockets.Any()
+                        ? _additionalMlSockets.SelectMany(t => t.Units.Values).ToList()
+                        : null;
+                }
+            }
+        }
 
         /// <summary>
         /// Reports one status for the whole setup by priority: LowBattery, then Busy, then Online,
@@ -1663,7 +1672,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                                     var cComClient = _additionalClients.FirstOrDefault(t => t.CompareMlSocket(mlSocket));
                                     if (cComClient == null)
                                     {
-                                        return;
+                                        continue;
                                     }
 
                                     cComClient.Stop();
