@@ -849,7 +849,7 @@ namespace Privivia.ObdeRex
 			// case-sensitive "Person" column.
 			var keepDataTable = new[]
 			                          {
-			                              "\"Test\"", "SPORT", "QUESTIONNAIRE", "\"Person_Group\"", "PERSONPROTOCOL", "INJURY", "EMGNORMALIZATION", "BIOMETRICS", "DSTPOSITION"
+			                              "\"Test\"", "SPORT", "QUESTIONNAIRE", "\"Person_Group\"", "PERSONPROTOCOL", "INJURY", "EMGNORMALIZATION", "BIOMETRICS", "BIOFEEDBACK", "DSTPOSITION"
 			                          };
 
 
