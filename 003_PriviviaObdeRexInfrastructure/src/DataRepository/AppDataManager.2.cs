@@ -202,10 +202,10 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
             }
             catch (Exception e)
             {
-                // Any failure is logged as two warnings and swallowed. Because AddRange runs last,
-                // the caller then gets an empty list.
+                // Any failure is logged as two warnings and passed on to the caller.
                 IoC.Get<ILogger>().Warn("[Data Repository] > Error on getting units");
                 IoC.Get<ILogger>().Warn(e.Message);
+                throw;
             }
         }
 
@@ -357,9 +357,9 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
         }
         catch (Exception ex)
         {
-            // Query failures are written to the console and swallowed, so the caller gets an empty
-            // list.
+            // Query failures are written to the console and passed on to the caller.
             Console.WriteLine(ex);
+            throw;
         }
 
         return new List<DstPosition>();
