@@ -250,9 +250,10 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                     }
                     break;
                 case Selections.Person:
-                    // The count is retried for as long as it fails with a message containing the
-                    // shared-collection text. Any other exception leaves the result false, and a
-                    // successful count leaves the loop through the break below.
+                    // The count is retried once if it fails with a message containing the
+                    // shared-collection text. Any other exception, or a second failure, is
+                    // rethrown, and a successful count leaves the loop through the break below.
+                    bool retried = false;
                     while (true)
                     {
                         try
@@ -263,10 +264,12 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                         }
                         catch (Exception e)
                         {
-                            if (e.Message.Contains("Found shared references to a collection"))
+                            if (!retried && e.Message.Contains("Found shared references to a collection"))
                             {
+                                retried = true;
                                 continue;
                             }
+                            throw;
                         }
 
                         break;
@@ -355,6 +358,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             {
                 _session.Close();
                 _session.Dispose();
+                _session = null;
             }
 
             // .Result blocks the calling thread until the new session is open. This session and
@@ -393,7 +397,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                     tempUnit.IsStepDetection = true;
                                     tempUnit.CanBeIgnored = true;
                                 }
-                                if (template.UnitTypes.FirstOrDefault(a => a.IsPrimary && a.UnitType.MseId == 4) != null)
+                                if (tempUnit != null && template.UnitTypes.FirstOrDefault(a => a.IsPrimary && a.UnitType.MseId == 4) != null)
                                 {
                                     tempUnit.IsStepDetection = true;
                                     tempUnit.CanBeIgnored = true;
