@@ -163,10 +163,10 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             if (endDate == DateTime.MinValue)
             {
                 // Dynamic strength tests are filtered in memory from all tests loaded through the
-                // shared _session. Only the bounded branch below also requires the template's
+                // shared _session. Both branches also require the template's
                 // DynamicLoad flag.
                 tests = _session.QueryOver<TestBase>().List<ITestBase>()
-                            .Where(t => (t is DynamicStrengthTest) && t.Taken >= startDate && t.Person.PersonId == person.PersonId).ToList();
+                            .Where(t => (t is DynamicStrengthTest) && t.Taken >= startDate && t.Person.PersonId == person.PersonId && t.ProtocolStep.Template.DynamicLoad).ToList();
 
                 // Speed tests are kept only for the listed condition ids, within the time window
                 // and for the same person.
@@ -214,13 +214,14 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
 
             foreach (ITestBase test in tests)
             {
-                // Tests are left untouched when the record has no weight. Otherwise weight and
-                // height are both copied before Recalculate, so the values derived from them are
-                // recomputed.
+                // Tests are left untouched when the record has no weight. Otherwise weight, and
+                // height when present, are copied before Recalculate, so the values derived from
+                // them are recomputed.
                 if (biometrics.Weight.HasValue)
                 {
                     test.UsedWeight = (float) biometrics.Weight.Value;
-                    test.UsedHeight = (float) biometrics.Height.Value;
+                    if (biometrics.Height.HasValue)
+                        test.UsedHeight = (float) biometrics.Height.Value;
                     test.Recalculate();
                 }
 
@@ -435,15 +436,6 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                     // unless they are written explicitly.
                     string sql = "DELETE FROM JUMPTESTRESULT";
                     int affectedRows = session.CreateSQLQuery(sql).ExecuteUpdate();
-                    transaction.Commit();
-                }
-                session.Close();
-            }
-
-            using (IStatelessSession session = NHibernateHelper.GetStatelessSession())
-            {
-                using (ITransaction transaction = session.BeginTransaction())
-                {
                     foreach (JumpTestResult jumpTestResult in jumpTestResults.Cast<JumpTestResult>())
                     {
                         // Only these three jump conditions get a new HcIndex. Results of other
