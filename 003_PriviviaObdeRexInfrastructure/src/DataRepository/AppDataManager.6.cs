@@ -98,22 +98,22 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                         {
                                             if (withPercentageSelection)
                                             {
-                                                test.SetProperty("StartLoadP", startLoadFloat.ToString());
+                                                test.SetProperty("StartLoadP", startLoadFloat.ToString(CultureInfo.InvariantCulture));
                                                 // Example: UsedWeight 80 and StartLoad "50" store
                                                 // StartLoadP "50" and StartLoadK = Math.Round(80 *
                                                 // 50 / 100, 1) = 40.
                                                 var startLoadCalc = (float)Math.Round((test.UsedWeight * startLoadFloat / 100f), 1);
-                                                test.SetProperty("StartLoadK", startLoadCalc.ToString());
+                                                test.SetProperty("StartLoadK", startLoadCalc.ToString(CultureInfo.InvariantCulture));
                                             }
                                             else
                                             {
-                                                test.SetProperty("StartLoadK", startLoadFloat.ToString());
+                                                test.SetProperty("StartLoadK", startLoadFloat.ToString(CultureInfo.InvariantCulture));
                                                 // Example: UsedWeight 80 and StartLoad "40" store
                                                 // StartLoadK "40" and StartLoadP = Math.Round(40 /
                                                 // 80 * 100, 2) = 50. Percentages keep two decimals
                                                 // and K values keep one.
                                                 var startLoadCalc = (float)Math.Round(startLoadFloat / test.UsedWeight * 100f, 2);
-                                                test.SetProperty("StartLoadP", startLoadCalc.ToString());
+                                                test.SetProperty("StartLoadP", startLoadCalc.ToString(CultureInfo.InvariantCulture));
                                             }
                                         }
 
@@ -142,7 +142,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                                     CultureInfo.InvariantCulture, out var startLoadNormOrginalValue)
                                                 && !startLoadNormValue.Equals(startLoadNormOrginalValue))
                                             {
-                                                test.SetProperty("StartLoadK", startLoadNormValue.ToString());
+                                                test.SetProperty("StartLoadK", startLoadNormValue.ToString(CultureInfo.InvariantCulture));
                                             }
                                         }
                                     }
@@ -159,7 +159,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                                     CultureInfo.InvariantCulture, out var startLoadNormOrginalValue)
                                                 && !startLoadPercentagefloat.Equals(startLoadNormOrginalValue))
                                             {
-                                                test.SetProperty("StartLoadP", startLoadPercentagefloat.ToString());
+                                                test.SetProperty("StartLoadP", startLoadPercentagefloat.ToString(CultureInfo.InvariantCulture));
                                             }
                                         }
                                     }
@@ -179,7 +179,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                                 if (withPercentageSelection)
                                                 {
                                                     test.SetProperty("MaxVelLoadP",
-                                                        startLoadFloat.ToString());
+                                                        startLoadFloat.ToString(CultureInfo.InvariantCulture));
                                                     // Uses the same formula as the start load: with
                                                     // UsedWeight 60 and MaxVelLoad "25", MaxVelLoadP
                                                     // becomes "25" and MaxVelLoadK becomes Math.Round(25
@@ -188,12 +188,12 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                                         (float)Math.Round(
                                                             (startLoadFloat * test.UsedWeight / 100f), 1);
                                                     test.SetProperty("MaxVelLoadK",
-                                                        startLoadCalc.ToString());
+                                                        startLoadCalc.ToString(CultureInfo.InvariantCulture));
                                                 }
                                                 else
                                                 {
                                                     test.SetProperty("MaxVelLoadK",
-                                                        startLoadFloat.ToString());
+                                                        startLoadFloat.ToString(CultureInfo.InvariantCulture));
                                                     // Example: UsedWeight 60 and MaxVelLoad "15" give
                                                     // MaxVelLoadK "15" and MaxVelLoadP = Math.Round(15 /
                                                     // 60 * 100, 2) = 25.
@@ -227,7 +227,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                                     && !startLoadNormValue.Equals(startLoadNormOrginalValue))
                                                 {
                                                     test.SetProperty("MaxVelLoadK",
-                                                        startLoadNormValue.ToString());
+                                                        startLoadNormValue.ToString(CultureInfo.InvariantCulture));
                                                 }
                                             }
                                         }
@@ -249,7 +249,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                                         startLoadNormOrginalValue))
                                                 {
                                                     test.SetProperty("MaxVelLoadP",
-                                                        startLoadPercentagefloat.ToString());
+                                                        startLoadPercentagefloat.ToString(CultureInfo.InvariantCulture));
                                                 }
                                             }
                                         }
@@ -295,7 +295,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 // formatted zero duration.
                 if (allSprintTests.Any())
                 {
-                    dbTimeEstimate = time.ToString("T");
+                    dbTimeEstimate = time.ToString("c");
                 }
                 return dbTimeEstimate;
             }

@@ -1644,7 +1644,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 return val;
             }
 
-            if (double.TryParse(test.GetProperty("StartLoadK"), out var load))
+            // StartLoadK is written invariant; a comma from an older culture-formatted write is
+            // read as the decimal point.
+            if (double.TryParse(test.GetProperty("StartLoadK")?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var load))
             {
                 val = load;
             }
