@@ -84,26 +84,40 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             // its own session, and only when no cached test already has the same `TestId`.
             var task = Task.Factory.StartNew(() =>
             {
-                while (_updating)
-                    Thread.Sleep(100);
-
-                _updating = true;
-                Thread.Sleep(500);
-
-                if (_tests != null)
+                while (true)
                 {
-                    if (_tests.All(t => t.TestId != newTest.TestId))
+                    lock (Locker)
                     {
-                        using (var s = NHibernateHelper.GetSession())
+                        if (!_updating)
                         {
-                            var test = s.Get<TestBase>(newTest.TestId);
-                            _tests.Add(test);
+                            _updating = true;
+                            break;
+                        }
+                    }
+                    Thread.Sleep(100);
+                }
+
+                try
+                {
+                    Thread.Sleep(500);
+
+                    if (_tests != null)
+                    {
+                        if (_tests.All(t => t.TestId != newTest.TestId))
+                        {
+                            using (var s = NHibernateHelper.GetSession())
+                            {
+                                var test = s.Get<TestBase>(newTest.TestId);
+                                _tests.Add(test);
+                            }
                         }
                     }
                 }
-
-                // Releases the flag so the next waiting `AddNewTest` can go ahead.
-                _updating = false;
+                finally
+                {
+                    // Releases the flag so the next waiting `AddNewTest` can go ahead.
+                    _updating = false;
+                }
             });
         }
 
