@@ -483,6 +483,8 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                             // belongs to the given protocol.
                             tests = _session.QueryOver<TestBase>().JoinQueryOver(tb => tb.ProtocolStep).Where(t => t.Protocol.ProtocolId == protocol.ProtocolId).List<ITestBase>().ToList();
                         }
+
+                        attempt = false;
                     }
                     catch (Exception e)
                     {
@@ -503,7 +505,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             // returned, or a new empty list if protocols were never loaded.
             if (exceptHidden)
             {
-                return _protocols.Where(t => t.Hidden is false).ToList();
+                return _protocols?.Where(t => t.Hidden is false).ToList() ?? new List<IProtocol>();
             }
             return _protocols ?? new List<IProtocol>();
         }
