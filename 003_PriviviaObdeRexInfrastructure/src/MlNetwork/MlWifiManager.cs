@@ -39,6 +39,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 		/// </summary>
 		private readonly List<WlanClient.WlanInterface> _interfacesList;
 		private readonly List<NetworkContainer> _availableNetworks;
+		private int _ipCheckRunning;
 
 		public enum WifiManagerCommands
 		{
@@ -190,6 +191,12 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 		/// </summary>
 		private void RefreshNetworkList()
 		{
+			lock (_availableNetworks) RefreshNetworkListLocked();
+		}
+
+		private void RefreshNetworkListLocked()
+		{
+			foreach (var listed in _availableNetworks) listed.Dispose();
 			_availableNetworks.Clear();
 
 			var mlAvailableNetworks = new List<NetworkContainer>();
@@ -253,6 +260,9 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 					if (wlanIface == null && interfaceAvailableNetworks.Any())
 						wlanIface = interfaceAvailableNetworks.First().Key;
 				}
+
+				foreach (var selectionNetworks in interfaceAvailableNetworks.Values)
+					foreach (var selectionNetwork in selectionNetworks) selectionNetwork.Dispose();
 			}
 
 			if (wlanIface == null) return;
@@ -312,6 +322,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 						else
 						{
 							connected = sl.ProfileConnected;
+							sl.Dispose();
 						}
 					}
 				}
@@ -401,7 +412,8 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 		/// </summary>
 		private void NetworkChangeOnNetworkAddressChanged(object sender, EventArgs e)
 		{
-			var selectedNetwork = _availableNetworks.FirstOrDefault(nw => nw.Selected);
+			NetworkContainer selectedNetwork;
+			lock (_availableNetworks) selectedNetwork = _availableNetworks.FirstOrDefault(nw => nw.Selected);
 
 			if (selectedNetwork?.Interface == null) return;
 
@@ -430,6 +442,8 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 			IoC.Get<ILogger>().Info($"{netAdapter.Name} is {netAdapter.OperationalStatus}");
 
 			if (netAdapter.OperationalStatus != OperationalStatus.Up) return;
+
+			if (System.Threading.Interlocked.CompareExchange(ref _ipCheckRunning, 1, 0) != 0) return;
 
 			CheckIpAndConnect(netAdapter);
 		}
@@ -482,6 +496,8 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 				connectionSuccess = connectTask.Result;
 			}
 
+			System.Threading.Interlocked.Exchange(ref _ipCheckRunning, 0);
+
 			NewWifiCommand?.Invoke(WifiManagerCommands.ConnectionCompleted, new object[] {connectionSuccess, ipOk});
 
 		}
@@ -505,8 +521,10 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 		/// </summary>
 		public static string GetMlConnectedAdapterId()
 		{
-			var networks = (
-				from WlanClient.WlanInterface adapter in new WlanClient().Interfaces
+			List<Guid> networks;
+			using (var wlanClient = new WlanClient())
+			networks = (
+				from WlanClient.WlanInterface adapter in wlanClient.Interfaces
 				from network in adapter.GetAvailableNetworkList(0)
 				where network.dot11DefaultCipherAlgorithm == Dot11CipherAlgorithm.CCMP
 				let ssid = Encoding.ASCII.GetString(network.dot11Ssid.SSID, 0, (int)network.dot11Ssid.SSIDLength)
@@ -528,8 +546,10 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 		/// </summary>
 		public static string GetConnectedSsid()
 		{
-			var ssids = (
-				from WlanClient.WlanInterface adapter in new WlanClient().Interfaces
+			List<string> ssids;
+			using (var wlanClient = new WlanClient())
+			ssids = (
+				from WlanClient.WlanInterface adapter in wlanClient.Interfaces
 				from network in adapter.GetAvailableNetworkList(0)
 				where network.dot11DefaultCipherAlgorithm == Dot11CipherAlgorithm.CCMP
 				let ssid = Encoding.ASCII.GetString(network.dot11Ssid.SSID, 0, (int)network.dot11Ssid.SSIDLength)
@@ -567,7 +587,11 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 				_interfacesList.Clear();
 			}
 
-			_availableNetworks.Clear();
+			lock (_availableNetworks)
+			{
+				foreach (var listed in _availableNetworks) listed.Dispose();
+				_availableNetworks.Clear();
+			}
 
 			_client?.Dispose();
 		}
