@@ -26,7 +26,7 @@ namespace System.Management
     {
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -38,9 +38,13 @@ namespace System.Management
         public int Count => _objects.Count;
 
         public IEnumerator GetEnumerator() => _objects.GetEnumerator();
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         public ManagementObjectSearcher(string scope, string queryString)
         {
@@ -54,6 +58,10 @@ namespace System.Management
 
         /// <summary>The objects of the queried class present on this host.</summary>
         public ManagementObjectCollection Get() => new ManagementObjectCollection(DeviceTable.Select(QueryString));
+
+        public void Dispose()
+        {
+        }
     }
 
     public class WqlEventQuery

@@ -743,6 +743,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                         // a later Connect with selectedPort true reuses it.
                         _communicationSettings.CommunicationTryCount = 1;
                         _communicationSettings.ComPort = _comClient.Port.ToString();
+                        _comClient.ExceptionThrown -= HandleException;
                         _comClient.ExceptionThrown += HandleException;
                         _comClient.StartCommunicator();
                         IoC.Get<LoggingInterceptor>().Logger.Info("Connected via serial port " + _comClient.Port);
@@ -1357,6 +1358,8 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                         }
                     }
                 }
+                collection.Dispose();
+                usbDevices.Dispose();
 
                 // One device is connected through the normal port search, since the port argument
                 // matters only for extra devices. Several devices are sent to the main view to
@@ -1451,6 +1454,8 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             string regex = param.Substring(index + 1, param.Length - index - 2);
             var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE deviceID LIKE '%" + regex.Replace("'", "\\'") + "%'");
             ManagementObjectCollection collection = searcher.Get();
+            try
+            {
             switch (type)
             {
                 // On arrival, waits two seconds, then goes through each port named in the entity
@@ -1543,6 +1548,12 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                     }
                     break;
             }
+            }
+            finally
+            {
+                collection.Dispose();
+                searcher.Dispose();
+            }
         }
 
         /// <summary>
@@ -1565,6 +1576,11 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE deviceID LIKE '%" + regex.Replace("'", "\\'") + "%'");
             ManagementObjectCollection collection = searcher.Get();
             IoC.Get<ILogger>().Info("NetProxy ---> EVENT TYPE IS " + type);
+            if (type != "__InstanceCreationEvent")
+            {
+                collection.Dispose();
+                searcher.Dispose();
+            }
             switch (type)
             {
                 case "__InstanceCreationEvent":
@@ -1641,6 +1657,8 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                                         }
                                     }
                                 }
+                                collection.Dispose();
+                                searcher.Dispose();
                                 IoC.Get<ILogger>().InfoFormat("NetProxy ---> Connection task finished");
                             });
                         }
@@ -1689,8 +1707,11 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                                     mlSocket.ExceptionThrown -= HandleException;
                                     mlSocket.UnitConnected -= MlSocketOnAddUnitConnected;
 
-                                    _additionalClients.Remove(cComClient);
-                                    _additionalMlSockets.Remove(mlSocket);
+                                    lock (_usbConnectionLock)
+                                    {
+                                        _additionalClients.Remove(cComClient);
+                                        _additionalMlSockets.Remove(mlSocket);
+                                    }
 
                                     cComClient.Dispose();
                                 }
@@ -1739,6 +1760,11 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// </summary>
         private async void ClientConnected(IMlSocket mlSocket)
         {
+            if (_timer != null)
+            {
+                _timer.Elapsed -= Elapsed;
+                _timer.Dispose();
+            }
             _timer = new Timer(1001);
             _timer.Elapsed += Elapsed;
             _timer.Start();
@@ -1773,7 +1799,10 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             {
                 if (!_additionalMlSockets.Contains(socket))
                 {
-                    _additionalMlSockets.Add(socket);
+                    lock (_usbConnectionLock)
+                    {
+                        _additionalMlSockets.Add(socket);
+                    }
                     socket.ExceptionThrown += HandleException;
                     socket.UnitConnected += MlSocketOnAddUnitConnected;
                 }
@@ -2117,7 +2146,12 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             }
             if (_additionalMlSockets.Any())
             {
-                foreach (var mlSocket in _additionalMlSockets)
+                List<IMlSocket> sockets;
+                lock (_usbConnectionLock)
+                {
+                    sockets = _additionalMlSockets.ToList();
+                }
+                foreach (var mlSocket in sockets)
                 {
                     var unitList = mlSocket.Units.Select(u => u.Value).ToList();
 
