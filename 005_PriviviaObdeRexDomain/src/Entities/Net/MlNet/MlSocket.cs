@@ -440,7 +440,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                     if (!this._dataImport)
                     {
                         // Each pass sizes a buffer to the stream's current Length, reads into it
-                        // and appends the whole buffer to the queue. The loop ends once Length
+                        // and appends the bytes read to the queue. The loop ends once Length
                         // reports zero, and a zero-byte read appends nothing before looping again.
                         long count = stream.Length;
                         while (count > 0)
@@ -460,14 +460,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                                 IoC.Get<ILogger>().InfoFormat("----------> Reading counter {0}", this._readingCounter);
                             }
 
-                            Queue.AddRange(buffer);
+                            Queue.AddRange(buffer.Take(readCount));
                             this._readingCounter++;
                         }
                     }
                     else
                     {
                         // Reads the file until the requested byte count is consumed or Read
-                        // returns 0 at end of stream, appending the buffer to the shared queue.
+                        // returns 0 at end of stream, appending the bytes read to the shared queue.
                         int numBytesToRead = (int)stream.Length;
 
                         int numBytesRead = 0;
@@ -476,7 +476,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                         {
                             int i = stream.Read(readBuffer, numBytesRead, numBytesToRead);
 
-                            Queue.AddRange(readBuffer);
+                            Queue.AddRange(readBuffer.Skip(numBytesRead).Take(i));
 
                             // Reach end of file?
                             if (i == 0) //// 0 is EOS
@@ -1082,7 +1082,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                                 {
                                     // A start marker opens a treatment. The first one ever creates
                                     // the list and allows adding, while a start marker met when an
-                                    // empty list exists turns adding off. The four bytes after the
+                                    // empty list exists allows adding again. The four bytes after the
                                     // command give the start time as an Int32, and break ends the
                                     // scan at the first marker.
                                     if (this._parsedDataList == null)
@@ -1092,7 +1092,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                                     }
                                     else if (!this._parsedDataList.Any())
                                     {
-                                        this._canAdd = false;
+                                        this._canAdd = true;
                                     }
 
                                     this._treatmentStartDate = BitConverter.ToInt32(data, i + 1);
