@@ -154,5 +154,13 @@ namespace Privivia.Net.MlNet
 
             return unitType.UnitTypeId == UnitTypeId;
         }   
+
+        /// <summary>
+        /// Returns a hash code derived from UnitTypeId, consistent with Equals.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return UnitTypeId.GetHashCode();
+        }
     }
 }
