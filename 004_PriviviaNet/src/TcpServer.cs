@@ -47,17 +47,17 @@ namespace Privivia.Net
         #region Fields
 
         /// <summary>
-        /// Static, so every TcpServer instance shares one listener. StartAsync stops whatever
-        /// listener is already there before creating its own.
+        /// The listener of this TcpServer instance. StartAsync stops whatever listener is already
+        /// there before creating its own.
         /// </summary>
-        private static TcpListener _listener;
+        private TcpListener _listener;
         /// <summary>
         /// Signalled by AcceptClient so that the listen loop in Start can begin the next accept.
         /// </summary>
         private readonly ManualResetEvent _manualResetEvent;
         /// <summary>
-        /// Set when the listen thread ends with an exception, or by Stop itself if the thread is
-        /// already dead, so that Stop's wait can return before its timeout.
+        /// Set when the listen thread ends, or by Stop itself if the thread is already dead, so
+        /// that Stop's wait can return before its timeout.
         /// </summary>
         private readonly AutoResetEvent _autoResetEvent;
 
@@ -206,8 +206,10 @@ namespace Privivia.Net
             Listening = false;
             
             // Cancel listening
-            var tcpEndPoint = new IPEndPoint(IPAddress.Loopback, (int)Port);
-            var tcpClient = new TcpClient();
+            var address = IPAddress.Any.Equals(IPAddress) ? IPAddress.Loopback
+                : IPAddress.IPv6Any.Equals(IPAddress) ? IPAddress.IPv6Loopback : IPAddress;
+            var tcpEndPoint = new IPEndPoint(address, (int)Port);
+            var tcpClient = new TcpClient(address.AddressFamily);
             // Connecting to the server's own port completes the pending BeginAcceptTcpClient. Its
             // callback sets the manual reset event and releases the waiting listen thread.
             tcpClient.Connect(tcpEndPoint);
@@ -219,6 +221,16 @@ namespace Privivia.Net
             _autoResetEvent.WaitOne(LostTimeOut, false);
             _started = false;
             _serverTread.Abort();
+            _listener.Stop();
+            List<StateObject> sockets;
+            lock (_connectedSockets)
+            {
+                sockets = _connectedSockets.ToList();
+            }
+            foreach (var state in sockets)
+            {
+                RemoveSocket(state);
+            }
             StatusChanged?.Invoke(CommunicatorState.Stopped);
         }
 
@@ -234,16 +246,19 @@ namespace Privivia.Net
             TcpClient client = null;
             // Matches on address text and port. If several states match, the loop leaves the last
             // one in client.
-            foreach (var t in _connectedSockets.Select(connectedSocket => new
+            lock (_connectedSockets)
             {
-                connectedSocket,
-                endPoint = (((IPEndPoint)(connectedSocket.TcpClient.Client.RemoteEndPoint)))
-            })
-            .Where(t => t.endPoint.Address.ToString() == recipient.IPEndPoint.Address.ToString())
-            .Where(t => t.endPoint.Port == recipient.IPEndPoint.Port)
-            .Select(t => t.connectedSocket))
-            {
-                client = t.TcpClient;
+                foreach (var t in _connectedSockets.Select(connectedSocket => new
+                {
+                    connectedSocket,
+                    endPoint = (((IPEndPoint)(connectedSocket.TcpClient.Client.RemoteEndPoint)))
+                })
+                .Where(t => t.endPoint.Address.ToString() == recipient.IPEndPoint.Address.ToString())
+                .Where(t => t.endPoint.Port == recipient.IPEndPoint.Port)
+                .Select(t => t.connectedSocket))
+                {
+                    client = t.TcpClient;
+                }
             }
             if (client == null || !client.Connected)
             {
@@ -298,6 +313,7 @@ namespace Privivia.Net
                     // Blocks until AcceptClient runs, after which the loop checks Listening again.
                     _manualResetEvent.WaitOne();
                 }
+                _autoResetEvent.Set();
             }
             catch (Exception e)
             {
@@ -349,12 +365,15 @@ namespace Privivia.Net
                     mlSocket.Read(client.GetStream());
                 }
             }
-            catch
+            catch (Exception e)
             {
-                // Any read failure removes and closes the client, then rethrows on the callback
-                // thread.
+                // Any read failure is reported with a counter of 0.
+                ExceptionThrown?.Invoke(e, 0);
+            }
+            finally
+            {
+                // The client is removed and closed however the read loop ends.
                 RemoveSocket(state);
-                throw;
             }
         }
 
@@ -362,18 +381,36 @@ namespace Privivia.Net
         {
             // Stops the timer while this pass runs so a slow pass cannot overlap the next tick.
             // The finally block re-arms it.
-            _lostTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            var timer = _lostTimer;
+            if (!TryChangeTimer(timer, Timeout.Infinite)) return;
             try
             {
-                // Only states whose TcpClient has already been set to null are removed here.
-                foreach (var socket in _connectedSockets.Where(state => state.TcpClient == null))
+                // States whose TcpClient is no longer connected or already set to null are removed here.
+                List<StateObject> sockets;
+                lock (_connectedSockets)
+                {
+                    sockets = _connectedSockets.Where(state => !(state.TcpClient?.Connected ?? false)).ToList();
+                }
+                foreach (var socket in sockets)
                 {
                     RemoveSocket(socket);
                 }
             }
             finally
             {
-                _lostTimer.Change(LostTimeOut, LostTimeOut);
+                TryChangeTimer(timer, LostTimeOut);
+            }
+        }
+
+        private static bool TryChangeTimer(Timer timer, int period)
+        {
+            try
+            {
+                return timer != null && timer.Change(period, period);
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
             }
         }
 

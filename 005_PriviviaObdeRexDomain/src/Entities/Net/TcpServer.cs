@@ -3,9 +3,10 @@
  * wraps each connection in an MlSocket and a StateObject and keeps them in a locked list, so Send
  * can find a recipient by remote address and port. StartCommunicator must run first: it creates
  * the listener, the accept thread and a timer that every LostTimeOut milliseconds drops entries
- * whose TcpClient was cleared. Each accept callback stays in a read loop for its client, and a
- * read failure goes through RemoveSocket, which closes the client and raises ClientDisconnected.
- * Stop clears Listening and signals the events the accept thread waits on.
+ * whose TcpClient was cleared or is no longer connected. Each accept callback stays in a read loop
+ * for its client, and however that loop ends it goes through RemoveSocket, which closes the client
+ * and raises ClientDisconnected. Stop clears Listening, signals the events the accept thread waits
+ * on, then stops the listener and closes the clients.
  */
 using System;
 using System.Collections;
@@ -28,10 +29,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
         /// </summary>
         private const int LostTimeOut = 5000;
         /// <summary>
-        /// Static, so every TcpServer instance shares one listener; StartCommunicator stops
-        /// whatever listener is already there before replacing it.
+        /// The listener of this TcpServer instance; StartCommunicator stops whatever listener is
+        /// already there before replacing it.
         /// </summary>
-        private static TcpListener _listener;
+        private TcpListener _listener;
         /// <summary>
         /// Gate for the accept loop: reset before each BeginAcceptTcpClient and set by
         /// AcceptClient, so only one accept is pending at a time; Stop also sets it to release the
@@ -39,7 +40,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
         /// </summary>
         private readonly ManualResetEvent _manualResetEvent;
         /// <summary>
-        /// Set by the accept thread when its loop fails, and by Stop; Stop waits on it for up to
+        /// Set by the accept thread when its loop ends, and by Stop; Stop waits on it for up to
         /// LostTimeOut.
         /// </summary>
         private readonly AutoResetEvent _autoResetEvent;
@@ -227,8 +228,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
         }
 
         /// <summary>
-        /// Raises Stopping, disposes the cleanup timer, then shuts down the accept loop and raises
-        /// Stopped.
+        /// Raises Stopping, disposes the cleanup timer, then shuts down the accept loop, stops the
+        /// listener, closes the clients and raises Stopped.
         /// </summary>
         public void Stop()
         {
@@ -255,16 +256,27 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
             // loop ends.
             Listening = false;
 
-            // Returns at once if _autoResetEvent was already set, by the accept thread's failure
-            // path or the branch above; otherwise Stop blocks for up to LostTimeOut ms.
-            _autoResetEvent.WaitOne(LostTimeOut, false);
-
-            _started = false;
-
             if (_serverTread != null)
             {
                 // wake the server thread so that it leaves its accept loop
                 _manualResetEvent.Set();
+            }
+
+            // Returns once the accept thread has left its loop, or at once if the branch above
+            // set _autoResetEvent; otherwise Stop blocks for up to LostTimeOut ms.
+            _autoResetEvent.WaitOne(LostTimeOut, false);
+
+            _started = false;
+
+            _listener?.Stop();
+            List<StateObject> sockets;
+            lock (_connectedSockets)
+            {
+                sockets = _connectedSockets.ToList();
+            }
+            foreach (var state in sockets)
+            {
+                RemoveSocket(state);
             }
             
             if (StatusChanged != null)
@@ -289,9 +301,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
 
             // Find a TcpClient that matches the intended recipient
             TcpClient recipientClient = null;
-            foreach (StateObject stateObject in (from connectedSocket in _connectedSockets
-                                                 select new { connectedSocket, endPoint = (IPEndPoint)connectedSocket.TcpClient.Client.RemoteEndPoint }).Where(a => a.endPoint.Address.ToString() == recipient.IPEndPoint.Address.ToString()).Where(a => a.endPoint.Port == recipient.IPEndPoint.Port).Select(a => a.connectedSocket)) {
-                recipientClient = stateObject.TcpClient;
+            lock (_connectedSockets)
+            {
+                foreach (StateObject stateObject in (from connectedSocket in _connectedSockets
+                                                     select new { connectedSocket, endPoint = (IPEndPoint)connectedSocket.TcpClient.Client.RemoteEndPoint }).Where(a => a.endPoint.Address.ToString() == recipient.IPEndPoint.Address.ToString()).Where(a => a.endPoint.Port == recipient.IPEndPoint.Port).Select(a => a.connectedSocket)) {
+                    recipientClient = stateObject.TcpClient;
+                }
             }
 
             // If we didn't find a match, exit
@@ -330,8 +345,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
         /// <summary>
         /// Accept loop on the server thread: each pass resets the gate, starts one asynchronous
         /// accept and blocks until AcceptClient or Stop sets the gate, so accepts never overlap.
-        /// Any exception sets _autoResetEvent so a waiting Stop is released, and is then reported
-        /// through ExceptionThrown with 0.
+        /// Its end sets _autoResetEvent so a waiting Stop is released; an exception is then
+        /// reported through ExceptionThrown with 0.
         /// </summary>
         private void Start()
         {
@@ -343,6 +358,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                     _listener.BeginAcceptTcpClient(AcceptClient, _listener);
                     _manualResetEvent.WaitOne();
                 }
+                _autoResetEvent.Set();
             }
             catch (Exception e)
             {
@@ -362,7 +378,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
 
             // Get the TcpClient
             var listener = (TcpListener)ar.AsyncState;
-            var tcpClient = listener.EndAcceptTcpClient(ar);
+            TcpClient tcpClient;
+            try
+            {
+                tcpClient = listener.EndAcceptTcpClient(ar);
+            }
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+            {
+                // Stop stops the listener while an accept is still pending, which ends it here.
+                return;
+            }
 
             // Get the socket
             var mlSocket = new MlSocket((IPEndPoint)tcpClient.Client.RemoteEndPoint, this, false);
@@ -392,33 +417,55 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                     mlSocket.Read(tcpClient.GetStream());
                 }
             }
-            catch
+            catch (Exception e)
             {
-                // A failed read removes and closes the client, raising ClientDisconnected, before
-                // the exception is rethrown on the callback thread.
+                // A failed read is reported through ExceptionThrown with 0.
+                ExceptionThrown?.Invoke(e, 0);
+            }
+            finally
+            {
+                // However the read loop ends, the client is removed and closed, raising
+                // ClientDisconnected.
                 RemoveSocket(state);
-                throw;
             }
         }
 
         /// <summary>
         /// Timer callback: the timer is paused first so a slow pass cannot overlap the next tick,
-        /// and the finally block restores the period even if removal throws. Only entries with a
-        /// null TcpClient are passed to RemoveSocket, which for them just drops the list entry and
-        /// returns before any close.
+        /// and the finally block restores the period even if removal throws. A tick after Stop
+        /// disposed the timer does nothing. Entries whose TcpClient is null or no longer connected
+        /// are passed to RemoveSocket.
         /// </summary>
         private void CheckSockets(object eventState)
         {
-            _lostTimer.Change(-1, -1);
+            var timer = _lostTimer;
+            if (!TryChangeTimer(timer, -1)) return;
             try
             {
-                foreach (StateObject state in _connectedSockets.Where(state => state.TcpClient == null)) {
+                List<StateObject> sockets;
+                lock (_connectedSockets)
+                {
+                    sockets = _connectedSockets.Where(state => !(state.TcpClient?.Connected ?? false)).ToList();
+                }
+                foreach (StateObject state in sockets) {
                     RemoveSocket(state);
                 }
             }
             finally
             {
-                _lostTimer.Change(LostTimeOut, LostTimeOut);
+                TryChangeTimer(timer, LostTimeOut);
+            }
+        }
+
+        private static bool TryChangeTimer(Timer timer, int period)
+        {
+            try
+            {
+                return timer != null && timer.Change(period, period);
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
             }
         }
 
