@@ -95,7 +95,7 @@ namespace Privivia.Net
             // No enumerator filter and no parent window are passed.
             var pDevInfoSet = SetupDiGetClassDevs(ref gClass, 0, System.IntPtr.Zero, DIGCF_PRESENT | DIGCF_DEVICEINTERFACE);
 
-            if (pDevInfoSet == System.IntPtr.Zero)
+            if (pDevInfoSet == System.IntPtr.Zero || pDevInfoSet == new System.IntPtr(-1))
             {
                 throw new System.Exception("Failed to get device information set for the COM ports");
             }
@@ -149,7 +149,7 @@ namespace Privivia.Net
             // Opens the device's global hardware key for reading. A device without such a key gets
             // an empty port name.
             var hDeviceRegistryKey = SetupDiOpenDevRegKey(pDevInfoSet, ref deviceInfoData, DICS_FLAG_GLOBAL, 0, DIREG_DEV, KEY_QUERY_VALUE);
-            if (hDeviceRegistryKey == System.IntPtr.Zero)
+            if (hDeviceRegistryKey == System.IntPtr.Zero || hDeviceRegistryKey == new System.IntPtr(-1))
             {
                 return string.Empty;
             }
@@ -181,7 +181,7 @@ namespace Privivia.Net
             // ends the whole GetAllComPorts call.
             if (!SetupDiGetDeviceRegistryProperty(hDeviceInfoSet, ref deviceInfoData, SPDRP_DEVICEDESC, out ignored, descriptionBuffer, requiredLength, out requiredLength))
             {
-                throw new System.Exception("Cannot read registry value Description for device " + deviceInfoData.ClassGuid + ", error: " + GetLastError());
+                throw new System.Exception("Cannot read registry value Description for device " + deviceInfoData.ClassGuid + ", error: " + Marshal.GetLastWin32Error());
             }
 
             return descriptionBuffer.ToString();
