@@ -197,11 +197,10 @@ public class Biofeedback : IBiofeedback
 
     public void Reset()
     {
-        // Writes the fields directly, so no PropertyChanged is raised and bound views keep showing
-        // the old target. The percentage becomes 0, not the constructor's 100, so the target
-        // becomes 0.
-        _feedbackValue = 0;
-        _feedbackPercent = 0;
+        // Goes through the properties, so PropertyChanged is raised and bound views show the new
+        // target. The percentage returns to the constructor's 100.
+        FeedbackValue = 0;
+        FeedbackPercent = 100;
     }
 
     #endregion Public Methods
