@@ -19,7 +19,7 @@ public class Country : ICountry
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return CountryId.GetHashCode();
     }
 
     public override bool Equals(object obj)
