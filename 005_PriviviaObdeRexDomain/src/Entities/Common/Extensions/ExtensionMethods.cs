@@ -169,6 +169,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -201,6 +202,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -263,7 +265,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
         {
             // The value is converted to Int64 and bit pos is tested: 5 (binary 101) gives true for
             // pos 0 and 2 and false for pos 1.
-            return (t.ToInt64(CultureInfo.CurrentCulture) & (1 << pos)) != 0;
+            return (t.ToInt64(CultureInfo.CurrentCulture) & (1L << pos)) != 0;
         }
 
         public static string ToStringOrNull<T>(this T? nullable) where T : struct
