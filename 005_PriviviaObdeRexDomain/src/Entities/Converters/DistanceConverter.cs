@@ -121,6 +121,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                     // contains.
                     if (p.ToLower().Contains("decimals"))
                         s = "decimals";
+                    else if (p.ToLower().Contains("skipformating"))
+                        s = "skipformating";
                     else if (p.ToLower().Contains("format"))
                         s = "format";
                     else if (p.ToLower().Contains("unitsconvertion"))
@@ -149,7 +151,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                                 if (splits.Length != 2 || !new[] { "bigtobig", "bigtosmall", "smalltosmall" }.Contains(splits[1].ToLower()))
                                     break;
 
-                                _unitsConvertionType = splits[1];
+                                _unitsConvertionType = splits[1].ToLower();
                                 break;
                             }
                         case "customunits":
@@ -278,6 +280,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             else
             {
                 // Without options the binding target receives a float, not text.
+                _customUnits = false;
+                _customType = "";
+                _abs = false;
+                _ownSom = (false, SystemOfMeasurement.Meters);
                 result = ConvertValue(value);
             }
 
