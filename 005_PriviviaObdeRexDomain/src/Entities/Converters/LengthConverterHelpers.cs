@@ -28,8 +28,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 default:
                     if (!float.TryParse(value.ToString(), out var cm))
                         break;
-                    feet = (int)cm * 30.48f;
-                    inches = (cm - feet) * 30.48f;
+                    feet = cm;
+                    inches = 0f;
                     break;
             }
 
@@ -43,11 +43,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             // A null or unparsable value yields (0, 0), and parsing uses the current culture.
             if(float.TryParse(value?.ToString(),out float cm))
             {
-                // Feet are floored from 0.0328 ft per cm and the remainder is rounded to one
-                // decimal of inches from 0.3937 in per cm. For 180 cm: 5.904 floors to 5 ft, and
+                // Feet are floored from cm / 30.48 and the remainder is rounded to one
+                // decimal of inches from cm / 2.54. For 180 cm: 5.906 floors to 5 ft, and
                 // 70.866 − 60 gives 10.9 in.
-                feet = (float)Math.Floor(cm * 0.0328f);
-                inches = (float)Math.Round((cm * 0.3937f) - (feet * 12), 1);
+                feet = (float)Math.Floor(cm / 30.48f);
+                inches = (float)Math.Round((cm / 2.54f) - (feet * 12), 1);
             }
             return new Tuple<float, float>(feet, inches);
         }
