@@ -135,7 +135,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
 
                                 if (parsedType == null) break;
                                 _customUnits = true;
-                                _customType = parsedType;
+                                _customType = parsedType.ToLower();
                                 break;
                             }
                         case "spaced":
@@ -215,6 +215,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             else
             {
                 // Without options the binding target receives a double, not text.
+                _customType = "";
                 result = ConvertValue(value);
             }
 
@@ -299,7 +300,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 if (_customType.Equals("pound"))
                     doubleValue *= 2.20462262;
                 else if (_customType.Equals("kilogram"))
-                    doubleValue /= 0.453592372;
+                {
+                    // Stored values are already in kilograms.
+                }
                 else
                     doubleValue *= 2.20462262;
             }
