@@ -2,8 +2,8 @@
  * Turns a speed held in metres per second into display text or numbers for WPF bindings, in m/s or
  * mph, and converts edited values back. Convert splits the binding parameter on '|', stores the
  * options in the private fields, then calls GenerateValue and GenerateUnits, which read those
- * fields; ConvertValue does the unit scaling. The options live on the instance, so a call without
- * a parameter formats with whatever the last parameterised call left behind. The global unit comes
+ * fields; ConvertValue does the unit scaling. The options live on the instance and are reset at
+ * the start of every call, so a call without a parameter uses the defaults. The global unit comes
  * from ISystemSettings, fetched through the Caliburn.Micro container when the converter is
  * created.
  */
@@ -74,18 +74,19 @@ public class VelocityConverter : IValueConverter
         if (parameter != null && parameter is string paramString && !paramString.IsNullOrEmpty())
             runtimeParameters = true;
 
+        // Every option is reset first, so flags from an earlier parameter string do not carry
+        // into this one.
+        _onlyUnits = false;
+        _withUnits = false;
+        _truncate = false;
+        _decimals = (false, 0);
+        _ownSom = (false, SystemOfMeasurement.Meters);
+        _format = (false, "");
+
         if (runtimeParameters)
         {
             var parameters = ((string)parameter).Split('|');
 
-            // Every option is reset first, so flags from an earlier parameter string do not carry
-            // into this one.
-            _onlyUnits = false;
-            _withUnits = false;
-            _truncate = false;
-            _decimals = (false, 0);
-            _ownSom = (false, SystemOfMeasurement.Meters);
-            _format = (false, "");
             foreach (var param in parameters)
             {
                 var type = param.ToLower();
@@ -199,14 +200,29 @@ public class VelocityConverter : IValueConverter
                 returnVal = (float)d;
                 break;
             case string str:
-                // Parsed with the current culture, unlike the invariant parsing in ConvertValue.
-                float.TryParse(str, out returnVal);
+                // Parsed with the invariant culture, like the parsing in ConvertValue.
+                float.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out returnVal);
                 break;
         }
-        // Divides out the mph factor, so 10 mph becomes 4.4704 m/s. Only the global setting is
-        // checked here, never an OwnSom option.
-        returnVal = _settings.SystemOfMeasurement == SystemOfMeasurement.Yards ? returnVal * 0.44704f : returnVal;
+        // Divides out the mph factor, so 10 mph becomes 4.4704 m/s. An OwnSom option in the
+        // parameter takes precedence over the global setting.
+        returnVal = ResolveSom(parameter) == SystemOfMeasurement.Yards ? returnVal * 0.44704f : returnVal;
         return returnVal;
+    }
+
+    private SystemOfMeasurement ResolveSom(object parameter)
+    {
+        var som = _settings.SystemOfMeasurement;
+        if (parameter is not string paramString)
+            return som;
+
+        foreach (var param in paramString.Split('|'))
+        {
+            var ownSom = param.Split('*');
+            if (param.ToLower().Contains("ownsom") && ownSom.Length == 2 && Enum.TryParse<SystemOfMeasurement>(ownSom[1], out var sValue))
+                som = sValue;
+        }
+        return som;
     }
 
     #endregion Public Methods
