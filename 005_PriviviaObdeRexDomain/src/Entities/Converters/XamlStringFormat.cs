@@ -30,7 +30,7 @@ public class XamlStringFormat : IValueConverter
                 // Commas become points, so "1,5" reads as 1.5. "1,234.5" becomes "1.234.5", which
                 // fails to parse and gives "".
                 valueString = valueString.Replace(',', '.');
-                if (double.TryParse(valueString, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var dVal))
+                if (double.TryParse(valueString, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var dVal))
                 {
                     result = dVal.ToString(format, culture);
                 }
