@@ -97,12 +97,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Instructions
         {
             get 
             {
-                // Empty means no loaded image and text that is null or trims to nothing, so three
+                // Empty means no image and text that is null or trims to nothing, so three
                 // spaces and no image count as empty.
                 if (_text == null)
-                    return _image == null && _text == null;
+                    return Image == null && _text == null;
 
-                return _image == null && _text.Trim().IsNullOrEmpty();
+                return Image == null && _text.Trim().IsNullOrEmpty();
             }
         }
 
@@ -159,7 +159,17 @@ namespace Privivia.ObdeRex.Domain.Entities.Instructions
 
                 var s = newImage.StreamSource;
 
-                // Rewinds before reading so the whole stream is captured; a missing or zero-length
+                if (s == null)
+                {
+                    var encoder = new PngBitmapEncoder();
+                    encoder.Frames.Add(BitmapFrame.Create(newImage));
+                    using var ms = new MemoryStream();
+                    encoder.Save(ms);
+                    ImageData = ms.ToArray();
+                    return;
+                }
+
+                // Rewinds before reading so the whole stream is captured; a zero-length
                 // stream returns without touching ImageData.
                 s?.Seek(0, SeekOrigin.Begin);
                 if (s == null || s.Length <= 0)
@@ -172,6 +182,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Instructions
 
             // Assigned on the awaiting context after the background read finishes; it raises
             // PropertyChanged and flags the instruction when the image differs.
+            if (newImage == null && Instruction != null)
+                Instruction.Updated = true;
             Image = newImage;
         }
 
