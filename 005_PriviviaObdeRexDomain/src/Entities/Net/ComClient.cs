@@ -156,14 +156,17 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                 var connected = ClientConnected;
                 // Fires first after one interval and then every interval, each time calling
                 // Elapsed, which asks the MlSocket to read.
+                _timer?.Dispose();
                 _timer = new Timer(Elapsed, null, _serialPort.ReceiveInterval, _serialPort.ReceiveInterval);
                 statusChanged?.Invoke(CommunicatorState.Listening);
                 connected?.Invoke(_mlSocket);
+                var wasAlive = _stillAlive;
                 _stillAlive = true;
 
                 // Runs as a background thread, so it does not keep the process alive; it ends when
                 // Stop clears _stillAlive.
-                new Thread(RunBufferUpdater) {IsBackground = true, Name="ComClient"}.Start();
+                if (!wasAlive)
+                    new Thread(RunBufferUpdater) {IsBackground = true, Name="ComClient"}.Start();
 
                 state= true;
             }
@@ -181,6 +184,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                     if (_serialPort.IsOpen)
                         _serialPort.Close();
                     _serialPort.Dispose();
+                    _serialPort = null;
                 }
 
                 if (e is global::System.IO.IOException && _tryCount < MaxRetries)
