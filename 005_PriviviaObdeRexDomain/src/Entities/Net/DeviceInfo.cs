@@ -146,7 +146,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
 
             Guid guid = GUID_DEVINTERFACE_COMPORT;
             var deviceInfoSet = SetupDiGetClassDevs(ref guid, 0, IntPtr.Zero, DIGCF_PRESENT | DIGCF_DEVICEINTERFACE);
-            if (deviceInfoSet == IntPtr.Zero)
+            if (deviceInfoSet == IntPtr.Zero || deviceInfoSet == new IntPtr(-1))
             {
                 throw new Exception("Failed to get device information set for the COM ports");
             }
@@ -208,7 +208,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
         private static string GetDeviceName(IntPtr pDevInfoSet, SP_DEVINFO_DATA deviceInfoData)
         {
             var hDeviceRegistryKey = SetupDiOpenDevRegKey(pDevInfoSet, ref deviceInfoData, DICS_FLAG_GLOBAL, 0, DIREG_DEV, KEY_QUERY_VALUE);
-            if (hDeviceRegistryKey == IntPtr.Zero)
+            if (hDeviceRegistryKey == IntPtr.Zero || hDeviceRegistryKey == new IntPtr(-1))
             {
                 return string.Empty;
             }
@@ -245,7 +245,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
             if (!SetupDiGetDeviceRegistryProperty(hDeviceInfoSet, ref deviceInfoData, SPDRP_DEVICEDESC,
                 out propRegDataType, propertyBuffer, reqBuffSize, out reqBuffSize))
             {
-                throw new Exception("Cannot read registry value Description for device " + deviceInfoData.ClassGuid.ToString() + ", error: " + GetLastError());
+                throw new Exception("Cannot read registry value Description for device " + deviceInfoData.ClassGuid.ToString() + ", error: " + Marshal.GetLastWin32Error());
             }
 
             return propertyBuffer.ToString();
