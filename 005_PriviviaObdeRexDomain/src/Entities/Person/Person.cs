@@ -513,9 +513,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Person
             }
             catch (Exception)
             {
+                _updateFb = null;
+                throw;
             }
 
-            // Exceptions from the list update or the persist do not leave this method, and
+            // Exceptions from the list update or the persist are passed on to the caller, and
             // _updateFb is cleared either way.
             _updateFb = null;
         }
