@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Protocol;
@@ -225,13 +226,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Protocol
             Visible = true;
             CreationDate = DateTime.Now;
             SequenceNumber = Guid.NewGuid();
-            WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.PropertyChanged += (sender, args) =>
+            WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.AddWeakPropertyChanged(this, (group, args) =>
             {
                 if (args.PropertyName == "Culture")
                 {
-                    NotifyOnPropertyChanged(nameof(NameTranslated));
+                    group.NotifyOnPropertyChanged(nameof(NameTranslated));
                 }
-            };
+            });
         }
 
         [NotifyPropertyChangedInvocator]

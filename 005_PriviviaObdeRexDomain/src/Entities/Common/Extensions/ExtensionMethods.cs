@@ -7,6 +7,7 @@
  * and other code locking that same list. The two Range overloads share one private iterator. No
  * state is kept between calls.
  */
+using System.ComponentModel;
 using System.Globalization;
 
 namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
@@ -564,6 +565,25 @@ namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Hands the source's property changes to handler while listener lives. The listener is
+        /// held weakly, so a long-lived source does not keep it alive, and the subscription is
+        /// removed at the first change after the listener has been collected.
+        /// </summary>
+        public static void AddWeakPropertyChanged<T>(this INotifyPropertyChanged source, T listener, Action<T, PropertyChangedEventArgs> handler) where T : class
+        {
+            var weakListener = new WeakReference<T>(listener);
+            PropertyChangedEventHandler relay = null;
+            relay = (sender, args) =>
+            {
+                if (weakListener.TryGetTarget(out var target))
+                    handler(target, args);
+                else
+                    source.PropertyChanged -= relay;
+            };
+            source.PropertyChanged += relay;
         }
     }
 }
