@@ -18,7 +18,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
         [Description("APEcc,W")]
         public double AveragePowerEcon { get; set; }
 
-        [Description("APEcc,W")]
+        [Description("APCon,W")]
         public double AveragePowerCon { get; set; }
     }
 }
