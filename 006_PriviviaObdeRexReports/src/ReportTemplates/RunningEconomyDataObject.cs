@@ -157,31 +157,30 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             VelocityTotAvg = results.Average(o => o.Velocity);
             VelocityTotStd = results.Select(o => o.Velocity).StdDev();
 
-            // Average throws InvalidOperationException on an empty selection. Every per-side
-            // figure therefore needs at least one Left and one Right stride to survive the trim.
-            TcLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.ContactTime);
+            // A side with no stride left after the trim averages to zero.
+            TcLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.ContactTime).DefaultIfEmpty().Average();
             // ContactTime and FlightTime are cast to double before StdDev, while the other
             // measures are passed through as they are.
             TcLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => (double)t.ContactTime).StdDev();
-            TcRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.ContactTime);
+            TcRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.ContactTime).DefaultIfEmpty().Average();
             TcRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => (double)t.ContactTime).StdDev();
             TcTotAvg = results.Average(o => o.ContactTime);
             TcTotStd = results.Select(t => (double)t.ContactTime).StdDev();
-            TfLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.FlightTime);
+            TfLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.FlightTime).DefaultIfEmpty().Average();
             TfLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => (double)t.FlightTime).StdDev();
-            TfRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.FlightTime);
+            TfRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.FlightTime).DefaultIfEmpty().Average();
             TfRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => (double)t.FlightTime).StdDev();
             TfTotAvg = results.Average(o => o.FlightTime);
             TfTotStd = results.Select(t => (double)t.FlightTime).StdDev();
-            StepLenLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.StepLen);
+            StepLenLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.StepLen).DefaultIfEmpty().Average();
             StepLenLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.StepLen).StdDev();
-            StepLenRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.StepLen);
+            StepLenRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.StepLen).DefaultIfEmpty().Average();
             StepLenRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.StepLen).StdDev();
             StepLenTotAvg = results.Average(o => o.StepLen);
             StepLenTotStd = results.Select(t => t.StepLen).StdDev();
-            StepFreqLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.StepFreq);
+            StepFreqLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.StepFreq).DefaultIfEmpty().Average();
             StepFreqLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.StepFreq).StdDev();
-            StepFreqRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.StepFreq);
+            StepFreqRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.StepFreq).DefaultIfEmpty().Average();
             StepFreqRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.StepFreq).StdDev();
             StepFreqTotAvg = results.Average(o => o.StepFreq);
             StepFreqTotStd = results.Select(t => t.StepFreq).StdDev();
@@ -190,27 +189,27 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             // overall figure and no per-side one.
             AssymetryTotAvg = results.Average(o => Math.Abs(o.Imbalance));
             AssymetryTotStd = results.Select(t => Math.Abs(t.Imbalance)).StdDev();
-            LegStiffLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.LegStiffness);
+            LegStiffLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.LegStiffness).DefaultIfEmpty().Average();
             LegStiffLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.LegStiffness).StdDev();
-            LegStiffRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.LegStiffness);
+            LegStiffRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.LegStiffness).DefaultIfEmpty().Average();
             LegStiffRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.LegStiffness).StdDev();
             LegStiffTotAvg = results.Average(o => o.LegStiffness);
             LegStiffTotStd = results.Select(t => t.LegStiffness).StdDev();
-            VertStiffLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.VerticalStiffness);
+            VertStiffLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.VerticalStiffness).DefaultIfEmpty().Average();
             VertStiffLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.VerticalStiffness).StdDev();
-            VertStiffRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.VerticalStiffness);
+            VertStiffRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.VerticalStiffness).DefaultIfEmpty().Average();
             VertStiffRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.VerticalStiffness).StdDev();
             VertStiffTotAvg = results.Average(o => o.VerticalStiffness);
             VertStiffTotStd = results.Select(t => t.VerticalStiffness).StdDev();
-            StrideAngLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.StrideAngle);
+            StrideAngLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.StrideAngle).DefaultIfEmpty().Average();
             StrideAngLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.StrideAngle).StdDev();
-            StrideAngRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.StrideAngle);
+            StrideAngRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.StrideAngle).DefaultIfEmpty().Average();
             StrideAngRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.StrideAngle).StdDev();
             StrideAngTotAvg = results.Average(o => o.StrideAngle);
             StrideAngTotStd = results.Select(t => t.StrideAngle).StdDev();
-            VertOscLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.VerticalOscillation);
+            VertOscLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.VerticalOscillation).DefaultIfEmpty().Average();
             VertOscLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.VerticalOscillation).StdDev();
-            VertOscRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.VerticalOscillation);
+            VertOscRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.VerticalOscillation).DefaultIfEmpty().Average();
             VertOscRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.VerticalOscillation).StdDev();
             VertOscTotAvg = results.Average(o => o.VerticalOscillation);
             VertOscTotStd = results.Select(t => t.VerticalOscillation).StdDev();

@@ -227,6 +227,20 @@ namespace Privivia.ObdeRex.Tests.Reports
         }
 
         [Fact]
+        public async Task RunningEconomyReportOfARecordingOnOneFootShowsItsTable()
+        {
+            // Ten strides at 3.3 m/s, all on the right foot, 240 ms on the ground.
+            var test = await Stored<RunningEconomyTest>(TypeOfTest.RunningEconomyTest, TestConditionCode.RunEcoTimeIncrementation, 7, 21, t =>
+                Enumerable.Range(1, 10).Select(i => new RunningEconomyTestResult(t)
+                    { Stride = i, Side = TestSide.Right, Velocity = 3.3, ContactTime = 240, FlightTime = 120, StepLength = 1.2, StepFreq = 2.75 }));
+
+            var (content, text) = await Report(new RunEcoReportComposer(), test);
+
+            Assert.Contains(content, e => e.Name == "Average data table");
+            Assert.Contains("Contacttime[ms]240.000.0000", text.Replace(" ", ""));
+        }
+
+        [Fact]
         public async Task PosturalSwayReportShowsItsTables()
         {
             // The sway of a centre of pressure circling 40 mm for 6 s.

@@ -120,14 +120,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
             VelocityTotAvg = results.Average(o => o.Velocity);
             VelocityTotStd = results.Select(o => o.Velocity).StdDev();
 
-            // Per-leg values filter the trimmed list by Side. Enumerable.Average throws
-            // InvalidOperationException if no entry for that side survived trimming, and that
-            // throw abandons the rest of the calculation.
-            TcLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.ContactTime);
+            // Per-leg values filter the trimmed list by Side. If no entry for that side survived
+            // trimming, the average for that side is zero.
+            TcLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.ContactTime).DefaultIfEmpty().Average();
             // The double cast feeds the StdDev extension, which takes doubles, while ContactTime
             // is averaged in its own type above.
             TcLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => (double)t.ContactTime).StdDev();
-            TcRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.ContactTime);
+            TcRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.ContactTime).DefaultIfEmpty().Average();
             TcRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => (double)t.ContactTime).StdDev();
             // Totals use every trimmed result regardless of Side, so they are weighted by how many
             // steps each leg contributed rather than being the mean of the two leg averages.
@@ -136,26 +135,26 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
 
             // Flight time follows the same left, right and total pattern as contact time,
             // including the double cast for StdDev.
-            TfLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.FlightTime);
+            TfLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.FlightTime).DefaultIfEmpty().Average();
             TfLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => (double)t.FlightTime).StdDev();
-            TfRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.FlightTime);
+            TfRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.FlightTime).DefaultIfEmpty().Average();
             TfRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => (double)t.FlightTime).StdDev();
             TfTotAvg = results.Average(o => o.FlightTime);
             TfTotStd = results.Select(t => (double)t.FlightTime).StdDev();
 
             // Step length is passed to StdDev without a cast, unlike the time measures above.
-            StepLenLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.StepLen);
+            StepLenLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.StepLen).DefaultIfEmpty().Average();
             StepLenLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.StepLen).StdDev();
-            StepLenRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.StepLen);
+            StepLenRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.StepLen).DefaultIfEmpty().Average();
             StepLenRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.StepLen).StdDev();
             StepLenTotAvg = results.Average(o => o.StepLen);
             StepLenTotStd = results.Select(t => t.StepLen).StdDev();
 
             // Step frequency is computed per step like the other measures, so the total is a plain
             // mean over all trimmed steps.
-            StepFreqLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.StepFreq);
+            StepFreqLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.StepFreq).DefaultIfEmpty().Average();
             StepFreqLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.StepFreq).StdDev();
-            StepFreqRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.StepFreq);
+            StepFreqRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.StepFreq).DefaultIfEmpty().Average();
             StepFreqRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.StepFreq).StdDev();
             StepFreqTotAvg = results.Average(o => o.StepFreq);
             StepFreqTotStd = results.Select(t => t.StepFreq).StdDev();
@@ -168,32 +167,31 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
             // Leg stiffness, vertical stiffness, stride angle and vertical oscillation below
             // repeat the same per-side filter and overall pattern, each with the same empty-side
             // behaviour as contact time.
-            LegStiffLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.LegStiffness);
+            LegStiffLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.LegStiffness).DefaultIfEmpty().Average();
             LegStiffLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.LegStiffness).StdDev();
-            LegStiffRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.LegStiffness);
+            LegStiffRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.LegStiffness).DefaultIfEmpty().Average();
             LegStiffRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.LegStiffness).StdDev();
             LegStiffTotAvg = results.Average(o => o.LegStiffness);
             LegStiffTotStd = results.Select(t => t.LegStiffness).StdDev();
 
-            VertStiffLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.VerticalStiffness);
+            VertStiffLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.VerticalStiffness).DefaultIfEmpty().Average();
             VertStiffLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.VerticalStiffness).StdDev();
-            VertStiffRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.VerticalStiffness);
+            VertStiffRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.VerticalStiffness).DefaultIfEmpty().Average();
             VertStiffRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.VerticalStiffness).StdDev();
             VertStiffTotAvg = results.Average(o => o.VerticalStiffness);
             VertStiffTotStd = results.Select(t => t.VerticalStiffness).StdDev();
 
-            StrideAngLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.StrideAngle);
+            StrideAngLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.StrideAngle).DefaultIfEmpty().Average();
             StrideAngLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.StrideAngle).StdDev();
-            StrideAngRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.StrideAngle);
+            StrideAngRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.StrideAngle).DefaultIfEmpty().Average();
             StrideAngRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.StrideAngle).StdDev();
             StrideAngTotAvg = results.Average(o => o.StrideAngle);
             StrideAngTotStd = results.Select(t => t.StrideAngle).StdDev();
 
-            // Vertical oscillation is the last measure filled, so a throw on an earlier empty side
-            // leaves it unset.
-            VertOscLeftAvg = results.Where(t => t.Side == TestSide.Left).Average(o => o.VerticalOscillation);
+            // Vertical oscillation is the last measure filled.
+            VertOscLeftAvg = results.Where(t => t.Side == TestSide.Left).Select(o => o.VerticalOscillation).DefaultIfEmpty().Average();
             VertOscLeftStd = results.Where(t => t.Side == TestSide.Left).Select(t => t.VerticalOscillation).StdDev();
-            VertOscRightAvg = results.Where(t => t.Side == TestSide.Right).Average(o => o.VerticalOscillation);
+            VertOscRightAvg = results.Where(t => t.Side == TestSide.Right).Select(o => o.VerticalOscillation).DefaultIfEmpty().Average();
             VertOscRightStd = results.Where(t => t.Side == TestSide.Right).Select(t => t.VerticalOscillation).StdDev();
             VertOscTotAvg = results.Average(o => o.VerticalOscillation);
             VertOscTotStd = results.Select(t => t.VerticalOscillation).StdDev();
