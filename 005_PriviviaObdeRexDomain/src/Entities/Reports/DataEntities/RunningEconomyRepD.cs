@@ -133,6 +133,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
             // selected.
             VelocityTotAvg = tmp.Average(o => o.Velocity);
             VelocityTotStd = tmp.Select(o => o.Velocity).StdDev();
+            if (!filteredResults.Any())
+                return;
             
             TcAvg = filteredResults.Average(o => o.ContactTime);
             TcStd = filteredResults.Select(t => (double)t.ContactTime).StdDev();
