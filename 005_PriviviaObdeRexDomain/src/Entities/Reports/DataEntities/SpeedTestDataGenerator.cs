@@ -70,12 +70,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
         private readonly int _gates;
         /// <summary>
         /// Filled by GetDataList with points whose layout depends on the condition: for Lfv (raw
-        /// time, raw distance), for Res (seconds, distance), and for Sst (run time, distance) per
+        /// time, raw distance), for Res and Ovr (seconds, distance), and for Sst (run time, distance) per
         /// interval result. Other conditions leave it as an earlier call left it, or null.
         /// </summary>
         private List<Point> _timeDistList;
         /// <summary>
-        /// Set by GetDataList for Lfv and Res only. Sst calculations use the overload that takes
+        /// Set by GetDataList for Lfv, Res and Ovr only. Sst calculations use the overload that takes
         /// the total distance, so they never read this list.
         /// </summary>
         private List<Point> _timeVelList;
@@ -1835,9 +1835,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
                 _timeVelList = velData.Select(i => new Point((int) i[0], (float) i[2])).ToList();
                 _maxVel = velData.Max(t => (float)t[2]);
             }
-            else if (_condition == TestConditionCode.Res)
+            else if (_condition == TestConditionCode.Res || _condition == TestConditionCode.Ovr)
             {
-                // Res turns column 0 into seconds by dividing by 1000f, so 2500 becomes 2.5. Each
+                // Res and Ovr turn column 0 into seconds by dividing by 1000f, so 2500 becomes 2.5. Each
                 // time is paired with distance from column 2 and with velocity from column 1.
                 List<object[]> velData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)MseId.Control && t.TemplateUnit.IsPrimary).RawData
                                                    .OrderBy(t => t.Key).Select(t => t.Value).ToList();
