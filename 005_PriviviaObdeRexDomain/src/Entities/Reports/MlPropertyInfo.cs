@@ -747,10 +747,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports
 
         private static string GetEnumDescription(Enum value)
         {
-            // Looks the member up as a field by its name, so the value must be a single defined
-            // member of the enum.
+            // Looks the member up as a field by its name; a value that is not a single defined
+            // member of the enum has no field and falls back to its own text.
             var fi = value.GetType().GetField(value.ToString());            
-            var attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var attributes = (DescriptionAttribute[])fi?.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             if (attributes != null && attributes.Length > 0)
             {
