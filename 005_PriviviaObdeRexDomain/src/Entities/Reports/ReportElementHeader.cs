@@ -172,8 +172,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports
             {
                 Conditions =
                 [
-                    TestConditionCode.Cod,
-                    TestConditionCode.Ada
+                    TestConditionCode.Cod
                 ],
                 Abbreviation = ResultPropertiesNames.pV,
                 HeaderText = "pV",
