@@ -464,7 +464,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                             // 1.234 with timeOffset 500 gives key 1734.
                             currentTime = velocityTime;
                             //Set the timestamp for kvp
-                            var ts = (int)(velocityTime * 1000.0) + timeOffset;
+                            var ts = (int)Math.Round(velocityTime * 1000.0) + timeOffset;
                             //Get the full point from VelForce, which holds the velocity and force values
                             var pt = sprint.VelForce[i];
                             // Each VelForce point pairs with the VelTime point of the same index;
@@ -562,6 +562,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                         val[8] = 0.0f;
                         val[9] = 0.0f;
                         val[10] = 0.0f;
+                        val[11] = 0.0f;
                     }
                     collection[item.Key] = val;
                     i2++;
