@@ -102,12 +102,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             //Prep for velocity smoothing
             var inputMatrix = new Matrix(0, 0);
             var outputMatrix = new Matrix(0, 0);
-            // Builds Savitzky–Golay coefficients for a 151-point frame with a second-order fit;
-            // the next filter call applies them to the positions.
-            SignalUtils.SavGolayImpulse(inputMatrix, outputMatrix, 151, 2, (TVec)null);
+            // Builds Savitzky–Golay coefficients for an odd frame of up to 151 points, no longer than
+            // the data, with a second-order fit; the next filter call applies them to the positions.
+            var frameSize = Math.Min(151, sortedList.Count % 2 == 0 ? sortedList.Count - 1 : sortedList.Count);
+            if (frameSize > 2)
+                SignalUtils.SavGolayImpulse(inputMatrix, outputMatrix, frameSize, 2, (TVec)null);
             //Smoothing of the displacement data first
             Vector posVector = sortedList.Select(kvp => (float)kvp.Value[1]).ToArray();
-            SignalUtils.SavGolayFilter(posVector, inputMatrix);
+            if (frameSize > 2)
+                SignalUtils.SavGolayFilter(posVector, inputMatrix);
             //Setting the filtered height values in the collection for presentation
             var count = 0;
             foreach (var item in sortedList)
