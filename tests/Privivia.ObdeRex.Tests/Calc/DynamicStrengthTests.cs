@@ -113,6 +113,15 @@ namespace Privivia.ObdeRex.Tests.Calc
                 // The peak of 60 kg × v × (g + dv/dt) over each half sine.
                 Assert.All(lifts.Zip(new[] { 799.3, 630.3, 485.6 }), l => Assert.InRange(l.First.PeakPower, l.Second - 1.5, l.Second + 1.5));
             }
+
+            // Lifted 0.5 m and reset there: held still, the encoder then reads no velocity.
+            byte[] Packet(int t, int delta) => BitConverter.GetBytes(t).Concat(new byte[] { 10, 1 }).Concat(BitConverter.GetBytes(delta)).ToArray();
+            sensor.ProcessData(Packet(900000, 50000000));
+            link.Unit<EncoderUnit>().Reset();
+            var velocities = new List<float>();
+            sensor.DataReceived += e => velocities.Add((float)e.Data[2]);
+            sensor.ProcessData(Packet(900001, 0));
+            Assert.Equal(new[] { 0f }, velocities);
         }
 
         [Fact]

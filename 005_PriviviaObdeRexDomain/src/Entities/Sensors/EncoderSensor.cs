@@ -228,11 +228,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
         }
 
         /// <summary>
-        /// Only the accumulated position is cleared, so the next delta starts from zero.
+        /// The accumulated and previous positions are cleared, so the next delta starts from zero.
         /// </summary>
         public void Reset()
         {
             _currentPosition = 0;
+            _previousPosition = 0;
         }
     }
 }
