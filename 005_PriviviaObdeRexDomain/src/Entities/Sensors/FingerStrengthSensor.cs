@@ -123,11 +123,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             for (var i = 0; i < dataGroupsCount; i++)
             {
                 var offset = i * MeasurementsGroupSize;
-                // Groups are read from the packet at multiples of 16 bytes.
-                var f0 = BitConverter.ToInt32(data, offset);
-                var f1 = BitConverter.ToInt32(data, offset + 4);
-                var f2 = BitConverter.ToInt32(data, offset + 8);
-                var f3 = BitConverter.ToInt32(data, offset + 12);
+                // Groups are read from the payload at multiples of 16 bytes.
+                var f0 = BitConverter.ToInt32(filteredData, offset);
+                var f1 = BitConverter.ToInt32(filteredData, offset + 4);
+                var f2 = BitConverter.ToInt32(filteredData, offset + 8);
+                var f3 = BitConverter.ToInt32(filteredData, offset + 12);
 
                 if (_settingToZero)
                 {
@@ -151,10 +151,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                 else
                 {
                     // In AutoSendRaw mode channels are passed unscaled and without offsets.
-                    finger0 = BitConverter.ToInt32(data, offset);
-                    finger1 = BitConverter.ToInt32(data, offset + 4);
-                    finger2 = BitConverter.ToInt32(data, offset + 8);
-                    finger3 = BitConverter.ToInt32(data, offset + 12);
+                    finger0 = BitConverter.ToInt32(filteredData, offset);
+                    finger1 = BitConverter.ToInt32(filteredData, offset + 4);
+                    finger2 = BitConverter.ToInt32(filteredData, offset + 8);
+                    finger3 = BitConverter.ToInt32(filteredData, offset + 12);
                 }
 
                 var leftHand = finger0 + finger1;
