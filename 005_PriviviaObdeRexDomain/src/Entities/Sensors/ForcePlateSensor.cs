@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Dew.Math;
@@ -179,6 +180,22 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
       }
     }
 
+    [OnDeserialized]
+    private void RestoreAfterDeserialization ( StreamingContext context )
+    {
+      _movingAverage = new MovingAverage(25);
+      _settingToZero = false;
+      _zeroSetTimer = new global::System.Timers.Timer(ZeroTimerInterval) { AutoReset = false };
+      _zeroSetTimer.Elapsed += (sender, args) =>
+        {
+          _settingToZero = false;
+          Offset0 = _offset0;
+          Offset1 = _offset1;
+          Offset2 = _offset2;
+          Offset3 = _offset3;
+        };
+    }
+
     #endregion // Construction
 
     #region Methods
@@ -321,12 +338,24 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
         }
             else //Devices that sends just raw data
             {
-                // Raw-transmit devices get the four 32-bit words at this sample's offset
-                // unchanged, with no sign flip, offsets or scaling.
+                // Raw-transmit devices get the 32-bit words at this sample's offset with no sign
+                // flip, offsets or scaling.
+              if (Unit.SampleRate == 1000)
+              {
+                // A 1000 Hz sample holds one total reading, split evenly across the four channels.
+                int rawQuarter = BitConverter.ToInt32(dataProper, device_offset) / 4;
+                finalMeasurement0 = rawQuarter;
+                finalMeasurement1 = rawQuarter;
+                finalMeasurement2 = rawQuarter;
+                finalMeasurement3 = rawQuarter;
+              }
+              else
+              {
                 finalMeasurement0 = BitConverter.ToInt32(dataProper, device_offset);
                 finalMeasurement1 = BitConverter.ToInt32(dataProper, device_offset + 4);
                 finalMeasurement2 = BitConverter.ToInt32(dataProper, device_offset + 8);
                 finalMeasurement3 = BitConverter.ToInt32(dataProper, device_offset + 12);
+              }
             }
         // The saved event carries the timestamp followed by the four channel values in read order.
         object[] data1 = { ts, finalMeasurement0, finalMeasurement1, finalMeasurement2, finalMeasurement3 };
