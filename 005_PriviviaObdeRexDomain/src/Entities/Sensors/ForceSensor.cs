@@ -271,15 +271,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
     /// </summary>
     public override void Reset (IList<SensorResetTypes> resetTypes )
     {
-      // Each type acts on its own: All restores CompressionNegative to true and clears _offset and
-      // the soft offset; SensorData only restores the polarity; SensorOffset clears _offset;
-      // SoftSensorOffset clears the soft offset.
+      // Each type acts on its own: All restores CompressionNegative to true and clears the offsets
+      // and the soft offset; SensorData only restores the polarity; SensorOffset clears the
+      // offsets; SoftSensorOffset clears the soft offset.
       foreach ( var type in resetTypes.Distinct() )
       {
         if ( type == SensorResetTypes.All )
         {
           CompressionNegative = true;
           _offset = 0.0f;
+          Offset = 0.0f;
           _softSensorOffset = 0.0f;
         }
 
@@ -291,6 +292,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
         if ( type == SensorResetTypes.SensorOffset )
         {
           _offset = 0.0f;
+          Offset = 0.0f;
         }
             
         if ( type == SensorResetTypes.SoftSensorOffset )
