@@ -220,7 +220,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors {
                 if (collection.First().Value.Length > 4) {
                     var timestamp = t.Value.TakeLast(5);
                     for (int i = 0; i < 5; i++) {
-                        temp[t.Value.Length - 5 + i] = timestamp.ElementAt(i);
+                        temp[temp.Length - 5 + i] = timestamp.ElementAt(i);
                     }
                     }
 
@@ -289,7 +289,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors {
                         // A default tuple means no magnetometer reading shares this sample's
                         // index, and then slots 7–9 keep their zero placeholders.
                         var magData = _magData.FirstOrDefault(t => t.DataIndex == timeStamp);
-                        if (!magData.IsDefault()) {
+                        if (!magData.IsDefault() && item.Data.Length > 9) {
                             item.Data[7] = magData.MagX;
                             item.Data[8] = magData.MagY;
                             item.Data[9] = magData.MagZ;
@@ -298,7 +298,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors {
 
                     // The GPS fix is written only into the first sample of the batch. Later
                     // samples keep their placeholders.
-                    if (!_lastGpsData.IsDefault() && !gpsWritten) {
+                    if (!_lastGpsData.IsDefault() && !gpsWritten && item.Data.Length > 14) {
                         item.Data[10] = _lastGpsData.GpsTime;
                         item.Data[11] = _lastGpsData.Status;
                         item.Data[12] = _lastGpsData.NorthSpeed;
