@@ -115,9 +115,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                         _sumAccY += gAccY;
                         _sumAccZ += gAccZ;
                         _calibCounter++;
-                        //calibration counter set to 399, because if there would be same value (i.e loss of transmitter, or off pvm)
+                        //calibration counter set to 400, because if there would be same value (i.e loss of transmitter, or off pvm)
                         //imuCalibrating would never complete
-                        if (_calibCounter == 399)
+                        if (_calibCounter == 400)
                             SetOffsetImu();
                     }
 
