@@ -4,8 +4,8 @@
  * name), the notification events and an optional routing channel. The sensor owns that channel:
  * AddComChannel completes any previous channel before storing the new one, and RemoveComChannel
  * completes and drops it. A one-shot five-second timer pushes a TerminateCommunication command
- * into whichever channel is attached when it elapses. Dispose detaches the unit and the data event
- * subscribers.
+ * into whichever channel is attached when it elapses. Dispose releases the timer, completes the
+ * channel and detaches the unit and the data event subscribers.
  */
 using System;
 using System.Collections.Generic;
@@ -74,13 +74,21 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             Side = BodySide.Na;
             // The handler writes only if a channel is attached when the timer fires; with no
             // channel attached, the timeout has no effect.
-            ComChannelTimeout.Elapsed += (sender, args) =>
+            ComChannelTimeout.Elapsed += async (sender, args) =>
             {
-                if (_comChannel != null)
+                var channel = _comChannel;
+                if (channel != null)
                 {
                     var data = new RoutingDataContainer();
                     data.LogicalCommands.Add(RdCommand.TerminateCommunication, true);
-                    _comChannel.Writer.WriteAsync(data);
+                    try
+                    {
+                        await channel.Writer.WriteAsync(data);
+                    }
+                    catch (ChannelClosedException)
+                    {
+                        IoC.Get<ILogger>().Warn("Communication channel of " + Name + " was already completed");
+                    }
                 }
             };
         }
@@ -317,6 +325,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
         /// </summary>
         public virtual void Dispose()
         {
+            ComChannelTimeout?.Dispose();
+            RemoveComChannel();
             Unit = null;
             UnsubscribeAllHandlers();            
         }
