@@ -65,12 +65,13 @@ public class DualForceSensor : SoftSensor
 
     public DualForceSensor(IEnumerable<Sensor> sensors, ICombinedUnitType unitType) : base(sensors, unitType)
     {
-        // With null sensors, neither the containers nor the Elapsed handler are set up here;
-        // AddRemoveSensors creates the containers later.
-        if (sensors == null) return;
-
-        FirstContainer = new PartialSensorDataContainer();
-        SecondContainer = new PartialSensorDataContainer();
+        // With null sensors, the containers are not set up here; AddRemoveSensors creates them
+        // later.
+        if (sensors != null)
+        {
+            FirstContainer = new PartialSensorDataContainer();
+            SecondContainer = new PartialSensorDataContainer();
+        }
 
         _settingZeroTimer.Elapsed += (_, _) =>
         {
