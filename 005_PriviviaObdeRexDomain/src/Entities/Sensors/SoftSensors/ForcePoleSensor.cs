@@ -358,14 +358,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
 
         public void UpdateUnitParameters(Entities.Units.Recording resording, Entities.Units.TransferRate transferRate)
         {
-            // Sets each attached unit's defaults to recording off and full transfer rate; entries
+            // Sets each attached unit's defaults to the given recording and transfer rate; entries
             // without a unit are skipped.
             if (Sensors == null || !Sensors.Any()) return;
             foreach (var entry in Sensors)
             {
                 if (entry.Unit == null) continue;
-                entry.Unit.DefaultRecording = Entities.Units.Recording.Off;
-                entry.Unit.DefaultTransferRate = Entities.Units.TransferRate.Full;
+                entry.Unit.DefaultRecording = resording;
+                entry.Unit.DefaultTransferRate = transferRate;
             }
         }
 
