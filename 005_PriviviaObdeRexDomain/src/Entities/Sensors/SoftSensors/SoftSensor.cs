@@ -161,7 +161,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
             }
             // Cleared after the subscriptions are made, so active-sensor tracking starts empty for
             // each attach.
-            DataActiveSensors.Clear();
+            DataActiveSensors?.Clear();
 
             // An empty list leaves the flag false, so a later Attach will try again.
             if (Sensors.Any())
@@ -187,13 +187,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
                 iLog.Info($" - - - Detached {s.Name} {s.CreationId} to soft sensor");
                 // Subsensors whose unit is in use stay subscribed. The unsubscribe before
                 // subscribing in Attach keeps them from receiving a second handler when attached
-                // again. s.Unit must not be null at this point.
-                if (!s.Unit.InUse)
+                // again. A subsensor without a unit is unsubscribed as well.
+                if (s.Unit == null || !s.Unit.InUse)
                 {
                     s.DataReceived -= SensorDataReceived;
                 }
             }
-            DataActiveSensors.Clear();
+            DataActiveSensors?.Clear();
             _sensorsAttached = false;
         }
 
@@ -221,6 +221,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
         public override void Dispose()
         {
             Detach();
+            if (Sensors != null)
+            {
+                foreach (var s in Sensors)
+                {
+                    s.DataReceived -= SensorDataReceived;
+                }
+            }
             Sensors?.Clear();
             DataActiveSensors?.Clear();
             SensorDataStrucDictionary?.Clear();
