@@ -59,6 +59,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             if (collection.Count == 1)
             {
                 var first = collection.First();
+                if (first.Value[1] is int)
+                {
+                    first.Value[1] = (byte)(int)first.Value[1];
+                }
                 var comp = (byte)((byte)first.Value[1] ^ (byte)1);
                 auxCollection.Add(first.Key - 1, new object[] { first.Key - 1, comp });
                 auxCollection.Add(first.Key + 1, new object[] { first.Key + 1, first.Value[1] });
