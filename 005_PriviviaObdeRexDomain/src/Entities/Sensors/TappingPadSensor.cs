@@ -60,6 +60,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             if (collection.Count == 1)
             {
                 var first = collection.First();
+                if (first.Value[1] is int)
+                {
+                    first.Value[1] = (byte) (int) first.Value[1];
+                }
                 var comp = (byte) ((byte) first.Value[1] ^ (byte) 1);
                 collection.ExtendedCollection.Add(first.Key - 1, new object[] {first.Key - 1, comp});
                 collection.ExtendedCollection.Add(first.Key + 1, new object[] {first.Key + 1, first.Value[1]});
@@ -84,9 +88,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                     var current = collection.OrderBy(t => t.Key).ElementAt(i);
                     previous = collection.OrderBy(t => t.Key).ElementAt(i - 1);
 
-                    // Each state change adds the opposite of the current state one key earlier;
+                    // Each state change adds the opposite of the current state one key earlier,
+                    // unless that key is already recorded;
                     // for example, 0 at 40 then 1 at 60 adds 0 at 59.
-                    if ((byte) current.Value[1] != (byte) previous.Value[1])
+                    if ((byte) current.Value[1] != (byte) previous.Value[1] && current.Key - 1 != previous.Key)
                     {
                         var comp = (byte) ((byte) current.Value[1] ^ (byte) 1);
                         collection.ExtendedCollection.Add(current.Key - 1, new object[] {current.Key - 1, comp});
