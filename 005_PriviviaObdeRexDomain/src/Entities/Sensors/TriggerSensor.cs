@@ -230,6 +230,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             if (collection.Count == 1)
             {
                 var item = collection.First();
+                if (item.Value[1] is int ival)
+                    item.Value[1] = (byte)ival;
                 var nextEdge = (byte)((byte)item.Value[1] ^ 0x01);
                 extension.Add(item.Key - 1, new object[] { item.Key - 1, nextEdge });
                 extension.Add(item.Key + 1, new object[] { item.Key + 1, item.Value[1] });
