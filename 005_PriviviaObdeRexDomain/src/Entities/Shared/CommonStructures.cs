@@ -64,7 +64,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Shared
 
             public RoutingDataContainer CopyContainer()
             {
-                return (RoutingDataContainer)MemberwiseClone();
+                var copy = (RoutingDataContainer)MemberwiseClone();
+                copy.TemplateUnits = new List<ITemplateUnit>(TemplateUnits);
+                copy.RawDataList = new List<DataReceivedEventArgs>(RawDataList);
+                return copy;
             }
 
             public void Dispose()
