@@ -197,7 +197,7 @@ public static class Constants
     public const string MSE_BASIC_LIX_S = "315";
     public const int MSE_BASIC_SDI = 0xFE;
     public const string MSE_BASIC_SDI_S = "254";
-    public const int MSE_BASIC_WDI = 0x102;
+    public const int MSE_BASIC_WDI = 0x12B;
     public const string MSE_BASIC_WDI_S = "299";
     public const byte MSE_ENC_01 = 0x01;
     public const string MSE_ENC_01_S = "1";
