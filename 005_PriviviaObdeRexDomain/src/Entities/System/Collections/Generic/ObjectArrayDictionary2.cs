@@ -57,6 +57,10 @@ namespace Privivia.ObdeRex.Domain.Entities.System.Collections.Generic
                 {
                     count--;
                 }
+                else if (item.Value.Length > byte.MaxValue)
+                {
+                    throw new InvalidOperationException("An object array cannot hold more than 255 elements in the stream format");
+                }
             }
 
             binaryWriter.Write(count);
