@@ -266,20 +266,20 @@ namespace Privivia.ObdeRex.Domain.Entities.System.IO.Ports
             }
 
             _isOpen = true;
-            if (!SetupComm(_handle, _rxQueue, _rxQueue))
+            if (!SetupComm(_handle, _rxQueue, _txQueue))
             {
                 throw new IOException("Bad queue settings");
             }
 
-            lpDCB.Init(Parity != global::System.IO.Ports.Parity.None, TxFlowCts, TxFlowDsr, (int)UseDtr, RxGateDsr, !TxWhenRxXoff, TxFlowX, RxFlowX, (int)UseRts);
+            lpDCB.Init(Parity != global::System.IO.Ports.Parity.None, TxFlowCts, TxFlowDsr, (int)UseDtr, RxGateDsr, TxWhenRxXoff, TxFlowX, RxFlowX, (int)UseRts);
             lpDCB.BaudRate = BaudRate;
             lpDCB.ByteSize = (byte)DataBits;
             lpDCB.Parity = (byte)Parity;
             lpDCB.StopBits = (byte)StopBits;
             lpDCB.XoffChar = (byte)XoffChar;
             lpDCB.XonChar = (byte)XonChar;
-            lpDCB.XoffLim = (byte)RxHighWater;
-            lpDCB.XonLim = (byte)RxLowWater;
+            lpDCB.XoffLim = (short)RxHighWater;
+            lpDCB.XonLim = (short)RxLowWater;
             if (!SetCommState(_handle, ref lpDCB))
             {
                 var lastWin32Error2 = Marshal.GetLastWin32Error();
@@ -395,13 +395,16 @@ namespace Privivia.ObdeRex.Domain.Entities.System.IO.Ports
             lock (Lock)
             {
                 _portState = PortState.Reading;
-                if (!ReadFile(_handle, buffer, (uint)count, out var nNumberOfBytesRead, IntPtr.Zero))
+                try
                 {
-                    throw new IOException("Error while reading from serial port: " + Marshal.GetLastWin32Error());
-                }
+                    if (!ReadFile(_handle, buffer, (uint)count, out var nNumberOfBytesRead, IntPtr.Zero))
+                    {
+                        throw new IOException("Error while reading from serial port: " + Marshal.GetLastWin32Error());
+                    }
 
-                num = (int)nNumberOfBytesRead;
-                if ((int)nNumberOfBytesRead != count)
+                    num = (int)nNumberOfBytesRead;
+                }
+                finally
                 {
                     _portState = PortState.Idle;
                 }
@@ -443,10 +446,11 @@ namespace Privivia.ObdeRex.Domain.Entities.System.IO.Ports
             ClearCommError(_handle, out _comErrors, out _comstat);
             if (!GetPortNames().Contains(PortName))
             {
+                _portState = PortState.Idle;
                 return;
             }
 
-            var num = WriteFile(_handle, buffer, (uint)count, out var lpNumberOfBytesWritten, IntPtr.Zero);
+            var num = WriteFile(_handle, offset == 0 ? buffer : buffer.AsSpan(offset, count).ToArray(), (uint)count, out var lpNumberOfBytesWritten, IntPtr.Zero);
             Thread.Sleep(20);
             if (!num)
             {
@@ -611,6 +615,7 @@ namespace Privivia.ObdeRex.Domain.Entities.System.IO.Ports
             internal byte wcProviderData;
         }
 
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         internal struct COMMPROP
         {
             internal short wPacketLength;
@@ -647,6 +652,7 @@ namespace Privivia.ObdeRex.Domain.Entities.System.IO.Ports
 
             internal int dwProvSpec2;
 
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 1)]
             internal string wcProvChar;
         }
 
