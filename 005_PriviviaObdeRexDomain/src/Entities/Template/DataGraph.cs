@@ -36,8 +36,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Template {
             if (value is TemplateUnit)
                TemplateUnit = value;
             else {
-               if (value is CombinedTemplateUnit)
+               if (value is CombinedTemplateUnit) {
+                  TemplateUnit = null;
                   CombinedTemplateUnit = value;
+               }
             }
          }
       }
