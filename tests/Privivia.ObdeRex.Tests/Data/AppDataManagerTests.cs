@@ -150,5 +150,20 @@ namespace Privivia.ObdeRex.Tests.Data
             Assert.Empty(dataManager.GetTestData(test));
             Assert.Empty(dataManager.GetTestResults(test));
         }
+
+        [Fact]
+        public async Task ATemplateKeepsEachSettingUnderItsOwnKey()
+        {
+            var dataManager = await Start();
+            var template = Calc.Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Cmj, TriggerType.Manual, (7, 21)).Template;
+            template.SetProperty("StartMode", "1");
+            template.SetProperty("Mode", "2");
+            dataManager.Persist(template);
+
+            var stored = (await Start()).GetTemplate(template.TemplateId);
+
+            Assert.Equal("1", stored.GetProperty("StartMode"));
+            Assert.Equal("2", stored.GetProperty("Mode"));
+        }
     }
 }

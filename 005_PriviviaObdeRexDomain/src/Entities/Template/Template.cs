@@ -392,7 +392,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                     }
                     else
                     {
-                        UnitTypes.Add((TemplateUnit)value);
+                        _unitTypes.Add((TemplateUnit)value);
                     }
                 }
 
@@ -797,7 +797,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         }
 
         /// <summary>
-        /// Finds the key with a case-insensitive substring search of the whole store. A missing key
+        /// Finds the entry whose whole key matches, ignoring case. A missing key
         /// is appended. For an existing key, the text between the '=' after the key and the next
         /// '|' (or the end) is replaced. Example: on 'A=1|B=2', SetProperty("B","5") finds the key
         /// at 4 and '=' at 5, so the value starts at 6; there is no later '|', so it ends at 7. '2'
@@ -816,7 +816,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 delimiter = string.Empty;
             }
 
-            var keyPos = _properties.IndexOf(key, StringComparison.CurrentCultureIgnoreCase);
+            var keyPos = FindKeyPosition(key);
 
             if (keyPos == -1)
             {
@@ -996,7 +996,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         }
 
         /// <summary>
-        /// Removes the first case-insensitive substring match of key together with its value and
+        /// Removes the entry whose whole key matches, ignoring case, together with its value and
         /// one separator. Example on 'A=1|B=2|C=3': removing B finds '|' at 7 and drops 'B=2|',
         /// giving 'A=1|C=3'. Removing C finds no later '|', so the end becomes length+1, which is
         /// 12, and Remove(7, 4) drops '|C=3', giving 'A=1|B=2'. Removing A from the store 'A=1'
@@ -1009,7 +1009,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 return;
             }
 
-            var keyPos = _properties.IndexOf(key, StringComparison.CurrentCultureIgnoreCase);
+            var keyPos = FindKeyPosition(key);
 
             if (keyPos == -1)
             {
@@ -1175,7 +1175,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 TemplateId = 0,
                 BodyWeightPercentage = BodyWeightPercentage,
                 BodyWeightIncluded = this.BodyWeightIncluded,
-                Condition = Condition.Copy(null),
+                Condition = Condition?.Copy(null),
                 Description = Description,
                 ExternalLoad = ExternalLoad,
                 MediaCollection = new List<IMedia>(),
@@ -1200,7 +1200,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
 
             // The prefix is added at most once: a description that already starts with 'Copy of '
             // is kept as it is.
-            if (context.AddCopyToName && !Description.StartsWith("Copy of "))
+            if (context.AddCopyToName && !(Description?.StartsWith("Copy of ") ?? false))
             {
                 clone.Description = "Copy of " + Description;
             }
@@ -1310,8 +1310,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
             templateClone.NoiseLevels = new List<INoiseLevel>(NoiseLevels);
             templateClone.MediaCollection = new List<IMedia>(MediaCollection);
             templateClone.TemplateGroups = new List<ITemplateGroup>(TemplateGroups);
-            templateClone.ManualConditions = new List<ManualTestProperty>(ManualConditions);
-            templateClone.ManualScores = new List<ManualTestProperty>(ManualScores);
+            templateClone.ManualProperties = new List<ManualTestProperty>(ManualProperties);
 
             return templateClone;
         }
@@ -1347,13 +1346,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
             Condition = originalTemplate.Condition;
             TestType = originalTemplate.TestType;
             Trigger = originalTemplate.Trigger;
-            _unitTypes = originalTemplate.UnitTypes;
+            _unitTypes = originalTemplate.UnitTypes
+                .Where(u => originalTemplate.CombinedUnitTypes == null || !originalTemplate.CombinedUnitTypes.Any(c => c.TemplateUnits.Contains(u)))
+                .ToList();
             CombinedUnitTypes = originalTemplate.CombinedUnitTypes;
             NoiseLevels = originalTemplate.NoiseLevels;
             MediaCollection = originalTemplate.MediaCollection;
             TemplateGroups = originalTemplate.TemplateGroups;
-            ManualConditions = originalTemplate.ManualConditions;
-            ManualScores = originalTemplate.ManualScores;
+            ManualProperties = originalTemplate.ManualConditions.Concat(originalTemplate.ManualScores).ToList();
             UnitsToDelete = new List<ITemplateUnit>();
         }
 
@@ -1713,11 +1713,34 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 }
                 else
                 {
-                    success = IoC.Get<IAppDataManager>().Persist(group);
+                    success = IoC.Get<IAppDataManager>().Persist(group) && success;
                 }
             }
 
             return success;
+        }
+
+        /// <summary>
+        /// Returns the start position of the entry whose whole key matches, ignoring case, or -1.
+        /// </summary>
+        private int FindKeyPosition(string key)
+        {
+            var pos = 0;
+
+            foreach (var entry in _properties.Split(KeySeparator))
+            {
+                var sep = entry.IndexOf(ValueSeparator);
+                var entryKey = sep == -1 ? entry : entry.Substring(0, sep);
+
+                if (string.Equals(entryKey, key, StringComparison.CurrentCultureIgnoreCase))
+                {
+                    return pos;
+                }
+
+                pos += entry.Length + 1;
+            }
+
+            return -1;
         }
 
         #endregion Helpers
