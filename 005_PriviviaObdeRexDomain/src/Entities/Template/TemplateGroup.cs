@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Privivia.ObdeRex.Domain.Properties;
 using Privivia.ObdeRex.Domain.Services.Tools;
@@ -73,14 +74,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
       // A new group starts visible and gets a fresh random SequenceNumber.
       Visible = true;
       SequenceNumber = Guid.NewGuid();
-      LocalizeDictionary.Instance.PropertyChanged += (sender, args) =>
+      LocalizeDictionary.Instance.AddWeakPropertyChanged(this, (group, args) =>
       {
         // NameTranslated has no setter, so re-raising it on a Culture change is what makes
         // bindings read it again; other engine property changes are ignored.
         if (args.PropertyName != "Culture")
           return;
-        NotifyOnPropertyChanged("NameTranslated");
-      };
+        group.NotifyOnPropertyChanged("NameTranslated");
+      });
     }
 
     [NotifyPropertyChangedInvocator]
