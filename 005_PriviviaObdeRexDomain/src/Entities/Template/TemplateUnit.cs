@@ -180,10 +180,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
 
                 if (value != null)
                 {
+                    if (_preferredUnit != null && !ReferenceEquals(_preferredUnit, value))
+                    {
+                        _preferredUnit.PropertyChanged -= UnitOnPropertyChanged;
+                    }
+
                     // A new unit is watched only when CanAttachUnit is set, and Dispose clears
                     // that flag. AttachUnit can add the subscription later.
                     if (CanAttachUnit)
                     {
+                        value.PropertyChanged -= UnitOnPropertyChanged;
                         value.PropertyChanged += UnitOnPropertyChanged;
                     }
                 }
@@ -594,7 +600,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         public virtual Dictionary<string, string> GetProperties()
         {
             var props = new Dictionary<string, string>();
-            foreach (string keyvalue in Properties.Split(KeySeparator))
+            foreach (string keyvalue in (Properties ?? string.Empty).Split(KeySeparator))
             {
                 var pair = keyvalue.Split(ValueSeparator);
                 if (pair.Length <= 1)
@@ -1295,6 +1301,18 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
             }
 
             IEmgNormalization norm;
+
+            if (CustomName && Muscle == null) //Get muscle from core session if Muscle info is unavailable.
+            {
+                using (var session = NHibernateHelper.GetSession())
+                {
+                    var muscle = session.CreateCriteria<Muscle>()
+                        .Add(Restrictions.Eq("MuscleId", 101))
+                        .UniqueResult<Muscle>();
+
+                    Muscle = muscle;
+                }
+            }
 
             if (Muscle.Name.Equals("Custom"))
             {
