@@ -74,5 +74,26 @@ namespace Privivia.ObdeRex.Tests.Calc
             var frames = (BitConverter.ToInt16(file, 16) - 1) * 512;
             Assert.Equal(new[] { 0f, 2f, 1998f }, new[] { 0, 1, 999 }.Select(i => BitConverter.ToSingle(file, frames + 4 * i) - 32767));
         }
+
+        [Fact]
+        public async Task EachOfTwoStoredPullsBecomesItsOwnCsvFile()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.IsometricStregthTest, TestConditionCode.Trh, TriggerType.Manual, (2, 0));
+            var test = new IsometricStrengthTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 1000 };
+            foreach (var t in Enumerable.Range(1000, 2000))
+                data.RawData[t] = new object[] { t, 500f };
+            test.Data.Add(data);
+            test.Results.Add(new IsometricStrengthTestResult(test) { TestNumber = 1, Start = 1000, End = 1999, Side = TestSide.Left });
+            test.Results.Add(new IsometricStrengthTestResult(test) { TestNumber = 2, Start = 2000, End = 2999, Side = TestSide.Right });
+            Assert.True(test.SaveAll());
+
+            var stored = await Lab.Restarted(test);
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"pulls-{Guid.NewGuid():N}")).FullName;
+            await new AdvancedTestExport(new[] { stored }).DirectExport("csv", folder);
+
+            Assert.Equal(2, Directory.GetFiles(folder, "*.csv").Length);
+        }
     }
 }

@@ -242,10 +242,11 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             if (exportData.Item1 != null && exportData.Item1.Any())
                             {
                                 // Name is built from description, last and first name and Taken as
-                                // dd-MM-yyyy_HH-mm-ss, so all results of the same test map to the
-                                // same file name.
+                                // dd-MM-yyyy_HH-mm-ss, with the result's position appended when each
+                                // of several results gets its own file.
                                 var fileName = $"{test.Description}_{test.Person.LastName} {test.Person.FirstName}" +
-                                               $"_{test.Taken:dd-MM-yyyy}_{test.Taken:HH-mm-ss}.csv";
+                                               $"_{test.Taken:dd-MM-yyyy}_{test.Taken:HH-mm-ss}" +
+                                               (results.Count > 1 && !dataRange.Item2 ? $"_{results.IndexOf(result) + 1}" : "") + ".csv";
                                 var filePath = Path.Combine(path, fileName);
 
                                 Start = exportData.Item2;
@@ -287,7 +288,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             }
                             else
                             {
-                                break;
+                                continue;
                             }
                         }
                     }
@@ -338,6 +339,8 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             var currentCultureTemp = CultureInfo.CurrentCulture;
             var currentUICulture = CultureInfo.InstalledUICulture;
             Thread.CurrentThread.CurrentCulture = currentUICulture;
+            try
+            {
             var singleSampleRate = 0;
             var numberDecimalSeparator = Convert.ToString(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
             // parameters[0] must be a boxed int and parameters[1] a string or the casts throw; a
@@ -461,6 +464,8 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                 {
                     if (testData.TemplateUnit.PreferredSensor is PvmSensor)
                     {
+                        rawDataA = new ObjectArrayDictionary2();
+                        rawDataB = new ObjectArrayDictionary2();
                         foreach (var pair in testData.RawData)
                         {
                             // PVM sensor rows are split by the byte flag at index 1. Flag 0 rows
@@ -495,7 +500,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
 
                 // Collects the keys inside the window from every non-empty dictionary; they are
                 // sorted below to give the row order.
-                foreach (var timestamp in rawData.Where(t => t.Count > 0).SelectMany(data => data.Keys.Where(t => t >= Start && t <= End), (data, collection) => new { data, collection }).Where(a => !timestamps.Contains(a.collection)).Select(a => a.collection).ToList())
+                foreach (var timestamp in rawData.Where(t => t.Count > 0).SelectMany(data => data.Keys.Where(t => t >= Start && t <= End), (data, collection) => new { data, collection }).Where(a => !timestamps.Contains(a.collection)).Select(a => a.collection).Distinct().ToList())
                 {
                     timestamps.Add(timestamp);
                 }
@@ -684,8 +689,8 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                                             // give 11) only the first is kept, so DataKeys stays
                                             // strictly ascending for BinarySearch.
                                             int timestampValue = (int)Math.Ceiling(xValuesNew[index]);
-                                            var hashSet = new HashSet<object> { timestampValue };
-                                            hashSet.UnionWith(yValues.Select(yValues => yValues[index]).Cast<object>());
+                                            var hashSet = new List<object> { timestampValue };
+                                            hashSet.AddRange(yValues.Select(yValues => yValues[index]).Cast<object>());
                                             if (begin)
                                             {
                                                 begin = false;
@@ -711,6 +716,12 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                                         };
                                         _csvExportContainers.Add(cec1);
                                     }
+                                }
+                                else
+                                {
+                                    cec.RawData = exportDataSet.Data.OrderBy(t => (int)t[0]).Select(d => new KeyValuePair<int, object[]>((int)d[0],
+                                                      d.SubArray(0, dataDescriptionCount))).ToList();
+                                    _csvExportContainers.Add(cec);
                                 }
                             }
                         }
@@ -866,8 +877,12 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             // Flush and Close write the buffered rows; the thread culture is restored only
             // afterwards.
             sw.Flush();
-            sw.Close();
-            Thread.CurrentThread.CurrentCulture = currentCultureTemp;
+            }
+            finally
+            {
+                sw.Close();
+                Thread.CurrentThread.CurrentCulture = currentCultureTemp;
+            }
         }
 
         /// <summary>
@@ -980,7 +995,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                         lastSample = yValue.Length;
                     }
 
-                    _exportDataTable.Rows.Add(sensorName + " " + measurementDescription[j], xValues, yValue, measurementUnits[j], ((TemplateUnit)data.TemplateUnit).UnitType);
+                    _exportDataTable.Rows.Add(sensorName + " " + measurementDescription[j], xValues, yValue, j < measurementUnits.Length ? measurementUnits[j] : string.Empty, ((TemplateUnit)data.TemplateUnit).UnitType);
                     j++;
                 }
             }
@@ -1402,6 +1417,10 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                     indexes.Add(i + 1);
                 }
             }
+            if (indexes.Count == 0)
+            {
+                indexes.Add(Math.Max(yData.Length - 1, 0));
+            }
             var rest = 0;
             var repeat = samplesToAdd / indexes.Count;
             var newYData = yData.ToList();
@@ -1411,7 +1430,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             }
             for (int i = indexes.Count; i > 0; i--)
             {
-                var value = newYData[i];
+                var value = newYData[indexes[i - 1]];
                 var repeatVariable = repeat;
                 if (i == indexes.Count)
                 {
@@ -1419,7 +1438,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                 }
                 for (int j = 0; j < repeatVariable; j++)
                 {
-                    newYData.Insert(i, value);
+                    newYData.Insert(indexes[i - 1], value);
                 }
             }
             return newYData.ToArray();
