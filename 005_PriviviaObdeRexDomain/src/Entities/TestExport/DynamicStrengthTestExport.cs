@@ -99,7 +99,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             // 10000, a Start of 12340 shows as 2.34.
             int absoluteStart = 0;
 
-            if (test.Results[0] is DynamicStrengthTestResult)
+            if (test.Results.Count > 0 && test.Results[0] is DynamicStrengthTestResult)
                 absoluteStart = ((DynamicStrengthTestResult)test.Results[0]).Start;
 
             for (int i = 0; i < test.Results.Count; i++)
