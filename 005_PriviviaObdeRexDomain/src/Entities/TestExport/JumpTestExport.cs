@@ -27,7 +27,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport {
 			var bodyWeight = test.UsedWeight;
 			// jumpFirst is taken from the last result, and its End marks the end of the test. When
 			// that entry is not a JumpTestResult, the method writes nothing.
-			var jumpFirst = test.Results[test.Results.Count-1] as JumpTestResult;
+			var jumpFirst = test.Results.Count > 0 ? test.Results[test.Results.Count-1] as JumpTestResult : null;
 			if (jumpFirst == null) return;
 			var end = jumpFirst.End;
 			
