@@ -47,6 +47,12 @@ namespace Privivia.ObdeRex.Tests.Calc
             stored.Recalculate();
             Assert.Equal(live, Segments(stored));
             Assert.Equal(live, Segments(await Lab.Restarted(test)));
+
+            // Segments the user selects and clears stay cleared.
+            foreach (var segment in stored.Results)
+                segment.IsSelected = true;
+            stored.Clear(ClearDataType.SelectedItems, stored.Results.ToList());
+            Assert.Empty(Segments(stored));
         }
 
         private static (int Start, int End)[] Segments(ITestBase test) =>

@@ -63,10 +63,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             get
             {
-                // An empty collection is treated like an unloaded one, so a saved test (TestId not
-                // 0) asks the data manager again on each read while it has no results; an unsaved
+                // A saved test (TestId not 0) asks the data manager on the first read; an unsaved
                 // test gets an empty collection.
-                if (_results == null || !_results.Any())
+                if (_results == null)
                 {
                     if (TestId != 0)
                     {

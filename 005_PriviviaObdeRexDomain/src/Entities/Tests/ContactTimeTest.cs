@@ -55,10 +55,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             get
             {
-                // While the collection is empty, every read of a saved test (TestId not 0) queries
-                // the data manager again; an unsaved test gets an empty collection, so this getter
-                // never returns null.
-                if (_results == null || !_results.Any())
+                // The first read of a saved test (TestId not 0) queries the data manager; an unsaved
+                // test gets an empty collection, so this getter never returns null.
+                if (_results == null)
                 {
                     if (TestId != 0)
                     {

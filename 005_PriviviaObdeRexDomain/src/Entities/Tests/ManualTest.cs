@@ -46,15 +46,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         }
 
         /// <summary>
-        /// Loads lazily: when the list is null or empty and TestId is nonzero, results are fetched
-        /// from the data manager; otherwise an empty list is kept. Because an empty list also
-        /// triggers the check, a stored test with no results is looked up again on every read.
+        /// Loads lazily: when the list is null and TestId is nonzero, results are fetched from the
+        /// data manager; otherwise an empty list is kept.
         /// </summary>
         public override ObservableCollection<ITestResult> Results
         {
             get
             {
-                if (_results == null || !_results.Any())
+                if (_results == null)
                 {
                     if (TestId != 0)
                         _results = new ObservableCollection<ITestResult>(IoC.Get<IAppDataManager>()
