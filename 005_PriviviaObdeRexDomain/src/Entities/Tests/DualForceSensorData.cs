@@ -2,8 +2,8 @@
  * Collects the force-data sets of a two-sensor unit and takes the latest sample from each in turn.
  * The constructor records the template's primary units of unit type id 2. AddData registers each
  * sensor's data once, and DataUpdated then reads the newest RawData entry of the unit that
- * reported. The first call stores it as the first sample; a later call stores the second sample
- * and runs Calculate.
+ * reported. The first call stores it as the first sample; a later call from another unit stores the
+ * second sample and runs Calculate, and the call after that starts a new pair.
  */
 using System;
 using System.Collections.Generic;
@@ -23,6 +23,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private DataUpdateStates _updateState;
         private object[] _firstSensorData;
         private object[] _seconSensorData;
+        private ITestData _firstSensorSet;
 
         internal DualForceSensorData(TestBase test, CombinedTemplateUnit templateUnit)
         {
@@ -47,21 +48,27 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         public void DataUpdated(TemplateUnit templateUnit)
         {
-            // The state starts at FirstSensor and is set only to SecondSensor, so every call after
-            // the first takes the second branch.
+            // The state starts at FirstSensor and returns to it after each calculation, so the two
+            // branches alternate.
             switch (_updateState)
             {
                 case DataUpdateStates.FirstSensor:
                     // Needs a matching registered data set with at least one raw entry, since
                     // First and Last throw otherwise.
-                    _firstSensorData = _forceDataList.First(t => t.TemplateUnit.Id == templateUnit.TemplateUnitId).RawData
-                        .Last().Value;
+                    _firstSensorSet = _forceDataList.First(t => t.TemplateUnit.Id == templateUnit.TemplateUnitId);
+                    _firstSensorData = _firstSensorSet.RawData.Last().Value;
                     _updateState = DataUpdateStates.SecondSensor;
                     break;
                 case DataUpdateStates.SecondSensor:
-                    _seconSensorData = _forceDataList.First(t => t.TemplateUnit.Id == templateUnit.TemplateUnitId).RawData
-                        .Last().Value;
+                    var secondSet = _forceDataList.First(t => t.TemplateUnit.Id == templateUnit.TemplateUnitId);
+                    if (secondSet == _firstSensorSet)
+                    {
+                        _firstSensorData = secondSet.RawData.Last().Value;
+                        break;
+                    }
+                    _seconSensorData = secondSet.RawData.Last().Value;
                     Calculate();
+                    _updateState = DataUpdateStates.FirstSensor;
                     break;
             }
         }
