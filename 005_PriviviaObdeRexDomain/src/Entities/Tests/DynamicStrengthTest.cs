@@ -126,9 +126,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 		{
 			get
 			{
-				// An empty collection is treated as not yet loaded, so while no results exist each
-				// read asks the data manager again for a stored test (non-zero TestId).
-				if (_results == null || !_results.Any())
+				// Loaded once: the first read asks the data manager for a stored test (non-zero
+				// TestId).
+				if (_results == null)
 				{
 					if (TestId != 0)
 					{
@@ -560,9 +560,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 			: base(type, protocolStep, setInitialStatus)
 		{
 			// One list per side, pairing each live result with its (mean velocity, mean force)
-			// point for the force-velocity fit. The list order must follow the order of that
-			// side's results, because Clear removes points by position. Only this constructor
-			// builds the dictionary.
+			// point for the force-velocity fit; Clear removes a result's point by reference. Only
+			// this constructor builds the dictionary.
 			_points = new Dictionary<TestSide, List<(DynamicStrengthTestResult, Point)>>
 				{
 					{ TestSide.Left, new List<(DynamicStrengthTestResult, Point)>() },
@@ -1041,17 +1040,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 					}
 
 					// The base receives the currently selected results rather than items. Each
-					// point is then removed at the item's position among the same-side Results as
-					// they stand after base.Clear, and an index of -1 leaves the points untouched.
+					// item's point is then removed from its side's list by reference.
 					base.Clear(clearData, Results.Where(t => t.IsSelected).ToList());
 					foreach (var item in items)
 					{
-						int index = Results.Where(t => t.Side == item.Side).ToList().IndexOf(item);
-						var points = _points.Single(t => t.Key == item.Side).Value;
-						if (index > -1)
-						{
-							points.RemoveAt(index);
-						}
+						_points.Single(t => t.Key == item.Side).Value.RemoveAll(p => p.Item1 == item);
 					}
 
 					_result = null;
@@ -1087,6 +1080,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 			AvgAVecc = 0;
 			AvgDecc = 0;
 			Avgtecc = 0;
+			AvgAprVcon = 0;
+			AvgAecon = 0;
             MaxDisplacement = 0;
 			foreach (DynamicStrengthTestResult result in Results.Cast<DynamicStrengthTestResult>()
 				.OrderBy(t => t.Start).Where(t => t.Valid))
@@ -1438,7 +1433,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 		public override async Task Stop(bool silentStop = false)
 		{
 			// Finished is set only after the base stop has completed.
-			await base.Stop();
+			await base.Stop(silentStop);
 			ChangeTestStatus(TestStatuses.Finished);
 		}
 
@@ -1594,8 +1589,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 					{
 						// Restores the forces saved by SaveAll; a failed parse sets the field to
 						// 0.
-						Double.TryParse(GetProperty("ConcentricForce"), out _concentricForce);
-						Double.TryParse(GetProperty("EccentricForce"), out _eccentricForce);
+						Double.TryParse(GetProperty("ConcentricForce"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _concentricForce);
+						Double.TryParse(GetProperty("EccentricForce"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _eccentricForce);
 
 						newEventArgs = newEventArgs
 							.Select(d => new object[]

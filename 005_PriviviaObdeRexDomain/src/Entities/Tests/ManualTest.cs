@@ -129,7 +129,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             if (!Offline)
             {
                 ChangeTestStatus(TestStatuses.Finished);
-                await base.Stop();
+                await base.Stop(silentStop);
             }
         }
 

@@ -1149,7 +1149,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// </summary>
         public override async Task Stop(bool silentStop = false)
         {
-            await base.Stop();
+            await base.Stop(silentStop);
             ChangeTestStatus(TestStatuses.Finished);
             Running = false;
         }
