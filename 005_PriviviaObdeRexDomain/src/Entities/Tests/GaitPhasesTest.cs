@@ -83,15 +83,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
 
         /// <summary>
-        /// Loads stored results lazily. When the cache is empty and the test has an id it asks the
-        /// data manager; an unsaved test or an empty answer gets a new empty collection, so the
-        /// getter never returns null, but an empty stored list is queried again on the next access.
+        /// Loads stored results lazily. On the first read of a test with an id it asks the data
+        /// manager; an unsaved test or an empty answer gets a new empty collection, so the getter
+        /// never returns null.
         /// </summary>
         public override ObservableCollection<ITestResult> Results
         {
             get
             {
-                if (_results == null || !_results.Any())
+                if (_results == null)
                 {
                     if (TestId != 0)
                     {
@@ -124,7 +124,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             if (!Offline)
             {
                 OnDataAvailable(null, new object[] {11, "Finished"}); //GT_PLOT_MESSAGE
-                await base.Stop();
+                await base.Stop(silentStop);
                 ChangeTestStatus(TestStatuses.Finished);
             }
         }
@@ -444,6 +444,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     imuRightRawData = dataRight.RawData.OrderBy(t => t.Key).ToList();
 
                 //analyze left and right gait phases and to calculate velocity
+                try
+                {
                 bool dupa = false;
                 var phase = Enums.GaitPhase.FlatFoot;
                 // Value indexes 1 to 3 are acceleration and 4 to 6 gyro rate; index 0 is not read.
@@ -525,6 +527,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 // Same processing for the right foot, filling rightCycleDistance and
                 // startTimeRight with the same skip and timer rules.
+                phase = Enums.GaitPhase.FlatFoot;
+                dupa = false;
                 foreach (var data in imuRightRawData)
                 {
                     double accXRight = Convert.ToDouble(data.Value[1]);
@@ -587,6 +591,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     var kv = _gaitPhaseCollection.FirstOrDefault(t => t.Key == data.Key);
                     if(kv.Value != null)
                         kv.Value.Add((Enums.GaitPhase) rightPhase);
+                }
+                }
+                finally
+                {
+                    _leftGatePhase.UnloadLibrary();
+                    _rightGatePhase.UnloadLibrary();
                 }
 
                 // Walks the paired entries from the latest timestamp backwards, counting places
