@@ -293,9 +293,9 @@ public class IsometricStrengthTest : TestBase
     {
         get
         {
-            // Loaded lazily. While the cached collection is null or empty and the test has a
-            // stored id, the results are queried again from IAppDataManager on every access.
-            if (_results == null || !_results.Any())
+            // Loaded lazily. While the cached collection is null and the test has a stored id, the
+            // results are queried from IAppDataManager.
+            if (_results == null)
             {
                 if (TestId != 0)
                 {
@@ -358,12 +358,16 @@ public class IsometricStrengthTest : TestBase
                 // Takes a snapshot sorted by the timestamp in Data[0] and drops entries without
                 // data or unit. DisplayData rejects timestamps older than the last one shown, so
                 // unsorted input would lose samples.
-                var orderedDataToDisplay = _displayData.Where(a => a.EventArgs.Data != null && a.Unit != null)
-                    .OrderBy(d =>
-                        (int) d.EventArgs.Data[0]).ToList(); // Ensure the dataToDisplay is sorted by timestamp
+                List<(DataReceivedEventArgs EventArgs, ITemplateUnit Unit)> orderedDataToDisplay;
+                lock (_locker)
+                {
+                    orderedDataToDisplay = _displayData.Where(a => a.EventArgs.Data != null && a.Unit != null)
+                        .OrderBy(d =>
+                            (int) d.EventArgs.Data[0]).ToList(); // Ensure the dataToDisplay is sorted by timestamp
 
-                // Samples queued while the loop below runs are kept in the list for the next pass.
-                _displayData.Clear();
+                    // Samples queued while the loop below runs are kept in the list for the next pass.
+                    _displayData.Clear();
+                }
 
                 foreach (var (e, t) in orderedDataToDisplay)
                 {
@@ -556,7 +560,8 @@ public class IsometricStrengthTest : TestBase
 
             _displayedAllData = false;
             
-            _displayData.Add((e, t));
+            lock (_locker)
+                _displayData.Add((e, t));
 
             if (!_displayDataTimer.Enabled)
                 _displayDataTimer.Start();
@@ -1934,6 +1939,7 @@ public class IsometricStrengthTest : TestBase
     {
         // Flags are reset first, so samples arriving after Stop go through start and offset
         // detection again.
+        var activeSide = _activeSide;
         ResetControlParameters();
 
         Running = false;
@@ -2085,8 +2091,9 @@ public class IsometricStrengthTest : TestBase
 
                     break;
                 case SensorVariant.SingleExtended:
-                    // Branches on _activeSide. Each case computes only the sides it names.
-                    switch (_activeSide)
+                    // Branches on the active side captured before the reset. Each case computes
+                    // only the sides it names.
+                    switch (activeSide)
                     {
                         case TestSide.Both:
 
