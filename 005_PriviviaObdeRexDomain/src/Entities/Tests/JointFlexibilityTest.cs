@@ -45,9 +45,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             get
             {
-                // An empty collection also counts as unloaded, so a stored test with no results
-                // queries the data manager again on every read.
-                if (_results == null || !_results.Any())
+                // Only a null collection counts as unloaded.
+                if (_results == null)
                 {
                     if (TestId != 0)
                     {
@@ -183,6 +182,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // The caller's recording arguments are replaced by no custom recording and
             // Recording.Off, and offline tests skip the base start entirely.
             _results = new ObservableCollection<ITestResult>();
+            _sensorsResultsList?.Clear();
             if (!Offline)
             {
                 return base.Start(false, Recording.Off);
@@ -205,7 +205,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             if (!Offline)
             {
                 ChangeTestStatus(TestStatuses.Finished);
-                await base.Stop();
+                await base.Stop(silentStop);
             }
 
             foreach (var (attachmentPoint, _, start, end, minAngle, maxAngle, taken, isPrimary) in _sensorsResultsList)
