@@ -44,7 +44,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // entry. With 3 entries it becomes 2, then 1, then 0, so only the third entry gets
             // LastData = true.
             var count = Data.Where(d => d.TemplateUnit is { IsPrimary: true }).Count();
-            count += Data.Where(d => d is MultiTestData { CombinedTemplateUnit.IsPrimary: true }).Count();
+            count += Data.Where(d => d.TemplateUnit is not { IsPrimary: true } && d is MultiTestData { CombinedTemplateUnit.IsPrimary: true }).Count();
 
             foreach (var test in Data.Where(t =>
                          t.TemplateUnit is { IsPrimary: true } ||
