@@ -1468,6 +1468,7 @@ public sealed partial class JumpTest : TestBase
                                     _endIdx = _forceList.Count - 1;
                                     _fpJumpState = FpJumpStates.Finished;
                                     IoC.Get<ILogger>().Info("Landing error; count mismatch");
+                                    return true;
                                 }
                                 else
                                 {
@@ -1664,11 +1665,8 @@ public sealed partial class JumpTest : TestBase
 
                         // Every buffered sample is published to the test debugger as text before
                         // the fit.
-                        foreach (var item in _forceList)
-                        {
-                            m.Parameters = new object[] { item.ToString() };
-                            _ = eventAggregator.PublishOnUIThreadAsync(m);
-                        }
+                        m.Parameters = new object[] { string.Join(Environment.NewLine, _forceList.Select(item => item.ToString())) };
+                        _ = eventAggregator.PublishOnUIThreadAsync(m);
 
                         // The four samples just before take-off, with their index as x and force
                         // as y, go to CurveFit.BestFit. With fewer than four samples before
@@ -1711,14 +1709,15 @@ public sealed partial class JumpTest : TestBase
                         // Summing net acceleration times the interval from the start up to that
                         // index gives the take-off velocity. The loop also leaves
                         // possibleJumpStartedTimeStamp at the timestamp of the last index it
-                        // visits, and TimestampOffset too while Results is empty.
+                        // visits. While Results is empty, TimestampOffset takes the start sample's
+                        // timestamp.
                         for (var i = _startIdx; i <= crossZeroTime; i++)
                         {
                             takeoffVelocity += sampleIntervalSec * (_forceList[i].Item2 - _bodyWeight) / _mass;
 
                             possibleJumpStartedTimeStamp = _forceList[i].Item1;
 
-                            if (Results.Count == 0)
+                            if (Results.Count == 0 && i == _startIdx)
                             {
                                 TimestampOffset = _forceList[i].Item1;
                             }
@@ -2210,10 +2209,16 @@ public sealed partial class JumpTest : TestBase
                     }
                     catch (Exception ex)
                     {
-                        // Failures are only logged. If the exception came before the state
-                        // returned to weighing, for example First on an empty list, the state
-                        // stays Finished and the calculation runs again on the next sample.
-                        IoC.Get<ILogger>().Info(ex.Message);
+                        // Failures are reported as a calculation error and logged, and the test
+                        // returns to weighing with empty buffers.
+                        ChangeCustomStatus("Test error", "Calculation of results failed.", TestViewLedColors.Red);
+                        IoC.Get<ILogger>().Warn(ex.Message);
+                        _readyToJump = false;
+                        _fpJumpState = FpJumpStates.GetReadytState;
+                        _forceList.Clear();
+                        _bothDataBuffer.Clear();
+                        _leftDataBuffer.Clear();
+                        _rightDataBuffer.Clear();
                     }
                     finally
                     {
