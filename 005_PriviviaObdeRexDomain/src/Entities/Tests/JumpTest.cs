@@ -177,9 +177,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             get
             {
-                // The cache reloads whenever it is null or empty, so a stored test that has no
-                // results queries the data manager on every read.
-                if (_results == null || _results.Any() == false)
+                // The cache loads while it is null, on the first read.
+                if (_results == null)
                 {
                     // Only a stored test (TestId not zero) loads results, through the
                     // IAppDataManager resolved from the Caliburn.Micro container; an unsaved test
@@ -410,7 +409,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             _forceList.Clear();
             if (!Offline)
             {
-                return base.Start();
+                return base.Start(customRecording, recording);
             }
 
             return TestStartResult.NoError;
@@ -474,6 +473,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // with no extra padding on the end, and return before unit time gaps are pruned.
             if(condition == "H" || condition=="RJ")
             {
+                if (!Results.Any()) return;
                 int earliestTestStart = Results.Min(t => (t as JumpTestResult).Start);
                 earliestTestStart += tsTemplateOffset;
 
@@ -557,7 +557,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 }
                 // An offline test never reaches base.Stop, so only the flags and status above
                 // change for it.
-                await base.Stop();
+                await base.Stop(silentStop);
             }
         }
         #endregion Public Methods
