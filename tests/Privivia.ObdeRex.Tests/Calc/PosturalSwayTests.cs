@@ -33,7 +33,8 @@ namespace Privivia.ObdeRex.Tests.Calc
         /// <summary>
         /// Sway tests of the given lengths stored on a seeded template while the plate stood
         /// connected (the centre of pressure circles 40 mm around the middle of the plate once
-        /// every 2 s), read back after a restart and recalculated on the plate the user picks.
+        /// every 2 s, and the athlete steps off after 6 s), read back after a restart and
+        /// recalculated on the plate the user picks.
         /// </summary>
         private static async Task<PosturalSwayTest[]> RecalculatedSways(params int[] lengths)
         {
@@ -50,8 +51,9 @@ namespace Privivia.ObdeRex.Tests.Calc
                     {
                         var u = 40.0 / plate.Length * Math.Cos(Math.PI * i / 200);
                         var v = 40.0 / plate.Width * Math.Sin(Math.PI * i / 200);
+                        var load = i < 1200 ? 700 : 0;
                         data.RawData[1000 + i * 5] = new object[] { 1000 + i * 5 }.Concat(new[] { 0.25 + (u + v) / 2, 0.25 + (v - u) / 2,
-                            0.25 - (u + v) / 2, 0.25 + (u - v) / 2 }.Select(f => (object)(float)(700 * f))).ToArray();
+                            0.25 - (u + v) / 2, 0.25 + (u - v) / 2 }.Select(f => (object)(float)(load * f))).ToArray();
                     }
                     test.Data.Add(data);
                     Assert.True(test.SaveAll());
@@ -72,15 +74,19 @@ namespace Privivia.ObdeRex.Tests.Calc
         [Fact]
         public async Task CopPathAreaAndVelocityFollowTheSwayAndTooShortARecordingGivesNoResult()
         {
-            var tests = await RecalculatedSways(1200, 900);
+            var tests = await RecalculatedSways(1200, 900, 1250);
 
-            var sway = Assert.IsType<PosturalSwayTestResult>(tests[0].RecalculatedResult);
-            Assert.Equal(80, sway.RangeMl, 80 * 0.05);
-            Assert.Equal(80, sway.RangeAp, 80 * 0.05);
-            Assert.Equal(3 * 2 * Math.PI * 40, sway.PathLength, 3 * 2 * Math.PI * 40 * 0.05);
-            Assert.Equal(Math.PI * 40 * 40, sway.Area, Math.PI * 40 * 40 * 0.1);
-            // 2π·40 mm every 2 s.
-            Assert.Equal(Math.PI * 40, sway.MeanPathVelocity, Math.PI * 40 * 0.05);
+            // The samples after stepping off have no centre of pressure and change nothing.
+            foreach (var test in new[] { tests[0], tests[2] })
+            {
+                var sway = Assert.IsType<PosturalSwayTestResult>(test.RecalculatedResult);
+                Assert.Equal(80, sway.RangeMl, 80 * 0.05);
+                Assert.Equal(80, sway.RangeAp, 80 * 0.05);
+                Assert.Equal(3 * 2 * Math.PI * 40, sway.PathLength, 3 * 2 * Math.PI * 40 * 0.05);
+                Assert.Equal(Math.PI * 40 * 40, sway.Area, Math.PI * 40 * 40 * 0.1);
+                // 2π·40 mm every 2 s.
+                Assert.Equal(Math.PI * 40, sway.MeanPathVelocity, Math.PI * 40 * 0.05);
+            }
 
             Assert.Null(tests[1].RecalculatedResult);
         }

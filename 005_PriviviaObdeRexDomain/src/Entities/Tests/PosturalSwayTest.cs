@@ -92,7 +92,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             get
             {
-                if (_results == null || !_results.Any())
+                if (_results == null)
                 {
                     // A test with TestId 0 has nothing stored, so it starts with an empty
                     // collection.
@@ -258,9 +258,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             float cop_SwayML = ((f1 + f4) * _fpLength) / totalValue;
             float cop_SwayAP = ((f1 + f2) * _fpWidth) / totalValue;
 
-            _xCopList.Add(cop_SwayML);
-            _yCopList.Add(cop_SwayAP);
-            _timeList.Add(_timestamp);
+            // A sample with no load has no centre of pressure and is not recorded.
+            if (totalValue > 0)
+            {
+                _xCopList.Add(cop_SwayML);
+                _yCopList.Add(cop_SwayAP);
+                _timeList.Add(_timestamp);
+            }
 
             // Only live samples are forwarded for display; replayed samples are not.
             if (!Offline)
@@ -449,7 +453,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             if (overrideDal)
                 base.SaveAll(overrideDal);
             else if (!base.SaveAll())
-                return result;
+                return false;
 
             // The first result that fails to persist stops the loop, so later results are not
             // tried; the method then logs a warning and returns false.
@@ -490,7 +494,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             _timeList = new List<int>();
             _result = null;
 
-            return base.Start();
+            return base.Start(customRecording, recording);
         }
 
         /// <summary>
@@ -516,7 +520,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// </summary>
         public override async Task Stop(bool silentStop = false)
         {
-            await base.Stop();
+            await base.Stop(silentStop);
             if (!Reset)
                 CalculateResults();
 
@@ -565,7 +569,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 swayValues.Add(copCollection[i][3]);
 
                 // The step quantities below use each row and the row after it.
-                if (i < copCollection.Count - 2)
+                if (i < copCollection.Count - 1)
                 {
                     double y2y1 = copCollection[i + 1][2] - copCollection[i][2];
                     double x2x1 = copCollection[i + 1][1] - copCollection[i][1];
@@ -744,6 +748,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             else
             {
                 RecalculatedResult = _result;
+                _recalculatedResult = _result;
             }
         }
 
