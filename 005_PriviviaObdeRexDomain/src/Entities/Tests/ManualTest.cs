@@ -111,7 +111,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             }
 
 
-            return base.Start();
+            return base.Start(customRecording, recording);
         }
 
         public override TestStartResult StartTest()

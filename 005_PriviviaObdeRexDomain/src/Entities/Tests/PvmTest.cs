@@ -51,7 +51,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             // The status becomes Finished before the base stop is awaited.
             ChangeTestStatus(TestStatuses.Finished);
-            await base.Stop();
+            await base.Stop(silentStop);
         }
 
         public void CreateVirtualUnit()

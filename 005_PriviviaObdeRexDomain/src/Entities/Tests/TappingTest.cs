@@ -223,7 +223,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // configured but no acquisition begins.
             return Offline
                 ? TestStartResult.NoError
-                : base.Start();
+                : base.Start(customRecording, recording);
         }
 
         /// <summary>
