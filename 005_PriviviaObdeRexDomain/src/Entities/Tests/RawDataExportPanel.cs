@@ -210,8 +210,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 break;
 
                             case Variable.CenterOfPressure: // cop
-                                // Keeps the timestamp and columns 6 to 8 of each row.
-                                var temp2 = Data.ConvertAll(t => new object[] { t[0], t[6], t[7], t[8] });
+                                // Keeps the timestamp and columns 6 and 7 of each row.
+                                var temp2 = Data.ConvertAll(t => new object[] { t[0], t[6], t[7] });
                                 _data = temp2;
                                 DataDescription = new string[] { "timestamp", "sway X", "sway Y" };
                                 break;

@@ -201,8 +201,7 @@ public class RawDataPanel : RadTileViewItem, Interfaces.Tests.IRawDataPanel
                         [
                             t[0],
                             t[6],
-                            t[7],
-                            t[8]
+                            t[7]
                         ]);
                         _data = data;
                         DataDescription = ["timestamp", "sway X", "sway Y"];
@@ -805,8 +804,7 @@ public class RawDataPanel : RadTileViewItem, Interfaces.Tests.IRawDataPanel
                             [
                                 t[0],
                                 t[3],
-                                t[4],
-                                t[5]
+                                t[4]
                             ]);
                             _data = data;
                             DataDescription = ["timestamp", "sway X", "sway Y"];
