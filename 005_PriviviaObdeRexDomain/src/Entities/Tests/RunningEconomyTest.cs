@@ -192,15 +192,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
 
         /// <summary>
-        /// Loaded lazily: while the collection is null or empty and the test has an id, each read
-        /// asks IAppDataManager for the stored results. An unsaved test gets an empty collection
+        /// Loaded lazily: while the collection is null and the test has an id, a read asks
+        /// IAppDataManager for the stored results. An unsaved test gets an empty collection
         /// instead.
         /// </summary>
         public override ObservableCollection<ITestResult> Results
         {
             get
             {
-                if (_results == null || !_results.Any())
+                if (_results == null)
                 {
                     if (TestId != default)
                     {
@@ -494,7 +494,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 _imuSensor = null;
                 _laserSensor = null;
 
-                _hasImuData = false;
+                _hasImuData = _hasLeftImuData = _hasRightImuData = false;
                 _hasTriggerData = false;
                 _hasLaserData = false;
 
@@ -975,7 +975,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// <summary>
         /// Relabels strides backwards from the latest, each one opposite to the side after it.
         /// Example: with side Left and three results, they become Right, Left, Right going from
-        /// last to first. The guard checks the passed list, while the loop rewrites Results.
+        /// last to first. The passed list is both checked and rewritten.
         /// </summary>
         private void CorrectSideInResults(List<ITestResult> results, TestSide side)
         {
@@ -984,14 +984,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 EventAggregator.PublishOnUIThreadAsync(
                     new MessageForTestDebugger(MessageActions.CorrectSideDetection,
                         $"Correcting previous strides"));
-                for (int stride = Results.Count - 1; stride >= 0; stride--)
+                for (int stride = results.Count - 1; stride >= 0; stride--)
                 {
-                    TestSide oldSide = ((RunningEconomyTestResult)Results[stride]).Side;
-                    ((RunningEconomyTestResult)Results[stride]).Side =
+                    TestSide oldSide = ((RunningEconomyTestResult)results[stride]).Side;
+                    ((RunningEconomyTestResult)results[stride]).Side =
                         side == TestSide.Left ? TestSide.Right : TestSide.Left;
-                    side = ((RunningEconomyTestResult)Results[stride]).Side;
+                    side = ((RunningEconomyTestResult)results[stride]).Side;
                     EventAggregator.PublishOnUIThreadAsync(new MessageForTestDebugger(MessageActions.CorrectSideDetection,
-                        $"Old side: {oldSide}, New side: {((RunningEconomyTestResult)Results[stride]).Side}"));
+                        $"Old side: {oldSide}, New side: {((RunningEconomyTestResult)results[stride]).Side}"));
                 }
 
                 // Asks the UI to redraw after sides have changed.
@@ -1120,9 +1120,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 // 0.53 times the height in metres when it is not recorded.
                 var lastWeight = Person.Biometrics.OrderBy(q => q.DateAndTime).LastOrDefault(q => q.Weight.HasValue);
 
-                var lengthMeters = lastWeight.Height / 100f;
-                var weight = lastWeight.Weight ?? 0;
-                double legLengthMeters = lastWeight.LegLength != null ? lastWeight.LegLength.Value / 100f : lengthMeters.Value * 0.53;
+                var lengthMeters = lastWeight?.Height / 100f;
+                var weight = lastWeight?.Weight ?? 0;
+                double legLengthMeters = lastWeight?.LegLength != null ? lastWeight.LegLength.Value / 100f : (lengthMeters ?? 0) * 0.53;
 
                 // Peak force m·g·π·(tf/tc + 1)/2 in newtons. Example: 70 kg with tf 0.15 s and tc
                 // 0.25 s gives about 1725 N.
@@ -1563,20 +1563,20 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             if (!Offline)
             {
-                await base.Stop();
+                await base.Stop(silentStop);
                 if (Results.Any())
                 {
                     Results.Clear();
                 }
             }
 
-            // The motion buffer is rebuilt so that field 1 holds the velocity unboxed as int and
+            // The motion buffer is rebuilt so that field 1 holds the velocity converted to and
             // stored as float, the shape AnalyzeSprintData is given.
             var dataFragment = _motionDataBuffer;
             _motionDataBuffer = new List<KeyValuePair<int, object[]>>();
             foreach (var d in dataFragment)
             {
-                float vel = (int)d.Value[1];
+                float vel = Convert.ToSingle(d.Value[1]);
                 var keyValuePair = new KeyValuePair<int, object[]>(d.Key,
                     new[] { d.Value[0], vel, d.Value[2] });
                 _motionDataBuffer.Add(keyValuePair);
