@@ -69,5 +69,22 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.Equal(new[] { 5.56, 7.14, 7.69 }, splits.Select(s => Math.Round(s.IntervalVelocity, 2)));
             Assert.Equal(4.5, stored.Results.Cast<SpeedTestResult>().Single(r => r.Basic).RunTime, 3);
         }
+
+        [Fact]
+        public async Task SprintSavedBeforeAnyResultKeepsTheCellsEdges()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Sst, TriggerType.Automatic, ((byte)13, (byte)0));
+            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            // The first cell is broken once, and the test is saved before any run was timed.
+            var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 1000 };
+            data.RawData[10000] = new object[] { 10000, (byte)1 };
+            data.RawData[10060] = new object[] { 10060, (byte)0 };
+            test.Data.Add(data);
+            Assert.True(test.SaveAll());
+
+            var stored = await Lab.Restarted(test);
+            Assert.Equal(2, Assert.Single(IoC.Get<IAppDataManager>().GetTestData(stored)).RawData.Count);
+        }
     }
 }

@@ -140,16 +140,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     }
 
                     // Every key not collected is removed; if no result is Basic, dataToKeep is
-                    // empty and the channel loses all its samples before saving.
-                    foreach (var kvp in rawData.Where(kvp => !dataToRemove.Contains(kvp.Key)))
+                    // empty and the channel is saved with all its samples.
+                    foreach (var kvp in rawData.Where(kvp => dataToKeep.Any() && !dataToRemove.Contains(kvp.Key)))
                     {
                         ch.RawData.Remove(kvp.Key);
                     }
 
                     
-                    // This branch always calls the plain SaveAll, whatever overrideDal is, and a
+                    // This branch passes overrideDal to SaveAll; without overrideDal, a
                     // failure jumps to the exit.
-                    if (ch.SaveAll() == false)
+                    if (ch.SaveAll(overrideDal) == false && !overrideDal)
                     {
                         succeeded = false;
                         errorMessage = "Speed test data failed to save.";
@@ -591,8 +591,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     }
                 }
 
-                dataToKeep.Add(Results.Cast<SpeedTestResult>().Min(t => t.Start));
-                dataToKeep.Add(Results.Cast<SpeedTestResult>().Max(t => t.End));
+                if (Results.Any())
+                {
+                    dataToKeep.Add(Results.Cast<SpeedTestResult>().Min(t => t.Start));
+                    dataToKeep.Add(Results.Cast<SpeedTestResult>().Max(t => t.End));
+                }
 
                 foreach (var ch in Data.Where(t => t.RawData.Count > 0))
                 {
@@ -610,7 +613,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         dataToRemove.AddRange(rawData.Where(kvp => kvp.Key >= start && kvp.Key <= end).Select(kvp => kvp.Key));
                     }
 
-                    foreach (var kvp in rawData.Where(kvp => !dataToRemove.Contains(kvp.Key)))
+                    foreach (var kvp in rawData.Where(kvp => dataToKeep.Any() && !dataToRemove.Contains(kvp.Key)))
                     {
                         ch.RawData.Remove(kvp.Key);
                     }
