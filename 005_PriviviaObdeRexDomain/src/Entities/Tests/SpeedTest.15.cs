@@ -193,7 +193,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 			{
 				if (Offline == false)
 				{
-					base.Stop();
+					await base.Stop(silentStop);
 				}
 
                 if (TestStatus != TestStatuses.Recalculating && TestStatus != TestStatuses.CalculatingResults)
@@ -220,7 +220,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 				if (Offline == false)
 				{
                     Started = false;
-                    await base.Stop();
+                    await base.Stop(silentStop);
 				}
 
                 if (TestStatus != TestStatuses.Recalculating && TestStatus != TestStatuses.CalculatingResults)
@@ -292,25 +292,25 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 			// the LED state that other conditions use at StartTest.
 			if (_conditionId == TestConditionCode.Shs)
 			{
-				await base.Stop();
+				await base.Stop(silentStop);
 				ChangeTestStatus(TestStatuses.Finished);
 				Thread.Sleep(300);
                 ToggleCellsLed(false, false, false, true, 0);
 			}
             else if (_conditionId == TestConditionCode.A180)
             {
-                await base.Stop();
+                await base.Stop(silentStop);
                 ToggleCellsLed(false, false, false, true, 0);
             }
 
 			if (_conditionId == TestConditionCode.Sst)
 			{
-				await base.Stop();
+				await base.Stop(silentStop);
 			}
 
 			if (_conditionId == TestConditionCode.Lps)
 			{
-				await base.Stop();
+				await base.Stop(silentStop);
 			}
 		}
 
