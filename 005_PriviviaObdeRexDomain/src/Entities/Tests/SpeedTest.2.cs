@@ -227,7 +227,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             var processedList = _photoLegacyData.Select(d => new DataReceivedEventArgs
                             {
                                 Data = d,
-                                Sensor = eventArgs.Sensor,
+                                Sensor = _photoLegacySensor,
                                 ShouldPlot = true,
                                 ShouldSave = false,
                                 LastValue = photoLegacyDataCounter == legacyDataCounter - 1
@@ -491,7 +491,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 {
                     // Ada does no replay here. The test is stopped, and the base handler still
                     // runs at the end.
-                    if (lastValue && _hasLaserData || _hasDynaSpeedData)
+                    if (lastValue && (_hasLaserData || _hasDynaSpeedData))
                     {
                         Stop(false);
                     }
@@ -500,7 +500,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 {
                     // Cod replays laser or dyna rows interleaved with the accumulated contact-grid
                     // rows, all on one timeline.
-                    if (lastValue && _hasLaserData || _hasDynaSpeedData)
+                    if (lastValue && (_laserIsPrimary ? _hasLaserData : _hasDynaSpeedData))
                     {
                         List<int> tempTimestamps = new List<int>();
 
