@@ -129,9 +129,8 @@ public partial class SpeedTest : TestBase
 				{
 					case StartModes.FirstCellHit:
 					case StartModes.FirstCellRelease:
-						// Because of how the condition is grouped, this matches primary type-8
-						// units and also any type-13 unit, primary or not.
-						startCellSource = Data.FirstOrDefault(a => ((a.TemplateUnit?.IsPrimary == true) && (a.TemplateUnit.UnitType?.MseId == 8)) || (a.TemplateUnit.UnitType.MseId == 13));
+						// This matches primary units of type 8 or type 13.
+						startCellSource = Data.FirstOrDefault(a => (a.TemplateUnit?.IsPrimary == true) && ((a.TemplateUnit.UnitType?.MseId == 8) || (a.TemplateUnit.UnitType?.MseId == 13)));
 						break;
 					case StartModes.ContactGridHit:
 					case StartModes.ContactGridRelease:
