@@ -78,7 +78,7 @@ public partial class SpeedTest : TestBase
         {
             if (!Offline)
             {
-                if (float.TryParse(_template.GetProperty("StartThreshold"), out float tStartThreshold))
+                if (float.TryParse(_template.GetProperty("StartThreshold"), CultureInfo.InvariantCulture, out float tStartThreshold))
                 {
                     // When online, the value is written back in invariant culture, so an offline
                     // run can read it with the invariant parse below. Example: template 0.05 is

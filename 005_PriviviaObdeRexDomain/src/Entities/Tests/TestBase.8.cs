@@ -290,10 +290,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                                     TestConditionCode condition = ProtocolStep.Template.Condition.TestConditionId;
                                     float startThreshold;
-                                    // float.TryParse here uses the current culture, and the value
-                                    // is written back in invariant form. In a comma-decimal
-                                    // culture, "0,05" parses to 0.05 and is stored as "0.05".
-                                    if (float.TryParse(this.GetProperty("StartThreshold"), out startThreshold))
+                                    // float.TryParse here reads the invariant form that the test
+                                    // stores, whatever the current culture, so "0.05" gives 0.05.
+                                    if (float.TryParse(this.GetProperty("StartThreshold"), CultureInfo.InvariantCulture, out startThreshold))
                                     {
                                         this.SetProperty("StartThreshold", startThreshold.ToString(CultureInfo.InvariantCulture));
                                     }
@@ -316,7 +315,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                             // last sample divided by 1000. For example, 30000
                                             // gives 30, which is stored on the test and persisted
                                             // through IAppDataManager.
-                                            if (!float.TryParse(this.GetProperty("TotalDistance"), out totalDistance))
+                                            if (!float.TryParse(this.GetProperty("TotalDistance"), CultureInfo.InvariantCulture, out totalDistance))
                                             {
                                                 if (offlineSensor is LaserSensor)
                                                 {
@@ -333,7 +332,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                                 // either, 0 is passed on.
                                                 if (totalDistance == 0)
                                                 {
-                                                    float.TryParse(this.ProtocolStep.Template.GetProperty("TotalDistance"), out totalDistance);
+                                                    float.TryParse(this.ProtocolStep.Template.GetProperty("TotalDistance"), CultureInfo.InvariantCulture, out totalDistance);
                                                 }
                                             }
 
@@ -342,11 +341,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                             break;
                                         case TestConditionCode.Ada:
                                             float adaTotalDistance;
-                                            if (!float.TryParse(this.GetProperty("TotalDistance"), out adaTotalDistance))
+                                            if (!float.TryParse(this.GetProperty("TotalDistance"), CultureInfo.InvariantCulture, out adaTotalDistance))
                                             {
                                                 if (adaTotalDistance == 0)
                                                 {
-                                                    float.TryParse(this.ProtocolStep.Template.GetProperty("TotalDistance"), out adaTotalDistance);
+                                                    float.TryParse(this.ProtocolStep.Template.GetProperty("TotalDistance"), CultureInfo.InvariantCulture, out adaTotalDistance);
                                                 }
                                             }
 
