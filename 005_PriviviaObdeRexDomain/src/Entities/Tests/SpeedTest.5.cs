@@ -586,8 +586,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 									_canProcessData = false;
 									_startTest = false;
 									_prevDist = 0.0f;
+									if (_timeoffsetRegistered)
+									{
+										this.TestNumber--;
+									}
 									_timeoffsetRegistered = false;
-									this.TestNumber--;
 									this.OnDataAvailable(e.Sensor, new object[] { 16 }, t);
 								}
 							}
@@ -615,8 +618,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 								_canProcessData = false;
 								_startTest = false;
 								_prevDist = 0.0f;
+								if (_timeoffsetRegistered)
+								{
+									this.TestNumber--;
+								}
 								_timeoffsetRegistered = false;
-								this.TestNumber--;
 								this.OnDataAvailable(e.Sensor, new object[] { 16 }, t);
 							}
 							// The Go timestamp is cleared for every condition. The starter is then
@@ -655,8 +661,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 								_goTimestamp = 0;
 								_startTest = false;
 								_prevDist = 0.0f;
+								if (_timeoffsetRegistered)
+								{
+									this.TestNumber--;
+								}
 								_timeoffsetRegistered = false;
-								this.TestNumber--;
 								this.OnDataAvailable(e.Sensor, new object[] { 16 }, t);
 							}
 							_goTimestamp = 0;
