@@ -104,7 +104,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             // The status is left unchanged here and only _inMotionTimer is reset.
                             _inMotionTimer.Reset();
                         }
-                        else if (!_testStarted)
+                        else if (!_testStarted && !inMotion)
                         {
                             sensor.DisableOffsetUpdate = false;
                         }
