@@ -401,7 +401,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                             IoC.Get<ILogger>().Info($"2. Sending to Calc - {time} | {position} | {velocity}");
                                             var minIndex = _codCalculationData.Min(a => (int)a[0]);
                                             var maxIndex = _codCalculationData.Max(a => (int)a[0]);
-                                            _codSegmentsCollection.Add((minIndex, maxIndex, DynaDirection.Towards));
+                                            _codSegmentsCollection.Add((minIndex, maxIndex, DynaDirection.Outwards));
                                             // Likewise, Outwards samples are ignored until a
                                             // Towards sample clears the flag.
                                             _codDirectionToSkip = DynaDirection.Outwards;
@@ -935,7 +935,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         }
 
         /// <summary>
-        /// Passes only when _codCalculationData holds at least 200 samples whose element 1 averages
+        /// Passes only when _codCalculationData holds at least 200 samples whose element 2 averages
         /// above 1.5; the count check already covers the empty case.
         /// </summary>
         private bool CheckCodData()
@@ -946,7 +946,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 return false;
             }
 
-            var averageVelocity = _codCalculationData.Average(a => (float)a[1]);
+            var averageVelocity = _codCalculationData.Average(a => (double)a[2]);
 
             if (averageVelocity <= 1.5)
             {
