@@ -453,6 +453,7 @@ public partial class SpeedTest : TestBase
         var ret = false;
 
         if (!this._codTriggerDataList.Any() || this._codTriggerDataList.Count < 2) return ret;
+        if (!this._codTriggerDataList.Any(a => a.code == 1) || !this._codTriggerDataList.Any(a => a.code == 0)) return ret;
 
         // The contact runs from the earliest code 1 entry to the latest code 0 entry; for example,
         // 16000 and 16250 give 250.
