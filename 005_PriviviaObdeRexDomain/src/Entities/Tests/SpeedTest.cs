@@ -639,7 +639,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             {
                 Results.CollectionChanged += delegate (object sender, NotifyCollectionChangedEventArgs args)
                 {
-                    Started = Results.Any();
+                    Started = ((ObservableCollection<ITestResult>)sender).Any();
                 };
             }
         }
