@@ -111,15 +111,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         public int RequiredCycles { get; set; }
 
         /// <summary>
-        /// The collection loads lazily. When it is null or empty and the test has a stored id, it
-        /// is refilled from the data manager. An empty collection triggers that lookup again on
-        /// every read, and a fresh empty collection stands in when nothing comes back.
+        /// The collection loads lazily. When it is null and the test has a stored id, it is filled
+        /// from the data manager, and a fresh empty collection stands in when nothing comes back.
         /// </summary>
         public override ObservableCollection<ITestResult> Results
         {
             get
             {
-                if (_results == null || !_results.Any())
+                if (_results == null)
                 {
                     if (TestId != 0) _results = new ObservableCollection<ITestResult>(IoC.Get<IAppDataManager>().GetTestResults(this));
 
@@ -186,6 +185,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             _results = new ObservableCollection<ITestResult>();
             _start = null;
             _cycles = 0;
+            _hits = 0;
+            _takeoff = null;
 
             // Configure the Tapping Units
             var units = new List<IUnit>();
@@ -243,7 +244,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             if (!Offline)
             {
-                await base.Stop();
+                await base.Stop(silentStop);
                 ChangeTestStatus(TestStatuses.Finished);
             }
         }
@@ -716,7 +717,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             PositionY = (int)output[8],
                             Side = TestSide.Both,
                             Size = size,
-                            TotalTime = total
+                            TotalTime = total,
+                            Taken = DateTime.Now
                         };
 
                     if (!Offline)
