@@ -116,7 +116,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         {
                             while (!_dsu.TimestampUpdated && !timeoutCts.IsCancellationRequested)
                             {
-                                await Task.Delay(50, timeoutCts.Token);
+                                await Task.Delay(50);
                             }
 
                             // Setting this flag makes later calls skip the unit request and go
@@ -181,7 +181,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 {
                     // In single-sensor mode the reference is the earliest first timestamp among
                     // the recorded sensors.
-                    ts = offsets.Min(x => x.offset);
+                    ts = offsets.Count == 0 ? timestamp : offsets.Min(x => x.offset);
                 }
                 else
                 {
@@ -348,6 +348,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         var copiedBio = futureBiometric.Copy();
                         copiedBio.DateAndTime = Taken;
                         Person.Biometrics.Add(copiedBio);
+
+                        UsedWeight = copiedBio.Weight ?? 0;
+                        UsedHeight = copiedBio.Height ?? 0;
+                        PersonVelOn20M = (float)Person.MaxVelOn20M;
+
+                        var birthday = Person.BirthDate;
+                        var age = Taken.Year - birthday.Year;
+                        if (Taken.Month < birthday.Month || (Taken.Month == birthday.Month && Taken.Day < birthday.Day))
+                            age--;
+                        PersonAge = age;
 
                         // Sorting by date and re-adding keeps the same collection instance in date
                         // order before Person is persisted.
