@@ -206,6 +206,8 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
                 return;
             }
 
+            try
+            {
             foreach (var unit in delayedUnits)
             {
                 var canContinue = false;
@@ -271,19 +273,30 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
                 requestTimeout.Stop();
                 unit.PropertyChanged -= handlerStart;
             }
-
-            // Rearmed before retries is increased, so the next round is already scheduled when the
-            // Delay loop sees the new count.
-            timeoutTimer.Start();
-            retries++;
+            }
+            finally
+            {
+                // Rearmed before retries is increased, so the next round is already scheduled when the
+                // Delay loop sees the new count.
+                timeoutTimer.Start();
+                retries++;
+            }
         }
 
         timeoutTimer.Elapsed += TimeoutReset;
 
         // Retry rounds are scheduled only when at least one unit's type derives from
-        // WirelessUnitBase.
+        // WirelessUnitBase; otherwise no round will come, so the timer only ends the Delay wait
+        // after the 8 s that the two rounds take for one unit.
         if (wirelessUnits.Any(w => w.GetType().IsSubclassOf(typeof(WirelessUnitBase))))
         {
+            timeoutTimer.Start();
+        }
+        else
+        {
+            timeoutTimer.Elapsed -= TimeoutReset;
+            timeoutTimer.Elapsed += (_, _) => retries = 2;
+            timeoutTimer.Interval = 8000;
             timeoutTimer.Start();
         }
 
