@@ -31,6 +31,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests;
 
 public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPropertyChanged, IExportable, IReportDataContainer
 {
+	private readonly object _extendingRawDataLock = new object();
+
 #region ExtandRawData
 
 	public async Task<bool> ExtendRawDataAsync()
@@ -40,17 +42,18 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
 		{
 			// When another extension is in progress, this polls every 100 ms until that call's
 			// finally block clears the flag.
-			if (_extendingRawData)
+			while (true)
 			{
-				await Task.Run(async () =>
+				lock (_extendingRawDataLock)
 				{
-					while (_extendingRawData)
+					if (!_extendingRawData)
 					{
-						await Task.Delay(100);
+						_extendingRawData = true;
+						break;
 					}
-				});
+				}
+				await Task.Delay(100);
 			}
-			_extendingRawData = true;
 			Offline = true;
 			// Returns false when no entry has samples, while Offline stays true; the finally block
 			// still clears the flag.
@@ -114,7 +117,7 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
 		CalculatedDataObject = null;
 		CalcObjectCollection = new List<object>();
 		var counter = 0;
-		foreach (var testData in Data.Where(t => t.TemplateUnit.IsPrimary))
+		foreach (var testData in Data.Where(t => t.TemplateUnit?.IsPrimary == true))
 		{
 			counter++;
 			ISensor softSensor = null;
@@ -132,10 +135,10 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
 					if (ctor is not null)
 					{
 						var dummyUnit = ctor.Invoke(new object[] { }) as Unit;
-						// This return and the empty-data return below leave the whole method, so
-						// FinalizeRecalculation is skipped.
+						// This skip and the empty-data skip below move on to the next entry, so
+						// FinalizeRecalculation still runs.
 						if (dummyUnit is null)
-							return;
+							continue;
 						softSensor = dummyUnit.Sensors[0];
 						templateUnit.PreferredUnit = dummyUnit;
 						templateUnit.PreferredSensor = softSensor;
@@ -146,12 +149,11 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
 			else if (templateUnit.PreferredUnit == null)
 			{
 				templateUnit.PreferredUnit = templateUnit.PreferredSensor.Unit;
-				isDummy = true;
 			}
 			var rawData = testData.RawData;
 
 			if (rawData.Count == 0)
-				return;
+				continue;
 
 			int start;
 			int end;
@@ -190,7 +192,7 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
 				ShouldPlot = true,
 				ShouldSave = false,
 				ShouldRecalculate = true,
-				LastData = counter == Data.Count(d => d.TemplateUnit.IsPrimary)
+				LastData = counter == Data.Count(d => d.TemplateUnit?.IsPrimary == true)
 			};
 
 			if (testData is MultiTestData)
