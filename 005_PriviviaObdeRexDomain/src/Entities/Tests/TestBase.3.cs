@@ -71,7 +71,7 @@ public partial class TestBase
         // Template units without a preferred unit are skipped entirely and get no data holder,
         // sensor or unit. A data holder is created only once per template unit, so calling Start
         // again keeps the existing data objects.
-        foreach (var model in UnitTypesList.Cast<TemplateUnit>().Where(t => t.PreferredUnit != null))
+        foreach (var model in UnitTypesList?.Cast<TemplateUnit>().Where(t => t.PreferredUnit != null) ?? Enumerable.Empty<TemplateUnit>())
         {
             if (Data.Count(x => x.TemplateUnit == model) == 0)
             {
