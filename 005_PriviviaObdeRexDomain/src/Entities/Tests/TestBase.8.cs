@@ -71,7 +71,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                                         {
                                                         { "weight", this.UsedWeight },
                                                         { "height", this.UsedHeight },
-                                                        { "condition", this.ProtocolStep.Template.Condition.TestConditionId },
+                                                        { "condition", this.ProtocolStep.Template.Condition?.TestConditionId },
                                                         { "triggerStart", this.StartTimeMark }
                                                         };
             ObjectArrayDictionary2 extendedData;
@@ -261,7 +261,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // CalcObjectExists is checked before it is built.
                                 if (ProtocolStep.Template.Condition.Code == "SST" && !CalcObjectExists(typeof(ForceVelocitySprint)))
                                 {
-                                    if (Results.Any())
+                                    if (Results.Cast<SpeedTestResult>().Any(r => r.IntervalResult))
                                     {
 
                                         // Each interval result becomes a point with X = run time
@@ -349,6 +349,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                                 }
                                             }
 
+                                            properties.Add("totalDistance", adaTotalDistance);
+                                            properties.Add("startThreshold", startThreshold);
                                             break;
                                         // The skating flag is added only when the template's
                                         // Skating property parses; otherwise the sensor gets no
@@ -380,7 +382,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                         || ProtocolStep.Template.Condition.Code == "OVR"
                                         || ProtocolStep.Template.Condition.Code == "RUS"
                                         || ProtocolStep.Template.Condition.Code == "ADA"
-                                        || ProtocolStep.Template.Condition.Code == "LFV") && templateUnit.IsPrimary)
+                                        || ProtocolStep.Template.Condition.Code == "LFV") && templateUnit != null && templateUnit.IsPrimary)
                                     {
                                         // The sensor's main calc becomes the test's
                                         // CalculatedDataObject: LaserCalc for LFV and RUS,
