@@ -123,6 +123,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             {
                 var sens = allSensors.FirstOrDefault(d => d.SensorId == unitType.PreferredSensor.SensorId);
                 unitType.PreferredSensor = sens;
+                if (sens == null) continue;
 
                 // The `Contains` checks keep each sensor and unit listed once when template
                 // entries share them.
@@ -170,7 +171,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private async Task ProcessReceivedData(ISensor sensor, global::System.Threading.Channels.ChannelReader<RoutingDataContainer> chReader, bool canActivateTimer)
         {
             var activateTimer = canActivateTimer;
-            var templateUnit = ProtocolStep.Template.UnitTypes.SingleOrDefault(t => t.PreferredSensor != null && t.PreferredSensor == sensor);
+            var templateUnit = ProtocolStep.Template.UnitTypes.FirstOrDefault(t => t.PreferredSensor != null && t.PreferredSensor == sensor);
             
 
             if (templateUnit == null)
