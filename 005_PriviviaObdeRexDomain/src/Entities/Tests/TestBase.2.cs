@@ -92,7 +92,7 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
 		catch (Exception ex)
 		{
 			IoC.Get<ILogger>().Warn("[TestBase.GetData] - GetData Failed.");
-			IoC.Get<ILogger>().Warn($"[TestBase.GetData] - {Description} : {Taken.ToShortDateString()} : {Taken.ToLongTimeString()} : {Person.Name}");
+			IoC.Get<ILogger>().Warn($"[TestBase.GetData] - {Description} : {Taken.ToShortDateString()} : {Taken.ToLongTimeString()} : {Person?.Name}");
 			IoC.Get<ILogger>().Warn("$[TestBase.GetData] - " + ex.Message);
 			return false;
 		}

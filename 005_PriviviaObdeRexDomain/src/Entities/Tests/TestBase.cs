@@ -706,7 +706,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 // Logs the failure with the test's description, the time it was taken and the
                 // exception message, then reports false.
                 IoC.Get<ILogger>().Warn("[TestBase.GetData] - GetData Failed.");
-                IoC.Get<ILogger>().Warn($"[TestBase.GetData] - {Description} : {Taken.ToShortDateString()} : {Taken.ToLongTimeString()} : {Person.Name}");
+                IoC.Get<ILogger>().Warn($"[TestBase.GetData] - {Description} : {Taken.ToShortDateString()} : {Taken.ToLongTimeString()} : {Person?.Name}");
                 IoC.Get<ILogger>().Warn($"[TestBase.GetData] - " + ex.Message);
                 return false;
             }
