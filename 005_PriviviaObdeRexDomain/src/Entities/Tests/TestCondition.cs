@@ -122,7 +122,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 Qualifications = new List<IQualification>()
             };
 
-            foreach (var qualification in Qualifications) copy.Qualifications.Add(qualification.Copy(this));
+            foreach (var qualification in Qualifications) copy.Qualifications.Add(qualification.Copy(copy));
             return copy;
         }
 
