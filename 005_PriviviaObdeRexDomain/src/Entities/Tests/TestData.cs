@@ -318,7 +318,17 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 sep = string.Empty;
             }
 
-            var start = Properties.IndexOf(key, StringComparison.CurrentCultureIgnoreCase);
+            var start = -1;
+            var offset = 0;
+            foreach (var entry in Properties.Split(KeySeparator))
+            {
+                if (entry.Split(ValueSeparator)[0].Equals(key, StringComparison.CurrentCultureIgnoreCase))
+                {
+                    start = offset;
+                    break;
+                }
+                offset += entry.Length + 1;
+            }
             if (start == -1)
             {
                 Properties += string.Format("{0}{1}{2}{3}", sep, key, ass, value);
@@ -409,7 +419,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             if (templateUnit is not TemplateUnit tu)
                 return index;
 
-            if (refList.Any(ds => ds.Item1 == tu.TemplateUnitId))
+            if (refList != null && refList.Any(ds => ds.Item1 == tu.TemplateUnitId))
             {
                 index = refList.First(ds => ds.Item1 == tu.TemplateUnitId).Item2;
             }
@@ -439,8 +449,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 if (RawData.Any() && RawData.Count > 2)
                 {
                     var values = RawData.ToList();
-                    var t1 = values[1].Key;
-                    var t0 = values[0].Key;
+                    var t1 = Convert.ToInt32(values[1].Value[0], CultureInfo.InvariantCulture);
+                    var t0 = Convert.ToInt32(values[0].Value[0], CultureInfo.InvariantCulture);
                     rateFromTime = 1000 / (t1 - t0);
                 }
 
