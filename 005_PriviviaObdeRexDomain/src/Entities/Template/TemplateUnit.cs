@@ -561,7 +561,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 keySep = string.Empty;
             }
 
-            var keyIndex = Properties.IndexOf(key, StringComparison.CurrentCultureIgnoreCase);
+            var keyIndex = (keySep + Properties).IndexOf(keySep + key + valSep, StringComparison.CurrentCultureIgnoreCase);
             if (keyIndex == -1) //Add
             {
                 Properties += $"{keySep}{key}{valSep}{value}";

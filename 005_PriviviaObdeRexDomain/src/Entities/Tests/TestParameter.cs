@@ -37,6 +37,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         public Dictionary<string, string> GetProperties()
         {
             var dictionary = new Dictionary<string, string>();
+            if (string.IsNullOrEmpty(Properties))
+                return dictionary;
             var values = from kvp in Properties.Split(KeySeparator)
                          let pair = kvp.Split(ValueSeparator)
                          where pair.Length > 1
@@ -81,7 +83,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 sep = string.Empty;
             }
 
-            var start = Properties.IndexOf(key, StringComparison.CurrentCultureIgnoreCase);
+            var start = (KeySeparator + Properties).IndexOf(KeySeparator + key + ass, StringComparison.CurrentCultureIgnoreCase);
             if (start == -1)
             {
                 Properties += string.Format("{0}{1}{2}{3}", sep, key, ass, value);

@@ -1984,8 +1984,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
         /// <summary>
         /// Writes the backing field directly, so ParseProperties is not triggered. An empty store
-        /// starts with no leading '|'. The key is found as a substring anywhere in the string,
-        /// ignoring case, so a key can match inside a longer key or a value.
+        /// starts with no leading '|'. The key is found as a whole key, ignoring case.
         /// </summary>
         public virtual void SetProperty(string key, string value)
         {
@@ -2002,7 +2001,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
 
             // Find the index of the key
-            startIndex = _setupProperties.IndexOf(key, StringComparison.CurrentCultureIgnoreCase);
+            startIndex = (breakKVPair + _setupProperties).IndexOf(breakKVPair + key + makeKVPair, StringComparison.CurrentCultureIgnoreCase);
 
             // Key was not found therefore append to the list. Ex, the [Name] was added after doing remote
             if (startIndex == -1)
