@@ -98,7 +98,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             };
 
             if (!noGroup)
-                TestTypeGroup.Copy(testType);
+                testType.TestTypeGroup = TestTypeGroup.Copy(testType);
 
             return testType;
         }
