@@ -218,7 +218,7 @@ public sealed class A180Strategy : TestConditionStrategyBase
             else
             {
                 intervalVelocity = lapDistance / Test.IntervalTime;
-                averageVelocity = lapDistance / Test.TotalTime;
+                averageVelocity = (dist + Test.NestedPathLength * Test.CurrentNestedPath) / Test.TotalTime;
                 Test.Result.IntervalDistance = lapDistance;
                 Test.Result.Distance = dist + Test.NestedPathLength * Test.CurrentNestedPath;
             }
@@ -239,15 +239,15 @@ public sealed class A180Strategy : TestConditionStrategyBase
         else
         {
             // Unless nested paths are infinite, the stop cell only finishes the test after exactly
-            // NumberOfNestedPaths paths are recorded and marked completed. Otherwise the trigger
-            // is ignored.
+            // NumberOfNestedPaths paths are recorded and, when any are required, marked completed.
+            // Otherwise the trigger is ignored.
             if (!Test.InfiniteNestedPaths)
             {
                 var expected = Test.NumberOfNestedPaths == 0
                     ? 0
                     : Test.NumberOfNestedPaths;
                 if (Test.NestedLoopStatus.numberOfPaths != expected ||
-                    !Test.NestedLoopStatus.allNestedPathsCompleted)
+                    (expected > 0 && !Test.NestedLoopStatus.allNestedPathsCompleted))
                 {
                     return Task.FromResult(false);
                 }
