@@ -234,9 +234,8 @@ public sealed class LapsStrategy : TestConditionStrategyBase
             templateUnit.PreferredUnit is not PhotocellLegacyUnit)
             return false;
 
-        // When cell 1 is expected, any index may start the test. Otherwise the index must equal
-        // NextCellIndex.
-        if (index != Test.NextCellIndex && Test.NextCellIndex != 1) return false;
+        // The index must equal NextCellIndex.
+        if (index != Test.NextCellIndex) return false;
 
         // FirstCellHit needs edge 1 and FirstCellRelease needs edge 0.
         var expectedEdge = isFirstCellHitMode ? 1 : 0;
