@@ -292,8 +292,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
             // ----------------------------------------------------------
             if (cellObj.CellState == CellStates.Start)
             {
-                // On run 1 with a zero distance, the start notification is sent again and the rest
-                // time is forced to 0 below.
+                // On run 1 with a zero distance, the start notification is sent again. On run 1 the
+                // rest time is forced to 0 below.
                 if (Test.CurrentRun == 1 && distance == 0)
                 {
                     Test.OnDataAvailable(sensor, new object[] { 1 }, unit);
@@ -315,7 +315,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
                 Test.CycleStart = timestamp;
                 Test.PrevTimestamp = timestamp;
 
-                if (Test.CurrentRun == 1 && distance == 0)
+                if (Test.CurrentRun == 1)
                 {
                     Test.RestTimeUsed = 0;
                 }
