@@ -111,6 +111,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
                     // the sprint-start modes until something sets it again.
                     Test.CanProcessData = false;
                 }
+                return false;
             }
             else if (templateUnit.PreferredUnit is PhotocellUnit ||
                 templateUnit.PreferredUnit is PhotocellLegacyUnit)
@@ -164,6 +165,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
                 ResetAfterFiveSecTimeout(ctx);
                 if (Test.StartMode == StartModes.FirstCellRelease)
                     Test.OnDataAvailable(ctx.Sensor, new object[] { 0 }, ctx.TemplateUnit);
+                return false;
             }
 
             // Contact-grid release/hit: send stop pulse on the first cell
