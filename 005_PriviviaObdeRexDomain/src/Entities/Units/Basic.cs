@@ -71,8 +71,8 @@ public class Basic : Ml6
     }
 
     /// <summary>
-    /// Set only by WincProgrammingFailed and never cleared here, so every later ProgramWifi OK is
-    /// taken as a failure report.
+    /// Set only by WincProgrammingFailed and cleared by EraseWinc, so ProgramWifi OK replies in
+    /// between are taken as a failure report.
     /// </summary>
     private bool _wincError;
 
@@ -110,6 +110,7 @@ public class Basic : Ml6
     public void EraseWinc()
     {
         WincErased = false;
+        _wincError = false;
         // ProgramWifi subcommand bytes are 0x01 for erase, 0x02 for finish and 0x03 for failure.
         Send((int)WincMlCommands.ProgramWifi, [(byte)0x01]);
     }
