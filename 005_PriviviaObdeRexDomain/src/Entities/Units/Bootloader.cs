@@ -115,6 +115,7 @@ public sealed class Bootloader : Ml6, IBootloader
 
         public void EraseFlash()
         {
+          Erased = false;
           Send((int)WritableMlCommands.ErasePage);
         }
 
@@ -142,6 +143,7 @@ public sealed class Bootloader : Ml6, IBootloader
           if (_internalTimer.Enabled) return;
           
             this.StopRequestingStatus = false;
+            _internalTimer.AutoReset = true;
             _internalTimer.Start();
         }
         public void StopPoolingStatus()
