@@ -77,7 +77,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 return;
             }
 
-            if (!UnitWithCollection.NoCommandFollowers)
+            if (UnitWithCollection.NoCommandFollowers)
             {
                 if (UnitToSendData.NoCommandFollowers)
                     Dispose();
