@@ -259,10 +259,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                                         statusDesc = "Quick stop";
                                         break;
                                     case 6:
-                                        statusDesc = "Ready to switch on";
+                                        statusDesc = "Switch on disabled";
                                         break;
                                     case 7:
-                                        statusDesc = "Ready to switch on";
+                                        statusDesc = "Warning";
                                         break;
                                 }
                                 // The bit name comes from casting the loop index to StatusWord, so
