@@ -287,8 +287,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					// On elapse, publishes RequiredUpdate only if the device still reports 0/0 and
 					// no check has run since; AwaitingStatusUpdate is cleared either way. The
 					// Enabled guard keeps a pending run from being restarted.
-					_raspbarryStatusTimer.Elapsed += (sender, args) =>
+					ElapsedEventHandler raspbarryStatusHandler = null;
+					raspbarryStatusHandler = (sender, args) =>
 					{
+						_raspbarryStatusTimer.Elapsed -= raspbarryStatusHandler;
 						if (_devStat1 == 0 && _devStat2 == 0 && !_dynaBootModeChecked && !_dynaVersionChecked)
 						{
 							var msg = new MessageForNetProxy(MessageActions.RequiredUpdate, this, _devStat2.Value);
@@ -297,6 +299,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
 						AwaitingStatusUpdate = false;
 					};
+					_raspbarryStatusTimer.Elapsed += raspbarryStatusHandler;
 					_raspbarryStatusTimer.Start();
 				}
 			}
@@ -808,7 +811,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
 							//distance to actual unit
 							_opMode = (int)data[0];
-							_safetyDistance = (float)data[4];
+							_safetyDistance = (float)data[5];
 							_tempTableId = (Guid)data[data.Length - 1];
 							// Only one outcome handler may wait at a time, so the previous one is
 							// detached first.
@@ -943,6 +946,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 							IoC.Get<ILogger>().Info("Attached to dyna PropertyChanged event");
 
 							_tableUpdateTimeoutTimer.Stop();
+							_tableUpdateTimeoutTimer.Start();
 
 							// The no-response retry is scheduled only when this send stored a
 							// copy, that is, on a first attempt.
