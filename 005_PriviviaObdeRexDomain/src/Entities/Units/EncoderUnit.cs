@@ -55,7 +55,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         protected  override bool ProcessData(byte[] data)
         {
                 // The rate is 10000 divided by byte 6; for example 50 gives 200.
-                SampleRate = 10000 / data[6];
+                if (data[6] != 0)
+                    SampleRate = 10000 / data[6];
         
             var blocks = GetBlocksFromData(data);
             foreach (var block in blocks)

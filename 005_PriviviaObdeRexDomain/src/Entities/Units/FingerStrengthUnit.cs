@@ -45,7 +45,8 @@ public class FingerStrengthUnit : Ml6
     protected override bool ProcessData(byte[] data)
     {
         // The rate comes from header byte 6, as in the encoder unit; 50 gives 200.
-        SampleRate = 10000 / data[6];
+        if (data[6] != 0)
+            SampleRate = 10000 / data[6];
 
         var blocks = GetBlocksFromData(data);
         foreach (var block in blocks)

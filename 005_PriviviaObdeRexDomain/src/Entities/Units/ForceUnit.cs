@@ -160,8 +160,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
         protected override bool ProcessData(byte[] data)
         {
-            // Byte 6 must be non-zero because it divides 10000, so 50 gives 200 and 10 gives 1000.
-            SampleRate = 10000 / data[6];
+            // Byte 6 divides 10000, so 50 gives 200 and 10 gives 1000; a zero leaves the rate as it was.
+            if (data[6] != 0)
+                SampleRate = 10000 / data[6];
 
             foreach (var block in GetBlocksFromData(data))
             {
