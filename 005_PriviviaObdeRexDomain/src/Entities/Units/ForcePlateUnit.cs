@@ -232,8 +232,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             try
             {
                 // Byte 6 is a divisor of 10000, so 50 gives 200 and 10 gives 1000. A zero byte
-                // throws, the empty catch below absorbs it, the packet is dropped and true is
-                // still returned.
+                // throws, the catch below logs it, the packet is dropped and true is still
+                // returned.
                 SampleRate = 10000 / data[6];
 
                 if (_dualSensorForcePlate)
@@ -276,8 +276,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                IoC.Get<ILogger>().Error("Force plate packet processing failed", ex);
             }
             return true;
         }
