@@ -94,6 +94,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// </summary>
         protected int Switch;
         private int _counter;
+        [NonSerialized]
+        private Dictionary<string, PropertyChangedEventHandler> _pendingHandlers;
 
         #endregion Fields
 
@@ -295,6 +297,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // AutoSend.
             if (TransmitMode != TransmitMode.AutoSend) // sending data through dsu
             {
+                var pendingKey = BitConverter.ToString(data);
                 PropertyChangedEventHandler handler = null;
                 // One-shot handler. It ignores every property change except TransmitMode becoming
                 // AutoSend, then detaches itself, marks the unit Busy and sends the payload
@@ -304,6 +307,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     if (e.PropertyName != "TransmitMode" || TransmitMode != TransmitMode.AutoSend) return;
                     
                     PropertyChanged -= handler;
+                    _pendingHandlers?.Remove(pendingKey);
                     Status.SetFlag(UnitStatus.Busy);
                     // On this deferred path the follower is kept in this unit's own collection.
                     // The direct path below files it with the Basic unit instead.
@@ -332,7 +336,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     }
                 };
 
-                PropertyChanged -= handler;
+                _pendingHandlers ??= new Dictionary<string, PropertyChangedEventHandler>();
+                if (_pendingHandlers.TryGetValue(pendingKey, out var previousHandler))
+                    PropertyChanged -= previousHandler;
+                _pendingHandlers[pendingKey] = handler;
                 PropertyChanged += handler;
 
                 // SingleOrDefault expects at most one non-Dsu Basic unit on this port; two or more
@@ -343,6 +350,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 if (dsuKeyValue.Value == null)
                 {
                     PropertyChanged -= handler;
+                    _pendingHandlers.Remove(pendingKey);
                     return;
                 }
 
@@ -864,13 +872,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					// GetUnprocessedData call.
 					if (ProcessingData)
 					{
-                        if (Switch == 0)
+                        lock (DataListLock)
                         {
-                            IncomingDataList1.Add(data);
-                        }
-                        else
-                        {
-                            IncomingDataList2.Add(data);
+                            if (Switch == 0)
+                            {
+                                IncomingDataList1.Add(data);
+                            }
+                            else
+                            {
+                                IncomingDataList2.Add(data);
+                            }
                         }
                         
 
@@ -892,7 +903,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 						// those. The loop stops at the first call that returns an empty list.
 						await Task.Run(() =>
 						{
-							ProcessData(data);
+							try { ProcessData(data); }
+							catch (Exception ex) { IoC.Get<ILogger>().Warn(ex.Message); }
 
 							var iDataList = new List<byte[]>();
 
@@ -907,7 +919,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 								{
                                     if (buffer != null) // recording may have been stopped
                                     {
-                                        ProcessData(buffer);
+                                        try { ProcessData(buffer); }
+                                        catch (Exception ex) { IoC.Get<ILogger>().Warn(ex.Message); }
                                     }
 								}
 
@@ -916,7 +929,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                             }
                         });
 					}
-					catch (Exception) { }
+					catch (Exception ex) { IoC.Get<ILogger>().Warn(ex.Message); }
 					finally { ProcessingData = false; }
 
 					return true;
@@ -1095,22 +1108,25 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// </summary>
         protected List<byte[]> GetUnprocessedData(List<byte[]> dataList)
         {
-            if (Switch == 0)
+            lock (DataListLock)
             {
-                Switch = 1;
-                if (IncomingDataList1.Any())
+                if (Switch == 0)
                 {
-                    dataList = IncomingDataList1.ToList();
-                    IncomingDataList1.Clear();
+                    Switch = 1;
+                    if (IncomingDataList1.Any())
+                    {
+                        dataList = IncomingDataList1.ToList();
+                        IncomingDataList1.Clear();
+                    }
                 }
-            }
-            else
-            {
-                Switch = 0;
-                if (IncomingDataList2.Any())
+                else
                 {
-                    dataList = IncomingDataList2.ToList();
-                    IncomingDataList2.Clear();
+                    Switch = 0;
+                    if (IncomingDataList2.Any())
+                    {
+                        dataList = IncomingDataList2.ToList();
+                        IncomingDataList2.Clear();
+                    }
                 }
             }
             return dataList;
