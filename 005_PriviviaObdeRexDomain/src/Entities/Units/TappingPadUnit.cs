@@ -25,7 +25,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// level; when a value is equally far from two entries, the later, larger one wins, so
         /// 9.375 becomes 12.5.
         /// </summary>
-        private static readonly List<float> Sizes = new List<float> {0, 6.25f, 12.5f, 50, 75, 100};
+        private static readonly List<float> Sizes = new List<float> {0, 6.25f, 12.5f, 25, 50, 75, 100};
 
         private readonly byte[] _channelData = new byte[13];
 
@@ -204,8 +204,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                             // The width implied by amplitude and level is snapped to the nearest
                             // entry of Sizes. The TargetSize branch with fix Level then recomputes
                             // amplitude from that width, so amplitude can change as well. For
-                            // example, amplitude 100 and level 3 give 200 / 8 = 25, which snaps to
-                            // 12.5, and amplitude becomes 12.5 * 8 / 2 = 50.
+                            // example, amplitude 100 and level 3 give 200 / 8 = 25, which is kept,
+                            // and amplitude stays 25 * 8 / 2 = 100.
                             var size = (float) (2 * amplitude / Math.Pow(2, level));
 
                             if (Sizes.Contains(size))
@@ -237,8 +237,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                         case "Amplitude":
                             // This snaps the width as the PadAmplitude branch does, but the
                             // recursive call keeps amplitude and recomputes level instead:
-                            // amplitude 100 and level 3 snap width to 12.5, and level becomes
-                            // log2(200 / 12.5) = 4.
+                            // amplitude 100 and level 3 set width to 25, and level stays
+                            // log2(200 / 25) = 3.
                             var size = (float) (2 * amplitude / Math.Pow(2, level));
 
                             if (Sizes.Contains(size))
