@@ -35,7 +35,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 PropertyValue propertyValues = JsonConvert.DeserializeObject<PropertyValue>(Encoding.UTF8.GetString(_dbValue));
 
 
-                // Only the lowered type names byte, uint16, ushort and bool are decoded; any other
+                // Only the lowered type names byte, uint16, ushort, boolean and bool are decoded; any other
                 // name returns null.
                 switch (propertyValues.TypeOfValue.ToLower())
                 {
@@ -56,6 +56,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                         break;
                     
+                    case "boolean":
                     case "bool":
                         if (bool.TryParse(propertyValues.TheValue.ToString(), out bool _boo))
                         {
