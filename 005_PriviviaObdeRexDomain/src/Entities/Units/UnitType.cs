@@ -43,6 +43,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// </summary>
         [Ceras.Include]
         private string DataDescriptionString { get; set; }
+        [Ceras.Include]
         private string DataUnitString { get; set; }
 
         public TransferRate DefaultTransferRate { get; private set; }
@@ -82,6 +83,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             }
 
             return unit.UnitTypeId == UnitTypeId;
+        }
+
+        public override int GetHashCode()
+        {
+            return UnitTypeId.GetHashCode();
         }
     }
 }
