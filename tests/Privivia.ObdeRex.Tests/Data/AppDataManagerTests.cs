@@ -152,6 +152,20 @@ namespace Privivia.ObdeRex.Tests.Data
         }
 
         [Fact]
+        public async Task ATemplateKeepsOneNoiseLevelPerVariable()
+        {
+            var dataManager = await Start();
+            var template = Calc.Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Cmj, TriggerType.Manual, (7, 21)).Template;
+            template.NoiseLevels.Add(new NoiseLevel { Template = template, Variable = Variable.ConcentricDisplacement, Min = 5 });
+            template.NoiseLevels.Add(new NoiseLevel { Template = template, Variable = Variable.ConcentricVelocityAverage, Min = 0.1 });
+            dataManager.Persist(template);
+
+            var stored = (await Start()).GetTemplate(template.TemplateId);
+
+            Assert.Equal(2, stored.NoiseLevels.Count);
+        }
+
+        [Fact]
         public async Task ATemplateKeepsEachSettingUnderItsOwnKey()
         {
             var dataManager = await Start();

@@ -12,8 +12,8 @@ public class NoiseLevelMap : ClassMap<NoiseLevel>
   {
     Table("`NoiseLevel`");
     Not.LazyLoad();
-    // The id is copied from the referenced Template's id, so Template must be set before saving.
-    Id(_ => _.NoiseLevelId).GeneratedBy.Foreign("Template");
+    // The id is generated per noise level, so a template can hold one noise level per variable.
+    Id(_ => _.NoiseLevelId).GeneratedBy.Increment();
     Map(_ => _.Variable, "`Variable`").CustomType<int>();
     Map(_ => _.Min, "`Min`");
     Map(_ => _.Max, "`Max`");
