@@ -50,7 +50,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             if (!CheckData(container))
             {
                 ErrorMessage = Translation.TranslateString("NoDataAvailable");
-                return false;
+                return CalcError;
             }
 
             // The drag coefficient comes from body weight and from height divided by 100. It is
@@ -114,7 +114,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             if (!CheckData(container))
             {
                 ErrorMessage = Translation.TranslateString("NoDataAvailable");
-                return false;
+                return CalcError;
             }
             if (container.TimestampList.Count > 10 && container.DistanceList.Count > 10)
             {
@@ -133,7 +133,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             if (!CheckData(container))
             {
                 ErrorMessage = Translation.TranslateString("NoDataAvailable");
-                return false;
+                return CalcError;
             }
 
             // AbsoluteVelocity is not set here, so velocities keep their sign unless the container
@@ -216,7 +216,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             if (container is null)
             {
                 _calcError = true;
-                return _calcError;
+                return false;
             }
             if (!container.MotionDataList.Any())
             {
@@ -224,7 +224,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 if (!container.TimestampList.Any() || !container.DistanceList.Any())
                 {
                     _calcError = true;
-                    return _calcError;
+                    return false;
                 }
             }
             else if (container.MotionDataList.Any())
@@ -232,7 +232,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 if (!container.ConvertMotionData())
                 {
                     _calcError = true;
-                    return _calcError;
+                    return false;
                 }
             }
 
@@ -819,7 +819,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 container.DistanceListCleaned = listDistanceClean.ToList();
             }
 
-            return true;
+            return validResult;
         }
         /// <summary>
         /// Turns the cleaned laser lists into 1 ms series of velocity, acceleration, force and
