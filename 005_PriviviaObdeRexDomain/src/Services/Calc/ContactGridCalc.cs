@@ -58,6 +58,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                     
                     var lastTakeOffPos = (0, (byte)0);
                     var lastLandingPos = (0, (byte)0);
+                    var hasTakeOff = false;
 
                     // The state leaves None on the first marker-1 row and never returns to None
                     // inside the loop, so any marker-0 rows before it are ignored.
@@ -77,8 +78,9 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                                     // The first marker-1 row is always kept because no earlier row
                                     // has been stored; once lastTakeOffPos is set, this branch
                                     // does not run again.
-                                    if (lastTakeOffPos.Item1 == 0)
+                                    if (!hasTakeOff)
                                     {
+                                        hasTakeOff = true;
                                         lastTakeOffPos = element;
                                         addId = true;
                                         _state = States.TakeOff;
