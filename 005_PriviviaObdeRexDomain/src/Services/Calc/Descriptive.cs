@@ -67,7 +67,7 @@ public class Descriptive
             Result.Min = Result.Max = Result.Range = Result.Mean = Result.Sum = Result.StdDev = Result.Variance = 0;
 
             var powData = new double[_data.Length];
-            double multMean = 1;
+            double multMean = 0;
             double harmSum = 0;
             var timeIndexMat = new List<Point>();
             double pathPointBefore = 0;
@@ -92,15 +92,15 @@ public class Descriptive
 
                 tFft.FFT(tRaw, true); //do the FFT
 
-                // Bins step through the transform two entries at a time, and bin i is labelled i /
-                // seconds Hz with the data taken as sampled at 1000 Hz: 2000 samples span 2 s, so
-                // bin 3 is 1.5 Hz.
+                // The loop advances two samples per bin, covering the first half of the transform,
+                // and bin i is labelled i / seconds Hz with the data taken as sampled at 1000 Hz:
+                // 2000 samples span 2 s, so bin 3 is 1.5 Hz.
                 var seconds = _data.Length / 1000.0;
                 var i = 0;
                 for (var timeC = 0; timeC < _data.Length; timeC += 2)
                 {
-                    var reCoordinate = tFft.CValues[timeC].Re;
-                    var imCoordinate = tFft.CValues[timeC + 1].Im;
+                    var reCoordinate = tFft.CValues[i].Re;
+                    var imCoordinate = tFft.CValues[i].Im;
                     var absValue = Math.Sqrt(reCoordinate * reCoordinate + imCoordinate * imCoordinate);
                     var freq = i / seconds;
                     var convertedAbs = absValue / SampleFreq;
@@ -134,15 +134,16 @@ public class Descriptive
             }
 
             // One pass collects the path length, the (seconds, value) points for the slope fit,
-            // the squares, the product for the geometric mean and the reciprocal sum for the
-            // harmonic mean; pathPointBefore starts at 0, so the first step adds |_data[0]|.
+            // the squares, the sum of logarithms for the geometric mean and the reciprocal sum
+            // for the harmonic mean; pathPointBefore starts at 0, so the first step adds
+            // |_data[0]|.
             for (var timeC = 0; timeC < _data.Length; timeC++)
             {
                 Result.Path += Math.Abs(_data[timeC] - pathPointBefore);
                 timeIndexMat.Add(new Point(timeC * _timeFrame, _data[timeC]));
                 powData[timeC] = Math.Pow(_data[timeC], 2); // square of the data set
                 pathPointBefore = _data[timeC];
-                multMean *= _data[timeC]; // Geometric Mean
+                multMean += Math.Log(_data[timeC]); // Geometric Mean
                 harmSum += 1.0 / _data[timeC]; // Harmonic Mean
             }
 
@@ -154,7 +155,7 @@ public class Descriptive
 
             var sumSquare = powData.Sum(); // sum of the square of all data in data set
             Result.Mean = Result.Sum / count; // Mean
-            Result.GeometricMean = Math.Pow(multMean, 1.0 / count); // Meangeometric 
+            Result.GeometricMean = Math.Exp(multMean / count); // Meangeometric 
             Result.HarmonicMean = 1.0 / (harmSum / count); // Meanharmonic
             Result.QuadraticMean = Math.Sqrt(sumSquare / count); // Meanquad
             //Calculate slope
