@@ -322,6 +322,8 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 float maxDistance = parameters.Distance[endIndex - 100];
                 float dynaVelOfLastMeter = 0;
                 float dynaTimeOfLastMeter = 0;
+                float dynaVelOfLastYard = 0;
+                float dynaTimeOfLastYard = 0;
                 DistanceToPeakvelocity = 0;
                 PeakVelocity = 0;
 
@@ -540,19 +542,19 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                     if (fitDistanceMatchYard <= bestDistanceMatchYard)
                     {
                         bestDistanceMatchYard = fitDistanceMatchYard;
-                        dynaVelOfLastMeter = VelocityFilteredAry[startIndexIndex];
-                        dynaTimeOfLastMeter = (parameters.Time[startIndexIndex] - parameters.Time[startIndex]) / 1000f;
+                        dynaVelOfLastYard = VelocityFilteredAry[startIndexIndex];
+                        dynaTimeOfLastYard = (parameters.Time[startIndexIndex] - parameters.Time[startIndex]) / 1000f;
                     }
                     else if (distance >= currentIntervalYard)
                     {
                         // Converts the mark back from metres to a whole yard count for the label,
                         // e.g. 4.572 / 0.9144 = 5.
                         intervalsYard.Add((int)Math.Round(currentIntervalYard / 0.9144));
-                        velocityAt5YdIntervals.Add(dynaVelOfLastMeter);
-                        timeAt5YdIntervals.Add(dynaTimeOfLastMeter);
-                        energyAt5YdIntervals.Add(0.5f * parameters.BodyWeight * dynaVelOfLastMeter *
-                                                dynaVelOfLastMeter);
-                        energyBwAt5YdIntervals.Add(0.5f * dynaVelOfLastMeter * dynaVelOfLastMeter);
+                        velocityAt5YdIntervals.Add(dynaVelOfLastYard);
+                        timeAt5YdIntervals.Add(dynaTimeOfLastYard);
+                        energyAt5YdIntervals.Add(0.5f * parameters.BodyWeight * dynaVelOfLastYard *
+                                                dynaVelOfLastYard);
+                        energyBwAt5YdIntervals.Add(0.5f * dynaVelOfLastYard * dynaVelOfLastYard);
 
                         if (currentIntervalYard >= 9.144f)
                         {
