@@ -54,8 +54,8 @@ public class GaitPhaseRight {
     }
 
     public void UnloadLibrary() {
-        NativeMethods.FreeLibrary(_pInitialize);
-        NativeMethods.FreeLibrary(_pGetPhase);
+        _pInitialize = IntPtr.Zero;
+        _pGetPhase = IntPtr.Zero;
         NativeMethods.FreeLibrary(_pDll);
     }
 
