@@ -36,9 +36,9 @@ namespace Privivia.ObdeRex.Domain.Services.Calc {
             private IEventAggregator _eventAggregator = IoC.Get<IEventAggregator>();
 
             /// <summary>
-            /// Returns one [frequency, amplitude] pair per two input samples. Example: 1000 samples
-            /// at 1000 Hz give totalSeconds 1, so the loop runs for i = 0, 2, ..., 998 and yields
-            /// 500 pairs at 0, 1, ..., 499 Hz.
+            /// Returns one [frequency, amplitude] pair per two input samples. Example: 1024 samples
+            /// at 1024 Hz give totalSeconds 1, so the loop runs for i = 0, 2, ..., 1022 and yields
+            /// 512 pairs at 0, 1, ..., 511 Hz.
             /// </summary>
             public List<double[]> CalfFFt(List<double> yIn, int sampleFrequency, bool hamming, bool removeDc) {
                 List<double[]> tempList = new();
@@ -62,15 +62,15 @@ namespace Privivia.ObdeRex.Domain.Services.Calc {
                 // become 1024.
                 yVector = (Vector)EnsurePowerOfTwoLength(((Span<double>)yVector).ToArray());
                 fftResult.FFT(yVector, true);
-                // Duration uses the unpadded count, so the frequency step stays 1 / totalSeconds
-                // whatever padding was added.
-                double totalSeconds = (double)yIn.Count / (double)sampleFrequency;
+                // Duration uses the padded count, so the frequency step 1 / totalSeconds matches
+                // the bin spacing of the transform.
+                double totalSeconds = (double)yVector.Length / (double)sampleFrequency;
                 int n = 0;
                 for (int i = 0; i < yIn.Count; i = i + 2) {
-                    // Each pair combines the real part of element i with the imaginary part of
-                    // element i + 1; their magnitude is then divided by the sample frequency.
-                    double a = fftResult.CValues[i].Re;
-                    double b = fftResult.CValues[i + 1].Im;
+                    // Each pair combines the real and imaginary parts of bin n; their magnitude
+                    // is then divided by the sample frequency.
+                    double a = fftResult.CValues[n].Re;
+                    double b = fftResult.CValues[n].Im;
 
 
                     double buf = Math.Sqrt(a * a + b * b);
@@ -184,9 +184,9 @@ namespace Privivia.ObdeRex.Domain.Services.Calc {
             var addTwice = 2 * endExtensionLength;
             var newSize = origAry.Length + addTwice;
             var newAry = new float[newSize];
-            // When the array is shorter than the extension, a zero-filled array of the padded size
+            // When the array is no longer than the extension, a zero-filled array of the padded size
             // is returned.
-            if (origAry.Length < endExtensionLength) return newAry;
+            if (origAry.Length <= endExtensionLength) return newAry;
             var endOffset = 0;
             var startOffset = 0;
             if (!xyMirror) {
@@ -269,7 +269,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc {
             float airTemperatureC = 0f, float airPressureInTorr = 760f) {
             // Scales the base density by pressure relative to 760 torr and by a temperature
             // factor; at 760 torr and 0 °C both factors are 1 and density is 1.293.
-            var airDensity = 1.293f * (airPressureInTorr / 760f) * (273 / (273 - airTemperatureC)); //kg/m^3
+            var airDensity = 1.293f * (airPressureInTorr / 760f) * (273 / (273 + airTemperatureC)); //kg/m^3
             // Frontal area (m^2)
             var frontalArea =
                 (float)(Math.Pow(0.2025f * heightInMeters, 0.725) * Math.Pow(bodyWeightInKg, 0.425) * 0.266);
