@@ -184,12 +184,12 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             var percentage = stepSize;
             var cnt = 0;
             double sum = 0;
-            for (var i = 0; i < N; i++)
+            for (var i = 0; i <= N; i++)
             {
                 // A run is written before the current sample is added, so each flush covers the
-                // samples since the previous one; the i == N - 1 branch emits the partial run at
-                // the end.
-                if (i >= prtlBreakPoint || (i == N - 1 && cnt > 0))
+                // samples since the previous one; the i == N branch, one step past the last
+                // sample, emits the final run.
+                if (i >= prtlBreakPoint || (i == N && cnt > 0))
                 {
                     var avg = sum / (double) cnt;
 
@@ -203,6 +203,8 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                     sum = 0;
                 }
 
+                if (i == N)
+                    break;
                 sum += impacts[i];
                 cnt++;
             }
@@ -460,9 +462,12 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
 
             if (samplingRate == 0)
             {
-                // Derived from the first interval: samples 10 ms apart give 1000 / 10 = 100 Hz;
-                // integer division truncates, so 3 ms gives 333.
-                samplingRate = 1000 / (timeAry[1] - timeAry[0]);
+                // Derived from the first nonzero interval: samples 10 ms apart give 1000 / 10 =
+                // 100 Hz; integer division truncates, so 3 ms gives 333.
+                var firstStep = 1;
+                while (timeAry[firstStep] - timeAry[firstStep - 1] == 0)
+                    firstStep++;
+                samplingRate = 1000 / (timeAry[firstStep] - timeAry[firstStep - 1]);
             }
             const int upSampling = 1000;
 
@@ -474,7 +479,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             var releaseIdx = new List<int>();
             var Xacc = new float[cnt];
             var Xgyro = new float[cnt];
-            for (var idx = 0; idx < cnt - 1; idx++)
+            for (var idx = 0; idx < cnt; idx++)
             {
                 Xacc[idx] =
                     (float) (Math.Sqrt(linAccAryX[idx] * linAccAryX[idx] + linAccAryY[idx] * linAccAryY[idx] +
