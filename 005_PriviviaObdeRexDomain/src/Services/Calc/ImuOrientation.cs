@@ -239,6 +239,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
         Quaternion _qAcc = new Quaternion();
         Quaternion _qAccGlobal = new Quaternion();
         Quaternion _qOffset = new Quaternion();
+        Quaternion _qOrigin = new Quaternion();
         Quaternion _qGerr = new Quaternion();
         /// <summary>
         /// Scratch terms ½·_q and 2·_q, rebuilt at the start of every filter step.
@@ -594,11 +595,11 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             // the updated _q.
             _q1q3 = _q.W * _q.Y;
             _q2q4 = _q.X * _q.Z;
-            // The doubled field components are taken before mv.Normalize below, so hx, hy and hz
-            // later scale with the raw field magnitude.
-            _2mx = 2 * mv.X;
-            _2my = 2 * mv.Y;
-            _2mz = 2 * mv.Z;
+            // The doubled field components are taken from the normalised field, so hx, hy and hz
+            // do not scale with the raw field magnitude.
+            _2mx = 2 * mv.GetNormalized().X;
+            _2my = 2 * mv.GetNormalized().Y;
+            _2mz = 2 * mv.GetNormalized().Z;
 
             // Angular-rate error that drives the bias estimate; it is recomputed on every call.
             float w_x = 0;
@@ -695,11 +696,12 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             _qOffset.Y = _qHalf.W * gv.Y - _qHalf.X * gv.Z + _qHalf.Z * gv.X;
             _qOffset.Z = _qHalf.W * gv.Z + _qHalf.X * gv.Y - _qHalf.Y * gv.X;
 
-            // Euler step that adds the gyro rate term minus beta times _qGerr, over one dT.
-            _q.W += (float)((_qOffset.W - _beta * _qGerr.W) * dT);
-            _q.X += (float)((_qOffset.X - _beta * _qGerr.X) * dT);
-            _q.Y += (float)((_qOffset.Y - _beta * _qGerr.Y) * dT);
-            _q.Z += (float)((_qOffset.Z - _beta * _qGerr.Z) * dT);
+            // Euler step that adds the gyro rate term minus beta times the normalised gradient,
+            // over one dT.
+            _q.W += (float)((_qOffset.W - _beta * SEqHatDot_1) * dT);
+            _q.X += (float)((_qOffset.X - _beta * SEqHatDot_2) * dT);
+            _q.Y += (float)((_qOffset.Y - _beta * SEqHatDot_3) * dT);
+            _q.Z += (float)((_qOffset.Z - _beta * SEqHatDot_4) * dT);
 
 
             _q.Normalize();
@@ -714,8 +716,8 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             _q2q3 = _q.X * _q.Y;
             _q2q4 = _q.X * _q.Z;
 
-            // Measured flux rotated into the earth frame, q ⊗ m ⊗ q̄, using the doubled raw
-            // components.
+            // Measured flux rotated into the earth frame, q ⊗ m ⊗ q̄, using the doubled
+            // normalised components.
             double hx = _2mx * (0.5f - _q.Y * _q.Y - _q.Z * _q.Z) + _2my * (_q2q3 - _q1q4) + _2mz * (_q2q4 + _q1q3);
             double hy = _2mx * (_q2q3 + _q1q4) + _2my * (0.5f - _q.X * _q.X - _q.Z * _q.Z) + _2mz * (_q3q4 - _q1q2);
             double hz = _2mx * (_q2q4 - _q1q3) + _2my * (_q3q4 + _q1q2) + _2mz * (0.5f - _q.X * _q.X - _q.Y * _q.Y);
@@ -806,10 +808,10 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
 
         public float[] GetQuaterionProduct()
         {
-            // Returns conj(_q) ⊗ _qOffset as W, X, Y, Z, computed through the two-argument
+            // Returns conj(_q) ⊗ _qOrigin as W, X, Y, Z, computed through the two-argument
             // GetProduct.
             Quaternion qConj = _q.GetConjugate();
-            Quaternion qLocalZero = _q.GetProduct(qConj, _qOffset);
+            Quaternion qLocalZero = _q.GetProduct(qConj, _qOrigin);
             return new float[] { qLocalZero.W, qLocalZero.X, qLocalZero.Y, qLocalZero.Z };
         }
 
@@ -827,10 +829,10 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
         {
             // Copies the current orientation component by component, so later changes to _q do not
             // alter the stored value.
-            _qOffset.W = _q.W;
-            _qOffset.X = _q.X;
-            _qOffset.Y = _q.Y;
-            _qOffset.Z = _q.Z;
+            _qOrigin.W = _q.W;
+            _qOrigin.X = _q.X;
+            _qOrigin.Y = _q.Y;
+            _qOrigin.Z = _q.Z;
         }
 
         public void ResetMotion()
