@@ -41,7 +41,22 @@ public class MovingAverage : IDisposable
     public int NoOfPoints
     {
         get => _noOfPoints;
-        set => _noOfPoints = value;
+        set
+        {
+            if (value == _noOfPoints)
+            {
+                return;
+            }
+
+            _noOfPoints = value;
+            if (_noOfPoints > 1)
+            {
+                _averagingAryf = new float[_noOfPoints];
+                _averagingAryd = new double[_noOfPoints];
+            }
+
+            _index = 0;
+        }
     }
 
     public int Id;
