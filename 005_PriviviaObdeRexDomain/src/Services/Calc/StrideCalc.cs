@@ -948,13 +948,16 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
           // are kept with only three columns. Without a debugger, an error leaves no motion rows.
           if (calcError && Debugger.IsAttached)
           {
+            timeAry ??= motionData.Select<object[], int>((Func<object[], int>) (t => (int) t[0])).ToArray<int>();
+            distanceAry ??= motionData.Select<object[], float>((Func<object[], float>) (t => (float) t[1])).ToArray<float>();
+            velocityAry ??= motionData.Select<object[], float>((Func<object[], float>) (t => (float) t[2])).ToArray<float>();
             int lastIndex = distanceAry.ToList<float>().FindLastIndex((Predicate<float>) (i => (double) i < 0.0));
-            motionDataList.AddRange(((IEnumerable<int>) timeAry).Where<int>((Func<int, int, bool>) ((t, i) => i > lastIndex)).Select<int, object[]>((Func<int, int, object[]>) ((t, i) => new object[3]
+            motionDataList.AddRange(((IEnumerable<int>) timeAry).Select<int, object[]>((Func<int, int, object[]>) ((t, i) => new object[3]
             {
               (object) t,
               (object) distanceAry[i],
               (object) velocityAry[i]
-            })));
+            })).Where<object[]>((Func<object[], int, bool>) ((r, i) => i > lastIndex)));
           }
           else if (!calcError)
           {
