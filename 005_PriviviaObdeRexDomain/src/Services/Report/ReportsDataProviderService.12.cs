@@ -126,7 +126,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                         Matrix33 = opacity
                     };
 
-                    var imgAttribute = new System.Drawing.Imaging.ImageAttributes();
+                    using var imgAttribute = new System.Drawing.Imaging.ImageAttributes();
                     imgAttribute.SetColorMatrix(colormatrix, System.Drawing.Imaging.ColorMatrixFlag.Default, System.Drawing.Imaging.ColorAdjustType.Bitmap);
                     // The source rectangle covers the whole image in pixels and the destination
                     // covers the whole new bitmap, so no scaling or cropping occurs.
@@ -205,7 +205,8 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             renderBitmap.Render(visual);
             encoder.Frames.Add(BitmapFrame.Create(renderBitmap));
             encoder.Save(stream);
-            var result = new System.Drawing.Bitmap(stream);
+            using var decoded = new System.Drawing.Bitmap(stream);
+            var result = new System.Drawing.Bitmap(decoded);
 
             return result;
         }
