@@ -324,10 +324,9 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                             {
                                 tempList.Add(new TestParameterObj {Parameter = "Turn leg", ParameterValue = test.TurnLeg.ToString()});
                             }
-                            // Needs at least one result, because Max over an empty sequence of
-                            // doubles throws InvalidOperationException; the largest TotalTime is
+                            // With no results the total time is 0; the largest TotalTime is
                             // shown only when above zero.
-                            var totTime = test.Results.Cast<SpeedTestResult>().Max(t => t.TotalTime);
+                            var totTime = test.Results.Cast<SpeedTestResult>().Select(t => t.TotalTime).DefaultIfEmpty(0d).Max();
 
                             if (totTime > 0d)
                             {
@@ -440,10 +439,10 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 
                     // Runs after the sprint block, so for these conditions Start Threshold follows
                     // every other row, including the extra parameters. It is parsed with the
-                    // current culture and added only when parsing succeeds.
+                    // invariant culture and added only when parsing succeeds.
                     if (testCondition == TestConditionCode.Lfv || testCondition == TestConditionCode.Res || testCondition == TestConditionCode.Ovr)
                     {
-                        if (float.TryParse(test.GetProperty("StartThreshold"), out var startThreshold))
+                        if (float.TryParse(test.GetProperty("StartThreshold"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var startThreshold))
                         {
                             tempList.Add(new TestParameterObj {Parameter = "Start Threshold", ParameterValue = startThreshold.ToString(CultureInfo.InvariantCulture) + " m/s"});
                         }
@@ -530,11 +529,11 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                         var loadStr2 = test.TotalLoadGui;
 
                         // Concentric and eccentric loads appear only for a main-sensor template
-                        // with multiple load type, and only when both forces parse in the current
+                        // with multiple load type, and only when both forces parse in the invariant
                         // culture.
                         if (hasMainSensor && hasVariableLoad)
                         {
-                            if (double.TryParse(test.GetProperty("ConcentricForce"), out var concForce) && double.TryParse(test.GetProperty("EccentricForce"), out var eccForce))
+                            if (double.TryParse(test.GetProperty("ConcentricForce"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var concForce) && double.TryParse(test.GetProperty("EccentricForce"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var eccForce))
                             {
                                 // Both forces are divided by the same constant and then shown with
                                 // one decimal under a Kg label.
