@@ -58,6 +58,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 						    .Where(t => t.Side == TestSide.Left && t.TestNumber == testResultNumber).MaxBy(r => r.MaximumForce));
 					    testResults.Add(isoTest.Results.Cast<IsometricStrengthTestResult>()
 						    .Where(t => t.Side == TestSide.Right && t.TestNumber == testResultNumber).MaxBy(r => r.MaximumForce));
+					    testResults.RemoveAll(r => r == null);
 				    }
 				    break;
 			    case "leftright":
@@ -80,6 +81,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 				    break;
 		    }
 
+		    if (!testResults.Any()) return result;
 		    // Start is treated as a millisecond offset. If the earliest Start is 1000 and a
 		    // result's Start is 4500, its Taken becomes the test's Taken plus 3500 ms. This step
 		    // changes the result objects in place, so it must run before the rows are built.
