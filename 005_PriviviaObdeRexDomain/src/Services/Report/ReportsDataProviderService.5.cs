@@ -220,9 +220,9 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 					List<object[]> testData = td.RawData.Where(t => t.Key >= first && t.Key <= last).OrderBy(t => t.Key).Select(t => t.Value).ToList();
 					if (!testData.Any())
 					{
-						// An attempt with no samples in range ends the whole method with what has
-						// been gathered so far.
-						return graph.Select(t => t.Value).ToList();
+						// A data set with no samples in range is skipped, and the remaining data
+						// sets and attempts are still plotted.
+						continue;
 					}
 
 					switch (firstIndex)
