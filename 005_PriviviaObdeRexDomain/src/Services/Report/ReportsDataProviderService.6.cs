@@ -143,9 +143,9 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             // of giving an empty list.
             var test_ = (JumpTest)test;
 
-            // Sorting by Taken happens before the missing times are filled in, so results still at
-            // DateTime.MinValue sort first.
-            var testResults = test_.Results.Where(t => t.Side == testSide_).Cast<JumpTestResult>().OrderBy(t => t.Taken).ToList();
+            // Sorting by Taken happens after the missing times are filled in, so filled-in results
+            // take their place in time order.
+            var testResults = test_.Results.Where(t => t.Side == testSide_).Cast<JumpTestResult>().ToList();
             // The earliest Start is taken across all sides, not only the chosen one, so every side
             // shares one time base; this throws if the test has no results.
             var firstTestStart = test_.Results.Cast<JumpTestResult>().OrderBy(t => t.Start).First().Start;
@@ -162,7 +162,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                 }
             }
 
-            return new List<IReportDataContainer>(testResults);
+            return new List<IReportDataContainer>(testResults.OrderBy(t => t.Taken));
         }
 
         /// <summary>
@@ -232,6 +232,9 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                     break;
                 }
             }
+
+            // Sides without results gave null entries above; they produce no rows.
+            testResults.RemoveAll(r => r == null);
 
             // Set the time if not set.
             var firstTestStart = test_.Results.Cast<JumpTestResult>().OrderBy(t => t.Start).First().Start;

@@ -73,7 +73,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             {
                 // Keeps only the Both-side result with the greatest Height; Left and Right results
                 // are ignored in this mode.
-                cropedResults.Add(results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).MaxBy(r => r.Height));
+                cropedResults.AddSafely(results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).MaxBy(r => r.Height));
                 if (!cropedResults.Any())
                 {
                     return resultList.Select(rl => rl.Value).ToList();

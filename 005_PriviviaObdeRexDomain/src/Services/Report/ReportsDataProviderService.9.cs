@@ -41,7 +41,7 @@ public partial class ReportsDataProviderService {
         if(bothGraph) {
             // In both-legs mode only the single highest Both-side jump is kept, so the chart shows
             // one bar.
-            altList.Add(test.Results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).MaxBy(r => r.Height));
+            altList.AddSafely(test.Results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).MaxBy(r => r.Height));
             if(!altList.Any())
                 return list;
         }
