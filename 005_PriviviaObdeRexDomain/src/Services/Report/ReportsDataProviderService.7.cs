@@ -116,7 +116,10 @@ public partial class ReportsDataProviderService
                 .Where(t => t.Side == TestSide.Both)
                 .Cast<JumpTestResult>()
                 .MaxBy(r => r.Height);
-            filteredResults.Add(max);
+            if (max != null)
+            {
+                filteredResults.Add(max);
+            }
         }
         else if (side == "leftright")
         {
