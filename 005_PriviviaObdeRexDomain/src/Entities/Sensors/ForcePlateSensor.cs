@@ -154,14 +154,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
 
       // Runs once per ZeroSet after 1100 ms. It clears the flag before copying so that the staged
       // averages stop moving, then publishes them as the offsets in use.
-      _zeroSetTimer.Elapsed += (sender, args) =>
-        {
-          _settingToZero = false;
-          Offset0 = _offset0;
-          Offset1 = _offset1;
-          Offset2 = _offset2;
-          Offset3 = _offset3;
-        };
+      _zeroSetTimer.Elapsed += PublishStagedOffsets;
 
       _debugTimer.Elapsed += (sender, args) =>
       {
@@ -186,14 +179,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
       _movingAverage = new MovingAverage(25);
       _settingToZero = false;
       _zeroSetTimer = new global::System.Timers.Timer(ZeroTimerInterval) { AutoReset = false };
-      _zeroSetTimer.Elapsed += (sender, args) =>
-        {
-          _settingToZero = false;
-          Offset0 = _offset0;
-          Offset1 = _offset1;
-          Offset2 = _offset2;
-          Offset3 = _offset3;
-        };
+      _zeroSetTimer.Elapsed += PublishStagedOffsets;
+    }
+
+    private void PublishStagedOffsets(object sender, global::System.Timers.ElapsedEventArgs args)
+    {
+      _settingToZero = false;
+      Offset0 = _offset0;
+      Offset1 = _offset1;
+      Offset2 = _offset2;
+      Offset3 = _offset3;
     }
 
     #endregion // Construction

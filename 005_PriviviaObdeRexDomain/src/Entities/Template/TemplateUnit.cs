@@ -1242,19 +1242,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
 
             IEmgNormalization norm;
 
-            // A custom-named slot without muscle data is given muscle 101, loaded in a short-lived
-            // NHibernate session.
-            if (CustomName && Muscle == null) //Get muscle from core session if Muscle info is unavailable.
-            {
-                using (var session = NHibernateHelper.GetSession())
-                {
-                    var muscle = session.CreateCriteria<Muscle>()
-                        .Add(Restrictions.Eq("MuscleId", 101))
-                        .UniqueResult<Muscle>();
-
-                    Muscle = muscle;
-                }
-            }
+            LoadMissingCustomMuscle();
 
             // A "Custom" muscle is matched by the slot's Name, other muscles by muscle reference.
             // In both cases the entry with the latest DateAndTime is used.
@@ -1284,6 +1272,25 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         }
 
         /// <summary>
+        /// A custom-named slot without muscle data is given muscle 101, loaded in a short-lived
+        /// NHibernate session.
+        /// </summary>
+        private void LoadMissingCustomMuscle()
+        {
+            if (CustomName && Muscle == null) //Get muscle from core session if Muscle info is unavailable.
+            {
+                using (var session = NHibernateHelper.GetSession())
+                {
+                    var muscle = session.CreateCriteria<Muscle>()
+                        .Add(Restrictions.Eq("MuscleId", 101))
+                        .UniqueResult<Muscle>();
+
+                    Muscle = muscle;
+                }
+            }
+        }
+
+        /// <summary>
         /// Gets emg normalization for the test unit - checks age of normalization if time is true...
         /// <param name="checkDate">Set to TRUE to check age of testresult...</param>
         /// </summary>
@@ -1302,17 +1309,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
 
             IEmgNormalization norm;
 
-            if (CustomName && Muscle == null) //Get muscle from core session if Muscle info is unavailable.
-            {
-                using (var session = NHibernateHelper.GetSession())
-                {
-                    var muscle = session.CreateCriteria<Muscle>()
-                        .Add(Restrictions.Eq("MuscleId", 101))
-                        .UniqueResult<Muscle>();
-
-                    Muscle = muscle;
-                }
-            }
+            LoadMissingCustomMuscle();
 
             if (Muscle.Name.Equals("Custom"))
             {

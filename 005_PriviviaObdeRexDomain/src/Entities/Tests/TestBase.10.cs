@@ -282,6 +282,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         }
 
         /// <summary>
+        /// Age counts full years up to Taken: a year difference of 24 with birth month 6 day 15 and
+        /// test month 6 day 10 gives 23, since the birthday has not come yet.
+        /// </summary>
+        private int PersonAgeOnTaken()
+        {
+            var birthday = Person.BirthDate;
+            var age = Taken.Year - birthday.Year;
+            if (Taken.Month < birthday.Month || (Taken.Month == birthday.Month && Taken.Day < birthday.Day))
+                age--;
+            return age;
+        }
+
+        /// <summary>
         /// Registers constant info (Height, weight, birthdate)
         /// Method determines what should be used as constant info, info from device, info from database, or smth else
         /// </summary>
@@ -324,15 +337,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     { return (false, (int)ExceptionErrorCodes.HeightNotExist); }
 
                     PersonVelOn20M = (float)Person.MaxVelOn20M;
-
-                    var birthday = Person.BirthDate;
-                    // Age counts full years up to Taken: a year difference of 24 with birth month
-                    // 6 day 15 and test month 6 day 10 gives 23, since the birthday has not come
-                    // yet.
-                    var age = Taken.Year - birthday.Year;
-                    if (Taken.Month < birthday.Month || (Taken.Month == birthday.Month && Taken.Day < birthday.Day))
-                        age--;
-                    PersonAge = age;
+                    PersonAge = PersonAgeOnTaken();
 
                 }
                 else
@@ -352,12 +357,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         UsedWeight = copiedBio.Weight ?? 0;
                         UsedHeight = copiedBio.Height ?? 0;
                         PersonVelOn20M = (float)Person.MaxVelOn20M;
-
-                        var birthday = Person.BirthDate;
-                        var age = Taken.Year - birthday.Year;
-                        if (Taken.Month < birthday.Month || (Taken.Month == birthday.Month && Taken.Day < birthday.Day))
-                            age--;
-                        PersonAge = age;
+                        PersonAge = PersonAgeOnTaken();
 
                         // Sorting by date and re-adding keeps the same collection instance in date
                         // order before Person is persisted.
