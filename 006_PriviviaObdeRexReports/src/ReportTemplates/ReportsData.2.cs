@@ -61,8 +61,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 					break;
 			}
 
-			// Results must not be empty here, because First throws on an empty sequence.
-			var firstTest = isoTest.Results.Cast<IsometricStrengthTestResult>().OrderBy(t => t.Start).First().Start;
+			// The earliest Start of all trials; a test without trials gives 0 and no rows.
+			var firstTest = isoTest.Results.Cast<IsometricStrengthTestResult>().Select(t => t.Start).DefaultIfEmpty().Min();
 			foreach (IsometricStrengthTestResult sResult in testResultSet)
 			{
 				// Start is treated as milliseconds after the earliest trial; for example, a test

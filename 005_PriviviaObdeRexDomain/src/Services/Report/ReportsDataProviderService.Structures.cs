@@ -115,7 +115,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 
                 // The earliest Start across all results of the test, not only the selected ones,
                 // serves as the time origin.
-                int minStart = isokinetic.Results.Cast<IsometricStrengthTestResult>().OrderBy(t => t.Start).First().Start;
+                int minStart = isokinetic.Results.Cast<IsometricStrengthTestResult>().Select(t => t.Start).DefaultIfEmpty().Min();
 
                 //adjust time offsets
                 foreach (var result in results)
