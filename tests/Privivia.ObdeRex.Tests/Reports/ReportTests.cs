@@ -13,6 +13,7 @@ using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
+using Privivia.ObdeRex.Domain.Services.Report;
 using Privivia.ObdeRex.Reports.Model;
 using Privivia.ObdeRex.Reports.ReportComponents.Interfaces;
 using Privivia.ObdeRex.Reports.ReportComponents.Models;
@@ -238,6 +239,42 @@ namespace Privivia.ObdeRex.Tests.Reports
 
             Assert.Contains(content, e => e.Name == "Average data table");
             Assert.Contains("Contacttime[ms]240.000.0000", text.Replace(" ", ""));
+        }
+
+        /// <summary> The common data row of the reports for an unsaved test of a new athlete. </summary>
+        private static System.Data.DataRow CommonData(TestBase test)
+        {
+            test.Person = new Person(0) { FirstName = "Jane", LastName = "Doe" };
+            return new ReportsDataProviderService().GetCommonData(test, "").Rows[0];
+        }
+
+        [Fact]
+        public void PolingTestWithoutResultsGivesTheCommonDataWithoutAPoleLength()
+        {
+            Lab.Services();
+            var step = Lab.Step(TypeOfTest.PolingTest, TestConditionCode.InclinedSkiing, "ISK", TriggerType.Manual);
+
+            Assert.Equal("", CommonData(new PolingTest(Lab.Type(TypeOfTest.PolingTest), step))["PoleLength"]);
+        }
+
+        [Fact]
+        public void MetronomeOfTheCommonDataKeepsItsDecimalPointsInAGermanCulture()
+        {
+            Lab.Services();
+            var step = Lab.Step(TypeOfTest.IsometricStregthTest, TestConditionCode.Trh, "TRH", TriggerType.Manual);
+            step.Template.SetProperty("MetronomePeriod", "0.5");
+            step.Template.SetProperty("MetronomeHertz", "1.5");
+            step.Template.SetProperty("MetronomeRepsPerMin", "90");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("0.5/1.5/90", CommonData(new IsometricStrengthTest(Lab.Type(TypeOfTest.IsometricStregthTest), step))["Metronome"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -52,13 +52,13 @@ public partial class ReportsDataProviderService
             if (!string.IsNullOrEmpty(metrnome))
             {
                 double.TryParse(metrnome, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out hz);
-                metrnomeS = $"{metrnomeS}/{hz}";
+                metrnomeS = $"{metrnomeS}/{hz.ToString(CultureInfo.InvariantCulture)}";
             }
             metrnome = template.GetProperty("MetronomeRepsPerMin");
             if (!string.IsNullOrEmpty(metrnome))
             {
                 double.TryParse(metrnome, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out hz);
-                metrnomeS = $"{metrnomeS}/{hz}";
+                metrnomeS = $"{metrnomeS}/{hz.ToString(CultureInfo.InvariantCulture)}";
             }
         }
         var testIdType = template.TestType.TestTypeId;
@@ -186,7 +186,7 @@ public partial class ReportsDataProviderService
                 break;
             case PolingTest:
                 // Only the first poling result's pole length is reported.
-                poleLength = test.Results.Cast<PolingTestResult>().First().PoleLength.ToString();
+                poleLength = test.Results.Cast<PolingTestResult>().FirstOrDefault()?.PoleLength.ToString() ?? string.Empty;
                 break;
         }
 
