@@ -42,9 +42,15 @@ public class AppFeatures
 
     _timer.Interval = _interval.Next();
     _timer.AutoReset = false;
+    var self = new WeakReference<AppFeatures>(this);
     _timer.Elapsed += (sender, args) =>{
-                                         _timer.Interval = _interval.Next();
-                                         _timer.Start();
+                                         var timer = (Timer)sender;
+                                         if (!self.TryGetTarget(out var owner)) {
+                                           timer.Dispose();
+                                           return;
+                                         }
+                                         timer.Interval = owner._interval.Next();
+                                         timer.Start();
                                        };
     _timer.Start();
   }
