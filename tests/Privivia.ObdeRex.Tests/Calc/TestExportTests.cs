@@ -12,6 +12,7 @@ using Privivia.ObdeRex.Domain.Entities.TestExport;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Services.Tools;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
@@ -94,6 +95,28 @@ namespace Privivia.ObdeRex.Tests.Calc
             await new AdvancedTestExport(new[] { stored }).DirectExport("csv", folder);
 
             Assert.Equal(2, Directory.GetFiles(folder, "*.csv").Length);
+        }
+
+        [Fact]
+        public void APullKeepsTheColumnOfItsUnitWhenASecondUnitRecordedNothingInItsWindow()
+        {
+            Lab.Services();
+            var step = Lab.Step(TypeOfTest.IsometricStregthTest, TestConditionCode.Trh, "TRH", TriggerType.Manual,
+                Lab.Unit(2, nameof(ForceUnit)), Lab.Unit(2, nameof(ForceUnit)));
+            var test = new IsometricStrengthTest(Lab.Type(TypeOfTest.IsometricStregthTest), step);
+            // The first unit records the pull at 1000-1999 ms, the second only later, at 5000-5999 ms.
+            foreach (var (unit, from) in step.Template.UnitTypes.Zip(new[] { 1000, 5000 }))
+            {
+                var data = new TestData(test, unit) { SampleRate = 1000 };
+                foreach (var t in Enumerable.Range(from, 1000))
+                    data.RawData[t] = new object[] { t, 500f };
+                test.Data.Add(data);
+            }
+            var pull = new IsometricStrengthTestResult(test) { TestNumber = 1, Start = 1000, End = 1999, Side = TestSide.Left };
+
+            var (panels, _, _) = CommonMethods.CreateExportData(test, CommonMethods.FindDataRange(pull).Item1);
+
+            Assert.Equal(1000, Assert.Single(panels).Data.Count);
         }
     }
 }

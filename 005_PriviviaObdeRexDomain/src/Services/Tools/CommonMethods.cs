@@ -852,9 +852,9 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                                 pureData.Remove(removableRow);
                             }
 
-                            // If nothing survives the cut, the whole export stops with (null, 0,
-                            // 0), even when other sensors had data.
-                            if (pureData.Count == 0) return (null, 0, 0);
+                            // If nothing survives the cut, this data set is skipped and its empty
+                            // panels are removed at the end.
+                            if (pureData.Count == 0) continue;
 
                             // Boundary rows copy the first and last trigger state onto rangeStart
                             // and rangeEnd, so the trigger column spans the whole window. A window
@@ -1321,12 +1321,14 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
             // panels; both stay 0 when there are no panels.
             int minTimeStamp = 0;
             int maxTimeStamp = 0;
+            // When no data set kept any rows, the export gives (null, 0, 0).
+            if (completeDataList.Any() && !completeDataList.Any(t => t.Data.Any())) return (null, 0, 0);
             if (completeDataList.Any())
             {
                 // Find the length of the test
                 minTimeStamp = completeDataList.SelectMany(t => t.Data).Min(t => (int)t[0]);
-                // Computed before empty panels are removed; Min and Max throw if no panel holds
-                // any row.
+                // Computed before empty panels are removed; the check above leaves at least one
+                // panel with rows for Min and Max.
                 maxTimeStamp = completeDataList.SelectMany(t => t.Data).Max(t => (int)t[0]);
 
                 //if no data found then destory this panel
