@@ -201,11 +201,12 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                     // The connection string is read at build time, not at type load, so a changed
                     // database path takes effect on the next build after CloseSessionFactory.
                     SetupFluentConfig();
-                    // ExposeConfiguration hands the built NHibernate Configuration to
+                    // The built NHibernate Configuration is handed to
                     // UpdateSchema, which alters the tables to match the maps before the factory
-                    // is created; the alteration is registered on the shared FluentConfig builder
-                    // itself.
-                    _sessionFactory = FluentConfig.ExposeConfiguration(UpdateSchema).BuildConfiguration().BuildSessionFactory();
+                    // is created; the alteration runs for this build only.
+                    var configuration = FluentConfig.BuildConfiguration();
+                    UpdateSchema(configuration);
+                    _sessionFactory = configuration.BuildSessionFactory();
                     // Cleared only after a successful build; if building throws, the flag stays
                     // true and the next access tries the update again.
                     SchemaNeedsUpdate = false;
@@ -418,8 +419,8 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
         }
 
         /// <summary>
-        /// Same call as BuildSchema; this is the one handed to ExposeConfiguration by the
-        /// SessionFactory getter and UpdateOnCreation.
+        /// Same call as BuildSchema; this is the one called by the SessionFactory getter and
+        /// handed to ExposeConfiguration by UpdateOnCreation.
         /// </summary>
         private static void UpdateSchema(Configuration config)
         {
@@ -495,8 +496,8 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                     // that clash with them.
                     db.KeywordsAutoImport = Hbm2DDLKeyWords.AutoQuote;
                 })
-                .SetProperty("ShowSql", "true")
-                .SetProperty("FormatSql", "true")
+                .SetProperty("show_sql", "true")
+                .SetProperty("format_sql", "true")
                 .BuildSessionFactory();
             
             return _sessionFactory;
@@ -749,9 +750,12 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
             // Adds an equality restriction on the named property and limits the query to one row,
             // returning that entity or null. propertyName must name a mapped property of T, not a
             // column.
-            return GetSession().CreateCriteria<T>()
-                .Add(Restrictions.Eq(propertyName, value))
-                .SetMaxResults(1).List<T>().FirstOrDefault();
+            using (var session = GetSession())
+            {
+                return session.CreateCriteria<T>()
+                    .Add(Restrictions.Eq(propertyName, value))
+                    .SetMaxResults(1).List<T>().FirstOrDefault();
+            }
         }
 
         #region Criteria
