@@ -201,23 +201,22 @@ namespace Privivia.ObdeRex.Reports
                 }
                 item.Y1 = Convert.ToDouble(preferedData[0][item.Index]);
                 item.Y2 = Convert.ToDouble(preferedData.Last()[item.Index]);
-                // Avg divides the sum of samples by the time span, so it equals the plain mean
-                // only at one sample per ms; Integral then returns the raw sum.
-                item.Avg = integral / length;
+                // Avg divides the sum of samples by the sample count; Integral scales it by the
+                // time span.
+                item.Avg = integral / count;
                 item.Integral = item.Avg * length;
                 item.Max = max;
                 item.MaxAt = maxAt;
                 item.Min = min;
                 item.MinAt = minAt;
                 item.Path = path;
-                // Rms and StDev share the time-span divisor, so they are per-millisecond figures
-                // in the same way.
-                item.Rms = Math.Sqrt(sumOfSquares / length);
+                // Rms and StDev share the sample-count divisor.
+                item.Rms = Math.Sqrt(sumOfSquares / count);
                 // Times 1000 turns change per ms into change per second; e.g. from 2.0 to 3.0 over
                 // 500 ms gives 2.0.
-                item.Slope = (item.Y2 - item.Y1) / length * 1000.0;
+                item.Slope = length > 0 ? (item.Y2 - item.Y1) / length * 1000.0 : 0d;
                 item.Range = max - min;
-                item.StDev = Math.Sqrt((sumOfSquares - integral * integral / length) / length);
+                item.StDev = Math.Sqrt((sumOfSquares - integral * integral / count) / count);
             }
             catch (Exception)
             {
