@@ -154,14 +154,13 @@ namespace Privivia.ObdeRex.Reports
 
                 List<Point> pointsP = new List<Point>();
                 List<Point> pointsL = new List<Point>();
-                int testId = test.TestId;
+                int testId = _colorsUsed.Count;
 
-                // Keyed by test id, so a second side of the same test adding the same key throws
-                // ArgumentException.
+                // Keyed by a per-series id, so each side of the same test gets its own key.
                 _colorsUsed.Add(testId, chartColor);
 
-                // All three series share the test id, so every side of one test is added under the
-                // same id.
+                // All three series share this side's id, so each side of one test is added under
+                // its own id.
                 Chart.AddSeries("Results", color, SeriesType.ScatterSeries, null, testId, 1);
                 Chart.AddSeries("Force", color, SeriesType.FastLineSeries, null, testId, 2);
                 Chart.AddSeries("Power", color, SeriesType.FastLineSeries, null, testId, 2);
