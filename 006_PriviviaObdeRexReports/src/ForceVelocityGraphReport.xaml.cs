@@ -42,7 +42,7 @@ namespace Privivia.ObdeRex.Reports
                                                      Colors.SaddleBrown
                                                  };
         /// <summary>
-        /// Maps a test id to its colour; a palette colour is free while no entry holds it.
+        /// Maps each drawn side's legend position to its colour; a palette colour is free while no entry holds it.
         /// </summary>
         private Dictionary<int, Color> _colorsUsed = new Dictionary<int, Color>();
 
@@ -218,7 +218,7 @@ namespace Privivia.ObdeRex.Reports
 
                     var testId = test.TestId;
 
-                    _colorsUsed.Add(testId, color);
+                    _colorsUsed.Add(TestLegendCollection.Count, color);
 
                     // The three series share one colour and test id; values are later added by
                     // series name and test id.
