@@ -103,7 +103,7 @@ namespace Privivia.ObdeRex.Reports
                     break;
             }
             // Series indexes follow the order they are added here: 0 is the measured points, 1 is
-            // the fitted force line and 2 is the power curve. The AddValue calls below depend on
+            // the fitted force line and 3 is the power curve. The AddValue calls below depend on
             // this order.
             _chart.AddSeries("Left_Test", "XYPlot", color);
             _chart.AddSeries("Left_ForceVelocity", "Line", color);
@@ -167,7 +167,7 @@ namespace Privivia.ObdeRex.Reports
             }
             foreach (var point in puPoints)
             {
-                _chart.AddValue(2, point.X, point.Y);
+                _chart.AddValue(3, point.X, point.Y);
             }
          
             double maxLoad, maxExtLoad, maxOrm, maxOme, maxPower;

@@ -119,8 +119,8 @@ namespace Privivia.ObdeRex.Reports
         public Domain.Entities.Enums.TestSide Side { get; set; }
 
         /// <summary>
-        /// Each call adds four more chart series and appends more rows to Results; the first three
-        /// series are filled by AddValue index 0, 1 and 2.
+        /// Each call adds four more chart series and appends more rows to Results; AddValue fills the
+        /// series at index 0, 1 and 3 (the power curve), not the duplicate force series at 2.
         /// </summary>
         public void AddResult(DynamicStrengthTest test, Domain.Entities.Enums.TestSide side)
         {
@@ -219,7 +219,7 @@ namespace Privivia.ObdeRex.Reports
 
             foreach (var pv in calcPointsP)
             {
-                _chart.AddValue(2, pv.X, pv.Y);
+                _chart.AddValue(3, pv.X, pv.Y);
             }
 
             double omrTest, est1Rm, omePq, est1RmPq, maxP;
