@@ -185,6 +185,7 @@ namespace Privivia.ObdeRex.Reports
             // Rebuilt in Start order, so rows follow lift time rather than the load order used for
             // the fit points.
             Results = new BindableCollection<DynamicStrengthTestResult>(Results.OrderBy(t => t.Start));
+            _resultsTable.ItemsSource = Results;
 
             double[] coeffs;
             double maxY;
