@@ -475,14 +475,13 @@ namespace Privivia.ObdeRex.Reports
                     _dataFlags.SetFlag(flag);
 
                     // Candidate rows for a lone left value have no left yet. Either they hold
-                    // exactly one of both, both+right or right, from any day, because that clause
-                    // has no date check. Or they hold both and right as two separate tests from
-                    // the same day. The date check reads the both time, falling back to the right
-                    // time when both is absent.
+                    // exactly one of both, both+right or right from the same day. Or they hold
+                    // both and right as two separate tests from the same day. The date check reads
+                    // the both time, falling back to the right time when both is absent.
                     var filteredResults = Results
                         .Select(res => new { res, Date = res.BDateTime == null || res.BDateTime == DateTime.MinValue ? res.RDateTime : res.BDateTime })
                         .Where(c => {
-                            return ((c.res.SideFlag.HasFlag(SideData.B) || c.res.SideFlag.HasFlag(SideData.Br) || c.res.SideFlag.HasFlag(SideData.R)) && c.res.SideFlag.FlagsCounter == 1) ||
+                            return ((c.res.SideFlag.HasFlag(SideData.B) || c.res.SideFlag.HasFlag(SideData.Br) || c.res.SideFlag.HasFlag(SideData.R)) && c.res.SideFlag.FlagsCounter == 1 && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString()) ||
                             ((c.res.SideFlag.HasFlag(SideData.B) && c.res.SideFlag.HasFlag(SideData.R)) && c.res.SideFlag.FlagsCounter == 2 && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString());
                         })
                         .Select(c => c.res).ToList();
@@ -530,6 +529,9 @@ namespace Privivia.ObdeRex.Reports
                         {
                             nearestResult.Left = left;
                             nearestResult.LDateTime = data.Taken.AddMilliseconds(leftTime);
+
+                            // Both plus left gives fullness 2 unless the checks below lower it.
+                            nearestResult.RecordFullness = 2;
 
                             // With a right value present, the left/right ratio becomes defined.
                             // Fullness is 1 for left+right only, and 0 when the row already had
@@ -584,7 +586,7 @@ namespace Privivia.ObdeRex.Reports
                     var filteredResults = Results
                         .Select(res => new { res, Date = res.BDateTime == null || res.BDateTime == DateTime.MinValue ? res.LDateTime : res.BDateTime })
                         .Where(c => {
-                        return ((c.res.SideFlag.HasFlag(SideData.B) || c.res.SideFlag.HasFlag(SideData.Bl) || c.res.SideFlag.HasFlag(SideData.L)) && c.res.SideFlag.FlagsCounter == 1) ||
+                        return ((c.res.SideFlag.HasFlag(SideData.B) || c.res.SideFlag.HasFlag(SideData.Bl) || c.res.SideFlag.HasFlag(SideData.L)) && c.res.SideFlag.FlagsCounter == 1 && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString()) ||
                         ((c.res.SideFlag.HasFlag(SideData.B) && c.res.SideFlag.HasFlag(SideData.L)) && c.res.SideFlag.FlagsCounter == 2 && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString());
                     })
                         .Select(c => c.res).ToList();
@@ -629,6 +631,9 @@ namespace Privivia.ObdeRex.Reports
                         {
                             nearestResult.Right = right;
                             nearestResult.RDateTime = data.Taken.AddMilliseconds(rightTime);
+
+                            // Both plus right gives fullness 2 unless the checks below lower it.
+                            nearestResult.RecordFullness = 2;
 
                             // Mirror of the left case: a left value already present makes
                             // LrDifference defined.
@@ -1030,8 +1035,8 @@ namespace Privivia.ObdeRex.Reports
                         _rightChart.RemoveValue(0, index + 1);
                     }
 
-                    // Fullness 0 or 2 after removal.
-                    if (result.RecordFullness > 1 || result.RecordFullness == 0)
+                    // Fullness 0, 2 or 3 after removal, or no tests left in the row.
+                    if (result.RecordFullness > 1 || result.RecordFullness == 0 || result.Data.Count == 0)
                     {
                         _bottomChart.RemoveValue(0, index + 1);
                     }
@@ -1815,6 +1820,11 @@ namespace Privivia.ObdeRex.Reports
                     case 1:
                         {
                             RecordFullness = 3;
+                            if (SideFlag.HasFlag(SideData.Bl) || SideFlag.HasFlag(SideData.Br))
+                            {
+                                RecordFullness = 2;
+                            }
+
                             if (SideFlag.HasFlag(SideData.Lr))
                             {
                                 RecordFullness = 1;
