@@ -225,14 +225,11 @@ namespace Privivia.ObdeRex.Reports
                 }
                 else
                 {
-                    if (condition == TestConditionCode.DynaTestPower || condition == TestConditionCode.DynaTestSpeed)
+                    var pullingLoad = speedData.GetProperty("PullingLoad");
+                    // Skips an empty value and the literal text "0".
+                    if (!string.IsNullOrEmpty(pullingLoad) && pullingLoad != "0")
                     {
-                        var pullingLoad = speedData.GetProperty("PullingLoad");
-                        // Skips an empty value and the literal text "0".
-                        if (!string.IsNullOrEmpty(pullingLoad) && pullingLoad != "0")
-                        {
-                            ReportHeader.Text += string.Format(" | Pulling load: {0} kg", pullingLoad);
-                        }
+                        ReportHeader.Text += string.Format(" | Pulling load: {0} kg", pullingLoad);
                     }
                 }
 
