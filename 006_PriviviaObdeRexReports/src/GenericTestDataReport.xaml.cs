@@ -321,7 +321,7 @@ namespace Privivia.ObdeRex.Reports
         }
         else
         {
-          if (conditionCode == TestConditionCode.DynaSpeedSprint || conditionCode == TestConditionCode.DynaSpeedRunning)
+          if (conditionCode != TestConditionCode.DynaSpeedSprint && conditionCode != TestConditionCode.DynaSpeedRunning)
           {
 
             var head1 = speedTest.GetProperty("PullingLoad");
