@@ -222,7 +222,7 @@ public class DstReportComposer : ReportComposerBase, IFvReportComposer
                             
                             report.ContentElements.Add(element);
                         }
-                        else
+                        else if (i + 2 < props.Count)
                         {
                             // Advancing i inside the loop skips the consumed entries, so the next
                             // iteration starts three entries later; two entries beyond i must
