@@ -320,9 +320,9 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                         // value just added shrinks to one column, and the next label and value go
                         // in Columns 3 and 4. With 8 properties the groups are 0, 1, 2+3, 4+5, 6,
                         // 7, because the ++i here plus the loop's i++ skips the entry already
-                        // used. Reaching index 2 needs at least 4 properties and index 4 at least
-                        // 6, or props[++i] throws IndexOutOfRangeException.
-                        if (i == 2 || i == 4)
+                        // used. Pairing happens only when a next property exists, so index 2
+                        // pairs with at least 4 properties and index 4 with at least 6.
+                        if ((i == 2 || i == 4) && i + 1 < props.Length)
                         {
                             // Last() is the value element just added for props[i].
                             report.ContentElements.Last().ColumnSpan = 1;
