@@ -407,8 +407,9 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
 
             if (filterType == ReportPropertiesFilterType.TemporalGaitData)
             {
-                // Float division before rounding up, so five items give three rows.
-                var rows = (int)Math.Ceiling((double)(list.Count / 2f));
+                // One row for the first item and one per later pair, so four or five items give
+                // three rows.
+                var rows = list.Count == 0 ? 0 : list.Count / 2 + 1;
                 var columns = 4;
                 result = new string[rows, columns];
 
@@ -424,7 +425,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     result[r, 1] = current.ValueStr;
                     // The first row holds one item with column 2 empty; each later row pairs two
                     // items, so five items are laid out as [0], [1] with [2], and [3] with [4].
-                    result[r, 2] = counter == 0 ? string.Empty : list[counter + 1].ValueStr;
+                    result[r, 2] = counter == 0 || counter + 1 >= list.Count ? string.Empty : list[counter + 1].ValueStr;
                     result[r, 3] = current.PropertyDescription ?? string.Empty;
 
                     // After the first row the counter moves by two, stepping past the item placed
