@@ -37,7 +37,7 @@ public class DstReportComposer : ReportComposerBase, IFvReportComposer
     public override async Task<AnalysisReport?> CreateReport(ITestBase data)
     {
         var report = CreateNewReport();
-        await CreateAnalysisReport(report, (TestBase)data);
+        report = await CreateAnalysisReport(report, (TestBase)data);
         return report;
     }
 
@@ -73,7 +73,9 @@ public class DstReportComposer : ReportComposerBase, IFvReportComposer
         // The cover is driven by the first result's test of the first group only; the collection
         // and its first group must be non-empty for First() to succeed.
         var test = resultsCollection.First().First().Test;
-        await CreateAnalysisReport(report, (TestBase)test);
+        report = await CreateAnalysisReport(report, (TestBase)test);
+        if (report == null)
+            return null;
         // Added after the single-test pipeline has run, with one graph built from every group at
         // once.
         AddFvCoverContentData(resultsCollection, report);

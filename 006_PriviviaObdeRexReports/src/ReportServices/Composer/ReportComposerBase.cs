@@ -81,8 +81,8 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
     /// <summary>
     /// A null item skips every step and returns the empty report. Otherwise the steps run in a
     /// fixed order, with content last and awaited. Any exception is logged with the test
-    /// description and message rather than rethrown. The same report object is still returned,
-    /// holding whatever the steps before the failure added.
+    /// description and the exception (with its stack trace), and null is returned instead of a
+    /// partly filled report, so a batch (ComposeReportsData) drops that test and goes on.
     /// </summary>
     protected virtual async Task<AnalysisReport> CreateAnalysisReport(AnalysisReport report, TestBase item) {
         if (item != null)
@@ -95,8 +95,9 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
                 await AddContentData(item, report);
             }
             catch (Exception ex) {
-                IoC.Get<ILogger>().Error($"Error creating analysis report for {item.Description}");
+                IoC.Get<ILogger>().Error($"Error creating analysis report for {item.Description}", ex);
                 IoC.Get<ILogger>().Error(ex.Message);
+                return null;
             }
 
         return report;
