@@ -642,9 +642,6 @@ public class MlReportBuilder
                                     // grid.
                                     var maxColumns = CalculateMaxColumns(rows);
 
-                                    _ = column.Item()
-                                        .PaddingTop(2, Unit.Millimetre);
-
                                     // Each group's table starts 2 mm below the previous item in
                                     // the content column.
                                     column.Item()
@@ -691,30 +688,31 @@ public class MlReportBuilder
                                                 var currentColumn = 1;
                                                 foreach (var columnElement in columns)
                                                 {
-                                                    // This loop moves right past occupied cells without
-                                                    // going beyond the last column. For example, if
+                                                    // This loop moves right past occupied cells, at most
+                                                    // to one past the last column. For example, if
                                                     // element A in row 1 has RowSpan 2 at column 1, it
                                                     // marks (1,1) and (2,1). The first element of row 2
                                                     // then starts at column 1, finds it occupied and
                                                     // moves to column 2.
                                                     while (occupiedCells.Contains((currentRow, currentColumn))
-                                                        && currentColumn < maxColumns)
+                                                        && currentColumn <= maxColumns)
                                                     {
                                                         currentColumn++;
                                                     }
 
-                                                    // Once earlier elements have moved currentColumn
-                                                    // past the last column, the remaining elements of
-                                                    // this row are not placed.
+                                                    // Once earlier elements or occupied cells have moved
+                                                    // currentColumn past the last column, the remaining
+                                                    // elements of this row are not placed.
                                                     if (currentColumn > maxColumns)
                                                     {
                                                         break;
                                                     }
 
                                                     // Zero spans count as 1 in both directions. This
-                                                    // matches CalculateMaxColumns, so the grid width and
-                                                    // the placement agree.
-                                                    var columnSpan = columnElement.ColumnSpan == 0 ? 1 : columnElement.ColumnSpan;
+                                                    // matches CalculateMaxColumns; a column span is cut
+                                                    // to the columns left, since a row span from an
+                                                    // earlier row can push the element right.
+                                                    var columnSpan = Math.Min(columnElement.ColumnSpan == 0 ? 1 : columnElement.ColumnSpan, maxColumns - currentColumn + 1);
                                                     var rowSpan = columnElement.RowSpan == 0 ? 1 : columnElement.RowSpan;
 
                                                     // The cell gets an explicit row, column and spans,
