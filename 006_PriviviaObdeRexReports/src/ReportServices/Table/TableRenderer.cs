@@ -225,8 +225,9 @@ public class TableRenderer
     }
 
     /// <summary>
-    /// The title cell spans HeaderColumnCount plus all visible columns, so it fills a whole grid
-    /// row by itself; e.g. 1 header slot and groups with 3 and 2 visible columns give a span of 6.
+    /// The title cell spans the row-header slots (HeaderColumnCount, only with HasRowHeaders) plus
+    /// all visible columns, so it fills a whole grid row by itself; e.g. 1 header slot and groups
+    /// with 3 and 2 visible columns give a span of 6.
     /// </summary>
     private void RenderGroupHeaderRow(TableDescriptor table, Model.MlTable.TableComponents.Table tableData,
         RowGroup group)
@@ -258,11 +259,19 @@ public class TableRenderer
         }
 
         // data cells
+        int skipColumns = 0;
         foreach (var group in tableData.Template.ColumnGroups)
         {
             var visibleColumns = group.Columns.Where(c => c.IsVisible).ToList();
             foreach (var column in visibleColumns)
             {
+                // Columns covered by an earlier cell's column span emit no cell of their own.
+                if (skipColumns > 0)
+                {
+                    skipColumns--;
+                    continue;
+                }
+
                 // A column with no entry in row.Cells leaves cell null, which renders an empty
                 // cell with the plain data style and no spans.
                 row.Cells.TryGetValue(column.Key, out var cell);
@@ -290,6 +299,7 @@ public class TableRenderer
                 if (cell?.ColSpan > 1)
                 {
                     tableCell.ColumnSpan((uint)cell.ColSpan);
+                    skipColumns = (int)cell.ColSpan - 1;
                 }
 
                 if (cell?.RowSpan > 1)
@@ -486,11 +496,12 @@ public class TableRenderer
     }
 
     /// <summary>
-    /// Header slots plus visible columns across all groups, e.g. 1 + 3 + 2 = 6.
+    /// Row-header slots (only with HasRowHeaders, as DefineColumns declares them) plus visible
+    /// columns across all groups, e.g. 1 + 3 + 2 = 6.
     /// </summary>
     private int GetTotalVisibleColumns(Model.MlTable.TableComponents.Table tableData)
     {
-        return tableData.Template.HeaderConfig.HeaderColumnCount +
+        return (tableData.Template.HeaderConfig.HasRowHeaders ? tableData.Template.HeaderConfig.HeaderColumnCount : 0) +
                tableData.Template.ColumnGroups.Sum(g => g.Columns.Count(c => c.IsVisible));
     }
 
@@ -534,13 +545,12 @@ public class TableRenderer
 
         IContainer CombinedHeaderStyle(IContainer container)
         {
-            container
+            return container
                 .Border(1)
                 .BorderColor(Colors.Blue.Lighten2)
                 .PaddingVertical(3)
                 .PaddingHorizontal(2)
                 .AlignMiddle();
-            return container;
         }
     }
 
