@@ -186,7 +186,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates {
         }
 
         /// <summary>
-        /// Layout notes: the page header is bound visible only on page 1 and is not printed on the
+        /// Layout notes: the page header is bound visible only on page 1, also when page 1 is the
         /// last page. The footer shows "page / count". The graph groups and sorts bars by
         /// Repetition and sums ContactTime within each repetition. If a repetition appears twice in
         /// the data, its bar shows the total of both.
@@ -295,7 +295,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates {
             textBox24,
             textBox25});
             pageHeaderSection1.Name = "pageHeaderSection1";
-            pageHeaderSection1.PrintOnLastPage = false;
+            pageHeaderSection1.PrintOnLastPage = true;
             pageHeaderSection1.Style.BorderColor.Default = System.Drawing.Color.DimGray;
             pageHeaderSection1.Style.BorderStyle.Bottom = Telerik.Reporting.Drawing.BorderType.Dashed;
             pageHeaderSection1.Style.BorderStyle.Top = Telerik.Reporting.Drawing.BorderType.Solid;
