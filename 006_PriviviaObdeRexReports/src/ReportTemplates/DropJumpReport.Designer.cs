@@ -587,7 +587,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 textBox43,
                 textBox42});
             pageHeaderSection1.Name = "pageHeaderSection1";
-            pageHeaderSection1.PrintOnLastPage = false;
+            pageHeaderSection1.PrintOnLastPage = true;
             pageHeaderSection1.Style.BorderColor.Default = System.Drawing.Color.DimGray;
             pageHeaderSection1.Style.BorderStyle.Bottom = BorderType.Solid;
             pageHeaderSection1.Style.BorderStyle.Top = BorderType.Solid;

@@ -1434,7 +1434,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             pageHeaderSection1.Height = Unit.Cm(6.945D);
             pageHeaderSection1.Items.AddRange(new ReportItemBase[] { textBox41, textBox40, textBox32, textBox29, ConditionLable, NameLable, panel1, shape1, ExerciseTextBox, TestLogoPictureBox, textBox34, textBox80, textBox67, textBox5, textBox4 });
             pageHeaderSection1.Name = "pageHeaderSection1";
-            pageHeaderSection1.PrintOnLastPage = false;
+            pageHeaderSection1.PrintOnLastPage = true;
             pageHeaderSection1.Style.BorderColor.Default = System.Drawing.Color.DimGray;
             pageHeaderSection1.Style.BorderStyle.Bottom = BorderType.Solid;
             pageHeaderSection1.Style.BorderStyle.Top = BorderType.Solid;
