@@ -120,12 +120,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     LineStyle =
                     {
                         Visible = false,
-                        LineColor = _colorList[legendIndex - 1],
+                        LineColor = _colorList[(legendIndex - 1) % _colorList.Count],
                     },
                     DataPointStyle =
                     {
                         Visible = true,
-                        LineColor = _colorList[legendIndex - 1],
+                        LineColor = _colorList[(legendIndex - 1) % _colorList.Count],
                     },
                     CoordinateSystem = cartesianCoordinateSystem2,
                     CategoryGroup = FvGraph.CategoryGroups[0],
@@ -146,7 +146,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     LineType = LineSeries.LineTypes.Straight,
                     LineStyle =
                     {
-                        LineColor = _colorList[legendIndex - 1],
+                        LineColor = _colorList[(legendIndex - 1) % _colorList.Count],
                     },
                     CoordinateSystem = cartesianCoordinateSystem2,
                     CategoryGroup = FvGraph.CategoryGroups[0],
@@ -170,7 +170,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     LineType = LineSeries.LineTypes.Smooth,
                     LineStyle =
                     {
-                        LineColor = _colorList[legendIndex - 1],
+                        LineColor = _colorList[(legendIndex - 1) % _colorList.Count],
                     },
                     CoordinateSystem = cartesianCoordinateSystem2,
                     CategoryGroup = FvGraph.CategoryGroups[0],
@@ -193,8 +193,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             }
         }
         /// <summary>
-        /// Colours are indexed by legendIndex - 1 with no wrap-around, so more than six
-        /// person/collection/side groups would run past the end of this list.
+        /// Colours are indexed by legendIndex - 1 with wrap-around, so more than six
+        /// person/collection/side groups reuse colours from the start of this list.
         /// </summary>
         private readonly List<Color> _colorList = new List<Color>
                          {
