@@ -146,7 +146,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             _testResults = testResults;
             Logo = ReportsData.GetLogo();
             LogoPictureBox.Value = new Bitmap(Logo);
-            LogoPictureBox.Size = ReportsData.GetImageSize(Logo, TestLogoPictureBox.Size);
+            LogoPictureBox.Size = ReportsData.GetImageSize(Logo, LogoPictureBox.Size);
 
             Logo = ReportsData.GetLogo();
             TestLogoPictureBox.Value = new Bitmap(Logo);
@@ -216,6 +216,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
             var alreadyBoth = false;
             var alreadyLeftRight = false;
+            if (testResultsByRepetition != null)
             foreach (var result in testResultsByRepetition)
             {
                 if (result.Any(g => g.Side == TestSide.Both) && !alreadyBoth)
