@@ -225,8 +225,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
 
 
-            // Data must be a TestBase with Results and ProtocolStep.Template.Condition set. They
-            // are dereferenced below without checks, even though the parameter defaults to null.
+            // Data should be a TestBase with Results and ProtocolStep.Template.Condition set. When
+            // it is not, the report is built with no results and the non-squat layout.
             var testBase = Data as TestBase;
             // The organization text comes from the license for JumpFP tests and is passed to the
             // common data source as a plain string.
@@ -256,7 +256,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             BothGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
             // ToArray passes a snapshot of the results taken now. Results added to the test later
             // do not reach the graphs.
-            BothGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("results", typeof(object[]), testBase.Results.ToArray()));
+            BothGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("results", typeof(object[]), testBase != null ? (object)testBase.Results.ToArray() : new object[0]));
             BothGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("bothGraph", typeof(bool), true));
 
             BothTableDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
@@ -264,7 +264,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
 
             LeftRightGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
-            LeftRightGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("results", typeof(object[]), testBase.Results.ToArray()));
+            LeftRightGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("results", typeof(object[]), testBase != null ? (object)testBase.Results.ToArray() : new object[0]));
             LeftRightGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("bothGraph", typeof(bool), false));
 
             LeftRightTableDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
@@ -272,7 +272,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
             // The cast in the query expression expects every result to be a JumpTestResult.
             // Distinct keeps the loop below to one pass per side.
-            var results = (from JumpTestResult t in testBase.Results
+            var results = (from JumpTestResult t in (testBase != null ? (System.Collections.IEnumerable)testBase.Results : new object[0])
                            select t.Side).Distinct();
 
             var sides = results.ToList();
@@ -310,7 +310,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
             // The test template's condition picks the layout. TestReportSquat hides four columns
             // and widens two, and every other condition hides columns 2 and 3.
-            if (testBase.ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.TestReportSquat)
+            if (testBase != null && testBase.ProtocolStep.Template.Condition.TestConditionId == TestConditionCode.TestReportSquat)
             {
                 // The width is a running value, not reset per column: index 0 gets +0.30 and index
                 // 1 takes it back, so only column 0 is wider. Index 3 works the same way with
