@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Privivia.ObdeRex.Reports.ReportTemplates;
 using Xunit;
+using Privivia.ObdeRex.Domain.Entities.Enums;
 
 namespace Privivia.ObdeRex.Tests.Reports
 {
@@ -38,6 +39,15 @@ namespace Privivia.ObdeRex.Tests.Reports
             var single = new ProtocolTestReport { ParametersList = { "Power*W" }, SourceTable = table };
             Assert.Empty(new ReportsData().GetBothProgressTableData(single).Rows);
             Assert.True(single.EmptyGraphsCollection[2]);
+        }
+
+        [Fact]
+        public void JumpTableRowsPrintTheReactiveStrengthIndexWithTwoDecimals()
+        {
+            Assert.Equal("1.84", new Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects.JumpTestResultDataContainer(
+                DateTime.Now, TestSide.Both, 30, 500, 200, 40, 25, 1.84f).Rsi);
+            Assert.Equal("1.84", new Privivia.ObdeRex.Domain.Entities.Reports.DataEntities.JumpTestResultDataContainer(
+                DateTime.Now, TestSide.Both, 30, 500, 200, 40, 25, 1.84f).Rsi);
         }
     }
 }

@@ -154,12 +154,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
         {
             get
             {
-                // On normal rows F0 rounds RSI to a whole number, e.g. 1.84 prints "2"; difference
+                // On normal rows RSI prints with two decimals, e.g. 1.84 prints "1.84"; difference
                 // rows keep up to two decimals.
                 if (_side == TestSide.Difference && FieldsStates.HasFlag(JumpTableFieldsStates.Rsi))
                     return _rsi.ToString("##0.##");
                 if (FieldsStates.HasFlag(JumpTableFieldsStates.Rsi))
-                    return _rsi.ToString("F0");
+                    return _rsi.ToString("0.00");
                 return "";
             }
         }

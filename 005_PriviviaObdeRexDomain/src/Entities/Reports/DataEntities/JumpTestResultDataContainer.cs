@@ -5,8 +5,8 @@
  * imbalance values. Each string property formats its field only when its flag is set in
  * FieldsStates, and returns an empty string otherwise. A side of TestSide.All marks an imbalance
  * row: the time and both drop heights go blank, the side cell reads the custom text or "Imb.[%]",
- * and flight time, contact time and Rsi keep their decimals instead of being rounded to whole
- * numbers.
+ * and flight time and contact time keep their decimals instead of being rounded to whole
+ * numbers. Rsi keeps up to two decimals there and prints two on the other rows.
  */
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
@@ -54,7 +54,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
         /// <summary>
         /// Index.
         /// </summary>
-        public string Rsi => _side == TestSide.All && FieldsStates.HasFlag(JumpTableFieldsStates.Rsi) ? _rsi.ToString("##0.##") : FieldsStates.HasFlag(JumpTableFieldsStates.Rsi) ? _rsi.ToString("F0") : "";
+        public string Rsi => _side == TestSide.All && FieldsStates.HasFlag(JumpTableFieldsStates.Rsi) ? _rsi.ToString("##0.##") : FieldsStates.HasFlag(JumpTableFieldsStates.Rsi) ? _rsi.ToString("0.00") : "";
 
         /// <summary>
         /// Power per unit of kg of body.
