@@ -435,7 +435,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                         vfp = new ForceVelocitySprint(_timeDistList, _timeVelList, _maxVel);
                 }
 
-                if (_speedTest.Results.Any())
+                if (_speedTest.Results.Cast<SpeedTestResult>().Any(r => r.Basic))
                 {
                     var intTime =
                         _speedTest.Results.Cast<SpeedTestResult>().Where(r => r.Basic).FirstOrDefault();
