@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Privivia.ObdeRex.Reports.ReportTemplates;
 using Xunit;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.TestResults;
 
 namespace Privivia.ObdeRex.Tests.Reports
 {
@@ -48,6 +49,19 @@ namespace Privivia.ObdeRex.Tests.Reports
                 DateTime.Now, TestSide.Both, 30, 500, 200, 40, 25, 1.84f).Rsi);
             Assert.Equal("1.84", new Privivia.ObdeRex.Domain.Entities.Reports.DataEntities.JumpTestResultDataContainer(
                 DateTime.Now, TestSide.Both, 30, 500, 200, 40, 25, 1.84f).Rsi);
+        }
+
+        [Fact]
+        public async Task SprintSummaryOfATestWithOnlyIntervalResultsKeepsItsDefaults()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.SprintTurnaround, TriggerType.Manual);
+            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 1900, Distance = 10, IntervalTime = 1.9, RunTime = 1.9, IntervalResult = true });
+
+            var summary = new ReportsData().GetFvTableData(test);
+
+            Assert.Equal(0, summary.PeakVelocity);
         }
     }
 }

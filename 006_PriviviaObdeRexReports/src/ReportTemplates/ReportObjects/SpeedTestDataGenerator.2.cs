@@ -628,7 +628,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
 
                 // Time in column 0 is converted to seconds by dividing by 1000. For example, 2500
                 // becomes 2.5.
-                _timeDistList = velList.Select(i => new Point((float)((int)i[0] / 1000.0f), (float)i[2])).ToList();
+                _timeDistList = velList.Select(i => new Point((float)((int)i[0] / 1000.0f), (float)i[3])).ToList();
                 _timeVelList = velList.Select(i => new Point((float)((int)i[0] / 1000.0f), (float)i[1])).ToList();
                 // Peak velocity is taken from the smoothed column 8. If that column is all zero,
                 // it falls back to the raw velocity in column 1.

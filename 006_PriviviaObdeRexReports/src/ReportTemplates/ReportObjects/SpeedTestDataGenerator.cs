@@ -70,8 +70,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
         /// </summary>
         private List<Point> _timeDistList;
         /// <summary>
-        /// Time/velocity points filled by GetDataList for AutoWithSplitValues, ManualSpeedTest and
-        /// AutoSpeedTest. SpeedFlyIn never fills this list, and its models do not read it.
+        /// Time/velocity points filled by GetDataList for AutoWithSplitValues and the manual and auto
+        /// speed tests, resisted or not. SpeedFlyIn never fills this list, and its models do not read it.
         /// </summary>
         private List<Point> _timeVelList;
         /// <summary>
@@ -865,7 +865,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 }
 
                 //Get max velocity and time/dist at max velocity from SpeedTestResult list
-                if (_speedTest.Results.Any())
+                if (_speedTest.Results.Cast<SpeedTestResult>().Any(r => r.Basic))
                 {
                     // Result values and model values are mixed into one container. PeakVelocity
                     // and DistanceToPeakVelocity pass through converters with two decimals; the
@@ -929,7 +929,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 }
                 else if (_speedTest.CalculatedDataObject != null)
                 {
-                    // When there are no results, the same summary is rebuilt from the calculated
+                    // When there is no Basic result, the same summary is rebuilt from the calculated
                     // object. Fields with no counterpart there, such as ReactionTime and the model
                     // force and power, keep their defaults. SsFactor still comes from the model
                     // when one was built.
@@ -1424,16 +1424,18 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                     _maxVel = rawData.Max(t => (float)t[2]);
                 }
                 else if (_condition == TestConditionCode.ManualSpeedTest ||
-                         _condition == TestConditionCode.AutoSpeedTest)
+                         _condition == TestConditionCode.AutoSpeedTest ||
+                         _condition == TestConditionCode.ManualResistedSpeedTest ||
+                         _condition == TestConditionCode.AutoResistedSpeedTest)
                 {
                     var rawData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)UnitTypeMse.Control && t.TemplateUnit.IsPrimary)
                             .RawData.OrderBy(t => t.Key).Select(t => t.Value)
                             .ToList();
 
                     // Index 0 divided by 1000 gives X, so 2500 becomes 2.5. Distance comes from
-                    // index 2 and velocity from index 1, both read from the primary Sound channel.
+                    // index 3 and velocity from index 1, both read from the primary Sound channel.
                     _timeDistList = (from i in rawData
-                                     select new Point((int)i[0] / 1000f, (float)i[2])).ToList();
+                                     select new Point((int)i[0] / 1000f, (float)i[3])).ToList();
 
                     _timeVelList = (from i in rawData
                                     select new Point((int)i[0] / 1000f, (float)i[1])).ToList();

@@ -1838,10 +1838,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
             else if (_condition == TestConditionCode.Res || _condition == TestConditionCode.Ovr)
             {
                 // Res and Ovr turn column 0 into seconds by dividing by 1000f, so 2500 becomes 2.5. Each
-                // time is paired with distance from column 2 and with velocity from column 1.
+                // time is paired with distance from column 3 and with velocity from column 1.
                 List<object[]> velData = _speedTest.Data.First(t => t.TemplateUnit.UnitTypeMseId == (int)MseId.Control && t.TemplateUnit.IsPrimary).RawData
                                                    .OrderBy(t => t.Key).Select(t => t.Value).ToList();
-                _timeDistList = velData.Select(i => new Point((int) i[0] / 1000f, (float) i[2])).ToList();
+                _timeDistList = velData.Select(i => new Point((int) i[0] / 1000f, (float) i[3])).ToList();
                 _timeVelList = velData.Select(i => new Point((int) i[0] / 1000f, (float) i[1])).ToList();
                 // The maximum is taken from column 8 first. Only when that maximum is exactly 0
                 // does column 1 supply it instead.
