@@ -656,9 +656,9 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
 
                 if (canCalculate)
                 {
-                    // Gate points are ordered by RestTime, with run time on the X axis and
+                    // Gate points are ordered by run time, with run time on the X axis and
                     // distance on the Y axis.
-                    _timeDistList = tr.OrderBy(t => t.RestTime).Select(
+                    _timeDistList = tr.OrderBy(t => t.RunTime).Select(
                     t => new Point(t.RunTime, t.Distance)).ToList();
                 }
             }

@@ -1451,11 +1451,11 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 else if (_condition == TestConditionCode.SpeedFlyIn)
                 {
                     // SpeedFlyIn builds only the time/distance list, from interval results ordered
-                    // by RestTime, with RunTime as X and Distance as Y. _timeVelList and _maxVel
+                    // by RunTime, with RunTime as X and Distance as Y. _timeVelList and _maxVel
                     // keep whatever values they had before.
                     resultsList = _speedTest.Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult).ToList();
                     _timeDistList = (from i in resultsList
-                                     orderby i.RestTime
+                                     orderby i.RunTime
                                      select new Point(i.RunTime, i.Distance))
                         .ToList();
                 }

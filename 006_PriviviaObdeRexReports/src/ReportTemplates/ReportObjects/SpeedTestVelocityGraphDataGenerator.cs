@@ -503,12 +503,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
             }
             else if (_condition == TestConditionCode.Eight108Speedtest || _condition == TestConditionCode.Eight106PassiveSprint)
             {
-                // Unlike the uphill sprint, this branch has no distance threshold; column 2 is
+                // Unlike the uphill sprint, this branch has no distance threshold; column 3 is
                 // used directly as distance and column 1 as velocity.
                 var data = _speedTest.Data.First(t => t.TemplateUnit.UnitType.MseId == 11 && t.TemplateUnit.IsPrimary)
                     .RawData.OrderBy(t => t.Key).Select(t => t.Value).ToList();
 
-                _timeDistList = data.Select(i => new Point(((int)i[0]) / 1000f, (float)i[2])).ToList();
+                _timeDistList = data.Select(i => new Point(((int)i[0]) / 1000f, (float)i[3])).ToList();
                 _timeVelList = data.Select(i => new Point(((int)i[0]) / 1000f, (float)i[1])).ToList();
 
                 canCalculate = true;
@@ -531,7 +531,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 }
 
                 if (canCalculate)
-                    _timeDistList = testResults.OrderBy(t => t.RestTime)
+                    _timeDistList = testResults.OrderBy(t => t.RunTime)
                         .Select(t => new Point(t.RunTime, t.Distance))
                         .ToList();
             }

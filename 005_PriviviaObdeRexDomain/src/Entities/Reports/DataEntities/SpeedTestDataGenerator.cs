@@ -1854,10 +1854,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
                 speedTestResults = _speedTest.Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult).ToList();
                 if (canCalculate)
                 {
-                    // Sst points are ordered by RestTime and pair each interval's run time with
+                    // Sst points are ordered by RunTime and pair each interval's run time with
                     // its distance. These are the gate splits that ForceVelocitySprint receives
                     // together with the total distance.
-                    _timeDistList = speedTestResults.OrderBy(t => t.RestTime).Select(t => new Point(t.RunTime, t.Distance)).ToList();
+                    _timeDistList = speedTestResults.OrderBy(t => t.RunTime).Select(t => new Point(t.RunTime, t.Distance)).ToList();
                 }
             }
         }
