@@ -268,6 +268,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                 case TestSide.Both:
                                     foreach (var rOneData in raw)
                                     {
+                                        if (rOneData.Length < 10) continue;
+
                                         // The force-platform value is read from column 9 of each
                                         // sample.
                                         var forceValue = (float)rOneData[9];

@@ -410,6 +410,11 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                             case TestSide.Both:
                                 foreach (object[] row in data20ms)
                                 {
+                                    if (row.Length < 10)
+                                    {
+                                        continue;
+                                    }
+
                                     float value = (float)row[9];
                                     float time = ((int)row[0] - tOff) / 1000f;
                                     var exists = resultList.FirstOrDefault(t => t.Key == time);
@@ -428,8 +433,8 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                             case TestSide.Left:
                                 foreach (object[] row in data20ms)
                                 {
-                                    // Leg curves skip rows too short to hold column 9 instead of
-                                    // failing on them.
+                                    // Like the Both curve, leg curves skip rows too short to hold
+                                    // column 9 instead of failing on them.
                                     if (row.Length < 10)
                                     {
                                         continue;
