@@ -203,7 +203,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
             // A missing or unparseable "Skating" property leaves skating false, so the running
             // columns are used.
-            if (bool.TryParse(test.ProtocolStep.Template.GetProperty("Skating"), out bool skate))
+            if (bool.TryParse(test?.ProtocolStep.Template.GetProperty("Skating"), out bool skate))
             {
                 skating = skate;
             }
