@@ -177,7 +177,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 // Every value is compared with the first test. For example, Both values 50, 55 and
                 // 45 give rows (1,100), (2,110) and (3,90).
                 double result1 = (double)selection[0]["Both"];
-                double progress = (((double)selection[i + 1]["Both"])/result1)*100;
+                double progress = GetProgress(result1, (double)selection[i + 1]["Both"], false);
                 dt.Rows.Add(new object[] { (i + 2), progress });
             }
 
@@ -373,6 +373,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                         // The logo is the fallback icon and is kept for any type/condition pair
                         // that no case matches, for example Run with a code other than FA or TMA.
                         StreamResourceInfo imageStream = System.Windows.Application.GetResourceStream( new Uri( "pack://application:,,,/Privivia.ObdeRex;component/Images/logo.png", UriKind.Absolute ) );
+                        StreamResourceInfo logoStream = imageStream;
                         switch (template.TestType.TestTypeId)
                         {
                             case TypeOfTest.Strength:
@@ -428,8 +429,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                         }
                         // The Bitmap is decoded from the resource stream. If no resource stream
                         // was returned, the row gets a null image.
+                        if( logoStream != null && logoStream != imageStream )
+                            logoStream.Stream.Dispose();
                         if( imageStream != null )
-                            image = new System.Drawing.Bitmap( imageStream.Stream );
+                            using( var resourceStream = imageStream.Stream )
+                            using( var decoded = new System.Drawing.Bitmap( resourceStream ) )
+                                image = new System.Drawing.Bitmap( decoded );
                         // The icon is chosen by the template's test type, while the row is
                         // labelled with the step's own name.
                         dt.Rows.Add( image, template.TestType.Name, protocolStep.Name );

@@ -1125,7 +1125,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 var baseline = (double)tempTable[0]["Both"];
                 var newNumber = (double)tempTable[i + 1]["Both"];
 
-                var value = newNumber / baseline * 100;
+                var value = GetProgress(baseline, newNumber, false);
 
                 dataTable.Rows.Add(i + 2, value);
             }
@@ -1316,6 +1316,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     Bitmap icon = null;
                     var stream = Application.GetResourceStream(
                         new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/logo.png"));
+                    var logo = stream;
 
                     switch (template.TestType.TestTypeId)
                     {
@@ -1409,7 +1410,11 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
                     }
 
-                    if (stream != null) icon = new Bitmap(stream.Stream);
+                    if (logo != null && logo != stream) logo.Stream.Dispose();
+                    if (stream != null)
+                        using (var resourceStream = stream.Stream)
+                        using (var decoded = new Bitmap(resourceStream))
+                            icon = new Bitmap(decoded);
 
                     dataTable.Rows.Add(icon, template.TestType.Name, step.Name);
 

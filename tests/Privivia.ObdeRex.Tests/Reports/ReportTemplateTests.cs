@@ -63,5 +63,21 @@ namespace Privivia.ObdeRex.Tests.Reports
 
             Assert.Equal(0, summary.PeakVelocity);
         }
+
+        [Fact]
+        public async Task ProtocolProgressAgainstAFirstTestOfZeroIsAHundred()
+        {
+            await new AppBootstrapper().Start();
+            var table = new DataTable();
+            table.Columns.Add("VariableString", typeof(string));
+            table.Columns.Add("Both", typeof(double));
+            table.Rows.Add("Height", 0.0);
+            table.Rows.Add("Height", 55.0);
+
+            var report = new ProtocolTestReport { ParametersList = { "Height*cm" }, SourceTable = table };
+            var progress = new ReportsData().GetBothProgressTableData(report);
+
+            Assert.Equal(new[] { 100.0, 100.0 }, progress.Rows.Cast<DataRow>().Select(r => (double)r["BothProgressValue"]));
+        }
     }
 }
