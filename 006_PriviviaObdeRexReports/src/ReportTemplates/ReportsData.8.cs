@@ -319,12 +319,14 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     matrix.Matrix33 = opacity;
 
                     //create image attributes  
-                    var attributes = new ImageAttributes();
-                    //set the color matrix attribute  
-                    attributes.SetColorMatrix(matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
+                    using (var attributes = new ImageAttributes())
+                    {
+                        //set the color matrix attribute  
+                        attributes.SetColorMatrix(matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
-                    //draw the original image on the new image using the image attributes  
-                    gfx.DrawImage(image, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+                        //draw the original image on the new image using the image attributes  
+                        gfx.DrawImage(image, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+                    }
                 }
 
                 return bmp;
@@ -400,8 +402,11 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 encoder.Frames.Add(BitmapFrame.Create(bitmap));
                 // write data to stream.
                 encoder.Save(memoryStream);
-                var image = new Bitmap(memoryStream);
-                return image;
+                using (var streamImage = new Bitmap(memoryStream))
+                {
+                    var image = new Bitmap(streamImage);
+                    return image;
+                }
             }
         }
 

@@ -1733,7 +1733,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 using (var gfx = Graphics.FromImage(bmp))
                 {
                     var matrix = new System.Drawing.Imaging.ColorMatrix { Matrix33 = opacity };
-                    var attributes = new System.Drawing.Imaging.ImageAttributes();
+                    using var attributes = new System.Drawing.Imaging.ImageAttributes();
                     attributes.SetColorMatrix(matrix, System.Drawing.Imaging.ColorMatrixFlag.Default,
                         System.Drawing.Imaging.ColorAdjustType.Bitmap);
 
