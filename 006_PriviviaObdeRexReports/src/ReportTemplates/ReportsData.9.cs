@@ -190,7 +190,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             }
             else if (test is PolingTest)
             {
-                poleLength = test.Results.Cast<PolingTestResult>().First().PoleLength.ToString();
+                poleLength = test.Results.Cast<PolingTestResult>().FirstOrDefault()?.PoleLength.ToString() ?? String.Empty;
             }
 
 
@@ -521,7 +521,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
                 if (primaryData == null)
                 {
-                    return dataContainer.Select(t => t.Value).ToList();
+                    continue;
                 }
 
 
@@ -1856,7 +1856,10 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 renderTargetBitmap.Render(visual);
                 encoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
                 encoder.Save(stream);
-                bitmap = new Bitmap(stream);
+                using (var source = new Bitmap(stream))
+                {
+                    bitmap = new Bitmap(source);
+                }
             }
             return bitmap;
         }

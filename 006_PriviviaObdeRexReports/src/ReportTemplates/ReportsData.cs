@@ -227,9 +227,9 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             }
             else if (test is PolingTest)
             {
-                // Pole length comes from the first result, so a poling test needs at least one
-                // result here or First throws.
-                poleLength = test.Results.Cast<PolingTestResult>().First().PoleLength.ToString();
+                // Pole length comes from the first result; a poling test without results leaves it
+                // empty.
+                poleLength = test.Results.Cast<PolingTestResult>().FirstOrDefault()?.PoleLength.ToString() ?? string.Empty;
             }
 
             // The column order must match the positional values in Rows.Add below. The later

@@ -2,10 +2,13 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Privivia.ObdeRex.Reports.ReportTemplates;
-using Xunit;
+using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
+using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Reports.ReportTemplates;
+using Privivia.ObdeRex.Tests.Calc;
+using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Reports
 {
@@ -43,28 +46,6 @@ namespace Privivia.ObdeRex.Tests.Reports
         }
 
         [Fact]
-        public void JumpTableRowsPrintTheReactiveStrengthIndexWithTwoDecimals()
-        {
-            Assert.Equal("1.84", new Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects.JumpTestResultDataContainer(
-                DateTime.Now, TestSide.Both, 30, 500, 200, 40, 25, 1.84f).Rsi);
-            Assert.Equal("1.84", new Privivia.ObdeRex.Domain.Entities.Reports.DataEntities.JumpTestResultDataContainer(
-                DateTime.Now, TestSide.Both, 30, 500, 200, 40, 25, 1.84f).Rsi);
-        }
-
-        [Fact]
-        public async Task SprintSummaryOfATestWithOnlyIntervalResultsKeepsItsDefaults()
-        {
-            await new AppBootstrapper().Start();
-            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.SprintTurnaround, TriggerType.Manual);
-            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
-            test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 1900, Distance = 10, IntervalTime = 1.9, RunTime = 1.9, IntervalResult = true });
-
-            var summary = new ReportsData().GetFvTableData(test);
-
-            Assert.Equal(0, summary.PeakVelocity);
-        }
-
-        [Fact]
         public async Task ProtocolProgressAgainstAFirstTestOfZeroIsAHundred()
         {
             await new AppBootstrapper().Start();
@@ -78,6 +59,40 @@ namespace Privivia.ObdeRex.Tests.Reports
             var progress = new ReportsData().GetBothProgressTableData(report);
 
             Assert.Equal(new[] { 100.0, 100.0 }, progress.Rows.Cast<DataRow>().Select(r => (double)r["BothProgressValue"]));
+        }
+
+        [Fact]
+        public void JumpTableRowsPrintTheReactiveStrengthIndexWithTwoDecimals()
+        {
+            Assert.Equal("1.84", new Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects.JumpTestResultDataContainer(
+                DateTime.Now, TestSide.Both, 30, 500, 200, 40, 25, 1.84f).Rsi);
+            Assert.Equal("1.84", new Privivia.ObdeRex.Domain.Entities.Reports.DataEntities.JumpTestResultDataContainer(
+                DateTime.Now, TestSide.Both, 30, 500, 200, 40, 25, 1.84f).Rsi);
+        }
+
+        [Fact]
+        public async Task CommonDataOfAPolingTestWithoutResultsLeavesThePoleLengthEmpty()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.PolingTest, TestConditionCode.InclinedSkiing, TriggerType.Manual);
+            var test = new PolingTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+
+            var common = new ReportsData().GetCommonData(test, "Lab");
+
+            Assert.Equal("", common.Rows[0]["PoleLength"]);
+        }
+
+        [Fact]
+        public async Task SprintSummaryOfATestWithOnlyIntervalResultsKeepsItsDefaults()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.SprintTurnaround, TriggerType.Manual);
+            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 1900, Distance = 10, IntervalTime = 1.9, RunTime = 1.9, IntervalResult = true });
+
+            var summary = new ReportsData().GetFvTableData(test);
+
+            Assert.Equal(0, summary.PeakVelocity);
         }
     }
 }
