@@ -86,14 +86,14 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 if (!string.IsNullOrEmpty(metronome))
                 {
                     double.TryParse(metronome, out metronomeValue);
-                    metronomeString += "/" + metronomeValue;
+                    metronomeString += "/" + metronomeValue.ToString(CultureInfo.InvariantCulture);
                 }
 
                 metronome = template.GetProperty("MetronomeRepsPerMin");
                 if (!string.IsNullOrEmpty(metronome))
                 {
                     double.TryParse(metronome, out metronomeValue);
-                    metronomeString += "/" + metronomeValue;
+                    metronomeString += "/" + metronomeValue.ToString(CultureInfo.InvariantCulture);
                 }
             }
 

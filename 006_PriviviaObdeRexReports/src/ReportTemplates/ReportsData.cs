@@ -76,7 +76,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 if (!string.IsNullOrEmpty(metronome))
                 {
                     double.TryParse(metronome, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out dbl);
-                    sMetronome += "/" + dbl.ToString();
+                    sMetronome += "/" + dbl.ToString(CultureInfo.InvariantCulture);
                 }
 
                 // Add Metronome Contr/Min
@@ -84,7 +84,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 if (!string.IsNullOrEmpty(metronome))
                 {
                     double.TryParse(metronome, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out dbl);
-                    sMetronome += "/" + dbl.ToString();
+                    sMetronome += "/" + dbl.ToString(CultureInfo.InvariantCulture);
                 }
             }
 

@@ -661,7 +661,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                     if (!string.IsNullOrEmpty(metronomePeriod))
                     {
                         double.TryParse(metronomePeriod, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out dbl);
-                        metroStr += "/" + dbl.ToString();
+                        metroStr += "/" + dbl.ToString(CultureInfo.InvariantCulture);
                     }
 
                     metronomePeriod = template.GetProperty("MetronomeRepsPerMin");
@@ -669,7 +669,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                     if (!string.IsNullOrEmpty(metronomePeriod))
                     {
                         double.TryParse(metronomePeriod, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out dbl);
-                        metroStr += "/" + dbl.ToString();
+                        metroStr += "/" + dbl.ToString(CultureInfo.InvariantCulture);
                     }
 
                     tempList.Add(new TestParameterObj {Parameter = "Metronome", ParameterValue = metroStr});
