@@ -178,9 +178,9 @@ public partial class ComponentColumnChartControl : UserControl
 
     public void SetValue(TestSide side, double value)
     {
-        // Queued at DataBind priority; the column is built and added on the UI thread, and the
+        // Queued at Normal priority, like Reset; the column is built and added on the UI thread, and the
         // value is treated as a magnitude from here on.
-        Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
+        Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
         {
             if (series.Parent is not ScrollViewer _viewer) return;
 
@@ -366,10 +366,10 @@ public partial class ComponentColumnChartControl : UserControl
         series.Children.RemoveAt(index);
 
         // Only removing the column that held the maximum forces a rescan; if no columns remain,
-        // MaxYValue becomes 0.
+        // MaxYValue becomes the threshold.
         if (MaxYValue == test)
         {
-            var newMaxValue = 0.0d;
+            var newMaxValue = ThresholdValue;
 
             foreach (var child in series.Children.OfType<Border>())
             {
@@ -394,6 +394,8 @@ public partial class ComponentColumnChartControl : UserControl
                 child.Width = (_viewer.ActualWidth - 10.0d - _viewer.Margin.Left - _viewer.Margin.Right) /
                               series.Children.Count;
             }
+
+            SetThresholdValue(ThresholdValue);
         }
     }
 
@@ -408,7 +410,7 @@ public partial class ComponentColumnChartControl : UserControl
             child.Height = (double)child.DataContext * (viewer.ActualHeight - 10.0d) / MaxYValue;
 
             child.Width = (viewer.ActualWidth - 10.0d - viewer.Margin.Left - viewer.Margin.Right) /
-                          series.Children.Count + 1.0d;
+                          series.Children.Count;
         }
     }
 
