@@ -59,9 +59,9 @@ public partial class ComponentDoughnutChartControl : ChartControl
         AddSeries();
 
         SetValue(null, 0, 180);
-        SetValue(null, 1, 180);
         SetValue(null, 0, 180);
-        SetValue(null, 1, 180);
+        SetValue(null, 0, 180);
+        SetValue(null, 0, 180);
     }
 
     /// <summary>
@@ -149,7 +149,7 @@ public partial class ComponentDoughnutChartControl : ChartControl
             if (tempValue >= 0)
             {
                 // Example: an angle of 30 gives slices 330 and 30, coloured white then orange. An
-                // angle of -30 gives -30 and 330, coloured orange then white.
+                // angle of -30 gives 30 and 330, coloured orange then white.
                 chart.CustomPalette = new List<Brush> { _whiteColor, _orangeColor };
                 series.Values[0] = 360.0d - tempValue;
                 series.Values[1] = tempValue;
@@ -157,7 +157,7 @@ public partial class ComponentDoughnutChartControl : ChartControl
             else
             {
                 chart.CustomPalette = new List<Brush> { _orangeColor, _whiteColor };
-                series.Values[0] = tempValue;
+                series.Values[0] = Math.Abs(tempValue);
                 series.Values[1] = 360.0d - Math.Abs(tempValue);
             }
         }
