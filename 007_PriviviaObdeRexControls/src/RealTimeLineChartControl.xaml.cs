@@ -208,6 +208,7 @@ namespace Privivia.ObdeRex.Controls
 
             _valuePlots.Clear();
             _processVars.Clear();
+            RebuildScrollFrame();
         }
 
         public override void SetValue(ISensor sensor, double x, double y)
@@ -263,6 +264,29 @@ namespace Privivia.ObdeRex.Controls
             _chartView.DeleteChartObject(_valuePlots[sensorId]);
             _valuePlots.Remove(sensorId);
             _processVars.Remove(sensorId);
+            RebuildScrollFrame();
+        }
+
+        /// <summary>
+        /// Replaces the scroll frame with one that holds only the variables still in the map.
+        /// </summary>
+        private void RebuildScrollFrame()
+        {
+            _chartView.DeleteChartObject(_scrollFrame);
+            _scrollFrame = new com.quinncurtis.rtgraphnet.RTScrollFrame(_chartView, _coordinates, 12)
+            {
+                FastClipMode = 0,
+                ScrollScaleModeY = 1,
+                ScrollRescaleMargin = 0.01
+            };
+            foreach (var processVar in _processVars)
+            {
+                _scrollFrame.AddProcessVar(processVar.Value);
+            }
+            if (_processVars.Count > 0)
+            {
+                _chartView.AddChartObject(_scrollFrame);
+            }
         }
 
         /// <summary>

@@ -189,6 +189,7 @@ namespace Privivia.ObdeRex.Controls.Charts
                 _chartView.DeleteChartObject(pair.Value);
             _valuePlots.Clear();
             _processVars.Clear();
+            RebuildScrollFrame();
         }
 
         public override void SetValue(Domain.Interfaces.Sensors.ISensor sensor, double x, double y)
@@ -238,6 +239,25 @@ namespace Privivia.ObdeRex.Controls.Charts
 
             _valuePlots.Remove(sensorId);
             _processVars.Remove(sensorId);
+            RebuildScrollFrame();
+        }
+
+        /// <summary>
+        /// Replaces the scroll frame with one that holds only the variables still in the map.
+        /// </summary>
+        private void RebuildScrollFrame()
+        {
+            _chartView.DeleteChartObject(_scrollFrame);
+            _scrollFrame = new RTScrollFrame(_chartView, _coordinates, 12)
+            {
+                FastClipMode = 0,
+                ScrollScaleModeY = 1,
+                ScrollRescaleMargin = 0.01
+            };
+            foreach (var pair in _processVars)
+                _scrollFrame.AddProcessVar(pair.Value);
+            if (_processVars.Count > 0)
+                _chartView.AddChartObject(_scrollFrame);
         }
 
         public void SetRealtimeValue(float sensorId, double x, double y)
