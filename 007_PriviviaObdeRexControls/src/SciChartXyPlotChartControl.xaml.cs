@@ -1522,15 +1522,18 @@ namespace Privivia.ObdeRex.Controls
                             var annotations = (bool)parameters[2];
 
                             // all wins over the other two flags. Clear() with its defaults removes
-                            // the series and every annotation, including AnnoTationT1,
-                            // AnnoTationT2 and XAxisMarker from the XAML. After that the Hide
-                            // methods find no such annotations in Chart.Annotations to act on.
+                            // the series and the value labels and slices; AnnoTationT1,
+                            // AnnoTationT2 and XAxisMarker from the XAML stay for the Hide methods.
                             if (all)
                             {
                                 this._seriesCollectionChanging = true;
                                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.Chart.RenderableSeries.Clear()));
                                 this.Chart.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.ChartSeries.Clear()));
-                                this.Chart.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.Chart.Annotations.Clear()));
+                                this.Chart.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                                {
+                                    foreach (var annotation in this.Chart.Annotations.Where(a => a != this.AnnoTationT1 && a != this.AnnoTationT2 && !(a is AxisMarkerAnnotation marker && marker.Name.Contains("XAxis"))).ToList())
+                                        this.Chart.Annotations.Remove(annotation);
+                                }));
                             }
                             else if (series)
                             {

@@ -636,6 +636,7 @@ namespace Privivia.ObdeRex.Controls.Charts
         /// </summary>
         public void DeleteAllSeries()
         {
+            _stackCollection.Clear();
             Command(SciChartCommands.DeleteAllSeries, null);
         }
 
@@ -1379,11 +1380,11 @@ namespace Privivia.ObdeRex.Controls.Charts
                 _yMinMaxRangeValues = new DoubleRange (min, max);
             }
 
-            if (refreshTime >= 0)
+            if (refreshTime > 0)
             {
                 _yAxisRefreshTimer.Interval = refreshTime;
             }
-            else
+            else if (refreshTime < 0)
             {
                 return (false, "Refresh time can't be negative value");
             }
@@ -1651,13 +1652,13 @@ namespace Privivia.ObdeRex.Controls.Charts
                         else
                         {
                             // Picks the X value of the series whose rollover point is nearest the
-                            // last mouse position, measured in pixels. A distance of 0 doubles as
-                            // "no candidate yet", and points whose X is 0 are skipped.
+                            // last mouse position, measured in pixels. Points whose X is 0 are
+                            // skipped.
                             double tX = 0d;
-                            double tY = 0d;
+                            double tY = double.MaxValue;
                             foreach (var si in rollover.SeriesData.SeriesInfo.Where(t => (double)t.XValue != 0))
                             {
-                                if (tY == 0d)
+                                if (tY == double.MaxValue)
                                 {
                                     tX = (double)si.XValue;
                                     tY = Math.Abs(si.XyCoordinate.X - _mouseXValue);
@@ -1697,10 +1698,10 @@ namespace Privivia.ObdeRex.Controls.Charts
                         else
                         {
                             double tX = 0d;
-                            double tY = 0d;
+                            double tY = double.MaxValue;
                             foreach (var si in rollover.SeriesData.SeriesInfo.Where(t => (double)t.XValue != 0))
                             {
-                                if (tY == 0d)
+                                if (tY == double.MaxValue)
                                 {
                                     tX = (double)si.XValue;
                                     tY = Math.Abs(si.XyCoordinate.X - _mouseXValue);
@@ -1936,7 +1937,16 @@ namespace Privivia.ObdeRex.Controls.Charts
             // Wait until series collection is not changing
             while (_seriesCollectionChanging)
             {
-                Task.Delay(50).Wait();
+                if (Chart.Dispatcher.CheckAccess())
+                {
+                    // On the UI thread, queued work is processed while waiting, so that a
+                    // clearing thread waiting on the dispatcher can finish.
+                    Chart.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+                }
+                else
+                {
+                    Task.Delay(50).Wait();
+                }
             }
 
             lock (_seriesLocker)
@@ -2036,13 +2046,16 @@ namespace Privivia.ObdeRex.Controls.Charts
                             }));
                             Chart.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                             {
-                                ChartSeries.Clear();
+                                // Removes value labels and slices. The T1/T2 lines and the X-axis
+                                // marker declared in XAML stay.
+                                foreach (var annotation in Chart.Annotations.Where(a => a != AnnoTationT1 && a != AnnoTationT2 && !(a is AxisMarkerAnnotation marker && marker.Name.Contains("XAxis"))).ToList())
+                                {
+                                    Chart.Annotations.Remove(annotation);
+                                }
                             }));
                             Chart.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                             {
-                                // Also removes the T1/T2 lines and the X-axis marker declared in
-                                // XAML, together with any value labels and slices.
-                                Chart.Annotations.Clear();
+                                ChartSeries.Clear();
                             }));
                         }
                         else if (clearSeries)
@@ -2441,7 +2454,8 @@ namespace Privivia.ObdeRex.Controls.Charts
 
                 // Replaces the Y of a recorded stacked value and of the matching chart point.
                 // Either by index or after a lookup, xValue ends up as the position in
-                // _stackCollection, and that position is passed to Update as the point index.
+                // _stackCollection, and the recorded X at that position is looked up among the
+                // series' points to find the point to update.
                 case SciChartCommands.UpdateValue:
 
                     XyDataSeriesExt<double, double> seriesToUpdate = null;
@@ -2492,7 +2506,11 @@ namespace Privivia.ObdeRex.Controls.Charts
                         _stackCollection[xValue] = (recordToUpdate.seriesName, recordToUpdate.seriesId, recordToUpdate.X, options.Y);
                     }
 
-                    seriesToUpdate.Update(xValue, options.Y);
+                    var pointIndex = seriesToUpdate.XValues.IndexOf(_stackCollection[xValue].X);
+                    if (pointIndex != -1)
+                    {
+                        seriesToUpdate.Update(pointIndex, options.Y);
+                    }
 
                     break;
             }
