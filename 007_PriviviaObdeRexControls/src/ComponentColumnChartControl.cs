@@ -296,7 +296,7 @@ public class ComponentColumnChartControl : UserControl, IComponentConnector
 					num2 = num3;
 				}
 			}
-			MaxYValue = num2;
+			MaxYValue = Math.Max(num2, ThresholdValue);
 		}
 		if (!(scrollViewer.ActualHeight > 0.0) || !(scrollViewer.ActualWidth > 0.0))
 		{
@@ -307,6 +307,7 @@ public class ComponentColumnChartControl : UserControl, IComponentConnector
 			item2.Height = (double)item2.DataContext * (scrollViewer.ActualHeight - 10.0) / MaxYValue;
 			item2.Width = (scrollViewer.ActualWidth - 10.0 - scrollViewer.Margin.Left - scrollViewer.Margin.Right) / (double)series.Children.Count;
 		}
+		SetThresholdValue(ThresholdValue);
 	}
 
 	private void UpdateSeries()
@@ -320,7 +321,7 @@ public class ComponentColumnChartControl : UserControl, IComponentConnector
 			select child)
 		{
 			item.Height = (double)item.DataContext * (viewer.ActualHeight - 10.0) / MaxYValue;
-			item.Width = (viewer.ActualWidth - 10.0 - viewer.Margin.Left - viewer.Margin.Right) / (double)series.Children.Count + 1.0;
+			item.Width = (viewer.ActualWidth - 10.0 - viewer.Margin.Left - viewer.Margin.Right) / (double)series.Children.Count;
 		}
 	}
 

@@ -305,7 +305,8 @@ namespace Privivia.ObdeRex.Controls
 
         /// <summary>
         /// The index is a position in series.Children. If the removed column held the maximum, the
-        /// scale is recomputed from the remaining columns, and an empty chart gives MaxYValue 0.
+        /// scale is recomputed from the remaining columns and the threshold, and an empty chart
+        /// gives MaxYValue the threshold.
         /// </summary>
         public void RemoveValue(int index)
         {
@@ -331,14 +332,16 @@ namespace Privivia.ObdeRex.Controls
                         maxYValue = childData;
                 }
 
-                MaxYValue = maxYValue;
+                MaxYValue = Math.Max(maxYValue, ThresholdValue);
             }
 
-            foreach (var child in series.Children.OfType<Border>())
+            foreach (var child in series.Children.OfType<Border>().Where(child => scrollViewer.ActualHeight > 10))
             {
                 child.Height = (double)child.DataContext * (scrollViewer.ActualHeight - 10) / MaxYValue;
                 child.Width = ((scrollViewer.ActualWidth - 10 - scrollViewer.Margin.Left - scrollViewer.Margin.Right) / (series.Children.Count));
             }
+
+            SetThresholdValue(ThresholdValue);
         }
 
         /// <summary>
@@ -354,7 +357,7 @@ namespace Privivia.ObdeRex.Controls
             foreach (var child in series.Children.OfType<Border>().Where(child => scrollViewer.ActualHeight > 10))
             {
                 child.Height = (double)child.DataContext * (scrollViewer.ActualHeight - 10) / MaxYValue;
-                child.Width = ((scrollViewer.ActualWidth - 10 - scrollViewer.Margin.Left - scrollViewer.Margin.Right) / series.Children.Count) + 1;
+                child.Width = ((scrollViewer.ActualWidth - 10 - scrollViewer.Margin.Left - scrollViewer.Margin.Right) / series.Children.Count);
             }
         }
     }
