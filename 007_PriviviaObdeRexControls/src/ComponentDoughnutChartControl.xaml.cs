@@ -149,7 +149,7 @@ namespace Privivia.ObdeRex.Controls
                 else
                 {
                     chart.CustomPalette = new Brush[] { green, white};
-                    series.Values[0] = val;
+                    series.Values[0] = Math.Abs(val);
                     series.Values[1] = 360 - Math.Abs(val);
                 }
             }
