@@ -233,7 +233,7 @@ namespace Privivia.ObdeRex.Controls
                                                                     panel.Children.SingleOrDefault(
                                                                         t => t.Name == side.ToString());
                     // take only the ones where the marker exists
-                    foreach (ChartPanelObject cpo in markers.TakeWhile(cpo => cpo != null))
+                    foreach (ChartPanelObject cpo in markers.Where(cpo => cpo != null))
                     {
                         cpo.Visibility = Visibility.Visible;
                         cpo.DataPoint = new Point(double.NaN, x);
@@ -479,6 +479,7 @@ namespace Privivia.ObdeRex.Controls
             foreach (ChartPanel panel in chart.View.Layers)
             {
                 cpo = panel.Children.SingleOrDefault(t => t.Name == "Threshold");
+                if (cpo != null) break;
             }
             if (cpo == null) return;
                 cpo.Visibility = Visibility.Visible;
@@ -523,14 +524,14 @@ namespace Privivia.ObdeRex.Controls
                     cpo.Attach = ChartPanelAttach.DataX;
                     cpo.Action = ChartPanelAction.LeftMouseButtonDrag;
                     cpo.MouseLeftButtonUp += LeftButtonUp;
+                    cpo.Tag = side;
                     cpo.DataPointChanged += (s, e) =>
                         {
                             if (PointSelecting != null)
                             {
                                 PointSelecting(this, side, cpo.DataPoint.X);
                             }
-                            // LeftButtonUp casts this Tag back to TestSide, so the tag is only
-                            // there once the marker has moved at least once.
+                            // LeftButtonUp casts this Tag back to TestSide.
                             cpo.Tag = side;
                         };
                     break;
@@ -572,9 +573,9 @@ namespace Privivia.ObdeRex.Controls
         public void Zoom()
         {
             ChartPanelObject left = chart.View.Layers.Cast<ChartPanel>()
-                .Select(t => t.Children.SingleOrDefault(c => c.Name == "Left")).SingleOrDefault();
+                .Select(t => t.Children.SingleOrDefault(c => c.Name == TestSide.LeftMarker.ToString())).FirstOrDefault(c => c != null);
             ChartPanelObject right = chart.View.Layers.Cast<ChartPanel>()
-                .Select(t => t.Children.SingleOrDefault(c => c.Name == "Right")).SingleOrDefault();
+                .Select(t => t.Children.SingleOrDefault(c => c.Name == TestSide.RightMarker.ToString())).FirstOrDefault(c => c != null);
             var leftDataPoint = left.DataPoint.X;
             var rightDataPoint = right.DataPoint.X;
             // A right marker still at X 0 counts as not yet placed, and the zoom is skipped.
