@@ -28,14 +28,14 @@ namespace Privivia.ObdeRex.Controls.Extensions
                 if (_enumType == value)
                     return;
 
-                // A nullable enum passes validation through its underlying type, but the type is
-                // stored as given.
+                // A nullable enum passes validation through its underlying type, and the
+                // underlying type is what gets stored.
                 Type enumType = Nullable.GetUnderlyingType(value) ?? value;
 
                 if (enumType.IsEnum == false)
                     throw new ArgumentException("Type must be an Enum.");
 
-                _enumType = value;
+                _enumType = enumType;
             }
         }
 
