@@ -99,7 +99,10 @@ namespace Privivia.ObdeRex.Controls
                     return;
 
                 _protocolStep = (TemplateProtocolStep)value;
-                _testCondition = _protocolStep.Template.Condition.TestConditionId;
+                _minimum = 0f;
+                _testCondition = _protocolStep.Template.Condition != null
+                    ? _protocolStep.Template.Condition.TestConditionId
+                    : default(TestConditionCode);
 
                 // The first matching branch wins. A body-weight walking step therefore never
                 // reaches the constant or formula load rules below.
