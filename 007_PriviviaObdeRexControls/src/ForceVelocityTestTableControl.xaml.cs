@@ -165,7 +165,7 @@ namespace Privivia.ObdeRex.Controls
             var tst = Data as DynamicStrengthTest;
 
             // Recalculate Force, velocity and 1RM
-            if (tst.ProtocolStep.Template.LoadType == TestLoadType.ForceVelocity)
+            if (tst.TestType.TestTypeId == TypeOfTest.Max && tst.ProtocolStep.Template.LoadType == TestLoadType.ForceVelocity)
             {
                 var bw = tst.UsedWeight;
                 var bwi = tst.ProtocolStep.Template.BodyWeightIncluded;
@@ -376,13 +376,14 @@ namespace Privivia.ObdeRex.Controls
         protected void FillInData()
         {
             var testToShow = Data as DynamicStrengthTest;
+            if (testToShow == null) return;
             Template = testToShow.ProtocolStep.Template;
             // With no results, the grid keeps its previous source and TestResults stays as it was.
-            if (testToShow == null || !testToShow.Results.Any()) return;
+            if (!testToShow.Results.Any()) return;
 
             // The counter is reset on every fill, because the checkboxes of the new view bind
             // afresh.
-            _toggleStartCounter = testToShow.Results.Cast<DynamicStrengthTestResult>().Count(t => t.Valid);
+            _toggleStartCounter = testToShow.Results.Cast<DynamicStrengthTestResult>().Count(t => t.Valid && t.Side == _testSide);
 
             TestResults = new List<DynamicStrengthTestResult>();
 
