@@ -74,9 +74,12 @@ namespace Privivia.ObdeRex.Controls
 
             var bw = data.UsedWeight;
 
-            // Age compares calendar years only. Someone born in December is counted a year older
-            // from January 1, before the birthday.
-            Age = (DateTime.Today.Year - data.Person.BirthDate.Year).ToString(CultureInfo.InvariantCulture);
+            // Age counts whole years; it goes up only once this year's birthday has been reached.
+            var today = DateTime.Today;
+            var age = today.Year - data.Person.BirthDate.Year;
+            if (data.Person.BirthDate.Date > today.AddYears(-age))
+                age--;
+            Age = age.ToString(CultureInfo.InvariantCulture);
             PersonName = data.Person.Name;
             Gender = data.Person.Gender;
             BodyWeight = bw.ToString("F2");

@@ -69,10 +69,8 @@ namespace Privivia.ObdeRex.Controls.Tables
             var data = Data as TappingTest;
             if (data == null) return;
             var weight = data.UsedWeight;
-            // Age counts calendar years only; the birthday within the year is ignored.
-            Age =
-                (DateTime.Today.Year - data.Person.BirthDate.Year).ToString(
-                    CultureInfo.InvariantCulture);
+            // Age counts whole years, one less until this year's birthday has passed.
+            Age = data.Person.Age.ToString(CultureInfo.InvariantCulture);
             PersonName = data.Person.Name;
             Gender = data.Person.Gender;
             BodyWeight = weight.ToString("F2");
