@@ -249,6 +249,8 @@ namespace Privivia.ObdeRex.Controls
             InnerMessageDetails = innerMessage;
             SetButtonVisibility(buttonOption);
             _view = view;
+            // Closing the window by any means disposes the timer, so it cannot close it again later.
+            _view.Closed += (sender, args) => _timer.Dispose();
             // Elapsed runs on a thread-pool thread, so closing the window has to be posted to the
             // UI thread.
             _timer.Elapsed += (sender, args) => Execute.OnUIThread(() =>
