@@ -169,6 +169,7 @@ namespace Privivia.ObdeRex.Controls.Primitives
             Storyboard.SetTargetProperty(da, new PropertyPath(OpacityProperty));
 
             _storyBoard.Children.Add(da);
+            _storyBoard.Completed += (s, e) => { Visibility = Visibility.Collapsed; };
 
             _grid.Children.Add(mainDataTemplate);
 
@@ -261,7 +262,9 @@ namespace Privivia.ObdeRex.Controls.Primitives
         {
             Balloon.HorizontalAlignment = BalloonHorizontalAlignment;
             Balloon.VerticalAlignment = BalloonVerticalAlignment;
-            AdornerLayer.GetAdornerLayer(this).Add(Balloon);
+            var layer = AdornerLayer.GetAdornerLayer(this);
+            if (layer != null && VisualTreeHelper.GetParent(Balloon) == null)
+                layer.Add(Balloon);
             base.OnRender(drawingContext);
         }
     }
