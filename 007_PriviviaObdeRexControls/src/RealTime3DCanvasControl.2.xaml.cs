@@ -217,8 +217,8 @@ namespace Privivia.ObdeRex.Controls
 
             // Normalise accelerometer
 	   		var normal = Math.Sqrt(accX * accX + accY * accY + accZ * accZ);
-            // A zero-length reading makes normal zero. The division then yields NaN, which
-            // persists in _sEq1.._sEq4 through every later integration.
+            // A zero-length reading has no direction, so the sample is skipped.
+            if (normal == 0.0) return;
             accX /= normal;
             accY /= normal;
             accZ /= normal;
@@ -246,6 +246,7 @@ namespace Privivia.ObdeRex.Controls
 
             // Normalise the gradient
 	        normal = Math.Sqrt(gradientO1 * gradientO1 + gradientO2 * gradientO2 + gradientO3 * gradientO3 + gradientO4 * gradientO4);
+	        if (normal == 0.0) normal = 1.0;
 	        gradientO1 /= normal;
 	        gradientO2 /= normal;
 	        gradientO3 /= normal;
@@ -305,14 +306,12 @@ namespace Privivia.ObdeRex.Controls
 			var twoQ2Bz = 2.0 * _bZ * _sEq2;                                                    // 2 * bZ * q2
 			var twoQ3Bz = 2.0 * _bZ * _sEq3;                                                    // 2 * bZ * q3
 			var twoQ4Bz = 2.0 * _bZ * _sEq4;                                                    // 2 * bZ * q4
-			var twoMx = 2.0 * magX;                                                             // 2 * magX (magnometer x)
-			var twoMy = 2.0 * magY;                                                             // 2 * magY (magnometer y)
-			var twoMz = 2.0 * magZ;                                                             // 2 * magZ (magnometer z)
 			var q1Q3 = _sEq1 * _sEq3;
 			var q2Q4 = _sEq2 * _sEq4;
 
 			// Normalise accelerometer
 	   		var normal = Math.Sqrt(accX * accX + accY * accY + accZ * accZ);
+	        if (normal == 0.0) return;
 	        accX /= normal;
 	        accY /= normal;
 	        accZ /= normal;
@@ -322,6 +321,9 @@ namespace Privivia.ObdeRex.Controls
 	        magX /= normal;
 	        magY /= normal;
 	        magZ /= normal;
+			var twoMx = 2.0 * magX;                                                             // 2 * magX (magnometer x)
+			var twoMy = 2.0 * magY;                                                             // 2 * magY (magnometer y)
+			var twoMz = 2.0 * magZ;                                                             // 2 * magZ (magnometer z)
 
 			// Compute the objective function and Jacobian
 			var f1 = twoQ2 * _sEq4 - twoQ1 * _sEq3 - accX;
@@ -357,6 +359,7 @@ namespace Privivia.ObdeRex.Controls
 
 			// Normalise the gradient to estimate direction of the gyroscope error
             normal = Math.Sqrt(gradientO1 * gradientO1 + gradientO2 * gradientO2 + gradientO3 * gradientO3 + gradientO4 * gradientO4);  
+	        if (normal == 0.0) normal = 1.0;
 	        gradientO1 /= normal;
 	        gradientO2 /= normal;
 	        gradientO3 /= normal;
@@ -591,7 +594,7 @@ namespace Privivia.ObdeRex.Controls
             distZ += velZ * _deltaT;
 
             var roll = Math.Atan2(2 * mEq3 * mEq4 - 2 * mEq1 * mEq2, 2 * mEq1 * mEq1 + 2 * mEq4 * mEq4 - 1);            			// eqn. 11
-            var pitch = -Math.Asin(2 * mEq2 * mEq3 - 2 * mEq1 * mEq3);															// eqn. 12
+            var pitch = -Math.Asin(2 * mEq2 * mEq4 + 2 * mEq1 * mEq3);															// eqn. 12
             var yaw = Math.Atan2(2 * mEq2 * mEq3 - 2 * mEq1 * mEq4, 2 * mEq1 * mEq1 + 2 * mEq2 * mEq2 - 1);            			// eqn. 13
             // Unlike yaw above, this uses the absolute estimate, so Reset does not zero it.
             var yaw1 = Math.Atan2(2 * _sEq2 * _sEq3 - 2 * _sEq1 * _sEq4, 2 * _sEq1 * _sEq1 + 2 * _sEq2 * _sEq2 - 1);      			// eqn. 13
@@ -709,9 +712,9 @@ namespace Privivia.ObdeRex.Controls
 			_txtAccZTrue.Text = String.Format("{0:0.00}", Flz);
 
 			// Shown in rad/s, since SetRealTimeValue converts from degrees.
-			_txtGyrX.Text = String.Format("{0:0.00}", (_gyr[0] - _wBx));
-            _txtGyrY.Text = String.Format("{0:0.00}", (_gyr[1] - _wBy));
-            _txtGyrZ.Text = String.Format("{0:0.00}", (_gyr[2] - _wBz));
+			_txtGyrX.Text = String.Format("{0:0.00}", _gyr[0]);
+            _txtGyrY.Text = String.Format("{0:0.00}", _gyr[1]);
+            _txtGyrZ.Text = String.Format("{0:0.00}", _gyr[2]);
 
             _txtMagX.Text = String.Format("{0:0.00}", _mag[0]);
             _txtMagY.Text = String.Format("{0:0.00}", _mag[1]);

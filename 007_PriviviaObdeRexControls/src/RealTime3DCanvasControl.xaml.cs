@@ -42,8 +42,8 @@ namespace Privivia.ObdeRex.Controls
         /// </summary>
         private double _deltaT = 0.005;
         /// <summary>
-        /// Gyroscope bias estimate, changed only by FilterMems; it starts at zero and RefreshChart
-        /// subtracts it from the displayed rates.
+        /// Gyroscope bias estimate, changed only by FilterMems; it starts at zero and FilterMems
+        /// subtracts it from the rates it stores for display.
         /// </summary>
         private double _wBx, _wBy, _wBz;
         /// <summary>
@@ -226,6 +226,7 @@ namespace Privivia.ObdeRex.Controls
             // Only direction matters to the error, so the vector is scaled to length 1; e.g. (0,
             // 0, 2) becomes (0, 0, 1).
             var norm = Math.Sqrt(accX*accX + accY*accY + accZ*accZ);
+            if (norm == 0.0) return;
             accX /= norm;
             accY /= norm;
             accZ /= norm;
@@ -253,6 +254,7 @@ namespace Privivia.ObdeRex.Controls
             // Scaling the gradient to unit length means _beta alone sets how far one step
             // corrects, whatever the size of the error.
             norm = Math.Sqrt(j8*j8 + j6*j6 + j7*j7 + j5*j5);
+            if (norm == 0.0) norm = 1.0;
             j8 /= norm;
             j6 /= norm;
             j7 /= norm;
@@ -309,13 +311,11 @@ namespace Privivia.ObdeRex.Controls
             double twob_zSEq2 = 2.0f * _bZ * _sEq2;
             double twob_zSEq3 = 2.0f * _bZ * _sEq3;
             double twob_zSEq4 = 2.0f * _bZ * _sEq4;
-            var twoMx = 2*magX;
-            var twoMy = 2*magY;
-            var twoMz = 2*magZ;
             double SEq_1SEq_3 = _sEq1 * _sEq3;
             double SEq_2SEq_4 = _sEq2 * _sEq4;
 
             double norm = Math.Sqrt(accX * accX + accY * accY + accZ * accZ);
+            if (norm == 0.0) return;
             accX /= norm;
             accY /= norm;
             accZ /= norm;
@@ -323,6 +323,9 @@ namespace Privivia.ObdeRex.Controls
             magX /= norm;
             magY /= norm;
             magZ /= norm;
+            var twoMx = 2*magX;
+            var twoMy = 2*magY;
+            var twoMz = 2*magZ;
 
             double f1 = twoSEq2*_sEq4 - twoSEq1*_sEq3 - accX;
             double f2 = twoSEq1*_sEq2 + twoSEq3*_sEq4 - accY;
@@ -355,6 +358,7 @@ namespace Privivia.ObdeRex.Controls
             var j7 = j12or23 * f2 - j33 * f3 - j13or22 * f1 - j43 * f4 + j53 * f5 + j63 * f6;
             var j5 = j14or21 * f1 + j11or24 * f2 - j44 * f4 - j54 * f5 + j64 * f6;
             norm = Math.Sqrt(j8 * j8 + j6 * j6 + j7 * j7 + j5 * j5);
+            if (norm == 0.0) norm = 1.0;
             j8 /= norm;
             j6 /= norm;
             j7 /= norm;
@@ -611,7 +615,7 @@ namespace Privivia.ObdeRex.Controls
             // Angles of the relative rotation n, so they follow Reset. eulX and eulZ come from
             // Atan2 and span ±180°, while eulY comes from Asin and spans only ±90°; at identity
             // all three are 0.
-            var eulY = -Math.Asin(2 * n2 * n3 - 2 * n1 * n3);
+            var eulY = -Math.Asin(2 * n2 * n4 + 2 * n1 * n3);
             var eulZ = Math.Atan2(2 * n2 * n3 - 2 * n1 * n4, 2 * n1 * n1 + 2 * n2 * n2 - 1);
 
             // Yaw and the angles below use the current estimate and its gravity vector directly,
@@ -730,10 +734,10 @@ namespace Privivia.ObdeRex.Controls
             _txtAccXTrue.Text = string.Format("{0:0.00}", accX);
             _txtAccYTrue.Text = string.Format("{0:0.00}", accY);
             _txtAccZTrue.Text = string.Format("{0:0.00}", accZ);
-            // _wBx.._wBz are zero until FilterMems changes them, so the rates are shown as stored.
-            _txtGyrX.Text = string.Format("{0:0.00}", _gyr[0] - _wBx);
-            _txtGyrY.Text = string.Format("{0:0.00}", _gyr[1] - _wBy);
-            _txtGyrZ.Text = string.Format("{0:0.00}", _gyr[2] - _wBz);
+            // FilterMems stores rates with its bias already removed, so the rates are shown as stored.
+            _txtGyrX.Text = string.Format("{0:0.00}", _gyr[0]);
+            _txtGyrY.Text = string.Format("{0:0.00}", _gyr[1]);
+            _txtGyrZ.Text = string.Format("{0:0.00}", _gyr[2]);
             _txtMagX.Text = string.Format("{0:0.00}", _mag[0]);
             _txtMagY.Text = string.Format("{0:0.00}", _mag[1]);
             _txtMagZ.Text = string.Format("{0:0.00}", _mag[2]);
