@@ -90,7 +90,11 @@ namespace Privivia.ObdeRex.Controls
 
             var userWeight = test.UsedWeight;
 
-            Age = (DateTime.Today.Year - test.Person.BirthDate.Year).ToString(CultureInfo.InvariantCulture);
+            var birthDate = test.Person.BirthDate;
+            var age = DateTime.Today.Year - birthDate.Year;
+            if (birthDate.Date > DateTime.Today.AddYears(-age))
+                age--;
+            Age = age.ToString(CultureInfo.InvariantCulture);
             PersonName = test.Person.Name;
             Gender = test.Person.Gender;
             BodyWeight = userWeight.ToString("F2");
