@@ -621,7 +621,7 @@ namespace Privivia.ObdeRex.Controls
         {
             // When several series match both name and id, the last one wins. X values may arrive
             // out of order because AddSeriesPrivate sets AcceptsUnsortedData.
-            var series = new XyDataSeriesExt<double, double>();
+            XyDataSeriesExt<double, double> series = null;
 
             foreach (var model in this.ChartSeries.Where(model => model.DataSeries is XyDataSeriesExt<double, double> && model.DataSeries.SeriesName == seriesName
                                                                   && (model.DataSeries as XyDataSeriesExt<double, double>).SeriesId == seriesId))
@@ -1162,13 +1162,13 @@ namespace Privivia.ObdeRex.Controls
                             else
                             {
                                 var found = 0.0;
-                                var foundDfinal = 0.0;
+                                var foundDfinal = -1.0;
                                 // Picks the rollover X value whose screen X is nearest the last
                                 // mouse X recorded by MouseMove, skipping points whose X value is
                                 // 0. Both sides of the comparison are pixels, not data units.
                                 foreach (var seriesInfo in rollover.SeriesData.SeriesInfo.Where(t => (double)t.XValue != 0))
                                 {
-                                    if (foundDfinal == 0)
+                                    if (foundDfinal < 0)
                                     {
                                         found = (double)seriesInfo.XValue;
                                         foundDfinal = System.Math.Abs(seriesInfo.XyCoordinate.X - this._mouseXValue);
@@ -1210,10 +1210,10 @@ namespace Privivia.ObdeRex.Controls
                             else
                             {
                                 double found = 0.0;
-                                double foundDeltaX = 0.0;
+                                double foundDeltaX = -1.0;
                                 foreach (var seriesInfo in rollover.SeriesData.SeriesInfo.Where(t => (double)t.XValue != 0))
                                 {
-                                    if (foundDeltaX == 0)
+                                    if (foundDeltaX < 0)
                                     {
                                         found = (double)seriesInfo.XValue;
                                         foundDeltaX = System.Math.Abs(seriesInfo.XyCoordinate.X - this._mouseXValue);
@@ -1440,7 +1440,13 @@ namespace Privivia.ObdeRex.Controls
         {
             while (this._seriesCollectionChanging)
             {
-                Task.Delay(50);
+                Task.Delay(50).Wait();
+            }
+
+            if (!this.Chart.Dispatcher.CheckAccess())
+            {
+                this.Chart.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.Command(command, parameters)));
+                return;
             }
 
             lock (_seriesLocker)

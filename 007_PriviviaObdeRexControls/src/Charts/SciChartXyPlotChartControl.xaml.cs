@@ -1949,6 +1949,14 @@ namespace Privivia.ObdeRex.Controls.Charts
                 }
             }
 
+            // Off the UI thread the command runs on it, so no thread holds the shared lock while
+            // it waits on the dispatcher.
+            if (!Chart.Dispatcher.CheckAccess())
+            {
+                Chart.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => Command(command, parameters)));
+                return;
+            }
+
             lock (_seriesLocker)
             {
                 switch (command)
