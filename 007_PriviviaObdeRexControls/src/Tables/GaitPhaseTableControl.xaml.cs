@@ -100,10 +100,11 @@ namespace Privivia.ObdeRex.Controls.Tables
 
             //PersonInfo
             float bodyWeight = test.UsedWeight;
-            // Age is the difference of calendar years only, so it reads one year high until this
-            // year's birthday has passed.
+            // Age counts whole years, one less until this year's birthday has passed.
             Age =
-                (DateTime.Today.Year - test.Person.BirthDate.Year).ToString(
+                (DateTime.Today.Year - test.Person.BirthDate.Year -
+                 (DateTime.Today.Month < test.Person.BirthDate.Month ||
+                  (DateTime.Today.Month == test.Person.BirthDate.Month && DateTime.Today.Day < test.Person.BirthDate.Day) ? 1 : 0)).ToString(
                     System.Globalization.CultureInfo.InvariantCulture);
             PersonName = test.Person.Name;
             Gender = test.Person.Gender;
