@@ -38,7 +38,7 @@ namespace Privivia.ObdeRex.Controls
         /// </summary>
         protected override void UpdateTableData(ITestBase data)
         {
-            dataTable.Clear();
+            dataTable?.Clear();
             BuildTable();
         }
 

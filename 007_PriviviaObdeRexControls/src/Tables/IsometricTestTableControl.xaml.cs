@@ -64,7 +64,7 @@ namespace Privivia.ObdeRex.Controls.Tables
             {
                 case "Fixed":
                     string from = test.ProtocolStep.Template.GetProperty("RfdFrom");
-                    string to = test.ProtocolStep.Template.GetProperty("rfdTo");
+                    string to = test.ProtocolStep.Template.GetProperty("RfdTo");
                     Percent = from + " - " + to;
                     break;
                 case "Max":
@@ -120,7 +120,10 @@ namespace Privivia.ObdeRex.Controls.Tables
         /// </summary>
         protected override void UpdateTableData(ITestBase data)
         {
-            DataTable.Clear();
+            if (DataTable != null)
+            {
+                DataTable.Clear();
+            }
             BuildTable();
         }
 

@@ -73,7 +73,7 @@ namespace Privivia.ObdeRex.Controls.Tables
     /// </summary>
     protected override void UpdateTableData(ITestBase data)
     {
-      _dataTable.Clear();
+      _dataTable?.Clear();
       BuildTable();
     }
     protected virtual void NotifyOnPropertyChanged(string propertyName = null)
