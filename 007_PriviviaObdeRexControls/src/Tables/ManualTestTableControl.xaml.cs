@@ -69,8 +69,11 @@ namespace Privivia.ObdeRex.Controls.Tables
             if (manualTest == null || manualTest.Results.Count == 0) return;
 
             var weight = manualTest.UsedWeight;
-            // Age compares years only, not month and day.
-            Age = (DateTime.Today.Year - manualTest.Person.BirthDate.Year).ToString(CultureInfo.InvariantCulture);
+            // Age counts whole years, taking month and day into account.
+            var birthDate = manualTest.Person.BirthDate;
+            var age = DateTime.Today.Year - birthDate.Year;
+            if (birthDate.Date > DateTime.Today.AddYears(-age)) age--;
+            Age = age.ToString(CultureInfo.InvariantCulture);
             PersonName = manualTest.Person.Name;
             Gender = manualTest.Person.Gender;
             BodyWeight = weight.ToString("F2");
