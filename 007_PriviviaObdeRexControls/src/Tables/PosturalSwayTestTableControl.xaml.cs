@@ -82,8 +82,11 @@ namespace Privivia.ObdeRex.Controls.Tables
             if (posturalSwayTest == null || posturalSwayTest.Results.Count == 0) return;
 
             var weight = posturalSwayTest.UsedWeight;
-            // Age compares years only, not month and day.
-            Age = (DateTime.Today.Year - posturalSwayTest.Person.BirthDate.Year).ToString(CultureInfo.InvariantCulture);
+            // Age counts full years, taking month and day into account.
+            var birthDate = posturalSwayTest.Person.BirthDate;
+            var age = DateTime.Today.Year - birthDate.Year;
+            if (birthDate.Date > DateTime.Today.AddYears(-age)) age--;
+            Age = age.ToString(CultureInfo.InvariantCulture);
             PersonName = posturalSwayTest.Person.Name;
             Gender = posturalSwayTest.Person.Gender;
             BodyWeight = weight.ToString("F2");
