@@ -126,9 +126,13 @@ namespace Privivia.ObdeRex.Controls.Tables
 
       var bodyWeight = runningEconomTest.UsedWeight;
 
-      // Age counts calendar years only: birth year taken from the current year, without checking
-      // whether the birthday has passed.
-      Age = (DateTime.Today.Year - runningEconomTest.Person.BirthDate.Year).ToString(CultureInfo.InvariantCulture);
+      // Age counts full years: birth year taken from the current year, less one if this year's
+      // birthday has not yet passed.
+      var birthDate = runningEconomTest.Person.BirthDate;
+      Age = (DateTime.Today.Year - birthDate.Year
+        - ((DateTime.Today.Month < birthDate.Month ||
+            (DateTime.Today.Month == birthDate.Month && DateTime.Today.Day < birthDate.Day)) ? 1 : 0))
+        .ToString(CultureInfo.InvariantCulture);
       PersonName = runningEconomTest.Person.Name;
       Gender = runningEconomTest.Person.Gender;
       BodyWeight = bodyWeight.ToString("F2");
