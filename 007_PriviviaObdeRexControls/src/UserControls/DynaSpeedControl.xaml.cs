@@ -381,6 +381,7 @@ namespace Privivia.ObdeRex.Controls.UserControls
                                 StartButtonBlinking = false;
                             }
                             _dynaIsPaused = value == 1;
+                            OnDynaPauseModeChanged();
                             return;
                         }
                         case DfgStatus.Raspberry.DynaWarning:
