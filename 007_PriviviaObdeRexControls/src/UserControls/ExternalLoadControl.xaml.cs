@@ -206,9 +206,10 @@ namespace Privivia.ObdeRex.Controls.UserControls
 	            // ignored, and the previous step is kept.
 	            _protocolStep = (TemplateProtocolStep)value;
 
-				_testCondition = _protocolStep.Template.Condition.TestConditionId;
+				_testCondition = _protocolStep.Template.Condition != null ? _protocolStep.Template.Condition.TestConditionId : default(TestConditionCode);
 
                 var template = _protocolStep.Template;
+                _minimum = 0f;
 
 
                 #region switching between controls
@@ -417,8 +418,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
             get { return _test; }
             set
             {
-                // Releasing the test unhooks its change handler before the reference is replaced.
-                if (value == null && _test != null) {
+                // Releasing or replacing the test unhooks its change handler before the reference is replaced.
+                if (_test != null && _test != value) {
                     _test.PropertyChanged -= TestOnPropertyChanged;
                 }
 
@@ -538,8 +539,9 @@ namespace Privivia.ObdeRex.Controls.UserControls
             set
             {
                 var visibility = value ? Visibility.Visible : Visibility.Collapsed;
-                _eccentricKgIsVisible = visibility;
-                _eccentricPercentIsVisible = visibility;
+                EccentricKgIsVisible = visibility;
+                EccentricPercentIsVisible = visibility;
+                NotifyOnPropertyChanged();
             }
         }
 
