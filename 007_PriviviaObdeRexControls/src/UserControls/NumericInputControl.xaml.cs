@@ -238,9 +238,10 @@ namespace Privivia.ObdeRex.Controls.UserControls
                 {
                     // i.e. display is empty
                     string result;
-                    // A single remaining character falls back to "0" instead of an empty display,
-                    // which the later Last() calls could not handle.
-                    if (Result.Length == 1)
+                    // A single remaining character, or one digit after a minus sign, falls back to "0"
+                    // instead of an empty display (which the later Last() calls could not handle) or a
+                    // bare "-".
+                    if (Result.Length == 1 || (Result.Length == 2 && Result[0] == '-'))
                     {
                         // symbolize as no value entered; 
                         result = "0";
