@@ -138,10 +138,10 @@ namespace Privivia.ObdeRex.Sensors
                 e.ShouldPlot = true;
                 e.ShouldSave = true;
 
-                // Leaves the whole packet, yet the first sample's distance is already stored for
+                // Skips sending this sample, yet its distance is already stored for
                 // ZeroSet().
                 if (SkipDataSending)
-                    return;
+                    continue;
 
                 OnDataReceived(e);
             }

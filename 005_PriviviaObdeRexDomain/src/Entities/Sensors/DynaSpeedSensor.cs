@@ -51,8 +51,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
         public float SafetyDistance { get; private set; }
 
         /// <summary>
-        /// When true, ProcessData returns before raising the first point, so no data from a packet
-        /// reaches listeners.
+        /// When true, ProcessData raises no point, so no data from a packet reaches listeners.
         /// </summary>
         public bool SkipDataSending { get; set; }
 
@@ -242,11 +241,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                 nextTimestamp += data[4] / 10;
                 e.ShouldPlot = true;
                 e.ShouldSave = true;
-                // This leaves the whole method, so the remaining points of the packet are dropped
-                // too.
+                // Skips raising this point, yet its raw distance is already stored for ZeroSet().
                 if (SkipDataSending)
                 {
-                    return;
+                    continue;
                 }
 
                 OnDataReceived(e);
