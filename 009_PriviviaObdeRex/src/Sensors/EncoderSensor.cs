@@ -184,6 +184,8 @@ namespace Privivia.ObdeRex.Sensors
         {
             _sampleCount = 0;
             _currentPosition = 0;
+            _previousPosition = 0;
+            _previousTimestamp = 0;
         }
     }
 }
