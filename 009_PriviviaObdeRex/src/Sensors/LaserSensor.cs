@@ -35,7 +35,7 @@ namespace Privivia.ObdeRex.Sensors
 
         public int SetOffset()
         {
-            if (_offset > 0)
+            if (_offset != 0)
             {
                 // _distance already has the old offset subtracted, so adding it back gives the raw
                 // reading: offset 500 and raw 1700 give _distance 1200, new offset 1700, returned
@@ -59,7 +59,7 @@ namespace Privivia.ObdeRex.Sensors
 
             for (int i = 0; i < data[7]; i++)
             {
-                var distance = BitConverter.ToInt32(data, i + 8) - _offset;
+                var distance = BitConverter.ToInt32(data, 8 + i * 4) - _offset;
 
                 // Example: 1200 after 1180 with timestamps 4 apart gives 5; after Reset the
                 // previous distance is 0.
