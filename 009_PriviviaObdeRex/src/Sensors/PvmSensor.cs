@@ -157,7 +157,7 @@ namespace Privivia.ObdeRex.Sensors
 
                             // The offset is computed inside this same call, so the accTotal
                             // already computed for this packet still used the old offset.
-                            if (_calibCounter == 399)
+                            if (_calibCounter == 400)
                                 SetOffsetImu();
                         }
 
