@@ -72,6 +72,7 @@ namespace Privivia.ObdeRex.Units
 
         public void EraseFlash()
         {
+            this.Erased = false;
             this.Send(18, (byte[])null);
         }
 
@@ -106,6 +107,7 @@ namespace Privivia.ObdeRex.Units
             if (this._internalTimer.Enabled)
                 return;
             this.StopRequestingStatus = false;
+            this._internalTimer.AutoReset = true;
             this._internalTimer.Start();
         }
 
