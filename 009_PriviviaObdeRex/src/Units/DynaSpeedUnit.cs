@@ -326,17 +326,20 @@ namespace Privivia.ObdeRex.Units
                 if (_devStat1 == 0 && _devStat2 == 0 && !_dynaBootModeChecked && !_dynaVersionChecked &&
                     !_raspbarryStatusTimer.Enabled)
                 {
-                    _raspbarryStatusTimer.Elapsed += (sender, args) =>
-                    {
-                        if (this._devStat1 == 0 && _devStat2 == 0 && !_dynaBootModeChecked && !_dynaVersionChecked)
-                        {
-                            var message = new MessageForNetProxy(MessageActions.DynaBootMode, new object[] { this, (int)_devStat2.Value });
-                            IoC.Get<IEventAggregator>().Publish(message);
-                        }
-                    };
+                    _raspbarryStatusTimer.Elapsed -= OnRaspbarryStatusTimerElapsed;
+                    _raspbarryStatusTimer.Elapsed += OnRaspbarryStatusTimerElapsed;
 
                     _raspbarryStatusTimer.Start();
                 }
+            }
+        }
+
+        private void OnRaspbarryStatusTimerElapsed(object sender, ElapsedEventArgs args)
+        {
+            if (this._devStat1 == 0 && _devStat2 == 0 && !_dynaBootModeChecked && !_dynaVersionChecked)
+            {
+                var message = new MessageForNetProxy(MessageActions.DynaBootMode, new object[] { this, (int)_devStat2.Value });
+                IoC.Get<IEventAggregator>().Publish(message);
             }
         }
 
