@@ -39,8 +39,9 @@ namespace Privivia.ObdeRex.Units
 
         protected override bool ProcessData(byte[] data)
         {
-            // 10000 divided by byte 6, so 50 gives 200. No zero check is made.
-            SampleRate = 10000/data[6];
+            // 10000 divided by byte 6, so 50 gives 200; a zero leaves the rate as it was.
+            if (data[6] != 0)
+                SampleRate = 10000/data[6];
             Sensors[0].ProcessData(data);
 
             return true;

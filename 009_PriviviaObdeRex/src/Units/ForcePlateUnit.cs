@@ -102,7 +102,10 @@ namespace Privivia.ObdeRex.Units
         {
             // Frame byte 6 divides 10000, so 50 gives 200. The whole frame goes to the single
             // sensor.
-            SampleRate = 10000 / data[6];
+            if (data[6] != 0)
+            {
+                SampleRate = 10000 / data[6];
+            }
             Sensors[0].ProcessData(data);
 
             return true;

@@ -231,10 +231,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         {
             try
             {
-                // Byte 6 is a divisor of 10000, so 50 gives 200 and 10 gives 1000. A zero byte
-                // throws, the catch below logs it, the packet is dropped and true is still
-                // returned.
-                SampleRate = 10000 / data[6];
+                // Byte 6 is a divisor of 10000, so 50 gives 200 and 10 gives 1000; a zero leaves
+                // the rate as it was.
+                if (data[6] != 0)
+                    SampleRate = 10000 / data[6];
 
                 if (_dualSensorForcePlate)
                 {
