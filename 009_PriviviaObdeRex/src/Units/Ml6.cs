@@ -735,14 +735,15 @@ namespace Privivia.ObdeRex.Units
 
         private void SetAddress()
         {
-            // Picks the highest address among units of the same MseId on this port, or 1 when
-            // there are none, and sends it with command 6.
+            // Picks one above the highest address among units of the same MseId on this port, or 1
+            // when there are none, and sends it with command 6.
             var units = MlSocket.Units.Values.Where(t => t.UnitType.MseId == UnitType.MseId && t.Port == Port).ToList();
-            var address = units.Any() ? units.Max(t => t.Address) : (byte)1;
+            var address = units.Any() ? (byte)(units.Max(t => t.Address) + 1) : (byte)1;
             var data = new byte[2];
             data[0] = 0;
             data[1] = address;
             Send(6, data);
+            Address = address;
         }
 
         /// <summary>

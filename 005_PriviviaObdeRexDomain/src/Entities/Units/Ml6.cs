@@ -959,8 +959,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 DefaultTransferRate = UnitType.DefaultTransferRate;
                 DefaultRecording = UnitType.DefaultRecording;
 
-                // A unit with address 0 is sent an address request through SetAddress, but this
-                // registration still continues with address 0.
+                // A unit with address 0 is sent an address through SetAddress, which also takes it
+                // as this unit's Address.
                 if (Address == 0) SetAddress();
 
                 var unit = Find(UnitType, data);
@@ -1574,8 +1574,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         }
 
         /// <summary>
-        /// Sends command 6 with 0 and the highest address among units sharing this MseId and port,
-        /// or 1 when there are none. For example, addresses 2 and 4 give the payload 0, 4.
+        /// Sends command 6 with 0 and one above the highest address among units sharing this MseId
+        /// and port, or 1 when there are none. For example, addresses 2 and 4 give the payload 0, 5.
         /// </summary>
         private void SetAddress()
         {
@@ -1583,12 +1583,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
             var data = new byte[2];
 
-            var highestAddress = units.Any() ? units.Max(t => t.Address) : (byte) 1;
+            var highestAddress = units.Any() ? (byte) (units.Max(t => t.Address) + 1) : (byte) 1;
 
             data[0] = 0;
             data[1] = highestAddress;
 
             Send((byte) 6, data);
+            Address = highestAddress;
         }
 
         #endregion Private methods

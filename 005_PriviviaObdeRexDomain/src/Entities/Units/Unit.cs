@@ -2266,8 +2266,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         }
 
         /// <summary>
-        /// Considers units on the same socket with the same MseId and Port. The highest Address
-        /// among them is sent unchanged (addresses 1 and 3 give 3), or 1 when there are none. The
+        /// Considers units on the same socket with the same MseId and Port. One above the highest
+        /// Address among them is sent (addresses 1 and 3 give 4), or 1 when there are none. The
         /// command goes out through the unit's own Send with payload 0 and the address.
         /// </summary>
         private static void SetAddress(Unit unit)
@@ -2276,10 +2276,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 .Where(t => t.UnitType.MseId == unit.UnitType.MseId && t.Port == unit.Port).ToList();
 
             var address = new byte[2];
-            byte newAddress = units.Any() ? units.Max(t => t.Address) : (byte) 0x01;
+            byte newAddress = units.Any() ? (byte) (units.Max(t => t.Address) + 1) : (byte) 0x01;
             address[0] = 0x00;
             address[1] = newAddress;
             unit.Send((int) Command.Address, address);
+            unit.Address = newAddress;
         }
 
         /// <summary>
