@@ -7,6 +7,7 @@ using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Xunit;
 
@@ -85,6 +86,15 @@ namespace Privivia.ObdeRex.Tests.Calc
 
             var stored = await Lab.Restarted(test);
             Assert.Equal(2, Assert.Single(IoC.Get<IAppDataManager>().GetTestData(stored)).RawData.Count);
+        }
+
+        [Fact]
+        public void StrongCellsShowAFullLinkNotMore()
+        {
+            Lab.Services();
+            // Both readings above 69, the top of the scale, with no floor received yet.
+            var cell = new PhotocellUnit { DevStat1 = 80, DevStat2 = 75 };
+            Assert.Equal((byte)100, cell.Rssi);
         }
     }
 }

@@ -96,8 +96,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 // floor 10 with readings 50 and 40 gives (40 - 10) * 100 / 59 = 50.
                 var level = rssi - this._rssiLevel;
                 level *= 100;
-                level /= 69 - this._rssiLevel;
-                byte? rssiLevel = (byte)level;
+                level = this._rssiLevel < 69 ? level / (69 - this._rssiLevel) : (level > 0 ? 100 : 0);
+                byte? rssiLevel = (byte)Math.Min(level.Value, 100);
 
                 if (rssiLevel == null)
                 {
