@@ -151,7 +151,8 @@ namespace Privivia.ObdeRex.Units
                             // The width solved from amplitude and level must be one of Sizes.
                             // Otherwise the nearest size is taken, with ties going to the later
                             // entry, and amplitude is recomputed for it. For example, amplitude
-                            // 100 and level 3 give 25, which snaps to 12.5 and gives amplitude 50.
+                            // 100 and level 3.5 give about 17.68, which snaps to 12.5 and gives
+                            // amplitude 70.71.
                             var size = (float)(2 * amplitude / Math.Pow(2, level));
                             if (Sizes.Contains(size))
                             {
@@ -183,8 +184,8 @@ namespace Privivia.ObdeRex.Units
                             {
                                 width = Sizes.Aggregate((x, y) => Math.Abs(x - size) < Math.Abs(y - size) ? x : y);
                                 // With fix Amplitude the recursion keeps amplitude and recomputes
-                                // level. For example, amplitude 100 and level 3 snap width to 12.5
-                                // and move level to 4.
+                                // level. For example, amplitude 100 and level 3.5 snap width to
+                                // 12.5 and move level to 4.
                                 Calculate(ref width, ref amplitude, ref level, "TargetSize", fix);
                             }
                             break;
@@ -196,6 +197,6 @@ namespace Privivia.ObdeRex.Units
         /// <summary>
         /// Widths that Calculate may snap to.
         /// </summary>
-        private static readonly List<float> Sizes = new List<float> { 0f, 6.25f, 12.5f, 50f, 75f, 100f };
+        private static readonly List<float> Sizes = new List<float> { 6.25f, 12.5f, 25f, 50f, 75f, 100f };
     }
 }

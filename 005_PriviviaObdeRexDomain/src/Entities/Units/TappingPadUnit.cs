@@ -25,7 +25,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// level; when a value is equally far from two entries, the later, larger one wins, so
         /// 9.375 becomes 12.5.
         /// </summary>
-        private static readonly List<float> Sizes = new List<float> {0, 6.25f, 12.5f, 25, 50, 75, 100};
+        private static readonly List<float> Sizes = new List<float> {6.25f, 12.5f, 25, 50, 75, 100};
 
         private readonly byte[] _channelData = new byte[13];
 
