@@ -85,10 +85,14 @@ namespace UninstallPrevious {
             {
                 foreach (RegistryKey kn in key.GetSubKeyNames().Select(keyName => key.OpenSubKey(keyName)))
                 {
-                    displayName = kn.GetValue("DisplayName") as string;
-                    if (displayName != null && displayName.Contains(c_name))
+                    using (kn)
                     {
-                        return true;
+                        displayName = kn.GetValue("DisplayName") as string;
+                        if (displayName != null && displayName.Contains(c_name))
+                        {
+                            key.Close();
+                            return true;
+                        }
                     }
                 }
                 key.Close();
@@ -102,10 +106,14 @@ namespace UninstallPrevious {
             {
                 foreach (RegistryKey kn in key.GetSubKeyNames().Select(keyName => key.OpenSubKey(keyName)))
                 {
-                    displayName = kn.GetValue("DisplayName") as string;
-                    if (displayName != null && displayName.Contains(c_name))
+                    using (kn)
                     {
-                        return true;
+                        displayName = kn.GetValue("DisplayName") as string;
+                        if (displayName != null && displayName.Contains(c_name))
+                        {
+                            key.Close();
+                            return true;
+                        }
                     }
                 }
                 key.Close();
