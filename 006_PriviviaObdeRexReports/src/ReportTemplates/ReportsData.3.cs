@@ -152,7 +152,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                         // column.
                         var rawData = testMultiData.RawData.FirstOrDefault();
                         //check if RawData contains 3 or 4 items
-                        isL = rawData.Value.Length < 4;
+                        isL = rawData.Value == null || rawData.Value.Length < 4;
                         if (isL)
                         {
                             // With isL, both the primary single-unit streams and the primary

@@ -126,7 +126,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     // With fewer than 4 columns, the left and right curves come from the primary
                     // single-unit items. With 4 or more, the combined item alone serves every
                     // side.
-                    isUnilateralData = par.Value.Length < 4;
+                    isUnilateralData = par.Value == null || par.Value.Length < 4;
 
                     if (isUnilateralData)
                     {

@@ -133,7 +133,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 						// example 3, marks the data as single-combined; such data holds no
 						// separate side columns, so per-side data comes from the individual
 						// primary units.
-						combinedSingle = firstArrayData.Value.Length < 4;
+						combinedSingle = firstArrayData.Value == null || firstArrayData.Value.Length < 4;
 						if (combinedSingle)
 						{
 							// Collects both the primary individual units and the primary combined

@@ -122,9 +122,9 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                     ITestData tempUnitTestData = test.Data.FirstOrDefault(t => t.TemplateUnit == null && ((MultiTestData)t).CombinedTemplateUnit.IsPrimary);
                     var rowExample = tempUnitTestData.RawData.FirstOrDefault();
                     // The width of the combined item's first raw row picks the layout: fewer than
-                    // 4 values sets mx, where leg curves come from per-unit items instead of the
-                    // combined item.
-                    mx = rowExample.Value.Length < 4;
+                    // 4 values, or no row at all, sets mx, where leg curves come from per-unit
+                    // items instead of the combined item.
+                    mx = rowExample.Value == null || rowExample.Value.Length < 4;
 
                     if (mx)
                     {
