@@ -75,11 +75,7 @@ namespace Privivia.ObdeRex.Controls
             var bw = data.UsedWeight;
 
             // Age counts whole years; it goes up only once this year's birthday has been reached.
-            var today = DateTime.Today;
-            var age = today.Year - data.Person.BirthDate.Year;
-            if (data.Person.BirthDate.Date > today.AddYears(-age))
-                age--;
-            Age = age.ToString(CultureInfo.InvariantCulture);
+            Age = data.Person.Age.ToString(CultureInfo.InvariantCulture);
             PersonName = data.Person.Name;
             Gender = data.Person.Gender;
             BodyWeight = bw.ToString("F2");

@@ -90,11 +90,7 @@ namespace Privivia.ObdeRex.Controls
 
             var userWeight = test.UsedWeight;
 
-            var birthDate = test.Person.BirthDate;
-            var age = DateTime.Today.Year - birthDate.Year;
-            if (birthDate.Date > DateTime.Today.AddYears(-age))
-                age--;
-            Age = age.ToString(CultureInfo.InvariantCulture);
+            Age = test.Person.Age.ToString(CultureInfo.InvariantCulture);
             PersonName = test.Person.Name;
             Gender = test.Person.Gender;
             BodyWeight = userWeight.ToString("F2");

@@ -101,11 +101,7 @@ namespace Privivia.ObdeRex.Controls.Tables
             //PersonInfo
             float bodyWeight = test.UsedWeight;
             // Age counts whole years, one less until this year's birthday has passed.
-            Age =
-                (DateTime.Today.Year - test.Person.BirthDate.Year -
-                 (DateTime.Today.Month < test.Person.BirthDate.Month ||
-                  (DateTime.Today.Month == test.Person.BirthDate.Month && DateTime.Today.Day < test.Person.BirthDate.Day) ? 1 : 0)).ToString(
-                    System.Globalization.CultureInfo.InvariantCulture);
+            Age = test.Person.Age.ToString(System.Globalization.CultureInfo.InvariantCulture);
             PersonName = test.Person.Name;
             Gender = test.Person.Gender;
             BodyWeight = bodyWeight.ToString("F2");

@@ -70,10 +70,7 @@ namespace Privivia.ObdeRex.Controls.Tables
 
             var weight = manualTest.UsedWeight;
             // Age counts whole years, taking month and day into account.
-            var birthDate = manualTest.Person.BirthDate;
-            var age = DateTime.Today.Year - birthDate.Year;
-            if (birthDate.Date > DateTime.Today.AddYears(-age)) age--;
-            Age = age.ToString(CultureInfo.InvariantCulture);
+            Age = manualTest.Person.Age.ToString(CultureInfo.InvariantCulture);
             PersonName = manualTest.Person.Name;
             Gender = manualTest.Person.Gender;
             BodyWeight = weight.ToString("F2");

@@ -83,10 +83,7 @@ namespace Privivia.ObdeRex.Controls.Tables
 
             var weight = posturalSwayTest.UsedWeight;
             // Age counts full years, taking month and day into account.
-            var birthDate = posturalSwayTest.Person.BirthDate;
-            var age = DateTime.Today.Year - birthDate.Year;
-            if (birthDate.Date > DateTime.Today.AddYears(-age)) age--;
-            Age = age.ToString(CultureInfo.InvariantCulture);
+            Age = posturalSwayTest.Person.Age.ToString(CultureInfo.InvariantCulture);
             PersonName = posturalSwayTest.Person.Name;
             Gender = posturalSwayTest.Person.Gender;
             BodyWeight = weight.ToString("F2");

@@ -128,11 +128,7 @@ namespace Privivia.ObdeRex.Controls.Tables
 
       // Age counts full years: birth year taken from the current year, less one if this year's
       // birthday has not yet passed.
-      var birthDate = runningEconomTest.Person.BirthDate;
-      Age = (DateTime.Today.Year - birthDate.Year
-        - ((DateTime.Today.Month < birthDate.Month ||
-            (DateTime.Today.Month == birthDate.Month && DateTime.Today.Day < birthDate.Day)) ? 1 : 0))
-        .ToString(CultureInfo.InvariantCulture);
+      Age = runningEconomTest.Person.Age.ToString(CultureInfo.InvariantCulture);
       PersonName = runningEconomTest.Person.Name;
       Gender = runningEconomTest.Person.Gender;
       BodyWeight = bodyWeight.ToString("F2");
