@@ -237,35 +237,35 @@ namespace Privivia.ObdeRex.Controls
             var f2 = twoSEq1 * _sEq2 + twoSEq3 * _sEq4 - accY;
             var f3 = 1 - twoSEq2 * _sEq2 - twoSEq3 * _sEq3 - accZ;
 
-            // Jacobian entries 2q3, 2q4, 2q1 and 2q2, with 4q2 and 4q3 in the third row; j8, j6,
-            // j7 and j5 are the transposed Jacobian times the error, the gradient entries for q1,
+            // Jacobian entries 2q3, 2q4, 2q1 and 2q2, with 4q2 and 4q3 in the third row; gradient1 to
+            // gradient4 are the transposed Jacobian times the error, the gradient entries for q1,
             // q2, q3 and q4 in that order.
-            var w = twoSEq3;
-            var b = 2*_sEq4;
-            var z = twoSEq1;
-            var h = twoSEq2;
+            var j11or24 = twoSEq3;
+            var j12or23 = 2*_sEq4;
+            var j13or22 = twoSEq1;
+            var j14or21 = twoSEq2;
 
-            var y = 2 * h ;
-            var x = 2 * w;
-            var j8 = h * f2 - w * f1;
-            var j6 = b * f1 + z * f2 - y * f3;
-            var j7 = b * f2 - x * f3 - z * f1;
-            var j5 = h * f1 + w * f2;
+            var j32 = 2 * j14or21 ;
+            var j33 = 2 * j11or24;
+            var gradient1 = j14or21 * f2 - j11or24 * f1;
+            var gradient2 = j12or23 * f1 + j13or22 * f2 - j32 * f3;
+            var gradient3 = j12or23 * f2 - j33 * f3 - j13or22 * f1;
+            var gradient4 = j14or21 * f1 + j11or24 * f2;
             // Scaling the gradient to unit length means _beta alone sets how far one step
             // corrects, whatever the size of the error.
-            norm = Math.Sqrt(j8*j8 + j6*j6 + j7*j7 + j5*j5);
+            norm = Math.Sqrt(gradient1*gradient1 + gradient2*gradient2 + gradient3*gradient3 + gradient4*gradient4);
             if (norm == 0.0) norm = 1.0;
-            j8 /= norm;
-            j6 /= norm;
-            j7 /= norm;
-            j5 /= norm;
+            gradient1 /= norm;
+            gradient2 /= norm;
+            gradient3 /= norm;
+            gradient4 /= norm;
 
             // Subtracting the gradient moves the estimate toward the orientation whose predicted
             // gravity matches the measurement; each component pairs with its own rate term.
-            _sEq1 += (hatDot[0] - _beta*j8)*_deltaT;
-            _sEq2 += (hatDot[1] - _beta*j6)*_deltaT;
-            _sEq3 += (hatDot[2] - _beta*j7)*_deltaT;
-            _sEq4 += (hatDot[3] - _beta*j5)*_deltaT;
+            _sEq1 += (hatDot[0] - _beta*gradient1)*_deltaT;
+            _sEq2 += (hatDot[1] - _beta*gradient2)*_deltaT;
+            _sEq3 += (hatDot[2] - _beta*gradient3)*_deltaT;
+            _sEq4 += (hatDot[3] - _beta*gradient4)*_deltaT;
 
             // Euler integration lets the length drift away from 1; renormalizing keeps _sEq a
             // valid rotation for the formulas in RefreshChart.
@@ -353,22 +353,22 @@ namespace Privivia.ObdeRex.Controls
             var j63 = twob_xSEq1 - 2.0f * twob_zSEq3;
             var j64 = twob_xSEq2;
 
-            var j8 = j14or21 * f2 - j11or24 * f1 - j41 * f4 - j51 * f5 + j61 * f6;
-            var j6 = j12or23 * f1 + j13or22 * f2 - j32 * f3 + j42 * f4 + j52 * f5 + j62 * f6;
-            var j7 = j12or23 * f2 - j33 * f3 - j13or22 * f1 - j43 * f4 + j53 * f5 + j63 * f6;
-            var j5 = j14or21 * f1 + j11or24 * f2 - j44 * f4 - j54 * f5 + j64 * f6;
-            norm = Math.Sqrt(j8 * j8 + j6 * j6 + j7 * j7 + j5 * j5);
+            var gradient1 = j14or21 * f2 - j11or24 * f1 - j41 * f4 - j51 * f5 + j61 * f6;
+            var gradient2 = j12or23 * f1 + j13or22 * f2 - j32 * f3 + j42 * f4 + j52 * f5 + j62 * f6;
+            var gradient3 = j12or23 * f2 - j33 * f3 - j13or22 * f1 - j43 * f4 + j53 * f5 + j63 * f6;
+            var gradient4 = j14or21 * f1 + j11or24 * f2 - j44 * f4 - j54 * f5 + j64 * f6;
+            norm = Math.Sqrt(gradient1 * gradient1 + gradient2 * gradient2 + gradient3 * gradient3 + gradient4 * gradient4);
             if (norm == 0.0) norm = 1.0;
-            j8 /= norm;
-            j6 /= norm;
-            j7 /= norm;
-            j5 /= norm;
+            gradient1 /= norm;
+            gradient2 /= norm;
+            gradient3 /= norm;
+            gradient4 /= norm;
 
             // Twice conj(q) ⊗ gradient: the gradient expressed as an angular-rate error about each
             // axis.
-            var wErrX = twoSEq1 * j6 - twoSEq2 * j8 - twoSEq3 * j5 + twoSEq4 * j7;
-            var wErrY = twoSEq1 * j7 + twoSEq2 * j5 - twoSEq3 * j8 - twoSEq4 * j6;
-            var wErrZ = twoSEq1 * j5 - twoSEq2 * j7 + twoSEq3 * j6 - twoSEq4 * j8;
+            var wErrX = twoSEq1 * gradient2 - twoSEq2 * gradient1 - twoSEq3 * gradient4 + twoSEq4 * gradient3;
+            var wErrY = twoSEq1 * gradient3 + twoSEq2 * gradient4 - twoSEq3 * gradient1 - twoSEq4 * gradient2;
+            var wErrZ = twoSEq1 * gradient4 - twoSEq2 * gradient3 + twoSEq3 * gradient2 - twoSEq4 * gradient1;
 
             // The bias grows by error × _deltaT × _zeta per call; e.g. an error of 1 at 0.005 s
             // adds about 0.0000151 rad/s, so the bias follows only slow drift.
@@ -382,10 +382,10 @@ namespace Privivia.ObdeRex.Controls
             var hatDot2 = halfSEq1*gyrX + halfSEq3*gyrZ - halfSEq4*gyrY;
             var hatDot3 = halfSEq1*gyrY - halfSEq2*gyrZ + halfSEq4*gyrX;
             var hatDot4 = halfSEq1*gyrZ + halfSEq2*gyrY - halfSEq3*gyrX;
-            _sEq1 += (hatDot1 - _beta*j8)*_deltaT;
-            _sEq2 += (hatDot2 - _beta*j6)*_deltaT;
-            _sEq3 += (hatDot3 - _beta*j7)*_deltaT;
-            _sEq4 += (hatDot4 - _beta*j5)*_deltaT;
+            _sEq1 += (hatDot1 - _beta*gradient1)*_deltaT;
+            _sEq2 += (hatDot2 - _beta*gradient2)*_deltaT;
+            _sEq3 += (hatDot3 - _beta*gradient3)*_deltaT;
+            _sEq4 += (hatDot4 - _beta*gradient4)*_deltaT;
             norm = Math.Sqrt(_sEq1*_sEq1 + _sEq2*_sEq2 + _sEq3*_sEq3 + _sEq4*_sEq4);
             _sEq1 /= norm;
             _sEq2 /= norm;
