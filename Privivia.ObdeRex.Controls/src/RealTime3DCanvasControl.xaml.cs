@@ -399,20 +399,20 @@ namespace Privivia.ObdeRex.Controls
             SEq_2SEq_4 = _sEq2 * _sEq4;
 
             // Doubled magnetometer reading rotated by the updated estimate into the earth frame.
-            var gg = twoMx * (0.5 - _sEq3 * _sEq3 - _sEq4 * _sEq4) +
+            var hx = twoMx * (0.5 - _sEq3 * _sEq3 - _sEq4 * _sEq4) +
                            twoMy * (SEq_2SEq_3 - SEq_1SEq_4) +
                            twoMz * (SEq_2SEq_4 + SEq_1SEq_3);
 
-            var gg2 = twoMx * (SEq_2SEq_3 + SEq_1SEq_4) + twoMy * (0.5 - _sEq2 * _sEq2 - _sEq4 * _sEq4) +
+            var hy = twoMx * (SEq_2SEq_3 + SEq_1SEq_4) + twoMy * (0.5 - _sEq2 * _sEq2 - _sEq4 * _sEq4) +
                            twoMz * (SEq_3SEq_4 - SEq_1SEq_2);
 
-            var gg3 = twoMx * (SEq_2SEq_4 - SEq_1SEq_3) + twoMy * (SEq_3SEq_4 + SEq_1SEq_2) +
+            var hz = twoMx * (SEq_2SEq_4 - SEq_1SEq_3) + twoMy * (SEq_3SEq_4 + SEq_1SEq_2) +
                            twoMz * (0.5 - _sEq2 * _sEq2 - _sEq3 * _sEq3);
 
             // The horizontal part goes to _bX alone, so the reference has no y component; the next
             // call compares against it.
-            _bX = Math.Sqrt(gg * gg + gg2 * gg2);
-            _bZ = gg3;
+            _bX = Math.Sqrt(hx * hx + hy * hy);
+            _bZ = hz;
             _acc[0] = accX;
             _acc[1] = accY;
             _acc[2] = accZ;
@@ -566,16 +566,16 @@ namespace Privivia.ObdeRex.Controls
             #endregion
 
             // Gravity direction in the board frame
-            var aa = 2 * (_sEq2 * _sEq4 - _sEq1 * _sEq3);
-            var ab = 2 * (_sEq1 * _sEq2 + _sEq3 * _sEq4);
-            var ac = _sEq1 * _sEq1 - _sEq2 * _sEq2 - _sEq3 * _sEq3 + _sEq4 * _sEq4;
+            var gravityX = 2 * (_sEq2 * _sEq4 - _sEq1 * _sEq3);
+            var gravityY = 2 * (_sEq1 * _sEq2 + _sEq3 * _sEq4);
+            var gravityZ = _sEq1 * _sEq1 - _sEq2 * _sEq2 - _sEq3 * _sEq3 + _sEq4 * _sEq4;
 
             // Remove effects of gravity
-            var accX = (_acc[0] - aa) * 9.81;
+            var accX = (_acc[0] - gravityX) * 9.81;
             // _acc has unit length, so the difference is in g, and 9.81 turns it into m/s²; a
             // measured (0,0,1) against a predicted (0,0,1) gives 0 on every axis.
-            var accY = (_acc[1] - ab) * 9.81;
-            var accZ = (_acc[2] - ac) * 9.81;
+            var accY = (_acc[1] - gravityY) * 9.81;
+            var accZ = (_acc[2] - gravityZ) * 9.81;
 
             #region Kinematical equations
 
@@ -623,11 +623,11 @@ namespace Privivia.ObdeRex.Controls
             var yaw = Math.Atan2(2 * (_sEq2 * _sEq3 - _sEq1 * _sEq4), 2 * _sEq1 * _sEq1 + 2 * _sEq2 * _sEq2 - 1);
             // The square root is never negative, so pitch equals tiltX and roll equals tiltY
             // whenever the denominator is nonzero.
-            var pitch = Math.Atan(aa / Math.Sqrt(ab * ab + ac * ac));
-            var roll = Math.Atan(ab / Math.Sqrt(aa * aa + ac * ac));
-            var tiltX = Math.Atan2(aa, Math.Sqrt(ab * ab + ac * ac));
-            var tiltY = Math.Atan2(ab, Math.Sqrt(aa * aa + ac * ac));
-            var tiltZ = Math.Atan2(ac, Math.Sqrt(aa * aa + ab * ab));
+            var pitch = Math.Atan(gravityX / Math.Sqrt(gravityY * gravityY + gravityZ * gravityZ));
+            var roll = Math.Atan(gravityY / Math.Sqrt(gravityX * gravityX + gravityZ * gravityZ));
+            var tiltX = Math.Atan2(gravityX, Math.Sqrt(gravityY * gravityY + gravityZ * gravityZ));
+            var tiltY = Math.Atan2(gravityY, Math.Sqrt(gravityX * gravityX + gravityZ * gravityZ));
+            var tiltZ = Math.Atan2(gravityZ, Math.Sqrt(gravityX * gravityX + gravityY * gravityY));
 
             #endregion
 
