@@ -36,7 +36,7 @@ namespace Privivia.ObdeRex.Controls
         /// </summary>
         private int _toggleStartCounter;
         private TestSide _testSide;
-        private DataTable dj;
+        private DataTable _jumpsTable;
 
         private readonly IEventAggregator _eventAggrigator = IoC.Get<IEventAggregator>();
 
@@ -131,7 +131,7 @@ namespace Privivia.ObdeRex.Controls
         {
             // The table is built once. Later calls find columns already present and keep the
             // existing grid and rows; UpdateTableData is the path that rebuilds.
-            if (dj != null && dj.Columns.Count > 0)
+            if (_jumpsTable != null && _jumpsTable.Columns.Count > 0)
             {
                 return;
             }
@@ -155,7 +155,7 @@ namespace Privivia.ObdeRex.Controls
             // Check if we should display a table at all
             if (jumpTest == null)
                 return;
-            // With no results the grids and dj are left as they were.
+            // With no results the grids and _jumpsTable are left as they were.
             if (jumpTest.Results.Count == 0)
                 return;
 
@@ -243,35 +243,35 @@ namespace Privivia.ObdeRex.Controls
             var rows = jumpTest.Results.Cast<JumpTestResult>().Where(t => t.Side == _testSide).OrderBy(t => t.Taken).ToList();
             _toggleStartCounter = rows.Count(t => t.Valid);
 
-            dj = new DataTable();
+            _jumpsTable = new DataTable();
 
             // The summary rows below are added by position, and ToggleSelection rewrites them by
             // index: 12 for the labelled values, 21 for fatigue, 15 to 21 for the averages.
             // Adding, removing or reordering any column shifts all of them.
-            AddCommonColumns(ref dj);
+            AddCommonColumns(ref _jumpsTable);
 
             // add columns
-            dj.Columns.Add("JumpNo", typeof(string));
-            dj.Columns.Add("DropHeight", typeof(string));
-            dj.Columns.Add("ExtLoad", typeof(string));
-            dj.Columns.Add("hcg", typeof(string));
-            dj.Columns.Add("thcg", typeof(string));
-            dj.Columns.Add("tc", typeof(string));
-            dj.Columns.Add("tf", typeof(string));
-            dj.Columns.Add("ap", typeof(string));
-            dj.Columns.Add("stiffness", typeof(string));
-            dj.Columns.Add("hcIndex", typeof(string));
-            dj.Columns.Add("ft", typeof(string));
+            _jumpsTable.Columns.Add("JumpNo", typeof(string));
+            _jumpsTable.Columns.Add("DropHeight", typeof(string));
+            _jumpsTable.Columns.Add("ExtLoad", typeof(string));
+            _jumpsTable.Columns.Add("hcg", typeof(string));
+            _jumpsTable.Columns.Add("thcg", typeof(string));
+            _jumpsTable.Columns.Add("tc", typeof(string));
+            _jumpsTable.Columns.Add("tf", typeof(string));
+            _jumpsTable.Columns.Add("ap", typeof(string));
+            _jumpsTable.Columns.Add("stiffness", typeof(string));
+            _jumpsTable.Columns.Add("hcIndex", typeof(string));
+            _jumpsTable.Columns.Add("ft", typeof(string));
             // Add column containing the test data, needed
             // in order to have it when test is recalculated
-            dj.Columns.Add("RawData", typeof(JumpTestResult));
+            _jumpsTable.Columns.Add("RawData", typeof(JumpTestResult));
 
             // add rows
             for (var j = 0; j < rows.Count; j++)
             {
                 var row = rows[j];
-                var dataRow = dj.NewRow();
-                dj.Rows.Add(dataRow);
+                var dataRow = _jumpsTable.NewRow();
+                _jumpsTable.Rows.Add(dataRow);
 
                 // A condition outside this switch leaves i at 0, so the values below would start
                 // at column 1.
@@ -328,7 +328,7 @@ namespace Privivia.ObdeRex.Controls
                         // jump count, total time, frequency with contact-time fatigue, tf/tc with
                         // height fatigue, and RSI. ToggleSelection finds them by counting back
                         // from the last row, so their order and count must not change.
-                        dj.Rows.Add(null,
+                        _jumpsTable.Rows.Add(null,
                        "", "", "", "", "", "", "", "", "", "", "Averages:", "", "", "",
                        Math.Round(jumpTest.AverageHcg, 2),
                        "",
@@ -340,21 +340,21 @@ namespace Privivia.ObdeRex.Controls
                        "",
                        null
                        );
-                        dj.Rows.Add(null,
+                        _jumpsTable.Rows.Add(null,
                         "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
                         null
                         );
-                        dj.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "Number of jumps:", jumpTest.NumberOfJumps, "", "", "", "", "", "", "", "", "", "",
+                        _jumpsTable.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "Number of jumps:", jumpTest.NumberOfJumps, "", "", "", "", "", "", "", "", "", "",
                         null
                         );
-                        dj.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "Total time:",
+                        _jumpsTable.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "Total time:",
                             Math.Round(jumpTest.TotalTime, 2), "", "", "", "", "", "", "", "", "", "", null);
-                        dj.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "Frequency:", Math.Round(jumpTest.Frequency, 2), "", "", "", "", "", "", "", "Fatigue tc[%/s]",
+                        _jumpsTable.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "Frequency:", Math.Round(jumpTest.Frequency, 2), "", "", "", "", "", "", "", "Fatigue tc[%/s]",
                             Math.Round(jumpTest.FatigueContactTimePs, 2), "", null);
-                        dj.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "Jump tf/tc:",
+                        _jumpsTable.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "Jump tf/tc:",
                             Math.Round(jumpTest.JumpCoefficient, 2), "", "", "", "", "", "", "", "Fatigue hcg[%/s]", 
                             Math.Round(jumpTest.FatigueJumpHeightPs, 2), "", null);
-                        dj.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "RSI hcg/tc:", 
+                        _jumpsTable.Rows.Add(null, "", "", "", "", "", "", "", "", "", "", "RSI hcg/tc:", 
                             Math.Round(jumpTest.AverageRsi, 0), "", "", "", "", "", "", "", "", "", "", null);
                         break;
                 }
@@ -365,9 +365,9 @@ namespace Privivia.ObdeRex.Controls
                 SeriesJumpsTestTable.Visibility = Visibility.Collapsed;
             }
 
-            // The grid shows a view over dj, so the cell writes in ToggleSelection appear without
+            // The grid shows a view over _jumpsTable, so the cell writes in ToggleSelection appear without
             // rebinding.
-            dg.ItemsSource = dj.AsDataView();
+            dg.ItemsSource = _jumpsTable.AsDataView();
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace Privivia.ObdeRex.Controls
 
                 if (row != null)
                 {
-                    // A detached row is not part of dj, so the event is ignored and nothing is
+                    // A detached row is not part of _jumpsTable, so the event is ignored and nothing is
                     // recalculated.
                     if (row.RowState != DataRowState.Detached)
                     {
@@ -429,14 +429,14 @@ namespace Privivia.ObdeRex.Controls
 
             // Count back from end of table until we find all extra data 
             // and fill it in with new values
-            var index = dj.Rows.Count - 1;
+            var index = _jumpsTable.Rows.Count - 1;
 
             var rowCount = 0;
             // This walk covers the last five rows: RSI, tf/tc, frequency, total time and jump
             // count. The blank row and the averages above it are handled afterwards.
             for (int i = index; i > index - 5; i--)
             {
-                var nextRow = dj.Rows[i];
+                var nextRow = _jumpsTable.Rows[i];
 
                 if (i == index - 1)
                 {
@@ -456,7 +456,7 @@ namespace Privivia.ObdeRex.Controls
                 rowCount++;
             }
             // The averages row sits six rows above the last one, past the blank separator row.
-            var averagesRow = dj.Rows[index - 6];
+            var averagesRow = _jumpsTable.Rows[index - 6];
             averagesRow[15] = Math.Round(jumpTest.AverageHcg, 2);
             averagesRow[17] = Math.Round(jumpTest.AverageTc, 2);
             averagesRow[18] = Math.Round(jumpTest.AverageTf, 2);
@@ -502,9 +502,9 @@ namespace Privivia.ObdeRex.Controls
             {
                 SeriesJumpsTestTable.ItemsSource = null;
             }
-            if (dj != null)
+            if (_jumpsTable != null)
             {
-                dj.Dispose();
+                _jumpsTable.Dispose();
             }
             base.Dispose();
         }

@@ -23,29 +23,29 @@ namespace Privivia.ObdeRex.Controls.Tables
 
         protected override void Initialize(object sender, RoutedEventArgs routedEventArgs)
         {
-            if (dz != null && dz.Columns.Count > 0) return;
+            if (ResultsTable != null && ResultsTable.Columns.Count > 0) return;
             Initialize();
 
             var test = Data as JointFlexibilityTest;
             if (test == null || test.Results.Count == 0) return;
 
-            dz = new DataTable();
-            AddCommonColumns(ref dz);
-            dz.Columns.Add("MinAngle", typeof(string));
-            dz.Columns.Add("MaxAngle", typeof(string));
-            dz.Columns.Add("Range", typeof(string));
+            ResultsTable = new DataTable();
+            AddCommonColumns(ref ResultsTable);
+            ResultsTable.Columns.Add("MinAngle", typeof(string));
+            ResultsTable.Columns.Add("MaxAngle", typeof(string));
+            ResultsTable.Columns.Add("Range", typeof(string));
 
             foreach (var result in test.Results.Cast<JointFlexibilityTestResult>().OrderBy(t => t.Start))
             {
-                var row = dz.NewRow();
-                dz.Rows.Add(row);
+                var row = ResultsTable.NewRow();
+                ResultsTable.Rows.Add(row);
                 var ix = FillCommonColumns(ref row, result, true, false, false, TestSide.NotSet);
                 row[++ix] = result.MinAngle.ToString();
                 row[++ix] = result.MaxAngle.ToString();
                 row[++ix] = (result.MaxAngle - result.MinAngle).ToString();
             }
 
-            JointFlexibilityTestTable.ItemsSource = dz.AsDataView();
+            JointFlexibilityTestTable.ItemsSource = ResultsTable.AsDataView();
         }
     }
 }

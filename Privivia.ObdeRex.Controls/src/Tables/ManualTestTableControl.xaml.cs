@@ -42,7 +42,7 @@ namespace Privivia.ObdeRex.Controls.Tables
 
         public override void Dispose()
         {
-            dz?.Dispose();
+            ResultsTable?.Dispose();
 
             base.Dispose();
         }
@@ -60,11 +60,11 @@ namespace Privivia.ObdeRex.Controls.Tables
         {
             // Builds the table only once; a later Loaded event, e.g. after the control is re-added
             // to the visual tree, keeps the existing rows.
-            if (dz != null && dz.Columns.Count > 0) return;
+            if (ResultsTable != null && ResultsTable.Columns.Count > 0) return;
             Initialize();
 
             var manualTest = Data as ManualTest;
-            // With no manual test or no results, dz stays as it was (null on the first call), so
+            // With no manual test or no results, ResultsTable stays as it was (null on the first call), so
             // the guard above lets a later call try again.
             if (manualTest == null || manualTest.Results.Count == 0) return;
 
@@ -89,21 +89,21 @@ namespace Privivia.ObdeRex.Controls.Tables
 
 
             // Column order must match the argument order of Rows.Add below.
-            dz = new DataTable();
+            ResultsTable = new DataTable();
 
-            dz.Columns.Add("PersonName", typeof(string));
-            dz.Columns.Add("Gender", typeof(string));
-            dz.Columns.Add("Age", typeof(string));
-            dz.Columns.Add("BodyWeight", typeof(string));
-            dz.Columns.Add("Exercise", typeof(string));
-            dz.Columns.Add("Condition", typeof(string));
-            dz.Columns.Add("Side", typeof(string));
-            dz.Columns.Add("Date", typeof(string));
-            dz.Columns.Add("ExecTime", typeof(string));
-            dz.Columns.Add("Score", typeof(string));
-            dz.Columns.Add("Duration", typeof(string));
-            dz.Columns.Add("Distance", typeof(string));
-            dz.Columns.Add("NumberOfTimes", typeof(string));
+            ResultsTable.Columns.Add("PersonName", typeof(string));
+            ResultsTable.Columns.Add("Gender", typeof(string));
+            ResultsTable.Columns.Add("Age", typeof(string));
+            ResultsTable.Columns.Add("BodyWeight", typeof(string));
+            ResultsTable.Columns.Add("Exercise", typeof(string));
+            ResultsTable.Columns.Add("Condition", typeof(string));
+            ResultsTable.Columns.Add("Side", typeof(string));
+            ResultsTable.Columns.Add("Date", typeof(string));
+            ResultsTable.Columns.Add("ExecTime", typeof(string));
+            ResultsTable.Columns.Add("Score", typeof(string));
+            ResultsTable.Columns.Add("Duration", typeof(string));
+            ResultsTable.Columns.Add("Distance", typeof(string));
+            ResultsTable.Columns.Add("NumberOfTimes", typeof(string));
 
             #endregion
 
@@ -156,12 +156,12 @@ namespace Privivia.ObdeRex.Controls.Tables
                     result = manualTestResult.Duration.ToString();
 
                 // Condition is not set here; the row takes whatever the property already holds.
-                dz.Rows.Add(PersonName, Gender, Age, BodyWeight, Exercise, Condition, Side, Date, ExecTime, result,
+                ResultsTable.Rows.Add(PersonName, Gender, Age, BodyWeight, Exercise, Condition, Side, Date, ExecTime, result,
                     duration, distance, numberOfTimes);
             }
 
 
-            ManualTestTable.ItemsSource = dz.AsDataView();
+            ManualTestTable.ItemsSource = ResultsTable.AsDataView();
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         public new event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// The grid is unbound before dz is disposed; dz is null when no table was ever built.
+        /// The grid is unbound before ResultsTable is disposed; ResultsTable is null when no table was ever built.
         /// </summary>
         public override void Dispose()
         {
@@ -37,7 +37,7 @@ namespace Privivia.ObdeRex.Controls.Tables
                 PolingTestTable.ItemsSource = null;
             }
 
-            dz?.Dispose();
+            ResultsTable?.Dispose();
 
             base.Dispose();
         }
@@ -72,20 +72,20 @@ namespace Privivia.ObdeRex.Controls.Tables
 
             #region Creating Data Grid Columns
 
-            dz = new DataTable();
+            ResultsTable = new DataTable();
 
-            dz.Columns.Add("Number", typeof(string));
-            dz.Columns.Add("PoleLength", typeof(string));
-            dz.Columns.Add("Velocity", typeof(string));
-            dz.Columns.Add("Incline", typeof(string));
+            ResultsTable.Columns.Add("Number", typeof(string));
+            ResultsTable.Columns.Add("PoleLength", typeof(string));
+            ResultsTable.Columns.Add("Velocity", typeof(string));
+            ResultsTable.Columns.Add("Incline", typeof(string));
 
-            dz.Columns.Add("ForceLeft", typeof(string));
-            dz.Columns.Add("ForceRight", typeof(string));
+            ResultsTable.Columns.Add("ForceLeft", typeof(string));
+            ResultsTable.Columns.Add("ForceRight", typeof(string));
 
-            dz.Columns.Add("FForceLeft", typeof(string));
-            dz.Columns.Add("FForceRight", typeof(string));
-            dz.Columns.Add("FIndexLeft", typeof(string));
-            dz.Columns.Add("FIndexRight", typeof(string));
+            ResultsTable.Columns.Add("FForceLeft", typeof(string));
+            ResultsTable.Columns.Add("FForceRight", typeof(string));
+            ResultsTable.Columns.Add("FIndexLeft", typeof(string));
+            ResultsTable.Columns.Add("FIndexRight", typeof(string));
 
             #endregion
 
@@ -95,14 +95,14 @@ namespace Privivia.ObdeRex.Controls.Tables
 
                 // Number and PoleLength are passed unformatted; the other values get fixed
                 // decimals.
-                dz.Rows.Add(polingTestResult.Number, polingTestResult.PoleLength, polingTestResult.Velocity.ToString("F1"), polingTestResult.Incline.ToString("F0"),
+                ResultsTable.Rows.Add(polingTestResult.Number, polingTestResult.PoleLength, polingTestResult.Velocity.ToString("F1"), polingTestResult.Incline.ToString("F0"),
                                        polingTestResult.ForceLeft.ToString("F1"), polingTestResult.ForceRight.ToString("F1"),
                                        polingTestResult.ForwardForceLeft.ToString("F1"), polingTestResult.ForwardForceRight.ToString("F1"),
                                        polingTestResult.FfIndexLeft.ToString("F0"), polingTestResult.FfIndexRight.ToString("F0"));
             }
 
             PolingTestTable.ItemsSource = null;
-            PolingTestTable.ItemsSource = dz.AsDataView();
+            PolingTestTable.ItemsSource = ResultsTable.AsDataView();
         }
 
         protected virtual void NotifyOnPropertyChanged(string propertyName = null)
@@ -128,9 +128,9 @@ namespace Privivia.ObdeRex.Controls.Tables
 
         protected override void Initialize(object sender, RoutedEventArgs routedEventArgs)
         {
-            // Also returns when UpdateTableData already built dz, so its shorter column set stays
+            // Also returns when UpdateTableData already built ResultsTable, so its shorter column set stays
             // in place.
-            if (dz != null && dz.Columns.Count > 0) return;
+            if (ResultsTable != null && ResultsTable.Columns.Count > 0) return;
 
             // Base setup runs before the data checks, so it happens even when there are no
             // results.
@@ -154,28 +154,28 @@ namespace Privivia.ObdeRex.Controls.Tables
             #region Creating Data Grid Columns
 
             // Column order must match the argument order of Rows.Add below.
-            dz = new DataTable();
+            ResultsTable = new DataTable();
 
-            dz.Columns.Add("Number", typeof(string));
-            dz.Columns.Add("PoleLength", typeof(string));
-            dz.Columns.Add("Velocity", typeof(string));
-            dz.Columns.Add("Incline", typeof(string));
+            ResultsTable.Columns.Add("Number", typeof(string));
+            ResultsTable.Columns.Add("PoleLength", typeof(string));
+            ResultsTable.Columns.Add("Velocity", typeof(string));
+            ResultsTable.Columns.Add("Incline", typeof(string));
 
-            dz.Columns.Add("ForceLeft", typeof(string));
-            dz.Columns.Add("ForceRight", typeof(string));
-            dz.Columns.Add("ForceLeftAvg", typeof(string));
-            dz.Columns.Add("ForceRightAvg", typeof(string));
-            dz.Columns.Add("ForceLeftPeak", typeof(string));
-            dz.Columns.Add("ForceRightPeak", typeof(string));
-            dz.Columns.Add("ForceLeftTimeToPeak", typeof(string));
-            dz.Columns.Add("ForceRightTimeToPeak", typeof(string));
-            dz.Columns.Add("PushOffDurationLeft", typeof(string));
-            dz.Columns.Add("PushOffDurationRight", typeof(string));
+            ResultsTable.Columns.Add("ForceLeft", typeof(string));
+            ResultsTable.Columns.Add("ForceRight", typeof(string));
+            ResultsTable.Columns.Add("ForceLeftAvg", typeof(string));
+            ResultsTable.Columns.Add("ForceRightAvg", typeof(string));
+            ResultsTable.Columns.Add("ForceLeftPeak", typeof(string));
+            ResultsTable.Columns.Add("ForceRightPeak", typeof(string));
+            ResultsTable.Columns.Add("ForceLeftTimeToPeak", typeof(string));
+            ResultsTable.Columns.Add("ForceRightTimeToPeak", typeof(string));
+            ResultsTable.Columns.Add("PushOffDurationLeft", typeof(string));
+            ResultsTable.Columns.Add("PushOffDurationRight", typeof(string));
 
-            dz.Columns.Add("FForceLeft", typeof(string));
-            dz.Columns.Add("FForceRight", typeof(string));
-            dz.Columns.Add("FIndexLeft", typeof(string));
-            dz.Columns.Add("FIndexRight", typeof(string));
+            ResultsTable.Columns.Add("FForceLeft", typeof(string));
+            ResultsTable.Columns.Add("FForceRight", typeof(string));
+            ResultsTable.Columns.Add("FIndexLeft", typeof(string));
+            ResultsTable.Columns.Add("FIndexRight", typeof(string));
 
             #endregion
 
@@ -185,7 +185,7 @@ namespace Privivia.ObdeRex.Controls.Tables
 
                 // Forces and velocity use one decimal, e.g. 245.67 gives "245.7"; incline, times,
                 // durations and indices are whole numbers. Numbers use the current culture.
-                dz.Rows.Add(polingTestResult.Number, polingTestResult.PoleLength, polingTestResult.Velocity.ToString("F1"), polingTestResult.Incline.ToString("F0"),
+                ResultsTable.Rows.Add(polingTestResult.Number, polingTestResult.PoleLength, polingTestResult.Velocity.ToString("F1"), polingTestResult.Incline.ToString("F0"),
                     polingTestResult.ForceLeft.ToString("F1"), polingTestResult.ForceRight.ToString("F1"),
                     polingTestResult.ForceLeftAvg.ToString("F1"), polingTestResult.ForceRightAvg.ToString("F1"),
                     polingTestResult.ForceLeftPeak.ToString("F1"), polingTestResult.ForceRightPeak.ToString("F1"),
@@ -195,7 +195,7 @@ namespace Privivia.ObdeRex.Controls.Tables
                     polingTestResult.FfIndexLeft.ToString("F0"), polingTestResult.FfIndexRight.ToString("F0"));
             }
 
-            PolingTestTable.ItemsSource = dz.AsDataView();
+            PolingTestTable.ItemsSource = ResultsTable.AsDataView();
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         protected override void Initialize(object sender, RoutedEventArgs routedEventArgs)
         {
             // Builds the table only once; later Loaded events keep the existing rows.
-            if (dz != null && dz.Columns.Count > 0) return;
+            if (ResultsTable != null && ResultsTable.Columns.Count > 0) return;
             Initialize();
 
             var posturalSwayTest = Data as PosturalSwayTest;
@@ -97,30 +97,30 @@ namespace Privivia.ObdeRex.Controls.Tables
 
             #region Creating Data Grid Columns
 
-            dz = new DataTable();
+            ResultsTable = new DataTable();
 
-            dz.Columns.Add("TestDate", typeof(string));
-            dz.Columns.Add("TestTime", typeof(string));
-            dz.Columns.Add("Side", typeof(string));
-            dz.Columns.Add("Area", typeof(string));
-            dz.Columns.Add("Alignment", typeof(string));
+            ResultsTable.Columns.Add("TestDate", typeof(string));
+            ResultsTable.Columns.Add("TestTime", typeof(string));
+            ResultsTable.Columns.Add("Side", typeof(string));
+            ResultsTable.Columns.Add("Area", typeof(string));
+            ResultsTable.Columns.Add("Alignment", typeof(string));
 
-            dz.Columns.Add("PathLength", typeof(string));
-            dz.Columns.Add("MeanCopDist", typeof(string));
-            dz.Columns.Add("StdCopDist", typeof(string));
-            dz.Columns.Add("MeanPathVel", typeof(string));
+            ResultsTable.Columns.Add("PathLength", typeof(string));
+            ResultsTable.Columns.Add("MeanCopDist", typeof(string));
+            ResultsTable.Columns.Add("StdCopDist", typeof(string));
+            ResultsTable.Columns.Add("MeanPathVel", typeof(string));
 
-            dz.Columns.Add("PathAp", typeof(string));
-            dz.Columns.Add("PathMl", typeof(string));
-            dz.Columns.Add("MeanPathVelAp", typeof(string));
-            dz.Columns.Add("MeanPathVelMl", typeof(string));
-            dz.Columns.Add("RangeAp", typeof(string));
-            dz.Columns.Add("RangeMl", typeof(string));
-            dz.Columns.Add("FftPathAp", typeof(string));
-            dz.Columns.Add("FftPathMl", typeof(string));
+            ResultsTable.Columns.Add("PathAp", typeof(string));
+            ResultsTable.Columns.Add("PathMl", typeof(string));
+            ResultsTable.Columns.Add("MeanPathVelAp", typeof(string));
+            ResultsTable.Columns.Add("MeanPathVelMl", typeof(string));
+            ResultsTable.Columns.Add("RangeAp", typeof(string));
+            ResultsTable.Columns.Add("RangeMl", typeof(string));
+            ResultsTable.Columns.Add("FftPathAp", typeof(string));
+            ResultsTable.Columns.Add("FftPathMl", typeof(string));
 
             // Keeps the result entity itself on each row, after the formatted columns.
-            dz.Columns.Add("Result", typeof(PosturalSwayTestResult));
+            ResultsTable.Columns.Add("Result", typeof(PosturalSwayTestResult));
 
             #endregion
 
@@ -129,7 +129,7 @@ namespace Privivia.ObdeRex.Controls.Tables
                 // Arguments follow the column order above; the formats set the shown precision,
                 // e.g. Area 123.6 gives "124" and StdCopDist 1.234 gives "1.23". Numbers use the
                 // current culture.
-                dz.Rows.Add(posturalSwayTestResult.Taken.ToShortDateString().ToString(CultureInfo.InvariantCulture), posturalSwayTestResult.Taken.ToString("T", CultureInfo.InvariantCulture),
+                ResultsTable.Rows.Add(posturalSwayTestResult.Taken.ToShortDateString().ToString(CultureInfo.InvariantCulture), posturalSwayTestResult.Taken.ToString("T", CultureInfo.InvariantCulture),
                                        posturalSwayTestResult.Side,
                                        posturalSwayTestResult.Area.ToString("F0"), posturalSwayTestResult.Alignment.ToString("F1"),
                                        posturalSwayTestResult.PathLength.ToString("F0"), posturalSwayTestResult.MeanCopDistance.ToString("F1"),
@@ -142,14 +142,14 @@ namespace Privivia.ObdeRex.Controls.Tables
 
             // All three grids share one table, but each AsDataView call makes its own view, so
             // sorting one grid leaves the others alone.
-            TwoDimentionalParametersTable.ItemsSource = dz.AsDataView();
-            OneDimentionalParametersTable.ItemsSource = dz.AsDataView();
-            FrequencyDomainTable.ItemsSource = dz.AsDataView();
+            TwoDimentionalParametersTable.ItemsSource = ResultsTable.AsDataView();
+            OneDimentionalParametersTable.ItemsSource = ResultsTable.AsDataView();
+            FrequencyDomainTable.ItemsSource = ResultsTable.AsDataView();
         }
 
         public override void Dispose()
         {
-            // The two parameter grids are unbound before dz is disposed.
+            // The two parameter grids are unbound before ResultsTable is disposed.
             if (OneDimentionalParametersTable.ItemsSource != null)
             {
                 OneDimentionalParametersTable.ItemsSource = null;
@@ -160,7 +160,7 @@ namespace Privivia.ObdeRex.Controls.Tables
                 TwoDimentionalParametersTable.ItemsSource = null;
             }
 
-            dz?.Dispose();
+            ResultsTable?.Dispose();
 
             base.Dispose();
         }

@@ -23,29 +23,29 @@ namespace Privivia.ObdeRex.Controls.Tables
 
         protected override void Initialize(object sender, RoutedEventArgs routedEventArgs)
         {
-            if (dz != null && dz.Columns.Count > 0) return;
+            if (ResultsTable != null && ResultsTable.Columns.Count > 0) return;
             Initialize();
 
             var test = Data as SpeedTest;
             if (test == null || test.Results.Count == 0) return;
 
-            dz = new DataTable();
-            AddCommonColumns(ref dz);
-            dz.Columns.Add("Distance", typeof(string));
-            dz.Columns.Add("RunTime", typeof(string));
-            dz.Columns.Add("AverageVelocity", typeof(string));
+            ResultsTable = new DataTable();
+            AddCommonColumns(ref ResultsTable);
+            ResultsTable.Columns.Add("Distance", typeof(string));
+            ResultsTable.Columns.Add("RunTime", typeof(string));
+            ResultsTable.Columns.Add("AverageVelocity", typeof(string));
 
             foreach (var result in test.Results.Cast<SpeedTestResult>().OrderBy(t => t.Start))
             {
-                var row = dz.NewRow();
-                dz.Rows.Add(row);
+                var row = ResultsTable.NewRow();
+                ResultsTable.Rows.Add(row);
                 var ix = FillCommonColumns(ref row, result, true, false, false, TestSide.NotSet);
                 row[++ix] = result.Distance.ToString("0.00");
                 row[++ix] = result.RunTime.ToString("0.000");
                 row[++ix] = result.AverageVelocity.ToString("0.00");
             }
 
-            SpeedTestTable.ItemsSource = dz.AsDataView();
+            SpeedTestTable.ItemsSource = ResultsTable.AsDataView();
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Privivia.ObdeRex.Controls.Tables
 
         private bool _rawDataEnabled;
 
-        protected DataTable dz;
+        protected DataTable ResultsTable;
 
         protected bool _distanceInM;
 
@@ -359,8 +359,8 @@ namespace Privivia.ObdeRex.Controls.Tables
 
             // Rows are cleared before columns; the subclass's Initialize override then refills the
             // table.
-            dz?.Clear();
-            dz?.Columns.Clear();
+            ResultsTable?.Clear();
+            ResultsTable?.Columns.Clear();
             Initialize(null, new RoutedEventArgs());
         }
 
