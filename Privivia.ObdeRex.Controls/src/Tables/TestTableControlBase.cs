@@ -312,22 +312,22 @@ namespace Privivia.ObdeRex.Controls.Tables
                     break;
 
                 case TestDataContextMenuTags.EditTest:
-                    var ch = CheckClickedMenuItem(menuItem);
-                    if (ch != null)
+                    var editData = CheckClickedMenuItem(menuItem);
+                    if (editData != null)
                     {
                         IMessage message = null;
                         object[] parameters = null;
                         MessageActions action;
                         // A test without a single result means the whole sequence is edited; a
                         // single result edits all of its values.
-                        if (ch.Item2 != null)
+                        if (editData.Item2 != null)
                         {
-                            parameters = new object[] { ch.Item2 };
+                            parameters = new object[] { editData.Item2 };
                             action = MessageActions.EditSeq;
                         }
                         else
                         {
-                            parameters = new object[] { ch.Item1 };
+                            parameters = new object[] { editData.Item1 };
                             action = MessageActions.EditAll;
                         }
 

@@ -668,9 +668,9 @@ namespace Privivia.ObdeRex.Controls.UserControls
                 if (s == null)
                     return;
 
-                var asd = (ResourceDictionary)XamlReader.Load(s);
+                var theme = (ResourceDictionary)XamlReader.Load(s);
                 Resources.MergedDictionaries.Clear();
-                Resources.MergedDictionaries.Add(asd);
+                Resources.MergedDictionaries.Add(theme);
             }
         }
 
@@ -1008,28 +1008,28 @@ namespace Privivia.ObdeRex.Controls.UserControls
 
             // The load is split into single characters using the invariant culture, so the
             // separator searched for is always ".". For example, 123.4 shows as 1, 2, 3 · 4.
-            var aay = ExternalLoadSummary.ToString(CultureInfo.InvariantCulture).Select(c => c.ToString(CultureInfo.InvariantCulture)).ToArray();
-            var dotIndex = Array.IndexOf(aay, ".");
+            var characters = ExternalLoadSummary.ToString(CultureInfo.InvariantCulture).Select(c => c.ToString(CultureInfo.InvariantCulture)).ToArray();
+            var dotIndex = Array.IndexOf(characters, ".");
 
-            var len = aay.Length;
+            var len = characters.Length;
             if (dotIndex != -1)
             {
 
                 // Only the first decimal digit is shown. Digits beyond the hundreds are not shown,
                 // because only three integer cells exist.
-                Num4.Text = aay[dotIndex + 1];
-                Num3.Text = aay[dotIndex - 1];
-                Num2.Text = dotIndex - 2 > -1 ? aay[dotIndex - 2] : "";
-                Num1.Text = dotIndex - 3 > -1 ? aay[dotIndex - 3] : "";
+                Num4.Text = characters[dotIndex + 1];
+                Num3.Text = characters[dotIndex - 1];
+                Num2.Text = dotIndex - 2 > -1 ? characters[dotIndex - 2] : "";
+                Num1.Text = dotIndex - 3 > -1 ? characters[dotIndex - 3] : "";
             }
             else
             {
                 // A whole number has no "." in its invariant text. For 5 this shows Num3 as "5",
                 // Num4 as "0", and leaves the upper cells empty.
                 Num4.Text = "0";
-                Num3.Text = aay[len - 1];
-                Num2.Text = len - 2 > -1 ? aay[len - 2] : "";
-                Num1.Text = len - 3 > -1 ? aay[len - 3] : "";
+                Num3.Text = characters[len - 1];
+                Num2.Text = len - 2 > -1 ? characters[len - 2] : "";
+                Num1.Text = len - 3 > -1 ? characters[len - 3] : "";
 
 
             }
