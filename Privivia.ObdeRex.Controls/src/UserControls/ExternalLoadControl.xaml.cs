@@ -10,6 +10,7 @@ using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.System;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Protocol;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
@@ -704,8 +705,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
                     var message = new MessageForTestView(MessageActions.DfgLoadControl,
                         new LoadParametersStruct()
                         {
-                            DynaForceOut = (float)ConcentricLoad * 9.80665f,
-                            DynaForceIn = (float)EccentricLoad * 9.80665f
+                            DynaForceOut = (float)ConcentricLoad * Constants.GRAVITY,
+                            DynaForceIn = (float)EccentricLoad * Constants.GRAVITY
                         });
 
                     IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(message);
@@ -810,8 +811,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
                             var outMessage = new MessageForTestView(MessageActions.DfgLoadControl,
                                 new LoadParametersStruct()
                                 {
-                                    DynaForceOut = (float)ConcentricLoad * 9.80665f,
-                                    DynaForceIn = (float)EccentricLoad * 9.80665f
+                                    DynaForceOut = (float)ConcentricLoad * Constants.GRAVITY,
+                                    DynaForceIn = (float)EccentricLoad * Constants.GRAVITY
                                 });
 
 
@@ -829,8 +830,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
                             var outMessageEccentric = new MessageForTestView(MessageActions.DfgLoadControl,
                                 new LoadParametersStruct()
                                 {
-                                    DynaForceOut = (float)ConcentricLoad * 9.80665f,
-                                    DynaForceIn = (float)EccentricLoad * 9.80665f
+                                    DynaForceOut = (float)ConcentricLoad * Constants.GRAVITY,
+                                    DynaForceIn = (float)EccentricLoad * Constants.GRAVITY
                                 });
 
 
@@ -850,8 +851,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
                             var outmessageEccentricPercentage = new MessageForTestView(MessageActions.DfgLoadControl,
                                 new LoadParametersStruct()
                                 {
-                                    DynaForceOut = (float)ConcentricLoad * 9.80665f,
-                                    DynaForceIn = (float)EccentricLoad * 9.80665f
+                                    DynaForceOut = (float)ConcentricLoad * Constants.GRAVITY,
+                                    DynaForceIn = (float)EccentricLoad * Constants.GRAVITY
                                 });
 
 
@@ -984,8 +985,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
             var message = new MessageForTestView(MessageActions.DfgLoadControl,
                 new LoadParametersStruct()
                 {
-                    DynaForceOut = (float)ConcentricLoad * 9.80665f,
-                    DynaForceIn = (float)EccentricLoad * 9.80665f
+                    DynaForceOut = (float)ConcentricLoad * Constants.GRAVITY,
+                    DynaForceIn = (float)EccentricLoad * Constants.GRAVITY
                 });
 
             IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(message);
