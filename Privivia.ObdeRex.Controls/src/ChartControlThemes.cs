@@ -50,19 +50,19 @@ internal class ChartControlThemes
 	private static void InitializeThemes()
 	{
 		Themes = new Dictionary<string, ChartControlTheme>();
-		ChartControlTheme value = new ChartControlTheme
+		ChartControlTheme light = new ChartControlTheme
 		{
 			AxisColor = Color.Black,
 			BackColor = Color.White,
 			Name = "Light"
 		};
-		ChartControlTheme value2 = new ChartControlTheme
+		ChartControlTheme dark = new ChartControlTheme
 		{
 			AxisColor = Color.White,
 			BackColor = Color.FromArgb(32, 32, 32),
 			Name = "Dark"
 		};
-		Themes.Add("Light", value);
-		Themes.Add("Dark", value2);
+		Themes.Add("Light", light);
+		Themes.Add("Dark", dark);
 	}
 }
