@@ -920,8 +920,8 @@ namespace Privivia.ObdeRex.Controls.UserControls
                     break;
 
                 case ControlPart.EccentricPercent:
-                    var visibility1 = toVisible ? Visibility.Visible : Visibility.Collapsed;
-                    EccentricPercentIsVisible = visibility1;
+                    var percentVisibility = toVisible ? Visibility.Visible : Visibility.Collapsed;
+                    EccentricPercentIsVisible = percentVisibility;
                     break;
 
             }
