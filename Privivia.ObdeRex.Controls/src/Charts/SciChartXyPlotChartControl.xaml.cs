@@ -1654,25 +1654,25 @@ namespace Privivia.ObdeRex.Controls.Charts
                             // Picks the X value of the series whose rollover point is nearest the
                             // last mouse position, measured in pixels. Points whose X is 0 are
                             // skipped.
-                            double tX = 0d;
-                            double tY = double.MaxValue;
+                            double nearestX = 0d;
+                            double nearestDistance = double.MaxValue;
                             foreach (var si in rollover.SeriesData.SeriesInfo.Where(t => (double)t.XValue != 0))
                             {
-                                if (tY == double.MaxValue)
+                                if (nearestDistance == double.MaxValue)
                                 {
-                                    tX = (double)si.XValue;
-                                    tY = Math.Abs(si.XyCoordinate.X - _mouseXValue);
+                                    nearestX = (double)si.XValue;
+                                    nearestDistance = Math.Abs(si.XyCoordinate.X - _mouseXValue);
                                 }
                                 else
                                 {
-                                    if (tY > Math.Abs(si.XyCoordinate.X - _mouseXValue))
+                                    if (nearestDistance > Math.Abs(si.XyCoordinate.X - _mouseXValue))
                                     {
-                                        tX = (double)si.XValue;
-                                        tY = Math.Abs(si.XyCoordinate.X - _mouseXValue);
+                                        nearestX = (double)si.XValue;
+                                        nearestDistance = Math.Abs(si.XyCoordinate.X - _mouseXValue);
                                     }
                                 }
                             }
-                            T1 = tX;
+                            T1 = nearestX;
                         }
                         
                         // T1 and T2 start at -1, which means unset. The swap keeps T1 <= T2 once
@@ -1697,25 +1697,25 @@ namespace Privivia.ObdeRex.Controls.Charts
                         }
                         else
                         {
-                            double tX = 0d;
-                            double tY = double.MaxValue;
+                            double nearestX = 0d;
+                            double nearestDistance = double.MaxValue;
                             foreach (var si in rollover.SeriesData.SeriesInfo.Where(t => (double)t.XValue != 0))
                             {
-                                if (tY == double.MaxValue)
+                                if (nearestDistance == double.MaxValue)
                                 {
-                                    tX = (double)si.XValue;
-                                    tY = Math.Abs(si.XyCoordinate.X - _mouseXValue);
+                                    nearestX = (double)si.XValue;
+                                    nearestDistance = Math.Abs(si.XyCoordinate.X - _mouseXValue);
                                 }
                                 else
                                 {
-                                    if (tY > Math.Abs(si.XyCoordinate.X - _mouseXValue))
+                                    if (nearestDistance > Math.Abs(si.XyCoordinate.X - _mouseXValue))
                                     {
-                                        tX = (double)si.XValue;
-                                        tY = Math.Abs(si.XyCoordinate.X - _mouseXValue);
+                                        nearestX = (double)si.XValue;
+                                        nearestDistance = Math.Abs(si.XyCoordinate.X - _mouseXValue);
                                     }
                                 }
                             }
-                            T2 = tX;
+                            T2 = nearestX;
                         }
                         
                         // There is no guard for an unset T1 here. With T1 still -1, it is never
