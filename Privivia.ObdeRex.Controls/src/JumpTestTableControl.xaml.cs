@@ -187,26 +187,16 @@ namespace Privivia.ObdeRex.Controls
                 var testsSj =
                     jumpTests.Where(t => t.ProtocolStep.Template.Condition.Code == "SJ").ToList();
 
-                var todaysSj =
-                    testsCmj.Where(t => t.Taken.Date == dateOfTest).ToList();
                 var todaysCmj =
+                    testsCmj.Where(t => t.Taken.Date == dateOfTest).ToList();
+                var todaysSj =
                     testsSj.Where(t => t.Taken.Date == dateOfTest).ToList();
 
-                if (todaysSj.Any() && todaysCmj.Any())
+                if (todaysCmj.Any() && todaysSj.Any())
                 {
                     var birthDate = jumpTest.Person.BirthDate;
                     var gender = (int) jumpTest.Person.Gender;
                     var isSprint = jumpTest.Person.Sprint;
-
-                    var maxSj = 0f;
-                    foreach (var test in todaysSj)
-                    {
-                        foreach (var result in test.Results.Cast<JumpTestResult>())
-                        {
-                            if (result.Height > maxSj)
-                                maxSj = result.Height;
-                        }
-                    }
 
                     var maxCmj = 0f;
                     foreach (var test in todaysCmj)
@@ -217,8 +207,18 @@ namespace Privivia.ObdeRex.Controls
                                 maxCmj = result.Height;
                         }
                     }
+
+                    var maxSj = 0f;
+                    foreach (var test in todaysSj)
+                    {
+                        foreach (var result in test.Results.Cast<JumpTestResult>())
+                        {
+                            if (result.Height > maxSj)
+                                maxSj = result.Height;
+                        }
+                    }
                     // The cast truncates, e.g. 47.8 becomes 47.
-                    ft = (int) JumpCalc.CalcFT(maxCmj, maxSj, birthDate, gender, isSprint);
+                    ft = (int) JumpCalc.CalcFT(maxSj, maxCmj, birthDate, gender, isSprint);
                 }
             }
 
