@@ -396,11 +396,11 @@ namespace Privivia.ObdeRex.Controls
                     // recalculated.
                     if (row.RowState != DataRowState.Detached)
                     {
-                        var id = (JumpTestResult)row.ItemArray[0];
+                        var jumpResult = (JumpTestResult)row.ItemArray[0];
 
                         var appDataManager = IoC.Get<IAppDataManager>();
                         // The changed result is stored before the test is recalculated.
-                        appDataManager.Persist(id);
+                        appDataManager.Persist(jumpResult);
                     }
                     else // if row row wasnt loaded from grid, don't react on it
                     {
