@@ -176,16 +176,14 @@ namespace Privivia.ObdeRex.Controls.Tables
                 return;
             }
 
-            var action = message.Action;
-            var data = messageData;
-            switch (action)
+            switch (message.Action)
             {
                 case MessageActions.UpdateTest:
-                    RebuildTable(data);
+                    RebuildTable(messageData);
                     break;
 
                 case MessageActions.AutoSelect:
-                    UpdateTableData(data);
+                    UpdateTableData(messageData);
                     break;
             }
         }
