@@ -2206,9 +2206,7 @@ namespace Privivia.ObdeRex.Controls.Charts
                 return;
             }
 
-            var command = options.Command;
-
-            switch (command)
+            switch (options.Command)
             {
                 // Drops all recorded values of the series, removes the series from the chart, and
                 // then recomputes the Y range from the values that remain. X positions of the
