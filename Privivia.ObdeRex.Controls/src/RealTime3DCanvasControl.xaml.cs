@@ -162,12 +162,12 @@ namespace Privivia.ObdeRex.Controls
 
             // Casting an object to float unboxes it, so these elements must be boxed floats
             // exactly; a boxed double or int throws InvalidCastException.
-            var accX = Deg2Rad * (float) data[4];
-            var accY = Deg2Rad * (float) data[5];
-            var accZ = Deg2Rad * (float) data[6];
-            var gyrX = (float) data[1];
-            var gyrY = (float) data[2];
-            var gyrZ = (float) data[3];
+            var gyrX = Deg2Rad * (float) data[4];
+            var gyrY = Deg2Rad * (float) data[5];
+            var gyrZ = Deg2Rad * (float) data[6];
+            var accX = (float) data[1];
+            var accY = (float) data[2];
+            var accZ = (float) data[3];
             // Convert.ToInt16 accepts any IConvertible number, rounds fractions to the nearest
             // even integer and throws OverflowException outside -32768..32767.
             var magX = Convert.ToInt16(data[7]);
@@ -179,11 +179,11 @@ namespace Privivia.ObdeRex.Controls
             // Magnitude of the raw field readings, shown in _txtFlxX.
             magSum = Math.Sqrt(magX * magX + magY * magY + magZ * magZ);
             // Magnitude of the three values read from data[1]..data[3], shown in _txtAcc.
-            accSum = Math.Sqrt(gyrX * gyrX + gyrY * gyrY + gyrZ * gyrZ);
+            accSum = Math.Sqrt(accX * accX + accY * accY + accZ * accZ);
 
             // The filter step must finish before the redraw, since RefreshChart reads the _acc,
             // _gyr and quaternion values it writes.
-            FilterImu(accX, accY, accZ, gyrX, gyrY, gyrZ);
+            FilterImu(gyrX, gyrY, gyrZ, accX, accY, accZ);
             RefreshChartDispatcher();
         }
 
