@@ -90,17 +90,17 @@ namespace Privivia.ObdeRex.Controls.Charts
         {
             var unsorted = _testData.RawData.Select(t => t.Value).ToList();
 
-            var xValues = unsorted.OrderBy(d => d[0]).ToList();
+            var ordered = unsorted.OrderBy(d => d[0]).ToList();
 
             var trimmed = new List<object[]>();
 
-            if (xValues.Count > 1000)
+            if (ordered.Count > 1000)
             {
-                trimmed = xValues.ToList().GetRange(1000, xValues.Count - 1000);
+                trimmed = ordered.ToList().GetRange(1000, ordered.Count - 1000);
             }
             else
             {
-                trimmed = xValues.ToList();
+                trimmed = ordered.ToList();
             }
 
             var R30Values = PosturalSwayTest.GetAreaValues(trimmed, null, null, false);
