@@ -51,18 +51,17 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
             var t = template.Condition.TestConditionId;
             bool.TryParse(template.GetProperty("Skating"), out var skating);
 
-            // The two comparison styles below pick the same elements. Comparing PropertyNameEnum
-            // to a cast constant and casting it to int before comparing both match on the numeric
-            // id. Casts like (TestConditionCode)37 and (ReportPropertiesFilterType)24 are matched
-            // as plain numbers. A code added to either enum reaches a branch only if a case label
-            // with its value is added here.
+            // The numbers in the comments below are the numeric ids of the named enum members, so
+            // TestConditionCode.Lfv is condition 37 and ResultPropertiesNames.pV is id 100. A code
+            // added to either enum reaches a branch only if a case label with its value is added
+            // here.
             switch (t)
             {
                 // Conditions 37, 41 and 43 share one set of section rules. Any of the three codes
                 // reaches the same inner switch.
-                case (TestConditionCode)37:
-                case (TestConditionCode)41:
-                case (TestConditionCode)43:
+                case TestConditionCode.Lfv:
+                case TestConditionCode.Res:
+                case TestConditionCode.Ovr:
                     {
                         switch (filterFor)
                         {
@@ -74,18 +73,18 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)100),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)101),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)102),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 167),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)103),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)104),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 218),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 219),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 225),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 221),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 235),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 236)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pV),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tpV),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.dpV),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_AP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pF),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SSF),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tFly10),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.dFly10),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tFly30),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.sl30M),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.sf30M)
                                     ];
                                     break;
                                 }
@@ -95,11 +94,11 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 138),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 139),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 207),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 208)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.d),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.V),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.KE),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.KeBw)
                                     ];
                                     break;
                                 }
@@ -127,7 +126,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     }
                 // Condition 39 defines its own top, top-bottom and bottom sections. A limited top
                 // section is not handled, so that request returns every property.
-                case (TestConditionCode)39:
+                case TestConditionCode.Rus:
                     {
                         switch (filterFor)
                         {
@@ -137,12 +136,12 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)100),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)102),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 248),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 249),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 250),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 251)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pV),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.dpV),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.VAtMinus15M),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.VAtMinus10M),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.VAtMinus5M),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.VAtTakeoff)
                                     ];
                                     break;
                                 }
@@ -154,24 +153,24 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 142),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 165),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 166),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 241),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 242),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 237),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 238),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 239),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 240),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 247)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AV),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_tc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_tf),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_AngVelC),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_AngVelR),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_cl),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_fl),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_sl),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_sf),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_Imb)
                                     ];
                                     // The lookup runs on the new list, but the object is shared
                                     // with mlProps. The hidden flag therefore also sits on id 8
                                     // wherever else mlProps is used, including the bottom section
                                     // of this condition, which lists id 8 as well. Nothing in this
                                     // method sets IsHidden back to false.
-                                    filteredProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8).IsHidden = true;
+                                    filteredProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side).IsHidden = true;
                                     break;
                                 }
                             // Twelve properties. Ids 138 and 139 come first, then 8, then 108
@@ -180,18 +179,18 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 138),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 139),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)108),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)107),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 198),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 199),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 144),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 145),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 146),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 147),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 154)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.d),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.V),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tf),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AngVelC),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AngVelR),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.cl),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.fl),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.sl),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.sf),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Imb)
                                     ];
                                     break;
                                 }
@@ -201,7 +200,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     }
                 // Condition 27 handles four sections. Two of them reuse the helpers from
                 // conditions 37, 41 and 43 and then drop entries from what those helpers return.
-                case (TestConditionCode)27:
+                case TestConditionCode.Sst:
                     {
                         switch (filterFor)
                         {
@@ -210,9 +209,9 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 389),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 390),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 218)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.fvpF),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.fvpP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SSF)
                                     ];
                                     break;
                                 }
@@ -222,17 +221,17 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 138),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 232),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 233),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 139)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.d),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntT),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntV),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.V)
                                     ];
                                     // Copies the template's unit-of-measure value onto property
                                     // 138 only. The object is shared, so 138 keeps this value
                                     // after the call. The lookup cannot fail, because 138 was put
                                     // into the list just above.
-                                    filteredProps.First(r => (int)r.PropertyNameEnum == 138).Som = template.SoM;
+                                    filteredProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.d).Som = template.SoM;
                                     break;
                                 }
                             // Starts from the same helper output that conditions 37, 41 and 43
@@ -246,8 +245,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // that helper's output for this condition must contain both.
                                     var toRemove = new[]
                                     {
-                                        filteredProps.First(r => (int)r.PropertyNameEnum == 143),
-                                        filteredProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)105)
+                                        filteredProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AF),
+                                        filteredProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AP)
                                     };
                                     // List.Remove drops the first element equal to each collected
                                     // item. Any further duplicates of 143 or 105 stay in the list.
@@ -269,9 +268,9 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // removals leave 139, 144.
                                     var toRemove = new[]
                                     {
-                                        filteredProps.First(r => (int)r.PropertyNameEnum == 155),
-                                        filteredProps.First(r => (int)r.PropertyNameEnum == 143),
-                                        filteredProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)105)
+                                        filteredProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                                        filteredProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AF),
+                                        filteredProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AP)
                                     };
                                     foreach (var prop in toRemove)
                                     {
@@ -281,7 +280,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // Unlike the lookups above, FirstOrDefault tolerates a missing
                                     // 139. When the helper's output has no 139, the header change
                                     // is skipped and the section is still built.
-                                    var alternativ = filteredProps.FirstOrDefault(p => (int)p.PropertyNameEnum == 139);
+                                    var alternativ = filteredProps.FirstOrDefault(p => p.PropertyNameEnum == ResultPropertiesNames.V);
                                     if (alternativ != null)
                                     {
                                         // Sets the header flag on the shared object, so 139 keeps
@@ -296,153 +295,153 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     }
                 // Conditions 29, 46, 47, 45 and 26 each handle one section type. Any other section
                 // for these codes returns the full copy.
-                case (TestConditionCode)29:
+                case TestConditionCode.Shs:
                     // Seven properties headed by 252, followed by 138, 155, 232, 233, 142 and 253.
                     if (filterFor == ReportPropertiesFilterType.TestSummaryTopLimited)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 252),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 138),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 232),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 233),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 142),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 253)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.reT),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.d),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntT),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntV),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AV),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Fatigue)
                         ];
                     }
                     break;
                 // Section type 24 is the one handled for condition 46.
-                case (TestConditionCode)46:
+                case TestConditionCode.A180:
                     // Seven properties, matching condition 29 except for two things. 252 is not at
                     // the front, and 234 is placed between 155 and 232. For example, the third
                     // entry here is 234, where condition 29 has 155.
-                    if (filterFor == (ReportPropertiesFilterType)24)
+                    if (filterFor == ReportPropertiesFilterType.A180)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 138),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 234),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 232),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 233),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 142),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 253)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.d),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntD),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntT),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntV),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AV),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Fatigue)
                         ];
                     }
                     break;
                 // Section type 21 is the one handled for condition 47.
-                case (TestConditionCode)47:
+                case TestConditionCode.Cod:
                     // Seventeen properties. After 256 and 178, id 100 is placed between the runs
                     // 373 to 377 and 378 to 382. Then come 371 and 372, and 155 and 108 close the
                     // list.
-                    if (filterFor == (ReportPropertiesFilterType)21)
+                    if (filterFor == ReportPropertiesFilterType.CodTable)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 256),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 178),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 373),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 374),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 375),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 376),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 377),
-                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)100),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 378),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 379),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 380),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 381),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 382),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 371),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 372),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)108)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Num),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.eLoad),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.HAP),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.HBP),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.ABI),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.HBF),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.HBI),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pV),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AD),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.ED),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LD),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DecRatio),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DecAccRatio),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.dTS),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tTS),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tc)
                         ];
                     }
                     break;
                 // Section type 22 is the one handled for condition 45.
-                case (TestConditionCode)45:
+                case TestConditionCode.Ada:
                     // Thirteen properties, exactly the middle of condition 47's list in the same
                     // order. Condition 47's first two ids, 256 and 178, and its last two, 155 and
                     // 108, are left out.
-                    if (filterFor == (ReportPropertiesFilterType)22)
+                    if (filterFor == ReportPropertiesFilterType.AccDecTable)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 373),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 374),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 375),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 376),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 377),
-                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)100),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 378),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 379),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 380),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 381),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 382),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 371),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 372)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.HAP),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.HBP),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.ABI),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.HBF),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.HBI),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pV),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AD),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.ED),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LD),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DecRatio),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DecAccRatio),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.dTS),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tTS)
                         ];
                     }
                     break;
                 // Section type 23 is the one handled for condition 26.
-                case (TestConditionCode)26:
+                case TestConditionCode.Lps:
                     // Four properties. Note that 233 comes before 232 here, the reverse of the
                     // order used for conditions 27, 29 and 46.
-                    if (filterFor == (ReportPropertiesFilterType)23)
+                    if (filterFor == ReportPropertiesFilterType.LapsTable)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 138),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 233),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 232)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.d),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntV),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.IntT)
                         ];
                     }
                     break;
                 // Conditions 16, 17 and 18 share section types 4 and 6.
-                case (TestConditionCode)16:
-                case (TestConditionCode)17:
-                case (TestConditionCode)18:
+                case TestConditionCode.Sj:
+                case TestConditionCode.Cmj:
+                case TestConditionCode.Lj:
                     {
                         switch (filterFor)
                         {
                             // Seventeen properties. The list starts with 155 and 8, then 106, 104,
                             // and 109 to 114 in ascending order, then 117, 200, 201, 126, 129 and
                             // 132. Id 163 comes last.
-                            case (ReportPropertiesFilterType)4:
+                            case ReportPropertiesFilterType.JumpFpTable:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)106),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)104),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)109),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)110),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)111),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)112),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)113),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)114),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)117),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 200),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 201),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)126),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 129),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 132),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 163)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.hcg),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Tmov),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tEcc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pVEcc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Stiffness),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Fi),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.NICon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.NIEcc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RFD),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pFt),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pFl),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Rsi)
                                     ];
                                     break;
                                 }
                             // A four-entry subset: 155, 8, 106 and 107.
-                            case (ReportPropertiesFilterType)6:
+                            case ReportPropertiesFilterType.JumpCgTable:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)106),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)107)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.hcg),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tf)
                                     ];
                                     break;
                                 }
@@ -451,7 +450,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     }
                 // Condition 19 handles the same two section types as conditions 16 to 18, with its
                 // own lists.
-                case (TestConditionCode)19:
+                case TestConditionCode.Dj:
                     {
                         switch (filterFor)
                         {
@@ -459,44 +458,44 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                             // with 206, 255 and 386 added and a different order. Here 163 sits in
                             // the middle rather than at the end, and 104, 109 and 114 are not
                             // included.
-                            case (ReportPropertiesFilterType)4:
+                            case ReportPropertiesFilterType.JumpFpTable:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 206),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 255),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)113),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)106),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)110),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)111),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)112),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 163),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 386),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)117),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 200),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 201),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)126),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 129),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 132)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DropH),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DropHCalc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pVEcc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.hcg),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tEcc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Rsi),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Dri),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Fi),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.NICon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.NIEcc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RFD),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pFt),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pFl)
                                     ];
                                     break;
                                 }
                             // Eight properties. Id 104 is placed after 108, and 163 closes the
                             // list.
-                            case (ReportPropertiesFilterType)6:
+                            case ReportPropertiesFilterType.JumpCgTable:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 206),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)106),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)107),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)108),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)104),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 163)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DropH),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.hcg),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tf),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tc),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Rsi)
                                     ];
                                     break;
                                 }
@@ -504,66 +503,66 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                         break;
                     }
                 // Conditions 20 and 21 handle only section type 5.
-                case (TestConditionCode)20:
-                case (TestConditionCode)21:
+                case TestConditionCode.Rj:
+                case TestConditionCode.H:
                     // Nine properties in a fixed order that is not ascending: 170, 171, 172, 176,
                     // 173, 175, 168, 174, 388.
-                    if (filterFor == (ReportPropertiesFilterType)5)
+                    if (filterFor == ReportPropertiesFilterType.SeriesJumpsSummary)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 170),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 171),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 172),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 176),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 173),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 175),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 168),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 174),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 388)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Jumps),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Tt),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Freq),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Fatigue_tc),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Idx_tftc),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Fatigue_hcg),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_Stiffness),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_top5Rsi),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_top5Dri)
                         ];
                     }
                     break;
                 // Condition 3 handles only section type 7.
-                case (TestConditionCode)3:
+                case TestConditionCode.End:
                     // Ten properties. Ids 171 and 172 are placed among the 190 to 197 range, not
                     // beside it: 171 comes second and 172 eighth.
-                    if (filterFor == (ReportPropertiesFilterType)7)
+                    if (filterFor == ReportPropertiesFilterType.DstEnduranceSummary)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 190),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 171),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 197),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 191),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 192),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 193),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 195),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 172),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 194),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 196)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Reps),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Tt),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.MaxDisp),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Tw),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Tp),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FatgWperSec),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FatgPercPerSec),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Freq),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FatgWperRep),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FatgPercPerRep)
                         ];
                     }
                     break;
                 // Conditions 1 and 2 build grouped sections. Each group's entries get the same
                 // GroupNumber, numbered from 1 in the order the groups are appended. Code 2 adds
                 // one more group than code 1.
-                case (TestConditionCode)1:
-                case (TestConditionCode)2:
+                case TestConditionCode.Con:
+                case TestConditionCode.Ecc:
                     {
                         switch (filterFor)
                         {
                             // Section type 8 starts from an empty list, so only the groups
                             // appended below appear.
-                            case (ReportPropertiesFilterType)8:
+                            case ReportPropertiesFilterType.DstEcc:
                                 {
                                     filteredProps = new List<MlPropertyInfo>();
 
                                     List<MlPropertyInfo> group =
                                     [
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)10),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)11),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Date),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Time),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side)
                                     ];
                                     // GroupNumber is written onto the shared objects. Ids 11, 104,
                                     // 112 and others also appear in section type 19 with different
@@ -577,17 +576,17 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // rest use numeric ids. Both styles match the same way.
                                     group =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 184),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)104),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 188),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 185),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)123),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 181),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 183),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)112),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 182),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 180),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)111)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.APCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tpP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RVDCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AFCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.mPVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tpVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tCon)
                                     ];
                                     group.ForEach(p => p.GroupNumber = 2);
                                     filteredProps.AddRange(group);
@@ -595,15 +594,15 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // Only condition 2 appends a third group of five. For example,
                                     // condition 1 returns 3 + 11 = 14 properties here, and
                                     // condition 2 returns 3 + 11 + 5 = 19.
-                                    if (t == (TestConditionCode)2)
+                                    if (t == TestConditionCode.Ecc)
                                     {
                                         group =
                                         [
-                                            mlProps.First(r => (int)r.PropertyNameEnum == 189),
-                                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)120),
-                                            mlProps.First(r => (int)r.PropertyNameEnum == 187),
-                                            mlProps.First(r => (int)r.PropertyNameEnum == 186),
-                                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)110)
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.APEcc),
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AFEcc),
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AVEcc),
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DEcc),
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tEcc)
                                         ];
                                         group.ForEach(p => p.GroupNumber = 3);
                                         filteredProps.AddRange(group);
@@ -613,32 +612,32 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                             // Section type 18 is a flat, ungrouped list of nine: 362 to 368, then
                             // 218, then 369. No GroupNumber is written, so these objects keep
                             // whatever group number an earlier call set.
-                            case (ReportPropertiesFilterType)18:
+                            case ReportPropertiesFilterType.FvSummary:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 362),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 363),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 364),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 365),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 366),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 367),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 368),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 218),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 369)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.MaxP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.ExtLoadMaxP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.TotLoadMaxP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PowRat),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.OneRepMaxExtLoad),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.OneRepMaxTotLoad),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LoadRat),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SSF),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.CorrelCoeff)
                                     ];
                                     break;
                                 }
                             // Section type 19 is a grouped variant of section type 8. Id 11 stands
                             // alone in group 1, and ids 179 and 178 form a new group 2. Every
                             // later group number moves up by one.
-                            case (ReportPropertiesFilterType)19:
+                            case ReportPropertiesFilterType.FvResults:
                                 {
                                     filteredProps = new List<MlPropertyInfo>();
 
                                     List<MlPropertyInfo> group =
                                     [
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)11)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Time)
                                     ];
                                     group.ForEach(p => p.GroupNumber = 1);
                                     filteredProps.AddRange(group);
@@ -646,8 +645,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // Id 179 is placed before 178 within this group.
                                     group =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 179),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 178)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tLoad),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.eLoad)
                                     ];
                                     group.ForEach(p => p.GroupNumber = 2);
                                     filteredProps.AddRange(group);
@@ -656,15 +655,15 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // and 183, leaving nine entries.
                                     group =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 184),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)104),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 188),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)123),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 181),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)112),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 182),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 180),
-                                        mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)111)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.APCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tpP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AFCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.pVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tpVCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DCon),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tCon)
                                     ];
                                     group.ForEach(p => p.GroupNumber = 3);
                                     filteredProps.AddRange(group);
@@ -672,15 +671,15 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // As in section type 8, the last group is added only for
                                     // condition 2, here as group 4. Condition 1 returns 1 + 2 + 9
                                     // = 12 properties, and condition 2 returns 12 + 5 = 17.
-                                    if (t == (TestConditionCode)2)
+                                    if (t == TestConditionCode.Ecc)
                                     {
                                         group =
                                         [
-                                            mlProps.First(r => (int)r.PropertyNameEnum == 189),
-                                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)120),
-                                            mlProps.First(r => (int)r.PropertyNameEnum == 187),
-                                            mlProps.First(r => (int)r.PropertyNameEnum == 186),
-                                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)110)
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.APEcc),
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AFEcc),
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AVEcc),
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DEcc),
+                                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.tEcc)
                                         ];
                                         group.ForEach(p => p.GroupNumber = 4);
                                         filteredProps.AddRange(group);
@@ -692,104 +691,104 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     }
                 // Conditions 24 and 25 handle only section type 9. Of ids 260 and 261, exactly one
                 // is left visible.
-                case (TestConditionCode)24:
-                case (TestConditionCode)25:
+                case TestConditionCode.Iso:
+                case TestConditionCode.Trh:
                     // Nine properties are listed, and one of the last two is then hidden, so eight
                     // are shown.
-                    if (filterFor == (ReportPropertiesFilterType)9)
+                    if (filterFor == ReportPropertiesFilterType.IsometricTable)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 155),
-                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 153),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 213),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 171),
-                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)126),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 259),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 260),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 261)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.t),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.mF),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.TtM),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Tt),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RFD),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RfdTp),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RfdW),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RfdP)
                         ];
 
                         // Every property with id 260 in mlProps is checked, not only the one that
                         // was picked. The First lookup above guarantees at least one exists. For
                         // example, if that 260 has an empty ValueStr, 260 is hidden and 261 is
                         // shown. If it holds text, 261 is hidden instead.
-                        if (mlProps.Where(p => (int)p.PropertyNameEnum == 260).Any(p => p.ValueStr.IsNullOrEmpty()))
+                        if (mlProps.Where(p => p.PropertyNameEnum == ResultPropertiesNames.RfdW).Any(p => p.ValueStr.IsNullOrEmpty()))
                         {
                             // The flag is set on the shared object. Nothing in this method clears
                             // it, so it stays set if a later call finds 260 filled.
-                            filteredProps.First(p => (int)p.PropertyNameEnum == 260).IsHidden = true;
+                            filteredProps.First(p => p.PropertyNameEnum == ResultPropertiesNames.RfdW).IsHidden = true;
                         }
                         else
                         {
-                            filteredProps.First(p => (int)p.PropertyNameEnum == 261).IsHidden = true;
+                            filteredProps.First(p => p.PropertyNameEnum == ResultPropertiesNames.RfdP).IsHidden = true;
                         }
                     }
                     break;
                 // Conditions 32 and 34 handle only section type 10.
-                case (TestConditionCode)32:
-                case (TestConditionCode)34:
+                case TestConditionCode.Tma:
+                case TestConditionCode.Fa:
                     // Eighteen properties in pairs, each base id followed by its partner: 165/265,
                     // 166/266, 239/267, 240/268, 168/269, 262/270, 264/271, 263/272 and 273/274.
                     // The base ids are not in ascending order, for example 264 comes before 263.
-                    if (filterFor == (ReportPropertiesFilterType)10)
+                    if (filterFor == ReportPropertiesFilterType.RunEcoTable)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 165),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 265),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 166),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 266),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 239),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 267),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 240),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 268),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 168),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 269),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 262),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 270),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 264),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 271),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 263),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 272),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 273),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 274)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_tc),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_tc),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_tf),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_tf),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_sl),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_sl),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_sf),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_sf),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_Stiffness),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_Stiffness),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_VertStiff),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_VertStiff),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_StrAng),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_StrAng),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_VertOsc),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_VertOsc),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_Asymmetry),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_Asymmetry)
                         ];
                     }
                     break;
                 // Condition 33 has three section types. The first also writes plain-language
                 // descriptions onto the chosen properties.
-                case (TestConditionCode)33:
+                case TestConditionCode.Gpw:
                     {
                         switch (filterFor)
                         {
                             // Nineteen properties. Ids 277 and 139 lead, followed by a set of ids
                             // from 275 to 292 in a fixed mixed order. Changing this order changes
                             // the printed row order.
-                            case (ReportPropertiesFilterType)11:
+                            case ReportPropertiesFilterType.TemporalGaitTable:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 277),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 139),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 284),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 275),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 285),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 276),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 286),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 278),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 287),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 281),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 290),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 283),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 292),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 280),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 289),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 279),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 288),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 282),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 291)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.steps),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.V),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_V),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Cad),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_Cad),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.GCT),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_GCT),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.DS),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_DS),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.S),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_S),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.St),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_St),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PS),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_PS),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FF),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_FF),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LR),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Std_LR)
                                     ];
 
                                     // Only ten of the nineteen entries receive a description: 277,
@@ -799,43 +798,43 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // the text remains on it after the call.
                                     foreach (var prop in filteredProps)
                                     {
-                                        if ((int)prop.PropertyNameEnum == 277)
+                                        if (prop.PropertyNameEnum == ResultPropertiesNames.steps)
                                         {
                                             prop.PropertyDescription = "Number of steps";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 139)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.V)
                                         {
                                             prop.PropertyDescription = "Velocity of a complete gait cycle";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 275)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.Cad)
                                         {
                                             prop.PropertyDescription = "Stepping rate";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 276)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.GCT)
                                         {
                                             prop.PropertyDescription = "Duration of a complete gait cycle";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 278)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.DS)
                                         {
                                             prop.PropertyDescription = "Percentage of a gait cycle that both feet are on the ground";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 281)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.S)
                                         {
                                             prop.PropertyDescription = "Average % of a gait cycle that either foot is off the ground";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 283)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.St)
                                         {
                                             prop.PropertyDescription = "Average % of a gait cycle that either foot is on the ground";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 280)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.PS)
                                         {
                                             prop.PropertyDescription = "Average % of a gait cycle that either foot is in pre swing phase";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 279)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.FF)
                                         {
                                             prop.PropertyDescription = "Average % of a gait cycle that either foot is in flat foot phase";
                                         }
-                                        else if ((int)prop.PropertyNameEnum == 282)
+                                        else if (prop.PropertyNameEnum == ResultPropertiesNames.LR)
                                         {
                                             prop.PropertyDescription = "Average % of a gate cycle that either foot is in load response phase";
                                         }
@@ -845,54 +844,54 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                             // Twenty-five properties in five blocks of five. Each block is four
                             // consecutive ids followed by one id from 313 to 317: 293 to 296 then
                             // 313, 297 to 300 then 314, and so on up to 309 to 312 then 317.
-                            case (ReportPropertiesFilterType)12:
+                            case ReportPropertiesFilterType.GaitSymmetryTable:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 293),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 294),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 295),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 296),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 313),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 297),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 298),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 299),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 300),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 314),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 301),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 302),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 303),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 304),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 315),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 305),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 306),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 307),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 308),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 316),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 309),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 310),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 311),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 312),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 317)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SwgLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SwgLTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SwgRTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SwgRTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SwgAsym),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.StncLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.StncLTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.StncRTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.StncRTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.StncAsym),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PsLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PsLTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PsRTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PsRTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PsAsym),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FFLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FFLTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FFRTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FFRTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FFAsym),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LRLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LRLTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LRRTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LRRTimeStd),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LRAsym)
                                     ];
                                     break;
                                 }
                             // Nine properties. Id 318 comes first, then ids drawn from the blocks
                             // of section type 12, in descending steps of four: 309, 305, 301, 293,
                             // then 311, 307, 303, 295. Id 297 is not included.
-                            case (ReportPropertiesFilterType)13:
+                            case ReportPropertiesFilterType.GaitPhasesTable:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 318),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 309),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 305),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 301),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 293),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 311),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 307),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 303),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 295)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.GaitNum),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LRLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FFLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PsLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SwgLTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.LRRTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FFRTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PsRTime),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.SwgRTime)
                                     ];
                                     break;
                                 }
@@ -900,64 +899,64 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                         break;
                     }
                 // Condition 28 handles only section type 14.
-                case (TestConditionCode)28:
+                case TestConditionCode.Jmm:
                     // Six properties. Ids 10, 11 and 8 are placed between 345 and the pair 346,
                     // 347. No group numbers are set, unlike the similar ids in conditions 1 and 2.
-                    if (filterFor == (ReportPropertiesFilterType)14)
+                    if (filterFor == ReportPropertiesFilterType.JointMinMaxTable)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 345),
-                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)10),
-                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)11),
-                            mlProps.First(r => r.PropertyNameEnum == (ResultPropertiesNames)8),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 346),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 347)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.AttP),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Date),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Time),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Side),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.MinAng),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.MaxAng)
                         ];
                     }
                     break;
                 // Conditions 35 and 36 share section types 15, 16 and 17, each a short fixed list.
-                case (TestConditionCode)35:
-                case (TestConditionCode)36:
+                case TestConditionCode.Pso:
+                case TestConditionCode.Psc:
                     {
                         switch (filterFor)
                         {
                             // Six properties: 350 to 352, then 348 and 349, then 357.
-                            case (ReportPropertiesFilterType)15:
+                            case ReportPropertiesFilterType.Sway2D:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 350),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 351),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 352),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 348),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 349),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 357)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Ar),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Al),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Pl),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.MeanCopD),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.StdCopD),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.MPV)
                                     ];
                                     break;
                                 }
                             // Six properties: 353 to 356, then 358 and 359. Id 357 is used by
                             // section type 15 instead.
-                            case (ReportPropertiesFilterType)16:
+                            case ReportPropertiesFilterType.Sway1D:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 353),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 354),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 355),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 356),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 358),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 359)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PAP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.PML),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.MPVAP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.MPVML),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RAP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.RML)
                                     ];
                                     break;
                                 }
                             // The smallest section, two properties, 360 and 361.
-                            case (ReportPropertiesFilterType)17:
+                            case ReportPropertiesFilterType.SwayFrequency:
                                 {
                                     filteredProps =
                                     [
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 360),
-                                        mlProps.First(r => (int)r.PropertyNameEnum == 361)
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FPAP),
+                                        mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.FPML)
                                     ];
                                     break;
                                 }
@@ -966,15 +965,15 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                     }
                 // Condition 48 handles only section type 20. It shows 370 followed by 171, 172 and
                 // 165.
-                case (TestConditionCode)48:
-                    if (filterFor == (ReportPropertiesFilterType)20)
+                case TestConditionCode.Ct:
+                    if (filterFor == ReportPropertiesFilterType.ContactTimeSummary)
                     {
                         filteredProps =
                         [
-                            mlProps.First(r => (int)r.PropertyNameEnum == 370),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 171),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 172),
-                            mlProps.First(r => (int)r.PropertyNameEnum == 165)
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.ContNum),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Tt),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Freq),
+                            mlProps.First(r => r.PropertyNameEnum == ResultPropertiesNames.Avg_tc)
                         ];
                     }
                     break;
