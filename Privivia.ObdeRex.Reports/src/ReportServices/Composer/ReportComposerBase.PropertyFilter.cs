@@ -46,16 +46,16 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
             // resizing mlProps.
             var filteredProps = mlProps.ToList();
 
-            // The condition code is read once, into t. The switch below uses it, and so do the
+            // The condition code is read once. The switch below uses it, and so do the
             // checks inside conditions 1 and 2 that add an extra group only for code 2.
-            var t = template.Condition.TestConditionId;
+            var conditionCode = template.Condition.TestConditionId;
             bool.TryParse(template.GetProperty("Skating"), out var skating);
 
             // The numbers in the comments below are the numeric ids of the named enum members, so
             // TestConditionCode.Lfv is condition 37 and ResultPropertiesNames.pV is id 100. A code
             // added to either enum reaches a branch only if a case label with its value is added
             // here.
-            switch (t)
+            switch (conditionCode)
             {
                 // Conditions 37, 41 and 43 share one set of section rules. Any of the three codes
                 // reaches the same inner switch.
@@ -594,7 +594,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // Only condition 2 appends a third group of five. For example,
                                     // condition 1 returns 3 + 11 = 14 properties here, and
                                     // condition 2 returns 3 + 11 + 5 = 19.
-                                    if (t == TestConditionCode.Ecc)
+                                    if (conditionCode == TestConditionCode.Ecc)
                                     {
                                         group =
                                         [
@@ -671,7 +671,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                                     // As in section type 8, the last group is added only for
                                     // condition 2, here as group 4. Condition 1 returns 1 + 2 + 9
                                     // = 12 properties, and condition 2 returns 12 + 5 = 17.
-                                    if (t == TestConditionCode.Ecc)
+                                    if (conditionCode == TestConditionCode.Ecc)
                                     {
                                         group =
                                         [
