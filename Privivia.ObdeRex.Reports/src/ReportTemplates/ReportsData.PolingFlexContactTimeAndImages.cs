@@ -404,8 +404,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 encoder.Save(memoryStream);
                 using (var streamImage = new Bitmap(memoryStream))
                 {
-                    var image = new Bitmap(streamImage);
-                    return image;
+                    return new Bitmap(streamImage);
                 }
             }
         }

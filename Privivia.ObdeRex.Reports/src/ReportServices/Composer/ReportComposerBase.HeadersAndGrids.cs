@@ -320,14 +320,13 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
 
         private HeadersGroup CreateHeadersGroup(int order, string name, string displayName, List<TableColumn> columns)
         {
-            var headersGroup = new HeadersGroup()
+            return new HeadersGroup()
             {
                 Order = order,
                 Name = name,
                 DisplayName = displayName,
                 Columns = columns.ToArray(),
             };
-            return headersGroup;
         }
 
         /// <summary>

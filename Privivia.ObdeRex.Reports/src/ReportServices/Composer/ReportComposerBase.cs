@@ -70,9 +70,7 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
     /// Delegates the whole batch to ComposeReportsData and returns its list unchanged.
     /// </summary>
     public async Task<List<AnalysisReport>> CreateReports(List<ITestBase> data) {
-        var reports = await ComposeReportsData(data);
-
-        return reports;
+        return await ComposeReportsData(data);
     }
 
     public virtual void Dispose() {

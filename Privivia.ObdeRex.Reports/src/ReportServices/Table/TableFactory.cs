@@ -197,10 +197,9 @@ public static class TableFactory
             builder.AddColumnGroup(groupData);
         }
 
-        var columns = headers
+        return headers
             .SelectMany(g => g.Columns)
             .ToArray();
-        return columns;
     }
 
     /// <summary>
