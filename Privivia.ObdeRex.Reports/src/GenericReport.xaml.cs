@@ -1737,7 +1737,7 @@ namespace Privivia.ObdeRex.Reports
                     Data.ToDictionary(d => d.Key, d => d.Value).Where(t => ((dynamic)t.Value).TestId == dData.TestId))
                 {
                     key = item.Key;
-                    keysForRemove.Add((byte)key);
+                    keysForRemove.Add(key);
                     switch (key)
                     {
                         case 1:
@@ -1805,7 +1805,7 @@ namespace Privivia.ObdeRex.Reports
                                 break;
                             }
                     }
-                    SideFlag.ClearFlag((byte)key);
+                    SideFlag.ClearFlag(key);
                 }
 
                 foreach (var kfr in keysForRemove)
@@ -1859,7 +1859,7 @@ namespace Privivia.ObdeRex.Reports
                         }
                 }
 
-                return (byte)key;
+                return key;
             }
         }
 

@@ -854,7 +854,7 @@ namespace Privivia.ObdeRex.Reports
                   worksheet.Cells[rowIndex, 0].SetValue("Pulling load:");
                   // The value is truncated to whole kilograms before it is written: 12.7 becomes
                   // 12.
-                  worksheet.Cells[rowIndex, 1].SetValue((double)(int)pullingLoadValue);
+                  worksheet.Cells[rowIndex, 1].SetValue((int)pullingLoadValue);
                   worksheet.Cells[rowIndex, 2].SetValue("Kg");
                   rowIndex++;
                 }

@@ -258,22 +258,22 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             // list passes leftTable false, and the third list passes commentOnly true.
             var organization = _licenseChecker.GetInfo(LicenseManagerENUM.Organization);
 
-            ((ObjectDataSourceBase)(this.CommonDataSource)).Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
-            ((ObjectDataSourceBase)(this.CommonDataSource)).Parameters.Add(new ObjectDataSourceParameter("organization", typeof(string), organization));
-            ((ObjectDataSourceBase)(this.TableDataSource)).Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
-            ((ObjectDataSourceBase)(this.GraphDataSource)).Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
-            ((ObjectDataSourceBase)(this.LeftParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
-            ((ObjectDataSourceBase)(this.LeftParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("leftTable", typeof(bool), true));
-            ((ObjectDataSourceBase)(this.LeftParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("testResults", typeof(object[]), null));
-            ((ObjectDataSourceBase)(this.LeftParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("commentOnly", typeof(bool), false));
-            ((ObjectDataSourceBase)(this.RightParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
-            ((ObjectDataSourceBase)(this.RightParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("leftTable", typeof(bool), false));
-            ((ObjectDataSourceBase)(this.RightParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("testResults", typeof(object[]), null));
-            ((ObjectDataSourceBase)(this.RightParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("commentOnly", typeof(bool), false));
-            ((ObjectDataSourceBase)(this.ParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
-            ((ObjectDataSourceBase)(this.ParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("leftTable", typeof(bool), false));
-            ((ObjectDataSourceBase)(this.ParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("testResults", typeof(object[]), null));
-            ((ObjectDataSourceBase)(this.ParametersDataSource)).Parameters.Add(new ObjectDataSourceParameter("commentOnly", typeof(bool), true));
+            this.CommonDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
+            this.CommonDataSource.Parameters.Add(new ObjectDataSourceParameter("organization", typeof(string), organization));
+            this.TableDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
+            this.GraphDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
+            this.LeftParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
+            this.LeftParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("leftTable", typeof(bool), true));
+            this.LeftParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("testResults", typeof(object[]), null));
+            this.LeftParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("commentOnly", typeof(bool), false));
+            this.RightParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
+            this.RightParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("leftTable", typeof(bool), false));
+            this.RightParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("testResults", typeof(object[]), null));
+            this.RightParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("commentOnly", typeof(bool), false));
+            this.ParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(Domain.Entities.Tests.TestBase), Data));
+            this.ParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("leftTable", typeof(bool), false));
+            this.ParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("testResults", typeof(object[]), null));
+            this.ParametersDataSource.Parameters.Add(new ObjectDataSourceParameter("commentOnly", typeof(bool), true));
         }
     }
 }

@@ -299,7 +299,7 @@ public class TableRenderer
                 if (cell?.ColSpan > 1)
                 {
                     tableCell.ColumnSpan((uint)cell.ColSpan);
-                    skipColumns = (int)cell.ColSpan - 1;
+                    skipColumns = cell.ColSpan - 1;
                 }
 
                 if (cell?.RowSpan > 1)
