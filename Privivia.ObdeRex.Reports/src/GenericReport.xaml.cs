@@ -1724,7 +1724,7 @@ namespace Privivia.ObdeRex.Reports
 
             /// <summary>
             /// Removes every stored test with the same TestId as data and zeroes the values that
-            /// test supplied. Each case number equals the SideData constant it stands for. Fullness
+            /// test supplied. Each case is the SideData flag of the test it removes. Fullness
             /// is then recomputed from the flags that remain.
             /// </summary>
             public byte RemoveData(ITestBase data)
@@ -1740,21 +1740,21 @@ namespace Privivia.ObdeRex.Reports
                     keysForRemove.Add(key);
                     switch (key)
                     {
-                        case 1:
+                        case SideData.B:
                             {
                                 Both = 0;
                                 BDateTime = null;
                                 BlrDifference = 0;
                                 break;
                             }
-                        case 2:
+                        case SideData.L:
                             {
                                 Left = 0;
                                 LDateTime = null;
                                 LrDifference = 0;
                                 break;
                             }
-                        case 4:
+                        case SideData.R:
                             {
                                 Right = 0;
                                 RDateTime = null;
@@ -1763,7 +1763,7 @@ namespace Privivia.ObdeRex.Reports
                                 LrDifference = 0;
                                 break;
                             }
-                        case 8:
+                        case SideData.Lr:
                             {
                                 Left = 0;
                                 Right = 0;
@@ -1772,7 +1772,7 @@ namespace Privivia.ObdeRex.Reports
                                 LrDifference = 0;
                                 break;
                             }
-                        case 16:
+                        case SideData.Bl:
                             {
                                 Both = 0;
                                 Left = 0;
@@ -1782,7 +1782,7 @@ namespace Privivia.ObdeRex.Reports
                                 LrDifference = 0;
                                 break;
                             }
-                        case 32:
+                        case SideData.Br:
                             {
                                 Both = 0;
                                 Right = 0;
@@ -1792,7 +1792,7 @@ namespace Privivia.ObdeRex.Reports
                                 LrDifference = 0;
                                 break;
                             }
-                        case 64:
+                        case SideData.Blr:
                             {
                                 Both = 0;
                                 Left = 0;
