@@ -1808,9 +1808,9 @@ namespace Privivia.ObdeRex.Reports
                     SideFlag.ClearFlag(key);
                 }
 
-                foreach (var kfr in keysForRemove)
+                foreach (var keyForRemove in keysForRemove)
                 {
-                    Data.Remove(kfr);
+                    Data.Remove(keyForRemove);
                 }
 
                 // With no flags left the fullness is left unchanged. The caller drops the row
