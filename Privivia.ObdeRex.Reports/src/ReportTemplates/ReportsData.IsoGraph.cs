@@ -548,8 +548,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                                                          .FirstOrDefault(t => t.Side == BodySide.Right);
                                                         if (rUnit != null)
                                                         {
-                                                            var lId = rUnit.Id;
-                                                            var item = dataSteps_2.FirstOrDefault(t => t.Item1 == lId);
+                                                            var rId = rUnit.Id;
+                                                            var item = dataSteps_2.FirstOrDefault(t => t.Item1 == rId);
                                                             index = item.Item2;
                                                         }
                                                     }
@@ -594,8 +594,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                                                          .FirstOrDefault(t => t.Side == BodySide.Right);
                                                         if (rUnit != null)
                                                         {
-                                                            var lId = rUnit.Id;
-                                                            var item = dataSteps_2.FirstOrDefault(t => t.Item1 == lId);
+                                                            var rId = rUnit.Id;
+                                                            var item = dataSteps_2.FirstOrDefault(t => t.Item1 == rId);
                                                             // Uses the same shift for the right unit: an Item2
                                                             // of 3 gives element 6.
                                                             index = item.Item2 + 3;
