@@ -38,14 +38,14 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             // Keyed by time relative to take-off, divided by 1000, so every side that writes the
             // same time updates one shared row. Every early return hands back whatever rows it
             // holds at that point, which may be only part of the chart.
-            var rl = new Dictionary<float, JumpTestDataContainer>();
+            var rowsByTime = new Dictionary<float, JumpTestDataContainer>();
 
             //If the results is empty then return the empty container. It's for not to throw the exception
             if (!results.Any())
             {
                 // Gives back an empty list, so the report gets no rows instead of failing on the
                 // casts and lookups below.
-                return rl.Select(t => t.Value).ToList();
+                return rowsByTime.Select(t => t.Value).ToList();
             }
 
             //Checking the template unit types of the test.
@@ -70,7 +70,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 filteredResults = results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Both).Maxima(r => r.Height).ToList();
                 if (!filteredResults.Any())
                 {
-                    return rl.Select(t => t.Value).ToList();
+                    return rowsByTime.Select(t => t.Value).ToList();
                 }
             }
 
@@ -81,7 +81,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 filteredResults = results.Cast<JumpTestResult>().Where(r => r.Side == TestSide.Left || r.Side == TestSide.Right).ToList();
                 if (!filteredResults.Any())
                 {
-                    return rl.Select(t => t.Value).ToList();
+                    return rowsByTime.Select(t => t.Value).ToList();
                 }
 
                 //There might be more than one result for every test side. This code gets the highest jump per test side. It's for showing report graphs correctly.
@@ -121,18 +121,18 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
                     // Only the first raw sample is looked at, and its column count decides the
                     // layout for the whole test.
-                    var par = multiTestData.RawData.FirstOrDefault();
+                    var firstSample = multiTestData.RawData.FirstOrDefault();
 
                     // With fewer than 4 columns, the left and right curves come from the primary
                     // single-unit items. With 4 or more, the combined item alone serves every
                     // side.
-                    isUnilateralData = par.Value == null || par.Value.Length < 4;
+                    isUnilateralData = firstSample.Value == null || firstSample.Value.Length < 4;
 
                     if (isUnilateralData)
                     {
                         // Collects the primary single-unit items plus the primary combined items;
                         // the side cases below pick from this list.
-                        var cht = test.Data.Where(t => (t.TemplateUnit != null && t.TemplateUnit.IsPrimary) || t.TemplateUnit == null && ((MultiTestData)t).CombinedTemplateUnit.IsPrimary).ToList();
+                        var primaryData = test.Data.Where(t => (t.TemplateUnit != null && t.TemplateUnit.IsPrimary) || t.TemplateUnit == null && ((MultiTestData)t).CombinedTemplateUnit.IsPrimary).ToList();
 
                         switch (side)
                         {
@@ -141,17 +141,17 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                 // For a two-legged result, the combined items go in first under
                                 // their common unit's side, followed by the left and right single
                                 // units, so one jump fills every curve.
-                                foreach (var t in cht.Where(t => t is MultiTestData))
+                                foreach (var t in primaryData.Where(t => t is MultiTestData))
                                 {
                                     tupleList.Add(((TestSide)t.CommonTempUnit.Side, t));
                                 }
 
-                                foreach (var t in cht.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Left))
+                                foreach (var t in primaryData.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Left))
                                 {
                                     tupleList.Add(((TestSide)t.TemplateUnit.Side, t));
                                 }
 
-                                foreach (var t in cht.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Right))
+                                foreach (var t in primaryData.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Right))
                                 {
                                     tupleList.Add(((TestSide)t.TemplateUnit.Side, t));
                                 }
@@ -161,7 +161,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                             
                             case TestSide.Left:
                             {
-                                foreach (var t in cht.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Left))
+                                foreach (var t in primaryData.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Left))
                                 {
                                     tupleList.Add(((TestSide)t.TemplateUnit.Side, t));
                                 }
@@ -171,7 +171,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                             
                             case TestSide.Right:
                             {
-                                foreach (var t in cht.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Right))
+                                foreach (var t in primaryData.Where(t => t.TemplateUnit != null && t.TemplateUnit.Side == BodySide.Right))
                                 {
                                     tupleList.Add(((TestSide)t.TemplateUnit.Side, t));
                                 }
@@ -223,14 +223,14 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 // results are skipped.
                 if (!tupleList.Any())
                 {
-                    return rl.Select(t => t.Value).ToList();
+                    return rowsByTime.Select(t => t.Value).ToList();
                 }
 
                 // The window starts 1000 timestamp units before result.Start so the lead-up to the
                 // jump is charted. TimestampOffset moves the result times onto the keys of the raw
                 // data. Example: Start 12000, End 12800 and an offset of 500 give keys 11500
                 // through 13300 inclusive.
-                const int z = 1000;
+                const int leadIn = 1000;
 
                 foreach (var (s, data) in tupleList)
                 {
@@ -243,7 +243,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     var unitTypeId = data.TemplateUnit?.UnitTypeMseId ?? 0;
 
                     //Getting the raw data of the jump.
-                    var start = result.Start + test.TimestampOffset - z;
+                    var start = result.Start + test.TimestampOffset - leadIn;
                     var end = result.End + test.TimestampOffset;
                     var timeStampAtTakeOff = result.TimeStampAtTakeoff;
                     // Sorts the samples by timestamp key and keeps only the value arrays; column 0
@@ -255,7 +255,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     {
                         // One empty window ends the whole method, dropping the remaining tuples
                         // and results but keeping the rows gathered so far.
-                        return rl.Select(t => t.Value).ToList();
+                        return rowsByTime.Select(t => t.Value).ToList();
                     }
                 
                     switch (unitTypeId)
@@ -279,7 +279,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                         var normalizedTime = ((int)rOneData[0] - timeStampAtTakeOff) / 1000F;
 
                                         //Getting the uncompleted container whose Time property is equal with current normalizedTime value.
-                                        var kvp = rl.FirstOrDefault(t => t.Key == normalizedTime);
+                                        var kvp = rowsByTime.FirstOrDefault(t => t.Key == normalizedTime);
 
                                         // When no key matches, FirstOrDefault yields a default
                                         // pair whose Value is null, and this check catches that
@@ -288,7 +288,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                         if (kvp.IsDefault())
                                         {
                                             //We have to create the uncompleted container in this step.
-                                            rl.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, BothData = forceValue});
+                                            rowsByTime.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, BothData = forceValue});
                                         }
                                         else
                                         {
@@ -309,12 +309,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                         var normalizedTime = ((int)value[0] - timeStampAtTakeOff) / 1000F;
 
                                         //Getting the uncompleted container whose Time property is equal with current normalizedTime value.
-                                        var kvp = rl.FirstOrDefault(t => t.Key == normalizedTime);
+                                        var kvp = rowsByTime.FirstOrDefault(t => t.Key == normalizedTime);
 
                                         if (kvp.IsDefault())
                                         {
                                             //We have to create the uncompleted container in this step.
-                                            rl.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, LeftData = forceValue});
+                                            rowsByTime.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, LeftData = forceValue});
                                         }
                                         else
                                         {
@@ -335,12 +335,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                         var normalizedTime = ((int)value[0] - (float)timeStampAtTakeOff) / 1000F;
 
                                         //Getting the uncompleted container whose Time property is equal with current normalizedTime value.
-                                        var kvp = rl.FirstOrDefault(t => t.Key == normalizedTime);
+                                        var kvp = rowsByTime.FirstOrDefault(t => t.Key == normalizedTime);
 
                                         if (kvp.IsDefault())
                                         {
                                             //We have to create the uncompleted container in this step.
-                                            rl.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, RightData = forceValue});
+                                            rowsByTime.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, RightData = forceValue});
                                         }
                                         else
                                         {
@@ -456,14 +456,14 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                         var normalizedTime = ((int)value[0] - (float)timeStampAtTakeOff) / 1000F;
 
                                         //Getting the uncompleted container whose Time property is equal with current normalizedTime value.
-                                        var kvp = rl.FirstOrDefault(t => t.Key == normalizedTime);
+                                        var kvp = rowsByTime.FirstOrDefault(t => t.Key == normalizedTime);
 
                                         // A missing time creates a new row that has only this side
                                         // filled; other sides may fill it later.
                                         if (kvp.IsDefault())
                                         {
                                             //We have to create the uncompleted container in this step.
-                                            rl.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, BothData = (float)value[indexToGetData]});
+                                            rowsByTime.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, BothData = (float)value[indexToGetData]});
                                         }
                                         else
                                         {
@@ -479,12 +479,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                         var normalizedTime = ((int)value[0] - (float)timeStampAtTakeOff) / 1000F;
 
                                         //Getting the uncompleted container whose Time property is equal with current normalizedTime value.
-                                        var kvp = rl.FirstOrDefault(t => t.Key == normalizedTime);
+                                        var kvp = rowsByTime.FirstOrDefault(t => t.Key == normalizedTime);
 
                                         if (kvp.IsDefault())
                                         {
                                             //We have to create the uncompleted container in this step.
-                                            rl.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, LeftData = (float)value[indexToGetData]});
+                                            rowsByTime.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, LeftData = (float)value[indexToGetData]});
                                         }
                                         else
                                         {
@@ -500,12 +500,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                         var normalizedTime = ((int)value[0] - (float)timeStampAtTakeOff) / 1000F;
 
                                         //Getting the uncompleted container whose Time property is equal with current normalizedTime value.
-                                        var kvp = rl.FirstOrDefault(t => t.Key == normalizedTime);
+                                        var kvp = rowsByTime.FirstOrDefault(t => t.Key == normalizedTime);
 
                                         if (kvp.IsDefault())
                                         {
                                             //We have to create the uncompleted container in this step.
-                                            rl.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, RightData = (float)value[indexToGetData]});
+                                            rowsByTime.Add(normalizedTime,new JumpTestDataContainer{Time = normalizedTime, RightData = (float)value[indexToGetData]});
                                         }
                                         else
                                         {
@@ -524,7 +524,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
             // No sort by Time is applied here, so the rows come back in the dictionary's
             // enumeration order.
-            return rl.Select(t => t.Value).ToList();
+            return rowsByTime.Select(t => t.Value).ToList();
         }
     }
 }
