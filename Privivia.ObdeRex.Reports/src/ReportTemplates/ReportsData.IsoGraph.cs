@@ -4,7 +4,7 @@
  * trial with the data streams and the column (Both, Left or Right) that each stream should fill.
  * For each pair it cuts the raw samples to the trial's Start..End window, picks one element per
  * sample from the unit's measurement id and the side, and writes it into a dictionary keyed by
- * shifted time. The dictionary and the isL flag are shared across all trials, so samples from
+ * shifted time. The dictionary and the isUnilateralData flag are shared across all trials, so samples from
  * different sides at equal times land in one row.
  */
 using System;
@@ -99,7 +99,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
             // Set only in the SensorsLR branch and read in measurement case 0. It keeps its value
             // between trials, so a trial sees the last value assigned.
-            var isL = false;
+            var isUnilateralData = false;
             foreach (var r in testResults)
             {
                 // Starts as the trial's side and is replaced by each pair's side before that
@@ -148,14 +148,14 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                         var testMultiData = test.Data.FirstOrDefault(t => t.TemplateUnit == null && ((MultiTestData)t).CombinedTemplateUnit.IsPrimary);
 
                         // The length of the first sample decides the layout. Fewer than four
-                        // values set isL; four or more mean the combined stream alone feeds every
+                        // values set isUnilateralData; four or more mean the combined stream alone feeds every
                         // column.
                         var rawData = testMultiData.RawData.FirstOrDefault();
                         //check if RawData contains 3 or 4 items
-                        isL = rawData.Value == null || rawData.Value.Length < 4;
-                        if (isL)
+                        isUnilateralData = rawData.Value == null || rawData.Value.Length < 4;
+                        if (isUnilateralData)
                         {
-                            // With isL, both the primary single-unit streams and the primary
+                            // With isUnilateralData, both the primary single-unit streams and the primary
                             // combined stream are gathered, and each keeps its own side.
                             var tests = test.Data.Where(t => (t.TemplateUnit != null && t.TemplateUnit.IsPrimary) ||
                                                              (t.TemplateUnit == null && ((MultiTestData)t).CombinedTemplateUnit.IsPrimary))
@@ -206,7 +206,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                         {
                             switch (side)
                             {
-                                // Without isL, the one combined stream feeds every requested
+                                // Without isUnilateralData, the one combined stream feeds every requested
                                 // column, and case 0 chooses a different element for each side.
                                 case TestSide.Both:
                                     dataPairTuples.Add((TestSide.Both, testMultiData));
@@ -467,9 +467,9 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                 var multi = testData as MultiTestData;
 
                                 var index = 0;
-                                // isL holds the layout found from the first sample in the
+                                // isUnilateralData holds the layout found from the first sample in the
                                 // SensorsLR branch.
-                                if (isL)
+                                if (isUnilateralData)
                                 {
                                     // CombinedUnitTypeId 1 reads element 1 and id 2 reads element
                                     // 2. Only Both pairs are written here, so Left or Right pairs
@@ -503,7 +503,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                 }
                                 else
                                 {
-                                    // Without isL, the fallback element depends on the combined
+                                    // Without isUnilateralData, the fallback element depends on the combined
                                     // type and the side. Type 1 uses 2, 3 and 4 for Both, Left and
                                     // Right; type 2 uses 4, 5 and 6.
                                     var combinedType = multi.CombinedTemplateUnit.CombinedUnitTypeId;
