@@ -329,7 +329,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
                             break;
 
-                        case 3:
+                        case (int)UnitTypes.ForcePlate:
                             switch (dataPairSide)
                             {
                                 case TestSide.Both:

@@ -261,7 +261,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     switch (unitTypeId)
                     {
                         //Force Platform
-                        case 3:
+                        case (int)UnitTypes.ForcePlate:
                         {
                             switch (side)
                             {
