@@ -1385,7 +1385,7 @@ namespace Privivia.ObdeRex.Reports
         int inRow;
         int.TryParse(template.GetProperty("ShuttleRuns"), out inRow);
         var totalDistanceVal = 0f;
-        var gasteString = "";
+        var gatesString = "";
 
         // With a single gate, distance is lap length times number of runs; for example, 20 m laps
         // and 5 runs give 100 m. With dual gates, the stored total distance is used. Any other
@@ -1393,12 +1393,12 @@ namespace Privivia.ObdeRex.Reports
         switch (gates)
         {
           case 1:
-            gasteString = "Gates: Single";
+            gatesString = "Gates: Single";
             int.TryParse(template.GetProperty("ShuttleLapLength"), out var distanceStep);
             totalDistanceVal = distanceStep * inRow;
             break;
           case 2:
-            gasteString = "Gates: Dual";
+            gatesString = "Gates: Dual";
             float.TryParse(template.GetProperty("TotalDistance"), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var totalDistance);
 
             totalDistanceVal = totalDistance;
@@ -1413,7 +1413,7 @@ namespace Privivia.ObdeRex.Reports
         // be a SpeedTestResult. The total is shown only when it is greater than zero.
         var timeForAllRuns = test.Results.Cast<SpeedTestResult>().Sum(t => t.IntervalTime);
 
-        personData += $" | {test.Description} | {gasteString} | {restTimeString} | {numRuns} | {totalDistStr}";
+        personData += $" | {test.Description} | {gatesString} | {restTimeString} | {numRuns} | {totalDistStr}";
 
         if (timeForAllRuns > 0)
         {
