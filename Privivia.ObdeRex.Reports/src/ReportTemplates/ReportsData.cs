@@ -110,10 +110,10 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             // External Load (offset)
             var isStat = (template.LoadType == TestLoadType.Statistic);
             var usedWeight = (float)test.UsedWeight;
-            int oadOfBw = template.BodyWeightIncluded;
-            // oadOfBw is a percentage of the used weight. With usedWeight 80 and oadOfBw 10 the
+            int loadOfBw = template.BodyWeightIncluded;
+            // loadOfBw is a percentage of the used weight. With usedWeight 80 and loadOfBw 10 the
             // string reads "10% / 8Kg", with the kilograms rounded to one decimal.
-            var oadOfBwString = string.Format("{0}% / {1}Kg", oadOfBw, Math.Round(usedWeight * oadOfBw / 100, 1));
+            var loadOfBwString = string.Format("{0}% / {1}Kg", loadOfBw, Math.Round(usedWeight * loadOfBw / 100, 1));
 
             // Total load
             float externalLoadValue = 0;
@@ -121,11 +121,11 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             if (!isStat)
             {
                 // External load is the test's own external load plus BodyWeightPercentage of the
-                // used weight, and total load adds the oadOfBw share on top of that. With
-                // ExternalLoad 20, usedWeight 80, BodyWeightPercentage 50 and oadOfBw 10: external
+                // used weight, and total load adds the loadOfBw share on top of that. With
+                // ExternalLoad 20, usedWeight 80, BodyWeightPercentage 50 and loadOfBw 10: external
                 // = 20 + 40 = 60 and total = 60 + 8 = 68.
                 externalLoadValue = test.ExternalLoad + (usedWeight * template.BodyWeightPercentage) / 100;
-                totalLoad = externalLoadValue + (usedWeight * oadOfBw) / 100;
+                totalLoad = externalLoadValue + (usedWeight * loadOfBw) / 100;
             }
 
             // Exercise
@@ -205,21 +205,21 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                             // gives "40 Kg | 50.0 % of BW". The max-velocity load is filled only
                             // under velocity control, and it joins both of its properties as
                             // stored.
-                            var scondLoad = test.GetProperty("StartLoadK");
-                            var scondLoadOfBw = "";
+                            var startLoadKg = test.GetProperty("StartLoadK");
+                            var startLoadOfBw = "";
                             float startLoadPValue;
                             if (float.TryParse(test.GetProperty("StartLoadP"), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture,
                                    out startLoadPValue))
                             {
-                                scondLoadOfBw = startLoadPValue.ToString("0.0");
+                                startLoadOfBw = startLoadPValue.ToString("0.0");
                             }
-                            startLoad = scondLoad + " Kg | " + scondLoadOfBw + " % of BW";
+                            startLoad = startLoadKg + " Kg | " + startLoadOfBw + " % of BW";
 
                             if (template.DynaVelocityControl)
                             {
-                                var scondMaxVelLoad = test.GetProperty("MaxVelLoadK");
-                                var scondMaxVelLoadOfBw = test.GetProperty("MaxVelLoadP");
-                                maxVelLoad = scondMaxVelLoad + " Kg | " + scondMaxVelLoadOfBw + " % of BW";
+                                var maxVelLoadKg = test.GetProperty("MaxVelLoadK");
+                                var maxVelLoadOfBw = test.GetProperty("MaxVelLoadP");
+                                maxVelLoad = maxVelLoadKg + " Kg | " + maxVelLoadOfBw + " % of BW";
                             }
                         }
                     }
@@ -297,8 +297,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                 side, // Side
                 duration, // TestDuration
                 externalLoadValue, // ExternalLoad
-                oadOfBw, // PercentageLoad
-                oadOfBwString, // PercentageLoadString
+                loadOfBw, // PercentageLoad
+                loadOfBwString, // PercentageLoadString
                 totalLoad, // TotalLoad
                 organization,
                 added,
