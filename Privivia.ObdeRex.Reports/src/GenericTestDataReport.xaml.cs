@@ -324,12 +324,12 @@ namespace Privivia.ObdeRex.Reports
           if (conditionCode != TestConditionCode.DynaSpeedSprint && conditionCode != TestConditionCode.DynaSpeedRunning)
           {
 
-            var head1 = speedTest.GetProperty("PullingLoad");
-            if (!string.IsNullOrEmpty(head1))
+            var pullingLoad = speedTest.GetProperty("PullingLoad");
+            if (!string.IsNullOrEmpty(pullingLoad))
             {
-              if (head1 != "0")
+              if (pullingLoad != "0")
               {
-                this.ReportHeader.Text += $" | Pulling load: {head1} kg";
+                this.ReportHeader.Text += $" | Pulling load: {pullingLoad} kg";
               }
             }
           }
