@@ -18,8 +18,8 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
         /// </summary>
         protected override Task AddContentData(Privivia.ObdeRex.Domain.Entities.Tests.TestBase item, Privivia.ObdeRex.Reports.Model.AnalysisReport report)
         {
-            var tp = item.ProtocolStep.Template;
-            var conditionId = tp.Condition.TestConditionId;
+            var template = item.ProtocolStep.Template;
+            var conditionId = template.Condition.TestConditionId;
             // The counter is pre-incremented, so the graph gets Order 1 and the table gets Order
             // 2. Order 2 is used up even when the table is not added.
             int orderNum = 0;
@@ -51,7 +51,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Composer
                 };
 
                 var mlTableData = ReportData.GetRunEcoTableData(item);
-                var mlProps = GetMlProperties(mlTableData, tp, Privivia.ObdeRex.Domain.Entities.Enums.ReportPropertiesFilterType.RunEco);
+                var mlProps = GetMlProperties(mlTableData, template, Privivia.ObdeRex.Domain.Entities.Enums.ReportPropertiesFilterType.RunEco);
                 // An empty property list skips table creation, and the report then carries the
                 // chart alone.
                 if (mlProps.Any())
