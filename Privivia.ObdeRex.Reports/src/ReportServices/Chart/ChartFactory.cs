@@ -228,7 +228,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
             if (conditionId == TestConditionCode.IndependentReactive ||
                 conditionId == TestConditionCode.CommonReactive)
             {
-                var restistanceAxis = new Axis
+                var resistanceAxis = new Axis
                 {
                     Name = "Resistance[Kg]",
                     Values = intervalData.Select(c => c.Resistance).ToArray(),
@@ -240,7 +240,7 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                         Smooth = true
                     }
                 };
-                chart.YAxles.Add(restistanceAxis);
+                chart.YAxles.Add(resistanceAxis);
             }
 
 

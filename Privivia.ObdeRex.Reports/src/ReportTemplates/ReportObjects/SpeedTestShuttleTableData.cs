@@ -155,7 +155,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                                 // added, so fractional distances are dropped from the running
                                 // total.
                                 totalDistance += (int)time.Distance;
-                                var fatique = 100 - time.AverageVelocity / maxIntervalVelocity * 100;
+                                var fatigue = 100 - time.AverageVelocity / maxIntervalVelocity * 100;
                                 var row = new SpeedTestShuttleTableData
                                 {
                                     Distance = totalDistance,
@@ -164,7 +164,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                                     IntervalVelocity = time.IntervalVelocity.TruncateDouble(2),
                                     Time = time.RunTime.TruncateDouble(3),
                                     AverageVelocity = time.AverageVelocity.TruncateDouble(2),
-                                    Fatigue = fatique,
+                                    Fatigue = fatigue,
                                     Leg = totalDistance
                                 };
                                 list.Add(row);
