@@ -151,7 +151,7 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
         var columnHeaders = GroupHeaders(mlProps[0], condition, tableType);
         // This default grid is used by the plain cases. Cases that regroup the properties
         // overwrite it before building their table.
-        var mlPropsList = ConvertTo2DArrayWithPadding(mlProps);
+        var grid = ConvertTo2DArrayWithPadding(mlProps);
         Model.MlTable.TableComponents.Table testDataTable = null;
 
         // Most filter types use the generic column-header table. The remaining cases either call a
@@ -178,11 +178,11 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
             case ReportPropertiesFilterType.Sway2D:
             case ReportPropertiesFilterType.SwayFreq:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results",
-                    columnHeaders, mlPropsList);
+                    columnHeaders, grid);
                 break;
             case ReportPropertiesFilterType.Fv:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders,
-                    mlPropsList);
+                    grid);
                 break;
             case ReportPropertiesFilterType.LactateTransitionPoint: {
                 // Row headers are the distinct ValueStr values of every TestConditionDescription
@@ -193,25 +193,25 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
                     .ToArray();
                 testDataTable =
                     TableFactory.CreateTableWithColumnAndRowHeaders("Test Results", columnHeaders, rowsHeader,
-                        mlPropsList);
+                        grid);
                 break;
             }
             case ReportPropertiesFilterType.FpLoadProfile:
-                testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders, mlPropsList);
+                testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders, grid);
                 break;
             case ReportPropertiesFilterType.FpMaxPower:
-                testDataTable = TableFactory.CreateJumpFpTable("Test Results", columnHeaders, mlPropsList);
+                testDataTable = TableFactory.CreateJumpFpTable("Test Results", columnHeaders, grid);
                 break;
             case ReportPropertiesFilterType.FpPower:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders,
-                    mlPropsList);
+                    grid);
                 break;
             case ReportPropertiesFilterType.FpEccMin:
-                testDataTable = TableFactory.CreateDstEccTable("DstEcc", columnHeaders, mlPropsList);
+                testDataTable = TableFactory.CreateDstEccTable("DstEcc", columnHeaders, grid);
                 break;
             case ReportPropertiesFilterType.FpIsoMax:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Isometric", columnHeaders,
-                    mlPropsList);
+                    grid);
                 break;
             // The nine record headers name the rows that the loop below builds.
             case ReportPropertiesFilterType.RunEco: {
@@ -242,15 +242,15 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
                 }
 
                 // Replaces the default grid with the regrouped rows.
-                mlPropsList = ConvertTo2DArrayWithPadding(res);
+                grid = ConvertTo2DArrayWithPadding(res);
 
                 testDataTable = TableFactory.CreateRunEcoTable("Test Results", columnHeaders, recordHeaders,
-                    mlPropsList);
+                    grid);
                 break;
             }
             case ReportPropertiesFilterType.GaitTemporal: {
                 var mlPropertyInfos = mlProps[0];
-                mlPropsList =
+                grid =
                     ConvertTo2DArrayWithPadding(mlPropertyInfos, ReportPropertiesFilterType.GaitTemporal);
                 var recordHeadersList = new List<string>();
                 // The extra increment skips the second entry of each pair after index 0. With 7
@@ -262,7 +262,7 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
 
                 var headers = recordHeadersList.ToArray();
                 testDataTable =
-                    TableFactory.CreateTemporalGaitTable("Test Results", columnHeaders, headers, mlPropsList);
+                    TableFactory.CreateTemporalGaitTable("Test Results", columnHeaders, headers, grid);
                 break;
             }
             case ReportPropertiesFilterType.GaitPhases: {
@@ -271,33 +271,33 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
                 // with the five phase headers. For example, 10 properties give 2 chunks.
                 var mlPropertyInfos = mlProps[0].SplitIntoChunks(5);
 
-                mlPropsList = ConvertTo2DArrayWithPadding(mlPropertyInfos);
+                grid = ConvertTo2DArrayWithPadding(mlPropertyInfos);
                 testDataTable = TableFactory.CreateGaitSymmetryTable("Test Results", columnHeaders, headers,
-                    mlPropsList);
+                    grid);
                 break;
             }
             case ReportPropertiesFilterType.GaitSymmetryResult:
                 // Pads the grid with the flag set to true. This table is built with an empty
                 // title.
-                mlPropsList = ConvertTo2DArrayWithPadding(mlProps, true);
+                grid = ConvertTo2DArrayWithPadding(mlProps, true);
                 testDataTable =
-                    TableFactory.CreateGaitPhasesTable("", columnHeaders, mlPropsList);
+                    TableFactory.CreateGaitPhasesTable("", columnHeaders, grid);
                 break;
             case ReportPropertiesFilterType.JointMinMax:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("JointMinMax", columnHeaders,
-                    mlPropsList);
+                    grid);
                 break;
             case ReportPropertiesFilterType.MaxFvPeak:
                 testDataTable =
-                    TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders, mlPropsList);
+                    TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders, grid);
                 break;
             case ReportPropertiesFilterType.FvSingleFv:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders,
-                    mlPropsList);
+                    grid);
                 break;
             case ReportPropertiesFilterType.FvMultipleFv:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders,
-                    mlPropsList);
+                    grid);
                 break;
 
             case ReportPropertiesFilterType.StrengthSpeedResult: {
@@ -312,23 +312,23 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
                 // nine record headers above label these groups.
                 var mlPropertyInfos = mlProps[0].SplitIntoChunks(1);
 
-                mlPropsList = ConvertTo2DArrayWithPadding(mlPropertyInfos, true, " ");
+                grid = ConvertTo2DArrayWithPadding(mlPropertyInfos, true, " ");
                 testDataTable = TableFactory.CreateFvSummaryTable("FV Summary Results",
-                    columnHeaders, recordHeaders, mlPropsList);
+                    columnHeaders, recordHeaders, grid);
                 break;
             }
             case ReportPropertiesFilterType.CmjDstEccResults:
-                testDataTable = TableFactory.CreateDstEccTable("DstEcc", columnHeaders, mlPropsList);
+                testDataTable = TableFactory.CreateDstEccTable("DstEcc", columnHeaders, grid);
                 break;
 
             case ReportPropertiesFilterType.CorrelogramResults:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders,
-                    mlPropsList);
+                    grid);
                 break;
 
             case ReportPropertiesFilterType.ComplexTestResults:
                 testDataTable = TableFactory.CreateTableWithColumnHeaders("Test Results", columnHeaders,
-                    mlPropsList);
+                    grid);
                 break;
             default:
                 // Any filter type without a case throws, so a new ReportPropertiesFilterType needs
