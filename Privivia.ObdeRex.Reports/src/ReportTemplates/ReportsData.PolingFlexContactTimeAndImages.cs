@@ -61,11 +61,11 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
         public DataTable GetFvSingleGraphData(List<DynamicStrengthTestResult> allResults)
         {
             var results = allResults.OrderBy(t => t.ExternalLoad).ToList();
-            var t2 = results[0].Test;
+            var test = results[0].Test;
             // Both values come from the lightest-load result's test and are applied to every
             // result, so all results are assumed to share one test setup.
-            var usedWeight = t2.UsedWeight;
-            var bodyWeightIncluded = t2.ProtocolStep.Template.BodyWeightIncluded;
+            var usedWeight = test.UsedWeight;
+            var bodyWeightIncluded = test.ProtocolStep.Template.BodyWeightIncluded;
 
             // Each block of rows below fills Velocity plus one other column and leaves the rest
             // DBNull, so each chart series can read its own column from one shared table.
