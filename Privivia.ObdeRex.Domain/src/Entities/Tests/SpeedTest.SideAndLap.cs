@@ -33,14 +33,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             {
                 if (!_imuOn)
                 {
-                    // afk holds the side to return next; any value other than Left or Right starts
+                    // _nextSide holds the side to return next; any value other than Left or Right starts
                     // the alternation on Right.
-                    if (afk != TestSide.Left && afk != TestSide.Right)
+                    if (_nextSide != TestSide.Left && _nextSide != TestSide.Right)
                     {
-                        afk = TestSide.Right;
+                        _nextSide = TestSide.Right;
                     }
-                    var res = afk;
-                    afk = afk == TestSide.Right ? TestSide.Left : TestSide.Right;
+                    var res = _nextSide;
+                    _nextSide = _nextSide == TestSide.Right ? TestSide.Left : TestSide.Right;
                     return res;
                 }
                 // The IMU is on but no samples are buffered, so no single side is chosen.

@@ -50,7 +50,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 _contactGridDataBuffer.Select(t => t.Value).ToList(),
                 _leftLegDataBuffer.Select(t => t.Value).ToList(),
                 null,
-                afk,
+                _nextSide,
                 false,
                 0,
                 0).ToList();

@@ -183,7 +183,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// </summary>
         protected List<ITestResult> _recalculatedResults;
         /// <summary> The side the next step of a sprint is given. </summary>
-        protected TestSide afk;
+        protected TestSide _nextSide;
         private ObservableCollection<ITestResult> _dummyResults;
         private List<ITestData> _dummyData;
         private object _autoFilter;
