@@ -2,7 +2,7 @@
  * Turns each incoming sample into sprint-test progress. Non-COD samples drive a state machine held
  * in _dynaSpeedState, while COD samples and trigger bytes go to separate handlers. The device
  * status bits decide readiness and motion, and every transition goes through UpdateDynaSpeedState
- * followed by dump(). A run moves through TakingPosition, Ready, Started, Finished and DummyState,
+ * followed by DumpStateToDebugger(). A run moves through TakingPosition, Ready, Started, Finished and DummyState,
  * and Restart clears per-run state and returns to Ready. Fields such as _testStarted,
  * _offsetchanged, _motionDataBuffer and the laser registration flags persist across calls, so the
  * points where they are reset decide when a new run can begin.
@@ -151,7 +151,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 {
                     IoC.Get<ILogger>().Info($"Restarting: Test status -> {TestStatus}");
                     UpdateDynaSpeedState(DynaSpeedStates.Restart);
-                    dump();
+                    DumpStateToDebugger();
                 }
                 #endregion
 
@@ -194,7 +194,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                     if (sensorLed == 1)
                                     {
                                         UpdateDynaSpeedState(DynaSpeedStates.Ready);
-                                        dump();
+                                        DumpStateToDebugger();
                                     }
                                     else
                                     {
@@ -213,7 +213,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                     if (sensorLed == 1)
                                     {
                                         UpdateDynaSpeedState(DynaSpeedStates.Ready);
-                                        dump();
+                                        DumpStateToDebugger();
 
                                         // Interrupting data processing, current data is no longer relevant, the next will be
                                         // Otherwise DynaSpeed UI will not be reset
@@ -232,7 +232,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                     saveRaw = false;
 
                                     UpdateDynaSpeedState(DynaSpeedStates.Started);
-                                    dump();
+                                    DumpStateToDebugger();
 
                                     ChangeTestStatus(TestStatuses.Started);
 
@@ -260,7 +260,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                     {
                                         ChangeTestStatus(TestStatuses.Idle);
                                         UpdateDynaSpeedState(DynaSpeedStates.TakingPosition);
-                                        dump();
+                                        DumpStateToDebugger();
                                     }
                                 }
                                 else if (TestStatus != TestStatuses.Idle && TestStatus != TestStatuses.InMotion && !testReady)
@@ -382,7 +382,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                     if (_lastMaxDistance < _sprintMinDistance)
                                     {
                                         UpdateDynaSpeedState(DynaSpeedStates.Restart);
-                                        dump();
+                                        DumpStateToDebugger();
 
                                         var meterValue = _lastMaxDistance.TruncateFloatDoubleOut(1).ToString(CultureInfo.InvariantCulture) + " m";
                                         var minDistValue = _sprintMinDistance.TruncateFloatDoubleOut(1).ToString(CultureInfo.InvariantCulture) + " m";
@@ -408,7 +408,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                     // are produced on the next sample, and the laser code below
                                     // still runs for this one.
                                     UpdateDynaSpeedState(DynaSpeedStates.Finished);
-                                    dump();
+                                    DumpStateToDebugger();
                                 }
 
                                 #endregion
@@ -524,7 +524,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // samples until a negative distance while ready triggers Restart,
                                 // which is possible because _testStarted is not cleared here.
                                 UpdateDynaSpeedState(DynaSpeedStates.DummyState);
-                                dump();
+                                DumpStateToDebugger();
 
                                 saveRaw = false;
 
@@ -549,7 +549,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 ChangeTestStatus(TestStatuses.Idle);
 
                                 UpdateDynaSpeedState(DynaSpeedStates.Ready);
-                                dump();
+                                DumpStateToDebugger();
 
                                 // Restart clears every per-run flag and the motion buffer, so the
                                 // next start searches only new samples for its offset. Returning
@@ -600,7 +600,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         /// <summary>
         /// Repeating the current state is a no-op. This means _canDumpData is raised only on a real
-        /// transition, and the dump() calls that always follow have something to act on only after
+        /// transition, and the DumpStateToDebugger() calls that always follow have something to act on only after
         /// a change.
         /// </summary>
         private void UpdateDynaSpeedState(DynaSpeedStates newState)
@@ -617,7 +617,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         /// After a state change, sends the new state and the number of buffered samples to the
         /// test debugger once.
         /// </summary>
-        private void dump()
+        private void DumpStateToDebugger()
         {
             if (!_canDumpData)
                 return;
