@@ -339,12 +339,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 var startDist = 0f;
                 var before = 0;
-                SpeedTestResult res_ = null;
+                SpeedTestResult intervalResult = null;
 
                 foreach (var sprintCell in lastSprintCellList)
                 {
                     // The start cell opens the first interval and sets its start time and
-                    // distance. res_ is created only here, so the list must begin with the start
+                    // distance. intervalResult is created only here, so the list must begin with the start
                     // cell.
                     if (sprintCell.Index == startIndex)
                     {
@@ -358,7 +358,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         }
                         before = sprintCell.Timestamp - _timestampOffset;
                         startDist = sprintCell.Dist;
-                        res_ = new SpeedTestResult(this)
+                        intervalResult = new SpeedTestResult(this)
                         {
                             Start = before,
                             Side = TestSide,
@@ -380,19 +380,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     // start cell.
                     var averageVelocity = sprintCell.Dist / _totalTime;
 
-                    res_.End = current;
-                    res_.Distance = sprintCell.Dist;
-                    res_.AverageVelocity = averageVelocity;
-                    res_.IntervalVelocity = intervalVelocity;
-                    res_.IntervalTime = intervalTime;
-                    res_.RunTime = _totalTime;
+                    intervalResult.End = current;
+                    intervalResult.Distance = sprintCell.Dist;
+                    intervalResult.AverageVelocity = averageVelocity;
+                    intervalResult.IntervalVelocity = intervalVelocity;
+                    intervalResult.IntervalTime = intervalTime;
+                    intervalResult.RunTime = _totalTime;
 
                     if (!dontClear)
                     {
                         if (TestStatus == TestStatuses.Recalculating)
-                            _recalculatedResults.Add(res_);
+                            _recalculatedResults.Add(intervalResult);
                         else
-                            Results.Add(res_);
+                            Results.Add(intervalResult);
                     }
                     else
                     {
@@ -407,16 +407,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 Results.Remove(testResult);
                         }
                         if (TestStatus == TestStatuses.Recalculating)
-                            _recalculatedResults.Add(res_);
+                            _recalculatedResults.Add(intervalResult);
                         else
-                            Results.Add(res_);
+                            Results.Add(intervalResult);
                     }
 
                     // Each cell closes the current interval and opens the next, starting at its
                     // own time and distance.
                     startDist = sprintCell.Dist;
                     before = current;
-                    res_ = new SpeedTestResult(this)
+                    intervalResult = new SpeedTestResult(this)
                     {
                         Start = before,
                         Side = TestSide,
