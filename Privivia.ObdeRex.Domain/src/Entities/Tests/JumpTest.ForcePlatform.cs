@@ -246,8 +246,8 @@ public sealed partial class JumpTest : TestBase
 
                             // The measured zero is published to the test debugger for every window
                             // checked, accepted or not.
-                            _m = new MessageForTestDebugger(MessageActions.TestDebug, $"Zero is: {zeroWeight}");
-                            _ = EventAggregator.PublishOnUIThreadAsync(_m);
+                            _debugMessage = new MessageForTestDebugger(MessageActions.TestDebug, $"Zero is: {zeroWeight}");
+                            _ = EventAggregator.PublishOnUIThreadAsync(_debugMessage);
 
                             if (zeroWeight > 150 || stdDev > 7)
                             {

@@ -111,7 +111,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private readonly Variable _feedbackVariable;
         private readonly bool _feedbackEnabled;
         private FpJumpStates _fpJumpState;
-        private IMessage _m;
+        private IMessage _debugMessage;
         private bool _zeroFound;
         private bool _readyToJump;
         private bool _dropJumpForcePlate;
