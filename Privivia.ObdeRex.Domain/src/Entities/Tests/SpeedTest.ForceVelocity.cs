@@ -5,7 +5,7 @@
  * _template and _conditionId fields and then branches: LFV checks run distance, RES and OVR check
  * load variety and distance, SST checks the gate count, and any other condition falls to the base
  * class. Force updates are written both to this test and to its template, and the template is
- * persisted right away. Dsi rewrites each sample's velocity sign according to the start direction
+ * persisted right away. ForwardWithStartDirection rewrites each sample's velocity sign according to the start direction
  * before handing it to OnDataAvailable.
  */
 using System;
@@ -294,14 +294,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private struct OnDataAvailableArg
         {
             public DataReceivedEventArgs Args;
-            public ITemplateUnit Timestamp;
+            public ITemplateUnit TemplateUnit;
         }
 
         /// <summary>
         /// Each sample must be timestamp, velocity and force, with the last two as boxed doubles,
         /// or the casts throw. The argument a is passed by ref but only read.
         /// </summary>
-        private void Dsi(List<object[]> dataCollection, ref OnDataAvailableArg a)
+        private void ForwardWithStartDirection(List<object[]> dataCollection, ref OnDataAvailableArg a)
         {
             if (dataCollection == null || dataCollection.Count == 0)
                 return;
@@ -328,7 +328,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 // Each sample is forwarded on its own with the sensor and timestamp of the
                 // incoming event, prefixed by 9, with the adjusted value in the position slot.
-                OnDataAvailable(a.Args.Sensor, new object[] { 9, timestamp, pos, force }, a.Timestamp);
+                OnDataAvailable(a.Args.Sensor, new object[] { 9, timestamp, pos, force }, a.TemplateUnit);
             }
         }
 
