@@ -2420,7 +2420,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 				case Direction.Concentric:
 					// _conStartTime becomes the zero point for the time-to-peak values computed
 					// below.
-					_result.ConcentricTime = (float)time / 1000.0f;
+					_result.ConcentricTime = time / 1000.0f;
 					_result.ConcentricDisplacement = displacement * 100;
 					_result.ConcentricVelocityAverage = v;
 					_result.ConcentricForceAverage = forceMean;
@@ -2431,7 +2431,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 					_conStartTime = start;
 					break;
 				case Direction.Eccentric:
-					_result.EccentricTime = (float)time / 1000.0f;
+					_result.EccentricTime = time / 1000.0f;
 					_result.EccentricDisplacement = displacement * 100;
 					_result.EccentricVelocityAverage = v;
 					// Both peak values are still 0 here, because peaks are computed only for

@@ -490,7 +490,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     }
 
                     // Going from 0 to 1 restarts distance integration for the next step.
-                    if (leftPhase == 1 && ((int)phase) == 0)
+                    if (leftPhase == 1 && phase == 0)
                     {
                         imuLeft.ResetMotion();
                     }
@@ -561,7 +561,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         }
                     }
 
-                    if (rightPhase == 1 && ((int)phase) == 0)
+                    if (rightPhase == 1 && phase == 0)
                     {
                         imuRight.ResetMotion();
                     }

@@ -351,7 +351,7 @@ public sealed partial class JumpTest : TestBase
             if (_bWkg < Person.CurrentWeight - (Person.CurrentWeight * 0.2))
             {
                 IBiometrics biometrics = Person.Biometrics.OrderBy(dt => Math.Abs((dt.DateAndTime - Taken).Ticks)).First();
-                _bWkg = (float)biometrics.Weight.Value;
+                _bWkg = biometrics.Weight.Value;
             }
             _bWN = _bWkg * 9.80665F;
 

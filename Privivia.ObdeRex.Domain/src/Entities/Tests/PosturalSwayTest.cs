@@ -197,7 +197,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         private bool ProcessForcePlateData(DataReceivedEventArgs e, TemplateUnit t)
         {
             ISensor s = e.Sensor;
-            object[] v = (object[])e.Data;
+            object[] v = e.Data;
             _timestamp = (int)v[0];
 
             IMessage msg = new MessageForTestDebugger(MessageActions.TestDebug,new object[]

@@ -236,7 +236,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                                     ChangeTestStatus(TestStatuses.Started);
 
-                                    TimestampOffset = (int)timestamp;
+                                    TimestampOffset = timestamp;
                                     IoC.Get<ILogger>().InfoFormat("Reset ts: Distance is {0} and timestamp offset is {1}", distance,
                                         TimestampOffset);
 
@@ -531,7 +531,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // The finishing sample's timestamp is kept for the result
                                 // calculation. The notifications carrying 12 and then 8 are raised
                                 // in this order, around the switch to CalculatingResults.
-                                _timestamp = (int)timestamp;
+                                _timestamp = timestamp;
 
                                 OnDataAvailable(e.Sensor, new object[] { 12 }, t);
 
@@ -572,7 +572,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             // timestamp and holds the sample's data array.
                             if (_motionDataBuffer == null)
                                 _motionDataBuffer = new List<KeyValuePair<int, object[]>>();
-                            _motionDataBuffer.Add(new KeyValuePair<int, object[]>((int)timestamp, e.Data));
+                            _motionDataBuffer.Add(new KeyValuePair<int, object[]>(timestamp, e.Data));
                         }
 
                         // Charting happens only for live data and runs on a background task, so

@@ -42,7 +42,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 // Unboxing cast: LastData must hold a boxed bool, or the cast throws. The flag
                 // marks the final batch of the current sensor and gates the replay or stop in most
                 // conditions below.
-                var lastValue = (bool)eventArgs.LastData;
+                var lastValue = eventArgs.LastData;
 
                 if (eventArgs.Sensor is ITriggerSensor)
                 {

@@ -578,7 +578,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             {
                 // Invoke blocks until RunningOnUi finishes on the UI thread, because results and
                 // status are bound to the UI.
-                Application.Current.Dispatcher.Invoke((Action)RunningOnUi);
+                Application.Current.Dispatcher.Invoke(RunningOnUi);
             }
             else
             {

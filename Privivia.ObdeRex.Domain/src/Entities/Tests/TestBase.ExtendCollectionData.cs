@@ -507,8 +507,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                     {
                                         // Both ends are moved into the recording's time base. With
                                         // an offset of 200, 9500..12500 becomes 9700..12700.
-                                        start += (int)this.TimestampOffset;
-                                        end += (int)this.TimestampOffset;
+                                        start += this.TimestampOffset;
+                                        end += this.TimestampOffset;
                                     }
                                     if (minTimeStamp == 0 || minTimeStamp > start)
                                     {

@@ -444,7 +444,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     var list = this.Person.Biometrics.Where(t => t.DateAndTime <= Taken).OrderByDescending(t => t.DateAndTime).ToList();
                     if (list.Any())
                     {
-                        _usedWeight = (float)list.First().Weight.Value;
+                        _usedWeight = list.First().Weight.Value;
                     }
                 }
 
@@ -464,7 +464,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     var list = this.Person.Biometrics.Where(t => t.DateAndTime <= Taken).OrderByDescending(t => t.DateAndTime).ToList();
                     if (list.Any())
                     {
-                        _usedHeight = (float)list.First().Height.Value;
+                        _usedHeight = list.First().Height.Value;
                     }
                 }
 

@@ -214,7 +214,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
 
             // This method never changes Direction, so the expected index is one step from the cell
             // that fired.
-            Test.NextCellIndex = (int)Test.Direction == 0 ? index + 1 : index - 1;
+            Test.NextCellIndex = Test.Direction == SprintDirections.Forwards ? index + 1 : index - 1;
 
             // Arrivals return false, while the start events above return true.
             return false;
@@ -267,7 +267,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
                 Test.PrevDistance = distance;
                 // The expected next index is one above the triggering index for Forward and one
                 // below for Backwards, so a backwards start at index 3 expects index 2.
-                Test.NextCellIndex = (int)Test.Direction == 0 ? index + 1 : index - 1;
+                Test.NextCellIndex = Test.Direction == SprintDirections.Forwards ? index + 1 : index - 1;
 
                 Test.TimestampOffset = timestamp;
                 Test.Startt = 0;
@@ -356,7 +356,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
                 // A forward arrival needs the first cell's CellState to equal its PrevCellState,
                 // otherwise the event is dropped; the first cell is then held at Stop. The
                 // backwards check below does the same with the last cell.
-                if ((int)Test.Direction == 0)
+                if (Test.Direction == SprintDirections.Forwards)
                 {
                     PhotocellObj firstCell = Test.PhotocellCollection.FirstOrDefault();
                     if (firstCell.CellState != firstCell.PrevCellState)
@@ -378,7 +378,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
                 cellObj.CellState = CellStates.Start;
                 // The direction reverses on every accepted arrival, so the checks from here on see
                 // the new direction.
-                Test.Direction = (int)Test.Direction != 0 ? SprintDirections.Forwards : SprintDirections.Backwards;
+                Test.Direction = Test.Direction != SprintDirections.Forwards ? SprintDirections.Forwards : SprintDirections.Backwards;
 
                 if (Test.CurrentRun == Test.ShuttleRuns)
                 {
@@ -424,7 +424,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
             // is set, the run is split at the skipped gate. The first part is the distance up to
             // that gate and the second is the distance from it to this cell, both with speeds and
             // times zeroed.
-            if ((((int)Test.Direction == 0 && index > Test.NextCellIndex)
+            if (((Test.Direction == SprintDirections.Forwards && index > Test.NextCellIndex)
                  || (Test.Direction == SprintDirections.Backwards && index < Test.NextCellIndex))
                 || selection)
             {
@@ -507,7 +507,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
 
             // Taken from the already reversed direction, so the next expected gate lies back
             // toward where the runner came from.
-            Test.NextCellIndex = (int)Test.Direction == 0 ? index + 1 : index - 1;
+            Test.NextCellIndex = Test.Direction == SprintDirections.Forwards ? index + 1 : index - 1;
 
             // For Forward, NextCellIndex is index + 1, so an unfinished event returns false here.
             // For Backwards, and for a finishing event, the method returns true.
