@@ -39,6 +39,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 	using Sensors;
 	using Services.Calc;
 	using Services.Tools;
+	using Shared;
 	using global::System.Threading.Tasks;
 	using Enums;
 	using Interfaces.Units;
@@ -172,7 +173,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 				// Keeps the concentric force in step with the load, as load times standard
 				// gravity: 50 kg gives 490.3325 N. Setting the load therefore replaces any force
 				// stored through UpdateDynaForceParameters.
-				_concentricForce = _externalLoad * 9.80665f;
+				_concentricForce = _externalLoad * Constants.GRAVITY;
 			}
 		}
 
@@ -190,7 +191,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 			{
 				_externalLoadEcc = value;
 				// Same rule for the eccentric side: 20 kg gives 196.133 N.
-				_eccentricForce = _externalLoadEcc * 9.80665f;
+				_eccentricForce = _externalLoadEcc * Constants.GRAVITY;
 			}
 		}
 
@@ -2343,7 +2344,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 					forceMean = _concentricForce;
 				}
 
-				var mass = (float)Math.Round(forceMean / 9.80665f, 1);
+				var mass = (float)Math.Round(forceMean / Constants.GRAVITY, 1);
 				totalLoad = bodyWeightLoad + mass;
 				loadMean = Derivate.Force(totalLoad, 0);
 				UpdateExternalLoad(direction, mass);

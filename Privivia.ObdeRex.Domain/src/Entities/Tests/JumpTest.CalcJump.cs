@@ -13,6 +13,7 @@ using Caliburn.Micro;
 using Castle.Core.Logging;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Services.Calc;
 namespace Privivia.ObdeRex.Domain.Entities.Tests;
@@ -294,7 +295,7 @@ public sealed partial class JumpTest : TestBase
                 _result.HcIndex = height2 / contactTime;
                 // The sum of jump height and set drop height is divided by g times contact time
                 // squared.
-                _result.Dri = (height2 + DropHeight) / (9.80665f * contactTime * contactTime);
+                _result.Dri = (height2 + DropHeight) / (Constants.GRAVITY * contactTime * contactTime);
                 if (condition == TestConditionCode.Sj)
                 {
                     _result.Stiffness = 0;

@@ -27,6 +27,7 @@ using Interfaces.Template;
 using Messages;
 using Sensors.SoftSensors;
 using Services.Tools;
+using Shared;
 using Template;
 using TestResults;
 using Point = global::System.Windows.Point;
@@ -898,7 +899,7 @@ public sealed partial class JumpTest : TestBase
                             else
                             {
                                 _bWN = bodyWeight;
-                                _bWkg = _bWN / 9.80665f;
+                                _bWkg = _bWN / Constants.GRAVITY;
 
 
                                 UsedWeight = _bWkg;
@@ -1145,7 +1146,7 @@ public sealed partial class JumpTest : TestBase
                         _result.ContactTime = tflms;
 
                         // previous C# method used math.round (1123.04 >> 1123 ili 1123.71 >> 1124), new int(1123.04) would leave 1123)
-                        _result.FlightTime = (float)Math.Round(Math.Sqrt(8 * _jumpHeight / 100 / 9.80665f) * 1000);
+                        _result.FlightTime = (float)Math.Round(Math.Sqrt(8 * _jumpHeight / 100 / Constants.GRAVITY) * 1000);
                         // Scales tf × (tc + tf) / (4 × tc), in seconds, by 96.17039. A 408 ms
                         // flight and 250 ms contact give 96.17 × 0.408 × 0.658 / 1.0 = 25.8.
                         _result.PowerPerKgBw = 96.17039f * _result.FlightTime / 1000 * (_result.ContactTime / 1000 + _result.FlightTime / 1000) / (4 * _result.ContactTime / 1000);
@@ -1273,7 +1274,7 @@ public sealed partial class JumpTest : TestBase
                             // the stance reference before the soft sensor's record is reset.
                             _detectedWeight = detectedWeight;
                             _bodyWeight = _detectedWeight;
-                            _mass = _bodyWeight / 9.80665f;
+                            _mass = _bodyWeight / Constants.GRAVITY;
 
                             _fpJumpState = FpJumpStates.WaitingMovementStart;
                             _startIdx = 0;

@@ -11,6 +11,7 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Messages;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces;
@@ -121,7 +122,7 @@ public sealed partial class JumpTest: TestBase
                     var prellElapsedTime = (int)e.Data[0] - _prellTimestamp;
                     // Height in cm is g·t²/8 scaled by 100. For example, 500 ms of flight gives
                     // 9.80665 × 0.25 / 0.08 ≈ 30.6 cm.
-                    var landingPrellHcg = (float)(9.80665f * Math.Pow(prellElapsedTime / 1000f, 2) / 0.08);
+                    var landingPrellHcg = (float)(Constants.GRAVITY * Math.Pow(prellElapsedTime / 1000f, 2) / 0.08);
                     _prell = false;
 
                     if (landingPrellHcg >= 1)
@@ -135,7 +136,7 @@ public sealed partial class JumpTest: TestBase
                 }
 
                 var elapsedTime = (int)e.Data[0] - _timestamp;
-                var hcg = (float)(9.80665f * Math.Pow(elapsedTime / 1000f, 2) / 0.08);
+                var hcg = (float)(Constants.GRAVITY * Math.Pow(elapsedTime / 1000f, 2) / 0.08);
                 Logger.InfoFormat("hcg: {0}", hcg);
 
                 // The jump is disarmed after every landing, so another contact-after-contact event
@@ -265,7 +266,7 @@ public sealed partial class JumpTest: TestBase
 
                     _landingTime = (int)e.Data[0];
 
-                    var hcg = (float)(9.80665f * Math.Pow(currentCycleTakeoffTimeMs / 1000f, 2) / 0.08);
+                    var hcg = (float)(Constants.GRAVITY * Math.Pow(currentCycleTakeoffTimeMs / 1000f, 2) / 0.08);
 
 
                     if (hcg > 100)
@@ -370,7 +371,7 @@ public sealed partial class JumpTest: TestBase
                     if (_prell)
                     {
                         var prellElapsedTime = (int)e.Data[0] - _prellTimestamp;
-                        var prellHcg = (float)(9.80665f * Math.Pow(prellElapsedTime / 1000f, 2) / 0.08);
+                        var prellHcg = (float)(Constants.GRAVITY * Math.Pow(prellElapsedTime / 1000f, 2) / 0.08);
                         _prell = false;
 
                         if (prellHcg >= 1)
@@ -384,7 +385,7 @@ public sealed partial class JumpTest: TestBase
                     }
 
                     var elapsedTime = (int)e.Data[0] - _timestamp;
-                    var hcg = (float)(9.80665f * Math.Pow(elapsedTime / 1000f, 2) / 0.08);
+                    var hcg = (float)(Constants.GRAVITY * Math.Pow(elapsedTime / 1000f, 2) / 0.08);
 
                     // This keeps flights of roughly 90–903 ms.
                     if (hcg < 1 || hcg > 100)

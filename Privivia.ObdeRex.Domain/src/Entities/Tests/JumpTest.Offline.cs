@@ -15,6 +15,7 @@ using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
@@ -334,7 +335,7 @@ public sealed partial class JumpTest : TestBase
             _canProcessData = true;
             // Body weight in newtons, computed from the person's current weight in kilograms times
             // standard gravity. The force-plate branch overwrites it.
-            _bodyWeight = (float)Person.CurrentWeight * 9.80665F;
+            _bodyWeight = (float)Person.CurrentWeight * Constants.GRAVITY;
             // Weight in kilograms comes from the result being recalculated if there is one,
             // otherwise from UsedWeight.
             if (initResult is JumpTestResult jumpResult)
@@ -353,7 +354,7 @@ public sealed partial class JumpTest : TestBase
                 IBiometrics biometrics = Person.Biometrics.OrderBy(dt => Math.Abs((dt.DateAndTime - Taken).Ticks)).First();
                 _bWkg = biometrics.Weight.Value;
             }
-            _bWN = _bWkg * 9.80665F;
+            _bWN = _bWkg * Constants.GRAVITY;
 
             // The default value, which only the Rj and H cases below change, and only when the
             // force plate is primary.
@@ -362,9 +363,9 @@ public sealed partial class JumpTest : TestBase
             {
                 // With a force plate primary, body weight and mass come from _bWkg rather than the
                 // current weight, so _mass ends up equal to _bWkg.
-                _detectedWeight = _bWkg * 9.80665F;
+                _detectedWeight = _bWkg * Constants.GRAVITY;
                 _bodyWeight = _detectedWeight;
-                _mass = _bodyWeight / 9.80665F;
+                _mass = _bodyWeight / Constants.GRAVITY;
                 _readyToJump = true;
                 _forceList.Clear();
                 _played = false;

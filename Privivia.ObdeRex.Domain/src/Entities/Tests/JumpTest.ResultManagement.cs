@@ -17,6 +17,7 @@ using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
@@ -133,7 +134,7 @@ public sealed partial class JumpTest : TestBase
                 // divided by 100.
                 var vDrop = Math.Sqrt(19.6133f * DropHeight / 100f); // m/s
                 var vTakeOff = Math.Sqrt(19.6133f * height / 100f); // m/s - immediately after take off (v0)
-                var vToMax = 2 * vDrop / 9.80665f; // time from taking off, through reaching max height and then falling back to ground
+                var vToMax = 2 * vDrop / Constants.GRAVITY; // time from taking off, through reaching max height and then falling back to ground
                 var scmDj = (contactInSec * tfInSec) / (tfInSec + vToMax);
 
                 powerPerKgBW = (float)(96.17039f * tfInSec * (contactInSec + tfInSec) / (8 * scmDj));
@@ -149,7 +150,7 @@ public sealed partial class JumpTest : TestBase
                 previousHeight = _previousHcg;
             }
 
-            var dri = (height + previousHeight) / (9.80665f * contactInSec * contactInSec);
+            var dri = (height + previousHeight) / (Constants.GRAVITY * contactInSec * contactInSec);
 
             // Absolute power is only set when the person has a biometric record with a weight,
             // taking the latest one by date. Otherwise it stays 0.

@@ -8,6 +8,7 @@
  */
 using System.Collections.Generic;
 using System.Linq;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.TestResults;
 using Privivia.ObdeRex.Domain.Services.Calc;
@@ -191,7 +192,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 AverageDropHeightDri /= countDri;
                 // Total fall-plus-rise height divided by standard gravity times the squared scaled
                 // contact time. Example: (30 + 40) / (9.80665 × 0.2 × 0.2) ≈ 178.4.
-                JumpCoefficientDri = (AverageHcgDri + AverageDropHeightDri) / (9.80665f * (AverageTcDri / 1000f) * (AverageTcDri / 1000f));
+                JumpCoefficientDri = (AverageHcgDri + AverageDropHeightDri) / (Constants.GRAVITY * (AverageTcDri / 1000f) * (AverageTcDri / 1000f));
             }
             // Dri is the single highest Dri among valid results, not the top-five average.
             Dri = bestDriResult.Dri;

@@ -372,14 +372,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
            
             // Converts the stored weight in kilograms to newtons using standard gravity: 70 kg
             // gives 686.4655 N, and the force plate branch divides it back to a 70 kg mass.
-            _bodyWeight = (float)Person.CurrentWeight * 9.80665f;
+            _bodyWeight = (float)Person.CurrentWeight * Constants.GRAVITY;
             var sensor = ProtocolStep.Template.UnitTypes.FirstOrDefault(t => t.IsPrimary).PreferredSensor;
             // A force plate test with a known weight skips calibration and counts as calibrated; a
             // weight of zero returns WeightError before any state below is reset.
             if (sensor is ForcePlateSensor && Person.CurrentWeight > 0)
             {
                 _calibrate = false;
-                _mass = _bodyWeight / 9.80665f;
+                _mass = _bodyWeight / Constants.GRAVITY;
                 _isCalibrated = true;
             }
             else if (sensor is ForcePlateSensor && Person.CurrentWeight == 0)

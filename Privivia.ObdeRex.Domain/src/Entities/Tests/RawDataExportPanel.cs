@@ -8,6 +8,7 @@
  * releases most of them.
  */
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
@@ -300,7 +301,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // Column 4 is cast to float, so it must hold a boxed float; a
                                 // boxed double or int throws InvalidCastException. For example,
                                 // 98.0665 becomes 10.
-                                var temp4 = Data.ConvertAll(t => new object[] { t[0], ((float)t[4] / 9.80665f) });
+                                var temp4 = Data.ConvertAll(t => new object[] { t[0], ((float)t[4] / Constants.GRAVITY) });
                                 _data = temp4;
                                 DataDescription = new string[] { "timestamp", "pulling force" };
                                 break;

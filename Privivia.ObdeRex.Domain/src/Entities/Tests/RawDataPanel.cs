@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
 using Telerik.Windows.Controls;
@@ -357,7 +358,7 @@ public class RawDataPanel : RadTileViewItem, Interfaces.Tests.IRawDataPanel
                         List<object[]> data = Data.ConvertAll<object[]>(t =>
                         [
                             t[0],
-                            (float)t[4] / 9.80665f // convert to comparable value with DMS
+                            (float)t[4] / Constants.GRAVITY // convert to comparable value with DMS
                         ]);
                         _data = data;
                         DataDescription = ["timestamp", "pulling force"];

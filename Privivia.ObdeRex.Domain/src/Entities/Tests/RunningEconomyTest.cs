@@ -30,6 +30,7 @@ using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
@@ -1111,7 +1112,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 // Worked example with flight 150 ms, contact 250 ms and velocity 4: vertPos =
                 // 9.80665*0.15²/8 ≈ 0.0276, step length = 0.4*4 = 1.6, vertPosSim ≈ 2.56/0.2207 +
                 // 0.0138 ≈ 11.62, and stride angle = asin(1.6/23.23) ≈ 3.95 degrees.
-                var vertPos = 9.80665f * Math.Pow(flightTimeSec, 2) / 8.0;
+                var vertPos = Constants.GRAVITY * Math.Pow(flightTimeSec, 2) / 8.0;
                 var step_len = (contactTimeSec + flightTimeSec) * currVel;
                 var vertPosSim = Math.Pow(step_len, 2) / (8.0 * vertPos) + vertPos / 2.0;
                 var strideAngle = Math.Asin(step_len / (2.0 * vertPosSim)) * 180.0 / Math.PI;
@@ -1126,7 +1127,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 // Peak force m·g·π·(tf/tc + 1)/2 in newtons. Example: 70 kg with tf 0.15 s and tc
                 // 0.25 s gives about 1725 N.
-                var part1 = (weight * 9.80665f * Math.PI) *
+                var part1 = (weight * Constants.GRAVITY * Math.PI) *
                             (flightTimeSec / contactTimeSec + 1);
                 var vertStiffness = part1 / 2.0;
                 // Vertical displacement during contact, -F·tc²/(m·π²) + g·tc²/8. For the example
@@ -1134,7 +1135,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 // stored as about 7.9 cm.
                 var axialvertStiffness = -vertStiffness * Math.Pow(contactTimeSec, 2) /
                                          ((double)weight * Math.Pow(Math.PI, 2)) +
-                                         9.80665f * Math.Pow(contactTimeSec, 2) / 8.0;
+                                         Constants.GRAVITY * Math.Pow(contactTimeSec, 2) / 8.0;
 
                 var vertOscillation = Math.Abs(axialvertStiffness);
 
@@ -1300,7 +1301,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                     var step_len = (contactTimeSec + flightTimeSec) * currVel;
 
-                    var vertPos = 9.80665f * Math.Pow(flightTimeSec, 2) / 8.0;
+                    var vertPos = Constants.GRAVITY * Math.Pow(flightTimeSec, 2) / 8.0;
                     var vertPosSim = Math.Pow(step_len, 2) / (8.0 * vertPos) + vertPos / 2.0;
                     var strideAngle = Math.Asin(step_len / (2.0 * vertPosSim)) * 180.0 / Math.PI;
                     result.Velocity = currVel;

@@ -23,6 +23,7 @@ using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
@@ -476,7 +477,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             var parsEl = GetProperty("OutwardsForce");
                             var extLoadKp = 0f;
                             if (double.TryParse(parsEl, out var elKp))
-                                extLoadKp = (float)(elKp / 9.80665f);
+                                extLoadKp = (float)(elKp / Constants.GRAVITY);
                             _result.ExternalLoad = extLoadKp;
                         }
                     }
