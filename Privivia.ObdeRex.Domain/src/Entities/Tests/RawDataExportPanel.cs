@@ -191,8 +191,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         {
                             case Variable.Force:
                                 // A row [t, a, b, c, d, 812.4, ...] becomes [t, 812.4].
-                                var temp = Data.ConvertAll(t => new object[] { t[0], t[5] }); // 5 is netwton
-                                _data = temp;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[5] }); // 5 is netwton
                                 DataDescription = new string[] { "timestamp", "Newton" };
                                 break;
 
@@ -212,8 +211,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                             case Variable.CenterOfPressure: // cop
                                 // Keeps the timestamp and columns 6 and 7 of each row.
-                                var temp2 = Data.ConvertAll(t => new object[] { t[0], t[6], t[7] });
-                                _data = temp2;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[6], t[7] });
                                 DataDescription = new string[] { "timestamp", "sway X", "sway Y" };
                                 break;
 
@@ -246,26 +244,22 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // Each variable of this unit sits in its own column, 1 to 4 in the
                                 // order position, velocity, force, power; a row [t, 0.31, 1.2,
                                 // 540, 650] exported for Velocity becomes [t, 1.2].
-                                var temp = Data.ConvertAll(t => new object[] { t[0], t[1] });
-                                _data = temp;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[1] });
                                 DataDescription = new string[] { "timestamp", "position" };
                                 break;
 
                             case Variable.Velocity:
-                                var temp2 = Data.ConvertAll(t => new object[] { t[0], t[2] });
-                                _data = temp2;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[2] });
                                 DataDescription = new string[] { "timestamp", "velocity" };
                                 break;
 
                             case Variable.Force:
-                                var temp3 = Data.ConvertAll(t => new object[] { t[0], t[3] });
-                                _data = temp3;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[3] });
                                 DataDescription = new string[] { "timestamp", "force" };
                                 break;
 
                             case Variable.Power:
-                                var temp4 = Data.ConvertAll(t => new object[] { t[0], t[4] });
-                                _data = temp4;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[4] });
                                 DataDescription = new string[] { "timestamp", "power" };
                                 break;
 
@@ -278,22 +272,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         switch (Variable)
                         {
                             case Variable.Force:
-                                var temp = Data.ConvertAll(t => new object[] { t[0], t[5] });
-                                _data = temp;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[5] });
                                 DataDescription = new string[] { "timestamp", "force" };
                                 break;
 
                             case Variable.Displacement:
-                                var temp2 = Data.ConvertAll(t => new object[] { t[0], t[3] });
-                                _data = temp2;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[3] });
                                 DataDescription = new string[] { "timestamp", "distance" };
                                 break;
 
                             case Variable.Velocity:
                                 // Velocity keeps two columns: column 1 titled as raw and column 8
                                 // as the processed value.
-                                var temp3 = Data.ConvertAll(t => new object[] { t[0], t[1], t[8] });
-                                _data = temp3;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[1], t[8] });
                                 DataDescription = new string[] { "timestamp", "velocity raw", "velocity" };
                                 break;
 
@@ -301,14 +292,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // Column 4 is cast to float, so it must hold a boxed float; a
                                 // boxed double or int throws InvalidCastException. For example,
                                 // 98.0665 becomes 10.
-                                var temp4 = Data.ConvertAll(t => new object[] { t[0], ((float)t[4] / Constants.GRAVITY) });
-                                _data = temp4;
+                                _data = Data.ConvertAll(t => new object[] { t[0], ((float)t[4] / Constants.GRAVITY) });
                                 DataDescription = new string[] { "timestamp", "pulling force" };
                                 break;
 
                             case Variable.Power:
-                                var temp5 = Data.ConvertAll(t => new object[] { t[0], t[7] });
-                                _data = temp5;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[7] });
                                 DataDescription = new string[] { "timestamp", "power" };
                                 break;
 
@@ -330,35 +319,30 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // together with columns 13 and 14, titled vertical and summed.
                                 if (stepDetection)
                                 {
-                                    var temp1 = Data.ConvertAll(t => new object[] { t[0], t[1], t[2], t[3], t[4] });
-                                    _data = temp1; // 0 - 4
+                                    _data = Data.ConvertAll(t => new object[] { t[0], t[1], t[2], t[3], t[4] }); // 0 - 4
                                     DataDescription = new string[] { "timestamp", "acceleration x[m/s2]", "acceleration y[m/s2]", "acceleration z[m/s2]", "sum acceleration[m/s2]" };
                                 }
                                 else
                                 {
-                                    var temp1 = Data.ConvertAll(t => new object[] { t[0], t[1], t[2], t[3], t[13], t[14] });
-                                    _data = temp1; // 0, 1, 2, 3, 13, 14
+                                    _data = Data.ConvertAll(t => new object[] { t[0], t[1], t[2], t[3], t[13], t[14] }); // 0, 1, 2, 3, 13, 14
                                     DataDescription = new string[] { "timestamp", "acceleration x[m/s2]", "acceleration y[m/s2]", "acceleration z[m/s2]", "vert. acceleration[m/s2]", "sum acceleration[m/s2]" };
                                 }
                                 break;
 
                             case Variable.TiltAngle:
                                 // Tilt angles sit in columns 10 to 12 of this unit's rows.
-                                var temp2 = Data.ConvertAll(t => new object[] { t[0], t[10], t[11], t[12] });
-                                _data = temp2;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[10], t[11], t[12] });
                                 DataDescription = new string[] { "timestamp", "tilt x[°]", "tilt y[°]", "tilt z[°]" };
                                 break;
 
                             case Variable.AngularVelocity:
-                                var temp3 = Data.ConvertAll(t => new object[] { t[0], t[4], t[5], t[6] });
-                                _data = temp3; // 0 - 8 but only 0, 4, 5 ,6  are used
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[4], t[5], t[6] }); // 0 - 8 but only 0, 4, 5 ,6  are used
                                 DataDescription = new string[] { "timestamp", "angular velocity x[°/s]", "angular velocity y[°/s]", "angular velocity z[°/s]" };
                                 break;
 
                             case Variable.EulerAngle:
                                 // Euler angles sit in columns 15 to 17 of this unit's rows.
-                                var temp4 = Data.ConvertAll(t => new object[] { t[0], t[15], t[16], t[17] });
-                                _data = temp4;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[15], t[16], t[17] });
                                 DataDescription = new string[] { "timestamp", "euler x[°]", "euler y[°]", "euler z[°]" };
                                 break;
 
@@ -373,47 +357,40 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             case Variable.Acceleration:
                                 // This unit's row layout differs from unit 4's: acceleration is in
                                 // columns 3 to 5, angular velocity in 6 to 8 and tilt in 9 to 11.
-                                var temp1 = Data.ConvertAll(t => new object[] { t[0], t[3], t[4], t[5] });
-                                _data = temp1;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[3], t[4], t[5] });
                                 DataDescription = new string[] { "timestamp", "acceleration x[m/s2]", "acceleration y[m/s2]", "acceleration z[m/s2]" };
                                 break;
 
                             case Variable.TiltAngle:
-                                var temp2 = Data.ConvertAll(t => new object[] { t[0], t[9], t[10], t[11] });
-                                _data = temp2;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[9], t[10], t[11] });
                                 DataDescription = new string[] { "timestamp", "tilt x[°]", "tilt y[°]", "tilt z[°]" };
                                 break;
 
                             case Variable.AngularVelocity:
-                                var temp3 = Data.ConvertAll(t => new object[] { t[0], t[6], t[7], t[8] });
-                                _data = temp3;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[6], t[7], t[8] });
                                 DataDescription = new string[] { "timestamp", "angular velocity x[°/s]", "angular velocity y[°/s]", "angular velocity z[°/s]" };
                                 break;
 
                             case Variable.EulerAngle:
-                                var temp4 = Data.ConvertAll(t => new object[] { t[0], t[15], t[16], t[17] });
-                                _data = temp4;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[15], t[16], t[17] });
                                 DataDescription = new string[] { "timestamp", "euler x[°]", "euler y[°]", "euler z[°]" };
                                 break;
 
                             case Variable.Force: //pressure
                                 // Force comes from column 2 of this unit's rows.
-                                var temp5 = Data.ConvertAll(t => new object[] { t[0], t[2] });
-                                _data = temp5;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[2] });
                                 DataDescription = new string[] { "timestamp", "force" };
                                 break;
 
                             case Variable.Motor:
                                 // Motor reads column 5 and Damping reads column 7, the same
                                 // columns used for acceleration z and angular velocity y above.
-                                var temp6 = Data.ConvertAll(t => new object[] { t[0], t[5] });
-                                _data = temp6;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[5] });
                                 DataDescription = new string[] { "timestamp", "motor" };
                                 break;
 
                             case Variable.Damping:
-                                var temp7 = Data.ConvertAll(t => new object[] { t[0], t[7] });
-                                _data = temp7;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[7] });
                                 DataDescription = new string[] { "timestamp", "damping" };
                                 break;
 
@@ -428,8 +405,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             case Variable.Force:
                                 // Force and power keep their values as they are, under
                                 // per-kilogram titles.
-                                var temp3 = Data.ConvertAll(t => new object[] { t[0], t[4] });
-                                _data = temp3;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[4] });
                                 DataDescription = new string[] { "timestamp", "force[N/kg]" };
                                 break;
 
@@ -437,22 +413,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // Column 1 is cast to int, so it must hold a boxed int. Dividing
                                 // by 1000f gives a float, so 2450 becomes 2.45, matching the metre
                                 // title.
-                                var temp = Data.ConvertAll(t => new object[] { t[0], ((int)t[1] / 1000f) });
-                                _data = temp;
+                                _data = Data.ConvertAll(t => new object[] { t[0], ((int)t[1] / 1000f) });
                                 DataDescription = new string[] { "timestamp", "distance[m]" };
                                 break;
 
                             case Variable.Velocity:
                                 // Velocity keeps column 2 as the processed value and column 3 as
                                 // the raw value, in that order.
-                                var temp2 = Data.ConvertAll(t => new object[] { t[0], t[2], t[3] });
-                                _data = temp2;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[2], t[3] });
                                 DataDescription = new string[] { "timestamp", "velocity[m/s]", "velocity raw" };
                                 break;
 
                             case Variable.Power:
-                                var temp4 = Data.ConvertAll(t => new object[] { t[0], t[5] });
-                                _data = temp4;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[5] });
                                 DataDescription = new string[] { "timestamp", "power[W/kg]" };
                                 break;
 
@@ -467,14 +440,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             case Variable.Angle:
                                 // This unit has only two mapped variables: angle in column 1 and
                                 // angular velocity in column 2.
-                                var temp3 = Data.ConvertAll(t => new object[] { t[0], t[1] });
-                                _data = temp3;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[1] });
                                 DataDescription = new string[] { "timestamp", "angle" };
                                 break;
 
                             case Variable.AngularVelocity:
-                                var temp = Data.ConvertAll(t => new object[] { t[0], t[2] });
-                                _data = temp;
+                                _data = Data.ConvertAll(t => new object[] { t[0], t[2] });
                                 DataDescription = new string[] { "timestamp", "ang. velocity" };
                                 break;
 
@@ -487,8 +458,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         if (Variable == Variable.Volt)
                         {
                             // The first step keeps the timestamp and column 1.
-                            var temp = Data.ConvertAll(t => new object[] { t[0], t[1] });
-                            _data = temp;
+                            _data = Data.ConvertAll(t => new object[] { t[0], t[1] });
                             var ds = new string[] { "timestamp", "µV" };
 
                             // When EmgNormValue is above 0, the third column copies column 1 of
@@ -521,8 +491,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         // under the title "edge".
                         if (Variable == Variable.None)
                         {
-                            var temp = Data.ConvertAll(t => new object[] { t[0], t[1] });
-                            _data = temp;
+                            _data = Data.ConvertAll(t => new object[] { t[0], t[1] });
                             DataDescription = new string[] { "timestamp", "edge" };
                         }
                         break;
@@ -540,8 +509,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     case 1: // Horizontal Jump
                         if (Variable == Variable.Force)
                         {
-                            var temp = Data.ConvertAll(t => new object[] { t[0], t[1] });
-                            _data = temp;
+                            _data = Data.ConvertAll(t => new object[] { t[0], t[1] });
                             DataDescription = new string[] { "timestamp", "Newton" };
                         }
                         break;
@@ -549,8 +517,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     case 2: // Vertical Jump
                         if (Variable == Variable.Force)
                         {
-                            var temp = Data.ConvertAll(t => new object[] { t[0], t[1] });
-                            _data = temp;
+                            _data = Data.ConvertAll(t => new object[] { t[0], t[1] });
                             DataDescription = new string[] { "timestamp", "Newton" };
                         }
                         break;

@@ -363,8 +363,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         // unchanged.
                         var tunit = context.Template.CombinedUnitTypes.FirstOrDefault(t => t.ImpExpLinkId == testData.CommonTempUnit.ImpExpLinkId);
                         td = new MultiTestData(test, tunit);
-                        var str = testData.DataStructure ?? "";
-                        td.DataStructure = str;
+                        td.DataStructure = testData.DataStructure ?? "";
                     }
                     else
                     {
