@@ -303,7 +303,7 @@ public sealed partial class JumpTest : TestBase
 
         // The force plate counts as primary if a primary unit type or a primary combined unit type
         // has the matching id. This flag decides whether the force-plate setup below runs.
-        _forcePlatePrimary = ProtocolStep.Template.UnitTypes.Any(t => t.IsPrimary && t.UnitTypeMseId == 3);
+        _forcePlatePrimary = ProtocolStep.Template.UnitTypes.Any(t => t.IsPrimary && t.UnitTypeMseId == (int)UnitTypes.ForcePlate);
         if (!_forcePlatePrimary)
         {
             _forcePlatePrimary = ProtocolStep.Template.CombinedUnitTypes.Any(t => t.IsPrimary && t.CombinedUnitTypeId == 2);
@@ -375,7 +375,7 @@ public sealed partial class JumpTest : TestBase
                 _bothDataBuffer?.Clear();
                 _leftDataBuffer?.Clear();
                 _rightDataBuffer?.Clear();
-                ITestData data = Data.FirstOrDefault(d => d.TemplateUnit.IsPrimary && d.TemplateUnit.UnitTypeMseId == 3);
+                ITestData data = Data.FirstOrDefault(d => d.TemplateUnit.IsPrimary && d.TemplateUnit.UnitTypeMseId == (int)UnitTypes.ForcePlate);
                 if (data != null)
                 {
                     // A missing sample rate is derived from the gap between the first two raw-data

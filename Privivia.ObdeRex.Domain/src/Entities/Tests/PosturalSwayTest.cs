@@ -769,7 +769,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
             // Uses the first primary data entry whose UnitTypeMseId is 3.
             ITestData testData = Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary &&
-                                                                   t.TemplateUnit.UnitTypeMseId == 3);
+                                                                   t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.ForcePlate);
 
             if (testData == null)
                 return;

@@ -473,7 +473,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 _condition = ProtocolStep.Template.Condition.TestConditionId;
 
-                _imuOn = Data.Any(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == 4);
+                _imuOn = Data.Any(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == (int)UnitTypes.ImuSensor);
 
                 _laserOn = Data.Any(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == 12);
 

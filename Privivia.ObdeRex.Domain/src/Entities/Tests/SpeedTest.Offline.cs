@@ -465,7 +465,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     {
                         // hasImuData is true when the test's data includes a primary template unit
                         // with UnitTypeMseId 4. Left-side data is required only in that case.
-                        bool hasImuData = Data.Select(d => d.TemplateUnit).Any(t => t.IsPrimary && t.UnitTypeMseId == 4);
+                        bool hasImuData = Data.Select(d => d.TemplateUnit).Any(t => t.IsPrimary && t.UnitTypeMseId == (int)UnitTypes.ImuSensor);
 
                         // With the contact grid in use, both branches stop the test once the last
                         // value has arrived with laser data present.
@@ -614,7 +614,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     // Rus applies the same stop rules as Lfv, based on laser data.
                     if (_cgInUse)
                     {
-                        bool hasImuData = Data.Select(d => d.TemplateUnit).Any(t => t.IsPrimary && t.UnitTypeMseId == 4);
+                        bool hasImuData = Data.Select(d => d.TemplateUnit).Any(t => t.IsPrimary && t.UnitTypeMseId == (int)UnitTypes.ImuSensor);
 
                         if (lastValue && _hasLaserData && _hasIrMatData && ((hasImuData && _hasLeftImuData) || !hasImuData))
                         {
@@ -640,7 +640,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     // laser data.
                     if (_cgInUse)
                     {
-                        bool hasImuData = Data.Select(d => d.TemplateUnit).Any(t => t.IsPrimary && t.UnitTypeMseId == 4);
+                        bool hasImuData = Data.Select(d => d.TemplateUnit).Any(t => t.IsPrimary && t.UnitTypeMseId == (int)UnitTypes.ImuSensor);
 
                         if (lastValue && _hasDynaSpeedData && _hasIrMatData && ((hasImuData && _hasLeftImuData) || !hasImuData))
                         {
