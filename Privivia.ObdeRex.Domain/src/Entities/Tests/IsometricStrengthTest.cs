@@ -608,7 +608,7 @@ public class IsometricStrengthTest : TestBase
         }
         else
         {
-            _side = t?.Side ?? 0;
+            _side = t?.Side ?? BodySide.Both;
         }
 
         if (Offline)

@@ -139,7 +139,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests.TriggerProcess.Strategies
         {
             // The unit's own TestCondition takes precedence. A value of 0 means unset and falls
             // back to the template's condition.
-            var condition = ctx.TemplateUnit.TestCondition != 0
+            var condition = ctx.TemplateUnit.TestCondition != TestConditionCode.None
                 ? ctx.TemplateUnit.TestCondition
                 : Test.ProtocolStep.Template.Condition.TestConditionId;
 
