@@ -17,7 +17,6 @@ using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Domain.Services.Calc;
 using Caliburn.Micro;
 using MathNet.Numerics;
-using M = Privivia.ObdeRex.Domain.Interfaces.System;
 using System;
 using System.Collections.Generic;
 using System.Linq;
