@@ -24,6 +24,7 @@ using Privivia.ObdeRex.Domain.Entities.Interception;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.System;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Template;
@@ -1621,7 +1622,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         // turns it into radians. Forward force is force times the cosine of that
                         // angle. For example, force 100 at 60 degrees gives 50, and the ratio is
                         // then 0.5.
-                        forwardForce = (float)(Math.Cos(((float)row2[11]) * 0.0174532925)) * force;
+                        forwardForce = (float)(Math.Cos(((float)row2[11]) * Constants.Deg2Rad)) * force;
                         // With zero force, forward force is also 0, so the small divisor gives a
                         // ratio of 0 instead of a division by zero.
                         fforce = (force == 0) ? forwardForce / 0.000001f : forwardForce / force;
