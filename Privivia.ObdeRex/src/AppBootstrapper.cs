@@ -130,14 +130,14 @@ namespace Privivia.ObdeRex
 			_container.Singleton<IEventAggregator, EventAggregator>();
 			_container.Instance<ILogger>(logger);
 
-			// 005 Domain
+			// Privivia.ObdeRex.Domain
 			_container.Singleton<ILicenseChecker, LicenseChecker>();
 			_container.Instance(new LoggingInterceptor { Logger = logger });
 
-			// 003 persistence: IAppDataManager (the settings entity is registered in Start, once loaded)
+			// Privivia.ObdeRex.Infrastructure persistence: IAppDataManager (the settings entity is registered in Start, once loaded)
 			_container.Singleton<IAppDataManager, AppDataManager>();
 
-			// 003 net: INetProxy and the ICommunicators named "MlTcpClient", "ComClient", "FileDataProvider"
+			// Privivia.ObdeRex.Infrastructure net: INetProxy and the ICommunicators named "MlTcpClient", "ComClient", "FileDataProvider"
 			_container.Singleton<INetProxy, NetProxy>();
 			_container.PerRequest<ICommunicator, MlTcpClient>("MlTcpClient");
 			_container.PerRequest<ICommunicator, ComClient>("ComClient");

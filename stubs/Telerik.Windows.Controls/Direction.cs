@@ -1,4 +1,4 @@
-// Stand-in for Telerik's Direction (Telerik.Windows.Controls): named by 005 CalcBase.CodTestSegment; no member is used yet.
+// Stand-in for Telerik's Direction (Telerik.Windows.Controls): named by Privivia.ObdeRex.Domain's CalcBase.CodTestSegment; no member is used yet.
 namespace Telerik.Windows.Controls
 {
     public enum Direction
