@@ -154,7 +154,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
 
             // The cast assumes the step is a concrete `ProtocolStep`; any other `IProtocolStep`
             // implementation throws `InvalidCastException` here.
-            var protocol = _protocols.FirstOrDefault(t => t.ProtocolId == ((ProtocolStep)deletedTest.ProtocolStep).Protocol.ProtocolId);
+            var protocol = _protocols.FirstOrDefault(t => t.ProtocolId == deletedTest.ProtocolStep.Protocol.ProtocolId);
             var person = _people.FirstOrDefault(t => t.PersonId == deletedTest.Person.PersonId);
 
             if (protocol != null)
@@ -540,7 +540,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                     Int32.TryParse(template.GetProperty("ShuttleRuns"), out int laps1))
                                 {
                                     // Lap length times runs. For example, 20 × 10 gives 200 m.
-                                    float _distanceInMeters = lapLength1 * (float)laps1;
+                                    float _distanceInMeters = lapLength1 * laps1;
 
                                     if (_distanceInMeters >= 1)
                                         totalDistanceInMeters = _distanceInMeters;
@@ -550,7 +550,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                 if (Single.TryParse(template.GetProperty("ShuttleLapLength"), out float lapLength2) &&
                                     Int32.TryParse(template.GetProperty("ShuttleRuns"), out int laps2))
                                 {
-                                    float _distanceInMeters = lapLength2 * (float)laps2;
+                                    float _distanceInMeters = lapLength2 * laps2;
 
                                     if (_distanceInMeters >= 1)
                                         totalDistanceInMeters = _distanceInMeters;
@@ -567,7 +567,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                     {
                         // For example, "LapLength" 0.5 and "Laps" 1 give 0.5, which is below 1, so
                         // the result stays at 1.
-                        float distanceInMeters = ll * (float)laps;
+                        float distanceInMeters = ll * laps;
                         if (distanceInMeters >= 1)
                             totalDistanceInMeters = distanceInMeters;
                     }

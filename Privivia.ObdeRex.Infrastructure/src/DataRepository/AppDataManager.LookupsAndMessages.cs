@@ -632,8 +632,7 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
     /// <returns>A list of protocols</returns>
     public IEnumerable<IProtocol> GetTemplateProtocolList(ITestBase test)
     {
-        // The step is cast to ProtocolStep to reach its owning protocol.
-        IProtocol protocol = ((ProtocolStep)test.ProtocolStep).Protocol;
+        IProtocol protocol = test.ProtocolStep.Protocol;
         
         ITemplate template = test.ProtocolStep.Template;
 

@@ -58,7 +58,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             {
                 // Loads every template into memory; the category filtering below is done in LINQ,
                 // not in the query.
-                var templates = ((IQueryOver<Template>)session.QueryOver<Template>()).List<ITemplate>().ToList();
+                var templates = session.QueryOver<Template>().List<ITemplate>().ToList();
                 var rehabTemplates = new List<ITemplate>();
                 if (templates.Any())
                 {
@@ -250,7 +250,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 using (var session = OpenNewSession(false).Result)
                 using (var transaction = session.BeginTransaction())
                 {
-                    var templates = ((IQueryOver<Template>)session.QueryOver<Template>())
+                    var templates = session.QueryOver<Template>()
                         .List<ITemplate>().ToList();
 
                     if (templates.Any())
@@ -281,7 +281,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                             var hasAnyTestWithLess100AppVersion = false;
                             // All tests are loaded from the database again for every template and
                             // then filtered in memory to this template's sequencable test ids.
-                            foreach (var sprintTestApp in (((IQueryOver<TestBase>)session.QueryOver<TestBase>()).List<ITestBase>().ToList()).Where(t => t.ProtocolStep.Template.TemplateId == template.TemplateId))
+                            foreach (var sprintTestApp in session.QueryOver<TestBase>().List<ITestBase>().ToList().Where(t => t.ProtocolStep.Template.TemplateId == template.TemplateId))
                             {
                                 // Version rule: the third dot-separated part decides. Below 99
                                 // counts as old, 99 or more as new; a null or empty version counts

@@ -699,20 +699,20 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                     // when enabled, removed entirely when disabled.
                     if (_communicationSettings.EnableDtr)
                     {
-                        if (((IDictionary<string, object>)_comClient.Attributes).ContainsKey("EnableDtr"))
+                        if (_comClient.Attributes.ContainsKey("EnableDtr"))
                         {
-                            ((IDictionary<string, object>)_comClient.Attributes)["EnableDtr"] = true;
+                            _comClient.Attributes["EnableDtr"] = true;
                         }
                         else
                         {
-                            ((IDictionary<string, object>)_comClient.Attributes).Add("EnableDtr", true);
+                            _comClient.Attributes.Add("EnableDtr", true);
                         }
                     }
                     else
                     {
-                        if (((IDictionary<string, object>)_comClient.Attributes).ContainsKey("EnableDtr"))
+                        if (_comClient.Attributes.ContainsKey("EnableDtr"))
                         {
-                            ((IDictionary<string, object>)_comClient.Attributes).Remove("EnableDtr");
+                            _comClient.Attributes.Remove("EnableDtr");
                         }
                     }
 
@@ -2178,7 +2178,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             {
                 IoC.Get<ILogger>().InfoFormat("[NetProxy] > Status confirmation requested for {0}", unit.Name);
                 unit.ConfirmationRequested = true;
-                Unit.Probe(unit.MlSocket, (int)unit.Port);
+                Unit.Probe(unit.MlSocket, unit.Port);
                 return true;
             }
 
@@ -2581,7 +2581,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                     {
                         IoC.Get<ILogger>().InfoFormat("[NetProxy] > Status confirmation requested for {0}", unit.Name);
                         unit.ConfirmationRequested = true;
-                        Unit.Probe(unit.MlSocket, (int)unit.Port);
+                        Unit.Probe(unit.MlSocket, unit.Port);
                     }
                     else if (otherSocket || !_preventOfflineStatus)
                     {
