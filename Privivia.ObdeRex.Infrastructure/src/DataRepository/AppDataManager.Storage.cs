@@ -435,7 +435,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
 
                 // At least two candidates are required; a template with only one, or without both
                 // a Left and a Right name, is left unchanged.
-                var imus = umus.Where(ut => !ut.IsPrimary && ut.UnitTypeMseId == 4).ToList();
+                var imus = umus.Where(ut => !ut.IsPrimary && ut.UnitTypeMseId == (int)UnitTypes.ImuSensor).ToList();
 
                 if (imus.Any() && imus.Count >= 2)
                 {

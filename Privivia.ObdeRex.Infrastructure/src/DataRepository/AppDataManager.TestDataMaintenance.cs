@@ -368,7 +368,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             if (templates.Any())
             {
                 var unitsWithStepDetection =
-                    templates.SelectMany(t => t.UnitTypes.Where(ut => ut.UnitTypeMseId == 4)).ToList();
+                    templates.SelectMany(t => t.UnitTypes.Where(ut => ut.UnitTypeMseId == (int)UnitTypes.ImuSensor)).ToList();
                 if (unitsWithStepDetection.Any())
                 {
                     foreach (var unit in unitsWithStepDetection)

@@ -1832,7 +1832,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                 mlSocket.DisableEnroll();
                 byte jumpLevel = 0;
                 uint key = 128;
-                byte mse = 253;
+                byte mse = Constants.MSE_BASIC;
                 byte Address = 1;
                 byte mb = 0;
 
@@ -1943,7 +1943,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// </summary>
         private void MlSocketOnAddUnitConnected(IUnit unit)
         {
-            if (unit.UnitType.MseId != 253)
+            if (unit.UnitType.MseId != Constants.MSE_BASIC)
             {
                 //remove useless units
                 if (unit.UnitType.MseId == 13 && unit.Channel == 1)
