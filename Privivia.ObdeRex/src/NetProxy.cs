@@ -211,7 +211,7 @@ namespace Privivia.ObdeRex
         private MlSocket _mlSocket;
 
         private ManagementEventWatcher _watcher;
-        private ManagementEventWatcher _watcher1;
+        private ManagementEventWatcher _extraDeviceWatcher;
 
         private bool _canReset;
         /// <summary>
@@ -580,9 +580,9 @@ namespace Privivia.ObdeRex
                 _watcher.Stop();
             }
 
-            if (_watcher1 != null)
+            if (_extraDeviceWatcher != null)
             {
-                _watcher1.Stop();
+                _extraDeviceWatcher.Stop();
             }
             
             if (_communicationSettings.EnableTcp)
@@ -968,15 +968,15 @@ namespace Privivia.ObdeRex
         private void Watch()
         {
             var portQuery = new WqlEventQuery("SELECT * FROM __InstanceOperationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_USBControllerDevice' AND (TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D&PID_1004%' OR TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D&PID_103E%' OR TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D&PID_1001%')");
-            var portQuery1 = new WqlEventQuery("SELECT * FROM __InstanceOperationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_USBControllerDevice' AND TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_1004%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_103E%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_1001%'");
+            var extraDevicePortQuery = new WqlEventQuery("SELECT * FROM __InstanceOperationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_USBControllerDevice' AND TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_1004%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_103E%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_1001%'");
 
             _watcher = new ManagementEventWatcher(portQuery);
             _watcher.EventArrived += WatcherEventArrived;
             _watcher.Start();
 
-            _watcher1 = new ManagementEventWatcher(portQuery1);
-            _watcher1.EventArrived += Watcher2EventArrived;
-            _watcher1.Start();
+            _extraDeviceWatcher = new ManagementEventWatcher(extraDevicePortQuery);
+            _extraDeviceWatcher.EventArrived += ExtraDeviceWatcherEventArrived;
+            _extraDeviceWatcher.Start();
         }
 
         /// <summary>
@@ -1088,7 +1088,7 @@ namespace Privivia.ObdeRex
         /// Parses the event the same way as WatcherEventArrived, but for all other vendor devices.
         /// Both branches run on the thread pool so the WMI callback returns at once.
         /// </summary>
-        private void Watcher2EventArrived(object sender, EventArrivedEventArgs e)
+        private void ExtraDeviceWatcherEventArrived(object sender, EventArrivedEventArgs e)
         {
             ManagementBaseObject i = e.NewEvent["TargetInstance"] as ManagementBaseObject;
 

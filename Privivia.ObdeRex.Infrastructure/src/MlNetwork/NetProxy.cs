@@ -76,7 +76,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// <summary>
         /// ComClient and socket for each extra USB device, kept side by side: a client is added
         /// when Connect opens it, its socket when AdditionalClientConnected fires, and the device
-        /// removal task in Watcher2EventArrived removes both together.
+        /// removal task in ExtraDeviceWatcherEventArrived removes both together.
         /// </summary>
         private readonly List<ComClient> _additionalClients = new List<ComClient>();
         private readonly List<IMlSocket> _additionalMlSockets = new List<IMlSocket>();
@@ -88,7 +88,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// </summary>
         private readonly List<string> _bootloaderPorts = new List<string>();
         private ManagementEventWatcher _watcher;
-        private ManagementEventWatcher _watcher1;
+        private ManagementEventWatcher _extraDeviceWatcher;
         /// <summary>
         /// Fires only if the NetProxySelfCheck message published at the end of the constructor is
         /// not handled within one second; HandleAsync stops it on receipt.
@@ -864,9 +864,9 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                     _watcher.Start();
                 }
 
-                if (_watcher1 != null)
+                if (_extraDeviceWatcher != null)
                 {
-                    _watcher1.Start();
+                    _extraDeviceWatcher.Start();
                 }
             }
 
@@ -1415,17 +1415,17 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             //open event using wmi watcher to receive information about any detached devices to dynspeed dongle
             WqlEventQuery query = new WqlEventQuery(
                 @"SELECT * FROM __InstanceOperationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_USBControllerDevice' AND (TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D&PID_1004%' OR TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D&PID_102E%' OR TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D&PID_103E%' OR TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D&PID_1001%')");
-            WqlEventQuery query1 = new WqlEventQuery(
+            WqlEventQuery extraDeviceQuery = new WqlEventQuery(
                 @"SELECT * FROM __InstanceOperationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_USBControllerDevice' AND TargetInstance.__RELPATH LIKE '%DeviceId=%VID_266D%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_1004%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_102E%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_103E%' AND NOT TargetInstance.__RELPATH  LIKE '%DeviceId=%VID_266D%PID_1001%'");
 
             _watcher = new ManagementEventWatcher(query);
             _watcher.EventArrived += WatcherEventArrived;
             _watcher.Start();
 
-            _watcher1 = new ManagementEventWatcher(query1);
+            _extraDeviceWatcher = new ManagementEventWatcher(extraDeviceQuery);
 
-            _watcher1.EventArrived += Watcher2EventArrived;
-            _watcher1.Start();
+            _extraDeviceWatcher.EventArrived += ExtraDeviceWatcherEventArrived;
+            _extraDeviceWatcher.Start();
         }
 
         /// <summary>
@@ -1560,7 +1560,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// Handles extra devices of vendor 266D. Arrival and removal both run in pool tasks that
         /// are not awaited, so this handler returns at once.
         /// </summary>
-        private void Watcher2EventArrived(object sender, EventArrivedEventArgs e)
+        private void ExtraDeviceWatcherEventArrived(object sender, EventArrivedEventArgs e)
         {
             IoC.Get<ILogger>().InfoFormat("NetProxy ---> New Device DETECTED");
             var options = e.NewEvent["TargetInstance"] as ManagementBaseObject;
