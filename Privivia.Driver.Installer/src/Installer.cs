@@ -28,10 +28,9 @@ namespace Privivia.Driver.Installer
 
             var principal = new WindowsPrincipal(identity);
 
-            // CommonApplicationData is the shared data folder for all users, not My Documents,
-            // whatever the variable name says.
-            var myDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            var fullInfPath = $"{myDocumentsPath}\\Privivia Innovation as\\ObdeRex(x64)\\Driver\\cdcacmpo.inf";
+            // CommonApplicationData is the shared data folder for all users.
+            var commonAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            var fullInfPath = $"{commonAppDataPath}\\Privivia Innovation as\\ObdeRex(x64)\\Driver\\cdcacmpo.inf";
 
             if (!File.Exists(fullInfPath))
             {
@@ -82,8 +81,8 @@ namespace Privivia.Driver.Installer
                 
             var principal = new WindowsPrincipal(identity);
 
-            var myDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            var fullInfPath = $"{myDocumentsPath}\\Privivia Innovation as\\ObdeRex(x64)\\Driver\\cdcacmpo.inf";
+            var commonAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            var fullInfPath = $"{commonAppDataPath}\\Privivia Innovation as\\ObdeRex(x64)\\Driver\\cdcacmpo.inf";
 
             if (!File.Exists(fullInfPath))
             {
