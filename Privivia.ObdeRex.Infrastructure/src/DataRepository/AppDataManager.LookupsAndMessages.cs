@@ -273,12 +273,8 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
     /// <returns>A list with all the protocol step types in the database.</returns>
     public List<IProtocolStepType> GetAllProtocolStepTypes()
     {
-        List<IProtocolStepType> unitOptions = new List<IProtocolStepType>();
-
         // Every step type is read through the shared session.
-        List<IProtocolStepType> item = _session.QueryOver<ProtocolStepType>().List<IProtocolStepType>().ToList();
-
-        return item;
+        return _session.QueryOver<ProtocolStepType>().List<IProtocolStepType>().ToList();
     }
 
     /// <summary>

@@ -1224,8 +1224,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                         var unit = (Unit)message.Parameters[0];
                         var version = (int)message.Parameters[1];
 
-                        var evHandler = UnitUpdateRequired;
-                        evHandler?.Invoke(unit, version, 155);
+                        UnitUpdateRequired?.Invoke(unit, version, 155);
                     }
 
                     break;
@@ -1300,10 +1299,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// </summary>
         public List<RfHost> GetAllRfHosts()
         {
-            var retVal = new List<RfHost>();
-            var unitsTmp = Units.Where(t => t is RfHost && t.Status.HasFlag(UnitStatus.Online));
-            var castedUnits = unitsTmp.Cast<RfHost>().ToList();
-            return castedUnits;
+            return Units.Where(t => t is RfHost && t.Status.HasFlag(UnitStatus.Online)).Cast<RfHost>().ToList();
         }
 
         /// <summary>
@@ -2083,8 +2079,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 
                         if (UnitUpdateRequired != null)
                         {
-                            var evHandl2 = UnitUpdateRequired;
-                            evHandl2?.Invoke(unit, firmwareVersion, 155);
+                            UnitUpdateRequired?.Invoke(unit, firmwareVersion, 155);
                         }
                     });
                 }
@@ -2414,8 +2409,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         private void OnTimestampReset()
         {
             Synchronizing = true;
-            var evReset = TimestampReset;
-            evReset?.Invoke();
+            TimestampReset?.Invoke();
         }
 
         /// <summary>
@@ -2425,8 +2419,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         {
             Synchronizing = false;
             ResetFlag = false;
-            var evSynced = SystemSynced;
-            evSynced?.Invoke();
+            SystemSynced?.Invoke();
         }
 
         /// <summary>
@@ -2456,8 +2449,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
 
         private void OnUnitConnected(IUnit unit)
         {
-            var evConn = UnitConnected;
-            evConn?.Invoke(unit);
+            UnitConnected?.Invoke(unit);
         }
 
         /// <summary>
@@ -2466,9 +2458,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         /// </summary>
         private void OnUnitStatusChanged(int status, IUnit unit = null)
         {
-            var evChanged = UnitStatusChanged;
-
-            evChanged?.Invoke(status, unit);
+            UnitStatusChanged?.Invoke(status, unit);
         }
 
         protected virtual void OnRfHostConnectionsChanged(IUnit unit, bool connected)
