@@ -541,8 +541,8 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             // The message goes to this instance through the aggregator; its arrival in HandleAsync
             // proves the subscription works and stops the self-check timer.
             _selfCheckTimer.Start();
-            var message2 = new MessageForNetProxy(MessageActions.NetProxySelfCheck, null);
-            _eventAggregator.PublishOnUIThreadAsync(message2);
+            var selfCheckMessage = new MessageForNetProxy(MessageActions.NetProxySelfCheck, null);
+            _eventAggregator.PublishOnUIThreadAsync(selfCheckMessage);
         }
 
         #endregion
