@@ -142,7 +142,7 @@ public class DataHelper
                 isTempFileExists = true;
             }
 
-            var process1 = new ProcessStartInfo
+            var startInfo = new ProcessStartInfo
             {
                 Arguments = $" -b \"{inputFileName}\"  \"{result}\" -user {UserName} -pass {Password}",
                 Verb = "",
@@ -150,9 +150,9 @@ public class DataHelper
                 WindowStyle = ProcessWindowStyle.Hidden
             };
 
-            // proc keeps a reference to the same ProcessStartInfo, so changing process1.Arguments
+            // proc keeps a reference to the same ProcessStartInfo, so changing startInfo.Arguments
             // inside the loop takes effect on the next Start.
-            var proc = new Process { StartInfo = process1 };
+            var proc = new Process { StartInfo = startInfo };
 
             // gbak runs at most twice. If the first run leaves no output file, the input is copied
             // to the temporary name and gbak is started once more against the copy. secondTime
@@ -170,7 +170,7 @@ public class DataHelper
                 CopyToTempFile(ref inputFileName, ref tempInputFile);
                 isTempFileExists = true;
                 secondTime = true;
-                process1.Arguments = $" -b \"{inputFileName}\"  \"{result}\" -user {UserName} -pass {Password}";
+                startInfo.Arguments = $" -b \"{inputFileName}\"  \"{result}\" -user {UserName} -pass {Password}";
             }
             while (true);
 
@@ -202,7 +202,7 @@ public class DataHelper
             {
                 var args = $" -c \"{fileName}\" \"{result}\" -user {UserName} -pass {Password}";
 
-                var process1 = new ProcessStartInfo
+                var startInfo = new ProcessStartInfo
                 {
                     Arguments = args,
                     Verb = "",
@@ -210,7 +210,7 @@ public class DataHelper
                     WindowStyle = ProcessWindowStyle.Hidden
                 };
 
-                var proc = new Process { StartInfo = process1 };
+                var proc = new Process { StartInfo = startInfo };
 
                 proc.Start();
                 proc.WaitForExit();
@@ -315,7 +315,7 @@ public class DataHelper
                             // itself.
                             process25 = CreateFbProcess(server25Name, connString25Version);
                             process25.EnableRaisingEvents = true;
-                            process25.Exited += Process25OnExited;
+                            process25.Exited += FbProcessOnExited;
                             process25.Start();
 
                             // Wait 1sec for server to start
@@ -554,10 +554,10 @@ public class DataHelper
 
             var connString = CreateConnectionString(fullFileName, true);
 
-            var process25 = CreateFbProcess(server5Name, connString);
-            process25.EnableRaisingEvents = true;
-            process25.Exited += Process25OnExited;
-            process25.Start();
+            var process5 = CreateFbProcess(server5Name, connString);
+            process5.EnableRaisingEvents = true;
+            process5.Exited += FbProcessOnExited;
+            process5.Start();
 
             // Wait 1sec for server to start
             await Task.Delay(1000);
@@ -975,7 +975,7 @@ public class DataHelper
     {
         string arguments = $"-n {serverName} -c \"{connString}\"";
 
-        var process1 = new ProcessStartInfo
+        var startInfo = new ProcessStartInfo
         {
             FileName = "FbApp.exe",
             Arguments = arguments,
@@ -983,7 +983,7 @@ public class DataHelper
             WindowStyle = ProcessWindowStyle.Hidden
         };
 
-        return new Process { StartInfo = process1 };
+        return new Process { StartInfo = startInfo };
     }
 
     /// <summary>
@@ -991,13 +991,13 @@ public class DataHelper
     /// FbAccessor.ExitCode is accepted without action; an unknown value throws
     /// ArgumentOutOfRangeException on the thread that raises Exited.
     /// </summary>
-    private static void Process25OnExited(object sender, EventArgs e)
+    private static void FbProcessOnExited(object sender, EventArgs e)
     {
         if (sender is Process process)
         {
             var exitCode = (FbAccessor.ExitCode)process.ExitCode;
 
-            process.Exited -= Process25OnExited;
+            process.Exited -= FbProcessOnExited;
             process.Dispose();
 
             switch (exitCode)
