@@ -39,7 +39,6 @@ namespace UninstallPrevious {
         }
 
         private static (bool,string) FindPreviousInstallation(string name) {
-            (bool, string) result = (false, "");
             // The 64-bit view lets a 32-bit process read the native Uninstall key instead of being
             // redirected to Wow6432Node.
             RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
@@ -71,7 +70,7 @@ namespace UninstallPrevious {
 
                 }
             }
-            return result;
+            return (false, "");
             
         }
 
