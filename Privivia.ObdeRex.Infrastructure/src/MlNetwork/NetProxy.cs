@@ -1156,7 +1156,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                             if (_waitingResetList.Any())
                             {
                                 var unitsNotSynced =
-                                    _waitingResetList.Where(t => t.UnitType.MainboardId != 2 &&
+                                    _waitingResetList.Where(t => t.UnitType.MainboardId != Constants.MB_DSU01_2 &&
                                                                 t.Status.HasFlag(UnitStatus.Online) && !t.IsSynced)
                                         .ToList();
                                 if (unitsNotSynced.Any())
@@ -1910,7 +1910,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                 // Units other than a Dsu and mainboard 2 need a timestamp reset. The delay timer
                 // is restarted, and any earlier entry with the same UnitId is replaced before the
                 // unit joins the waiting list.
-                if (!(unit is Dsu) && unit.UnitType.MainboardId != 2)
+                if (!(unit is Dsu) && unit.UnitType.MainboardId != Constants.MB_DSU01_2)
                 {
                     if (!StartingUp)
                     {
@@ -2544,7 +2544,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                 var diff = (now - unit.LastSeen).TotalMilliseconds;
                 var limit = 1401;
 
-                if (unit is Dsu || unit.UnitType.MainboardId == 2)
+                if (unit is Dsu || unit.UnitType.MainboardId == Constants.MB_DSU01_2)
                 {
                     continue;
                 }
