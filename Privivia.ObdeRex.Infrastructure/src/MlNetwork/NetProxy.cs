@@ -2430,16 +2430,16 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
         {
             _syncCheckTimer.Stop();
 
-            var sockets = new List<IUnit>();
+            var wireUnits = new List<IUnit>();
 
             if (Units.Any())
             {
-                sockets = Units.Where(t => !Constants.MainUnitsMbIds.Contains(t.UnitType.MainboardId) &&
+                wireUnits = Units.Where(t => !Constants.MainUnitsMbIds.Contains(t.UnitType.MainboardId) &&
                                                 t.Status.HasFlag(UnitStatus.Online) &&
                                                 !t.Status.HasFlag(UnitStatus.OutOfRange) && !(t is Bootloader) && !t.IsWireless).ToList();
             }
 
-            foreach (var s in sockets)
+            foreach (var s in wireUnits)
             {
                 s.CanSync = false;
             }
