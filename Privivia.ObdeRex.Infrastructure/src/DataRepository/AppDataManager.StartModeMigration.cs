@@ -67,7 +67,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                     rehabTemplates = templates.Where(t => t.Condition.Id == (int)TemplateCategory.WalkInRehabilitation || t.Condition.Id == (int)TemplateCategory.WalkInRehabilitationTraining || t.Condition.Id == (int)TemplateCategory.ArmRehabilitationTraining).ToList(); 
                     // Only templates with condition id 27 get the StartMode remapping and unit
                     // recalculation below.
-                    templates = templates.Where(t => t.Condition.Id == 27).ToList();
+                    templates = templates.Where(t => t.Condition.Id == (int)Condition.Sprint20M).ToList();
                 }
                 foreach (var template in templates)
                 {

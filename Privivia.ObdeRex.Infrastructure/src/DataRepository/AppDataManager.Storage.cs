@@ -425,7 +425,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
         /// </summary>
         public void ConvertToStepDetectionSprint()
         {
-            foreach (var t in _templates.Where(t => t.Condition.Id == 37).ToList())
+            foreach (var t in _templates.Where(t => t.Condition.Id == (int)Condition.Sprint10M).ToList())
             {
                 var umus = t.UnitTypes.Where(ut => ut is TemplateUnit).Cast<TemplateUnit>().ToList();
                 var modified = false;

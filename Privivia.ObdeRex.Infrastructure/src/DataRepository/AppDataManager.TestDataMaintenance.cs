@@ -423,7 +423,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 new List<int> { 9 });
             if (sprintTests.Any())
             {
-                var dynamapsTests = sprintTests.Where(t => t.ProtocolStep.Template.Condition.Id == 37)
+                var dynamapsTests = sprintTests.Where(t => t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint10M)
                     .ToList();
                 if (dynamapsTests.Any())
                 {

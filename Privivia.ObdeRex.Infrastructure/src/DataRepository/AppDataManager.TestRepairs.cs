@@ -175,10 +175,10 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                             {
                                 if (t is SpeedTest)
                                 {
-                                    if (t.ProtocolStep.Template.Condition.Id == 37 ||
-                                        t.ProtocolStep.Template.Condition.Id == 39 ||
-                                        t.ProtocolStep.Template.Condition.Id == 41 ||
-                                        t.ProtocolStep.Template.Condition.Id == 43)
+                                    if (t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint10M ||
+                                        t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint35M ||
+                                        t.ProtocolStep.Template.Condition.Id == (int)Condition.DynaspeedTest ||
+                                        t.ProtocolStep.Template.Condition.Id == (int)Condition.DynaspeedDescentTest)
                                     {
                                         if (t.Taken >= startDate)
                                             return t.Person.PersonId == person.PersonId;
@@ -198,10 +198,10 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                             {
                                 if (t is SpeedTest)
                                 {
-                                    if (t.ProtocolStep.Template.Condition.Id == 37 ||
-                                        t.ProtocolStep.Template.Condition.Id == 39 ||
-                                        t.ProtocolStep.Template.Condition.Id == 41 ||
-                                        t.ProtocolStep.Template.Condition.Id == 43)
+                                    if (t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint10M ||
+                                        t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint35M ||
+                                        t.ProtocolStep.Template.Condition.Id == (int)Condition.DynaspeedTest ||
+                                        t.ProtocolStep.Template.Condition.Id == (int)Condition.DynaspeedDescentTest)
                                     {
                                         if (t.Taken >= startDate && t.Taken < endDate)
                                             return t.Person.PersonId == person.PersonId;
@@ -245,7 +245,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 using (ISession session = NHibernateHelper.GetSession())
                 {
                     speedTests = session.QueryOver<TestBase>().List()
-                        .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == 27 &&
+                        .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint20M &&
                         t.ProtocolStep.Template.GetProperty("LegacyPhotocells").ToLower() == "true" &&
                         t.AppVersionV.CompareTo(minVersion) < 0).ToList();
                 }
@@ -256,7 +256,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 {
 
                     speedTests = session.QueryOver<TestBase>().List()
-                       .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == 27 &&
+                       .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint20M &&
                        t.ProtocolStep.Template.GetProperty("LegacyPhotocells").ToLower() == "true").ToList();
 
                 }
@@ -319,7 +319,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 using (ISession session = NHibernateHelper.GetSession())
                 {                    
                     speedTests = session.QueryOver<TestBase>().List()
-                        .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == 27 &&
+                        .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint20M &&
                         t.ProtocolStep.Template.GetProperty("LegacyPhotocells").ToLower() == "true" &&
                         t.AppVersionV.CompareTo(minVersion) < 0).ToList();
                 }
@@ -329,7 +329,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 using (ISession session = NHibernateHelper.GetSession())
                 {
                     speedTests = session.QueryOver<TestBase>().List()
-                       .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == 27 &&
+                       .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint20M &&
                        t.ProtocolStep.Template.GetProperty("LegacyPhotocells").ToLower() == "true").ToList();
                 }
             }
@@ -347,7 +347,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             using (ISession session = NHibernateHelper.GetSession())
             {
                 speedTests = session.QueryOver<TestBase>().List()
-                    .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == 37).ToList();
+                    .Where(t => (t is SpeedTest) && t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint10M).ToList();
             }
 
             return speedTests.Count;
@@ -360,7 +360,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             // recalculated.
             List<ITestBase> tests = GetAllTests<int>(RepAccessOptions.InclView, new List<int>(){9});
             List<TestBase> speedTests =
-                tests.Where(t => t.ProtocolStep.Template.Condition.Id == 37).Cast<TestBase>().ToList();
+                tests.Where(t => t.ProtocolStep.Template.Condition.Id == (int)Condition.Sprint10M).Cast<TestBase>().ToList();
             int counter = 0;
             // All recalculations share one transaction on _session, so their changes are written
             // together by the Flush and Commit after the loop.
