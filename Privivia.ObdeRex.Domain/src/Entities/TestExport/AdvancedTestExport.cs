@@ -922,7 +922,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             }
             var lastSample = 0;
 
-            // Window shifted by TimestampOffset before afv and afy filter the raw keys.
+            // Window shifted by TimestampOffset before IsRawRowInWindow and IsRawKeyInWindow filter the raw keys.
             Start += _test.TimestampOffset;
             End += _test.TimestampOffset;
             // Unit type ids in this list are not resampled: their x is the raw timestamp and their
@@ -932,7 +932,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             foreach (var data in _test.Data.Where(t => t.RawData.Count > 0).OrderBy(t => t.SensorName))
             {
                 // Only rows inside [Start, End], in key order.
-                var rawData = data.RawData.OrderBy(t => t.Key).Where(afv).Select(t => t.Value).ToList();
+                var rawData = data.RawData.OrderBy(t => t.Key).Where(IsRawRowInWindow).Select(t => t.Value).ToList();
                 string[] measurementDescription = new string[] { };
                 string[] measurementUnits = new string[] { };
 
@@ -1182,9 +1182,9 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
         private List<float[]> HarmonizeData(ITestData data, List<object[]> rawData, int[] sampleRates, ref float[] xData, ref List<float[]> yData, ref List<string> units)
         {
             var returnableData = new List<float[]>();
-            // x uses the same window as rawData (afy and afv are identical), so x and each y have
+            // x uses the same window as rawData (IsRawKeyInWindow and IsRawRowInWindow are identical), so x and each y have
             // the same length.
-            var x = Array.ConvertAll(data.RawData.OrderBy(t => t.Key).Where(afy).Select(t => t.Key).ToArray(), element => (float)element);
+            var x = Array.ConvertAll(data.RawData.OrderBy(t => t.Key).Where(IsRawKeyInWindow).Select(t => t.Key).ToArray(), element => (float)element);
             var y = new float[] { };
             // Rows with more than one value are split per column according to the unit's MseId;
             // single-value rows go through the switch below.
@@ -1508,7 +1508,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
         /// Inclusive window filters for raw dictionary rows in SaveAsC3D and HarmonizeData; both
         /// read Start and End at call time, after the offset shift.
         /// </summary>
-        private bool afv(KeyValuePair<int, object[]> t) => t.Key >= Start && t.Key <= End;
-        private bool afy(KeyValuePair<int, object[]> t) => t.Key >= Start && t.Key <= End;
+        private bool IsRawRowInWindow(KeyValuePair<int, object[]> t) => t.Key >= Start && t.Key <= End;
+        private bool IsRawKeyInWindow(KeyValuePair<int, object[]> t) => t.Key >= Start && t.Key <= End;
     }
 }
