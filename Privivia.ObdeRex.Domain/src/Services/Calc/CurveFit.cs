@@ -78,7 +78,7 @@ public static class CurveFit
 	/// <returns>double[0]、[1]、[2] 是一、二、三次係數，double[3]是相關係數γ</returns>
 	public static double[] LeastSquare(ICollection<Point> points)
 	{
-		var drtr = new double[4];
+		var coefficients = new double[4];
 		var sumx = 0.0;
 		var sumy = 0.0;
 		var sumxy = 0.0;
@@ -112,7 +112,7 @@ public static class CurveFit
 		if (deter == 0)
 			return null;
 		// Each pass puts c in column i and restores column i−1 from the untouched matrix, so
-		// drtr[0..2] become the constant, linear and quadratic coefficients.
+		// coefficients[0..2] become the constant, linear and quadratic coefficients.
 		for (var i = 0; i < 3; i++)
 		{
 			for (var j = 0; j < 3; j++)
@@ -121,21 +121,21 @@ public static class CurveFit
 				if (i > 0)
 					matrix2[j, i - 1] = matrix[j, i - 1];
 			}
-			drtr[i] = Deter(matrix2) / deter;
+			coefficients[i] = Deter(matrix2) / deter;
 		}
 
 		double ss = 0;
 		foreach (Point point in points)
 		{
-			var yy = drtr[0] + drtr[1] * point.X + drtr[2] * Math.Pow(point.X, 2);
+			var yy = coefficients[0] + coefficients[1] * point.X + coefficients[2] * Math.Pow(point.X, 2);
 			ss += Math.Pow(point.Y - yy, 2);
 		}
 		// sqrt(1 − SSres/SStot), with SStot = Σy² − (Σy)²/n: this is 1 for a perfect fit and NaN
 		// when all y are equal.
 		var gamma = Math.Sqrt(1 - ss / (sumyy - Math.Pow(sumy, 2) / points.Count));
-		drtr[3] = gamma;
+		coefficients[3] = gamma;
 
-		return drtr;
+		return coefficients;
 
 	}
 	/// <summary>
@@ -143,7 +143,7 @@ public static class CurveFit
 	/// </summary>
 	public static double[] LeastSquare(double[] xVal, double[] yVal)
 	{
-		var drtr = new double[4];
+		var coefficients = new double[4];
 		var length = yVal.Length;
 		double sumx = 0;
 		double sumy = 0;
@@ -183,21 +183,21 @@ public static class CurveFit
 				if (i > 0)
 					matrix2[j, i - 1] = matrix[j, i - 1];
 			}
-			drtr[i] = Deter(matrix2) / deter;
+			coefficients[i] = Deter(matrix2) / deter;
 		}
 
 		double ss = 0;
 
 		for (var i = 0; i < length; i++)
 		{
-			var yy = drtr[0] + drtr[1] * xVal[i] + drtr[2] * Math.Pow(xVal[i], 2);
+			var yy = coefficients[0] + coefficients[1] * xVal[i] + coefficients[2] * Math.Pow(xVal[i], 2);
 			ss += Math.Pow(yVal[i] - yy, 2);
 		}
 
 		var gamma = Math.Sqrt(1 - ss / (sumyy - Math.Pow(sumy, 2) / length));
-		drtr[3] = gamma;
+		coefficients[3] = gamma;
 
-		return drtr;
+		return coefficients;
 	}
 
 	/// <summary>

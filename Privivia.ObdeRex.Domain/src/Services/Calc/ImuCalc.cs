@@ -116,7 +116,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
         {
             var imp = 0.0;
             var prevSum = 0.0;
-            var tota = 0.0;
+            var windowMax = 0.0;
             var mimMax = 1000000.0;
             var isPush = false;
             var cnt = 0;
@@ -124,8 +124,8 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             {
                 if (idx2 > aryEnd)
                     break;
-                if (_totAccAryUpsampled[idx2] > tota)
-                    tota = _totAccAryUpsampled[idx2];
+                if (_totAccAryUpsampled[idx2] > windowMax)
+                    windowMax = _totAccAryUpsampled[idx2];
                 if (_totAccAryUpsampled[idx2] < mimMax)
                     mimMax = _totAccAryUpsampled[idx2];
                 imp += _totAccAryUpsampled[idx2];
@@ -142,7 +142,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             {
                 if (idx2 > aryEnd)
                     break;
-                if (_totAccAryUpsampled[idx2] > tota * 1.1)
+                if (_totAccAryUpsampled[idx2] > windowMax * 1.1)
                 {
                     isPush = true;
                     break;
@@ -298,7 +298,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
         {
             var startMaximum = 0.0f;
             var startMinimum = 100000.0f;
-            var poi = 0.0f;
+            var laterSample = 0.0f;
             var maxIndex = 0;
             var minIndex = 0;
             var end = 0;
@@ -309,14 +309,14 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             if (startPoint < 0)
                 startPoint = 0;
 
-            // poi holds the later neighbour during the backward walk, so each test compares a
+            // laterSample holds the later neighbour during the backward walk, so each test compares a
             // sample with the one after it.
-            poi = _totGyrAryUpsampled[StartIdx];
+            laterSample = _totGyrAryUpsampled[StartIdx];
             for (var idx = StartIdx; idx > StartIdx - 30; idx--)
             {
-                if (_totGyrAryUpsampled[idx] > poi + 10)
+                if (_totGyrAryUpsampled[idx] > laterSample + 10)
                     startPoint = idx;
-                poi = _totGyrAryUpsampled[idx];
+                laterSample = _totGyrAryUpsampled[idx];
             }
 
             if (startPoint == 0)

@@ -66,7 +66,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                     // and are applied to every result in the group.
                     var test = results[0].Test;
                     var usedWeight = test.UsedWeight;
-                    var bodyEnert = test.ProtocolStep.Template.BodyWeightIncluded;
+                    var bodyWeightIncluded = test.ProtocolStep.Template.BodyWeightIncluded;
                     var coordsX = new List<Point>();
                     var coordsL = new List<Point>();
                     foreach (var result in results)
@@ -74,7 +74,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                         // With a UsedWeight of 80 and a BodyWeightIncluded of 50, bodyLoad is 80 /
                         // 100 * 50 = 40. An ExternalLoad of 20 then gives a TotalLoad of 60. This
                         // value is written onto the caller's result object.
-                        var bodyLoad = usedWeight / 100 * bodyEnert;
+                        var bodyLoad = usedWeight / 100 * bodyWeightIncluded;
                         var totalLoad = result.ExternalLoad + bodyLoad;
                         result.TotalLoad = totalLoad;
 
@@ -146,7 +146,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             var results = allResults.OrderBy(t => t.ExternalLoad).ToList();
             var test = results[0].Test;
             var usedWeight = test.UsedWeight;
-            var bodyEnert = test.ProtocolStep.Template.BodyWeightIncluded;
+            var bodyWeightIncluded = test.ProtocolStep.Template.BodyWeightIncluded;
             var table = new DataTable();
             table.Columns.Add("Velocity", typeof (double));
             table.Columns.Add("Results", typeof (double));
@@ -157,7 +157,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
            
             foreach (var result in results)
             {
-                var bodyLoad = usedWeight / 100 * bodyEnert;
+                var bodyLoad = usedWeight / 100 * bodyWeightIncluded;
                 var totalLoad = result.ExternalLoad + bodyLoad;
                 result.TotalLoad = totalLoad;
 
@@ -168,7 +168,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 
             // ForceVelocityObj does the fitting from the measured points together with body weight
             // and the body-weight percentage. Its CoordsF and CoordsP supply the fitted curves.
-            var fvObj=new ForceVelocityObj(coordsX,coordsL,ForceVelocityTypes.DynamicStrength,usedWeight,bodyEnert);
+            var fvObj=new ForceVelocityObj(coordsX,coordsL,ForceVelocityTypes.DynamicStrength,usedWeight,bodyWeightIncluded);
             
 
             // As in the multi-series version, each point becomes its own row. Only Velocity and
@@ -211,13 +211,13 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             var results = allResults.Cast<DynamicStrengthTestResult>().OrderBy(t => t.ExternalLoad).ToList();
             var test = results[0].Test;
             var usedWeight = test.UsedWeight;
-            var bodyEnert = test.ProtocolStep.Template.BodyWeightIncluded;
+            var bodyWeightIncluded = test.ProtocolStep.Template.BodyWeightIncluded;
             var coordsX = new List<Point>();
             var coordsL = new List<Point>();
            
             foreach (var result in results)
             {
-                var bodyLoad = usedWeight / 100 * bodyEnert;
+                var bodyLoad = usedWeight / 100 * bodyWeightIncluded;
                 var totalLoad = result.ExternalLoad + bodyLoad;
                 // This writes TotalLoad onto the caller's result objects, using the same body-load
                 // sum as the table methods.
@@ -227,7 +227,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                 coordsL.Add(new Point(result.ConcentricVelocityAverage, result.ConcentricLoadAverage));
             }
 
-            var fvObj=new ForceVelocityObj(coordsX,coordsL,ForceVelocityTypes.DynamicStrength,usedWeight,bodyEnert);
+            var fvObj=new ForceVelocityObj(coordsX,coordsL,ForceVelocityTypes.DynamicStrength,usedWeight,bodyWeightIncluded);
 
             // The output is one flat list: measured points first, then fitted force, then fitted
             // power. Each item is tagged with its DataType, and the chart uses that tag to split
@@ -273,7 +273,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             var results = allResults.Cast<DynamicStrengthTestResult>().OrderBy(t => t.ExternalLoad).ToList();
             var test = results[0].Test;
             var usedWeight = test.UsedWeight;
-            var bodyEnert = test.ProtocolStep.Template.BodyWeightIncluded;
+            var bodyWeightIncluded = test.ProtocolStep.Template.BodyWeightIncluded;
             var coordsX = new List<Point>();
             var coordsL = new List<Point>();
 
@@ -283,7 +283,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                 coordsL.Add(new Point(result.ConcentricVelocityAverage, result.ConcentricLoadAverage));
             }
 
-            var fvObj=new ForceVelocityObj(coordsX,coordsL,ForceVelocityTypes.FV,usedWeight,bodyEnert);
+            var fvObj=new ForceVelocityObj(coordsX,coordsL,ForceVelocityTypes.FV,usedWeight,bodyWeightIncluded);
             // Only figures computed by ForceVelocityObj are copied into the summary record;
             // nothing is recalculated here.
             return new FvTestRd(){ MaxPower = fvObj.MaxPower,MaxPowExtLoad = fvObj.MaxPowExtLoad,MaxPowTotLoad = fvObj.MaxPowTotLoad,PowRatio = fvObj.PowRatio,

@@ -116,15 +116,15 @@ public partial class ReportsDataProviderService
                     // pulling load from properties.
                     if (conditionCode == "SST" || conditionCode == "SHS" || conditionCode == "A180")
                     {
-                        var googd = 0f;
-                        float.TryParse(template.GetProperty("TotalDistance"), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out googd);
+                        var totalDistanceValue = 0f;
+                        float.TryParse(template.GetProperty("TotalDistance"), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out totalDistanceValue);
                         var startModes = (StartModes)int.Parse(template.GetProperty("StartMode"));
                         // The regex puts a space wherever a lowercase letter is followed by an
                         // uppercase one, so a name shaped like AbCd prints as "Ab Cd".
                         startMode = Regex.Replace(startModes.ToString(), "([a-z])([A-Z])", "$1 $2");
                         // The distance is formatted with the current culture, while totalTime
                         // below uses the invariant culture.
-                        totalDistance = googd.ToString();
+                        totalDistance = totalDistanceValue.ToString();
                         try
                         {
                             // Cast throws if any result is not a SpeedTestResult. The catch then

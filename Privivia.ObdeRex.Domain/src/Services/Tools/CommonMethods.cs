@@ -1039,20 +1039,20 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                 }
 
                 // The force value at index 1 of every row is smoothed before export.
-                // SavGolayImpulse fills befb with filter coefficients, SavGolayFilter applies them
+                // SavGolayImpulse fills filterCoefficients, SavGolayFilter applies them
                 // to the values, and the results are written back into the rows by position.
                 if (sensor is ForceSensor) //Loadcell
                 {
                     // Original filters
-                    var befb = new Matrix(0, 0);
+                    var filterCoefficients = new Matrix(0, 0);
                     var fftCut = new Matrix(0, 0);
-                    SignalUtils.SavGolayImpulse(befb, fftCut, 15, 2);
+                    SignalUtils.SavGolayImpulse(filterCoefficients, fftCut, 15, 2);
 
                     //Filter force values
                     var forcePanel = panelsArray.FirstOrDefault(t => t.TemplateSensor == templateUnit && t.Variable == Variable.Force);
                     // Index 1 must hold a boxed float, because the cast unboxes it directly.
                     var forcePanelData = (Vector)pureData.Select(t => (float)t[1]).ToArray();
-                    SignalUtils.SavGolayFilter(forcePanelData, befb);
+                    SignalUtils.SavGolayFilter(forcePanelData, filterCoefficients);
 
                     // col walks the rows in the same order the vector was built, so the n-th
                     // filtered value goes back to the n-th row.
@@ -1071,15 +1071,15 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                 if (sensor is DualForceSensor) //softsensor
                 {
                     // Original filters
-                    var befb = new Matrix(0, 0);
+                    var filterCoefficients = new Matrix(0, 0);
                     var fftCut = new Matrix(0, 0);
-                    SignalUtils.SavGolayImpulse(befb, fftCut, 15, 2);
+                    SignalUtils.SavGolayImpulse(filterCoefficients, fftCut, 15, 2);
 
                     //Filter force values
                     var forcePanel = panelsArray.FirstOrDefault(t => t.TemplateSensor == templateUnit && t.Variable == Variable.Force);
 
                     var forcePanelData = (Vector)pureData.Select(t => (float)t[1]).ToArray();
-                    SignalUtils.SavGolayFilter(forcePanelData, befb);
+                    SignalUtils.SavGolayFilter(forcePanelData, filterCoefficients);
 
                     var col = 0;
                     foreach (var forcePanelDataPoint in pureData)
@@ -1093,14 +1093,14 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                 if (sensor is DualForcePlateSensor) //softsensor
                 {
                     // Original filters
-                    var befb = new Matrix(0, 0);
+                    var filterCoefficients = new Matrix(0, 0);
                     var fftCut = new Matrix(0, 0);
-                    SignalUtils.SavGolayImpulse(befb, fftCut, 15, 2);
+                    SignalUtils.SavGolayImpulse(filterCoefficients, fftCut, 15, 2);
 
                     //Filter force values
                     var forcePanel = panelsArray.FirstOrDefault(t => t.TemplateSensor == templateUnit && t.Variable == Variable.Force);
                     var forcePanelData = (Vector)pureData.Select(t => (float)t[1]).ToArray();
-                    SignalUtils.SavGolayFilter(forcePanelData, befb);
+                    SignalUtils.SavGolayFilter(forcePanelData, filterCoefficients);
 
                     var col = 0;
                     foreach (var forcePanelDataPoint in pureData)

@@ -281,29 +281,29 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
                     // The output holds the timestamp and total force, followed by each side's
                     // force in the order in which SensorDataStrucDictionary lists the two link
                     // ids.
-                    var qefvd3 = new List<object>() { pair.Key, force };
+                    var plotValues = new List<object>() { pair.Key, force };
                     if (SensorDataStrucDictionary != null)
                     {
                         foreach (var kvp in SensorDataStrucDictionary)
                         {
                             if (kvp.Key == FirstContainer.TuLinkId)
                             {
-                                qefvd3.Add(forceFirst);
+                                plotValues.Add(forceFirst);
                             }
                             else if (kvp.Key == SecondContainer.TuLinkId)
                             {
-                                qefvd3.Add(forceSecond);
+                                plotValues.Add(forceSecond);
                             }
                         }
 
-                        var qefv = qefvd3.ToArray();
+                        var plotData = plotValues.ToArray();
 
                         //plotting
-                        var args = new DataReceivedEventArgs { Data = qefv, Sensor = this, ShouldPlot = true, ShouldSave = true };
+                        var args = new DataReceivedEventArgs { Data = plotData, Sensor = this, ShouldPlot = true, ShouldSave = true };
                         // A plot event is raised only when both per-side forces were added, giving
                         // four items. A timestamp equal to the previous plotted one is logged
                         // first.
-                        if (qefv.Length == 4)
+                        if (plotData.Length == 4)
                         {
                             if (debugTs == pair.Key) Caliburn.Micro.IoC.Get<Castle.Core.Logging.ILogger>().Info($"DFP - duplicate timestamp - {debugTs}");
                             debugTs = pair.Key;
@@ -321,10 +321,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
 
                         if (movingAverage != null & isBilatteral) _movAvgForceSecond = movingAverage.UpdateMovingAverage(forceSecond);
 
-                        var qe3 = new object[] { pair.Key, MovAvgForce, FirstContainer.Sensor, _movAvgForceFirst, SecondContainer.Sensor, _movAvgForceSecond };
+                        var movingAverageData = new object[] { pair.Key, MovAvgForce, FirstContainer.Sensor, _movAvgForceFirst, SecondContainer.Sensor, _movAvgForceSecond };
 
                         //processing
-                        args = new DataReceivedEventArgs { Data = qe3, Sensor = this };
+                        args = new DataReceivedEventArgs { Data = movingAverageData, Sensor = this };
 
                         // Calculation events are thinned to one per 35 timestamp units, and a zero
                         // or negative gap, such as a timestamp restart, always passes. Example:
