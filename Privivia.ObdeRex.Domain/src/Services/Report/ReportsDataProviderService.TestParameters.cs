@@ -68,7 +68,6 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 
 
                     //Display reaction time, run time and the total time.
-                    //Bug #10 029
                     if (new List<TypeOfTest>()
                     {
                         TypeOfTest.SingleSprintTest,
