@@ -153,7 +153,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             }
             // Payload byte 0 asks the unit to reset its timestamp and byte 1 asks it to send
             // status; each byte is 1 or 0.
-            Send(0x08, new[] { (byte)(resetTimeStamp ? 0x01 : 0x00), (byte)(sendStatus ? 0x01 : 0x00) });
+            Send((int)Command.Align, new[] { (byte)(resetTimeStamp ? 0x01 : 0x00), (byte)(sendStatus ? 0x01 : 0x00) });
         }
 
         //--

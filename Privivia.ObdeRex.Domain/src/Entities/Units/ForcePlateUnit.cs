@@ -124,7 +124,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 data[i * 11] = 0x0a;
             }
 
-            Send(0x38, data);
+            Send((int)Command.Calibrate, data);
         }
 
         public (bool, List<(int index, int value)>) Calibrate(ushort[] offsets, float[] gains, bool dm)
@@ -173,7 +173,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             if (!error)
             {
                 Calibrated = false;
-                Send(0x38, data);
+                Send((int)Command.Calibrate, data);
                 IoC.Get<ILogger>().InfoFormat("Calibration data sent!");
                 return (true, null);
             }
@@ -193,11 +193,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             IoC.Get<ILogger>().Info($"----------------- Toggling | Current sample Rate is {this.SampleRate}");
             if (SampleRate == 200)
             {
-                Send(0x3C, new byte[] { 0x00, 0x01 });
+                Send(Constants.CMD_SND_COMMAND, new byte[] { 0x00, 0x01 });
             }
             else if (SampleRate == 1000)
             {
-                Send(0x3C, new byte[] { 0x00, 0x00 });
+                Send(Constants.CMD_SND_COMMAND, new byte[] { 0x00, 0x00 });
             }
         }
 
@@ -217,11 +217,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 case 1000:
                     if (newSampleRate == 200)
                     {
-                        Send(0x3C, new byte[] { 0x00, 0x00 });
+                        Send(Constants.CMD_SND_COMMAND, new byte[] { 0x00, 0x00 });
                     }
                     else if (newSampleRate == 1000)
                     {
-                        Send(0x3C, new byte[] { 0x00, 0x01 });
+                        Send(Constants.CMD_SND_COMMAND, new byte[] { 0x00, 0x01 });
                     }
                     break;
             }

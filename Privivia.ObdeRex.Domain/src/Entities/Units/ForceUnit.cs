@@ -14,6 +14,7 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
@@ -47,7 +48,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // command 0x38 that carries calibration data.
             var data = new byte[1 * 11];
             data[0] = 0x0a;
-            Send(0x38, data);
+            Send((int)Command.Calibrate, data);
         }
 
         public bool Calibrate(short[] offsets, float[] gains, bool dm)
@@ -83,7 +84,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             Array.Copy(BitConverter.GetBytes(timeToday), 0, data, 7, 2);
             Array.Copy(BitConverter.GetBytes(timeNow), 0, data, 9, 2);
 
-            Send(0x38, data);
+            Send((int)Command.Calibrate, data);
             IoC.Get<ILogger>().InfoFormat("Calibration data sent to {0}", Name);
             return true;
         }
@@ -125,11 +126,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // Sends the payload for the other rate; rates other than 200 and 1000 send nothing.
             if (SampleRate == 200)
             {
-                Send(0x3C, new byte[] { 0x00, 0x01 });
+                Send(Constants.CMD_SND_COMMAND, new byte[] { 0x00, 0x01 });
             }
             else if (SampleRate == 1000)
             {
-                Send(0x3C, new byte[] { 0x00, 0x00 });
+                Send(Constants.CMD_SND_COMMAND, new byte[] { 0x00, 0x00 });
             }
         }
 
@@ -148,11 +149,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 case 1000:
                     if (newSampleRate == 200)
                     {
-                        Send(0x3C, new byte[] { 0x00, 0x00 });
+                        Send(Constants.CMD_SND_COMMAND, new byte[] { 0x00, 0x00 });
                     }
                     else if (newSampleRate == 1000)
                     {
-                        Send(0x3C, new byte[] { 0x00, 0x01 });
+                        Send(Constants.CMD_SND_COMMAND, new byte[] { 0x00, 0x01 });
                     }
                     break;
             }

@@ -311,7 +311,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     Status.SetFlag(UnitStatus.Busy);
                     // On this deferred path the follower is kept in this unit's own collection.
                     // The direct path below files it with the Basic unit instead.
-                    var commandFollower = new CommandFollower { Number = ++FollowerNumber, Command = 7, Data = data, UnitToSendData = this,
+                    var commandFollower = new CommandFollower { Number = ++FollowerNumber, Command = (int)Command.SetRecording, Data = data, UnitToSendData = this,
                         SendDataAction = Send, UnitWithCollection = this };
                     
                     var dataLength = data.Length;
@@ -327,12 +327,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     }
 
                     if (CfSent)
-                        Send(7, data);
+                        Send((int)Command.SetRecording, data);
                     else
                     {
                         CommandFollowers.Add(commandFollower);
                         commandFollower.Activate();
-                        Send(7, data);
+                        Send((int)Command.SetRecording, data);
                     }
                 };
 
@@ -368,7 +368,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // any follower.
             if (dsuKeyValuePair.Value is Basic basic)
             {
-                var commandFollower = new CommandFollower { Number = ++FollowerNumber, Command = 7, Data = data, UnitToSendData = this,
+                var commandFollower = new CommandFollower { Number = ++FollowerNumber, Command = (int)Command.SetRecording, Data = data, UnitToSendData = this,
                     SendDataAction = Send };
 
                 var dataLength = data.Length;
@@ -383,7 +383,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 // A payload that is already pending is resent without registering a new follower.
                 if (CfSent)
                 {
-                    Send(7, data);
+                    Send((int)Command.SetRecording, data);
                     return;
                 }
 
@@ -393,7 +393,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 basic.CommandFollowers.Add(commandFollower);
                 commandFollower.Activate();
             }
-            Send(7, data);
+            Send((int)Command.SetRecording, data);
         }
         
         /// <summary>
@@ -457,7 +457,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     
                     PropertyChanged -= handler;
                     Status.SetFlag(UnitStatus.Busy);
-                    Send(7, data);
+                    Send((int)Command.SetRecording, data);
                 };
 
                 PropertyChanged -= handler;
@@ -476,7 +476,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 
                 return;
             }
-            Send(7, data);
+            Send((int)Command.SetRecording, data);
         }
 
         /// <summary>
@@ -796,9 +796,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             if (!IsWireless) return;
 
             if (rawData)
-                Send(7, new byte[] { 0, 0, 0, 5, 5, 30 });
+                Send((int)Command.SetRecording, new byte[] { 0, 0, 0, 5, 5, 30 });
             else
-                Send(7, new byte[] { 0, 0, 0, 5, 5, 31 });
+                Send((int)Command.SetRecording, new byte[] { 0, 0, 0, 5, 5, 31 });
         }
         #endregion Methods
 
@@ -1080,11 +1080,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 // always answers on channel 0, while UpdateStatus answers on the unit's Channel.
                 if ((data[2] & 1) == 1)
                 {
-                    var dataBlock = new DataBlock(5)
+                    var dataBlock = new DataBlock((int)Command.StatusRequest)
                     {
                         Channel = 0,
                         Data = new[] { ack, (byte)0 },
-                        MseId = 0xfd
+                        MseId = Constants.MSE_BASIC
                     };
 
                     // The jump level is offset by the port, as in every packet this class builds.
@@ -1149,7 +1149,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
             // Takes the lowest Number, so acknowledgements close followers in the order they were
             // created. Only this unit's own collection is searched.
-            var follower = CommandFollowers.OrderBy(a => a.Number).FirstOrDefault(a => a.Command == 0x07);
+            var follower = CommandFollowers.OrderBy(a => a.Number).FirstOrDefault(a => a.Command == (int)Command.SetRecording);
 
             if (follower != null)
             {
@@ -1358,10 +1358,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                         JumpLevel = (byte)(JumpLevel + Port)
                     };
 
-                    var dataBlock = new DataBlock(7)
+                    var dataBlock = new DataBlock((int)Command.SetRecording)
                     {
                         Data = response,
-                        MseId = 0xfd
+                        MseId = Constants.MSE_BASIC
                     };
                     req.DataBlocks.Add(dataBlock);
 
@@ -1635,11 +1635,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // Channel with data 1, 0, and the method still returns true.
             if ((data[2] & 1) != 1) return true;
 
-            var dataBlock = new DataBlock(5)
+            var dataBlock = new DataBlock((int)Command.StatusRequest)
             {
                 Channel = Channel,
                 Data = new byte[] { 1, 0 },
-                MseId = 0xfd
+                MseId = Constants.MSE_BASIC
             };
 
             var packet = new DataPacket { Address = Address, JumpLevel = (byte)(JumpLevel + Port) };

@@ -5,6 +5,8 @@
  * two channel tables, then sets the matching flag. SendProductionData writes a block back with
  * command 25, and all other commands fall through to the base class.
  */
+using Privivia.ObdeRex.Domain.Entities.Shared;
+
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
     using global::System;
@@ -71,7 +73,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // request.
             this.GazelTableReceived = false;
             this.MrfTableReceived = false;
-            this.Send(26, new[] { (byte)productionBlockIdentifier });
+            this.Send(Constants.CMD_REQ_PROD_DATA, new[] { (byte)productionBlockIdentifier });
         }
 
         public void SendProductionData(ProductionBlockIdentifier productionBlockIdentifier, byte[] productionBlockData)
@@ -81,14 +83,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             var data = new byte[productionBlockData.Length + 1];
             data[0] = (byte)productionBlockIdentifier;
             Buffer.BlockCopy(productionBlockData, 0, data, 1, productionBlockData.Length);
-            this.Send(25, data);
+            this.Send(Constants.CMD_SND_PROD_DATA, data);
         }
 
         protected internal override async Task<bool> Interpret(int command, byte[] data, bool raw)
         {
             switch (command)
             {
-                case 154:
+                case (int)Command.ProductionData:
                     return this.ParseProductionData(data);
                 default:
                     return await base.Interpret(command, data, raw);

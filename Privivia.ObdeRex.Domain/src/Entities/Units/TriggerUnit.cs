@@ -9,6 +9,7 @@ using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
@@ -94,7 +95,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             {
                 Data = data,
                 Channel = Channel,
-                MseId = 253,
+                MseId = Constants.MSE_BASIC,
                 Timestamp = DateTime.Now
             };
 

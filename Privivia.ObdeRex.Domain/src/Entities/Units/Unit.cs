@@ -15,6 +15,7 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
@@ -1161,7 +1162,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 data ??= Array.Empty<byte>();
 
                 var newPacket = new DataPacket { JumpLevel = (byte)(JumpLevel + Port), Address = Address, Sequence = (byte)++Sequence };
-                var dataBlock = new DataBlock(command) { Data = data, Channel = Channel, MseId = 253, Timestamp = DateTime.Now };
+                var dataBlock = new DataBlock(command) { Data = data, Channel = Channel, MseId = Constants.MSE_BASIC, Timestamp = DateTime.Now };
                 newPacket.DataBlocks.Add(dataBlock);
 
                 if (MlSocket is MlSocket socket)
@@ -1250,12 +1251,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                         case (int) Command.Align:
                             IsSynced = true;
                             break;
-                        case 3:
+                        case (int)Command.KeepAlive:
                             IoC.Get<ILogger>().Info("[Unit] > KeepAliveToMpu accepted");
                             break;
                         case 4: break;
-                        case 6: break;
-                        case 15: //GOTO BOOTLOADER
+                        case (int)Command.Address: break;
+                        case (int)Command.GotoBootloader:
                             break;
                         default:
                             break;
@@ -1263,7 +1264,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                     return true;
                 case Common.Acknowledge.CompareFault:
-                    if (command == 15) //Goto Bootloader command
+                    if (command == (int)Command.GotoBootloader)
                     {
                         IoC.Get<ILogger>().Warn("Compare Fault on Goto Bootloader command");
                     }
@@ -1286,7 +1287,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 // Command 3 answered with UnknownCommand is still logged as accepted and returns
                 // true; any other command throws.
                 case Common.Acknowledge.UnknownCommand:
-                    if (command == 3)
+                    if (command == (int)Command.KeepAlive)
                     {
                         IoC.Get<ILogger>().Info("[Unit] > KeepAliveToMpu accepted");
                     }
@@ -1603,7 +1604,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                         var dataBlock = new DataBlock((int) Command.SetRecording)
                         {
-                            Channel = u.Channel, Data = data, MseId = 253, Timestamp = DateTime.Now
+                            Channel = u.Channel, Data = data, MseId = Constants.MSE_BASIC, Timestamp = DateTime.Now
                         };
 
                         packet.DataBlocks.Add(dataBlock);
@@ -1649,7 +1650,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             var newPacket = new DataPacket {Address = 0x01, JumpLevel = 0x20, Sequence = 0x00};
 
             var dataBlock = new DataBlock((int) Command.StatusRequest)
-                {Data = new byte[] {0x00, 0x01}, MseId = 253};
+                {Data = new byte[] {0x00, 0x01}, MseId = Constants.MSE_BASIC};
 
             newPacket.DataBlocks.Add(dataBlock);
             mlSocket.Write(newPacket);
@@ -1683,7 +1684,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             var newPacket = new DataPacket {Address = 0x01, JumpLevel = (byte) port, Sequence = 0x00};
 
             var dataBlock = new DataBlock((int) Command.StatusRequest)
-                {Data = new byte[] {0x00, 0x00}, MseId = 253};
+                {Data = new byte[] {0x00, 0x00}, MseId = Constants.MSE_BASIC};
 
             newPacket.DataBlocks.Add(dataBlock);
             mlSocket.Write(newPacket);
@@ -1698,7 +1699,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             var newPacket = new DataPacket {Address = 0x01, JumpLevel = (byte) port, Sequence = 0x00};
 
             var dataBlock = new DataBlock((int)Command.SetRecording)
-                {Data = new byte[] { 0x01, 0x00, 0x32, 0x05, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x01 }, MseId = 253};
+                {Data = new byte[] { 0x01, 0x00, 0x32, 0x05, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x01 }, MseId = Constants.MSE_BASIC};
 
             newPacket.DataBlocks.Add(dataBlock);
             mlSocket.Write(newPacket);
@@ -1927,7 +1928,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         public virtual void RequestWincVersion()
         {
             WincVersionUpdated = false;
-            Send(22);
+            Send(Constants.CMD_REQ_WINC_FLASHVER);
         }
 
         /// <summary>

@@ -353,7 +353,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
             // of the byte; the cast wraps any sum above 255.
             var packet = new DataPacket { Address = address, JumpLevel = (byte)(jumpLevel + port) };
 
-            var data = new DataBlock((int)Command.SetRecording) { Data = registrationParameters, MseId = 253 };
+            var data = new DataBlock((int)Command.SetRecording) { Data = registrationParameters, MseId = Shared.Constants.MSE_BASIC };
 
             packet.DataBlocks.Add(data);
 
@@ -957,7 +957,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                         bool processed = this.Units.TryGetValue(key, out var unit);
 
                         // Remove the unit if the mainboard is restarting
-                        if (processed && command == 133 && (data[2] & 0x01) == 0x01)
+                        if (processed && command == Shared.Constants.CMD_REP_STATUS && (data[2] & 0x01) == 0x01)
                         {
                             // Command 133 with bit 0 of the first payload byte set is treated as a
                             // mainboard restart. The old unit is dropped, so the enrolment test
@@ -968,7 +968,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                         }
 
                         // check for incomping MCOF and MCO3 packages that are not in the units collection.
-                        if (!processed && (command == 138 || command == 136))
+                        if (!processed && (command == Shared.Constants.CMD_REP_INFOSTATUS || command == Shared.Constants.CMD_REP_DSUSTATUS))
                         {
                             // With enrolment disabled the block is skipped; continue still runs
                             // the finally, which moves pos to the next block.
@@ -984,7 +984,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                             int port = (jumpLevel & DataConverter.CommandPort_Mask);
                             var packet = new DataPacket { Address = (byte)address, JumpLevel = (byte)(zone + port) };
 
-                            var dataBlock = new DataBlock((int)Command.SetRecording) { Data = registrationParameters, MseId = 253 };
+                            var dataBlock = new DataBlock((int)Command.SetRecording) { Data = registrationParameters, MseId = Shared.Constants.MSE_BASIC };
 
                             packet.DataBlocks.Add(dataBlock);
 
@@ -993,7 +993,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                         }
 
                         // Enrol units that are not in the units collection.
-                        if ((!processed && command == 133 && (data[2] & 0x01) == 0x01) || (!processed && command == 133 && (jumpLevel & DataConverter.CommandPort_Mask) == 9) || (!processed && command == 133 && data[14] == 0))
+                        if ((!processed && command == Shared.Constants.CMD_REP_STATUS && (data[2] & 0x01) == 0x01) || (!processed && command == Shared.Constants.CMD_REP_STATUS && (jumpLevel & DataConverter.CommandPort_Mask) == 9) || (!processed && command == Shared.Constants.CMD_REP_STATUS && data[14] == 0))
                         {
                             // Command 133 from an unknown key enrols when the restart bit is set,
                             // when the port bits equal 9, or when payload byte 14 is zero (a
@@ -1292,8 +1292,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
 
                 // Port 9 is wild card that represent all the ports
                 var existingPort = this.Units.SingleOrDefault(t => t.Value.Port == unit.Port && 
-                t.Value.UnitType.UnitTypeId != unit.UnitType.UnitTypeId && t.Value.UnitType.MseId == 253 && 
-                unit.UnitType.MseId == 253 && unit.Port != 0 && unit.Port != 9);
+                t.Value.UnitType.UnitTypeId != unit.UnitType.UnitTypeId && t.Value.UnitType.MseId == Shared.Constants.MSE_BASIC && 
+                unit.UnitType.MseId == Shared.Constants.MSE_BASIC && unit.Port != 0 && unit.Port != 9);
 
                 // Checks if an existing unit has the same port (jumplevel) as the new one that connects
                 // If yes - remove it and replace with the new one
@@ -1338,7 +1338,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
                     // A matched unit is removed unless it is an online MseId 253 unit. When the
                     // unit was just moved to the new key, this removes that new entry, and the
                     // TryAdd below stores the new unit again.
-                    if (existingPort.Value.UnitType.MseId != 253 || (existingPort.Value.UnitType.MseId == 253 && !existingPort.Value.Status.HasFlag(UnitStatus.Online)))
+                    if (existingPort.Value.UnitType.MseId != Shared.Constants.MSE_BASIC || (existingPort.Value.UnitType.MseId == Shared.Constants.MSE_BASIC && !existingPort.Value.Status.HasFlag(UnitStatus.Online)))
                     {
                         existingUnitWasRemoved = this.Units.TryRemove(existingPort.Key, out var _);
                     }
@@ -1346,7 +1346,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
 
                 // An online MseId 253 unit keeps its entry and the new unit is not stored.
                 // unitAdded is still set below, so UnitConnected fires with the new unit.
-                if (existingPort.Value != null && existingPort.Value.UnitType.MseId == 253 && existingPort.Value.Status.HasFlag(UnitStatus.Online))
+                if (existingPort.Value != null && existingPort.Value.UnitType.MseId == Shared.Constants.MSE_BASIC && existingPort.Value.Status.HasFlag(UnitStatus.Online))
                 {
                     existingUnitIsDataUnit = false;
                 }
