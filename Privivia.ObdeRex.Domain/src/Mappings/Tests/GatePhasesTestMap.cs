@@ -3,6 +3,7 @@
  * Type column.
  */
 using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using FluentNHibernate.Mapping;
 
 namespace Privivia.ObdeRex.Domain.Mappings.Tests
@@ -13,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.Tests
         {
             Not.LazyLoad();
 
-            DiscriminatorValue(12);
+            DiscriminatorValue(Constants.GaitPhasesTest);
         }
     }
 }

@@ -2,6 +2,7 @@
  * Maps ManualTest as an eagerly loaded test subtype whose rows hold 7 in the Type column.
  */
 using Privivia.ObdeRex.Domain.Entities.Tests;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using FluentNHibernate.Mapping;
 
 namespace Privivia.ObdeRex.Domain.Mappings.Tests
@@ -12,7 +13,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.Tests
         {
             Not.LazyLoad();
 
-            DiscriminatorValue(7);
+            DiscriminatorValue(Constants.ManualTest);
         }
     }
 }

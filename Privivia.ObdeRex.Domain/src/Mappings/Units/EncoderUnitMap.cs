@@ -2,6 +2,7 @@
  * Maps EncoderUnit as an eagerly loaded Unit subtype, stored in rows whose MseId column holds 1.
  */
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using FluentNHibernate.Mapping;
 
 namespace Privivia.ObdeRex.Domain.Mappings.Units
@@ -12,7 +13,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.Units
         {
             Not.LazyLoad();
 
-            DiscriminatorValue("1");
+            DiscriminatorValue(Constants.MSE_ENC_01_S);
         }
     }
 }

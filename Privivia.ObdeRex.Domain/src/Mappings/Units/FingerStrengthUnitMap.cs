@@ -2,6 +2,7 @@
  * Maps FingerStrengthUnit as an eagerly loaded Unit subtype, stored in rows whose MseId column holds 16 (the MseId IsometricStrengthTest reads as the finger strength unit).
  */
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using FluentNHibernate.Mapping;
 
 namespace Privivia.ObdeRex.Domain.Mappings.Units
@@ -12,7 +13,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.Units
         {
             Not.LazyLoad();
 
-            DiscriminatorValue("16");
+            DiscriminatorValue(Constants.MSE_CFM_01_S);
         }
     }
 }

@@ -2,6 +2,7 @@
  * Maps PhotocellUnit as an eagerly loaded Unit subtype, stored in rows whose MseId column holds 13.
  */
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using FluentNHibernate.Mapping;
 
 namespace Privivia.ObdeRex.Domain.Mappings.Units
@@ -12,7 +13,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.Units
         {
             Not.LazyLoad();
 
-            DiscriminatorValue("13");
+            DiscriminatorValue(Constants.MSE_TPC_02_S);
         }
     }
 }

@@ -3,6 +3,7 @@
  * 15.
  */
 using Privivia.ObdeRex.Domain.Entities.Units;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using FluentNHibernate.Mapping;
 
 namespace Privivia.ObdeRex.Domain.Mappings.Units
@@ -13,7 +14,7 @@ namespace Privivia.ObdeRex.Domain.Mappings.Units
         {
             Not.LazyLoad();
 
-            DiscriminatorValue("15");
+            DiscriminatorValue(Constants.MSE_SST_01_S);
         }
     }
 }
