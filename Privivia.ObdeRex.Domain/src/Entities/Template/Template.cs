@@ -23,6 +23,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
     using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
     using Privivia.ObdeRex.Domain.Entities.Converters;
     using Privivia.ObdeRex.Domain.Entities.Enums;
+    using Privivia.ObdeRex.Domain.Entities.Shared;
     using Privivia.ObdeRex.Domain.Entities.Tests;
     using Privivia.ObdeRex.Domain.Interfaces.Common;
     using Privivia.ObdeRex.Domain.Interfaces.Instructions;
@@ -916,7 +917,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
             else
             {
                 var unitDistances = UnitTypes
-                    .Where(templateUnit => templateUnit.UnitTypeMseId == 13)
+                    .Where(templateUnit => templateUnit.UnitTypeMseId == Constants.MSE_TPC_02)
                     .Select(templateUnit => new
                     {
                         templateUnit,
@@ -1380,11 +1381,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                     break;
 
                 case TemplateUnitsToDelete.PrimaryExceptPhotocells:
-                    UnitsToDelete = UnitTypes.Where(t => t.IsPrimary && !(t.UnitTypeMseId == 13)).ToList();
+                    UnitsToDelete = UnitTypes.Where(t => t.IsPrimary && !(t.UnitTypeMseId == Constants.MSE_TPC_02)).ToList();
                     break;
 
                 case TemplateUnitsToDelete.PrimaryExceptStartSprint:
-                    UnitsToDelete = UnitTypes.Where(t => t.IsPrimary && !(t.UnitTypeMseId == 15)).ToList();
+                    UnitsToDelete = UnitTypes.Where(t => t.IsPrimary && !(t.UnitTypeMseId == Constants.MSE_SST_01)).ToList();
                     break;
             }
 
@@ -1530,7 +1531,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
             {
                 // True when any primary entry of UnitTypes, including members of combined units,
                 // has UnitTypeMseId 11.
-                return UnitTypes.Any(ut => ut.IsPrimary && ut.UnitTypeMseId == 11);
+                return UnitTypes.Any(ut => ut.IsPrimary && ut.UnitTypeMseId == Constants.MSE_DFG_01);
             }
 
             return false;

@@ -25,6 +25,7 @@ using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Events.EventHandlers;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
@@ -735,7 +736,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 return;
             }
 
-            if (UnitType.MseId != 2 && UnitType.MseId != 3 && UnitType.MseId != 14)
+            if (UnitType.MseId != Constants.MSE_FCS_01 && UnitType.MseId != Constants.MSE_FPL_01 && UnitType.MseId != Constants.MSE_FCW_01)
             {
                 return;
             }
@@ -812,7 +813,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 }
             }
 
-            if (unit.UnitType.MseId == 3 || unit.UnitType.MseId == 2 || unit.UnitType.MseId == 14)
+            if (unit.UnitType.MseId == Constants.MSE_FPL_01 || unit.UnitType.MseId == Constants.MSE_FCS_01 || unit.UnitType.MseId == Constants.MSE_FCW_01)
             {
                 // During a toggle, the rate the device reports is stored and persisted, and the
                 // flag is cleared. Outside a toggle, the stored rate is pushed back to the device.
@@ -867,7 +868,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 return;
             }
 
-            if (UnitType.MseId != 3 && UnitType.MseId != 2 && UnitType.MseId != 14)
+            if (UnitType.MseId != Constants.MSE_FPL_01 && UnitType.MseId != Constants.MSE_FCS_01 && UnitType.MseId != Constants.MSE_FCW_01)
             {
                 return;
             }
@@ -1230,7 +1231,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         public virtual bool IsEmgNormalized(IPerson person)
         {
             var result = true;
-            if (UnitType.MseId != 5)
+            if (UnitType.MseId != Constants.MSE_EMG_01)
             {
                 return true;
             }
@@ -1297,7 +1298,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         /// <returns></returns>
         public virtual IEmgNormalization GetEmgNormalization(IPerson person, bool checkDate = true)
         {
-            if (UnitType.MseId != 5)
+            if (UnitType.MseId != Constants.MSE_EMG_01)
             {
                 return null;
             }
@@ -1339,7 +1340,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         /// </summary>
         public virtual List<IEmgNormalization> GetEmgNormalizations(IPerson person)
         {
-            if (UnitType.MseId != 5)
+            if (UnitType.MseId != Constants.MSE_EMG_01)
             {
                 return null;
             }

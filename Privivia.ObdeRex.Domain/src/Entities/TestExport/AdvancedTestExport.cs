@@ -16,6 +16,7 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
@@ -376,7 +377,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                         var dataDescription = exportDataSet.TemplateSensor.Name;
                         // For unit type 5 sensors without a custom name the localized side is
                         // appended to the sensor name.
-                        if (exportDataSet.SingleUnit && exportDataSet.TemplateSensor.UnitTypeMseId == 5 && !exportDataSet.TemplateSensor.CustomName)
+                        if (exportDataSet.SingleUnit && exportDataSet.TemplateSensor.UnitTypeMseId == Constants.MSE_EMG_01 && !exportDataSet.TemplateSensor.CustomName)
                         {
                             var side = Enum.GetName(typeof(TestSide), exportDataSet.TemplateSensor.Side);
                             if (side != null)
@@ -385,7 +386,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                                 dataDescription = dataDescription + " " + sideDescription;
                             }
                         }
-                        else if (exportDataSet.SingleUnit && exportDataSet.TemplateSensor.UnitTypeMseId == 16)
+                        else if (exportDataSet.SingleUnit && exportDataSet.TemplateSensor.UnitTypeMseId == Constants.MSE_CFM_01)
                         {
                             // Unit type 16: columns 1 to 3 get a localized Both, Left or Right
                             // suffix, and any further column keeps the plain name.
@@ -577,7 +578,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             // Unit type 5 panels take one entry fewer from Data; the last
                             // described column comes from a second container built from MrmsData
                             // right after, so the header's column count still matches.
-                            if (!exportDataSet.CombinedUnit && exportDataSet.TemplateSensor.UnitTypeMseId == 5)
+                            if (!exportDataSet.CombinedUnit && exportDataSet.TemplateSensor.UnitTypeMseId == Constants.MSE_EMG_01)
                             {
                                 cec.RawData = exportDataSet.Data.OrderBy(t => (int)t[0]).Select(d => new KeyValuePair<int, object[]>((int)d[0],
                                                   d.SubArray(0, exportDataSet.DataDescription.Length - 1))).ToList();
@@ -589,7 +590,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             }
                             
                             _csvExportContainers.Add(cec);
-                            if (!exportDataSet.CombinedUnit && exportDataSet.TemplateSensor.UnitTypeMseId == 5)
+                            if (!exportDataSet.CombinedUnit && exportDataSet.TemplateSensor.UnitTypeMseId == Constants.MSE_EMG_01)
                             {
                                 cec = new CsvExportContainer
                                 {
@@ -632,7 +633,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                                 DataKeys = exportDataSet.Data.OrderBy(t => (int)t[0]).Select(t => (int)t[0]).ToList()
                             };
 
-                            if (!exportDataSet.CombinedUnit && exportDataSet.TemplateSensor.UnitTypeMseId == 5)
+                            if (!exportDataSet.CombinedUnit && exportDataSet.TemplateSensor.UnitTypeMseId == Constants.MSE_EMG_01)
                             {
                                 cec.RawData = exportDataSet.Data.OrderBy(t => (int)t[0]).Select(d => new KeyValuePair<int, object[]>((int)d[0],
                                                   d.SubArray(0, dataDescriptionCount - 1))).ToList();
@@ -928,7 +929,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             // Unit type ids in this list are not resampled: their x is the raw timestamp and their
             // y the byte at index 1, and they are padded with AddTriggerSamples rather than the
             // spline.
-            int[] measurementsWithoutX = new[] { 7, 8, 9, 13 };
+            int[] measurementsWithoutX = new int[] { Constants.MSE_TJP_01, Constants.MSE_TPC_01, Constants.MSE_TTG_01, Constants.MSE_TPC_02 };
             foreach (var data in _test.Data.Where(t => t.RawData.Count > 0).OrderBy(t => t.SensorName))
             {
                 // Only rows inside [Start, End], in key order.
@@ -1193,7 +1194,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                 var unitType = ((TemplateUnit)data.TemplateUnit).UnitType.MseId;
                 switch (unitType)
                 {
-                    case 1:
+                    case Constants.MSE_ENC_01:
                         {
                             for (int i = 1; i < rawData.First().Length; i++)
                             {
@@ -1238,7 +1239,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             }
                             break;
                         }
-                    case 4:
+                    case Constants.MSE_IMU_01:
                         {
                             for (int i = 1; i < rawData.First().Length; i++)
                             {
@@ -1256,7 +1257,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             }
                             break;
                         }
-                    case 3:
+                    case Constants.MSE_FPL_01:
                         {
                             for (int i = 1; i < rawData.First().Length; i++)
                             {
@@ -1270,7 +1271,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             }
                             break;
                         }
-                    case 12:
+                    case Constants.MSE_LAZ_01:
                         {
                             for (int i = 1; i < rawData.First().Length; i++)
                             {
@@ -1296,27 +1297,27 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                 switch (unitType)
                 {
                     // Single-value ids: 5 reads Int16, 2 and 6 float, and 7, 8, 9 and 13 a byte.
-                    case 5:
+                    case Constants.MSE_EMG_01:
                         {
                             units.Add("mV");
                             y = Array.ConvertAll(rawData.Select(t => (Int16)t[1]).ToArray(), element => (float)element);
                             break;
                         }
-                    case 2:
+                    case Constants.MSE_FCS_01:
                         {
                             units.Add("N");
                             y = rawData.Select(t => (float)t[1]).ToArray();
                             break;
                         }
-                    case 6:
+                    case Constants.MSE_EGM_01:
                         {
                             y = rawData.Select(t => (float)t[1]).ToArray();
                             break;
                         }
-                    case 7:
-                    case 8:
-                    case 9:
-                    case 13:
+                    case Constants.MSE_TJP_01:
+                    case Constants.MSE_TPC_01:
+                    case Constants.MSE_TTG_01:
+                    case Constants.MSE_TPC_02:
                         {
                             y = Array.ConvertAll(rawData.Select(t => (byte)t[1]).ToArray(), element => (float)element);
                             break;

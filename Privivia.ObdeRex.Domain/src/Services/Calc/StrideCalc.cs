@@ -19,6 +19,7 @@ using System.Reflection;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
@@ -881,11 +882,11 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         this._skating = result;
       // The checks run in order: a primary laser unit wins over a Dyna main sensor, which wins
       // over timing gates.
-      if (test.ProtocolStep.Template.UnitTypes.Any<Interfaces.Template.ITemplateUnit>((Func<Interfaces.Template.ITemplateUnit, bool>) (t => t.IsPrimary && t.UnitTypeMseId == 12)))
+      if (test.ProtocolStep.Template.UnitTypes.Any<Interfaces.Template.ITemplateUnit>((Func<Interfaces.Template.ITemplateUnit, bool>) (t => t.IsPrimary && t.UnitTypeMseId == Constants.MSE_LAZ_01)))
         this._motionSensor = StrideCalc.PrimaryMotionSensor.Lazer;
       else if (test.ProtocolStep.Template.IsDynaMainSensor())
         this._motionSensor = StrideCalc.PrimaryMotionSensor.Dynaspeed;
-      else if (test.ProtocolStep.Template.UnitTypes.Any<Interfaces.Template.ITemplateUnit>((Func<Interfaces.Template.ITemplateUnit, bool>) (t => t.IsPrimary && (t.UnitTypeMseId == 8 || t.UnitTypeMseId == 13))))
+      else if (test.ProtocolStep.Template.UnitTypes.Any<Interfaces.Template.ITemplateUnit>((Func<Interfaces.Template.ITemplateUnit, bool>) (t => t.IsPrimary && (t.UnitTypeMseId == Constants.MSE_TPC_01 || t.UnitTypeMseId == Constants.MSE_TPC_02))))
         this._motionSensor = StrideCalc.PrimaryMotionSensor.TimingGates;
       // Uses the most recent biometrics entry that has a weight; an entry without weight is
       // ignored even if newer.

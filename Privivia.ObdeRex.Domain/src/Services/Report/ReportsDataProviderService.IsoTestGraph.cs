@@ -14,6 +14,7 @@ using System.Diagnostics.CodeAnalysis;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Reports.DataEntities;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
@@ -51,7 +52,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 			{
 				mode = SensorVariant.Combined;
 			}
-			else if (test.ProtocolStep.Template.UnitTypes.Any(ut => ut.IsPrimary && ut.UnitTypeMseId == 16))
+			else if (test.ProtocolStep.Template.UnitTypes.Any(ut => ut.IsPrimary && ut.UnitTypeMseId == Constants.MSE_CFM_01))
 			{
 				mode = SensorVariant.SingleExtended;
 			}

@@ -19,6 +19,7 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Reports;
 using Privivia.ObdeRex.Domain.Entities.Reports.DataEntities;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Helpers;
@@ -401,7 +402,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                                 break;
                         }
                     }
-                    else if (utId == 3)
+                    else if (utId == Constants.MSE_FPL_01)
                     {
                         // Rows of unit type 3 read column 9 for every curve, so the side only
                         // decides which field receives it.

@@ -18,6 +18,7 @@ using Caliburn.Micro;
 using Castle.Core.Logging;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Reports.DataEntities;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Interfaces.Report;
@@ -42,7 +43,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             // Uses the first data set whose template unit is primary and has UnitTypeMseId 3; any
             // later match is ignored.
             ITestData data = test.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary &&
-                                                           t.TemplateUnit.UnitTypeMseId == 3);
+                                                           t.TemplateUnit.UnitTypeMseId == Constants.MSE_FPL_01);
 
             if (data != null)
             {
@@ -87,7 +88,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             test.ExtendRawData();
 
             ITestData data = test.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary &&
-                                                           t.TemplateUnit.UnitTypeMseId == 3);
+                                                           t.TemplateUnit.UnitTypeMseId == Constants.MSE_FPL_01);
 
             if (data != null)
             {
@@ -179,7 +180,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
         [DataObjectMethod(DataObjectMethodType.Select)]
         public static int GetMaxScale(TestBase test)
         {
-            ITestData data = test.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == 3);
+            ITestData data = test.Data.FirstOrDefault(t => t.TemplateUnit.IsPrimary && t.TemplateUnit.UnitTypeMseId == Constants.MSE_FPL_01);
             // 10 is returned whenever no primary data set matches.
             var maxScale = 10;
             if (data != null)
@@ -224,7 +225,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             // The null-conditional operator means a data set with no TemplateUnit is skipped
             // instead of throwing, unlike the filters in the other sway methods.
             ITestData data = test.Data.FirstOrDefault(t => t.TemplateUnit?.IsPrimary == true &&
-                                                           t.TemplateUnit.UnitTypeMseId == 3);
+                                                           t.TemplateUnit.UnitTypeMseId == Constants.MSE_FPL_01);
 
             if (data != null)
             {

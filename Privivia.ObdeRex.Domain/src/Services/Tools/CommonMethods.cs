@@ -25,6 +25,7 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
@@ -258,7 +259,7 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                     // TryParse leaves the flag false when the property is missing or is not a
                     // boolean.
                     var stepDetection = false;
-                    if (data.TemplateUnit.UnitTypeMseId == 4)
+                    if (data.TemplateUnit.UnitTypeMseId == Constants.MSE_IMU_01)
                     {
                         // Gyro sensor
                         bool.TryParse(data.TemplateUnit.GetProperty("StepDetection"), out stepDetection);
@@ -684,7 +685,7 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                 var stepDetection = false;
                 
                 // Get step detection state
-                if (templateUnit.UnitTypeMseId == 4)
+                if (templateUnit.UnitTypeMseId == Constants.MSE_IMU_01)
                 {
                     // Gyro sensor
                     bool.TryParse(templateUnit.GetProperty("StepDetection"), out stepDetection);
@@ -902,7 +903,7 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
 
                                 // For encoder units the value at time 0 becomes the baseline;
                                 // Single throws unless exactly one row sits at time 0.
-                                if (templateUnit != null && templateUnit.UnitType != null && templateUnit.UnitType.MseId == 1)
+                                if (templateUnit != null && templateUnit.UnitType != null && templateUnit.UnitType.MseId == Constants.MSE_ENC_01)
                                 {
                                     timeOffsetYaxis =
                                         (float) pureData.Single(t => (int) t[0] == 0)[1];
@@ -949,7 +950,7 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                         // value rather than the value at time 0.
                         if (templateUnit != null && templateUnit.UnitType != null)
                         {
-                            if ((templateUnit.UnitType.MseId == 1))
+                            if ((templateUnit.UnitType.MseId == Constants.MSE_ENC_01))
                             {
                                 timeOffsetYaxis = (float)pureData[0][1];
                                 hasTimeOffset = true;
