@@ -269,7 +269,7 @@ public class Descriptive
         var result = new HashSet<object[]>();
 
         var tasksList = new List<Task>();
-        var queue = new Queue<MyStruct>();
+        var queue = new Queue<RmsWindow>();
 
         if (_timestamps == null) return;
         sw.Start();
@@ -278,15 +278,15 @@ public class Descriptive
             var interCounter = 1;
             for (int i = 0; i < _timestamps.Length; i++)
             {
-                async Task CalcAsync(MyStruct calcObj)
+                async Task CalcAsync(RmsWindow calcObj)
                 {
                     await CalcMsmAsync(calcObj.Data, calcObj.Data.First().Item1);
                 }
 
-                MyStruct calcObj = null;
+                RmsWindow calcObj = null;
                 if (!queue.Any() || interCounter > interval)
                 {
-                    var windObj = new MyStruct(windowSize);
+                    var windObj = new RmsWindow(windowSize);
                     queue.Enqueue(windObj);
                     interCounter = 1;
                 }
@@ -341,11 +341,11 @@ public class Descriptive
     /// Collects (timestamp, squared value) pairs for one window; the caller raises CurrentSize
     /// together with each Data entry, and Full becomes true when it equals the window size.
     /// </summary>
-    private class MyStruct
+    private class RmsWindow
     {
         private int _windowSize;
 
-        public MyStruct(int windowSize)
+        public RmsWindow(int windowSize)
         {
             _windowSize = windowSize;
             Data = new List<(int, double)>();
