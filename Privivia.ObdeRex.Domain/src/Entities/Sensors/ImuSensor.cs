@@ -343,8 +343,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors {
             var now = DateTime.UtcNow;
             // The time of day is placed on the current UTC date, so near midnight the date can be
             // a day off from the fix.
-            var gpsTime = now.Date.AddHours(hours).AddMinutes(minutes).AddSeconds(seconds);
-            return gpsTime;
+            return now.Date.AddHours(hours).AddMinutes(minutes).AddSeconds(seconds);
         }
     }
 }

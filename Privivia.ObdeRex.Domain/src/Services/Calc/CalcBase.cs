@@ -857,8 +857,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             // Reading creates new List instances, so changing the clone's lists leaves the
             // original unchanged; items typed as object, such as the MotionDataList value arrays,
             // come back with the types JSON reading gives them, for example whole numbers as long.
-            CalcDataContainer containerClone = JsonConvert.DeserializeObject<CalcDataContainer>(serializedContainer);
-            return containerClone;
+            return JsonConvert.DeserializeObject<CalcDataContainer>(serializedContainer);
         }
 
         /// <summary>

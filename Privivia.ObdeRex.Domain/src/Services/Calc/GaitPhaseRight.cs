@@ -49,8 +49,7 @@ public class GaitPhaseRight {
         double xRad = (double)data[3];
         double yRad = (double)data[4];
         double zRad = (double)data[5];
-        int i = ((get_phase)Marshal.GetDelegateForFunctionPointer(_pGetPhase, typeof(get_phase)))(x, y, z, xRad, yRad, zRad);
-        return i;
+        return ((get_phase)Marshal.GetDelegateForFunctionPointer(_pGetPhase, typeof(get_phase)))(x, y, z, xRad, yRad, zRad);
     }
 
     public void UnloadLibrary() {

@@ -227,8 +227,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 count++;
             }
 
-            var avg = sum / count;
-            return avg;
+            return sum / count;
         }
 
         /// <summary>

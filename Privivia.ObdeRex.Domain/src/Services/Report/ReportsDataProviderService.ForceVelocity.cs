@@ -296,8 +296,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
         {
             // The typed ToList makes each DynamicStrengthTestResult serve directly as a table row.
             // The rows come out in ascending external-load order.
-            var results = allResults.Cast<DynamicStrengthTestResult>().OrderBy(r => r.ExternalLoad).ToList<IReportDataContainer>();
-            return results;
+            return allResults.Cast<DynamicStrengthTestResult>().OrderBy(r => r.ExternalLoad).ToList<IReportDataContainer>();
 
         }
 

@@ -210,8 +210,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                 var results = posturalSwayTest.Results.Cast<PosturalSwayTestResult>().ToList();
                 // Only the first result is returned, as its own IReportDataContainer; any further
                 // results are not shown in this container.
-                var firstResult = results.First();
-                return firstResult;
+                return results.First();
             }
 
             return null;

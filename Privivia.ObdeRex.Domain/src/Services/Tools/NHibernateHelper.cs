@@ -319,8 +319,7 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
             };
             // The builder serializes its properties into the key=value string taken by both
             // GetFbConfiguration and CreateSessionFactoryWithoutMapping.
-            var connString = builder.ConnectionString;
-            return connString;
+            return builder.ConnectionString;
         }
 
         #region
