@@ -193,10 +193,10 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         // torque. IMU-derived events keep their own side, knee angle and torque columns in list
         // order.
         if (this._cgInUse)
-          list = contactGridData.OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0]))
-            .Select<object[], (int, byte, TestSide, int, int)>((Func<object[], (int, byte, TestSide, int, int)>) (element => ((int) element[0], (byte) element[1], TestSide.Both, 0, 0))).ToList<(int, byte, TestSide, int, int)>();
+          list = contactGridData.OrderBy<object[], int>(t => (int)t[0])
+            .Select<object[], (int, byte, TestSide, int, int)>(element => ((int)element[0], (byte)element[1], TestSide.Both, 0, 0)).ToList<(int, byte, TestSide, int, int)>();
         else
-          list = contactGridData.Select<object[], (int, byte, TestSide, int, int)>((Func<object[], (int, byte, TestSide, int, int)>) (element => ((int) element[0], (byte) element[1], (TestSide) element[2], (int) element[3], (int) element[4]))).ToList<(int, byte, TestSide, int, int)>();
+          list = contactGridData.Select<object[], (int, byte, TestSide, int, int)>(element => ((int)element[0], (byte)element[1], (TestSide)element[2], (int)element[3], (int)element[4])).ToList<(int, byte, TestSide, int, int)>();
         this._state = StrideCalc.States.None;
         // With a restart mark, two synthetic events at that time are put in front: a landing (type
         // 1) first, then a take-off (type 0), because the second Insert at index 0 goes ahead of
@@ -209,14 +209,14 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
           TestSide testSide = TestSide.Both;
           if (!joinedObjects.IsDefault<(int, byte, TestSide, int, int)>())
             testSide = joinedObjects.Side == TestSide.Left ? TestSide.Right : TestSide.Left;
-          list.Insert(0, (startTime.restartMark, (byte) 0, testSide, 0, 0));
-          list.Insert(0, (startTime.restartMark, (byte) 1, testSide, 0, 0));
+          list.Insert(0, (startTime.restartMark, 0, testSide, 0, 0));
+          list.Insert(0, (startTime.restartMark, 1, testSide, 0, 0));
         }
         // True once a take-off has followed the current landing; only then can the next landing
         // close a step.
         bool takeOffSeen = false;
-        (int TimeStamp, byte EventType, TestSide Side, int KneeAngle, int Torque) prevLanding = (0, (byte) 0, TestSide.Both, 0, 0);
-        (int TimeStamp, byte EventType, TestSide Side, int KneeAngle, int Torque) prevTakeOff = (0, (byte) 0, TestSide.Both, 0, 0);
+        (int TimeStamp, byte EventType, TestSide Side, int KneeAngle, int Torque) prevLanding = (0, 0, TestSide.Both, 0, 0);
+        (int TimeStamp, byte EventType, TestSide Side, int KneeAngle, int Torque) prevTakeOff = (0, 0, TestSide.Both, 0, 0);
         this._prevDist = 0.0;
         int strideNumber = 1;
         // Only the first event's type is checked; after that, events are assumed to alternate
@@ -224,7 +224,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         // (1000,1200,1320) and (1320,1500,1640). The last landing opens a step that never closes.
         foreach ((int TimeStamp, byte EventType, TestSide Side, int KneeAngle, int Torque) gridEvent in list)
         {
-          if ((int) gridEvent.EventType == 1 && this._state == StrideCalc.States.None)
+          if (gridEvent.EventType == 1 && this._state == StrideCalc.States.None)
           {
             this._state = StrideCalc.States.Landing;
             takeOffSeen = false;
@@ -279,10 +279,10 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         // support 1600−1500 = 100 ms (the new skate lands before the old one leaves), glide 600 ms
         // and step 0.5 s.
         int doubleSupportTime = prevTakeOff.TimeStamp - currentLanding.TimeStamp;
-        float doubleSupportSec = (float) doubleSupportTime / 1000f;
+        float doubleSupportSec = doubleSupportTime / 1000f;
         int glideTime = prevTakeOff.TimeStamp - prevLanding.TimeStamp;
-        float glideSec = (float) glideTime / 1000f;
-        float stepSec = (float) (currentLanding.TimeStamp - prevLanding.TimeStamp) / 1000f;
+        float glideSec = glideTime / 1000f;
+        float stepSec = (currentLanding.TimeStamp - prevLanding.TimeStamp) / 1000f;
         double legLength = this._legLength;
         double distance = 0.0;
         float stepVelocity = 0.0f;
@@ -294,21 +294,21 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         // stays 0 when its window has no rows.
         if (this._distVelOn)
         {
-          List<object[]> list = this._motionData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= currentLanding.TimeStamp)).ToList<object[]>();
+          List<object[]> list = this._motionData.Where<object[]>(t => (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= currentLanding.TimeStamp).ToList<object[]>();
           if (list.Any<object[]>())
           {
-            this._velocity = (double) list.Average<object[]>((Func<object[], float>) (t => (float) t[2]));
+            this._velocity = list.Average<object[]>(t => (float)t[2]);
             // Distance is taken from the first motion row inside the step window, not from the
             // last one.
             distance = (double) (float) list[0].ElementAt<object>(1);
-            stepVelocity = list.Average<object[]>((Func<object[], float>) (t => (float) t[2]));
+            stepVelocity = list.Average<object[]>(t => (float)t[2]);
           }
-          List<object[]> source1 = this._motionData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= prevTakeOff.TimeStamp)).ToList<object[]>();
+          List<object[]> source1 = this._motionData.Where<object[]>(t => (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= prevTakeOff.TimeStamp).ToList<object[]>();
           if (source1.Any<object[]>())
-            glideVelocity = source1.Average<object[]>((Func<object[], float>) (t => (float) t[2]));
-          List<object[]> source2 = this._motionData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= currentLanding.TimeStamp && (int) t[0] <= prevTakeOff.TimeStamp)).ToList<object[]>();
+            glideVelocity = source1.Average<object[]>(t => (float)t[2]);
+          List<object[]> source2 = this._motionData.Where<object[]>(t => (int)t[0] >= currentLanding.TimeStamp && (int)t[0] <= prevTakeOff.TimeStamp).ToList<object[]>();
           if (source2.Any<object[]>())
-            doubleSupportVelocity = source2.Average<object[]>((Func<object[], float>) (t => (float) t[2]));
+            doubleSupportVelocity = source2.Average<object[]>(t => (float)t[2]);
         }
         if (this._sideDetectionOn)
         {
@@ -317,7 +317,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
             // IMU rows from landing to take-off become (value, absolute value, timestamp) triples
             // from column 6 for ImuCalc.FindSide. The first time it reports a correct side, all
             // earlier results are relabelled to match.
-            List<(float, float, int)> list = this._imuData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= prevTakeOff.TimeStamp)).ToList<object[]>().Select<object[], (float, float, int)>((Func<object[], (float, float, int)>) (d => ((float) d[6], Math.Abs((float) d[6]), (int) d[0]))).ToList<(float, float, int)>();
+            List<(float, float, int)> list = this._imuData.Where<object[]>(t => (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= prevTakeOff.TimeStamp).ToList<object[]>().Select<object[], (float, float, int)>(d => ((float)d[6], Math.Abs((float)d[6]), (int)d[0])).ToList<(float, float, int)>();
             (TestSide Side, bool IsCorrect) tuple = this._imuCalc.FindSide(list);
             testSide = tuple.Side;
             if (tuple.IsCorrect && !this._collectionSideUpdated)
@@ -330,7 +330,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         {
           // Without IMU data the side comes from ImuCalc alone and is stored as the side for the
           // next step.
-          testSide = this._imuCalc.FindSide((List<(float, float, int)>) null).Side;
+          testSide = this._imuCalc.FindSide(null).Side;
           this._nextStepSide = testSide;
         }
         this._prevDist = distance;
@@ -349,18 +349,18 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         {
           if (this._motionSensor == StrideCalc.PrimaryMotionSensor.Dynaspeed)
           {
-            List<float> list = this._motionData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= prevTakeOff.TimeStamp)).Select<object[], float>((Func<object[], float>) (t => (float) t[3])).ToList<float>();
+            List<float> list = this._motionData.Where<object[]>(t => (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= prevTakeOff.TimeStamp).Select<object[], float>(t => (float)t[3]).ToList<float>();
             if (list.Any<float>())
               forcePerBw = list.Average();
           }
           if (this._motionSensor == StrideCalc.PrimaryMotionSensor.Dynaspeed)
           {
-            List<float> list = this._motionData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= prevTakeOff.TimeStamp)).Select<object[], float>((Func<object[], float>) (t => (float) t[4])).ToList<float>();
+            List<float> list = this._motionData.Where<object[]>(t => (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= prevTakeOff.TimeStamp).Select<object[], float>(t => (float)t[4]).ToList<float>();
             if (list.Any<float>())
               powerPerBw = list.Average();
           }
         }
-        ITestResult result = (ITestResult) this.CreateResultObj<ITestResult>();
+        ITestResult result = this.CreateResultObj<ITestResult>();
         result.Start = prevLanding.TimeStamp;
         result.End = currentLanding.TimeStamp;
         result.Side = testSide;
@@ -385,44 +385,44 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
           // Only variables with a matching tagged property on the result type are written; the
           // others are skipped without error.
           PropertyInfo resultsProperty = this.GetResultsProperty(result, input);
-          if (resultsProperty != (PropertyInfo) null)
+          if (resultsProperty != null)
           {
             anySet = true;
             switch (input)
             {
               case Variable.GlideTime:
-                resultsProperty.SetValue((object) result, (object) glideTime);
+                resultsProperty.SetValue(result, glideTime);
                 continue;
               case Variable.GlideLength:
-                resultsProperty.SetValue((object) result, (object) glideLength);
+                resultsProperty.SetValue(result, glideLength);
                 continue;
               case Variable.DoubleSupportTime:
-                resultsProperty.SetValue((object) result, (object) doubleSupportTime);
+                resultsProperty.SetValue(result, doubleSupportTime);
                 continue;
               case Variable.DoubleSupportLength:
-                resultsProperty.SetValue((object) result, (object) doubleSupportLength);
+                resultsProperty.SetValue(result, doubleSupportLength);
                 continue;
               case Variable.StepLength:
-                resultsProperty.SetValue((object) result, (object) stepLength);
+                resultsProperty.SetValue(result, stepLength);
                 continue;
               case Variable.StepFreq:
                 // Steps per second from landing to landing: a 0.5 s step gives 2.
-                resultsProperty.SetValue((object) result, (object) ((float) 1 / stepSec));
+                resultsProperty.SetValue(result, 1 / stepSec);
                 continue;
               case Variable.Velocity:
-                resultsProperty.SetValue((object) result, (object) this._velocity);
+                resultsProperty.SetValue(result, _velocity);
                 continue;
               case Variable.Distance:
                 if (resultsProperty.PropertyType == typeof (float))
                 {
                   float distanceFloat = (float) distance;
-                  resultsProperty.SetValue((object) result, (object) distanceFloat);
+                  resultsProperty.SetValue(result, distanceFloat);
                   continue;
                 }
-                resultsProperty.SetValue((object) result, (object) distance);
+                resultsProperty.SetValue(result, distance);
                 continue;
               case Variable.IndexLgLl:
-                resultsProperty.SetValue((object) result, (object) indexLgLl);
+                resultsProperty.SetValue(result, indexLgLl);
                 continue;
               // Imbalance compares this step with the previous stored result and always divides
               // left by right. Example: a left step of 1.6 after a right step of 1.7 gives 100 ×
@@ -433,8 +433,8 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
                   ITestResult lastOrDefault = this._resultsCollection.LastOrDefault<ITestResult>();
                   double prevStepLength = 0.0;
                   PropertyInfo resultsProperty1 = this.GetResultsProperty(lastOrDefault, Variable.StepLength);
-                  if (resultsProperty1 != (PropertyInfo) null)
-                    prevStepLength = (double) resultsProperty1.GetValue((object) lastOrDefault);
+                  if (resultsProperty1 != null)
+                    prevStepLength = (double) resultsProperty1.GetValue(lastOrDefault);
                   double numerator;
                   double denominator;
                   if (testSide == TestSide.Left)
@@ -449,16 +449,16 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
                   }
                   if (numerator == 0.0 || denominator == 0.0)
                   {
-                    resultsProperty.SetValue((object) result, (object) 0);
+                    resultsProperty.SetValue(result, 0);
                     continue;
                   }
-                  resultsProperty.SetValue((object) result, (object) (100.0 * (1.0 - numerator / denominator)));
+                  resultsProperty.SetValue(result, 100.0 * (1.0 - numerator / denominator));
                   continue;
                 }
-                resultsProperty.SetValue((object) result, (object) 0);
+                resultsProperty.SetValue(result, 0);
                 continue;
               case Variable.PowerPerBwAverage:
-                resultsProperty.SetValue((object) result, (object) powerPerBw);
+                resultsProperty.SetValue(result, powerPerBw);
                 continue;
               case Variable.ForcePerBwAverage:
                 // Breaks out of the switch so that the statement after it writes forcePerBw.
@@ -466,7 +466,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
               default:
                 continue;
             }
-            resultsProperty.SetValue((object) result, (object) forcePerBw);
+            resultsProperty.SetValue(result, forcePerBw);
           }
         }
         if (!anySet)
@@ -478,19 +478,19 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         // Running windows: contact runs from landing to take-off, and flight from take-off to the
         // next landing. Example: 1000, 1200, 1320 give contact 200 ms and flight 120 ms.
         int flightTime = currentLanding.TimeStamp - prevTakeOff.TimeStamp;
-        float flightSec = (float) flightTime / 1000f;
+        float flightSec = flightTime / 1000f;
         int contactTime = prevTakeOff.TimeStamp - prevLanding.TimeStamp;
-        float contactSec = (float) contactTime / 1000f;
+        float contactSec = contactTime / 1000f;
         double distance = 0.0;
         List<object[]> stepData;
         if (this._distVelOn)
         {
           // Velocity averages every motion row from landing to next landing; distance comes from
           // the first row in that window.
-          stepData = this._motionData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= currentLanding.TimeStamp)).ToList<object[]>();
+          stepData = this._motionData.Where<object[]>(t => (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= currentLanding.TimeStamp).ToList<object[]>();
           if (stepData.Any<object[]>())
           {
-            this._velocity = (double) stepData.Average<object[]>((Func<object[], float>) (t => (float) t[2]));
+            this._velocity = stepData.Average<object[]>(t => (float)t[2]);
             distance = (double) (float) stepData[0].ElementAt<object>(1);
           }
         }
@@ -499,7 +499,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         {
           if (this._cgInUse)
           {
-            List<(float, float, int)> list = this._imuData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= prevTakeOff.TimeStamp)).ToList<object[]>().Select<object[], (float, float, int)>((Func<object[], (float, float, int)>) (d => ((float) d[6], Math.Abs((float) d[6]), (int) d[0]))).ToList<(float, float, int)>();
+            List<(float, float, int)> list = this._imuData.Where<object[]>(t => (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= prevTakeOff.TimeStamp).ToList<object[]>().Select<object[], (float, float, int)>(d => ((float)d[6], Math.Abs((float)d[6]), (int)d[0])).ToList<(float, float, int)>();
             (TestSide Side, bool IsCorrect) tuple = this._imuCalc.FindSide(list);
             testSide = tuple.Side;
             if (tuple.IsCorrect && !this._collectionSideUpdated)
@@ -510,7 +510,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         }
         else
         {
-          testSide = this._imuCalc.FindSide((List<(float, float, int)>) null).Side;
+          testSide = this._imuCalc.FindSide(null).Side;
           this._nextStepSide = testSide;
         }
         // Updates the stride trackers. Example with steps L 1000–1320, R 1320–1640, L 1640–1960:
@@ -584,7 +584,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         float contactLength = 0.0f;
         if (this._motionData != null && this._motionData.Any<object[]>())
         {
-          List<float> list = this._motionData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= prevTakeOff.TimeStamp)).Select<object[], float>((Func<object[], float>) (t => (float) t[2])).ToList<float>();
+          List<float> list = this._motionData.Where<object[]>(t => (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= prevTakeOff.TimeStamp).Select<object[], float>(t => (float)t[2]).ToList<float>();
           if (list.Any<float>())
           {
             double averageVelocity = (double) list.Average();
@@ -594,7 +594,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         float flightLength = 0.0f;
         if (this._motionData != null && this._motionData.Any<object[]>())
         {
-          List<float> list = this._motionData.Where<object[]>((Func<object[], bool>) (t => (int) t[0] >= prevTakeOff.TimeStamp && (int) t[0] <= currentLanding.TimeStamp)).Select<object[], float>((Func<object[], float>) (t => (float) t[2])).ToList<float>();
+          List<float> list = this._motionData.Where<object[]>(t => (int)t[0] >= prevTakeOff.TimeStamp && (int)t[0] <= currentLanding.TimeStamp).Select<object[], float>(t => (float)t[2]).ToList<float>();
           if (list.Any<float>())
           {
             double averageVelocity = (double) list.Average();
@@ -606,21 +606,21 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         {
           // The row-length checks let narrow rows without force or power columns be skipped
           // instead of indexed.
-          List<float> list = this._motionData.Where<object[]>((Func<object[], bool>) (t => t.Length >= 4 && (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= currentLanding.TimeStamp)).Select<object[], float>((Func<object[], float>) (t => (float) t[3])).ToList<float>();
+          List<float> list = this._motionData.Where<object[]>(t => t.Length >= 4 && (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= currentLanding.TimeStamp).Select<object[], float>(t => (float)t[3]).ToList<float>();
           if (list.Any<float>())
             forcePerBw = list.Average();
         }
         float powerPerBw = 0.0f;
         if (this._motionData != null && this._motionData.Any<object[]>())
         {
-          List<float> list = this._motionData.Where<object[]>((Func<object[], bool>) (t => t.Length >= 5 && (int) t[0] >= prevLanding.TimeStamp && (int) t[0] <= currentLanding.TimeStamp)).Select<object[], float>((Func<object[], float>) (t => (float) t[4])).ToList<float>();
+          List<float> list = this._motionData.Where<object[]>(t => t.Length >= 5 && (int)t[0] >= prevLanding.TimeStamp && (int)t[0] <= currentLanding.TimeStamp).Select<object[], float>(t => (float)t[4]).ToList<float>();
           if (list.Any<float>())
             powerPerBw = list.Average();
         }
         // Contact length divided by leg length. Example: 0.2 s at 5 gives 1.0, and 1.0/0.954 ≈
         // 1.05.
         double indexLcLl = (double) contactLength / legLength;
-        ITestResult result = (ITestResult) this.CreateResultObj<ITestResult>();
+        ITestResult result = this.CreateResultObj<ITestResult>();
         result.Start = prevLanding.TimeStamp;
         result.End = currentLanding.TimeStamp;
         result.Side = testSide;
@@ -651,59 +651,59 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         foreach (Variable input in variableList)
         {
           PropertyInfo resultsProperty = this.GetResultsProperty(result, input);
-          if (resultsProperty != (PropertyInfo) null)
+          if (resultsProperty != null)
           {
             anySet = true;
             switch (input)
             {
               case Variable.StrideAng:
-                resultsProperty.SetValue((object) result, (object) strideAngle);
+                resultsProperty.SetValue(result, strideAngle);
                 continue;
               case Variable.LegStiffness:
-                resultsProperty.SetValue((object) result, (object) (legStiffness / 1000.0));
+                resultsProperty.SetValue(result, legStiffness / 1000.0);
                 continue;
               case Variable.VerticalStiffness:
-                resultsProperty.SetValue((object) result, (object) (verticalStiffness / 1000.0));
+                resultsProperty.SetValue(result, verticalStiffness / 1000.0);
                 continue;
               case Variable.ContactTime:
-                resultsProperty.SetValue((object) result, (object) contactTime);
+                resultsProperty.SetValue(result, contactTime);
                 continue;
               case Variable.FlightTime:
-                resultsProperty.SetValue((object) result, (object) flightTime);
+                resultsProperty.SetValue(result, flightTime);
                 continue;
               case Variable.AngVelTc:
                 // These come from the landing event's knee angle and torque fields, which are 0
                 // for contact-grid events.
-                resultsProperty.SetValue((object) result, (object) prevLanding.KneeAngle);
+                resultsProperty.SetValue(result, prevLanding.KneeAngle);
                 continue;
               case Variable.AngVelTf:
-                resultsProperty.SetValue((object) result, (object) prevLanding.Torque);
+                resultsProperty.SetValue(result, prevLanding.Torque);
                 continue;
               case Variable.StepLength:
-                resultsProperty.SetValue((object) result, (object) stepLength);
+                resultsProperty.SetValue(result, stepLength);
                 continue;
               case Variable.StepFreq:
                 // One over contact plus flight time: 0.2 + 0.12 s gives 3.125 steps per second.
-                resultsProperty.SetValue((object) result, (object) ((float) 1 / ((float) contactSec + Math.Abs(flightSec))));
+                resultsProperty.SetValue(result, 1 / ((float)contactSec + Math.Abs(flightSec)));
                 continue;
               case Variable.VerticalOscillation:
                 // Stored times 100, so 0.051 is reported as 5.1.
-                resultsProperty.SetValue((object) result, (object) (verticalDisplacement * 100.0));
+                resultsProperty.SetValue(result, verticalDisplacement * 100.0);
                 continue;
               case Variable.Incline:
-                resultsProperty.SetValue((object) result, (object) this._incline);
+                resultsProperty.SetValue(result, _incline);
                 continue;
               case Variable.Velocity:
-                resultsProperty.SetValue((object) result, (object) this._velocity);
+                resultsProperty.SetValue(result, _velocity);
                 continue;
               case Variable.Distance:
                 if (resultsProperty.PropertyType == typeof (float))
                 {
                   float distanceFloat = (float) distance;
-                  resultsProperty.SetValue((object) result, (object) distanceFloat);
+                  resultsProperty.SetValue(result, distanceFloat);
                   continue;
                 }
-                resultsProperty.SetValue((object) result, (object) distance);
+                resultsProperty.SetValue(result, distance);
                 continue;
               case Variable.Imbalance:
                 if (this._resultsCollection.Any<ITestResult>())
@@ -711,8 +711,8 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
                   ITestResult lastOrDefault = this._resultsCollection.LastOrDefault<ITestResult>();
                   double prevStepLength = 0.0;
                   PropertyInfo resultsProperty1 = this.GetResultsProperty(lastOrDefault, Variable.StepLength);
-                  if (resultsProperty1 != (PropertyInfo) null)
-                    prevStepLength = (double) resultsProperty1.GetValue((object) lastOrDefault);
+                  if (resultsProperty1 != null)
+                    prevStepLength = (double) resultsProperty1.GetValue(lastOrDefault);
                   double numerator;
                   double denominator;
                   if (testSide == TestSide.Left)
@@ -727,13 +727,13 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
                   }
                   if (numerator == 0.0 || denominator == 0.0)
                   {
-                    resultsProperty.SetValue((object) result, (object) 0);
+                    resultsProperty.SetValue(result, 0);
                     continue;
                   }
-                  resultsProperty.SetValue((object) result, (object) (100.0 * (1.0 - numerator / denominator)));
+                  resultsProperty.SetValue(result, 100.0 * (1.0 - numerator / denominator));
                   continue;
                 }
-                resultsProperty.SetValue((object) result, (object) 0);
+                resultsProperty.SetValue(result, 0);
                 continue;
               // Consumes whichever tracker is Done, left first, and resets it so the next
               // same-side step can open a new stride. Trackers are reset only here. With nothing
@@ -745,7 +745,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
                 if (this._leftStride.Done)
                 {
                   strideVelocity = (this._leftStride.VelocityBeforeLanding + this._leftStride.VelocityAfterTakeOff) / 2.0;
-                  strideTime = (float) (this._leftStride.EndTime - this._leftStride.StartTime);
+                  strideTime = this._leftStride.EndTime - this._leftStride.StartTime;
                   strideSide = TestSide.Left;
                   this._leftStride.Working = false;
                   this._leftStride.Done = false;
@@ -753,7 +753,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
                 else if (this._rightStride.Done)
                 {
                   strideVelocity = (this._rightStride.VelocityBeforeLanding + this._rightStride.VelocityAfterTakeOff) / 2.0;
-                  strideTime = (float) (this._rightStride.EndTime - this._rightStride.StartTime);
+                  strideTime = this._rightStride.EndTime - this._rightStride.StartTime;
                   strideSide = TestSide.Right;
                   this._rightStride.Working = false;
                   this._rightStride.Done = false;
@@ -762,29 +762,29 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
                 // velocities, divided by 1000. Example: 1000–1640 with 5 and 5.4 gives 640 × 5.2 /
                 // 1000 ≈ 3.33.
                 double strideLength = (double) strideTime * strideVelocity / 1000.0;
-                resultsProperty.SetValue((object) result, (object) strideLength);
+                resultsProperty.SetValue(result, strideLength);
                 resultsProperty = this.GetResultsProperty(result, Variable.StrideSide);
-                if (!(resultsProperty != (PropertyInfo) null))
+                if (!(resultsProperty != null))
                   continue;
-                resultsProperty.SetValue((object) result, (object) strideSide);
+                resultsProperty.SetValue(result, strideSide);
                 continue;
               case Variable.ContactLength:
-                resultsProperty.SetValue((object) result, (object) contactLength);
+                resultsProperty.SetValue(result, contactLength);
                 continue;
               case Variable.FlightLength:
-                resultsProperty.SetValue((object) result, (object) flightLength);
+                resultsProperty.SetValue(result, flightLength);
                 continue;
               case Variable.PowerPerBwAverage:
-                resultsProperty.SetValue((object) result, (object) powerPerBw);
+                resultsProperty.SetValue(result, powerPerBw);
                 continue;
               case Variable.ForcePerBwAverage:
-                resultsProperty.SetValue((object) result, (object) forcePerBw);
+                resultsProperty.SetValue(result, forcePerBw);
                 continue;
               case Variable.MaxForce:
-                resultsProperty.SetValue((object) result, (object) maxForce);
+                resultsProperty.SetValue(result, maxForce);
                 continue;
               case Variable.IndexLcLl:
-                resultsProperty.SetValue((object) result, (object) indexLcLl);
+                resultsProperty.SetValue(result, indexLcLl);
                 continue;
               case Variable.StepAng:
                 // Breaks out of the switch so that the statement after it writes the stride angle
@@ -793,7 +793,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
               default:
                 continue;
             }
-            resultsProperty.SetValue((object) result, (object) strideAngle);
+            resultsProperty.SetValue(result, strideAngle);
           }
         }
         if (!anySet)
@@ -808,7 +808,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
     /// </summary>
     private T CreateResultObj<T>()
     {
-      if (this._returnType != (Type) null)
+      if (this._returnType != null)
         return (T) this._returnType.GetConstructor(Type.EmptyTypes).Invoke((object[]) null);
       return default (T);
     }
@@ -822,7 +822,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
       ITestResult result,
       Variable variable)
     {
-      PropertyInfo resultsProperty = (PropertyInfo) null;
+      PropertyInfo resultsProperty = null;
       if (result == null)
         return resultsProperty;
       resultsProperty = result.GetType().GetProperties()
@@ -882,15 +882,15 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         this._skating = result;
       // The checks run in order: a primary laser unit wins over a Dyna main sensor, which wins
       // over timing gates.
-      if (test.ProtocolStep.Template.UnitTypes.Any<Interfaces.Template.ITemplateUnit>((Func<Interfaces.Template.ITemplateUnit, bool>) (t => t.IsPrimary && t.UnitTypeMseId == Constants.MSE_LAZ_01)))
+      if (test.ProtocolStep.Template.UnitTypes.Any<Interfaces.Template.ITemplateUnit>(t => t.IsPrimary && t.UnitTypeMseId == Constants.MSE_LAZ_01))
         this._motionSensor = StrideCalc.PrimaryMotionSensor.Lazer;
       else if (test.ProtocolStep.Template.IsDynaMainSensor())
         this._motionSensor = StrideCalc.PrimaryMotionSensor.Dynaspeed;
-      else if (test.ProtocolStep.Template.UnitTypes.Any<Interfaces.Template.ITemplateUnit>((Func<Interfaces.Template.ITemplateUnit, bool>) (t => t.IsPrimary && (t.UnitTypeMseId == Constants.MSE_TPC_01 || t.UnitTypeMseId == Constants.MSE_TPC_02))))
+      else if (test.ProtocolStep.Template.UnitTypes.Any<Interfaces.Template.ITemplateUnit>(t => t.IsPrimary && (t.UnitTypeMseId == Constants.MSE_TPC_01 || t.UnitTypeMseId == Constants.MSE_TPC_02)))
         this._motionSensor = StrideCalc.PrimaryMotionSensor.TimingGates;
       // Uses the most recent biometrics entry that has a weight; an entry without weight is
       // ignored even if newer.
-      Interfaces.Common.IBiometrics biometrics = test.Person.Biometrics.OrderBy<Interfaces.Common.IBiometrics, DateTime>((Func<Interfaces.Common.IBiometrics, DateTime>) (q => q.DateAndTime)).Where<Interfaces.Common.IBiometrics>((Func<Interfaces.Common.IBiometrics, bool>) (q => q.Weight.HasValue)).LastOrDefault<Interfaces.Common.IBiometrics>();
+      Interfaces.Common.IBiometrics biometrics = test.Person.Biometrics.OrderBy<Interfaces.Common.IBiometrics, DateTime>(q => q.DateAndTime).Where<Interfaces.Common.IBiometrics>(q => q.Weight.HasValue).LastOrDefault<Interfaces.Common.IBiometrics>();
       if (biometrics != null)
       {
         float? legLength = biometrics.LegLength;
@@ -899,20 +899,20 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         if (!legLength.HasValue || (double) legLength.Value <= 0.0)
           this._legLength = (double) (this._usedHeight / 100f) * 0.53;
         else
-          this._legLength = (double) (legLength.Value / 100f);
+          this._legLength = legLength.Value / 100f;
       }
       // Any side other than Left or Right, such as Both, starts as Right.
       this._nextStepSide = initialSide != TestSide.Right && initialSide != TestSide.Left ? TestSide.Right : initialSide;
-      float[] distanceAry = (float[]) null;
-      int[] timeAry = (int[]) null;
-      float[] velocityAry = (float[]) null;
-      float[] forceAry = (float[]) null;
-      CalcBase calcObject = (CalcBase) null;
+      float[] distanceAry = null;
+      int[] timeAry = null;
+      float[] velocityAry = null;
+      float[] forceAry = null;
+      CalcBase calcObject = null;
       List<object[]> motionDataList = new List<object[]>();
       if (motionData != null && motionData.Any<object[]>())
       {
         // Keeps the first row for each timestamp.
-        motionData = motionData.DistinctBy<object[], int>((Func<object[], int>) (t => (int) t[0])).ToList<object[]>();
+        motionData = motionData.DistinctBy<object[], int>(t => (int)t[0]).ToList<object[]>();
         bool calcError = true;
         // Laser data is recalculated unless the test already holds a calculated object. A missing
         // maxDistance defaults to the largest raw distance.
@@ -920,15 +920,15 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
         {
           if (test.CalculatedDataObject == null)
           {
-            timeAry = motionData.Select<object[], int>((Func<object[], int>) (t => (int) t[0])).ToArray<int>();
-            distanceAry = motionData.Select<object[], float>((Func<object[], float>) (t => (float) t[1])).ToArray<float>();
-            velocityAry = motionData.Select<object[], float>((Func<object[], float>) (t => (float) t[2])).ToArray<float>();
+            timeAry = motionData.Select<object[], int>(t => (int)t[0]).ToArray<int>();
+            distanceAry = motionData.Select<object[], float>(t => (float)t[1]).ToArray<float>();
+            velocityAry = motionData.Select<object[], float>(t => (float)t[2]).ToArray<float>();
             if (!maxDistance.HasValue)
               maxDistance = new float?(distanceAry.Max());
-            calcObject = (CalcBase) new LaserCalc()
+            calcObject = new LaserCalc()
             {
-              MaxDistance = maxDistance.Value,
-              UseMaxDistance = true
+                MaxDistance = maxDistance.Value,
+                UseMaxDistance = true
             };
             CalcParameters parameters = new CalcParameters()
             {
@@ -942,23 +942,23 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
           }
           else
           {
-            calcObject = (CalcBase) (LaserCalc) test.CalculatedDataObject;
+            calcObject = (LaserCalc)test.CalculatedDataObject;
             calcError = calcObject.CalcError;
           }
           // With a calculation error under a debugger, raw rows after the last negative distance
           // are kept with only three columns. Without a debugger, an error leaves no motion rows.
           if (calcError && Debugger.IsAttached)
           {
-            timeAry ??= motionData.Select<object[], int>((Func<object[], int>) (t => (int) t[0])).ToArray<int>();
-            distanceAry ??= motionData.Select<object[], float>((Func<object[], float>) (t => (float) t[1])).ToArray<float>();
-            velocityAry ??= motionData.Select<object[], float>((Func<object[], float>) (t => (float) t[2])).ToArray<float>();
-            int lastIndex = distanceAry.ToList<float>().FindLastIndex((Predicate<float>) (i => (double) i < 0.0));
-            motionDataList.AddRange(((IEnumerable<int>) timeAry).Select<int, object[]>((Func<int, int, object[]>) ((t, i) => new object[3]
+            timeAry ??= motionData.Select<object[], int>(t => (int)t[0]).ToArray<int>();
+            distanceAry ??= motionData.Select<object[], float>(t => (float)t[1]).ToArray<float>();
+            velocityAry ??= motionData.Select<object[], float>(t => (float)t[2]).ToArray<float>();
+            int lastIndex = distanceAry.ToList<float>().FindLastIndex(i => (double)i < 0.0);
+            motionDataList.AddRange(timeAry.Select<int, object[]>((t, i) => new object[3]
             {
-              (object) t,
-              (object) distanceAry[i],
-              (object) velocityAry[i]
-            })).Where<object[]>((Func<object[], int, bool>) ((r, i) => i > lastIndex)));
+               t,
+               distanceAry[i],
+               velocityAry[i]
+            }).Where<object[]>((r, i) => i > lastIndex));
           }
           else if (!calcError)
           {
@@ -969,11 +969,11 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
             for (int index = first; index < calcObject.TimeStampAry.Length; ++index)
               motionDataList.Add(new object[5]
               {
-                (object) calcObject.TimeStampAry[index],
-                (object) (float) ((double) calcObject.DistanceAry[index] / 1000.0),
-                (object) calcObject.VelocityFilteredAry[index],
-                (object) calcObject.ForcePrKgBwAry[index - first],
-                (object) calcObject.PowerPrKgBwAry[index - first]
+                 calcObject.TimeStampAry[index],
+                 (float) ( calcObject.DistanceAry[index] / 1000.0),
+                 calcObject.VelocityFilteredAry[index],
+                 calcObject.ForcePrKgBwAry[index - first],
+                 calcObject.PowerPrKgBwAry[index - first]
               });
           }
         }
@@ -982,11 +982,11 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
           if (test.CalculatedDataObject == null)
           {
             // Each array is sorted separately by timestamp, so all stay aligned with one another.
-            timeAry = motionData.OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0])).Select<object[], int>((Func<object[], int>) (t => (int) t[0])).ToArray<int>();
-            distanceAry = motionData.OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0])).Select<object[], float>((Func<object[], float>) (t => (float) t[1])).ToArray<float>();
-            velocityAry = motionData.OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0])).Select<object[], float>((Func<object[], float>) (t => (float) t[2])).ToArray<float>();
-            forceAry = motionData.OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0])).Select<object[], float>((Func<object[], float>) (t => (float) t[3])).ToArray<float>();
-            calcObject = (CalcBase) new DynaSpeedCalc();
+            timeAry = motionData.OrderBy<object[], int>(t => (int)t[0]).Select<object[], int>(t => (int)t[0]).ToArray<int>();
+            distanceAry = motionData.OrderBy<object[], int>(t => (int)t[0]).Select<object[], float>(t => (float)t[1]).ToArray<float>();
+            velocityAry = motionData.OrderBy<object[], int>(t => (int)t[0]).Select<object[], float>(t => (float)t[2]).ToArray<float>();
+            forceAry = motionData.OrderBy<object[], int>(t => (int)t[0]).Select<object[], float>(t => (float)t[3]).ToArray<float>();
+            calcObject = new DynaSpeedCalc();
             CalcParameters parameters = new CalcParameters()
             {
               Time = timeAry,
@@ -1001,24 +1001,24 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
           }
           else
           {
-            timeAry = motionData.OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0])).Select<object[], int>((Func<object[], int>) (t => (int) t[0])).ToArray<int>();
-            distanceAry = motionData.OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0])).Select<object[], float>((Func<object[], float>) (t => (float) t[1])).ToArray<float>();
-            calcObject = (CalcBase) (DynaSpeedCalc) test.CalculatedDataObject;
+            timeAry = motionData.OrderBy<object[], int>(t => (int)t[0]).Select<object[], int>(t => (int)t[0]).ToArray<int>();
+            distanceAry = motionData.OrderBy<object[], int>(t => (int)t[0]).Select<object[], float>(t => (float)t[1]).ToArray<float>();
+            calcObject = (DynaSpeedCalc)test.CalculatedDataObject;
             calcError = calcObject.CalcError;
           }
           // A failed speed-sensor calculation ends the whole call with null and runs no analysis.
           if (calcError)
-            return (List<ITestResult>) null;
+            return null;
           // The calculator arrays are indexed by the raw time array, so they must be at least as
           // long as it. The calculator's start distance offset is added to every distance.
           for (int index = 0; index < timeAry.Length; ++index)
             motionDataList.Add(new object[5]
             {
-              (object) timeAry[index],
-              (object) (distanceAry[index] + calcObject.StartDistanceOffset),
-              (object) calcObject.VelocityFilteredAry[index],
-              (object) calcObject.ForcePrKgBwAry[index],
-              (object) calcObject.TotalPowerPrKgBwAry[index]
+               timeAry[index],
+               distanceAry[index] + calcObject.StartDistanceOffset,
+               calcObject.VelocityFilteredAry[index],
+               calcObject.ForcePrKgBwAry[index],
+               calcObject.TotalPowerPrKgBwAry[index]
             });
         }
         else if (this._motionSensor == StrideCalc.PrimaryMotionSensor.TimingGates)
@@ -1027,9 +1027,9 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
       // Contact events must be unique and ascending because the state machine in AnalyzeStrideData
       // pairs them in order.
       if (contactGridData != null && contactGridData.Any<object[]>())
-        contactGridData = contactGridData.DistinctBy<object[], int>((Func<object[], int>) (t => (int) t[0])).OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0])).ToList<object[]>();
+        contactGridData = contactGridData.DistinctBy<object[], int>(t => (int)t[0]).OrderBy<object[], int>(t => (int)t[0]).ToList<object[]>();
       if (imuData != null && imuData.Any<object[]>())
-        imuData = imuData.DistinctBy<object[], int>((Func<object[], int>) (t => (int) t[0])).OrderBy<object[], int>((Func<object[], int>) (t => (int) t[0])).ToList<object[]>();
+        imuData = imuData.DistinctBy<object[], int>(t => (int)t[0]).OrderBy<object[], int>(t => (int)t[0]).ToList<object[]>();
       // In this mode the left IMU stream arrives in the contactGridData parameter and the right
       // one in imuData. Each is turned into per-stride timing tuples, and both sets are merged
       // into contact events.
@@ -1077,7 +1077,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
           }
           catch (Exception ex)
           {
-            Console.WriteLine((object) ex);
+            Console.WriteLine(ex);
           }
         }
         ContactGridCalc contactGridCalc = new ContactGridCalc();
@@ -1092,7 +1092,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
       int cgStartMark = 0;
       // Takes the start timestamp from a successful ForceVelocitySprint calculation if the test
       // holds one, otherwise 0.
-      object obj = test.CalcObjectCollection.FirstOrDefault<object>((Func<object, bool>) (a => a is ForceVelocitySprint));
+      object obj = test.CalcObjectCollection.FirstOrDefault<object>(a => a is ForceVelocitySprint);
       if (obj != null)
       {
         ForceVelocitySprint velocitySprint = (ForceVelocitySprint) obj;
@@ -1136,7 +1136,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc;
       /// <summary>
       /// Always null; this result is not tied to a test.
       /// </summary>
-      public ITestBase Test => (ITestBase) null;
+      public ITestBase Test => null;
 
       public bool IsSelected { get; set; }
 
