@@ -53,8 +53,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
         /// <summary>
         /// DIGCF_PRESENT limits the set to devices that are currently present.
         /// </summary>
-        const uint DIGCF_PRESENT = (uint)0x00000002;
-        const uint DIGCF_DEVICEINTERFACE = (uint)0x00000010;
+        const uint DIGCF_PRESENT = 0x00000002;
+        const uint DIGCF_DEVICEINTERFACE = 0x00000010;
 
         /// <summary>
         /// Must match the native layout; cbSize has to hold the marshalled size before each

@@ -384,7 +384,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                 // against 2.10 differs by 0.35, more than 0.2, so the last five rows are removed.
                 var first = collection.OrderBy(t => t.Key).Last();
                 lastDistance = (float)first.Value[3];
-                first = ((IEnumerable<KeyValuePair<int, object[]>>)collection.OrderBy(t => t.Key)).ElementAt(collection.Count - 5);
+                first = collection.OrderBy(t => t.Key).ElementAt(collection.Count - 5);
                 var firstDistance = (float)first.Value[3];
                 if (Math.Abs(lastDistance - firstDistance) > 0.2)
                 {

@@ -106,7 +106,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             // the data, with a second-order fit; the next filter call applies them to the positions.
             var frameSize = Math.Min(151, sortedList.Count % 2 == 0 ? sortedList.Count - 1 : sortedList.Count);
             if (frameSize > 2)
-                SignalUtils.SavGolayImpulse(inputMatrix, outputMatrix, frameSize, 2, (TVec)null);
+                SignalUtils.SavGolayImpulse(inputMatrix, outputMatrix, frameSize, 2, null);
             //Smoothing of the displacement data first
             Vector posVector = sortedList.Select(kvp => (float)kvp.Value[1]).ToArray();
             if (frameSize > 2)

@@ -157,7 +157,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors {
                     Unit.GpsReady = true;
                     var numberOfSatelliteUsed = (int)data[15];
                     Unit.SatellitesNumber = numberOfSatelliteUsed;
-                    var lastByte = (byte)data[5];
+                    var lastByte = data[5];
                     if (lastByte is 0x00) {
                         var timeBytes = data[6..10];
                         // A 'V' byte gives status 1, and any other byte gives status 2. Only

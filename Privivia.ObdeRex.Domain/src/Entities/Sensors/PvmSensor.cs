@@ -136,7 +136,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                     // While the unit calibrates, the event carries raw integer axes; otherwise it
                     // carries scaled values with total acceleration at index 2, which is the
                     // layout ExtendCollection later reads by index.
-                    if (((PvmUnit)Unit).Calibrating == Calibrating.On)        
+                    if (Unit.Calibrating == Calibrating.On)        
                         eventData = new object[]{ timestamp, data[0], acceX, acceY, acceZ, gyroX, gyroY, gyroZ };
                     else
                         eventData = new object[]{ timestamp, data[0], totalAcc, gAccX, gAccY, gAccZ, rotX, rotY, rotZ };

@@ -63,7 +63,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                 {
                     first.Value[1] = (byte)(int)first.Value[1];
                 }
-                var comp = (byte)((byte)first.Value[1] ^ (byte)1);
+                var comp = (byte)((byte)first.Value[1] ^ 1);
                 auxCollection.Add(first.Key - 1, new object[] { first.Key - 1, comp });
                 auxCollection.Add(first.Key + 1, new object[] { first.Key + 1, first.Value[1] });
                 auxCollection.Add(first.Key + 2, new object[] { first.Key + 2, comp });
@@ -91,7 +91,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                     // 149.
                     if ((byte)current.Value[1] != (byte)prev.Value[1])
                     {
-                        var comp = (byte)((byte)current.Value[1] ^ (byte)1);
+                        var comp = (byte)((byte)current.Value[1] ^ 1);
                         auxCollection.Add(current.Key - 1, new object[] { current.Key - 1, comp });
                         collection.IsExtended = true;
                     }

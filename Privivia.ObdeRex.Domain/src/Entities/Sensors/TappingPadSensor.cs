@@ -64,7 +64,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                 {
                     first.Value[1] = (byte) (int) first.Value[1];
                 }
-                var comp = (byte) ((byte) first.Value[1] ^ (byte) 1);
+                var comp = (byte) ((byte) first.Value[1] ^ 1);
                 collection.ExtendedCollection.Add(first.Key - 1, new object[] {first.Key - 1, comp});
                 collection.ExtendedCollection.Add(first.Key + 1, new object[] {first.Key + 1, first.Value[1]});
                 collection.ExtendedCollection.Add(first.Key + 2, new object[] {first.Key + 2, comp});
@@ -93,7 +93,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                     // for example, 0 at 40 then 1 at 60 adds 0 at 59.
                     if ((byte) current.Value[1] != (byte) previous.Value[1] && current.Key - 1 != previous.Key)
                     {
-                        var comp = (byte) ((byte) current.Value[1] ^ (byte) 1);
+                        var comp = (byte) ((byte) current.Value[1] ^ 1);
                         collection.ExtendedCollection.Add(current.Key - 1, new object[] {current.Key - 1, comp});
                         collection.IsExtended = true;
                     }

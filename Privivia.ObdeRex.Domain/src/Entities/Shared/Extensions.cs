@@ -26,7 +26,7 @@ public static class Extensions
     public static Stream ToMemoryStream(this global::System.Drawing.Bitmap b)
     {
         Stream stream = new MemoryStream();
-        ((Image)b).Save(stream, ImageFormat.Png);
+        b.Save(stream, ImageFormat.Png);
         // Rewinds after the save so readers get the PNG from its first byte; disposing the stream
         // is the caller's job.
         stream.Position = 0L;

@@ -234,7 +234,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                     PreferredSensor = dualForcePlateSensor;
                     return;
                 case 3:
-                    var forcePoleSensor = new ForcePoleSensor((IEnumerable<ISensor>)null, CombinedUnitType);
+                    var forcePoleSensor = new ForcePoleSensor(null, CombinedUnitType);
                     PreferredSensor = forcePoleSensor;
                     return;
                 default:
@@ -304,7 +304,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 ImpExpLinkId = ImpExpLinkId
             };
             foreach (var unit in TemplateUnits)
-                copy.TemplateUnits.Add(unit.Copy((ITemplateUnit)copy));
+                copy.TemplateUnits.Add(unit.Copy(copy));
             return copy;
         }
 

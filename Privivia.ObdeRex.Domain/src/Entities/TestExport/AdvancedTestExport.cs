@@ -511,7 +511,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                 {
                     // Timestamps use the invariant culture, so that column doesn't depend on the
                     // switched thread culture.
-                    var sbValue = new StringBuilder(timeStamp.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                    var sbValue = new StringBuilder(timeStamp.ToString(CultureInfo.InvariantCulture));
                     foreach (var dataRow in rawData.Where(t => t.Count > 0))
                     {
                         var exportDataCurrentRow = dataRow.Where(t => t.Key == timeStamp);
@@ -766,7 +766,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                 foreach (var timestamp in timestamps)
                 {
                     // Same invariant formatting for the timestamp as in the PVM branch.
-                    var sbValue = new StringBuilder(timestamp.ToString((IFormatProvider)CultureInfo.InvariantCulture));
+                    var sbValue = new StringBuilder(timestamp.ToString(CultureInfo.InvariantCulture));
                     foreach (var dataRow in _csvExportContainers)
                     {
                         // A separator is added only when the row doesn't already end in ';'. An

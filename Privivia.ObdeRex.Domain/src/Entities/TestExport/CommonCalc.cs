@@ -411,7 +411,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             }
                             else
                             {
-                                list8.Add((float)sourceList[ind]); //everething else is float
+                                list8.Add(sourceList[ind]); //everething else is float
                             }
                         }
                         returnArray = list8.ToArray();

@@ -112,13 +112,13 @@ public class Basic : Ml6
         WincErased = false;
         _wincError = false;
         // ProgramWifi subcommand bytes are 0x01 for erase, 0x02 for finish and 0x03 for failure.
-        Send((int)WincMlCommands.ProgramWifi, [(byte)0x01]);
+        Send((int)WincMlCommands.ProgramWifi, [0x01]);
     }
 
     public void FinishProgramingWinc()
     {
         WincErased = false;
-        Send((int)WincMlCommands.ProgramWifi, [(byte)0x02]);
+        Send((int)WincMlCommands.ProgramWifi, [0x02]);
     }
 
     public void ProgramWinc(byte[] data)
@@ -131,7 +131,7 @@ public class Basic : Ml6
     {
         WincErased = false;
         _wincError = true;
-        Send((int)WincMlCommands.ProgramWifi, [(byte)0x03]);
+        Send((int)WincMlCommands.ProgramWifi, [0x03]);
     }
 
     public override void ResetUnitSettings()

@@ -115,7 +115,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                     if (this is not Sdi)
                         // SDI battery voltage is ignored
-                        Battery = (float)BitConverter.ToInt16(data, 2) / 1000f;
+                        Battery = BitConverter.ToInt16(data, 2) / 1000f;
 
                     LastSeen = DateTime.Now;
                     _timestamp = BitConverter.ToInt32(data, 16);

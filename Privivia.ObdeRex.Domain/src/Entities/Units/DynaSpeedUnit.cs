@@ -962,7 +962,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					{
 						case MpuActions.Action40:
 							byte control = 1;
-							samples = new List<byte> { (byte)action, (byte)control };
+							samples = new List<byte> { (byte)action, control };
 							break;
 						case MpuActions.Action42:
 							// The password bytes follow the action byte; the 2 s timer then waits

@@ -246,7 +246,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     // other than 1000, bytes 16-23 of each sample's slot are cleared in both
                     // copies. The first copy keeps bytes 8-11 and the second keeps bytes 12-15. At
                     // 1000 both copies pass through unaltered.
-                    for (var i = 0; i < (byte)data[7]; i++)
+                    for (var i = 0; i < data[7]; i++)
                     {
                         if (SampleRate != 1000)
                         {

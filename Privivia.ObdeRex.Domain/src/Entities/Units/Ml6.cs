@@ -427,7 +427,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 }
             }
             else
-                unitID = this as Interfaces.Units.IUnit;
+                unitID = this;
 
             if (shouldContinue && unitID != null)
                 unitID.RequestData(TransmitMode.AutoSend, WirelessMode.Skip, TransferRate.Full, Recording.Off);
@@ -733,7 +733,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // 197 or 203 gives false. For board 48 (minimum 208), only version 207 gives true.
             if (needUpdate)
             {
-                if ((mainboardId == (byte) 49 || mainboardId == (byte) 48)
+                if ((mainboardId == 49 || mainboardId == 48)
                                 && firmwareVersion < 207) needUpdate = false;
             }
 
@@ -1180,7 +1180,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                     // Mainboard 41 keeps the timestamp from its start acknowledgement; its stop
                     // value is only logged.
-                    if (UnitType.MainboardId != (Byte)41)
+                    if (UnitType.MainboardId != 41)
                     {
                         FirstBlockTimestamp = timestamp;
                         IoC.Get<ILogger>().Info($"----------> FirstBlockTimestamp on STOP for {UnitType.Name}/{Name} is {timestamp}");
@@ -1472,7 +1472,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                     // A battery of 0 or below is treated as no reading and leaves LowBattery
                     // unchanged. Otherwise values below 3.5 set LowBattery and others clear it.
-                    if (!(targetUnit.Battery <= (float) 0))
+                    if (!(targetUnit.Battery <= 0))
                     {
                         if (targetUnit.Battery < (float) 3.5)
                             targetUnit.Status.SetFlag(UnitStatus.LowBattery);
@@ -1588,7 +1588,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             data[0] = 0;
             data[1] = highestAddress;
 
-            Send((byte) 6, data);
+            Send(6, data);
             Address = highestAddress;
         }
 

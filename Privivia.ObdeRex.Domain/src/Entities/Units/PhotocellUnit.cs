@@ -289,8 +289,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 case Common.MessageActions.RssiLevel:
                     // Only levels sent with an RfHost as the first parameter are taken. The second
                     // parameter must be a boxed byte, or the unboxing cast throws.
-                    if (!(((object[])message.Parameters)[0] is RfHost)) return Task.CompletedTask;
-                    this._rssiLevel = (byte)((object[])message.Parameters)[1];
+                    if (!(message.Parameters[0] is RfHost)) return Task.CompletedTask;
+                    this._rssiLevel = (byte)message.Parameters[1];
                     break;
             }
 

@@ -1419,7 +1419,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             byte sequence = 0;
             const byte channel = 0;
 
-            var newPacket = new DataPacket {JumpLevel = (byte)(jumpLevel + go), Address = address, Sequence = (byte)++sequence};
+            var newPacket = new DataPacket {JumpLevel = jumpLevel + go, Address = address, Sequence = ++sequence };
             var dataBlock = new DataBlock(command) {Data = data, Channel = channel, MseId = mseId, Timestamp = DateTime.Now};
             newPacket.DataBlocks.Add(dataBlock);
 

@@ -149,14 +149,14 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                     var filterCoefficient = new Matrix(0, 0);
                     var filterCoefficient2 = new Matrix(0, 0);
                     var savGolayBasis = new Vector(0);
-                    SignalUtils.SavGolayImpulse((TMtx) filterCoefficient, (TMtx) filterCoefficient2, 9, 4, (TVec) null);
+                    SignalUtils.SavGolayImpulse(filterCoefficient, filterCoefficient2, 9, 4, null);
 
                     // SavGolayFilter writes its result into this vector, which is then copied out
                     // element by element as floats.
                     Vector velocity = (Vector) parameters.Velocity;
 
                     savGolayBasis.Copy(velocity);
-                    SignalUtils.SavGolayFilter((TVec) velocity, (TMtx) filterCoefficient);
+                    SignalUtils.SavGolayFilter(velocity, filterCoefficient);
 
                     VelocityFilteredAry = new float[endIndex];
 
@@ -206,11 +206,11 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                         (Vector) GenericCalc.ExtendAndMirror(velocity, extensionPointsDynaVelocity);
                     // Savgolay filter the velocity
 
-                    SignalUtils.SavGolayImpulse((TMtx) filterMatrix, (TMtx) startMatrix, 201, 2, (TVec) null);
-                    SignalUtils.SavGolayFilter((TVec) firstPointFilteredVelocity, (TMtx) filterMatrix);
+                    SignalUtils.SavGolayImpulse(filterMatrix, startMatrix, 201, 2, null);
+                    SignalUtils.SavGolayFilter(firstPointFilteredVelocity, filterMatrix);
 
-                    SignalUtils.SavGolayImpulse((TMtx) filterMatrix, (TMtx) startMatrix, 101, 1, (TVec) null);
-                    SignalUtils.SavGolayFilter((TVec) firstPointFilteredVelocity, (TMtx) filterMatrix);
+                    SignalUtils.SavGolayImpulse(filterMatrix, startMatrix, 101, 1, null);
+                    SignalUtils.SavGolayFilter(firstPointFilteredVelocity, filterMatrix);
 
                     VelocityFilteredAry = new float[endIndex];
 
@@ -246,8 +246,8 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                     (Vector) GenericCalc.ExtendAndMirror(firstPointAccelerationAry,
                         extensionPointsDynaVelocity);
 
-                SignalUtils.SavGolayImpulse((TMtx) filterMatrix, (TMtx) startMatrix, 101, 1, (TVec) null);
-                SignalUtils.SavGolayFilter((TVec) firstPointFilteredVelocity, (TMtx) filterMatrix);
+                SignalUtils.SavGolayImpulse(filterMatrix, startMatrix, 101, 1, null);
+                SignalUtils.SavGolayFilter(firstPointFilteredVelocity, filterMatrix);
 
                 // Copies back every sample except the last, which keeps the repeated unsmoothed
                 // value set above.
@@ -290,8 +290,8 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 firstPointFilteredVelocity = (Vector) GenericCalc.ExtendAndMirror(TotalPowerPrKgBwAry,
                     extensionPointsDynaVelocity);
 
-                SignalUtils.SavGolayImpulse((TMtx) filterMatrix, (TMtx) startMatrix, 201, 2, (TVec) null);
-                SignalUtils.SavGolayFilter((TVec) firstPointFilteredVelocity, (TMtx) filterMatrix);
+                SignalUtils.SavGolayImpulse(filterMatrix, startMatrix, 201, 2, null);
+                SignalUtils.SavGolayFilter(firstPointFilteredVelocity, filterMatrix);
 
                 for (int i = 0; i < (endIndex - 1); i++)
                 {

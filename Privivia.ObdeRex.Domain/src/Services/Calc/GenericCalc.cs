@@ -64,7 +64,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc {
                 fftResult.FFT(yVector, true);
                 // Duration uses the padded count, so the frequency step 1 / totalSeconds matches
                 // the bin spacing of the transform.
-                double totalSeconds = (double)yVector.Length / (double)sampleFrequency;
+                double totalSeconds = yVector.Length / (double)sampleFrequency;
                 int n = 0;
                 for (int i = 0; i < yIn.Count; i = i + 2) {
                     // Each pair combines the real and imaginary parts of bin n; their magnitude
@@ -387,14 +387,14 @@ namespace Privivia.ObdeRex.Domain.Services.Calc {
                 if (!secondMethod) {
                     // Scales the sample count by the rate ratio: 100 samples taken from 100 Hz to
                     // 1000 Hz give n = 1000.
-                    n = (int)((float)x.Length / (float)currentSampleRate * newSampleRate);
+                    n = (int)(x.Length / (float)currentSampleRate * newSampleRate);
                 }
                 else {
                     // The second method derives n from the x span and a whole-number period of
                     // 1000 / newSampleRate: a span of 995 at 200 gives period 5 and n = 200.
                     // Integer division means 300 gives period 3, not 3.33.
                     var time = x[^1] - x[0];
-                    var period = (int)1000 / (newSampleRate);
+                    var period = 1000 / (newSampleRate);
                     n = (int)(time / period) + 1;
                 }
                 var newSampleX = new float[n];

@@ -191,7 +191,7 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
                 // sample, emits the final run.
                 if (i >= prtlBreakPoint || (i == N && cnt > 0))
                 {
-                    var avg = sum / (double) cnt;
+                    var avg = sum / cnt;
 
                     var x = System.Convert.ToDouble(100.0f - percentage + stepSize);
                     ImpactProfile.Add(new Point(x, avg));

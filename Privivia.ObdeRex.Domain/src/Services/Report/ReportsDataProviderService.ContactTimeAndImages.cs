@@ -168,7 +168,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                     var testRes = resultsList.Any(t => t.PrimaryResult)
                         ? resultsList.First(t => t.PrimaryResult)
                         : resultsList.First();
-                    result = CreateNewChartImage((int)testRes.MinAngle, (int)testRes.MaxAngle);
+                    result = CreateNewChartImage(testRes.MinAngle, testRes.MaxAngle);
                 }
                 else if (resultsList.Any(t => t.PrimaryResult))
                 {
@@ -177,7 +177,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                     if (resultsList.Any(t => !t.PrimaryResult))
                     {
                         var testRes = resultsList.First(t => !t.PrimaryResult);
-                        result = CreateNewChartImage((int)testRes.MinAngle, (int)testRes.MaxAngle);
+                        result = CreateNewChartImage(testRes.MinAngle, testRes.MaxAngle);
                     }
                 }
             }

@@ -253,7 +253,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             // rows.
             foreach (var x in testResults)
             {
-                container.Add(new JumpTestResultDataContainer(x as ITestResult));
+                container.Add(new JumpTestResultDataContainer(x));
             }
 
             // Split a single two-sided result into left, right and imbalance rows.

@@ -265,7 +265,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
             switch (message.Action)
             {
                 case MessageActions.EnrollAbility:
-                    var enabled = (bool)((object[])message.Parameters)[0];
+                    var enabled = (bool)message.Parameters[0];
                     this._enrollEnabled = enabled;
                     break;
                 case MessageActions.ClearQueue:

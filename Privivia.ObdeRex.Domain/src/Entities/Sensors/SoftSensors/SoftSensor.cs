@@ -108,7 +108,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
         }
 
         public SoftSensor(IEnumerable<ISensor> sensors, ICombinedUnitType unitType)
-            : base((IUnit)null, 0)
+            : base(null, 0)
         {
             _unitType = unitType;
             DataActiveSensors = new ObConDictionary<Guid, ISensor>();
