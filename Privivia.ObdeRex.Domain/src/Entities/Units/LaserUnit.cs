@@ -10,6 +10,7 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 using System.Collections.Generic;
 
@@ -56,7 +57,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 // Runs on every set, before the change check. The first assignment on a unit with
                 // mainboard id 41 marks the card present and turns DefaultRecording on. Later sets
                 // skip this because _hasSdCard stays true.
-                if ((UnitType?.MainboardId == 41) && (!_hasSdCard))
+                if ((UnitType?.MainboardId == Constants.MB_LDU02_24) && (!_hasSdCard))
                 {
                     _hasSdCard = true;
                     NotifyOnPropertyChanged("HasSdCard");

@@ -539,7 +539,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             Int32 minVersion = 0;
             // The only Winc version that matches, in the six-digit major, minor, build form built
             // below.
-            Int32 currentWincVersion = 190601;
+            Int32 currentWincVersion = Constants.WINC_VERSION;
             bool includeWinc = false;
 
             // Bootloader instances always need an update, even for versions below 100, because
@@ -733,7 +733,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // 197 or 203 gives false. For board 48 (minimum 208), only version 207 gives true.
             if (needUpdate)
             {
-                if ((mainboardId == 49 || mainboardId == 48)
+                if ((mainboardId == Constants.MB_TPC02_24_L || mainboardId == Constants.MB_TPC02_24_WOL)
                                 && firmwareVersion < 207) needUpdate = false;
             }
 
@@ -1180,7 +1180,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
                     // Mainboard 41 keeps the timestamp from its start acknowledgement; its stop
                     // value is only logged.
-                    if (UnitType.MainboardId != 41)
+                    if (UnitType.MainboardId != Constants.MB_LDU02_24)
                     {
                         FirstBlockTimestamp = timestamp;
                         IoC.Get<ILogger>().Info($"----------> FirstBlockTimestamp on STOP for {UnitType.Name}/{Name} is {timestamp}");
@@ -1417,7 +1417,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 
                 targetUnit.RfStatus = rfStatus;
 
-                if (targetUnit.UnitType.MainboardId == 40 && targetUnit is not Basic) // M75-1540-000E may not report over/under battery
+                if (targetUnit.UnitType.MainboardId == Constants.MB_LDU02_89 && targetUnit is not Basic) // M75-1540-000E may not report over/under battery
                 {
                     targetUnit.Battery = battery;     // battery warning
                     if (targetUnit.Battery < (float) 3.5)
@@ -1588,7 +1588,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             data[0] = 0;
             data[1] = highestAddress;
 
-            Send(6, data);
+            Send((int)Command.Address, data);
             Address = highestAddress;
         }
 
