@@ -8,9 +8,9 @@ using FluentNHibernate.Mapping;
 
 namespace Privivia.ObdeRex.Domain.Mappings.Tests
 {
-    public class GatePhasesTestMap : SubclassMap<GaitPhasesTest>
+    public class GaitPhasesTestMap : SubclassMap<GaitPhasesTest>
     {
-        public GatePhasesTestMap()
+        public GaitPhasesTestMap()
         {
             Not.LazyLoad();
 
