@@ -13,6 +13,7 @@ using System.Windows.Data;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 
 namespace Privivia.ObdeRex.Domain.Entities.Converters
@@ -318,7 +319,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             // Convert, this uses only the user setting and ignores ownsom and customunits.
             if (_settings.SystemOfMeasurement == SystemOfMeasurement.Yards)
             {
-                newValue *= 0.9144f;
+                newValue *= Constants.YardsToMeters;
                 return newValue;
             }
             return newValue;
@@ -361,20 +362,20 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 switch (_customType)
                 {
                     case "yards":
-                        newValue *= 1.0936f;
+                        newValue *= Constants.MetersToYards;
                         break;
                     case "meters":
                         // customunits*meters treats the input as yards and scales it to metres, so
                         // 10 becomes 9.144.
-                        newValue *= 0.9144f;
+                        newValue *= Constants.YardsToMeters;
                         break;
                     default:
-                        newValue *= 1.0936f;
+                        newValue *= Constants.MetersToYards;
                         break;
                 }
             }
             else if (currentSom == SystemOfMeasurement.Yards)
-                newValue *= 1.0936f;
+                newValue *= Constants.MetersToYards;
 
             // abs is applied after conversion, so the unit scaling never sees a sign change.
             if (_abs)

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Windows.Data;
 using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Shared;
 
 namespace Privivia.ObdeRex.Domain.Entities.Converters
@@ -49,7 +50,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 }
 
                 // 10 m becomes 10.936 yd after rounding to four decimals.
-                var imperial = (float)Math.Round(oldValue * 1.0936f, 4);
+                var imperial = (float)Math.Round(oldValue * Constants.MetersToYards, 4);
                 return _settings.SystemOfMeasurement == SystemOfMeasurement.Yards ? imperial : oldValue;
             }
 
@@ -80,7 +81,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 // The two factors are not exact inverses: 10.936 yd gives 9.9999, so a round trip
                 // from 10 m returns 9.9999.
                 return _settings.SystemOfMeasurement == SystemOfMeasurement.Yards 
-                    ? (float)Math.Round(oldValue*0.9144f, 4)
+                    ? (float)Math.Round(oldValue*Constants.YardsToMeters, 4)
                     : oldValue;
             }
             return 0f;

@@ -5,6 +5,7 @@
  */
 using System;
 using System.Diagnostics.CodeAnalysis;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 
 namespace Privivia.ObdeRex.Domain.Entities.Converters
 {
@@ -21,8 +22,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 case Tuple<float, float> tuple:
                     // A tuple of (5, 10) gives 152.4 + 25.4 = 177.8 cm, which is then rounded to
                     // one decimal on return.
-                    feet = tuple.Item1 * 30.48f;
-                    inches = tuple.Item2 * 2.54f;
+                    feet = tuple.Item1 * Constants.FeetToCentimeters;
+                    inches = tuple.Item2 * Constants.InchesToCentimeters;
                     break;
 
                 default:
@@ -46,8 +47,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 // Feet are floored from cm / 30.48 and the remainder is rounded to one
                 // decimal of inches from cm / 2.54. For 180 cm: 5.906 floors to 5 ft, and
                 // 70.866 − 60 gives 10.9 in.
-                feet = (float)Math.Floor(cm / 30.48f);
-                inches = (float)Math.Round((cm / 2.54f) - (feet * 12), 1);
+                feet = (float)Math.Floor(cm / Constants.FeetToCentimeters);
+                inches = (float)Math.Round((cm / Constants.InchesToCentimeters) - (feet * 12), 1);
             }
             return new Tuple<float, float>(feet, inches);
         }

@@ -17,6 +17,7 @@ using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Services.Calc;
 
@@ -245,7 +246,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors {
                         // The gyro values are converted from degrees to radians for the filter.
                         // The angles the filter returns are converted back to degrees with
                         // 57.29577958.
-                        orientation.UpdateIMU(gx * 0.0174532925, gy * 0.0174532925, gz * 0.0174532925, ax, ay, az);
+                        orientation.UpdateIMU(gx * Constants.Deg2Rad, gy * Constants.Deg2Rad, gz * Constants.Deg2Rad, ax, ay, az);
                     }
 
                     temp[10] = (float)(orientation.tiltX * 57.29577958);

@@ -12,6 +12,7 @@ using Convert = System.Convert;
 using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Properties;
@@ -103,9 +104,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                     _accZ = BitConverter.ToInt16(data, 9);
                     // Each raw axis is divided by 5000 and scaled by standard gravity, so a raw
                     // 5000 becomes 9.80665; the total then has the calibrated offset subtracted.
-                    float gAccX = _accX*9.80665f/5000;
-                    float gAccY = _accY*9.80665f/5000;
-                    float gAccZ = _accZ*9.80665f/5000;
+                    float gAccX = _accX*Constants.GRAVITY/5000;
+                    float gAccY = _accY*Constants.GRAVITY/5000;
+                    float gAccZ = _accZ*Constants.GRAVITY/5000;
                     double totalAcc = Math.Sqrt((gAccX*gAccX) + (gAccY*gAccY) + (gAccZ*gAccZ))-_accOffset;
 
                     //calibration
@@ -234,11 +235,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
                     first = false;
                 }
                 else
-                    imuOrientation.UpdateIMU((rotX * 0.0174532925), (rotY * 0.0174532925), (rotZ * 0.0174532925), accX, accY, accZ);
+                    imuOrientation.UpdateIMU((rotX * Constants.Deg2Rad), (rotY * Constants.Deg2Rad), (rotZ * Constants.Deg2Rad), accX, accY, accZ);
 
-                value[9] = (float)(imuOrientation.tiltX * 57.2957795800000);
-                value[10] = (float)(imuOrientation.tiltY * 57.2957795800000);
-                value[11] = (float)(imuOrientation.tiltZ * 57.2957795800000);
+                value[9] = (float)(imuOrientation.tiltX * Constants.Rad2Deg);
+                value[10] = (float)(imuOrientation.tiltY * Constants.Rad2Deg);
+                value[11] = (float)(imuOrientation.tiltZ * Constants.Rad2Deg);
 
                 collection[t.Key] = value;
             }

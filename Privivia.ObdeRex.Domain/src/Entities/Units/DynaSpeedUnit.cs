@@ -14,6 +14,7 @@ using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 using System;
@@ -797,7 +798,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 								var tempDispVal = BitConverter.GetBytes((float)data[index]);
 								// The second value of each pair is scaled by standard gravity,
 								// 9.80665.
-								var tempGravity = BitConverter.GetBytes(((float)data[index + 1] * 9.80665f));
+								var tempGravity = BitConverter.GetBytes(((float)data[index + 1] * Constants.GRAVITY));
 								samples.AddRange(tempDispVal);
 								samples.AddRange(tempGravity);
 							}

@@ -19,6 +19,7 @@ using Privivia.ObdeRex.Domain.Entities.Converters;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Template;
@@ -284,7 +285,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
                     IntervalDistance = (float) _distConverter.Convert(data[3], null, null, null),
                     DynaVelocity = (double) _velConverter.Convert(data[1], null, null, null),
                     DynaSmoothedVelocity = (double) _velConverter.Convert(data[8], null, null, null),
-                    Resistance = (float)data[4] / 9.80665f
+                    Resistance = (float)data[4] / Constants.GRAVITY
                 }));
             }
 
@@ -452,7 +453,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
                     IntervalDistance = (float)_distConverter.Convert(data[3], null, null, null),
                     DynaVelocity = (double)_velConverter.Convert(data[1], null, null, null),
                     DynaSmoothedVelocity = (double)_velConverter.Convert(data[8], null, null, null),
-                    Resistance = (float)data[4] / 9.80665f
+                    Resistance = (float)data[4] / Constants.GRAVITY
                 }));
             }
 
@@ -565,7 +566,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Reports.DataEntities
                 velocityDataList.AddRange(velData.Select(data => new SpeedTestDataContainer
                 {
                     IntervalDistance = (float) _distConverter.Convert(data[3], null, null, null),
-                    Resistance = (float)data[4]/9.80665f
+                    Resistance = (float)data[4]/Constants.GRAVITY
                 }));
             }
 

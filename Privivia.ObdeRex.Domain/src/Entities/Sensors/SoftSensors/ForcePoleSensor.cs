@@ -16,6 +16,7 @@ using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Sensors;
 using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Domain.Services.Calc;
@@ -282,7 +283,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
                 var fz = (float)entry.Value.FcwData[1];
                 // The tilt in degrees is converted to radians (0.0174532925 is π/180) before
                 // Math.Cos. Example: fz 100 with a tilt of 60° gives fh 50.
-                var fh = (float)Math.Cos((float)entry.Value.ImuData[11] * 0.0174532925) * fz;
+                var fh = (float)Math.Cos((float)entry.Value.ImuData[11] * Constants.Deg2Rad) * fz;
                 // When fz is 0, fh is also 0, so the guarded division yields 0 instead of the NaN
                 // that 0/0 would produce.
                 var fhToMBalance = fz == 0 ? fh / 0.000001f : fh / fz;
@@ -331,13 +332,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors
             {
                 // Gyro rates are converted from degrees to radians per unit time before being
                 // passed to the filter.
-                _imuFilter.UpdateIMU(gx * 0.0174532925, gy * 0.0174532925, gz * 0.0174532925, ax, ay, az);
+                _imuFilter.UpdateIMU(gx * Constants.Deg2Rad, gy * Constants.Deg2Rad, gz * Constants.Deg2Rad, ax, ay, az);
             }
 
             // 57.29577958 is 180/π; it turns the filter's radian tilts back into degrees.
-            newImuData[10] = (float)(_imuFilter.tiltX * 57.29577958);
-            newImuData[11] = (float)(_imuFilter.tiltY * 57.29577958);
-            newImuData[12] = (float)(_imuFilter.tiltZ * 57.29577958);
+            newImuData[10] = (float)(_imuFilter.tiltX * Constants.Rad2Deg);
+            newImuData[11] = (float)(_imuFilter.tiltY * Constants.Rad2Deg);
+            newImuData[12] = (float)(_imuFilter.tiltZ * Constants.Rad2Deg);
             newImuData[13] = _imuFilter.VerticalAcc;
             // Magnitude of the acceleration vector; example: (0, 0, 1) gives 1.
             newImuData[14] = (float)Math.Sqrt(ax * ax + ay * ay + az * az);
