@@ -14,6 +14,7 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Sensors.SoftSensors;
 using Privivia.ObdeRex.Domain.Entities.Enums;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Common;
 using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
@@ -186,7 +187,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         public virtual List<byte> SensorsDataAvailable {
             get {
                 var available = new List<byte>();
-                if (CombinedUnitTypeId == 3)
+                if (CombinedUnitTypeId == Constants.ForcePoleSensor)
                     available = new List<byte> { 14 };
                 return available;
             }
@@ -225,15 +226,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 return;
 
             switch (CombinedUnitType.CombinedUnitTypeId) {
-                case 1:
+                case Constants.DualForceSensor:
                     var dualForceSensor = new DualForceSensor(null, CombinedUnitType);
                     PreferredSensor = dualForceSensor;
                     return;
-                case 2:
+                case Constants.DualForcePlate:
                     var dualForcePlateSensor = new DualForcePlateSensor(null, CombinedUnitType);
                     PreferredSensor = dualForcePlateSensor;
                     return;
-                case 3:
+                case Constants.ForcePoleSensor:
                     var forcePoleSensor = new ForcePoleSensor(null, CombinedUnitType);
                     PreferredSensor = forcePoleSensor;
                     return;

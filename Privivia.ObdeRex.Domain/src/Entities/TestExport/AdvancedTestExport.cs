@@ -427,7 +427,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                                 dataDescription = dataDescription + " " + sideDescription;
                                 // Combined unit type 3 also marks column 1 with F and column 2
                                 // with fF.
-                                if (exportDataSet.TemplateSensor.CombinedUnitTypeId == 3)
+                                if (exportDataSet.TemplateSensor.CombinedUnitTypeId == Constants.ForcePoleSensor)
                                 {
                                     if (i == 1)
                                     {

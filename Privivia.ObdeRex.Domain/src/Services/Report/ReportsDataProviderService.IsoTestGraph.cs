@@ -486,10 +486,10 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 							{
 								switch (mTest.CombinedTemplateUnit.CombinedUnitTypeId)
 								{
-									case 1:
+									case Constants.DualForceSensor:
 										posInd = 1;
 										break;
-									case 2:
+									case Constants.DualForcePlate:
 										posInd = 2;
 										break;
 								}
@@ -524,7 +524,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 
 							switch (mTest.CombinedTemplateUnit.CombinedUnitTypeId)
 							{
-								case 1:
+								case Constants.DualForceSensor:
 									switch (side)
 									{
 										case TestSide.Both:
@@ -567,7 +567,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
 									}
 
 									break;
-								case 2:
+								case Constants.DualForcePlate:
 									switch (side)
 									{
 										case TestSide.Both:

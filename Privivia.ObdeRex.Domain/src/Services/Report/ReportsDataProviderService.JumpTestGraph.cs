@@ -254,7 +254,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                         if (mx)
                         {
                             
-                            if (mtd.CombinedTemplateUnit.CombinedUnitTypeId == 2)
+                            if (mtd.CombinedTemplateUnit.CombinedUnitTypeId == Constants.DualForcePlate)
                             {
                                 arrayIndex = 2;
                             }
@@ -291,7 +291,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
                         // For wide rows with CombinedUnitTypeId 2, Both reads column 4, Left
                         // column 5 and Right column 6 unless the data structure gives a column;
                         // with any other type id arrayIndex stays 0.
-                        if (mtd.CombinedTemplateUnit.CombinedUnitTypeId == 2)
+                        if (mtd.CombinedTemplateUnit.CombinedUnitTypeId == Constants.DualForcePlate)
                         {
                             switch (t)
                             {

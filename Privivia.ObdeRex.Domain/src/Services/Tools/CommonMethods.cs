@@ -606,17 +606,17 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
                     // variables the ForcePoleSensor step searches for.
                     switch (combinedData.CombinedTemplateUnit.CombinedUnitType.CombinedUnitTypeId)
                     {
-                        case 1: // Linear force sensor + loadcell
+                        case Constants.DualForceSensor: // Linear force sensor + loadcell
                             emptyRawDataPanel.Header = emptyRawDataPanel.Header + " (N)";
                             emptyRawDataPanel.Variable = Variable.Force;
                             foundPanel = true;
                             break;
-                        case 2: // loadcell + loadcell
+                        case Constants.DualForcePlate: // loadcell + loadcell
                             emptyRawDataPanel.Header = emptyRawDataPanel.Header + " (N)";
                             emptyRawDataPanel.Variable = Variable.Force;
                             foundPanel = true;
                             break;
-                        case 3: // forceplate fwd and fwd/fcw
+                        case Constants.ForcePoleSensor: // forceplate fwd and fwd/fcw
                             emptyRawDataPanel.Header = emptyRawDataPanel.Header + " fF(N)";
                             emptyRawDataPanel.Variable = Variable.Force;
 
