@@ -405,8 +405,8 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                             }
                             if (!kneeSide.IsNullOrEmpty())
                             {
-                                new LocExtension(kneeSide).ResolveLocalizedValue(out string ksd);
-                                dataDescription = dataDescription + " " + ksd;
+                                new LocExtension(kneeSide).ResolveLocalizedValue(out string kneeSideDescription);
+                                dataDescription = dataDescription + " " + kneeSideDescription;
                             }
                         }
                         else if (exportDataSet.SingleUnit && exportDataSet.TemplateSensor.ThePartOfCombinedUnit)
