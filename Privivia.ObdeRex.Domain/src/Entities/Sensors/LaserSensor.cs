@@ -25,6 +25,7 @@ using Privivia.ObdeRex.Domain.Interfaces.Units;
 using Privivia.ObdeRex.Domain.Services.Calc;
 using Privivia.ObdeRex.Domain.Services.Tools;
 using Privivia.ObdeRex.Domain.Entities.Common;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 namespace Privivia.ObdeRex.Domain.Entities.Sensors
 {
 
@@ -276,7 +277,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
 
             }
             else
-                Unit.Send(60, new byte[] { 0x02, 0x01 });
+                Unit.Send(Constants.CMD_SND_COMMAND, new byte[] { 0x02, 0x01 });
         }
 
         /// <summary>
@@ -300,7 +301,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
 
             }
             else
-            Unit.Send(60, new byte[] { 0x02, 0x00 });
+            Unit.Send(Constants.CMD_SND_COMMAND, new byte[] { 0x02, 0x00 });
         }
 
         /// <summary>
@@ -327,7 +328,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             }
             else if (Unit.Status.HasFlag(UnitStatus.Online))
             {
-                Unit.Send(60, new byte[] { 0x04, 0x00 });
+                Unit.Send(Constants.CMD_SND_COMMAND, new byte[] { 0x04, 0x00 });
             }
 
         }
@@ -355,7 +356,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             }
             else if (Unit.Status.HasFlag(UnitStatus.Online))
             {               
-                Unit.Send(60, new byte[] { 0x04, 0x01 });
+                Unit.Send(Constants.CMD_SND_COMMAND, new byte[] { 0x04, 0x01 });
             }
 
         }
@@ -366,7 +367,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
         public void SendData()
         {
             if (!Unit.IsWireless)
-                Unit.Send(60, new byte[] { 0x01, 0x01 });
+                Unit.Send(Constants.CMD_SND_COMMAND, new byte[] { 0x01, 0x01 });
         }
 
         /// <summary>

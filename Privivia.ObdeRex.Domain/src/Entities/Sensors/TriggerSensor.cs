@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Events.EventArgs;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using static Privivia.ObdeRex.Domain.Entities.Shared.CommonStructures;
 using Privivia.ObdeRex.Domain.Entities.System.Collections.Generic;
 using Privivia.ObdeRex.Domain.Entities.Units;
@@ -135,12 +136,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             // command is sent.
             if (mode != PulseMode.No)
             {
-                Unit.Send(0x3C, cmdData);
+                Unit.Send(Constants.CMD_SND_COMMAND, cmdData);
             }
             cmdData[0] = (byte)mode;
             Array.Copy(BitConverter.GetBytes(frequency), 0, cmdData, 2, 4);
             Array.Copy(BitConverter.GetBytes(duration), 0, cmdData, 6, 4);
-            Unit.Send(0x3C, cmdData);
+            Unit.Send(Constants.CMD_SND_COMMAND, cmdData);
         }
 
         /// <summary>
@@ -154,12 +155,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Sensors
             cmdData[1] = (byte)PulseLevel;
             if (PulseMode != PulseMode.No)
             {
-                Unit.Send(0x3C, cmdData);
+                Unit.Send(Constants.CMD_SND_COMMAND, cmdData);
             }
             cmdData[0] = (byte)PulseMode;
             Array.Copy(BitConverter.GetBytes(Frequency), 0, cmdData, 2, 4);
             Array.Copy(BitConverter.GetBytes(Duration), 0, cmdData, 6, 4);
-            Unit.Send(0x3C, cmdData);
+            Unit.Send(Constants.CMD_SND_COMMAND, cmdData);
         }
 
         /// <summary>

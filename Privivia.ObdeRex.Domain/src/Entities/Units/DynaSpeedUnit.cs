@@ -1291,7 +1291,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					&& u.Value is Basic)
 				.Value;
 
-			dynaSpeedUnit?.Send(0x1a, new byte[] { (byte)productionBlockIdentifier });
+			dynaSpeedUnit?.Send(Constants.CMD_REQ_PROD_DATA, new byte[] { (byte)productionBlockIdentifier });
 		}
 	}
 }

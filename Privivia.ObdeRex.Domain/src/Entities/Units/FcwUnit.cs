@@ -203,7 +203,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // The calibration state is set before Send, so the unit object is already awaiting an
             // acknowledgement when the payload goes out.
             StartStopCalibration(Calibrating.AwaitingAckForSentCalData);
-            Send(7, d);
+            Send((int)Command.SetRecording, d);
             return true;
         }
 
@@ -211,7 +211,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         {
             var d = new byte[18]; // Calibration data
             d[13] = 10; //This is a reset of the factory default values.
-            Send(56, d);
+            Send((int)Command.Calibrate, d);
         }
 
         /// <summary>

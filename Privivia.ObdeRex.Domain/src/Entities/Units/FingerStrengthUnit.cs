@@ -197,7 +197,7 @@ public class FingerStrengthUnit : Ml6
         // Cleared before Send, so the wait below ends only on a confirmation that arrives after
         // this send.
         Calibrated = false;
-        Send(56, cal);
+        Send((int)Command.Calibrate, cal);
 
         Caliburn.Micro.IoC.Get<Castle.Core.Logging.ILogger>().InfoFormat("FSB calibration data sent!");
         await Task.Run(async () =>

@@ -132,7 +132,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 var gain = BitConverter.GetBytes(gains[i]);
                 // The packet is four zero bytes, 0x05, 40, the index i, the 2-byte offset and the
                 // 4-byte gain, 13 bytes in all.
-                Send(0x7, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x05, 40, (byte)i, offset[0], offset[1], gain[0], gain[1], gain[2], gain[3]});
+                Send((int)Command.SetRecording, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x05, 40, (byte)i, offset[0], offset[1], gain[0], gain[1], gain[2], gain[3]});
                 
                 // Pause briefly to ensure calibration setting gets by CAN bus.
                 Thread.Sleep(250);
@@ -156,7 +156,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 Array.Copy(BitConverter.GetBytes(offsets[i]), 0, data, offsetIndex, 2);
                 offsetIndex += 2;
             }
-            Send(0x7, data);
+            Send((int)Command.SetRecording, data);
 
             // Pause briefly to ensure calibration setting gets by CAN bus.
             Thread.Sleep(250);
@@ -179,7 +179,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 offsetIndex += 2;
             }
             StartStopCalibration(Calibrating.AwaitingAckForSentCalData);
-            Send(0x7, data);
+            Send((int)Command.SetRecording, data);
             // Pause briefly to ensure calibration setting gets by CAN bus.
             Thread.Sleep(250);
         }

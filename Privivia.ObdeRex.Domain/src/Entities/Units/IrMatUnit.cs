@@ -10,6 +10,7 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Messages;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
 {
@@ -111,7 +112,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         public void RequestProductionData(ProductionBlockIdentifier identifier)
         {
             // Command 0x1a carries only the identifier byte.
-            Send(0x1a, new byte[] { (byte)identifier });
+            Send(Constants.CMD_REQ_PROD_DATA, new byte[] { (byte)identifier });
         }
 
         public void SendProductionData(ProductionBlockIdentifier productionBlockIdentifier, byte[] productionBlockData)
@@ -122,7 +123,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             data[0] = (byte)productionBlockIdentifier;
 
             Buffer.BlockCopy(productionBlockData, 0, data, 1, productionBlockData.Length);
-            Send(0x19, data);
+            Send(Constants.CMD_SND_PROD_DATA, data);
         }
     }
 }

@@ -134,15 +134,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             if (IsWireless)
             {
                 //Ack
-                Send(7, new byte[] { 0, 0, 0x32, 5, 5, 0, 0 });
+                Send((int)Command.SetRecording, new byte[] { 0, 0, 0x32, 5, 5, 0, 0 });
                 RequestData(TransmitMode.AutoSend, WirelessMode.Start, DefaultTransferRate, Recording.Off);
             }
             else
             {
                 byte[] d = { 2, 0 };
-                Send(0x3C, d);
+                Send(Constants.CMD_SND_COMMAND, d);
                 d = new byte[] { 1, 1 };
-                Send(0x3C, d);
+                Send(Constants.CMD_SND_COMMAND, d);
             }
             SkipRecording = false;
             return true;
@@ -161,15 +161,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             if (IsWireless)
             {
                 //Ack
-                Send(7, new byte[] { 0, 0, 0x32, 5, 5, 0, 0 });
+                Send((int)Command.SetRecording, new byte[] { 0, 0, 0x32, 5, 5, 0, 0 });
                 RequestData(TransmitMode.AutoSend, WirelessMode.Start, DefaultTransferRate, Recording.Off);
             }
             else
             {
                 byte[] d = { 2, 0 };
-                Send(0x3C, d);
+                Send(Constants.CMD_SND_COMMAND, d);
                 d = new byte[] { 1, 1 };
-                Send(0x3C, d);
+                Send(Constants.CMD_SND_COMMAND, d);
             }
             SkipRecording = false;
             return true;
@@ -239,7 +239,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     if (!IsWireless)
                     {
                         byte[] d = { 1, 1 };
-                        Send(0x3C, d);
+                        Send(Constants.CMD_SND_COMMAND, d);
                     }
                     break;
                 case TransmitMode.Stop:
@@ -248,7 +248,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     if (!IsWireless)
                     {
                         byte[] d = { 1, 0 };
-                        Send(0x3C, d);
+                        Send(Constants.CMD_SND_COMMAND, d);
                     }
                     base.RequestData(transmitMode,
                                     wirelessMode,

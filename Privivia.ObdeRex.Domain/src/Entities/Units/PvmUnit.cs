@@ -38,7 +38,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 this.SetPoint = value;
                 if (this.Motor) // If motor was on while in menu, adjust speed.
                 {
-                    this.Send(7, new byte[] { 0, 0, 0, 0, 5, 2, value });
+                    this.Send((int)Command.SetRecording, new byte[] { 0, 0, 0, 0, 5, 2, value });
                 }
             }
         }
@@ -79,17 +79,17 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         {
             // Sends stop when Motor is true and start at the stored speed otherwise. The Motor
             // flag itself is not changed here.
-            Send(7, this.Motor ? new byte[] { 0, 0, 0, 0, 5, 0 } : new byte[] { 0, 0, 0, 0, 5, 2, this._motorSpeed });
+            Send((int)Command.SetRecording, this.Motor ? new byte[] { 0, 0, 0, 0, 5, 0 } : new byte[] { 0, 0, 0, 0, 5, 2, this._motorSpeed });
         }
 
         public void StopMotor()
         {
-            Send(7, new byte[] { 0, 0, 0, 0, 5, 0 });
+            Send((int)Command.SetRecording, new byte[] { 0, 0, 0, 0, 5, 0 });
         }
 
         public void SetDampingRef(byte offset)
         {
-            Send(7, new byte[] { 0, 0, 0, 0, 5, 10, offset });
+            Send((int)Command.SetRecording, new byte[] { 0, 0, 0, 0, 5, 10, offset });
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             // Offset and gain follow the axis byte as two bytes each, in the machine's byte order.
             var gainArr = BitConverter.GetBytes(gain);
             var offsetArr = BitConverter.GetBytes(offset);
-            Send(7,
+            Send((int)Command.SetRecording,
                  new[] { (byte)0, (byte)0, (byte)0, (byte)0, (byte)5, (byte)40, (byte)axis, offsetArr[0], offsetArr[1], gainArr[0], gainArr[1] });
         }
 
@@ -111,13 +111,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// </summary>
         public void GetRawData()
         {
-            Send(7, new byte[] { 0, 0, 0, 0, 5, 30 });
+            Send((int)Command.SetRecording, new byte[] { 0, 0, 0, 0, 5, 30 });
         }
 
         public void Sweep(byte startFreq, byte stopFreq, int sweepTime)
         {
             // sweepTime is cut to its low byte, so 300 is sent as 44.
-            Send(7, new byte[] { 0, 0, 0, 0, 5, 4, 0, startFreq, stopFreq, (byte)sweepTime });
+            Send((int)Command.SetRecording, new byte[] { 0, 0, 0, 0, 5, 4, 0, startFreq, stopFreq, (byte)sweepTime });
         }
 
         [NotNull]
@@ -127,7 +127,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             FindOrAdd(this, "Calibration", true);
             // Blocks the calling thread for 500 ms between registration and the stop command.
             global::System.Threading.Thread.Sleep(500);
-            this.Send(7, new byte[] { 0, 0, 0, 0, 5, 0 });
+            this.Send((int)Command.SetRecording, new byte[] { 0, 0, 0, 0, 5, 0 });
             return result;
         }
 
@@ -165,7 +165,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 Array.Copy(h1, 0, buffer, store, 2);
                 store += 2;
             }
-            this.Send(7, buffer);
+            this.Send((int)Command.SetRecording, buffer);
         }
 
         public bool CalibrateForce(short[] offsets, float[] gains, bool dm)
@@ -194,7 +194,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 }
                 Array.Copy(BitConverter.GetBytes(h1Offset), 0, buffer, index, 2);
                 Array.Copy(BitConverter.GetBytes(h1), 0, buffer, index + 2, 4);
-                this.Send(7, buffer);
+                this.Send((int)Command.SetRecording, buffer);
                 global::System.Threading.Thread.Sleep(250);
             }
             return true; 

@@ -163,7 +163,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             data[15] = 0x00;
 
             // The payload goes out under command 7.
-            Send(7, data);
+            Send((int)Command.SetRecording, data);
         }
 
         public static void Calculate(ref float width, ref float amplitude, ref float level, string changed, string fix)

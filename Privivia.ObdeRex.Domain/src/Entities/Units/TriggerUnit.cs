@@ -91,7 +91,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 Sequence = (byte) ++Sequence
             };
 
-            var block = new DataBlock(7)
+            var block = new DataBlock((int)Command.SetRecording)
             {
                 Data = data,
                 Channel = Channel,
