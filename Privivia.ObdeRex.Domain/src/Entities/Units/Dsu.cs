@@ -10,6 +10,7 @@ using System;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 
 namespace Privivia.ObdeRex.Domain.Entities.Units
@@ -95,7 +96,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         {
             switch (command)
             {
-                case 0x88:
+                case Constants.CMD_REP_DSUSTATUS:
                     return SetStatus(data!, StatusTypes.General);
 
                 default:
@@ -169,7 +170,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             {
                 switch (dataElement2)
                 {
-                    case 0x08:
+                    case (int)Command.Align:
                         IsSynced = true;
                         break;
 

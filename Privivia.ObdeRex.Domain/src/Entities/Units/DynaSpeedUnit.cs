@@ -487,7 +487,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					{
 						// Allows the next pull-in write and raises SetupOk, which a pending table
 						// handler treats as an outcome.
-						case 0x3A:
+						case Constants.CMD_SND_SETUP:
 							if (!_canUpdatePullIn)
 							{
 								_canUpdatePullIn = true;
@@ -498,7 +498,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 							break;
 						// Stopping the timer and marking the acknowledgement keeps
 						// TimeoutTimerOnElapsed from raising ResendCommand.
-						case 0x3C:
+						case Constants.CMD_SND_COMMAND:
 							_timeoutTimer.Stop();
 							CommandAcknowledged = true;
 							break;
@@ -507,7 +507,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					}
 					break;
 				case Common.Acknowledge.PageFault_DataBlockFault:
-					if (command == 0x3C)
+					if (command == Constants.CMD_SND_COMMAND)
 					{
 						// A 0x3C page fault asks for a resend at once instead of waiting for the
 						// timeout.
@@ -530,7 +530,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 				case Common.Acknowledge.ValueOutOfRange:
 					// A 0x3A rejection raises SetupFailed, which ends a pending table upload as
 					// failed.
-					if (command == 0x3A)
+					if (command == Constants.CMD_SND_SETUP)
 					{//0x3A by unsufficient data
 						_lastOutcome = nameof(SetupFailed); NotifyOnPropertyChanged(nameof(SetupFailed));
 					}
@@ -544,7 +544,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 					break;
 				case Common.Acknowledge.FunctionNotAvailable:
 					// Same as the out-of-range case: a 0x3A rejection ends the upload as failed.
-					if (command == 0x3A)
+					if (command == Constants.CMD_SND_SETUP)
 					{
 						_lastOutcome = nameof(SetupFailed); NotifyOnPropertyChanged(nameof(SetupFailed));
 					}

@@ -12,6 +12,7 @@ using System.Threading;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Net.MlNet;
 using Privivia.ObdeRex.Domain.Entities.Sensors;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Privivia.ObdeRex.Domain.Interfaces.Net.MlNet;
 using System.Threading.Tasks;
 using System.ComponentModel.DataAnnotations;
@@ -57,7 +58,7 @@ public class FingerStrengthUnit : Ml6
     }
     protected internal override async Task<bool> Interpret(int command, byte[] data, bool raw)
     {
-        if (command == 185)
+        if (command == Constants.CMD_REP_CALIB)
         {
             // Both lists are replaced on every 185 reply, so results never accumulate across
             // replies.

@@ -341,7 +341,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             {
                 switch (cmd)
                 {
-                    case 0x3C:
+                    case Constants.CMD_SND_COMMAND:
                         NotifyOnPropertyChanged("SendCommand");
                         break;
                     default:

@@ -836,14 +836,14 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
             switch (command)
             {
-                case 0x85:
+                case Constants.CMD_REP_STATUS:
 					// UpdateStatus always returns true, so a 0x85 packet is always reported as
 					// handled.
 					var ret = UpdateStatus(data);
 					StatusReceived = true;
 					return ret;
 
-                case 0x8A :
+                case Constants.CMD_REP_INFOSTATUS:
                     // Multi-unit status runs on a thread-pool thread. Because the task is awaited,
                     // an exception from UpdateStatuses reaches the caller of Interpret.
                     await Task.Run(() =>
@@ -852,13 +852,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                     });
                     return true;
 
-                case 0x86  :
+                case Constants.CMD_REP_SETADDRESS:
                     // Hold is also zeroed by Register, UpdateStatus's callers and SetWirelessMode;
                     // a 0x86 packet does nothing else.
                     Hold = 0;
 					return true;
                 
-                case 0xb7 :
+                case Constants.CMD_REP_DATA:
                        // If true, then this is a Move unit (probably) which is working correctly
                        // User has selected data win transmit mode to be raw (not calc)
                        // and then when the transmit mode is sent to the unit it will respond with
