@@ -206,9 +206,7 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             encoder.Frames.Add(BitmapFrame.Create(renderBitmap));
             encoder.Save(stream);
             using var decoded = new System.Drawing.Bitmap(stream);
-            var result = new System.Drawing.Bitmap(decoded);
-
-            return result;
+            return new System.Drawing.Bitmap(decoded);
         }
 
         /// <summary>
