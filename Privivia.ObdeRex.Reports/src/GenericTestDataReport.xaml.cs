@@ -321,16 +321,12 @@ namespace Privivia.ObdeRex.Reports
         }
         else
         {
-          if (conditionCode != TestConditionCode.DynaSpeedSprint && conditionCode != TestConditionCode.DynaSpeedRunning)
+          var pullingLoad = speedTest.GetProperty("PullingLoad");
+          if (!string.IsNullOrEmpty(pullingLoad))
           {
-
-            var pullingLoad = speedTest.GetProperty("PullingLoad");
-            if (!string.IsNullOrEmpty(pullingLoad))
+            if (pullingLoad != "0")
             {
-              if (pullingLoad != "0")
-              {
-                this.ReportHeader.Text += $" | Pulling load: {pullingLoad} kg";
-              }
+              this.ReportHeader.Text += $" | Pulling load: {pullingLoad} kg";
             }
           }
         }
