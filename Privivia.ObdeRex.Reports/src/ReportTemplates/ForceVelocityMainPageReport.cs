@@ -111,6 +111,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             // the group's ResultsN, ForceN and PowerN columns, starting at 1.
             for (var i = 1; i <= countSeries * 3; i = i + 3)
             {
+                var color = _colorList[(legendIndex - 1) % _colorList.Count];
                 // Only the markers are drawn, with the connecting line hidden, so the measured
                 // points show as a scatter. This is the only series of the three whose legend
                 // entry is visible, so each group gets one legend line.
@@ -120,12 +121,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     LineStyle =
                     {
                         Visible = false,
-                        LineColor = _colorList[(legendIndex - 1) % _colorList.Count],
+                        LineColor = color,
                     },
                     DataPointStyle =
                     {
                         Visible = true,
-                        LineColor = _colorList[(legendIndex - 1) % _colorList.Count],
+                        LineColor = color,
                     },
                     CoordinateSystem = cartesianCoordinateSystem2,
                     CategoryGroup = FvGraph.CategoryGroups[0],
@@ -146,7 +147,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     LineType = LineSeries.LineTypes.Straight,
                     LineStyle =
                     {
-                        LineColor = _colorList[(legendIndex - 1) % _colorList.Count],
+                        LineColor = color,
                     },
                     CoordinateSystem = cartesianCoordinateSystem2,
                     CategoryGroup = FvGraph.CategoryGroups[0],
@@ -170,7 +171,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                     LineType = LineSeries.LineTypes.Smooth,
                     LineStyle =
                     {
-                        LineColor = _colorList[(legendIndex - 1) % _colorList.Count],
+                        LineColor = color,
                     },
                     CoordinateSystem = cartesianCoordinateSystem2,
                     CategoryGroup = FvGraph.CategoryGroups[0],
