@@ -372,65 +372,63 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                         System.Drawing.Image image = null;
                         // The logo is the fallback icon and is kept for any type/condition pair
                         // that no case matches, for example Run with a code other than FA or TMA.
-                        StreamResourceInfo imageStream = System.Windows.Application.GetResourceStream( new Uri( "pack://application:,,,/Privivia.ObdeRex;component/Images/logo.png", UriKind.Absolute ) );
-                        StreamResourceInfo logoStream = imageStream;
+                        var imageName = "logo.png";
                         switch (template.TestType.TestTypeId)
                         {
                             case TypeOfTest.Strength:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Barbell.png", UriKind.Absolute));
+                                imageName = "Report_Barbell.png";
                                 break;
                             case TypeOfTest.Force:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Barbell.png", UriKind.Absolute));
+                                imageName = "Report_Barbell.png";
                                 break;
                             // Case order matters: CMJ and SJ must be tested before the plain Jump
                             // case, or they would get the jump icon instead of the squat icon.
                             case TypeOfTest.Jump when (template.Condition.Code == "CMJ" || template.Condition.Code == "SJ"):
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Squat.png", UriKind.Absolute));
+                                imageName = "Report_Squat.png";
                                 break;
                             case TypeOfTest.Jump:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Jump.png", UriKind.Absolute));
+                                imageName = "Report_Jump.png";
                                 break;
                             case TypeOfTest.MaximumStrength:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Barbell.png", UriKind.Absolute));
+                                imageName = "Report_Barbell.png";
                                 break;
                             case TypeOfTest.QuickTesting when template.Condition.Code == "SST":
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Sprint.png", UriKind.Absolute));
+                                imageName = "Report_Sprint.png";
                                 break;
                             case TypeOfTest.QuickTesting when template.Condition.Code == "LFV":
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Sprint.png", UriKind.Absolute));
+                                imageName = "Report_Sprint.png";
                                 break;
                             case TypeOfTest.Flexibility:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Flexibility.png", UriKind.Absolute));
+                                imageName = "Report_Flexibility.png";
                                 break;
                             case TypeOfTest.Run when template.Condition.Code == "FA":
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Run.png", UriKind.Absolute));
+                                imageName = "Report_Run.png";
                                 break;
                             case TypeOfTest.Run when template.Condition.Code == "TMA":
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_RunTreadmill.png", UriKind.Absolute));
+                                imageName = "Report_RunTreadmill.png";
                                 break;
                             case TypeOfTest.Walk:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Walk.png", UriKind.Absolute));
+                                imageName = "Report_Walk.png";
                                 break;
                             case TypeOfTest.Balance:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Balance.png", UriKind.Absolute));
+                                imageName = "Report_Balance.png";
                                 break;
                             case TypeOfTest.Throw:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Sprint.png", UriKind.Absolute));
+                                imageName = "Report_Sprint.png";
                                 break;
                             case TypeOfTest.Sprint:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Sprint.png", UriKind.Absolute));
+                                imageName = "Report_Sprint.png";
                                 break;
                             case TypeOfTest.ForceVelocity:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Sprint.png", UriKind.Absolute));
+                                imageName = "Report_Sprint.png";
                                 break;
                             case TypeOfTest.Coordination:
-                                imageStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Privivia.ObdeRex;component/Images/Report_Coordination.png", UriKind.Absolute));
+                                imageName = "Report_Coordination.png";
                                 break;
                         }
                         // The Bitmap is decoded from the resource stream. If no resource stream
                         // was returned, the row gets a null image.
-                        if( logoStream != null && logoStream != imageStream )
-                            logoStream.Stream.Dispose();
+                        StreamResourceInfo imageStream = System.Windows.Application.GetResourceStream( new Uri( "pack://application:,,,/Privivia.ObdeRex;component/Images/" + imageName, UriKind.Absolute ) );
                         if( imageStream != null )
                             using( var resourceStream = imageStream.Stream )
                             using( var decoded = new System.Drawing.Bitmap( resourceStream ) )
