@@ -865,12 +865,12 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates.ReportObjects
                 }
 
                 //Get max velocity and time/dist at max velocity from SpeedTestResult list
-                if (_speedTest.Results.Cast<SpeedTestResult>().Any(r => r.Basic))
+                var result = _speedTest.Results.Cast<SpeedTestResult>().FirstOrDefault(r => r.Basic);
+                if (result != null)
                 {
                     // Result values and model values are mixed into one container. PeakVelocity
                     // and DistanceToPeakVelocity pass through converters with two decimals; the
                     // other result values go through the truncate helpers with two places.
-                    var result = _speedTest.Results.Cast<SpeedTestResult>().Where(r => r.Basic).FirstOrDefault();
                     container = new SpeedTestDataContainer()
                     {
                         PeakVelocity = (float)(double)_velConverter.Convert(result.PeakVelocity, null, "decimals*2|truncate", null),
