@@ -42,9 +42,9 @@ namespace Privivia.ObdeRex.Reports
                                                      Colors.SaddleBrown
                                                  };
         /// <summary>
-        /// Maps each drawn side's legend position to its colour; a palette colour is free while no entry holds it.
+        /// Colours given to the sides drawn so far; a palette colour is free while the list lacks it.
         /// </summary>
-        private Dictionary<int, Color> _colorsUsed = new Dictionary<int, Color>();
+        private List<Color> _colorsUsed = new List<Color>();
 
         /// <summary>
         /// Groups are handed to AddResults in list order, so earlier groups take colours and legend
@@ -192,7 +192,7 @@ namespace Privivia.ObdeRex.Reports
                 {
                     // Takes the first palette colour no test holds yet; the cap of six keeps the
                     // palette from running out.
-                    var color = _chartsColors.FirstOrDefault(t => _colorsUsed.All(g => g.Value != t));
+                    var color = _chartsColors.FirstOrDefault(t => !_colorsUsed.Contains(t));
                     // Packs the colour as opaque ARGB with alpha 0xFF, so Orange (255,165,0)
                     // becomes 0xFFFFA500.
                     var intColor = (-16777216 | (color.R << 16) | (color.G << 8) | color.B);
@@ -218,7 +218,7 @@ namespace Privivia.ObdeRex.Reports
 
                     var testId = test.TestId;
 
-                    _colorsUsed.Add(TestLegendCollection.Count, color);
+                    _colorsUsed.Add(color);
 
                     // The three series share one colour and test id; values are later added by
                     // series name and test id.
