@@ -256,7 +256,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             BothGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
             // ToArray passes a snapshot of the results taken now. Results added to the test later
             // do not reach the graphs.
-            BothGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("results", typeof(object[]), testBase != null ? (object)testBase.Results.ToArray() : new object[0]));
+            BothGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("results", typeof(object[]), testBase?.Results.ToArray() ?? new object[0]));
             BothGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("bothGraph", typeof(bool), true));
 
             BothTableDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
@@ -264,7 +264,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
 
             LeftRightGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
-            LeftRightGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("results", typeof(object[]), testBase != null ? (object)testBase.Results.ToArray() : new object[0]));
+            LeftRightGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("results", typeof(object[]), testBase?.Results.ToArray() ?? new object[0]));
             LeftRightGraphDataSource.Parameters.Add(new ObjectDataSourceParameter("bothGraph", typeof(bool), false));
 
             LeftRightTableDataSource.Parameters.Add(new ObjectDataSourceParameter("test", typeof(TestBase), Data));
@@ -272,7 +272,7 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
 
             // The cast in the query expression expects every result to be a JumpTestResult.
             // Distinct keeps the loop below to one pass per side.
-            var results = (from JumpTestResult t in (testBase != null ? (System.Collections.IEnumerable)testBase.Results : new object[0])
+            var results = (from JumpTestResult t in ((System.Collections.IEnumerable)testBase?.Results ?? new object[0])
                            select t.Side).Distinct();
 
             var sides = results.ToList();
