@@ -94,7 +94,6 @@ public partial class ReportComposerBase : IReportComposer, IDisposable {
             }
             catch (Exception ex) {
                 IoC.Get<ILogger>().Error($"Error creating analysis report for {item.Description}", ex);
-                IoC.Get<ILogger>().Error(ex.Message);
                 return null;
             }
 
