@@ -481,8 +481,8 @@ namespace Privivia.ObdeRex.Reports
                     var filteredResults = Results
                         .Select(res => new { res, Date = res.BDateTime == null || res.BDateTime == DateTime.MinValue ? res.RDateTime : res.BDateTime })
                         .Where(c => {
-                            return ((c.res.SideFlag.HasFlag(SideData.B) || c.res.SideFlag.HasFlag(SideData.Br) || c.res.SideFlag.HasFlag(SideData.R)) && c.res.SideFlag.FlagsCounter == 1 && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString()) ||
-                            ((c.res.SideFlag.HasFlag(SideData.B) && c.res.SideFlag.HasFlag(SideData.R)) && c.res.SideFlag.FlagsCounter == 2 && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString());
+                            return (((c.res.SideFlag.HasFlag(SideData.B) || c.res.SideFlag.HasFlag(SideData.Br) || c.res.SideFlag.HasFlag(SideData.R)) && c.res.SideFlag.FlagsCounter == 1) ||
+                            ((c.res.SideFlag.HasFlag(SideData.B) && c.res.SideFlag.HasFlag(SideData.R)) && c.res.SideFlag.FlagsCounter == 2)) && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString();
                         })
                         .Select(c => c.res).ToList();
 
@@ -586,8 +586,8 @@ namespace Privivia.ObdeRex.Reports
                     var filteredResults = Results
                         .Select(res => new { res, Date = res.BDateTime == null || res.BDateTime == DateTime.MinValue ? res.LDateTime : res.BDateTime })
                         .Where(c => {
-                        return ((c.res.SideFlag.HasFlag(SideData.B) || c.res.SideFlag.HasFlag(SideData.Bl) || c.res.SideFlag.HasFlag(SideData.L)) && c.res.SideFlag.FlagsCounter == 1 && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString()) ||
-                        ((c.res.SideFlag.HasFlag(SideData.B) && c.res.SideFlag.HasFlag(SideData.L)) && c.res.SideFlag.FlagsCounter == 2 && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString());
+                        return (((c.res.SideFlag.HasFlag(SideData.B) || c.res.SideFlag.HasFlag(SideData.Bl) || c.res.SideFlag.HasFlag(SideData.L)) && c.res.SideFlag.FlagsCounter == 1) ||
+                        ((c.res.SideFlag.HasFlag(SideData.B) && c.res.SideFlag.HasFlag(SideData.L)) && c.res.SideFlag.FlagsCounter == 2)) && c.Date.Value.ToShortDateString() == data.Taken.ToShortDateString();
                     })
                         .Select(c => c.res).ToList();
 
