@@ -433,13 +433,6 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                 .JoinQueryOver(t => t.ProtocolStep)
                                 .JoinQueryOver(p => p.Template)
                                 .Where(templ => templ.TemplateId == template.TemplateId).List<ITestBase>().ToList();
-
-                            // Clears the retry flag after a successful query, so a retry that
-                            // succeeds ends the loop.
-                            if (attempt)
-                            {
-                                attempt = false;
-                            }
                         }
 
                         else if (option == RepAccessOptions.ByTemplateByPerson)
