@@ -397,11 +397,6 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                                     tempUnit.IsStepDetection = true;
                                     tempUnit.CanBeIgnored = true;
                                 }
-                                if (tempUnit != null && template.UnitTypes.FirstOrDefault(a => a.IsPrimary && a.UnitType.MseId == 4) != null)
-                                {
-                                    tempUnit.IsStepDetection = true;
-                                    tempUnit.CanBeIgnored = true;
-                                }
                             }
                             if (Enum.TryParse(template.GetProperty("StartMode"), out StartModes mode))
                             {
