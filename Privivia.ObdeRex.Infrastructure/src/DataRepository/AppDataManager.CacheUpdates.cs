@@ -4,7 +4,7 @@
  * the rows that point at an entity: tests, step links, group links and unit properties. Update
  * helpers recompute `HasTests` and `LastUsed` on the cached owners, persist them and publish
  * "Notify" messages so the list view models refresh. Background tasks add new tests and people to
- * the caches, and `AddNewTest` takes turns through the shared `_updating` flag.
+ * the caches, and `AddNewTest` takes turns through the `_addingTest` lock.
  * `FixTestConditionsNorDist` works out a template's "TotalDistance" from its test-condition
  * settings, with 1 m as the fallback.
  */
@@ -79,25 +79,12 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
 
         private void AddNewTest(ITestBase newTest)
         {
-            // Runs in the background. It waits until no other update holds `_updating`, then takes
-            // the flag, pauses 500 ms and adds the test to the cache. The test is reloaded through
+            // Runs in the background. It waits until no other update holds `_addingTest`, then
+            // takes the lock, pauses 500 ms and adds the test to the cache. The test is reloaded through
             // its own session, and only when no cached test already has the same `TestId`.
             var task = Task.Factory.StartNew(() =>
             {
-                while (true)
-                {
-                    lock (Locker)
-                    {
-                        if (!_updating)
-                        {
-                            _updating = true;
-                            break;
-                        }
-                    }
-                    Thread.Sleep(100);
-                }
-
-                try
+                lock (_addingTest)
                 {
                     Thread.Sleep(500);
 
@@ -112,11 +99,6 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                             }
                         }
                     }
-                }
-                finally
-                {
-                    // Releases the flag so the next waiting `AddNewTest` can go ahead.
-                    _updating = false;
                 }
             });
         }

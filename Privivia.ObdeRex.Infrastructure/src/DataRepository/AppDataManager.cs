@@ -56,7 +56,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
         private bool _canPersistAwaitingObjs;
         private bool _sysInfoDumpet;
         private bool _abortSprintLegUpdate;
-        private bool _updating;
+        private readonly object _addingTest = new object();
         private bool _userWarned;
         private bool _noErrorMessages;
         /// <summary>
