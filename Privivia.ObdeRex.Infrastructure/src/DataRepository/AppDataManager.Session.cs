@@ -252,28 +252,18 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 case Selections.Person:
                     // The count is retried once if it fails with a message containing the
                     // shared-collection text. Any other exception, or a second failure, is
-                    // rethrown, and a successful count leaves the loop through the break below.
-                    bool retried = false;
-                    while (true)
+                    // not caught.
+                    int perRes;
+                    try
                     {
-                        try
-                        {
-                            // Tests with no person are excluded before their PersonId is compared.
-                            var perRes = _session.QueryOver<TestBase>().Where(t => t.Person != null && t.Person.PersonId == personId).RowCount();
-                            if (perRes > 0) uRet = true;
-                        }
-                        catch (Exception e)
-                        {
-                            if (!retried && e.Message.Contains("Found shared references to a collection"))
-                            {
-                                retried = true;
-                                continue;
-                            }
-                            throw;
-                        }
-
-                        break;
+                        // Tests with no person are excluded before their PersonId is compared.
+                        perRes = _session.QueryOver<TestBase>().Where(t => t.Person != null && t.Person.PersonId == personId).RowCount();
                     }
+                    catch (Exception e) when (e.Message.Contains("Found shared references to a collection"))
+                    {
+                        perRes = _session.QueryOver<TestBase>().Where(t => t.Person != null && t.Person.PersonId == personId).RowCount();
+                    }
+                    if (perRes > 0) uRet = true;
                     break;
             }
 
