@@ -1448,10 +1448,8 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             var param = options["Dependent"].ToString();
             int index = param.LastIndexOf("\\", StringComparison.Ordinal);
             string regex = param.Substring(index + 1, param.Length - index - 2);
-            var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE deviceID LIKE '%" + regex.Replace("'", "\\'") + "%'");
-            ManagementObjectCollection collection = searcher.Get();
-            try
-            {
+            using var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE deviceID LIKE '%" + regex.Replace("'", "\\'") + "%'");
+            using ManagementObjectCollection collection = searcher.Get();
             switch (type)
             {
                 // On arrival, waits two seconds, then goes through each port named in the entity
@@ -1544,12 +1542,6 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                     }
                     break;
             }
-            }
-            finally
-            {
-                collection.Dispose();
-                searcher.Dispose();
-            }
         }
 
         /// <summary>
@@ -1569,18 +1561,13 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
             var param = options["Dependent"].ToString();
             int index = param.LastIndexOf("\\", StringComparison.Ordinal);
             string regex = param.Substring(index + 1, param.Length - index - 2);
-            var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE deviceID LIKE '%" + regex.Replace("'", "\\'") + "%'");
-            ManagementObjectCollection collection = searcher.Get();
             IoC.Get<ILogger>().Info("NetProxy ---> EVENT TYPE IS " + type);
-            if (type != "__InstanceCreationEvent")
-            {
-                collection.Dispose();
-                searcher.Dispose();
-            }
             switch (type)
             {
                 case "__InstanceCreationEvent":
                     {
+                        var searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE deviceID LIKE '%" + regex.Replace("'", "\\'") + "%'");
+                        ManagementObjectCollection collection = searcher.Get();
                         try
                         {
                             // After 500 ms the ports are taken from the captions, and the task
