@@ -2064,10 +2064,7 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                             Thread.Sleep(100);
                         }
 
-                        if (UnitUpdateRequired != null)
-                        {
-                            UnitUpdateRequired?.Invoke(unit, firmwareVersion, 155);
-                        }
+                        UnitUpdateRequired?.Invoke(unit, firmwareVersion, 155);
                     });
                 }
             }
