@@ -48,19 +48,7 @@ namespace Privivia.Driver.Installer
                 // Read the error straight after the P/Invoke, because SetLastError = true only
                 // keeps it until the next Win32 call.
                 var error = Marshal.GetLastWin32Error();
-                //If types does not match (32/64-bit)
-                if (error == unchecked((int) 0xE0000235))
-                {
-                    MessageBox.Show("This driver is only suitable for 32-bit machines", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
-                else if (error == 5 && !principal.IsInRole(WindowsBuiltInRole.Administrator))
-                {
-                    MessageBox.Show("Installing the driver requires administrator privileges", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
-                else
-                {
-                    MessageBox.Show($"Error {error} installing driver", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
+                ShowDriverError(error, principal, "installing");
             }
 
             if (rebootRequired && MessageBox.Show("The machine must be rebooted; do you want to reboot now?",
@@ -98,25 +86,34 @@ namespace Privivia.Driver.Installer
             {
                 // Same error mapping as install; any other code is shown with its number.
                 var error = Marshal.GetLastWin32Error();
-                //If types does not match (32/64-bit)
-                if (error == unchecked((int) 0xE0000235))
-                {
-                    MessageBox.Show("This driver is only suitable for 32-bit machines", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
-                else if ((error == 5) && !principal.IsInRole(WindowsBuiltInRole.Administrator))
-                {
-                    // The message text says installing even though this is the uninstall path.
-                    MessageBox.Show("Installing the driver requires administrator privileges", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
-                else
-                {
-                    MessageBox.Show($"Error {error} uninstalling driver", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
+                ShowDriverError(error, principal, "uninstalling");
             }
 
             if (rebootRequired && MessageBox.Show("The machine must be rebooted; do you want to reboot now?", "Reboot required", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 Reboot();
+            }
+        }
+
+        /// <summary>
+        /// Shows the message for a failed driver call's Win32 error; verb ("installing" or
+        /// "uninstalling") goes only into the message for an unknown code.
+        /// </summary>
+        private static void ShowDriverError(int error, WindowsPrincipal principal, string verb)
+        {
+            //If types does not match (32/64-bit)
+            if (error == unchecked((int) 0xE0000235))
+            {
+                MessageBox.Show("This driver is only suitable for 32-bit machines", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            else if (error == 5 && !principal.IsInRole(WindowsBuiltInRole.Administrator))
+            {
+                // The message text says installing on the uninstall path too.
+                MessageBox.Show("Installing the driver requires administrator privileges", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            else
+            {
+                MessageBox.Show($"Error {error} {verb} driver", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
