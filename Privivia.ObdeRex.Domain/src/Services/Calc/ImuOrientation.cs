@@ -597,9 +597,10 @@ namespace Privivia.ObdeRex.Domain.Services.Calc
             _q2q4 = _q.X * _q.Z;
             // The doubled field components are taken from the normalised field, so hx, hy and hz
             // do not scale with the raw field magnitude.
-            _2mx = 2 * mv.GetNormalized().X;
-            _2my = 2 * mv.GetNormalized().Y;
-            _2mz = 2 * mv.GetNormalized().Z;
+            VectorFloat mvNormalized = mv.GetNormalized();
+            _2mx = 2 * mvNormalized.X;
+            _2my = 2 * mvNormalized.Y;
+            _2mz = 2 * mvNormalized.Z;
 
             // Angular-rate error that drives the bias estimate; it is recomputed on every call.
             float w_x = 0;
