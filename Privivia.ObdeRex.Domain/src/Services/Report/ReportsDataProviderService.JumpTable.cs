@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Reports.DataEntities;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
@@ -116,10 +117,7 @@ public partial class ReportsDataProviderService
                 .Where(t => t.Side == TestSide.Both)
                 .Cast<JumpTestResult>()
                 .MaxBy(r => r.Height);
-            if (max != null)
-            {
-                filteredResults.Add(max);
-            }
+            filteredResults.AddSafely(max);
         }
         else if (side == "leftright")
         {
