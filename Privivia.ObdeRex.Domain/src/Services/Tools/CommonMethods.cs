@@ -1322,10 +1322,10 @@ namespace Privivia.ObdeRex.Domain.Services.Tools
             // panels; both stay 0 when there are no panels.
             int minTimeStamp = 0;
             int maxTimeStamp = 0;
-            // When no data set kept any rows, the export gives (null, 0, 0).
-            if (completeDataList.Any() && !completeDataList.Any(t => t.Data.Any())) return (null, 0, 0);
             if (completeDataList.Any())
             {
+                // When no data set kept any rows, the export gives (null, 0, 0).
+                if (!completeDataList.Any(t => t.Data.Any())) return (null, 0, 0);
                 // Find the length of the test
                 minTimeStamp = completeDataList.SelectMany(t => t.Data).Min(t => (int)t[0]);
                 // Computed before empty panels are removed; the check above leaves at least one
