@@ -511,15 +511,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Person
                     IoC.Get<IAppDataManager>().Persist(this);
                 }
             }
-            catch (Exception)
+            finally
             {
+                // Exceptions from the list update or the persist are passed on to the caller, and
+                // _updateFb is cleared either way.
                 _updateFb = null;
-                throw;
             }
-
-            // Exceptions from the list update or the persist are passed on to the caller, and
-            // _updateFb is cleared either way.
-            _updateFb = null;
         }
 
         /// <summary>

@@ -147,63 +147,49 @@ namespace Privivia.ObdeRex.Domain.Entities.Common.Extensions
         /// </summary>
         public static void RemoveAll<T>(this IList<T> iList, IEnumerable<T> itemsToRemove)
         {
-            try
+            // The HashSet gives quick membership tests using T's default equality, and
+            // repeated entries in itemsToRemove collapse to one.
+            var removable = new HashSet<T>(itemsToRemove);
+            if (iList is List<T> list)
+                list.RemoveAll(removable.Contains);
+            else
             {
-                // The HashSet gives quick membership tests using T's default equality, and
-                // repeated entries in itemsToRemove collapse to one.
-                var removable = new HashSet<T>(itemsToRemove);
-                if (iList is List<T> list)
-                    list.RemoveAll(removable.Contains);
-                else
+                // i advances only when nothing was removed, because RemoveAt shifts the next
+                // item into slot i and that item must be checked too. Example [a,b,b,c]
+                // removing b: at i=1 b is removed, the second b moves to 1 and is removed too,
+                // then c is kept.
+                for (var i = 0; i < iList.Count;)
                 {
-                    // i advances only when nothing was removed, because RemoveAt shifts the next
-                    // item into slot i and that item must be checked too. Example [a,b,b,c]
-                    // removing b: at i=1 b is removed, the second b moves to 1 and is removed too,
-                    // then c is kept.
-                    for (var i = 0; i < iList.Count;)
-                    {
-                        if (removable.Contains(iList[i]))
-                            iList.RemoveAt(i);
-                        else i++;
-                    }
+                    if (removable.Contains(iList[i]))
+                        iList.RemoveAt(i);
+                    else i++;
                 }
-            }
-            catch (Exception)
-            {
-                throw;
             }
         }
 
         public static void AddRange<T>(this IList<T> list, IEnumerable<T> itemsToAdd)
         {
-            try
-            {
-                if (list != null && itemsToAdd == null)
-                    throw new ArgumentNullException(nameof(itemsToAdd));
+            if (list != null && itemsToAdd == null)
+                throw new ArgumentNullException(nameof(itemsToAdd));
 
-                // A List<T> gets its own AddRange; any other IList<T> receives the items one Add
-                // at a time, in order.
-                switch (list)
+            // A List<T> gets its own AddRange; any other IList<T> receives the items one Add
+            // at a time, in order.
+            switch (list)
+            {
+                case null:
+                    throw new ArgumentNullException(nameof(list));
+                case List<T> rList:
+                    rList.AddRange(itemsToAdd);
+                    break;
+                default:
                 {
-                    case null:
-                        throw new ArgumentNullException(nameof(list));
-                    case List<T> rList:
-                        rList.AddRange(itemsToAdd);
-                        break;
-                    default:
+                    foreach (var item in itemsToAdd)
                     {
-                        foreach (var item in itemsToAdd)
-                        {
-                            list.Add(item);
-                        }
-
-                        break;
+                        list.Add(item);
                     }
+
+                    break;
                 }
-            }
-            catch (Exception)
-            {
-                throw;
             }
         }
 
