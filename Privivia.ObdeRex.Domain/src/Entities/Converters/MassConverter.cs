@@ -297,13 +297,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
 
             if (!_customType.IsNullOrEmpty())
             {
-                if (_customType.Equals("pound"))
-                    doubleValue *= 2.20462262;
-                else if (_customType.Equals("kilogram"))
-                {
-                    // Stored values are already in kilograms.
-                }
-                else
+                // Stored values are already in kilograms; any other custom unit gets pounds.
+                if (!_customType.Equals("kilogram"))
                     doubleValue *= 2.20462262;
             }
             else

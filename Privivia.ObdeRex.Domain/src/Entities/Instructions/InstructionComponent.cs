@@ -171,8 +171,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Instructions
 
                 // Rewinds before reading so the whole stream is captured; a zero-length
                 // stream returns without touching ImageData.
-                s?.Seek(0, SeekOrigin.Begin);
-                if (s == null || s.Length <= 0)
+                s.Seek(0, SeekOrigin.Begin);
+                if (s.Length <= 0)
                     return;
 
                 // Disposing the reader also closes the image's StreamSource.

@@ -287,10 +287,6 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                                 _csvExportContainers?.Clear();
                                 SaveAsCsv(filePath, parameters);
                             }
-                            else
-                            {
-                                continue;
-                            }
                         }
                     }
                 }
