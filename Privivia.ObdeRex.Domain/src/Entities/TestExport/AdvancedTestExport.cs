@@ -919,7 +919,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             }
             var lastSample = 0;
 
-            // Window shifted by TimestampOffset before IsRawRowInWindow and IsRawKeyInWindow filter the raw keys.
+            // Window shifted by TimestampOffset before IsInWindow filters the raw keys.
             Start += _test.TimestampOffset;
             End += _test.TimestampOffset;
             // Unit type ids in this list are not resampled: their x is the raw timestamp and their
@@ -929,7 +929,7 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
             foreach (var data in _test.Data.Where(t => t.RawData.Count > 0).OrderBy(t => t.SensorName))
             {
                 // Only rows inside [Start, End], in key order.
-                var rawData = data.RawData.OrderBy(t => t.Key).Where(IsRawRowInWindow).Select(t => t.Value).ToList();
+                var rawData = data.RawData.OrderBy(t => t.Key).Where(IsInWindow).Select(t => t.Value).ToList();
                 string[] measurementDescription = new string[] { };
                 string[] measurementUnits = new string[] { };
 
@@ -1179,9 +1179,9 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
         private List<float[]> HarmonizeData(ITestData data, List<object[]> rawData, int[] sampleRates, ref float[] xData, ref List<float[]> yData, ref List<string> units)
         {
             var returnableData = new List<float[]>();
-            // x uses the same window as rawData (IsRawKeyInWindow and IsRawRowInWindow are identical), so x and each y have
+            // x uses the same window as rawData (both filter with IsInWindow), so x and each y have
             // the same length.
-            var x = Array.ConvertAll(data.RawData.OrderBy(t => t.Key).Where(IsRawKeyInWindow).Select(t => t.Key).ToArray(), element => (float)element);
+            var x = Array.ConvertAll(data.RawData.OrderBy(t => t.Key).Where(IsInWindow).Select(t => t.Key).ToArray(), element => (float)element);
             var y = new float[] { };
             // Rows with more than one value are split per column according to the unit's MseId;
             // single-value rows go through the switch below.
@@ -1502,10 +1502,9 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
         }
 
         /// <summary>
-        /// Inclusive window filters for raw dictionary rows in SaveAsC3D and HarmonizeData; both
-        /// read Start and End at call time, after the offset shift.
+        /// Inclusive window filter for raw dictionary rows in SaveAsC3D and HarmonizeData; it
+        /// reads Start and End at call time, after the offset shift.
         /// </summary>
-        private bool IsRawRowInWindow(KeyValuePair<int, object[]> t) => t.Key >= Start && t.Key <= End;
-        private bool IsRawKeyInWindow(KeyValuePair<int, object[]> t) => t.Key >= Start && t.Key <= End;
+        private bool IsInWindow(KeyValuePair<int, object[]> t) => t.Key >= Start && t.Key <= End;
     }
 }
