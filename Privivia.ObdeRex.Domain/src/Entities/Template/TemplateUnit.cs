@@ -179,13 +179,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                     return;
                 }
 
+                if (_preferredUnit != null && !ReferenceEquals(_preferredUnit, value))
+                {
+                    _preferredUnit.PropertyChanged -= UnitOnPropertyChanged;
+                }
+
                 if (value != null)
                 {
-                    if (_preferredUnit != null && !ReferenceEquals(_preferredUnit, value))
-                    {
-                        _preferredUnit.PropertyChanged -= UnitOnPropertyChanged;
-                    }
-
                     // A new unit is watched only when CanAttachUnit is set, and Dispose clears
                     // that flag. AttachUnit can add the subscription later.
                     if (CanAttachUnit)
@@ -193,10 +193,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                         value.PropertyChanged -= UnitOnPropertyChanged;
                         value.PropertyChanged += UnitOnPropertyChanged;
                     }
-                }
-                else if ( _preferredUnit != null)
-                {
-                    _preferredUnit.PropertyChanged -= UnitOnPropertyChanged;
                 }
                     
 
