@@ -1,10 +1,10 @@
 /*
  * Formats a stored metre distance for display, converting it to yards when the user's setting, an
  * ownsom override or a customunits option asks for it. With no parameter, Convert returns a bare
- * float from ConvertValue. With a '|'-separated parameter it resets and re-parses the option
- * fields, then builds the result from GenerateValue and GenerateUnits, which both read those
- * fields. Parsing must therefore finish before either is called. ConvertBack turns an edited yard
- * value back into metres.
+ * float from ConvertValue. Every call resets the option fields; with a '|'-separated parameter
+ * it re-parses them, then builds the result from GenerateValue and GenerateUnits, which both read
+ * those fields. Parsing must therefore finish before either is called. ConvertBack turns an
+ * edited yard value back into metres.
  */
 using System;
 using System.Globalization;
@@ -87,6 +87,25 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                     customParams = true;
             }
 
+            //params
+            _withUnits = false;
+            _onlyUnits = false;
+            _customUnits = false;
+            _spaced = false;
+            _unitsCaps = false;
+            _unitsFullText = false;
+            _truncate = false;
+            _abs = false;
+            _onlySign = false;
+            _skipformating = false;
+            _customType = "";
+            _unitsConvertionType = "bigtobig";
+            _decimals = (false, 0);
+            _format = (false, "");
+            _append = (false, "");
+            _between = (false, "");
+            _ownSom = (false, SystemOfMeasurement.Meters);
+
             if (customParams)
             {
                 result = "";
@@ -94,25 +113,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 // Options are separated by '|', and each is a bare keyword or keyword*value, for
                 // example "withunits|spaced|decimals*2".
                 var split = ((string)parameter).Split('|');
-
-                //params
-                _withUnits = false;
-                _onlyUnits = false;
-                _customUnits = false;
-                _spaced = false;
-                _unitsCaps = false;
-                _unitsFullText = false;
-                _truncate = false;
-                _abs = false;
-                _onlySign = false;
-                _skipformating = false;
-                _customType = "";
-                _unitsConvertionType = "bigtobig";
-                _decimals = (false, 0);
-                _format = (false, "");
-                _append = (false, "");
-                _between = (false, "");
-                _ownSom = (false, SystemOfMeasurement.Meters);
                 foreach (var p in split)
                 {
                     string s = p.ToLower();
@@ -281,10 +281,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             else
             {
                 // Without options the binding target receives a float, not text.
-                _customUnits = false;
-                _customType = "";
-                _abs = false;
-                _ownSom = (false, SystemOfMeasurement.Meters);
                 result = ConvertValue(value);
             }
 

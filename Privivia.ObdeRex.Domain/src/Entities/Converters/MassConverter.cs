@@ -1,10 +1,10 @@
 /*
  * Formats a stored kilogram mass for display, converting it to pounds when the user's unit of mass
  * or a unit word in the parameter asks for it. Without a parameter, Convert returns a bare double
- * from ConvertValue. With a '|'-separated parameter it resets and re-parses the option fields,
- * then GenerateValue and GenerateUnits read those fields to build the value and the label.
- * ConvertBack turns an edited pound value back into kilograms, and the parameter can force the
- * unit.
+ * from ConvertValue. Every call resets the option fields; with a '|'-separated parameter it
+ * re-parses them, then GenerateValue and GenerateUnits read those fields to build the value and
+ * the label. ConvertBack turns an edited pound value back into kilograms, and the parameter can
+ * force the unit.
  */
 using System;
 using System.Globalization;
@@ -71,6 +71,19 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                     customParams = true;
             }
 
+            //params
+            _withUnits = false;
+            _onlyUnits = false;
+            _customUnits = false;
+            _spaced = false;
+            _unitsCaps = false;
+            _unitsFullText = false;
+            _truncate = false;
+            _customType = "";
+            _decimals = (false, 0);
+            _format = (false, "");
+            _append = (false, "");
+
             if (customParams)
             {
                 result = "";
@@ -78,19 +91,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 // Options are separated by '|', and each is a bare keyword or keyword*value, for
                 // example "withunits|spaced|decimals*1".
                 var split = ((string)parameter).Split('|');
-
-                //params
-                _withUnits = false;
-                _onlyUnits = false;
-                _customUnits = false;
-                _spaced = false;
-                _unitsCaps = false;
-                _unitsFullText = false;
-                _truncate = false;
-                _customType = "";
-                _decimals = (false, 0);
-                _format = (false, "");
-                _append = (false, "");
                 foreach (var p in split)
                 {
                     string s = p.ToLower();
@@ -215,7 +215,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
             else
             {
                 // Without options the binding target receives a double, not text.
-                _customType = "";
                 result = ConvertValue(value);
             }
 
