@@ -335,11 +335,7 @@ namespace Privivia.ObdeRex.Controls
                 MaxYValue = Math.Max(maxYValue, ThresholdValue);
             }
 
-            foreach (var child in series.Children.OfType<Border>().Where(child => scrollViewer.ActualHeight > 10))
-            {
-                child.Height = (double)child.DataContext * (scrollViewer.ActualHeight - 10) / MaxYValue;
-                child.Width = ((scrollViewer.ActualWidth - 10 - scrollViewer.Margin.Left - scrollViewer.Margin.Right) / (series.Children.Count));
-            }
+            UpdateSeries();
 
             SetThresholdValue(ThresholdValue);
         }
