@@ -1980,14 +1980,7 @@ namespace Privivia.ObdeRex.Controls.Charts
                             return;
                         }
 
-                        if (Chart.Dispatcher.CheckAccess())
-                        {
-                            AddSeriesPrivate(seriesName, color, seriesType, dataPointWidth, seriesId, strokeThickness, yAxisId, useUniformWidth, paletteProvider);
-                        }
-                        else
-                        {
-                            Chart.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() => AddSeriesPrivate(seriesName, color, seriesType, dataPointWidth, seriesId, strokeThickness, yAxisId, useUniformWidth, paletteProvider)));
-                        }
+                        AddSeriesPrivate(seriesName, color, seriesType, dataPointWidth, seriesId, strokeThickness, yAxisId, useUniformWidth, paletteProvider);
 
                         break;
 
@@ -2005,14 +1998,7 @@ namespace Privivia.ObdeRex.Controls.Charts
 
                         var seriesToRemove = ChartSeries.FirstOrDefault(t => (t.DataSeries as XyDataSeriesExt<double, double>) != null && t.DataSeries.SeriesName == name && (t.DataSeries as XyDataSeriesExt<double, double>).SeriesId == id);
 
-                        if (Chart.Dispatcher.CheckAccess())
-                        {
-                            ChartSeries.Remove(seriesToRemove);
-                        }
-                        else
-                        {
-                            Chart.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() => ChartSeries.Remove(seriesToRemove)));
-                        }
+                        ChartSeries.Remove(seriesToRemove);
 
                         break;
 
@@ -2021,20 +2007,8 @@ namespace Privivia.ObdeRex.Controls.Charts
                         // The flag is raised before clearing so that commands from other threads
                         // wait until the CollectionChanged raised by ChartSeries.Clear resets it.
                         _seriesCollectionChanging = true;
-                        if (Chart.Dispatcher.CheckAccess())
-                        {
-                            Chart.RenderableSeries.Clear();
-                            ChartSeries.Clear();
-                        }
-                        else
-                        {
-                            Chart.Dispatcher.Invoke(DispatcherPriority.Normal,
-                                (Action) (() =>
-                                {
-                                    Chart.RenderableSeries.Clear();
-                                    ChartSeries.Clear();
-                                }));
-                        }
+                        Chart.RenderableSeries.Clear();
+                        ChartSeries.Clear();
                         break;
 
                     case SciChartCommands.Clear:
