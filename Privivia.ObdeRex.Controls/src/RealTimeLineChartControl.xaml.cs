@@ -177,12 +177,7 @@ namespace Privivia.ObdeRex.Controls
             _chartView.AddChartObject(_yLabel);
 
             // Lines are attached to this frame one at a time in AddLine.
-            _scrollFrame = new com.quinncurtis.rtgraphnet.RTScrollFrame(_chartView, _coordinates, 12)
-            {
-                FastClipMode = 0,
-                ScrollScaleModeY = 1,
-                ScrollRescaleMargin = 0.01
-            };
+            _scrollFrame = CreateScrollFrame();
         }
 
         public override void AddPlot(ISensor sensor, params object[] arguments)
@@ -267,18 +262,23 @@ namespace Privivia.ObdeRex.Controls
             RebuildScrollFrame();
         }
 
+        private com.quinncurtis.rtgraphnet.RTScrollFrame CreateScrollFrame()
+        {
+            return new com.quinncurtis.rtgraphnet.RTScrollFrame(_chartView, _coordinates, 12)
+            {
+                FastClipMode = 0,
+                ScrollScaleModeY = 1,
+                ScrollRescaleMargin = 0.01
+            };
+        }
+
         /// <summary>
         /// Replaces the scroll frame with one that holds only the variables still in the map.
         /// </summary>
         private void RebuildScrollFrame()
         {
             _chartView.DeleteChartObject(_scrollFrame);
-            _scrollFrame = new com.quinncurtis.rtgraphnet.RTScrollFrame(_chartView, _coordinates, 12)
-            {
-                FastClipMode = 0,
-                ScrollScaleModeY = 1,
-                ScrollRescaleMargin = 0.01
-            };
+            _scrollFrame = CreateScrollFrame();
             foreach (var processVar in _processVars)
             {
                 _scrollFrame.AddProcessVar(processVar.Value);
