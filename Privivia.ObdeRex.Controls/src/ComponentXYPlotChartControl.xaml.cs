@@ -524,6 +524,7 @@ namespace Privivia.ObdeRex.Controls
                     cpo.Attach = ChartPanelAttach.DataX;
                     cpo.Action = ChartPanelAction.LeftMouseButtonDrag;
                     cpo.MouseLeftButtonUp += LeftButtonUp;
+                    // LeftButtonUp casts this Tag back to TestSide.
                     cpo.Tag = side;
                     cpo.DataPointChanged += (s, e) =>
                         {
@@ -531,8 +532,6 @@ namespace Privivia.ObdeRex.Controls
                             {
                                 PointSelecting(this, side, cpo.DataPoint.X);
                             }
-                            // LeftButtonUp casts this Tag back to TestSide.
-                            cpo.Tag = side;
                         };
                     break;
                 case TestSide.TopMarker:
