@@ -571,12 +571,8 @@ namespace Privivia.ObdeRex.Controls
 
         public void Zoom()
         {
-            ChartPanelObject left = chart.View.Layers.Cast<ChartPanel>()
-                .Select(t => t.Children.SingleOrDefault(c => c.Name == TestSide.LeftMarker.ToString())).FirstOrDefault(c => c != null);
-            ChartPanelObject right = chart.View.Layers.Cast<ChartPanel>()
-                .Select(t => t.Children.SingleOrDefault(c => c.Name == TestSide.RightMarker.ToString())).FirstOrDefault(c => c != null);
-            var leftDataPoint = left.DataPoint.X;
-            var rightDataPoint = right.DataPoint.X;
+            var leftDataPoint = GetMarker(TestSide.LeftMarker);
+            var rightDataPoint = GetMarker(TestSide.RightMarker);
             // A right marker still at X 0 counts as not yet placed, and the zoom is skipped.
             if (rightDataPoint == 0) return;
             // Pads the range by 100 X units on each side. For example, markers at 400 and 900 give
@@ -591,9 +587,9 @@ namespace Privivia.ObdeRex.Controls
             foreach (XYDataSeries series in chart.Data.Children.Select(child => child as XYDataSeries))
             {
                 double? firstVisibleX =
-                    series.XValues.Cast<double?>().FirstOrDefault(t => t >= left.DataPoint.X);
+                    series.XValues.Cast<double?>().FirstOrDefault(t => t >= leftDataPoint);
                 double? lastVisibleX =
-                    series.XValues.Cast<double?>().LastOrDefault(t => t <= right.DataPoint.X);
+                    series.XValues.Cast<double?>().LastOrDefault(t => t <= rightDataPoint);
                 // A series with no X between the markers ends the method; Y limits set from
                 // earlier series stay.
                 if (firstVisibleX == null || lastVisibleX == null) return;
