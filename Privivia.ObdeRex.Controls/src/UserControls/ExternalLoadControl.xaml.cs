@@ -419,13 +419,13 @@ namespace Privivia.ObdeRex.Controls.UserControls
             get { return _test; }
             set
             {
-                // Releasing or replacing the test unhooks its change handler before the reference is replaced.
-                if (_test != null && _test != value) {
-                    _test.PropertyChanged -= TestOnPropertyChanged;
-                }
-
                 if (_test == value)
                     return;
+
+                // Releasing or replacing the test unhooks its change handler before the reference is replaced.
+                if (_test != null) {
+                    _test.PropertyChanged -= TestOnPropertyChanged;
+                }
 
                 _test = value;
                 if (_test != null) {
