@@ -2030,7 +2030,7 @@ namespace Privivia.ObdeRex.Controls.Charts
                             {
                                 // Removes value labels and slices. The T1/T2 lines and the X-axis
                                 // marker declared in XAML stay.
-                                foreach (var annotation in Chart.Annotations.Where(a => a != AnnoTationT1 && a != AnnoTationT2 && !(a is AxisMarkerAnnotation marker && marker.Name.Contains("XAxis"))).ToList())
+                                foreach (var annotation in Chart.Annotations.Where(a => a != AnnoTationT1 && a != AnnoTationT2 && a != XAxisMarker).ToList())
                                 {
                                     Chart.Annotations.Remove(annotation);
                                 }
