@@ -817,7 +817,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 delimiter = string.Empty;
             }
 
-            var keyPos = FindKeyPosition(key);
+            var keyPos = FindKeyPosition(_properties, KeySeparator, key);
 
             if (keyPos == -1)
             {
@@ -1010,7 +1010,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
                 return;
             }
 
-            var keyPos = FindKeyPosition(key);
+            var keyPos = FindKeyPosition(_properties, KeySeparator, key);
 
             if (keyPos == -1)
             {
@@ -1724,11 +1724,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Template
         /// <summary>
         /// Returns the start position of the entry whose whole key matches, ignoring case, or -1.
         /// </summary>
-        private int FindKeyPosition(string key)
+        internal static int FindKeyPosition(string properties, char keySeparator, string key)
         {
             var pos = 0;
 
-            foreach (var entry in _properties.Split(KeySeparator))
+            foreach (var entry in properties.Split(keySeparator))
             {
                 var sep = entry.IndexOf(ValueSeparator);
                 var entryKey = sep == -1 ? entry : entry.Substring(0, sep);

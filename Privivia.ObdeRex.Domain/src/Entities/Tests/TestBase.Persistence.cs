@@ -324,7 +324,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
             // The start of the entry whose whole key matches case-insensitively is taken as the
             // start of that entry.
-            var pos = FindPropertyPos(key);
+            var pos = Entities.Template.Template.FindKeyPosition(Properties, '|', key);
 
             if (pos == -1)
             {
@@ -375,7 +375,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             string separator = '|'.ToString(CultureInfo.InvariantCulture);
             string innerSeparator = '='.ToString(CultureInfo.InvariantCulture);
 
-            var pos = FindPropertyPos(key);
+            var pos = Entities.Template.Template.FindKeyPosition(Properties, '|', key);
 
             if (pos == -1)
             {
@@ -399,24 +399,6 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // For an entry that is not the last, the entry and its trailing '|' are removed. For
             // example, key a in "a=1|b=2" gives Remove(0, 4), which leaves "b=2".
             Properties = Properties.Remove(pos, nextSep + 1 - pos);
-        }
-
-        private int FindPropertyPos(string key)
-        {
-            var pos = 0;
-            foreach (var entry in Properties.Split('|'))
-            {
-                var eq = entry.IndexOf('=');
-                var entryKey = eq == -1 ? entry : entry.Substring(0, eq);
-                if (string.Equals(entryKey, key, StringComparison.CurrentCultureIgnoreCase))
-                {
-                    return pos;
-                }
-
-                pos += entry.Length + 1;
-            }
-
-            return -1;
         }
 
         /// <summary>

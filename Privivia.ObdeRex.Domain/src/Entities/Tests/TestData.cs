@@ -318,17 +318,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 sep = string.Empty;
             }
 
-            var start = -1;
-            var offset = 0;
-            foreach (var entry in Properties.Split(KeySeparator))
-            {
-                if (entry.Split(ValueSeparator)[0].Equals(key, StringComparison.CurrentCultureIgnoreCase))
-                {
-                    start = offset;
-                    break;
-                }
-                offset += entry.Length + 1;
-            }
+            var start = Entities.Template.Template.FindKeyPosition(Properties, KeySeparator, key);
             if (start == -1)
             {
                 Properties += string.Format("{0}{1}{2}{3}", sep, key, ass, value);
