@@ -43,12 +43,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             // The count matches the entries the loop will visit and goes down by one before each
             // entry. With 3 entries it becomes 2, then 1, then 0, so only the third entry gets
             // LastData = true.
-            var count = Data.Where(d => d.TemplateUnit is { IsPrimary: true }).Count();
-            count += Data.Where(d => d.TemplateUnit is not { IsPrimary: true } && d is MultiTestData { CombinedTemplateUnit.IsPrimary: true }).Count();
+            var primaryData = Data.Where(t =>
+                t.TemplateUnit is { IsPrimary: true } ||
+                t is MultiTestData { CombinedTemplateUnit.IsPrimary: true });
+            var count = primaryData.Count();
 
-            foreach (var test in Data.Where(t =>
-                         t.TemplateUnit is { IsPrimary: true } ||
-                         t is MultiTestData { CombinedTemplateUnit.IsPrimary: true }))
+            foreach (var test in primaryData)
             {
                 count--;
 
