@@ -141,9 +141,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                     // Every key not collected is removed; if no result is Basic, dataToKeep is
                     // empty and the channel is saved with all its samples.
-                    foreach (var kvp in rawData.Where(kvp => dataToKeep.Any() && !dataToRemove.Contains(kvp.Key)))
+                    if (dataToKeep.Any())
                     {
-                        ch.RawData.Remove(kvp.Key);
+                        foreach (var kvp in rawData.Where(kvp => !dataToRemove.Contains(kvp.Key)))
+                        {
+                            ch.RawData.Remove(kvp.Key);
+                        }
                     }
 
                     
@@ -613,9 +616,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         dataToRemove.AddRange(rawData.Where(kvp => kvp.Key >= start && kvp.Key <= end).Select(kvp => kvp.Key));
                     }
 
-                    foreach (var kvp in rawData.Where(kvp => dataToKeep.Any() && !dataToRemove.Contains(kvp.Key)))
+                    if (dataToKeep.Any())
                     {
-                        ch.RawData.Remove(kvp.Key);
+                        foreach (var kvp in rawData.Where(kvp => !dataToRemove.Contains(kvp.Key)))
+                        {
+                            ch.RawData.Remove(kvp.Key);
+                        }
                     }
 
                     if (overrideDal)
