@@ -283,18 +283,16 @@ public partial class TestBase : ITestBase, IResultsSource, ICloneable, INotifyPr
             }
         }
 
-        timeoutTimer.Elapsed += TimeoutReset;
-
         // Retry rounds are scheduled only when at least one unit's type derives from
         // WirelessUnitBase; otherwise no round will come, so the timer only ends the Delay wait
         // after the 8 s that the two rounds take for one unit.
         if (wirelessUnits.Any(w => w.GetType().IsSubclassOf(typeof(WirelessUnitBase))))
         {
+            timeoutTimer.Elapsed += TimeoutReset;
             timeoutTimer.Start();
         }
         else
         {
-            timeoutTimer.Elapsed -= TimeoutReset;
             timeoutTimer.Elapsed += (_, _) => retries = 2;
             timeoutTimer.Interval = 8000;
             timeoutTimer.Start();
