@@ -261,15 +261,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                                 // CalcObjectExists is checked before it is built.
                                 if (ProtocolStep.Template.Condition.Code == "SST" && !CalcObjectExists(typeof(ForceVelocitySprint)))
                                 {
-                                    if (Results.Cast<SpeedTestResult>().Any(r => r.IntervalResult))
+                                    var intervalResults = Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult).ToList();
+                                    if (intervalResults.Any())
                                     {
 
                                         // Each interval result becomes a point with X = run time
                                         // and Y = distance. The largest interval distance is the
                                         // final distance and is truncated by the int cast:
                                         // intervals at 10, 20 and 30.5 give 30.
-                                        var intervals = Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult).Select(t => new Point() { X = t.RunTime, Y = t.Distance }).ToList();
-                                        var finalDistance = Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult).Max(r => r.Distance);
+                                        var intervals = intervalResults.Select(t => new Point() { X = t.RunTime, Y = t.Distance }).ToList();
+                                        var finalDistance = intervalResults.Max(r => r.Distance);
                                         ForceVelocitySprint fvs = new ForceVelocitySprint(intervals, (int)finalDistance, this.UsedWeight, this.UsedHeight);
                                         AddCalcObject(fvs);
                                     }
