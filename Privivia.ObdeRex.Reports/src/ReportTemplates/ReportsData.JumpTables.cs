@@ -144,14 +144,14 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
                                       .ToList());
                     break;
                 case "leftright":
-                    // Groups the non-centre results by side, in enum order. Single throws if two
-                    // jumps in one side tie for the highest height.
+                    // Groups the non-centre results by side, in enum order. Of jumps in one side
+                    // that tie for the highest height the first is taken.
                     foreach (var grouping in from t in jTest.Results.Where(t => t.Side != TestSide.Center).Cast<JumpTestResult>()
                         group t by t.Side into g
                         orderby g.Key
                         select g)
                     {
-                        var best = grouping.Maxima(r => r.Height).Single();
+                        var best = grouping.Maxima(r => r.Height).First();
                         results.Add(best);
                     }
                     break;

@@ -8,6 +8,7 @@ using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Reports.ReportTemplates;
 using Privivia.ObdeRex.Tests.Calc;
+using Privivia.ObdeRex.Tests.Net;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Reports
@@ -80,6 +81,21 @@ namespace Privivia.ObdeRex.Tests.Reports
             var common = new ReportsData().GetCommonData(test, "Lab");
 
             Assert.Equal("", common.Rows[0]["PoleLength"]);
+        }
+
+        [Fact]
+        public async Task LeftRightJumpTableWithTwoLeftJumpsOfTheSameHeightPrintsOneRowPerSide()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Cmj, TriggerType.Manual, (UnitLink.MatMseId, UnitLink.MatMainboard));
+            var test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            foreach (var (side, height) in new[] { (TestSide.Left, 20f), (TestSide.Left, 20f), (TestSide.Right, 18f) })
+                test.Results.Add(new JumpTestResult(test) { Side = side, Height = height });
+
+            var rows = new ReportsData().GetJumpTableData(test, "LeftRight");
+
+            Assert.Equal(new[] { "20.0", "18.0" }, rows.Take(2).Select(r => r.Height));
+            Assert.Equal(3, rows.Count);
         }
 
         [Fact]
