@@ -120,11 +120,11 @@ public class TableRenderer
         // Render super headers if they exist
         if (tableData.Template.HeaderConfig.HasSuperHeaders)
         {
-            table.Header(header => { RenderSuperHeaderRow(table, tableData); });
+            table.Header(header => { RenderSuperHeaderRow(header, tableData); });
         }
 
         // Render column headers
-        table.Header(header => { RenderColumnHeaderRow(table, tableData); });
+        table.Header(header => { RenderColumnHeaderRow(header, tableData); });
     }
 
     /// <summary>
@@ -133,7 +133,7 @@ public class TableRenderer
     /// columns give a span of 3. Groups whose columns are all hidden emit nothing and take no
     /// space.
     /// </summary>
-    private void RenderSuperHeaderRow(TableDescriptor table, Model.MlTable.TableComponents.Table tableData)
+    private void RenderSuperHeaderRow(TableCellDescriptor table, Model.MlTable.TableComponents.Table tableData)
     {
         // Row headers area
         if (tableData.Template.HeaderConfig.HasRowHeaders)
@@ -167,7 +167,7 @@ public class TableRenderer
     /// when there are fewer row groups than slots. Every visible column then gets its display name
     /// in the same order as the data cells.
     /// </summary>
-    private void RenderColumnHeaderRow(TableDescriptor table, Model.MlTable.TableComponents.Table tableData)
+    private void RenderColumnHeaderRow(TableCellDescriptor table, Model.MlTable.TableComponents.Table tableData)
     {
         // Row header cells
         if (tableData.Template.HeaderConfig.HasRowHeaders)
