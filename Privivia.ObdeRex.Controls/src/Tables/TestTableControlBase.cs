@@ -129,7 +129,7 @@ namespace Privivia.ObdeRex.Controls.Tables
         #region Public Methods and Operators
 
         [DllImport("user32.dll", EntryPoint = "mouse_event", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
-        public static extern void MouseEvent(long dwFlags, long dx, long dy, long cButtons, long dwExtraInfo);
+        public static extern void MouseEvent(uint dwFlags, uint dx, uint dy, uint cButtons, UIntPtr dwExtraInfo);
 
         public static void DoMouseClick()
         {
