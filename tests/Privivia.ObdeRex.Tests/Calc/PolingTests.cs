@@ -31,8 +31,8 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// </summary>
     public class PolingTests
     {
-        [Fact]
-        public async Task PushesOnTheForcePolesOfASavedTemplateAreStoredReadBackAndRecalculatedAfterARestart()
+        [Theory, InlineData(false), InlineData(true)]
+        public async Task PushesOnTheForcePolesOfASavedTemplateAreStoredReadBackAndRecalculatedAfterARestart(bool lastLeftPushUnpaired)
         {
             PolingTest test;
             (BodySide, string)[] poleUnits;
@@ -69,9 +69,10 @@ namespace Privivia.ObdeRex.Tests.Calc
                 Assert.True(await UnitLink.Until(() => poles.All(p => Lab.Attached((Sensor)p.PreferredSensor))));
 
                 // Four pushes a second apart, as the units' sensors give them: a half sine of 250 ms
-                // to 240 N on the left and 180 N on the right, the IMU upright and still.
-                for (var t = 1000; t < 4600; t += 5)
-                    foreach (var (pole, peak) in poles.Zip(new[] { 240f, 180f }))
+                // to 240 N on the left and 180 N on the right, the IMU upright and still; maybe a
+                // fifth push on the left pole alone, left unpaired when the test stops.
+                for (var t = 1000; t < (lastLeftPushUnpaired ? 5600 : 4600); t += 5)
+                    foreach (var (pole, peak) in poles.Zip(new[] { 240f, t < 4600 ? 180f : 0f }))
                     {
                         var phase = (t - 1000) % 1000;
                         Raise(pole.TemplateUnits[0].PreferredSensor, t, phase < 250 ? peak * (float)Math.Sin(Math.PI * phase / 250) : 0f);

@@ -251,6 +251,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     _rightFinishedBuffer = null;
                     _leftFinished = false;
                     _rightFinished = false;
+                    _leftReadyToCalc = false;
+                    _rightReadyToCalc = false;
                     _leftCycleStatus = CycleStatus.Idle;
                     _rightCycleStatus = CycleStatus.Idle;
 
