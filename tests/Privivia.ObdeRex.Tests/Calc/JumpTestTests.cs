@@ -44,6 +44,17 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.Equal(new[] { 350f, 300f }, test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).Select(j => j.FlightTime));
         }
 
+        [Fact]
+        public async Task AJumpMarkedInvalidIsNoLongerABestJumpWhenTheSummaryIsRecalculated()
+        {
+            using var link = await MatLink();
+            var test = await LiveOnTheMat(link, TestConditionCode.Rj, (1000, 1), (1200, 0), (1600, 1), (1800, 0), (2150, 1), (2350, 0), (2650, 1));
+            var first = test.Results.Cast<JumpTestResult>().OrderBy(j => j.Start).First();
+            first.Valid = false;
+            test.CalculateResults();
+            Assert.False(first.IsBestRsi || first.IsBestDri);
+        }
+
         /// <summary> Mat records as the unit sends them: a count, then [?, edge, timestamp(4)] each. </summary>
         internal static byte[] Edges(params (int Timestamp, byte Edge)[] edges)
         {

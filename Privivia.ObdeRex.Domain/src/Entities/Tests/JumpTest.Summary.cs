@@ -53,6 +53,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             AverageStiffDri = 0.0f;
             JumpCoefficientDri = 0.0f;
             AverageDropHeightDri = 0.0f;
+            foreach (JumpTestResult result in Results.Cast<JumpTestResult>())
+            {
+                result.IsBestRsi = false;
+                result.IsBestDri = false;
+            }
             if (!Results.Cast<JumpTestResult>().Any(t => t.Valid)) //Tarkistetaan ettei ole validia tulosta.
             {
                 TotalTime = 0.0f;
@@ -146,7 +151,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             {
                 foreach (JumpTestResult result in rsiTopList)
                 {
-                    // The flag is only ever set to true here and never cleared.
+                    // The flags were cleared above, so only the current top five carry them.
                     result.IsBestRsi = true;
                     AveragePowRsi += result.PowerPerKgBw;
                     AverageTcRsi += result.ContactTime;
