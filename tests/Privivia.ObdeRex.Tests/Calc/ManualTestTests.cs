@@ -36,5 +36,17 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.InRange(times[0], 1300, 1450);
             Assert.InRange(times[1], 2600, 2750);
         }
+
+        [Fact]
+        public async Task ATestWhoseRowFailsToSaveIsReportedAsNotSaved()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.ManualTest, TestConditionCode.MuscleFunction, TriggerType.Manual);
+            // A comment longer than the 1500 characters the test row holds.
+            var test = new ManualTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Comment = new string('x', 1501) };
+            test.Start();
+            await test.Stop();
+            Assert.False(test.SaveAll());
+        }
     }
 }

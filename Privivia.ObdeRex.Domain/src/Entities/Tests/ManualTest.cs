@@ -150,7 +150,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             } else
             {
                 if (!base.SaveAll())
-                    return result;
+                    return false;
             }
 
             foreach (var testResultBase in Results)
