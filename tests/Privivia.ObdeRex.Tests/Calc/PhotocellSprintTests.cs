@@ -72,6 +72,44 @@ namespace Privivia.ObdeRex.Tests.Calc
         }
 
         [Fact]
+        public async Task SprintStartedAtTheFirstCellWithACellZeroBeforeItIsTimedFromTheFirstCell()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Sst, TriggerType.Automatic,
+                Enumerable.Repeat(((byte)13, (byte)0), 3).ToArray());
+            var cells = step.Template.UnitTypes.Cast<TemplateUnit>().ToArray();
+            // A cell 0 stands 10 m ahead of cell 1, which starts the run, and of cell 2 10 m on.
+            for (var i = 0; i < cells.Length; i++)
+            {
+                cells[i].SetProperty("Index", i.ToString());
+                cells[i].SetProperty("CellDistance", (i * 10).ToString());
+            }
+
+            step.Template.SetProperty("StartMode", ((int)StartModes.FirstCellHit).ToString());
+            step.Template.SetProperty("TotalDistance", "20");
+            IoC.Get<IAppDataManager>().TemplateSave(step.Template);
+            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            var edges = new[] { new[] { (9500, 1), (9560, 0) }, new[] { (10000, 1), (10060, 0) }, new[] { (11750, 1), (11830, 0) } };
+            for (var i = 0; i < cells.Length; i++)
+            {
+                var data = new TestData(test, cells[i]) { SampleRate = 1000 };
+                foreach (var (timestamp, edge) in edges[i])
+                    data.RawData[timestamp] = new object[] { timestamp, (byte)edge };
+                test.Data.Add(data);
+            }
+
+            test.TimestampOffset = 10000;
+            test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 1750, Basic = true });
+            Assert.True(test.SaveAll());
+
+            var stored = await Lab.Restarted(test);
+            stored.Recalculate();
+
+            var split = Assert.Single(stored.Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult));
+            Assert.Equal(1.75, split.IntervalTime, 3);
+        }
+
+        [Fact]
         public async Task SprintSavedBeforeAnyResultKeepsTheCellsEdges()
         {
             await new AppBootstrapper().Start();

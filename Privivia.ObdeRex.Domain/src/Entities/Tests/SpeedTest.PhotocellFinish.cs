@@ -244,13 +244,16 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
         {
             var res = false;
             var lastSprintCellList = new List<SprintCell>();
-            // With a first-cell-hit start, timing begins at cell 1 and index 0 is treated like any
-            // other cell.
+            // With a first-cell-hit start, timing begins at cell 1 and crossings of index 0 are
+            // left out, so the chosen list begins with the start cell.
             var startIndex = _startMode == StartModes.FirstCellHit ? 1 : 0;
 
             //Select only complete transitions (enter and leave cell)
             foreach (var groupedCellSet in groupList)
             {
+                if (groupedCellSet.Key < startIndex)
+                    continue;
+
                 var hit = false;
                 var release = false;
                 SprintCell r = null;
