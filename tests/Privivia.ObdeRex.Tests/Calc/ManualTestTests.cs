@@ -48,5 +48,25 @@ namespace Privivia.ObdeRex.Tests.Calc
             await test.Stop();
             Assert.False(test.SaveAll());
         }
+
+        [Fact]
+        public async Task CopyingAHeldTestLeavesItsResultWithIt()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.ManualTest, TestConditionCode.MuscleFunction, TriggerType.Manual);
+            var test = new ManualTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete() };
+            test.Start();
+            await Task.Delay(300);
+            await test.Stop();
+            test.SaveAll();
+            var result = (ManualTestResult)test.Results.Single();
+            var id = result.ManualTestResultId;
+
+            var copy = test.Copy(new TestCopyContext { Template = step.Template });
+
+            Assert.Same(test, result.Test);
+            Assert.Equal(id, result.ManualTestResultId);
+            Assert.Same(copy, IoC.Get<IAppDataManager>().GetTestResults(copy).Single().Test);
+        }
     }
 }

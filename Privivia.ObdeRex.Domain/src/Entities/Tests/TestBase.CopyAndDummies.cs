@@ -14,6 +14,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
     using global::System.Collections.ObjectModel;
     using global::System.ComponentModel;
     using global::System.Linq;
+    using global::System.Reflection;
 
     using Caliburn.Micro;
 
@@ -316,9 +317,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 // Copy results
                 foreach (ITestResult origResult in Results)
                 {
-                    // Only JumpTestResult is duplicated with CopyResult; every other result is the
-                    // same instance as in Results and is handed to the new test by ChangeOwner.
-                    var result = origResult;
+                    // Every result is first duplicated field by field, so the id reset and
+                    // ChangeOwner below never touch the instance in Results; a JumpTestResult
+                    // copy is then also passed through CopyResult.
+                    var result = (ITestResult)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(origResult, null);
                     var jumpTestResult = result as JumpTestResult;
                     if (jumpTestResult != null)
                     {
