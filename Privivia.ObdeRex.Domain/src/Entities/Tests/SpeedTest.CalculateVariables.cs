@@ -498,7 +498,8 @@ public partial class SpeedTest : TestBase
             var cl = diff - _prevDist;
             _prevDist = diff;
             result.StepLength = cl;
-            _result.StepFreq = 10d;
+            // Steps per second from this step's start to its end: a 500 ms step gives 2.
+            result.StepFreq = 1000d / (end - start);
             result.ContactLength = sl;
             result.Velocity = meanSpeed;
             result.AvgForceNPrKgBw = force;
