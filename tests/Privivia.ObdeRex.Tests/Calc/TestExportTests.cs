@@ -13,6 +13,8 @@ using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
 using Privivia.ObdeRex.Domain.Entities.Units;
 using Privivia.ObdeRex.Domain.Services.Tools;
+using Caliburn.Micro;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Calc
@@ -95,6 +97,31 @@ namespace Privivia.ObdeRex.Tests.Calc
             await new AdvancedTestExport(new[] { stored }).DirectExport("csv", folder);
 
             Assert.Equal(2, Directory.GetFiles(folder, "*.csv").Length);
+        }
+
+        [Fact]
+        public async Task ABatchExportWritesTheRowsOfEachStoredPullIntoItsOwnFile()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.IsometricStregthTest, TestConditionCode.Trh, TriggerType.Manual, (2, 0));
+            var tests = new List<TestBase>();
+            foreach (var taken in new[] { DateTime.Now.AddMinutes(-1), DateTime.Now })
+            {
+                var test = new IsometricStrengthTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = taken };
+                var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 1000 };
+                foreach (var t in Enumerable.Range(1000, 1000))
+                    data.RawData[t] = new object[] { t, 500f };
+                test.Data.Add(data);
+                test.Results.Add(new IsometricStrengthTestResult(test) { TestNumber = 1, Start = 1000, End = 1999, Side = TestSide.Left });
+                Assert.True(test.SaveAll());
+                tests.Add(test);
+            }
+            tests = new List<TestBase> { await Lab.Restarted(tests[0]), (TestBase)IoC.Get<IAppDataManager>().GetTest(tests[1].TestId) };
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"batch-{Guid.NewGuid():N}")).FullName;
+            new AdvancedTestExport(tests).SaveAs("csvBatch", folder);
+
+            var lines = File.ReadAllLines(folder + "\\Kari Lund_02.csv");
+            Assert.Equal((1001, "1000", 2), (lines.Length, lines[1].Split(';')[0], lines[1].Split(';').Length));
         }
 
         [Fact]

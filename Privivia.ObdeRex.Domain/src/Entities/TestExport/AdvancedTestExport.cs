@@ -96,13 +96,15 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
         public bool CanExport { get; private set; }
 
         /// <summary>
-        /// Per-panel row sets that SaveAsCsv fills and then reads to build rows; DirectExport
-        /// clears it before each file so containers from the previous test don't add columns.
+        /// Per-panel row sets that SaveAsCsv fills and then reads to build rows; DirectExport and
+        /// SaveAsCsvBatch clear it before each file so containers from the previous test don't add
+        /// columns.
         /// </summary>
         private List<CsvExportContainer> _csvExportContainers = new List<CsvExportContainer>();
         /// <summary>
         /// Sensor panels written by the non-PVM CSV path; sorted by sensor name in the panel
-        /// constructor so column order is stable, and replaced per file in DirectExport.
+        /// constructor so column order is stable, and replaced per file in DirectExport and
+        /// SaveAsCsvBatch.
         /// </summary>
         private List<IRawDataPanel> _exportData = new List<IRawDataPanel>();
 
@@ -1136,6 +1138,10 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                         Start -= test.TimestampOffset;
                         End -= test.TimestampOffset;
                         test.TestResultTimeOffset = test.TimestampOffset;
+                        // Without a range CreateExportData keeps every row and moves it back by
+                        // the same TimestampOffset, so the panels fit the window above.
+                        _exportData = CommonMethods.CreateExportData(test, null).Item1 ?? new List<IRawDataPanel>();
+                        _csvExportContainers.Clear();
 
                         // _test is switched before SaveAsCsv, which reads it for the PvmTest check
                         // and the PVM rows.
