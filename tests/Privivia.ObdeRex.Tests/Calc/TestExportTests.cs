@@ -125,6 +125,13 @@ namespace Privivia.ObdeRex.Tests.Calc
         }
 
         [Fact]
+        public void EveryColumnOfJointRowsIsKept()
+        {
+            var rows = new List<object[]> { new object[] { 0, (byte)10, 2.5f } };
+            Assert.Equal(new[] { 10f, 2.5f }, CommonCalc.GetSourceListElement(rows, (int)UnitTypeEnum.Joint, 3).Select(c => c[0]));
+        }
+
+        [Fact]
         public void APullKeepsTheColumnOfItsUnitWhenASecondUnitRecordedNothingInItsWindow()
         {
             Lab.Services();

@@ -74,8 +74,8 @@ namespace Privivia.ObdeRex.Domain.Entities.TestExport
                                 arr = Array.ConvertAll((from t in sourceList select (byte)t[i]).ToArray(), element => (float)element);
                             else
                                 arr = (from t in sourceList select (float)t[i]).ToArray();
+                            pArr.Add(arr);
                         }
-                        pArr.Add(arr);
                         break;
                     case (int)Enums.UnitTypeEnum.Speed:
                         for (int i = 1; i < length; i++)
