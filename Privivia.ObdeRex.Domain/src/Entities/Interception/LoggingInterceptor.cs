@@ -1,6 +1,6 @@
 /*
  * Castle DynamicProxy interceptor that runs the intercepted call and logs any exception it throws
- * through Logger, without rethrowing it to the caller.
+ * through Logger before rethrowing it to the caller.
  */
 using Castle.DynamicProxy;
 using System;
@@ -23,6 +23,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Interception
 			catch (Exception ex)
 			{
 				Logger.Error(ex.ToString());
+				throw;
 			}
 		}
 	}
