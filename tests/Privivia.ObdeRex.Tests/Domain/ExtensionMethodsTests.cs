@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Privivia.ObdeRex.Domain.Entities.Common.Extensions;
+using Privivia.ObdeRex.Domain.Entities.Shared;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Domain
@@ -46,6 +47,13 @@ namespace Privivia.ObdeRex.Tests.Domain
             Assert.Equal(new[] { 4, 4, 2 }, ExtensionMethods.SplitList(items, 4).Select(g => g.Count));
             Assert.Equal(new[] { 1, 4 }, ExtensionMethods.SplitList(items, 3, 5).Select(g => g.First()));
             Assert.Single(ExtensionMethods.SplitList(new List<int>(), 3));
+        }
+
+        [Fact]
+        public void APackedArgbIntBecomesThatColour()
+        {
+            Assert.Equal(System.Drawing.Color.Red.ToArgb(), unchecked((int)0xFFFF0000).ToMediaColor().ToArgb());
+            Assert.Equal(System.Drawing.Color.Red.ToArgb(), unchecked((int)0xFFFF0000).ToDrawingColor().ToArgb());
         }
     }
 }

@@ -14,13 +14,13 @@ public static class Extensions
     public static global::System.Drawing.Color ToMediaColor(this int argb)
     {
         var array = BitConverter.GetBytes(argb);
-        return Color.FromArgb(array[0], array[1], array[2], array[3]);
+        return Color.FromArgb(array[3], array[2], array[1], array[0]);
     }
 
     public static Color ToDrawingColor(this int argb)
     {
         var array = BitConverter.GetBytes(argb);
-        return Color.FromArgb(array[0], array[1], array[2], array[3]);
+        return Color.FromArgb(array[3], array[2], array[1], array[0]);
     }
 
     public static Stream ToMemoryStream(this global::System.Drawing.Bitmap b)
