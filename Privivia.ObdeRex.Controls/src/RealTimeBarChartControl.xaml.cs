@@ -47,11 +47,11 @@ namespace Privivia.ObdeRex.Controls
 
         public void AddBar(int color, int min, int max)
         {
-            // On little-endian hosts the bytes run from lowest to highest and are read as A, R, G,
-            // B. For example, 0x11223344 gives A=0x44, R=0x33, G=0x22, B=0x11. The line chart
-            // reads the same int differently.
+            // Only the low three bytes are used, read as R, G, B from byte 2 down to byte 0, with
+            // alpha forced to 255. For example, 0x11223344 gives R=0x22, G=0x33, B=0x44, as in
+            // the line chart.
             var colorBytes = BitConverter.GetBytes(color);
-            var drawColor = Color.FromArgb(colorBytes[0], colorBytes[1], colorBytes[2], colorBytes[3]);
+            var drawColor = Color.FromArgb(255, colorBytes[2], colorBytes[1], colorBytes[0]);
             // BarWidth also serves as the outline width here.
             var attributes = new com.quinncurtis.chart2dnet.ChartAttribute(drawColor, BarWidth, System.Drawing.Drawing2D.DashStyle.Solid, drawColor);
             var processVar = new com.quinncurtis.rtgraphnet.RTProcessVar("Random", attributes)

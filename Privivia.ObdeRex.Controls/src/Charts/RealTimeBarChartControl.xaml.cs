@@ -53,10 +53,10 @@ namespace Privivia.ObdeRex.Controls.Charts
         public void AddBar(int color, int min, int max)
         {
             // The int is split into its bytes in machine order, lowest byte first on little-endian
-            // machines, and the bytes are read as alpha, red, green, blue; for example 0x11223344
-            // gives alpha 0x44, red 0x33, green 0x22, blue 0x11.
+            // machines, and the bytes are read as blue, green, red with the bar always opaque; for
+            // example 0x11223344 gives red 0x22, green 0x33, blue 0x44.
             byte[] bytes = BitConverter.GetBytes(color);
-            Color barColor = Color.FromArgb(bytes[0], bytes[1], bytes[2], bytes[3]);
+            Color barColor = Color.FromArgb(255, bytes[2], bytes[1], bytes[0]);
 
             ChartAttribute indicatorAttributes = new ChartAttribute(barColor, 1, DashStyle.Solid, barColor);
 
