@@ -5,10 +5,11 @@
  * old-format database follows a fixed order: extract the schema with the old isql, collect table
  * names into the shared static list, create a new-format file, import the schema, and drop its
  * foreign keys. It then starts the helper executable on a named pipe, asks it to export the tables
- * in batches, and loads the returned INSERT statements into the new file. The rows come back
- * either as an SQL file or as blocks in a memory-mapped file. Building the default database reuses
- * the same steps with schema and data scripts read from embedded resources. The table list is
- * static, so every conversion or data export overwrites what the previous call left there.
+ * in batches, loads the returned INSERT statements into the new file, and adds the foreign keys
+ * back. The rows come back either as an SQL file or as blocks in a memory-mapped file. Building
+ * the default database reuses the same steps with schema and data scripts read from embedded
+ * resources. The table list is static, so every conversion or data export overwrites what the
+ * previous call left there.
  */
 using System.Diagnostics;
 using System.Data;
@@ -415,6 +416,8 @@ public class DataHelper
                                 ExecuteSqlFile(connString5Version, dataFilePath);
                             }
 
+                            RestoreDatabaseConstraints(connString5Version, foreignKeys);
+
                             // The result is set here whether or not any rows were transferred.
                             result = databaseFilePath;
                         }
@@ -498,6 +501,11 @@ public class DataHelper
                 ExecuteSqlFile(connString, tempDataFileName);
 
                 File.Delete(tempDataFileName);
+
+                if (foreignKeys.Any())
+                {
+                    RestoreDatabaseConstraints(connString, foreignKeys);
+                }
             }
             else
             {
@@ -1039,8 +1047,8 @@ public class DataHelper
     }
 
     /// <summary>
-    /// Drops each constraint by name on its source table. Any exception, such as one for a name
-    /// already dropped, ends the loop silently, and the remaining constraints stay in place.
+    /// Drops each constraint by name on its source table, once for a key over several columns. Any
+    /// exception ends the loop silently, and the remaining constraints stay in place.
     /// </summary>
     private static void RemoveDatabaseConstraints(string connectionString, List<ForeignKeyConstraint> constraints)
     {
@@ -1049,7 +1057,7 @@ public class DataHelper
             using var connection = new FbConnection(connectionString);
             connection.Open();
 
-            foreach (var constraint in constraints)
+            foreach (var constraint in constraints.DistinctBy(c => c.Name))
             {
                 using var command =
                     new FbCommand(
@@ -1061,6 +1069,33 @@ public class DataHelper
         }
         catch (Exception)
         {
+        }
+    }
+
+    /// <summary>
+    /// Adds the constraints RemoveDatabaseConstraints dropped back once the data is loaded, with the
+    /// column pairs of a key in their order. The stored rule RESTRICT is written as NO ACTION, the
+    /// form the DDL takes; an error throws.
+    /// </summary>
+    private static void RestoreDatabaseConstraints(string connectionString, List<ForeignKeyConstraint> constraints)
+    {
+        using var connection = new FbConnection(connectionString);
+        connection.Open();
+
+        foreach (var key in constraints.GroupBy(c => c.Name))
+        {
+            var constraint = key.First();
+
+            using var command =
+                new FbCommand(
+                    $"ALTER TABLE \"{constraint.SourceTable}\" ADD CONSTRAINT \"{constraint.Name}\" " +
+                    $"FOREIGN KEY (\"{string.Join("\", \"", key.Select(c => c.SourceColumn))}\") " +
+                    $"REFERENCES \"{constraint.TargetTable}\" (\"{string.Join("\", \"", key.Select(c => c.TargetColumn))}\") " +
+                    $"ON UPDATE {constraint.UpdateRule.Replace("RESTRICT", "NO ACTION")} " +
+                    $"ON DELETE {constraint.DeleteRule.Replace("RESTRICT", "NO ACTION")};",
+                    connection);
+
+            command.ExecuteNonQuery();
         }
     }
 

@@ -110,6 +110,11 @@ namespace Privivia.ObdeRex.Tests.Data
             // An old-format file: the default database under the old extension, with a person added.
             var database = DataHelper.CreateDatabase(Path.Combine(_folder, "Old.fdb5"));
             Scalar(database, "INSERT INTO PERSON (PERSONID, FIRSTNAME) VALUES (3, 'O''Neil') RETURNING PERSONID");
+            // and a member of a team, with foreign keys (one over two columns, cascading) to keep.
+            Scalar(database, "CREATE TABLE TEAM (CLUBID INTEGER NOT NULL, TEAMNO INTEGER NOT NULL, PRIMARY KEY (CLUBID, TEAMNO))");
+            Scalar(database, "CREATE TABLE MEMBER (PERSONID INTEGER NOT NULL PRIMARY KEY, CLUBID INTEGER, TEAMNO INTEGER, " +
+                "FOREIGN KEY (CLUBID, TEAMNO) REFERENCES TEAM (CLUBID, TEAMNO) ON DELETE CASCADE, FOREIGN KEY (PERSONID) REFERENCES PERSON)");
+            Scalar(database, "EXECUTE BLOCK AS BEGIN INSERT INTO TEAM VALUES (1, 2); INSERT INTO MEMBER VALUES (3, 1, 2); END");
             ReleaseFiles();
             var old = Path.Combine(_folder, "Old.fdb");
             File.Move(database, old);
@@ -120,6 +125,8 @@ namespace Privivia.ObdeRex.Tests.Data
             Assert.Equal(database, converted);
             Assert.Equal("O'Neil", Scalar(converted, "SELECT FIRSTNAME FROM PERSON WHERE PERSONID = 3"));
             Assert.Equal(1, Scalar(converted, "SELECT SETTINGSID FROM \"Settings\""));
+            Scalar(converted, "DELETE FROM TEAM");
+            Assert.Equal(0L, Scalar(converted, "SELECT COUNT(*) FROM MEMBER"));
         }
 
         [Fact]
