@@ -595,8 +595,6 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
         List<ITestBase> tests = GetAllTests(RepAccessOptions.AllTests, GetAllPeople().ToList()).Where(t => t.ProtocolStep.Protocol.ProtocolId == oldId)
             .ToList();
 
-        bool done = false;
-
         foreach (ITestBase testBase in tests)
         {
             // The new step is the step in protocol newId with the same step type id. For example,
@@ -609,16 +607,10 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
             testBase.ProtocolStep.Notify("TestAdded");
             
             Persist(testBase);
-
-            done = true;
         }
 
-        // The old protocol is deleted only when at least one test was moved. A protocol without
-        // tests is left in place.
-        if (done)
-        {
-            DeleteProtocol(GetProtocol(oldId));
-        }
+        // The old protocol is deleted once its tests, if any, have moved.
+        DeleteProtocol(GetProtocol(oldId));
     }
 
     /// <summary>

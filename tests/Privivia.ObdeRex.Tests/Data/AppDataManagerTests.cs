@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using Privivia.ObdeRex.Domain.Entities.Common;
 using Privivia.ObdeRex.Domain.Entities.Enums;
 using Privivia.ObdeRex.Domain.Entities.Person;
+using Privivia.ObdeRex.Domain.Entities.Protocol;
 using Privivia.ObdeRex.Domain.Entities.Template;
 using Privivia.ObdeRex.Domain.Entities.TestResults;
 using Privivia.ObdeRex.Domain.Entities.Tests;
@@ -13,6 +14,7 @@ using Privivia.ObdeRex.Domain.Interfaces.Person;
 using Privivia.ObdeRex.Domain.Interfaces.Protocol;
 using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Template;
+using Privivia.ObdeRex.Infrastructure.DataRepository;
 using Xunit;
 
 namespace Privivia.ObdeRex.Tests.Data
@@ -65,6 +67,18 @@ namespace Privivia.ObdeRex.Tests.Data
 
             Assert.DoesNotContain(person, dataManager.People);
             Assert.Null((await Start()).GetPerson(person.PersonId));
+        }
+
+        [Fact]
+        public async Task AProtocolWithoutTestsIsRemoved()
+        {
+            var protocol = new Protocol { Name = "Spare", Steps = new List<IProtocolStep>() };
+            (await Start()).Persist(protocol);
+            var dataManager = (AppDataManager)await Start();
+
+            dataManager.RemoveProtocol(1, protocol.ProtocolId);
+
+            Assert.Null(dataManager.GetProtocol(protocol.ProtocolId));
         }
 
         [Fact]
