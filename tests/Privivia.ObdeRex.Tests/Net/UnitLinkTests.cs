@@ -127,6 +127,23 @@ namespace Privivia.ObdeRex.Tests.Net
         }
 
         [Fact]
+        public async Task RawDataOnAnImuThatDoesNotConfirmItIsAskedForAgainAndThenStarted()
+        {
+            using var link = new UnitLink();
+            link.Simulator.AddUnit("Imu", 4, 0, 3);
+            await link.StartAsync();
+            Assert.True(await UnitLink.Until(() => link.Unit<ImuUnit>()?.Status.HasFlag(UnitStatus.Online) == true));
+
+            link.Unit<ImuUnit>().ToggleRawData(true, false);
+
+            // The simulated IMU acknowledges each command but never confirms raw mode: the setup
+            // is asked for three times, then the data is started (a wired unit sends only the
+            // transmit mode, raw, each time).
+            Assert.True(await UnitLink.Until(() => link.Simulator.Received.ToList()
+                .Count(r => r.JumpLevel == 3 && r.Command == 7 && r.Payload[3] == 4) == 4));
+        }
+
+        [Fact]
         public async Task AFrameWithABadCrcIsCountedAsADataErrorAndTheLinkGoesOn()
         {
             using var link = await new UnitLink().StartAsync();

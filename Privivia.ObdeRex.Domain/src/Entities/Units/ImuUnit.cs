@@ -3,8 +3,9 @@
  * sends nine calibration offsets and three gains as five CAN packets, and switches the unit in and
  * out of raw-data mode. Incoming blocks are dispatched by their type byte. Calibration and
  * raw-data switching set a Calibrating state through StartStopCalibration. Raw-data switching then
- * waits on that state changing, which these methods never do themselves. Recording is fixed to On
- * in both constructors and cannot be changed through DefaultRecording.
+ * resends, at most three times, until that state changes, which these methods never do
+ * themselves. Recording is fixed to On in both constructors and cannot be changed through
+ * DefaultRecording.
  */
 using ArmDot.Client;
 using Caliburn.Micro;
@@ -194,25 +195,23 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
             LogGyroData = logging;
             if (enable)
             {
-                // One raw-data request is sent, then the task only waits, logging every 350 ms,
-                // until Calibrating leaves AwaitingAckForOn. Nothing in this method changes that
-                // state, so the wait lasts until it is changed elsewhere.
+                // Up to three raw-data requests are sent 350 ms apart, stopping early once
+                // Calibrating leaves AwaitingAckForOn. Nothing in this method changes that state,
+                // so if the acknowledgement never arrives, all three are sent.
                 StartStopCalibration(Calibrating.AwaitingAckForOn);
 
                 await Task.Factory.StartNew(() =>
               {
-                  var i = 0;
-                  RequestData(TransmitMode.AutoSendRaw, WirelessMode.SendSetup, TransferRate.Full, Recording.Off,
-                      DataPackageMode.Standard, RequestedDataType.RawData, FileActionCommand.UseStandardFileName,
-                      CommandToUnit.NotUsed, 0, 0, 0);
-                  while (Calibrating == Calibrating.AwaitingAckForOn)
+                  for (var i = 0; i < 3 && Calibrating == Calibrating.AwaitingAckForOn; i++)
                   {
                       IoC.Get<ILogger>().InfoFormat("Sending SENDRAW to imu i={0}", i);
+                      RequestData(TransmitMode.AutoSendRaw, WirelessMode.SendSetup, TransferRate.Full, Recording.Off,
+                          DataPackageMode.Standard, RequestedDataType.RawData, FileActionCommand.UseStandardFileName,
+                          CommandToUnit.NotUsed, 0, 0, 0);
                       Thread.Sleep(350);
-                      i++;
                   }
               });
-                // Once the wait ends, raw data is started at 200 Hz in the enhanced package mode.
+                // Once the requests end, raw data is started at 200 Hz in the enhanced package mode.
                 await Task.Factory.StartNew(() =>
                 {
                     RequestData(TransmitMode.AutoSendRaw, WirelessMode.Start, TransferRate.Slow200Hz, Recording.Off,
