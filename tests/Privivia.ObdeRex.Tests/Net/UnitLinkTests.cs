@@ -144,6 +144,17 @@ namespace Privivia.ObdeRex.Tests.Net
         }
 
         [Fact]
+        public async Task PayloadsAddedFromSeveralThreadsAreEachTakenOnce()
+        {
+            using var link = await new UnitLink().StartAsync();
+            var mat = link.Unit<IrMatUnit>();
+
+            Parallel.For(0, 20000, i => mat.AddNewData(0, new byte[] { 0, 0 }, false));
+
+            Assert.True(await UnitLink.Until(() => mat.DataBuffer.Count == 0));
+        }
+
+        [Fact]
         public async Task AFrameWithABadCrcIsCountedAsADataErrorAndTheLinkGoesOn()
         {
             using var link = await new UnitLink().StartAsync();

@@ -1776,7 +1776,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         /// </summary>
         public virtual void AddNewData(byte command, byte[] data, bool raw)
         {
-            DataBuffer.Enqueue(new Tuple<byte, byte[], bool>(command, data, raw));
+            lock (queueLock)
+            {
+                DataBuffer.Enqueue(new Tuple<byte, byte[], bool>(command, data, raw));
+            }
             NewDataReceived?.Invoke();
         }
 
@@ -2292,7 +2295,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
         {
             Task.Factory.StartNew(() =>
             {
-                Tuple<byte, byte[], bool> data = DataBuffer.Dequeue();
+                Tuple<byte, byte[], bool> data;
+                lock (queueLock)
+                {
+                    data = DataBuffer.Dequeue();
+                }
                 if (data != null)
                 {
                     Interpret(data.Item1, data.Item2, data.Item3);
