@@ -53,8 +53,12 @@ namespace Privivia.ObdeRex.Units
 
         protected override bool ProcessData(byte[] data)
         {
-            // 10000 divided by byte 2, so 50 gives 200. No zero check is made here.
-            SampleRate = 10000 / data[2];
+            // 10000 divided by byte 2, so 50 gives 200. A zero byte keeps the previous rate
+            // rather than dividing by zero.
+            if (data[2] != 0)
+            {
+                SampleRate = 10000 / data[2];
+            }
 
             if (_status != data[6])
             {
