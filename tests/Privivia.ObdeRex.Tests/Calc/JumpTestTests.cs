@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Caliburn.Micro;
+using Privivia.ObdeRex.Domain.Interfaces.Repository;
 using Privivia.ObdeRex.Domain.Interfaces.Tests;
 using Privivia.ObdeRex.Tests.Net;
 using Privivia.ObdeRex.Domain.Entities.Enums;
@@ -100,7 +102,10 @@ namespace Privivia.ObdeRex.Tests.Calc
                 test = await LiveOnTheMat(link, TestConditionCode.Cmj, (1000, 1), (3000, 0), (3400, 1), (5000, 0), (5600, 1));
             }
 
+            // A second recording of the mat, stored without samples, is passed over.
             var stored = await Lab.Restarted(test);
+            Assert.True(IoC.Get<IAppDataManager>().Persist(new TestData(stored, stored.Data[0].TemplateUnit) { SampleRate = 1000 }));
+            stored = await Lab.Restarted(test);
             stored.Recalculate();
             var recalculated = stored.Results.Cast<JumpTestResult>().Select(j => j.JumpTestResultId).ToList();
 

@@ -108,9 +108,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
                 var rawData = test.RawData;
 
-                // An empty recording also exits Recalculate entirely, not just this entry.
+                // An empty recording is passed over; the other entries are still processed.
                 if (rawData.Count == 0)
-                    return;
+                    continue;
 
                 int start, end;
 
