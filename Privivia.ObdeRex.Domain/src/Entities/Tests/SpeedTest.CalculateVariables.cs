@@ -398,8 +398,8 @@ public partial class SpeedTest : TestBase
         };
 
         // For Res and Ovr, per-step results from AnalyzeSprintData are taken over by this test,
-        // filtered and added before the summary. The summary therefore follows the steps in
-        // Results.
+        // filtered and added before the summary, to Results live and to the recalculated results
+        // offline. The summary therefore follows the steps.
         if (_conditionId == TestConditionCode.Res || _conditionId == TestConditionCode.Ovr)
         {
             if (calc != null)
@@ -410,7 +410,10 @@ public partial class SpeedTest : TestBase
 
                 var filteredResult = stepResults.FilterResults().ToList();
 
-                Results.AddRange(filteredResult);
+                if (Offline)
+                    _recalculatedResults.AddRange(filteredResult);
+                else
+                    Results.AddRange(filteredResult);
             }
             else if (calc == null)
             {
@@ -438,8 +441,7 @@ public partial class SpeedTest : TestBase
                 {
                     result.Taken = first.Taken;
                 }
-                // Offline, only the summary goes to _recalculatedResults; any step results were already added to
-                // Results above.
+                // Offline, the summary goes to _recalculatedResults after any step results added above.
                 _recalculatedResults.Add(result);
                 break;
         }
