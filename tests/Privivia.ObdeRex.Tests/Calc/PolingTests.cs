@@ -103,6 +103,17 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.Equal(Ids(stored), Ids(again));
         }
 
+        [Fact]
+        public async Task ATestWithoutPushesIsSaved()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.PolingTest, TestConditionCode.InclinedSkiing, TriggerType.Manual);
+            var test = new PolingTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+
+            Assert.True(test.SaveAll());
+            Assert.NotNull(await Lab.Restarted(test));
+        }
+
         /// <summary> A sample of a unit's sensor, raised to the test and the pole sensor listening to it. </summary>
         private static void Raise(ISensor sensor, params object[] sample) =>
             ((DataReceivedEventHandler)typeof(Sensor).GetField("DataReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sensor))(

@@ -1177,11 +1177,11 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
 
                 // Define start-stop interval.
-                var start = Results.Min(t => (t as PolingTestResult).Start) + TimestampOffset - 500;
+                var start = Results.Any() ? Results.Min(t => (t as PolingTestResult).Start) + TimestampOffset - 500 : int.MinValue;
                 // Results hold times relative to TimestampOffset, so the offset is added back to
-                // compare them with raw keys. There are 500 of margin on each side. This expects
-                // at least one result, because Min on an empty sequence throws.
-                var end = Results.Max(t => (t as PolingTestResult).End) + TimestampOffset + 500;
+                // compare them with raw keys. There are 500 of margin on each side. Without
+                // results no push bounds the window, and all raw data is kept.
+                var end = Results.Any() ? Results.Max(t => (t as PolingTestResult).End) + TimestampOffset + 500 : int.MaxValue;
 
                 // Save data concerning this test.
                 foreach (var d in Data.Where(t => t.RawData.Count > 0))
