@@ -203,9 +203,9 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             p = _protocols.FirstOrDefault(t => t.ProtocolId == 1);
 
             // A step is added only when no step of protocol 1 already references this template, so
-            // saving twice does not create a second step. The cast expects every step in that
-            // protocol to be a TemplateProtocolStep.
-            if (p.Steps.Cast<TemplateProtocolStep>().All(t => t.Template != newTemplate))
+            // saving twice does not create a second step. Steps that are not template steps
+            // reference no template and are passed over.
+            if (p.Steps.OfType<TemplateProtocolStep>().All(t => t.Template != newTemplate))
             {
                 // The step class is created by reflection from the TypeName stored on step type 1,
                 // through its constructor that takes a ProtocolStepType.
@@ -228,7 +228,7 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
             }
             // Every step in any protocol that already references the template gets its name,
             // sub-name and description refreshed, so a rename also reaches existing steps.
-            foreach (var tpds in _protocols.SelectMany(t => t.Steps).Cast<TemplateProtocolStep>().
+            foreach (var tpds in _protocols.SelectMany(t => t.Steps).OfType<TemplateProtocolStep>().
                      Where(t => t.Template != null && t.Template == newTemplate))
             {
                 tpds.Name = newTemplate.Name;

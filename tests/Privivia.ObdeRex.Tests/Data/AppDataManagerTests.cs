@@ -82,6 +82,20 @@ namespace Privivia.ObdeRex.Tests.Data
         }
 
         [Fact]
+        public async Task ATemplateIsSavedBesideAProtocolStepThatIsNoTemplateStep()
+        {
+            var dataManager = await Start();
+            var notes = new Protocol { Name = "Notes", Steps = new List<IProtocolStep>() };
+            dataManager.Persist(notes);
+            dataManager.Persist(new ProtocolStep { Protocol = notes, Name = "Warm-up", Position = 1, ProtocolStepType = dataManager.GetProtocolStepType(1) });
+            await Start();
+
+            var template = Calc.Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.Cmj, TriggerType.Manual, (7, 21)).Template;
+
+            Assert.Contains((await Start()).GetProtocol(1).Steps, s => s is TemplateProtocolStep t && t.Template.TemplateId == template.TemplateId);
+        }
+
+        [Fact]
         public async Task AnUnknownIdIsAnsweredWithNothing()
         {
             var dataManager = await Start();
