@@ -114,6 +114,31 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.NotNull(await Lab.Restarted(test));
         }
 
+        [Fact]
+        public async Task CopyingATestPutsTheNewIdsOfItsPoleUnitsIntoItsDataStructureOnce()
+        {
+            await new AppBootstrapper().Start();
+            var dataManager = IoC.Get<IAppDataManager>();
+            var step = Lab.SeededStep(TypeOfTest.PolingTest, TestConditionCode.InclinedSkiing, TriggerType.Manual);
+            var pole = new CombinedTemplateUnit
+            {
+                CombinedUnitType = ((TestType)step.Template.TestType).CombinedUnitTypes.Single(), IsPrimary = true, Side = BodySide.Left, Template = step.Template,
+            };
+            foreach (var mseId in new byte[] { 14, 4 })
+                pole.TemplateUnits.Add(new TemplateUnit { UnitType = dataManager.GetUnitType(mseId, 0), CombinedTempUnit = pole, PartialUnit = true, IsPrimary = true });
+            step.Template.CombinedUnitTypes.Add(pole);
+            dataManager.TemplateSave(step.Template);
+            // The pole's units are copies of units 5 and 55 of the template the test was taken on.
+            var (force, imu) = (pole.TemplateUnits.Cast<TemplateUnit>().First(), pole.TemplateUnits.Cast<TemplateUnit>().Last());
+            (force.OldId, imu.OldId) = (5, 55);
+            var test = new PolingTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            test.Data.Add(new MultiTestData(test, pole) { DataStructure = "5_0_1,55_0_2" });
+
+            var copy = test.Copy(new TestCopyContext { Template = step.Template });
+
+            Assert.Equal($"{force.Id}_0_1,{imu.Id}_0_2", copy.Data.Single().DataStructure);
+        }
+
         /// <summary> A sample of a unit's sensor, raised to the test and the pole sensor listening to it. </summary>
         private static void Raise(ISensor sensor, params object[] sample) =>
             ((DataReceivedEventHandler)typeof(Sensor).GetField("DataReceived", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sensor))(

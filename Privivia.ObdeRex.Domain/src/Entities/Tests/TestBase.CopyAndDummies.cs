@@ -438,8 +438,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 
         /// <summary>
         /// Only MultiTestData is changed. For each template unit of its combined unit with a
-        /// nonzero OldId, every occurrence of that id in the structure text becomes the unit's Id;
-        /// for example, OldId 12 and Id 57 turn "12;30" into "57;30".
+        /// nonzero OldId, the unit id that opens an entry ("id_index_kind") of the structure text
+        /// becomes the unit's Id, once; for example, OldId 12 and Id 57 turn "12_0_3,30_0_3" into
+        /// "57_0_3,30_0_3".
         /// </summary>
         private void UpdateDataStructure(ITestData testData)
         {
@@ -449,6 +450,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             }
 
             var ds = testDataM.DataStructure ?? "";
+            var newIds = new Dictionary<string, string>();
             foreach (ITemplateUnit tu in testDataM.CommonTempUnit.TemplateUnits)
             {
                 try
@@ -456,9 +458,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     // A template unit that is not a TemplateUnit throws on the cast. It is logged
                     // with an empty warning and skipped, leaving the text unchanged for it.
                     var oid = ((TemplateUnit)tu).OldId.ToString();
-                    if (oid != "0" && ds.Contains(oid))
+                    if (oid != "0")
                     {
-                        ds = ds.Replace(oid, tu.Id.ToString());
+                        newIds[oid] = tu.Id.ToString();
                     }
                 }
                 catch (Exception)
@@ -467,7 +469,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                 }
             }
 
-            testDataM.DataStructure = ds;
+            testDataM.DataStructure = string.Join(",", ds.Split(',').Select(entry => entry.Split('_'))
+                .Select(fields => string.Join("_", fields.Skip(1).Prepend(newIds.GetValueOrDefault(fields[0], fields[0])))));
         }
         #endregion
 
