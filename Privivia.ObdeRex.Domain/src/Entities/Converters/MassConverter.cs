@@ -264,9 +264,12 @@ namespace Privivia.ObdeRex.Domain.Entities.Converters
                 return doubleValue;
             }
 
-            // Only "pound" or "imperial", in any case, converts. Any other word is treated as
-            // kilograms and passed through.
-            return (parameterStr.ToLower().Equals("pound") || parameterStr.ToLower().Equals("imperial") ? "pound" : "kilogram").Equals("pound")
+            // As in Convert, a "pound" or "imperial" option, in any case, converts and a
+            // "kilogram" or "metric" one passes the value through; with neither, as for
+            // "withunits|decimals*1", the user's unit of mass decides.
+            var options = parameterStr.ToLower().Split('|');
+            return options.Contains("pound") || options.Contains("imperial") ||
+                   !options.Contains("kilogram") && !options.Contains("metric") && Settings.UnitOfMass == UnitOfMass.Pound
                 ? doubleValue * 0.453592372
                 : doubleValue;
         }
