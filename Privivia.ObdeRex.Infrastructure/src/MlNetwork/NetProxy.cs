@@ -1657,15 +1657,19 @@ namespace Privivia.ObdeRex.Infrastructure.MlNetwork
                             {
                                 // Teardown waits while every extra socket still has an online
                                 // unit, that is, until the poll timer has taken at least one
-                                // socket's units offline. Sockets with no online unit, including
-                                // sockets with no units at all, have their client stopped,
-                                // handlers detached and units cleared. Both entries are then
+                                // socket's units offline, which it does within about 3.4 s of
+                                // their last data; after 5 s the removed device is taken to be
+                                // none of theirs. Sockets with no online unit, including sockets
+                                // with no units at all, have their client stopped, handlers
+                                // detached and units cleared. Both entries are then
                                 // removed and the client disposed. With no sockets left, the poll
                                 // timer stops and status 0 is raised.
                                 _closingComClient = true;
-                                while (_additionalMlSockets.Any() && _additionalMlSockets.All(t => t.Units.Any(u => u.Value.Status.HasFlag(UnitStatus.Online))))
+                                var waited = 0;
+                                while (_additionalMlSockets.Any() && _additionalMlSockets.All(t => t.Units.Any(u => u.Value.Status.HasFlag(UnitStatus.Online))) && waited < 5000)
                                 {
                                     await Task.Delay(100);
+                                    waited += 100;
                                 }
 
                                 foreach (var mlSocket in _additionalMlSockets.Where(t => t.Units.All(u => !u.Value.Status.HasFlag(UnitStatus.Online))).ToList())
