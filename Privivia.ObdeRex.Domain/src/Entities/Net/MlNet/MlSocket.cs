@@ -491,11 +491,18 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
 
                     // Import parsing runs on a pool task so a large file does not hold up the
                     // caller, while serial data is parsed synchronously under ReadLock after each
-                    // read. The _parsing flag keeps a second ParseBytes call from running while
-                    // the task works.
+                    // read. The task takes ReadLock too, so no read or clear changes the queue
+                    // under it. The _parsing flag keeps a second ParseBytes call from running
+                    // while the task works.
                     if (this._dataImport)
                     {
-                        Task.Factory.StartNew(this.ParseBytes);
+                        Task.Factory.StartNew(() =>
+                        {
+                            lock (ReadLock)
+                            {
+                                this.ParseBytes();
+                            }
+                        });
                     }
                     else
                     {                        
@@ -1395,7 +1402,10 @@ namespace Privivia.ObdeRex.Domain.Entities.Net.MlNet
         // message.
         private void ClearQueue()
         {
-            Queue.Clear();
+            lock (ReadLock)
+            {
+                Queue.Clear();
+            }
         }
 
         // Replays the grouped treatments into the data unit one at a time through a handshake over
