@@ -436,8 +436,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         }
                     }
 
-                    // The end is the last buffered timestamp, made relative to the offset.
-                    _end = _motionDataBuffer.Last().Key - TimestampOffset;
+                    // The end is the last recorded timestamp, made relative to the offset; the
+                    // buffer is filled only when the calculator is not cached yet.
+                    _end = ary.Last().Key - TimestampOffset;
 
                     // This branch adds no split results; `Results` is cleared so that only the new
                     // basic result is added to it.
