@@ -66,9 +66,9 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             test.CalculateResults();
             if(test is JumpTest jT)
             {
-                    // Averages stiffness over every result, valid or not, while the graph table
-                    // uses valid jumps only.
-                    var avgStiffness = jT.Results.Cast<JumpTestResult>().Average(t => t.Stiffness);
+                    // The mean stiffness of the valid jumps, as CalculateResults takes it; 0
+                    // without any.
+                    var avgStiffness = jT.AverageStiff;
                     table.Rows.Add(jT.NumberOfJumps,
                     Math.Round(jT.TotalTime, 2), 
                     Math.Round(jT.JumpCoefficient, 2),
@@ -93,8 +93,8 @@ namespace Privivia.ObdeRex.Reports.ReportTemplates
             JumpTest jTest = (JumpTest)test;
             var results = jTest.Results.Where(t => t.Side == side ).Cast<JumpTestResult>().OrderBy(t => t.Taken).ToList();
             // The earliest Start is taken across results of every side, so offsets count from the
-            // test's first jump. First throws if the test has no results.
-            var minStart = jTest.Results.Cast<JumpTestResult>().OrderBy(t => t.Start).First().Start;
+            // test's first jump. Without results there is nothing to time.
+            var minStart = jTest.Results.Cast<JumpTestResult>().OrderBy(t => t.Start).FirstOrDefault()?.Start ?? 0;
             foreach (var jumpResult in results)
             { 
                 var utcTimeStamp = jumpResult.Taken;

@@ -99,6 +99,21 @@ namespace Privivia.ObdeRex.Tests.Reports
         }
 
         [Fact]
+        public async Task HoppingSummaryAndSideTableLeaveOutInvalidJumpsAndTakeATestWithoutJumps()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.H, TriggerType.Manual, (UnitLink.MatMseId, UnitLink.MatMainboard));
+            var test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+
+            Assert.Empty(new ReportsData().GetJumpTableData((int)TestSide.Both, test));
+            Assert.Equal(0.0, new ReportsData().GetHoppingSummaryData(test).Rows[0]["Stiffness"]);
+
+            test.Results.Add(new JumpTestResult(test) { Start = 1000, End = 1500, ContactTime = 200, FlightTime = 300, Stiffness = 30 });
+            test.Results.Add(new JumpTestResult(test) { Start = 2000, End = 2500, ContactTime = 200, FlightTime = 300, Stiffness = 90, Valid = false });
+            Assert.Equal(30.0, new ReportsData().GetHoppingSummaryData(test).Rows[0]["Stiffness"]);
+        }
+
+        [Fact]
         public async Task SprintSummaryOfATestWithOnlyIntervalResultsKeepsItsDefaults()
         {
             await new AppBootstrapper().Start();

@@ -108,9 +108,9 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             // For a test that is not a JumpTest, the table keeps its columns but has no row.
             if (test_ is JumpTest jht)
             {
-                // Averages stiffness over all results, valid or not, and Average throws
-                // InvalidOperationException when there are no results.
-                var stiffness = jht.Results.Cast<JumpTestResult>().Average(t => t.Stiffness);
+                // The mean stiffness of the valid jumps, as CalculateResults takes it; 0 without
+                // any.
+                var stiffness = jht.AverageStiff;
 
                 // Math.Round defaults to round-half-to-even, so a Top-5 Rsi of 2.5 is stored as 2.
                 dTable.Rows.Add(new object[]
@@ -147,8 +147,8 @@ namespace Privivia.ObdeRex.Domain.Services.Report
             // take their place in time order.
             var testResults = test_.Results.Where(t => t.Side == testSide_).Cast<JumpTestResult>().ToList();
             // The earliest Start is taken across all sides, not only the chosen one, so every side
-            // shares one time base; this throws if the test has no results.
-            var firstTestStart = test_.Results.Cast<JumpTestResult>().OrderBy(t => t.Start).First().Start;
+            // shares one time base; without results there is nothing to time.
+            var firstTestStart = test_.Results.Cast<JumpTestResult>().OrderBy(t => t.Start).FirstOrDefault()?.Start ?? 0;
 
             
             foreach (var testResult in testResults)
