@@ -208,6 +208,18 @@ namespace Privivia.ObdeRex.Tests.Reports
         }
 
         [Fact]
+        public async Task ForceVelocityCoverOfSevenGroupsDrawsEachGroup()
+        {
+            var test = await Lifts(t => new[] { (20, 1.2, 300), (50, 0.9, 600), (80, 0.6, 900) }.Select(l => new DynamicStrengthTestResult(t)
+                { ExternalLoad = l.Item1, ConcentricLoadAverage = l.Item1, ConcentricVelocityAverage = l.Item2, ConcentricForceAverage = l.Item3 }));
+
+            var cover = await new DstReportComposer().CreateFvCoverReport(Enumerable.Repeat(test.Results.ToList(), 7).ToList());
+
+            var chart = Assert.IsType<GraphElement>(Assert.Single(cover.ContentElements)).Chart;
+            Assert.Equal(7, chart.YAxles.Count(y => y.LineStyle.LineWidth == 0));
+        }
+
+        [Fact]
         public async Task RunningEconomyReportShowsTheLeftRightAndTotalTable()
         {
             // Ten strides at 3.3 m/s, right 240 ms and left 260 ms on the ground.

@@ -1279,10 +1279,10 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
 
                     // All three colours take the same palette entry, so force, power and the
                     // result marker of one entry share a colour and entries differ from each
-                    // other; num indexes the six-entry ColorList.
-                    _fvForceColor = ColorList[num];
-                    _fvPowerColor = ColorList[num];
-                    _fvResultColor = ColorList[num];
+                    // other; num indexes the six-entry ColorList, starting over after the sixth.
+                    _fvForceColor = ColorList[num % ColorList.Count];
+                    _fvPowerColor = ColorList[num % ColorList.Count];
+                    _fvResultColor = ColorList[num % ColorList.Count];
 
                     // The colour fields set just above are read inside CreateFvYaxis, which is why
                     // they must be set before this call.
