@@ -220,6 +220,18 @@ namespace Privivia.ObdeRex.Tests.Reports
         }
 
         [Fact]
+        public async Task JointFlexibilityReportGivesTheRangeBetweenTheAngles()
+        {
+            var test = await Stored<JointFlexibilityTest>(TypeOfTest.JointFlexibilityTest, TestConditionCode.JointFlex, 6, 0, t =>
+                new[] { new JointFlexibilityTestResult(t) { AttachmentPoint = "Left Knee", MinAngle = 10, MaxAngle = 120 } });
+
+            var (content, _) = await Report(new JointFlexReportComposer(), test);
+
+            var chart = content.OfType<GraphElement>().Single(e => e.Name == "LeftKneeGraph").Chart;
+            Assert.Equal("Range: 110", Assert.Single(chart.Annotations).Text);
+        }
+
+        [Fact]
         public async Task RunningEconomyReportShowsTheLeftRightAndTotalTable()
         {
             // Ten strides at 3.3 m/s, right 240 ms and left 260 ms on the ground.

@@ -1071,9 +1071,9 @@ namespace Privivia.ObdeRex.Reports.ReportServices.Chart
                 ShowLegend = true
             };
 
-            // The range adds the absolute values of both angles, so an arc from -10 to 120 gives
-            // 130.
-            var range = Math.Abs(jointItem.MinAngle) + Math.Abs(jointItem.MaxAngle);
+            // The range is the arc between both angles, so an arc from -10 to 120 gives 130 and
+            // one from 10 to 120 gives 110.
+            var range = jointItem.MaxAngle - jointItem.MinAngle;
 
             // The range is formatted with default double formatting and centred on the gauge.
             var annotations = new AnnotationStyle
