@@ -488,6 +488,11 @@ namespace Privivia.ObdeRex.Reports
         var control = this.TestTableControl as JointFlexibilityTestTableControl;
         dataGridTables.Add(control.DataGridTable);
       }
+      else if (this.TestTableControl is ContactTimeTestTableControl)
+      {
+        var control = this.TestTableControl as ContactTimeTestTableControl;
+        dataGridTables.Add(control.DataGridTable);
+      }
 
       // When the current control matches none of the branches above, the list is empty and every
       // command is skipped, Close included.
