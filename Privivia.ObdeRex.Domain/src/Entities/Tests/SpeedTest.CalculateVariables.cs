@@ -458,6 +458,7 @@ public partial class SpeedTest : TestBase
         // at 0 on every call.
         _prevDist = 0f;
         var counter = 0;
+        SpeedTestResult prevResult = null;
         foreach (var result in Results.Cast<SpeedTestResult>())
         {
             var start = result.Start;
@@ -515,9 +516,8 @@ public partial class SpeedTest : TestBase
 
             if (counter > 0)
             {
-                // The previous result is found by counter, which advances only for results that
-                // received values.
-                var prevResult = (SpeedTestResult)Results[counter - 1];
+                // The previous result is the last one that received values; skipped results lie
+                // between them in Results.
                 double val1, val2;
                 // The left step always goes in the numerator. A left step of 2.0 after a right
                 // step of 1.8 gives ln(2.0/1.8)·100 ≈ 10.5; the reverse order gives the same
@@ -540,6 +540,7 @@ public partial class SpeedTest : TestBase
                 // The first step has no partner, so its imbalance is 0.
                 result.Imbalance = 0d;
             }
+            prevResult = result;
             counter++;
         }
     }
