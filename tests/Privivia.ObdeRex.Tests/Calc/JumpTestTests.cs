@@ -57,6 +57,22 @@ namespace Privivia.ObdeRex.Tests.Calc
             Assert.False(first.IsBestRsi || first.IsBestDri);
         }
 
+        [Fact]
+        public async Task FatigueIsMeasuredAgainstTheFirstThreeValidJumps()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.JumpTest, TestConditionCode.H, TriggerType.Manual, (UnitLink.MatMseId, UnitLink.MatMainboard));
+            var test = new JumpTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            // An invalid first jump, then valid jumps a second apart losing 1 cm each.
+            test.Results.Add(new JumpTestResult(test) { Start = 0, Height = 50, ContactTime = 100, FlightTime = 300, Valid = false });
+            for (var i = 0; i < 5; i++)
+                test.Results.Add(new JumpTestResult(test) { Start = 1000 * (i + 1), Height = 30 - i, ContactTime = 200, FlightTime = 300 });
+
+            test.CalculateResults();
+
+            Assert.Equal(-100f / 29, test.FatigueJumpHeightPs, 3);
+        }
+
         /// <summary> Mat records as the unit sends them: a count, then [?, edge, timestamp(4)] each. </summary>
         internal static byte[] Edges(params (int Timestamp, byte Edge)[] edges)
         {

@@ -114,13 +114,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
             float driResults = Results.Cast<JumpTestResult>().Where(t => t.Valid).Sum(t => t.Dri);
             AverageRsi = rsiResults / (NumberOfJumps == 0 ? 1 : NumberOfJumps);
             AverageDri = driResults / (NumberOfJumps == 0 ? 1 : NumberOfJumps);
-            // The threshold counts all results, including invalid ones. The baselines below also
-            // take the first three of all results by Start.
+            // The threshold counts all results, including invalid ones. The baselines below take
+            // the first three valid results by Start, as the fits take valid jumps only.
             if (Results.Count >= 5)
             {
                 //  Fatigue
-                float averageStart = Results.Cast<JumpTestResult>().OrderBy(t => t.Start).Take(3).Average(t => t.Height);
-                float averageTcStart = Results.Cast<JumpTestResult>().OrderBy(t => t.Start).Take(3).Average(t => t.ContactTime);
+                float averageStart = Results.Cast<JumpTestResult>().Where(t => t.Valid).OrderBy(t => t.Start).Take(3).Average(t => t.Height);
+                float averageTcStart = Results.Cast<JumpTestResult>().Where(t => t.Valid).OrderBy(t => t.Start).Take(3).Average(t => t.ContactTime);
                 // Element 1 of the fit over height points is expressed as a percentage of the
                 // starting mean height. Example: 0.5 against a baseline of 25 gives 2.
                 double fit = CurveFit.BestFit(heights)[1];
