@@ -345,13 +345,11 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
 
         /// <summary>
         /// When there is no session it returns at once. Otherwise it polls `Transaction.IsActive`
-        /// on a thread-pool task. The method awaits only one 10 ms delay, and only when that task
-        /// has not yet finished, not the task itself. Being `async void`, it cannot be awaited by
-        /// its callers.
+        /// every 10 ms on a thread-pool task, and the returned task ends when the transaction has.
         /// </summary>
-        private async void WaitEndOfTransaction()
+        private async Task WaitEndOfTransaction()
         {
-            var task = Task.Run(() =>
+            var task = Task.Run(async () =>
             {
                 if (_session == null)
                     return;
@@ -360,15 +358,12 @@ namespace Privivia.ObdeRex.Infrastructure.DataRepository
                 {
                     while (_session.Transaction.IsActive)
                     {
-                        Task.Delay(10);
+                        await Task.Delay(10);
                     }
                 }
             });
 
-            if (!task.IsCompleted)
-            {
-                await Task.Delay(10);
-            }
+            await task;
         }
 
         private string GetDbConnectionString()
