@@ -433,9 +433,17 @@ public class DataHelper
         {
             IoC.Get<ILogger>().Warn("Error occurred: " + e.Message);
 
-            if (process25 != null && !process25.HasExited)
+            // The Exited handler disposes the helper's process, after which HasExited throws:
+            // it has ended then, and there is nothing to kill.
+            try
             {
-                process25.Kill();
+                if (process25 != null && !process25.HasExited)
+                {
+                    process25.Kill();
+                }
+            }
+            catch (InvalidOperationException)
+            {
             }
         }
 
