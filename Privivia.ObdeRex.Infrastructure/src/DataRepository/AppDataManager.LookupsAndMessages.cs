@@ -600,9 +600,10 @@ public partial class AppDataManager : IAppDataManager, INotifyPropertyChanged, I
             // The new step is the step in protocol newId with the same step type id. For example,
             // a test on step type 3 of the old protocol moves to the step of type 3 in the new
             // protocol. The change handler is detached before this swap and reattached afterwards,
-            // so only the new step raises OnProtocolChanged for this test.
+            // so only the new step raises OnProtocolChanged for this test. A test whose step type
+            // the new protocol lacks keeps its step.
             testBase.ProtocolStep = (TemplateProtocolStep)GetProtocol(newId).Steps
-                .FirstOrDefault(t => t.ProtocolStepType.ProtocolStepTypeId == testBase.ProtocolStep.ProtocolStepType.ProtocolStepTypeId);
+                .FirstOrDefault(t => t.ProtocolStepType.ProtocolStepTypeId == testBase.ProtocolStep.ProtocolStepType.ProtocolStepTypeId) ?? testBase.ProtocolStep;
             // Raises a "TestAdded" notification on the step the test now belongs to.
             testBase.ProtocolStep.Notify("TestAdded");
             
