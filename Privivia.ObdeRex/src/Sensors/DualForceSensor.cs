@@ -1,8 +1,8 @@
 /*
  * Merges readings from two force sensors into one summed stream. ProcessSensorData buffers each
  * sample, keyed by its time, in one of two containers, one per sensor. When a sample comes from
- * another sensor than the previous one and both containers are occupied, ProcessContainersData
- * flushes them. It emits one summed value for each time present in both containers, then moves the
+ * another sensor than the previous one and both containers are occupied, or a second after the
+ * last sample, ProcessContainersData flushes them. It emits one summed value for each time present in both containers, then moves the
  * second container's leftovers into the first. The two containers and prevSensor are the state
  * these methods share.
  */
@@ -65,6 +65,11 @@ namespace Privivia.ObdeRex.Sensors {
         else if (_secondContainer.Sensor == sensor)
           _secondContainer.Data.Add(new KeyValuePair<int, object[]>(time, par));
       }
+
+      // The timer restarts with each sample, so what the containers still hold is flushed once
+      // a second has passed without a sample.
+      _timer.Stop();
+      _timer.Start();
 
       // Every raw sample is also handed to the base handler, whether or not it was buffered.
       base.ProcessSensorData(data);
