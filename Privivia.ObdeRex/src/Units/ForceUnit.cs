@@ -89,8 +89,12 @@ namespace Privivia.ObdeRex.Units
 
         protected override bool ProcessData(byte[] data)
         {
-            // Byte 6 is a divisor of 10000 and must be nonzero; 50 gives 200.
-            this.SampleRate = 10000 / (int)data[6];
+            // Byte 6 is a divisor of 10000; 50 gives 200. A zero byte keeps the previous rate
+            // rather than dividing by zero.
+            if (data[6] != 0)
+            {
+                this.SampleRate = 10000 / (int)data[6];
+            }
             this.Sensors[0].ProcessData(data);
             return true;
         }
