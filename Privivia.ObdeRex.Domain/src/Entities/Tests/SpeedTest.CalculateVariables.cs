@@ -457,7 +457,6 @@ public partial class SpeedTest : TestBase
         // Step length is measured from the previous step's start distance, so the chain restarts
         // at 0 on every call.
         _prevDist = 0f;
-        var counter = 0;
         SpeedTestResult prevResult = null;
         foreach (var result in Results.Cast<SpeedTestResult>())
         {
@@ -466,7 +465,7 @@ public partial class SpeedTest : TestBase
             float tc = result.ContactTime;
 
             // A result is skipped when any of its windows holds no samples. A skipped result gets
-            // no values and does not advance counter.
+            // no values and does not become the previous step.
             var timeStamps = dataList.Where(t => t.Timestamp >= start && t.Timestamp <= end).Select(t => t.Velocity).ToList();
             if (!timeStamps.Any()) continue;
 
@@ -514,7 +513,7 @@ public partial class SpeedTest : TestBase
             result.End = end - TimestampOffset;
             result.IsSelected = true;
 
-            if (counter > 0)
+            if (prevResult != null)
             {
                 // The previous result is the last one that received values; skipped results lie
                 // between them in Results.
@@ -541,7 +540,6 @@ public partial class SpeedTest : TestBase
                 result.Imbalance = 0d;
             }
             prevResult = result;
-            counter++;
         }
     }
 
