@@ -181,9 +181,13 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                     if (!caughtException)
                     {
                         // A client left from an earlier start is closed and disposed before it is
-                        // replaced, so only one connection is held at a time.
+                        // replaced, so only one connection is held at a time; its timer goes too,
+                        // and its updater thread and handler stay on for the new stream.
+                        var running = _client != null;
+
                         if (_client != null)
                         {
+                            _timer?.Dispose();
                             _netStream?.Close();
                             _netStream?.Dispose();
                             _client?.Close();
@@ -208,12 +212,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                         // RunBufferUpdater would exit at once.
                         _stillAlive = true;
 
-                        var th = new Thread(RunBufferUpdater) { IsBackground = true, Name = "Ml_TPC" };
-                        th.Start();
+                        if (!running)
+                        {
+                            var th = new Thread(RunBufferUpdater) { IsBackground = true, Name = "Ml_TPC" };
+                            th.Start();
 
-                        // The handler is subscribed only after a successful connect, and it
-                        // unsubscribes itself when the adapter goes down.
-                        NetworkChange.NetworkAddressChanged += NetworkChangeOnNetworkAddressChanged;
+                            // The handler is subscribed only after a successful connect, and it
+                            // unsubscribes itself when the adapter goes down.
+                            NetworkChange.NetworkAddressChanged += NetworkChangeOnNetworkAddressChanged;
+                        }
                     }
 
                     result = !caughtException;
