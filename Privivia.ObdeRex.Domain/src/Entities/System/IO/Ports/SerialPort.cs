@@ -302,6 +302,8 @@ namespace Privivia.ObdeRex.Domain.Entities.System.IO.Ports
                 }
             }
 
+            lpCommTimeouts.ReadIntervalTimeout = ReceiveInterval;
+            lpCommTimeouts.ReadTotalTimeoutConstant = ReceiveInterval;
             lpCommTimeouts.WriteTotalTimeoutConstant = SendTimeoutConstant;
             lpCommTimeouts.WriteTotalTimeoutMultiplier = SendTimeoutMultiplier;
             if (!SetCommTimeouts(_handle, ref lpCommTimeouts))
