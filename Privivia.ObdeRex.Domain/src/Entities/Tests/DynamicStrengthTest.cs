@@ -2768,9 +2768,15 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
 				}
 				catch (Exception e)
 				{
-					// An exception anywhere in the smoothing is only logged, and execution
-					// continues to the add step below.
+					// An exception before the result is complete drops it, as the rejections
+					// above do; one thrown later (drawing the Fv curve) is only logged, and
+					// execution continues to the add step below.
 					IoC.Get<ILogger>().Info("DST EXIT 19");
+					if (!result)
+					{
+						_result = null;
+						return false;
+					}
 				}
 
 				// END without concentric start adds the result once its concentric phase
