@@ -1082,9 +1082,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
 
         /// <summary>
         /// Duplicate entries under one name are removed through RemoveProperty, so after this call
-        /// at most one property carries the name. The lookup covers Properties only, while a
-        /// non-persistable property is registered in OnlineProperties, so a later call with the
-        /// same name does not find it there and registers another one.
+        /// at most one property carries the name. The lookup covers Properties, and for a
+        /// non-persistable property then OnlineProperties, where it is registered, so a later call
+        /// with the same name updates it.
         /// </summary>
         public static void FindOrAdd(Unit unit, string name, object value, bool persistable = false)
         {
@@ -1096,7 +1096,8 @@ namespace Privivia.ObdeRex.Domain.Entities.Units
                 }
             }
 
-            var prop = unit.Properties.FirstOrDefault(p => p.Name == name);
+            var prop = unit.Properties.FirstOrDefault(p => p.Name == name)
+                       ?? (persistable ? null : unit.OnlineProperties.FirstOrDefault(p => p.Name == name));
 
             if (prop == null)
             {
