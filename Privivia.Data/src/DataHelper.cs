@@ -131,11 +131,11 @@ public class DataHelper
             var isTempFileExists = false;
             var secondTime = false;
 
-            // Opening the file for reading is only a probe: if it throws, for example because
-            // another process holds the file, the backup runs from a copy instead.
+            // Opening the file for reading is only a probe, closed at once: if it throws, for
+            // example because another process holds the file, the backup runs from a copy instead.
             try
             {
-                File.OpenRead(inputFileName);
+                File.OpenRead(inputFileName).Dispose();
             }
             catch (Exception)
             {
@@ -156,8 +156,9 @@ public class DataHelper
             var proc = new Process { StartInfo = startInfo };
 
             // gbak runs at most twice. If the first run leaves no output file, the input is copied
-            // to the temporary name and gbak is started once more against the copy. secondTime
-            // ends the loop after that second run whatever its outcome.
+            // to the temporary name, unless the probe has already made that copy, and gbak is
+            // started once more against the copy. secondTime ends the loop after that second run
+            // whatever its outcome.
             do
             {
                 proc.Start();
@@ -168,7 +169,11 @@ public class DataHelper
                     break;
                 }
 
-                CopyToTempFile(ref inputFileName, ref tempInputFile);
+                if (!isTempFileExists)
+                {
+                    CopyToTempFile(ref inputFileName, ref tempInputFile);
+                }
+
                 isTempFileExists = true;
                 secondTime = true;
                 startInfo.Arguments = $" -b \"{inputFileName}\"  \"{result}\" -user {UserName} -pass {Password}";

@@ -84,6 +84,10 @@ namespace Privivia.ObdeRex.Tests.Data
             ReleaseFiles();
 
             var backup = DataHelper.DbBackup(database);
+            // The backup has let go of the database file.
+            using (File.Open(database, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
             var restored = DataHelper.DbRestore(backup);
 
             Assert.Equal(Path.ChangeExtension(backup, ".fdb5"), restored);
