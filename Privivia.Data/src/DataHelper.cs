@@ -261,12 +261,14 @@ public class DataHelper
     /// Returns one of three things. If a ".fdb5" file with the same base name already exists, its
     /// path is returned and nothing is converted. After the conversion steps run, the new file's
     /// path is returned. An empty string is returned when extraction or database creation fails or
-    /// any exception escapes, in which case the helper process is killed if it is still running.
+    /// any exception escapes, in which case the helper process is killed if it is still running;
+    /// the new file this call began is then removed, so a later call converts afresh.
     /// </summary>
     public static async Task<string> DbConvertToNewer(string fullFileName, FbAccessor.ExportType exportType)
     {
         var result = "";
         Process process25 = null;
+        string databaseFilePath = null;
 
         try
         {
@@ -302,7 +304,7 @@ public class DataHelper
 
                         // Create new database for v5.0
                         var outFile = neededFileName + Fdb5FileExtension;
-                        var databaseFilePath = Path.Combine(pathName ?? "", outFile);
+                        databaseFilePath = Path.Combine(pathName ?? "", outFile);
                         var connString5Version = CreateConnectionString(databaseFilePath, true);
 
                         if (CreateNewDatabase(databaseFilePath) &&
@@ -455,6 +457,12 @@ public class DataHelper
         // Clears pooled connections so no pooled connection stays open on the old or new database
         // file after the call.
         FbConnection.ClearAllPools();
+
+        // A failed conversion leaves no new file behind for a later call to take as converted.
+        if (result.IsNullOrEmpty() && databaseFilePath != null)
+        {
+            File.Delete(databaseFilePath);
+        }
 
         return result;
     }
@@ -782,8 +790,9 @@ public class DataHelper
     /// named events. Each time DataReadyEvent fires, it reads one block and executes its statements
     /// against the new database, then sets ReadCompleteEvent so the writer can reuse the block. A
     /// block holding only the line "exportfinished", compared case-insensitively, ends the loop.
-    /// Errors while reading or executing a block are written to the console and the loop waits for
-    /// the next signal.
+    /// An error while reading or executing a block is written to the console and rethrown, so the
+    /// conversion fails instead of losing the block's rows and waiting for a signal that never
+    /// comes.
     /// </summary>
     static async Task ProcessMemoryFile(string memoryFileName, List<string> exportList, string connString)
     {
@@ -824,6 +833,7 @@ public class DataHelper
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
+                    throw;
                 }
             }
         });
@@ -1008,9 +1018,10 @@ public class DataHelper
     }
 
     /// <summary>
-    /// The exit code must be read before Dispose releases the process handle. Every known
-    /// FbAccessor.ExitCode is accepted without action; an unknown value throws
-    /// ArgumentOutOfRangeException on the thread that raises Exited.
+    /// The exit code must be read before Dispose releases the process handle. Every exit code is
+    /// accepted without action, also one outside FbAccessor.ExitCode such as that of a helper
+    /// killed after a failed conversion: an exception here, on the thread that raises Exited,
+    /// would end the program.
     /// </summary>
     private static void FbProcessOnExited(object sender, EventArgs e)
     {
@@ -1054,7 +1065,7 @@ public class DataHelper
                 case FbAccessor.ExitCode.ExportFailed:
                     break;
                 default:
-                    throw new ArgumentOutOfRangeException();
+                    break;
             }
         }
     }

@@ -145,6 +145,22 @@ namespace Privivia.ObdeRex.Tests.Data
         }
 
         [Fact]
+        public async Task AFailedConversionLeavesNoNewFile()
+        {
+            // A row older than the check that the new file's schema sets before its rows come in.
+            var database = DataHelper.CreateDatabase(Path.Combine(_folder, "Old.fdb5"));
+            Scalar(database, "CREATE TABLE A (A INTEGER)");
+            Scalar(database, "INSERT INTO A VALUES (-1)");
+            Scalar(database, "ALTER TABLE A ADD CHECK (A > 0)");
+            ReleaseFiles();
+            var old = Path.Combine(_folder, "Old.fdb");
+            File.Move(database, old);
+
+            Assert.Equal("", await DataHelper.DbConvertToNewer(old, FbAccessor.ExportType.FileNameSql));
+            Assert.False(File.Exists(database));
+        }
+
+        [Fact]
         public void BackupOfAMissingFileGivesNoName()
         {
             Assert.Equal("", DataHelper.DbBackup(Path.Combine(_folder, "Missing.fdb5")));
