@@ -13,6 +13,7 @@
  */
 using System.Diagnostics;
 using System.Data;
+using System.Globalization;
 using FirebirdSql.Data.FirebirdClient;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -1220,9 +1221,10 @@ public class DataHelper
     }
 
     /// <summary>
-    /// Strings, dates and Guids are quoted with embedded single quotes doubled; dates use ToString
-    /// under the current culture. Booleans become 1 or 0, byte arrays become x'&lt;hex&gt;' (for
-    /// example bytes 0A FF give x'0AFF'), and all other values use ToString.
+    /// Strings, dates and Guids are quoted with embedded single quotes doubled. Booleans become 1 or
+    /// 0, byte arrays become x'&lt;hex&gt;' (for example bytes 0A FF give x'0AFF'), and all other
+    /// values are written as text. Dates and numbers take the invariant culture, so the statement
+    /// reads the same on any system: 12/31/2024 13:45:07, 1.5.
     /// </summary>
     private static string FormatValue(object value, Type dataType)
     {
@@ -1232,10 +1234,10 @@ public class DataHelper
         // Строковые значения и даты (тип требует заключения в кавычки)
         if (dataType == typeof(string) || dataType == typeof(DateTime) || dataType == typeof(Guid))
         {
-            var str = value.ToString().Replace("'", "''"); // Экранирование одинарных кавычек
+            var str = Convert.ToString(value, CultureInfo.InvariantCulture).Replace("'", "''"); // Экранирование одинарных кавычек
 
-            // Replace all instances of e.g. 180Â° with  180° in the string
-            str = Regex.Replace(str, @"180.*?°", "180°");
+            // Replace all instances of 180Â° with  180° in the string
+            str = Regex.Replace(str, @"180Â°", "180°");
 
             return $"'{str}'";
         }
@@ -1252,7 +1254,7 @@ public class DataHelper
         }
 
         // Все остальные типы (число, перечисления и т.д.)
-        return value.ToString();
+        return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -1755,9 +1757,9 @@ public class DataHelper
     /// <summary>
     /// A value ends at each comma outside single quotes and outside nested parentheses, so CAST(x
     /// AS DECIMAL(10,2)) counts once. A doubled '' toggles the quote state twice and leaves it
-    /// unchanged, while a quote after a backslash is ignored. The last value is counted only when
-    /// the section does not end in a comma: "1, 2" gives 2, "1," gives 1, and an empty section
-    /// gives 0.
+    /// unchanged; a backslash escapes nothing, as in SQL, so 'C:\data\' ends at its last quote.
+    /// The last value is counted only when the section does not end in a comma: "1, 2" gives 2,
+    /// "1," gives 1, and an empty section gives 0.
     /// </summary>
     static int CountValuesInSection(string input)
     {
@@ -1773,12 +1775,6 @@ public class DataHelper
             // Handle quote toggling
             if (currentChar == '\'')
             {
-                // Check for escaped quotes
-                if (i > 0 && input[i - 1] == '\\')
-                {
-                    // Escaped quote, do nothing
-                    continue;
-                }
                 inQuotes = !inQuotes;
                 continue;
             }
