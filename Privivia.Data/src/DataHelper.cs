@@ -459,10 +459,18 @@ public class DataHelper
         // file after the call.
         FbConnection.ClearAllPools();
 
-        // A failed conversion leaves no new file behind for a later call to take as converted.
-        if (result.IsNullOrEmpty() && databaseFilePath != null)
+        // A failed conversion leaves no new file behind for a later call to take as converted;
+        // one the engine still holds stays, and the call still returns the empty name.
+        try
         {
-            File.Delete(databaseFilePath);
+            if (result.IsNullOrEmpty() && databaseFilePath != null)
+            {
+                File.Delete(databaseFilePath);
+            }
+        }
+        catch (IOException e)
+        {
+            IoC.Get<ILogger>().Warn("Error occurred: " + e.Message);
         }
 
         return result;

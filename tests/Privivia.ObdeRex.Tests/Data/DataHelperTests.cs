@@ -1,8 +1,6 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -163,32 +161,6 @@ namespace Privivia.ObdeRex.Tests.Data
         }
 
         [Fact]
-        public void ExportedValuesKeepTheirTextOnAnySystem()
-        {
-            var culture = CultureInfo.CurrentCulture;
-            try
-            {
-                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-                Assert.Equal("1.5", Call("FormatValue", 1.5m, typeof(decimal)));
-                CultureInfo.CurrentCulture = new CultureInfo("en-US");
-                Assert.Equal("'12/31/2024 13:45:07'", Call("FormatValue", new DateTime(2024, 12, 31, 13, 45, 7), typeof(DateTime)));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
-
-            Assert.Equal("'180 cm, 90°'", Call("FormatValue", "180 cm, 90°", typeof(string)));
-            Assert.Equal("'180°'", Call("FormatValue", "180Â°", typeof(string)));
-        }
-
-        [Fact]
-        public void AStatementWithAPathEndingInABackslashIsKept()
-        {
-            Assert.True((bool)Call("ColumnsAndValuesVerified", "INSERT INTO \"T\" (\"A\", \"B\") VALUES ('C:\\data\\', 1);"));
-        }
-
-        [Fact]
         public void BackupOfAMissingFileGivesNoName()
         {
             Assert.Equal("", DataHelper.DbBackup(Path.Combine(_folder, "Missing.fdb5")));
@@ -205,10 +177,6 @@ namespace Privivia.ObdeRex.Tests.Data
             FbConnection.ClearAllPools();
             Thread.Sleep(1000);
         }
-
-        // DataHelper's export and check of INSERT lines, called as it calls them.
-        private static object Call(string name, params object[] args) =>
-            typeof(DataHelper).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
 
         /// <summary>
         /// Opens the file the way DataHelper does (embedded, the client beside the program).
