@@ -15,17 +15,17 @@ namespace Privivia.ObdeRex.Tests.Calc
 {
     /// <summary>
     /// A 30 m sprint profile (LFV) through LaserCalc and ForceVelocitySprint from the laser's
-    /// samples (100 Hz, [timestamp, distance in mm, velocity]): taken live on the simulated laser
-    /// under the seeded LFV condition and recalculated after a restart, or recalculated from
-    /// stored samples.
+    /// samples (100 Hz, [timestamp, distance in mm, velocity, force]): taken live on the simulated
+    /// laser under the seeded LFV condition and recalculated after a restart, or recalculated from
+    /// stored samples, which also serve an acceleration-deceleration (ADA) run.
     /// </summary>
     public class LaserSprintTests
     {
-        private static SpeedTest Recalculated(Func<double, double> metresAfterStart)
+        private static SpeedTest Recalculated(Func<double, double> metresAfterStart, TestConditionCode condition = TestConditionCode.Lfv)
         {
             Lab.Services();
             var laser = Lab.Unit(12, nameof(LaserUnit));
-            var step = Lab.Step(TypeOfTest.SingleSprintTest, TestConditionCode.Lfv, "LFV", TriggerType.Automatic, laser);
+            var step = Lab.Step(TypeOfTest.SingleSprintTest, condition, condition.ToString().ToUpper(), TriggerType.Automatic, laser);
             step.Template.SetProperty("TotalDistance", "30");
             var test = new SpeedTest(Lab.Type(TypeOfTest.SingleSprintTest), step);
             Lab.Set(test, nameof(TestBase.TestId), 7);
@@ -34,7 +34,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             // Standing on the start line (the laser's offset taken off) for a second, then running off
             // at 11000.
             Lab.Stored(test, laser, Enumerable.Range(0, 600).Select(i => 10000 + i * 10).Select(t =>
-                new object[] { t, (int)Math.Round(1000 * metresAfterStart(Math.Max(0, t - 11000) / 1000.0)), 0f }), 100);
+                new object[] { t, (int)Math.Round(1000 * metresAfterStart(Math.Max(0, t - 11000) / 1000.0)), 0f, 0f }), 100);
             test.Recalculate();
             return test;
         }
@@ -97,6 +97,16 @@ namespace Privivia.ObdeRex.Tests.Calc
             var sprint = Assert.Single(test.Results.Cast<SpeedTestResult>());
             Assert.Equal(0, sprint.PeakVelocity);
             Assert.Null(test.ForceVelocitySprint);
+        }
+
+        [Fact]
+        public void AccelerationDecelerationRunTimeIsTheRunFromItsStart()
+        {
+            // Up to 9 m/s over four seconds, then braking to a stop.
+            var test = Recalculated(t => t < 4 ? 9 * t * t / 8 : 18 + 9 * (t - 4) - 4.5 * (t - 4) * (t - 4), TestConditionCode.Ada);
+
+            // From the start found near 11000 to the last reading at 15990.
+            Assert.InRange(Basic(test).RunTime, 4.9, 5.0);
         }
     }
 }

@@ -467,7 +467,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             DecelAccelRatio = fw.DecelAccelRatio,
                             DistanceToStop = fw.DistanceToStop,
                             TimeToStop = fw.TimeToStop,
-                            RunTime = (_end - _start) / 1000f
+                            RunTime = (_end - (_start - TimestampOffset)) / 1000f
                         };
                         // Add External load from Dyna or other sensor technology - stored in template as load specs:
                         if (!_laserIsPrimary)
