@@ -17,11 +17,12 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// A 30 m sprint profile (LFV) through LaserCalc and ForceVelocitySprint from the laser's
     /// samples (100 Hz, [timestamp, distance in mm, velocity, force]): taken live on the simulated
     /// laser under the seeded LFV condition and recalculated after a restart, or recalculated from
-    /// stored samples, which also serve an acceleration-deceleration (ADA) run.
+    /// stored samples, which also serve acceleration-deceleration (ADA) and approach (RUS) runs.
     /// </summary>
     public class LaserSprintTests
     {
-        private static SpeedTest Recalculated(Func<double, double> metresAfterStart, TestConditionCode condition = TestConditionCode.Lfv)
+        private static SpeedTest Recalculated(Func<double, double> metresAfterStart, TestConditionCode condition = TestConditionCode.Lfv,
+            int samples = 600, int interval = 10)
         {
             Lab.Services();
             var laser = Lab.Unit(12, nameof(LaserUnit));
@@ -33,7 +34,7 @@ namespace Privivia.ObdeRex.Tests.Calc
             test.Person.Biometrics.Add(new Biometrics { DateAndTime = new DateTime(2026, 1, 1), Weight = 75, Height = 180 });
             // Standing on the start line (the laser's offset taken off) for a second, then running off
             // at 11000.
-            Lab.Stored(test, laser, Enumerable.Range(0, 600).Select(i => 10000 + i * 10).Select(t =>
+            Lab.Stored(test, laser, Enumerable.Range(0, samples).Select(i => 10000 + i * interval).Select(t =>
                 new object[] { t, (int)Math.Round(1000 * metresAfterStart(Math.Max(0, t - 11000) / 1000.0)), 0f, 0f }), 100);
             test.Recalculate();
             return test;
@@ -107,6 +108,17 @@ namespace Privivia.ObdeRex.Tests.Calc
 
             // From the start found near 11000 to the last reading at 15990.
             Assert.InRange(Basic(test).RunTime, 4.9, 5.0);
+        }
+
+        [Fact]
+        public void ApproachTooShortToCalculateIsTimedFromTheBoardToThirtyMetres()
+        {
+            // 19 readings, too few for the calculation: from 18 m before the board at 30 m/s, on
+            // the board 0.6 s after setting off and 30 m past it a second later.
+            var test = Recalculated(t => t * 30 - 18, TestConditionCode.Rus, 19, 200);
+
+            var run = Basic(test);
+            Assert.Equal(1000, run.End - run.Start);
         }
     }
 }

@@ -838,7 +838,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                             // After a failed calculation, both ends are read from element 0 of the
                             // rebuilt buffer rows that match the distance tests.
                             _start = (int)_motionDataBuffer.FirstOrDefault(x => (float)x.Value[1] == 0.0f).Value[0];
-                            _end = (int)_motionDataBuffer.FirstOrDefault(x => (float)x.Value[1] >= 30000).Value[0];
+                            _end = (int)_motionDataBuffer.FirstOrDefault(x => (float)x.Value[1] >= 30).Value[0];
                         }
                     }
 
