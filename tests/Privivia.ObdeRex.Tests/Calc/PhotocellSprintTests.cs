@@ -55,8 +55,7 @@ namespace Privivia.ObdeRex.Tests.Calc
                 test.Data.Add(data);
             }
 
-            // The run's result, its times from the first cell's hit, as a live run leaves them
-            // (offline the whole-run result takes its start from it).
+            // The run's result, its times from the first cell's hit, as a live run leaves them.
             test.TimestampOffset = 10000;
             test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 4500, Basic = true });
             Assert.True(test.SaveAll());
@@ -107,6 +106,43 @@ namespace Privivia.ObdeRex.Tests.Calc
 
             var split = Assert.Single(stored.Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult));
             Assert.Equal(1.75, split.IntervalTime, 3);
+        }
+
+        [Fact]
+        public async Task SprintSavedWithoutAResultGetsItsWholeRunOnRecalculation()
+        {
+            await new AppBootstrapper().Start();
+            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Sst, TriggerType.Automatic,
+                Enumerable.Repeat(((byte)13, (byte)0), 2).ToArray());
+            var cells = step.Template.UnitTypes.Cast<TemplateUnit>().ToArray();
+            for (var i = 0; i < cells.Length; i++)
+            {
+                cells[i].SetProperty("Index", (i + 1).ToString());
+                cells[i].SetProperty("CellDistance", (i * 10).ToString());
+            }
+
+            step.Template.SetProperty("StartMode", ((int)StartModes.FirstCellHit).ToString());
+            step.Template.SetProperty("TotalDistance", "10");
+            IoC.Get<IAppDataManager>().TemplateSave(step.Template);
+            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            var edges = new[] { new[] { (10000, 1), (10060, 0) }, new[] { (11800, 1), (11880, 0) } };
+            for (var i = 0; i < cells.Length; i++)
+            {
+                var data = new TestData(test, cells[i]) { SampleRate = 1000 };
+                foreach (var (timestamp, edge) in edges[i])
+                    data.RawData[timestamp] = new object[] { timestamp, (byte)edge };
+                test.Data.Add(data);
+            }
+
+            test.TimestampOffset = 10000;
+            Assert.True(test.SaveAll());
+
+            var stored = await Lab.Restarted(test);
+            stored.Recalculate();
+
+            var run = Assert.Single(stored.Results.Cast<SpeedTestResult>(), r => r.Basic);
+            Assert.Equal(0, run.Start);
+            Assert.Equal(1.8, run.RunTime, 3);
         }
 
         [Fact]

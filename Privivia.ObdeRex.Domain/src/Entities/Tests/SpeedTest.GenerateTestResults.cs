@@ -916,7 +916,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                         {
                             Basic = true,
                             RunTime = tmpResult.RunTime,
-                            Start = Results.Min(r => r.Start),
+                            Start = !Offline ? Results.Min(r => r.Start) : _recalculatedResults.Min(r => r.Start),
                             End = tmpResult.End
                         };
 
