@@ -146,6 +146,36 @@ namespace Privivia.ObdeRex.Tests.Calc
         }
 
         [Fact]
+        public async Task SprintOnLegacyCellsStartedAtTheFirstCellIsTimed()
+        {
+            await new AppBootstrapper().Start();
+            // One legacy unit reports every cell's passes in turn; cell 1 starts the run and cell
+            // 2 stands 10 m on.
+            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Sst, TriggerType.Automatic, ((byte)8, (byte)0));
+            step.Template.SetProperty("LegacyPhotocells", "True");
+            step.Template.SetProperty("LastIndex", "2");
+            step.Template.SetProperty("CD1", "0");
+            step.Template.SetProperty("CD2", "10");
+            step.Template.SetProperty("StartMode", ((int)StartModes.FirstCellHit).ToString());
+            step.Template.SetProperty("TotalDistance", "10");
+            IoC.Get<IAppDataManager>().TemplateSave(step.Template);
+            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
+            var data = new TestData(test, step.Template.UnitTypes[0]) { SampleRate = 1000 };
+            foreach (var (timestamp, edge) in new[] { (10000, 1), (10060, 0), (11800, 1), (11880, 0) })
+                data.RawData[timestamp] = new object[] { timestamp, (byte)edge };
+            test.Data.Add(data);
+            test.TimestampOffset = 10000;
+            test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 1800, Basic = true });
+            Assert.True(test.SaveAll());
+
+            var stored = await Lab.Restarted(test);
+            stored.Recalculate();
+
+            var split = Assert.Single(stored.Results.Cast<SpeedTestResult>(), r => r.IntervalResult);
+            Assert.Equal(1.8, split.IntervalTime, 3);
+        }
+
+        [Fact]
         public async Task SprintSavedBeforeAnyResultKeepsTheCellsEdges()
         {
             await new AppBootstrapper().Start();

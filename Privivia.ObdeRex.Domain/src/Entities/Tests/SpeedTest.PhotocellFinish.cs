@@ -90,8 +90,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     // follows a kept Edge 1 is removed, so a run of repeated hits keeps only the
                     // latest. For example, hits at 900, 950 and 1000 leave only 1000.
                     var statuses = _sprintCells.Where(k => k.Index == 0).OrderByDescending(k => k.Timestamp).ToList();
-                    // First throws if there is no index-0 cell.
-                    var prev = statuses.First();
+                    // With no index-0 cell, as in a first-cell start or when no start crossing was
+                    // recorded, there is nothing to walk here.
+                    var prev = statuses.FirstOrDefault();
                     for (var i = 1; i < statuses.Count; i++)
                     {
                         var status = statuses[i];
@@ -107,7 +108,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     // For cells past the start, the index is rebuilt from timing. prev is the
                     // crossing that opened the current cell.
                     statuses = _sprintCells.Where(k => k.Index > 0).OrderBy(k => k.Timestamp).ToList();
-                    prev = statuses.First();
+                    prev = statuses.FirstOrDefault();
 
                     for (var i = 1; i < statuses.Count; i++)
                     {
