@@ -400,9 +400,9 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     }
                     else
                     {
-                        // In lap mode an earlier result at the same distance is replaced. The
-                        // lookup is always made in Results, even when removing from _recalculatedResults.
-                        var testResult = Results.Cast<SpeedTestResult>().FirstOrDefault(t => t.Distance == sprintCell.Dist);
+                        // In lap mode an earlier result at the same distance is replaced, in the
+                        // collection the new result goes to.
+                        var testResult = (TestStatus == TestStatuses.Recalculating ? _recalculatedResults : Results.ToList()).Cast<SpeedTestResult>().FirstOrDefault(t => t.Distance == sprintCell.Dist);
                         if (testResult != null)
                         {
                             if (TestStatus == TestStatuses.Recalculating)
