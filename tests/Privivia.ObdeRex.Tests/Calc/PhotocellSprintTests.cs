@@ -21,32 +21,28 @@ namespace Privivia.ObdeRex.Tests.Calc
     /// </summary>
     public class PhotocellSprintTests
     {
-        [Fact]
-        public async Task SprintGivesSplitTimesAndVelocitiesAndAnArmAheadOfTheBodyIsNotTimed()
+        /// <summary>
+        /// A sprint on seeded photocells, one a cell every 10 m from the first index, started at
+        /// the first cell's hit: each cell's edges stored, with the run's result a live run leaves
+        /// (its times from the first cell's hit) when runEnd is given, read back after a restart
+        /// and recalculated.
+        /// </summary>
+        private static async Task<TestBase> RecalculatedSprint(int firstIndex, int totalDistance, int? runEnd, params (int, int)[][] edges)
         {
             await new AppBootstrapper().Start();
             var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Sst, TriggerType.Automatic,
-                Enumerable.Repeat(((byte)13, (byte)0), 4).ToArray());
+                Enumerable.Repeat(((byte)13, (byte)0), edges.Length).ToArray());
             var cells = step.Template.UnitTypes.Cast<TemplateUnit>().ToArray();
             for (var i = 0; i < cells.Length; i++)
             {
-                cells[i].SetProperty("Index", (i + 1).ToString());
+                cells[i].SetProperty("Index", (i + firstIndex).ToString());
                 cells[i].SetProperty("CellDistance", (i * 10).ToString());
             }
 
             step.Template.SetProperty("StartMode", ((int)StartModes.FirstCellHit).ToString());
-            step.Template.SetProperty("TotalDistance", "30");
+            step.Template.SetProperty("TotalDistance", totalDistance.ToString());
             IoC.Get<IAppDataManager>().TemplateSave(step.Template);
             var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
-            // An arm swings through the 10 m cell 50 ms ahead of the body: the body breaks the
-            // beam longer, and that is the crossing timed.
-            var edges = new[]
-            {
-                new[] { (10000, 1), (10060, 0) },
-                new[] { (11750, 1), (11770, 0), (11800, 1), (11880, 0) },
-                new[] { (13200, 1), (13270, 0) },
-                new[] { (14500, 1), (14560, 0) },
-            };
             for (var i = 0; i < cells.Length; i++)
             {
                 var data = new TestData(test, cells[i]) { SampleRate = 1000 };
@@ -55,13 +51,26 @@ namespace Privivia.ObdeRex.Tests.Calc
                 test.Data.Add(data);
             }
 
-            // The run's result, its times from the first cell's hit, as a live run leaves them.
             test.TimestampOffset = 10000;
-            test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 4500, Basic = true });
+            if (runEnd != null)
+                test.Results.Add(new SpeedTestResult(test) { Start = 0, End = runEnd.Value, Basic = true });
             Assert.True(test.SaveAll());
 
             var stored = await Lab.Restarted(test);
             stored.Recalculate();
+            return stored;
+        }
+
+        [Fact]
+        public async Task SprintGivesSplitTimesAndVelocitiesAndAnArmAheadOfTheBodyIsNotTimed()
+        {
+            // An arm swings through the 10 m cell 50 ms ahead of the body: the body breaks the
+            // beam longer, and that is the crossing timed.
+            var stored = await RecalculatedSprint(1, 30, 4500,
+                new[] { (10000, 1), (10060, 0) },
+                new[] { (11750, 1), (11770, 0), (11800, 1), (11880, 0) },
+                new[] { (13200, 1), (13270, 0) },
+                new[] { (14500, 1), (14560, 0) });
 
             var splits = stored.Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult).OrderBy(r => r.Distance).ToList();
             Assert.Equal(new[] { 10f, 20f, 30f }, splits.Select(s => s.Distance));
@@ -73,36 +82,9 @@ namespace Privivia.ObdeRex.Tests.Calc
         [Fact]
         public async Task SprintStartedAtTheFirstCellWithACellZeroBeforeItIsTimedFromTheFirstCell()
         {
-            await new AppBootstrapper().Start();
-            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Sst, TriggerType.Automatic,
-                Enumerable.Repeat(((byte)13, (byte)0), 3).ToArray());
-            var cells = step.Template.UnitTypes.Cast<TemplateUnit>().ToArray();
             // A cell 0 stands 10 m ahead of cell 1, which starts the run, and of cell 2 10 m on.
-            for (var i = 0; i < cells.Length; i++)
-            {
-                cells[i].SetProperty("Index", i.ToString());
-                cells[i].SetProperty("CellDistance", (i * 10).ToString());
-            }
-
-            step.Template.SetProperty("StartMode", ((int)StartModes.FirstCellHit).ToString());
-            step.Template.SetProperty("TotalDistance", "20");
-            IoC.Get<IAppDataManager>().TemplateSave(step.Template);
-            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
-            var edges = new[] { new[] { (9500, 1), (9560, 0) }, new[] { (10000, 1), (10060, 0) }, new[] { (11750, 1), (11830, 0) } };
-            for (var i = 0; i < cells.Length; i++)
-            {
-                var data = new TestData(test, cells[i]) { SampleRate = 1000 };
-                foreach (var (timestamp, edge) in edges[i])
-                    data.RawData[timestamp] = new object[] { timestamp, (byte)edge };
-                test.Data.Add(data);
-            }
-
-            test.TimestampOffset = 10000;
-            test.Results.Add(new SpeedTestResult(test) { Start = 0, End = 1750, Basic = true });
-            Assert.True(test.SaveAll());
-
-            var stored = await Lab.Restarted(test);
-            stored.Recalculate();
+            var stored = await RecalculatedSprint(0, 20, 1750,
+                new[] { (9500, 1), (9560, 0) }, new[] { (10000, 1), (10060, 0) }, new[] { (11750, 1), (11830, 0) });
 
             var split = Assert.Single(stored.Results.Cast<SpeedTestResult>().Where(r => r.IntervalResult));
             Assert.Equal(1.75, split.IntervalTime, 3);
@@ -111,34 +93,7 @@ namespace Privivia.ObdeRex.Tests.Calc
         [Fact]
         public async Task SprintSavedWithoutAResultGetsItsWholeRunOnRecalculation()
         {
-            await new AppBootstrapper().Start();
-            var step = Lab.SeededStep(TypeOfTest.SingleSprintTest, TestConditionCode.Sst, TriggerType.Automatic,
-                Enumerable.Repeat(((byte)13, (byte)0), 2).ToArray());
-            var cells = step.Template.UnitTypes.Cast<TemplateUnit>().ToArray();
-            for (var i = 0; i < cells.Length; i++)
-            {
-                cells[i].SetProperty("Index", (i + 1).ToString());
-                cells[i].SetProperty("CellDistance", (i * 10).ToString());
-            }
-
-            step.Template.SetProperty("StartMode", ((int)StartModes.FirstCellHit).ToString());
-            step.Template.SetProperty("TotalDistance", "10");
-            IoC.Get<IAppDataManager>().TemplateSave(step.Template);
-            var test = new SpeedTest((TestType)step.Template.TestType, step) { Person = Lab.Athlete(), Taken = DateTime.Now };
-            var edges = new[] { new[] { (10000, 1), (10060, 0) }, new[] { (11800, 1), (11880, 0) } };
-            for (var i = 0; i < cells.Length; i++)
-            {
-                var data = new TestData(test, cells[i]) { SampleRate = 1000 };
-                foreach (var (timestamp, edge) in edges[i])
-                    data.RawData[timestamp] = new object[] { timestamp, (byte)edge };
-                test.Data.Add(data);
-            }
-
-            test.TimestampOffset = 10000;
-            Assert.True(test.SaveAll());
-
-            var stored = await Lab.Restarted(test);
-            stored.Recalculate();
+            var stored = await RecalculatedSprint(1, 10, null, new[] { (10000, 1), (10060, 0) }, new[] { (11800, 1), (11880, 0) });
 
             var run = Assert.Single(stored.Results.Cast<SpeedTestResult>(), r => r.Basic);
             Assert.Equal(0, run.Start);
