@@ -185,7 +185,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Net
                         // and its updater thread and handler stay on for the new stream.
                         var running = _client != null;
 
-                        if (_client != null)
+                        if (running)
                         {
                             _timer?.Dispose();
                             _netStream?.Close();
