@@ -402,7 +402,7 @@ namespace Privivia.ObdeRex.Domain.Entities.Tests
                     {
                         // In lap mode an earlier result at the same distance is replaced, in the
                         // collection the new result goes to.
-                        var testResult = (TestStatus == TestStatuses.Recalculating ? _recalculatedResults : Results.ToList()).Cast<SpeedTestResult>().FirstOrDefault(t => t.Distance == sprintCell.Dist);
+                        var testResult = (TestStatus == TestStatuses.Recalculating ? _recalculatedResults : Results.AsEnumerable()).Cast<SpeedTestResult>().FirstOrDefault(t => t.Distance == sprintCell.Dist);
                         if (testResult != null)
                         {
                             if (TestStatus == TestStatuses.Recalculating)
